@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps a rigidbody moving at a fixed speed along its current direction.
+/// </summary>
+public class AtomController : MonoBehaviour
+{
+    Rigidbody atomRigidbody;
+
+    public float speed=20;
+
+    void OnEnable()
+    {
+        atomRigidbody = GetComponent<Rigidbody>();
+    }
+
+    private void Start()
+    {
+        atomRigidbody.linearVelocity = new Vector3(speed,-speed,speed);
+    }
+
+    void FixedUpdate()
+    {
+        // Velocity is renormalised every physics step and scaled by fixedDeltaTime, so a speed of
+        // 20 at a 0.02 s step gives 0.4 units per second, not 20.
+        atomRigidbody.linearVelocity = speed * atomRigidbody.linearVelocity.normalized*Time.fixedDeltaTime;
+    }
+}

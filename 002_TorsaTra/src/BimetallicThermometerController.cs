@@ -1,0 +1,88 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class BimetallicThermometerController : MonoBehaviour
+{
+    public BimetallicThermometer bimetallicThermometer;
+    public GameObject tick;
+    public Animator anim;
+    public GameObject spring;
+    public bool onHeat = false;
+
+    public float maxTickRotation = 140f;
+    public float tickRotationStep = 0.2f;
+    public float tickRotationDelay = 0.1f;
+
+    public float maxSpringRotation = 10f;
+    public float springRotationStep = 0.1f;
+    public float springRotationDelay = 0.01f;
+
+    public float minTickRotation;
+    public float minSpringRotation;
+
+    void OnEnable()
+    {
+        bimetallicThermometer.OnHeat += OnBimetallicThermometerHeat;
+        anim.StopPlayback();
+    }
+
+    private void OnBimetallicThermometerHeat(bool heat)
+    {
+        if (heat)
+        {
+            onHeat = true;
+            anim.SetTrigger("HeatEnter");
+            StartCoroutine(RotateTickMax());
+        }
+        else
+        {
+            onHeat = false;
+            anim.SetTrigger("HeatExit");
+            StartCoroutine(RotateTickMin());
+        }
+    }
+
+    private IEnumerator RotateTickMin()
+    {
+        // eulerAngles.y is always 0..360, so this holds while the coroutine runs and exits only
+        // when heat returns.
+        while(!onHeat && tick.transform.eulerAngles.y >= 0)
+        {
+            // Steps at the spring delay but rotates by the tick step.
+            yield return new WaitForSeconds(springRotationDelay);
+            RotateTickBack();
+        }
+    }
+    private IEnumerator RotateTickMax()
+    {
+        while (onHeat)
+        {
+            yield return new WaitForSeconds(tickRotationDelay);
+            RotateTick();
+        }
+    }
+    void OnDisable()
+    {
+        bimetallicThermometer.OnHeat -= OnBimetallicThermometerHeat;
+    }
+
+    void RotateTick()
+    {
+        // localRotation is a quaternion, so .y is a component between -1 and 1, not degrees;
+        // comparing to 140 is always true.
+        if(tick.transform.localRotation.y <= maxTickRotation)
+        {
+            tick.transform.Rotate(Vector3.up * tickRotationStep);
+        }
+    }
+
+    void RotateTickBack()
+    {
+        if (tick.transform.localRotation.y >= 0)
+        {
+            tick.transform.Rotate(-Vector3.up * tickRotationStep);
+        }
+    }
+}

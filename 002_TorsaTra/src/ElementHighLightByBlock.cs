@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no behaviour.
+/// </summary>
+public class ElementHighLightByBlock : MonoBehaviour
+{
+}

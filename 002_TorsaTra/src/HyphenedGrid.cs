@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Draws the grid as one continuous line, going back and forth so there are no diagonal joins.
+/// </summary>
+public class HyphenedGrid : MonoBehaviour
+{
+    public int xMax = 5;
+    public int yMax = 1;
+    public int yMin = -1;
+    public int xMin = 0;
+    public int xSpacing = 1;
+    public int ySpacing = 1;
+    public LineRenderer lineRenderer;
+    public Transform origin;
+    private List<Vector3> points = new List<Vector3>();
+
+    void Start()
+    {
+        GenerateGrid();
+    }
+
+    private void GenerateGrid()
+    {
+        points.Clear();
+        int u = 1;
+        //draw vertical lines
+        for (int x = xMin; x <= xMax; x += xSpacing)
+        {
+            points.Add(new Vector3(origin.position.x + x, origin.position.y + yMin * u, 0));
+            points.Add(new Vector3(origin.position.x + x, origin.position.y + yMax * u, 0));
+            // Flipping u swaps which end each vertical line starts from, so the next line begins
+            // where this one ended.
+            u = -u;
+        }
+
+        u = 1;
+        // draw horizontal lines
+        for (int y = yMax; y >= yMin; y -= ySpacing)
+        {
+            points.Add(new Vector3(origin.position.x + xMax * u, origin.position.y + y, 0));
+            points.Add(new Vector3(origin.position.x + xMin * u, origin.position.y + y, 0));
+            // Multiplying xMax and xMin by u mirrors the X extents every other row, so with xMin =
+            // 0 alternate rows reach to -xMax.
+            u = -u;
+        }
+
+        lineRenderer.positionCount = points.Count;
+        lineRenderer.SetPositions(points.ToArray());
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class InsideTheMine : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,111 @@
+using UnityEngine;
+
+/// <summary>
+/// Lesson showing two arrows that always point the same way; their lengths and positions stay
+/// independent.
+/// </summary>
+public class LikeVectorsDefinition : VectorDefinition
+{
+    /// <summary>
+    /// Lazily created singleton; the arguments only matter on the first call.
+    /// </summary>
+    public static LikeVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
+    {
+        if (instance == null)
+        {
+            lock (padlock)
+            {
+                if (instance == null)
+                {
+                    instance = new LikeVectorsDefinition(dimension, physicsVectorPrefab);
+                }
+            }
+        }
+        return instance;
+    }
+
+    private static LikeVectorsDefinition instance = null;
+    private static readonly object padlock = new object();
+
+    public Vector3 headPosition1 = new Vector3(2, 3, 0);
+    public Vector3 headPosition2 = new Vector3(6, 3, 0);
+    public Vector3 nadirPosition1 = new Vector3(0, 0, 0);
+    public Vector3 nadirPosition2 = new Vector3(4, 0, 0);
+
+    PhysicsVector physicsVector1;
+    PhysicsVector physicsVector2;
+
+    private LikeVectorsDefinition(IDimension dimension, GameObject physicsVectorPrefab) : base(dimension)
+    {
+        // deletes previous vectors
+        PhysicsVector[] oldPhysicsVectors = FindObjectsByType<PhysicsVector>(FindObjectsSortMode.None);
+        foreach (PhysicsVector item in oldPhysicsVectors)
+        {
+            UnityEngine.Object.Destroy(item.gameObject);
+        }
+
+        // Vector 1
+        if (physicsVector1 == null)
+        {
+            physicsVector1 = InitializeVector(physicsVectorPrefab, headPosition1, nadirPosition1, Color.magenta);
+            physicsVector1.OnValueChange += DescribeVectorDefinition;
+            physicsVector1.vectorLabelA.gameObject.SetActive(true);
+            physicsVector1.vectorLabelA.text = "A";
+        }
+        // Vector 2
+        if (physicsVector2 == null)
+        {
+            physicsVector2 = InitializeVector(physicsVectorPrefab, headPosition2, nadirPosition2, Color.yellow);
+            physicsVector2.OnValueChange += DescribeVectorDefinition;
+            physicsVector2.vectorLabelA.gameObject.SetActive(true);
+            physicsVector2.vectorLabelA.text = "B";
+        }
+    }
+
+    PhysicsVector InitializeVector(GameObject physicsVectorPrefab, Vector3 headPosition, Vector3 nadirPosition, Color color)
+    {
+        GameObject vectorGameObject = UnityEngine.Object.Instantiate(physicsVectorPrefab);
+        PhysicsVector physicsVector = vectorGameObject.GetComponent<PhysicsVector>();
+        physicsVector.InitArrow(nadirPosition, headPosition, color);
+        physicsVector.updatesHead = true;
+        physicsVector.updatesNadir = true;
+        physicsVector.updatesBody = true;
+        physicsVector.transform.gameObject.SetActive(true);
+        physicsVector.headValue.gameObject.SetActive(true);
+        physicsVector.nadirValue.gameObject.SetActive(true);
+        return physicsVector;
+    }
+
+    /// <summary>
+    /// Unlike the equal-vectors lesson, only the direction is copied here and neither arrow is
+    /// moved.
+    /// </summary>
+    public override void DescribeVectorDefinition(PhysicsVector physicsVector)
+    {
+        DrawCoordinates(physicsVector);
+
+        // Only the selected arrow drives its partner, so the rotation is not passed back and
+        // forth.
+        if (physicsVector == physicsVector1 && physicsVector1.isSelected)
+        {
+            physicsVector2.SetRotation(physicsVector.GetDirection());
+        }
+        else if (physicsVector == physicsVector2 && physicsVector2.isSelected)
+        {
+            physicsVector1.SetRotation(physicsVector.GetDirection());
+        }
+    }
+
+    /// <summary>
+    /// Each head and tail is projected into the new dimension.
+    /// </summary>
+    public override void SetDimension(IDimension dimension)
+    {
+        instance.dimension = dimension;
+        instance.physicsVector1.OnVectorHeadPositionUpdate(dimension.GetHeadPosition(instance.physicsVector1.headGO.transform.position));
+        instance.physicsVector1.OnVectorNadirPositionUpdate(dimension.GetNadirPosition(instance.physicsVector1.nadirGO.transform.position));
+
+        instance.physicsVector2.OnVectorHeadPositionUpdate(dimension.GetHeadPosition(instance.physicsVector2.headGO.transform.position));
+        instance.physicsVector2.OnVectorNadirPositionUpdate(dimension.GetNadirPosition(instance.physicsVector2.nadirGO.transform.position));
+    }
+}

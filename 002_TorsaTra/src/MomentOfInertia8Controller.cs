@@ -1,0 +1,60 @@
+using System;
+using TMPro;
+using UnityEngine;
+
+public class MomentOfInertia8Controller : MonoBehaviour, IMomentOfInertia
+{
+	public float m = 5f;
+
+	public Scaler moi1Scaler;
+
+	public float r;
+
+	public TextMeshProUGUI iResultText;
+
+	public TextMeshProUGUI rResultText;
+
+	public TMP_Text RText;
+
+	public event Action<float, float> OnRValueChange;
+
+	public float GetMomentOfInertia()
+	{
+		// Same m r^2 / 2 formula as MomentOfInertia3Controller, fed here by a Scaler rather than
+		// an RScaler.
+		return 0.5f * m * r * r;
+	}
+
+	public float GetRadiusOfGyration()
+	{
+		return Mathf.Sqrt(GetMomentOfInertia() / m);
+	}
+
+	private void OnEnable()
+	{
+		moi1Scaler.OnRChange += SetR;
+	}
+
+	public void SetR(float r)
+	{
+		this.r = r;
+		RText.text = $"R = {r:F2}";
+		this.OnRValueChange?.Invoke(GetMomentOfInertia(), GetRadiusOfGyration());
+	}
+
+	public void SetM(float m)
+	{
+		this.m = m;
+		this.OnRValueChange?.Invoke(GetMomentOfInertia(), GetRadiusOfGyration());
+	}
+
+	public void SetI(float moi)
+	{
+		iResultText.text = $"= {moi:F2}";
+	}
+
+	public void SetROG(float rog)
+	{
+		rResultText.text = $"= {rog:F2}";
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Sec7HuygensPrincipleandRefractionofLightController : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

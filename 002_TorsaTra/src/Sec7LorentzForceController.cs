@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Exposes the section's LorentzParticle to other scripts.
+/// </summary>
+public class Sec7LorentzForceController : MonoBehaviour
+{
+    public string definition;
+    [SerializeField] LorentzParticle lorentzParticle;
+    public LorentzParticle LorentzParticle { get => lorentzParticle; }
+}

@@ -1,0 +1,215 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Drives a car round the circle at a constant linear speed and reports the angle and angular speed
+/// each frame.
+/// </summary>
+public class Section10Controller : MonoBehaviour
+{
+    [SerializeField]
+    private PhysicsCircle circle;  // Circle class reference
+    public GameObject carGO;  // Object to move around the circle
+    public Transform centerPoint;  // Center point of the circle
+    private float radius;  // Radius of the circle
+    private double angle;  // Current angle of the object
+    public float moveSpeed = 1f;  // Speed at which the object moves
+    private float rotationSpeed = 10f;  // Speed at which the object rotates to face its direction of movement
+    public volatile bool started;
+    public GameObject linePrefab; // Assign a prefab for the line
+    private GraphLine initialLine;  // Reference to the initial line object
+    private GraphLine currentLine;  // Reference to the current line object
+    public Color initialLineColor = Color.blue;  // Color for the initial line
+    public Color currentLineColor = Color.yellow;  // Color for the current line
+    public Image circularFillImage;
+    public event Action<double, double> OnUpdateS;
+    public event Action<float> OnUpdateW;
+
+    private GameObject initialLineGO;
+    private GameObject currentLineGO;
+    private float currentTime;
+    private double dTheta;
+    private double dT;
+    public Transform linesParent;
+
+    void OnEnable()
+    {
+        // Also run by ResetSimulation, so everything here must be safe to repeat; the line objects
+        // are created only once.
+        this.dTheta = 0f;
+        this.dT = 0f;
+        this.currentTime = 0f;
+
+        // Stop the car
+        started = false;
+
+        // Get the radius from the circle
+        radius = circle.radius;
+
+        // Initialize angle
+        angle = 0f;
+
+        // Position the object at the initial angle
+        carGO.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+        // With dt = 0 the car is put at angle 0, but w becomes 0/0 (NaN) and is sent to OnUpdateW.
+        MoveCar(0);
+
+        // Initialize the lines
+        if (this.initialLineGO == null)
+        {
+            this.initialLineGO = Instantiate(linePrefab);
+            this.initialLineGO.transform.parent = linesParent;
+
+            initialLine = this.initialLineGO.GetComponent<GraphLine>();
+            initialLine.SetColor(initialLineColor);
+            UpdateInitLine();
+        }
+
+        if (this.currentLineGO == null)
+        {
+            this.currentLineGO = Instantiate(linePrefab);
+            this.currentLineGO.transform.parent = linesParent;
+
+            currentLine = this.currentLineGO.GetComponent<GraphLine>();
+            currentLine.SetColor(currentLineColor);
+        }
+
+        // Update the current line position
+        UpdateCurrentLine();
+
+        // Initialize the fill image
+        UpdateCircularFillImage();
+    }
+
+    private void UpdateInitLine()
+    {
+        initialLine.lineRenderer.positionCount = 2;
+        initialLine.lineRenderer.SetPosition(0, centerPoint.position);
+        // The end point uses radius as an absolute X value, so it lines up with the circle only
+        // when the center sits at x = 0.
+        initialLine.lineRenderer.SetPosition(1, new Vector3(radius, centerPoint.position.y, centerPoint.position.z));
+    }
+
+    private void UpdateCircularFillImage()
+    {
+        var rectTransform = circularFillImage.GetComponent<RectTransform>();
+        // The image is sized at 100 UI units per world unit of diameter: radius 10 gives 2000.
+        rectTransform.sizeDelta = new Vector2(100 * radius * 2, 100 * radius * 2);
+        circularFillImage.fillAmount = 0f;
+    }
+
+    void Update()
+    {
+        if (started)
+        {
+            // Move the car along the circumference
+            MoveCar(Time.deltaTime);
+
+            // Update current line position
+            UpdateCurrentLine();
+
+            // Gradually fill the image based on the rotation
+            UpdateFillCircle();
+
+            // The angle keeps growing without bound; only the reported value is wrapped into 0–2π.
+            var _angle = angle % (Math.PI * 2f);
+            if (OnUpdateS != null)
+                OnUpdateS(radius, _angle);
+        }
+    }
+
+    private void UpdateFillCircle()
+    {
+        // Calculate the fill amount based on the current angle
+        var currentRotation = angle % (Math.PI * 2f); // Keep rotation within one full turn
+        // One full turn maps to fill 1: an angle of π gives 0.5.
+        var fillAmount = currentRotation / (Math.PI * 2f);
+        circularFillImage.fillAmount = (float)fillAmount;
+    }
+
+    private void UpdateCurrentLine()
+    {
+        currentLine.lineRenderer.positionCount = 2;
+        currentLine.lineRenderer.SetPosition(0, centerPoint.position);
+        currentLine.lineRenderer.SetPosition(1, carGO.transform.position);
+    }
+
+    private void MoveCar(float dt)
+    {
+        float prevAngle = (float)angle;
+
+        // Calculate the angular velocity based on linear speed and radius
+        float angularSpeed = moveSpeed / radius;
+
+        // Increment the angle based on speed and time
+        angle += angularSpeed * dt;
+        // Mathf.DeltaAngle treats its inputs as degrees, but these angles are in radians. The
+        // result is only correct for small steps.
+        dTheta = Mathf.DeltaAngle((float)prevAngle, (float)angle);
+        dT = dt;
+
+        var w = (float)dTheta / (float)dT;
+        if (OnUpdateW != null)
+            OnUpdateW(w);
+
+        // Calculate the new position based on the updated angle
+        float x = centerPoint.position.x + Mathf.Cos((float)angle) * radius;
+        float z = centerPoint.position.z + Mathf.Sin((float)angle) * radius;
+        Vector3 newPosition = new Vector3(x, carGO.transform.position.y, z);
+
+        // Calculate the direction to move
+        Vector3 direction = (newPosition - carGO.transform.position).normalized;
+
+        // Move the object
+        carGO.transform.position = newPosition;
+
+        // Rotate the object to face its direction of movement
+        if (direction != Vector3.zero)
+        {
+            Quaternion toRotation = Quaternion.LookRotation(direction);
+            // Turning speed grows with moveSpeed, so a faster car lines up with its path sooner;
+            // at speed 0 it does not turn.
+            carGO.transform.rotation = Quaternion.Slerp(carGO.transform.rotation, toRotation, Time.deltaTime * rotationSpeed * moveSpeed);
+        }
+    }
+
+    /// <summary>
+    /// Only X is recomputed, and angle is read in radians; Z keeps its old value, so the car's
+    /// position matches the circle only at angle 0 or π.
+    /// </summary>
+    internal void SetCircleRadius(float r, float angle)
+    {
+        radius = r;
+        circle.SetRadius(r);
+
+        float x = centerPoint.position.x + Mathf.Cos(angle) * radius;
+        Vector3 newPosition = new Vector3(x, carGO.transform.position.y, carGO.transform.position.z);
+        carGO.transform.position = newPosition;
+
+        UpdateInitLine();
+        UpdateCurrentLine();
+        UpdateCircularFillImage();
+    }
+
+    internal void StartSimulation()
+    {
+        started = true;
+    }
+
+    internal void StopSimulation()
+    {
+        started = false;
+    }
+
+    internal void SetVelocity(float v)
+    {
+        moveSpeed = v;
+    }
+
+    public void ResetSimulation()
+    {
+        OnEnable();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SpectrumReactiveObject : MonoBehaviour
+{
+    public SpectrumControllerRE.SpectrumBand reactiveBand;
+    public GameObject[] activateObjects;
+    public Light[] activateLights;
+    public ParticleSystem[] activateParticles;
+}

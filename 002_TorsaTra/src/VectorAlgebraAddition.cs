@@ -1,0 +1,173 @@
+using UnityEngine;
+
+/// <summary>
+/// Singleton definition that shows A, B and A + B from the origin, with no guide line.
+/// </summary>
+public class VectorAlgebraAddition : VectorDefinition
+{
+    private static VectorAlgebraAddition instance = null;
+    private static readonly object padlock = new object();
+
+    private PhysicsVector physicsVector1;
+    private PhysicsVector physicsVector2;
+    private PhysicsVector resultantVector;
+
+    public static VectorAlgebraAddition Instance(IDimension dimension, GameObject physicsVectorPrefab)
+    {
+        if (instance == null)
+        {
+            lock (padlock)
+            {
+                if (instance == null)
+                {
+                    instance = new VectorAlgebraAddition(dimension, physicsVectorPrefab);
+                }
+            }
+        }
+
+        return instance;
+    }
+
+
+    // Define the default starting points for vector 1 and vector 2 in 2D.
+    public Vector3 headPosition1 = new Vector3(2.0f, 3.0f, 0f);  // Default position for vector 1's starting point
+    public Vector3 headPosition2 = new Vector3(6.0f, 3.0f, 0f);  // Default position for vector 2's starting point
+
+    // Nadir positions remain static at the origin for both vectors
+    public Vector3 nadirPosition1 = Vector3.zero;
+    public Vector3 nadirPosition2 = Vector3.zero;
+
+    // Colors for vector 1 and vector 2
+    public Color vector1Color = Color.magenta;
+    public Color vector2Color = Color.yellow;
+
+    private VectorAlgebraAddition(IDimension dimension, GameObject physicsVectorPrefab) : base(dimension)
+    {
+        // Clears every PhysicsVector in the scene, so that arrows from a previously shown
+        // definition do not remain. Destroy takes effect at the end of the frame.
+        foreach (PhysicsVector physicsVector in FindObjectsByType<PhysicsVector>(FindObjectsSortMode.None))
+        {
+            Destroy(physicsVector.gameObject);
+        }
+
+
+        if (physicsVector1 == null)
+        {
+            physicsVector1 = InitializeVector(physicsVectorPrefab, headPosition1, nadirPosition1, Color.magenta);
+            physicsVector1.OnValueChange += DescribeVectorDefinition;
+            physicsVector1.maxLength = 20f;
+            physicsVector1.updatesBody = false;
+            physicsVector1.updatesNadir = false;
+
+
+            physicsVector1.vectorLabelA.gameObject.SetActive(true);
+            physicsVector1.vectorLabelA.text = "A";
+        }
+
+        if (physicsVector2 == null)
+        {
+            physicsVector2 = InitializeVector(physicsVectorPrefab, headPosition2, nadirPosition2, Color.yellow);
+            physicsVector2.OnValueChange += DescribeVectorDefinition;
+            physicsVector2.maxLength = 20f;
+            physicsVector2.updatesBody = false;
+            physicsVector2.updatesNadir = false;
+
+            physicsVector2.vectorLabelA.gameObject.SetActive(true);
+            physicsVector2.vectorLabelA.text = "B";
+        }
+
+        // Both nadirs are at the origin, so adding the heads gives A + B. For example, (2,3,0) +
+        // (6,3,0) = (8,3,0).
+        Vector3 resultantHeadPosition = physicsVector1.headGO.transform.position + physicsVector2.headGO.transform.position;
+
+        if (resultantVector == null)
+        {
+            // Resultant vector (initial placeholder)
+            GameObject vectorObj = Instantiate(physicsVectorPrefab);
+
+            resultantVector = vectorObj.GetComponent<PhysicsVector>();
+            // With no colliders the resultant cannot be picked; it moves only through the
+            // recomputation in DescribeVectorDefinition.
+            resultantVector.enableHeadCollider = false;
+            resultantVector.enableNadirCollider = false;
+            resultantVector.enableBodyCollider = false;
+
+            resultantVector.maxLength = 100;
+
+
+            resultantVector.InitArrow(resultantHeadPosition, nadirPosition1, Color.black);
+            resultantVector.headValue.gameObject.SetActive(true);
+
+            resultantVector.OnValueChange += DescribeVectorDefinition;
+
+            resultantVector.vectorLabelA.gameObject.SetActive(true);
+            resultantVector.vectorLabelA.text = "A";
+
+            resultantVector.vectorLabelOp.gameObject.SetActive(true);
+            resultantVector.vectorLabelOp.text = "+";
+
+            resultantVector.vectorLabelB.gameObject.SetActive(true);
+            resultantVector.vectorLabelB.text = "B";
+        }
+        // Reapplied after InitArrow, so the head and nadir are correct whatever argument order
+        // InitArrow expects.
+        resultantVector.OnVectorHeadPositionUpdate(resultantHeadPosition);
+        resultantVector.OnVectorNadirPositionUpdate(nadirPosition1);
+        resultantVector.SetRotation((resultantVector.headGO.transform.position - resultantVector.nadirGO.transform.position).normalized);
+    }
+
+    private PhysicsVector InitializeVector(GameObject physicsVectorPrefab, Vector3 headPosition, Vector3 nadirPosition, Color color)
+    {
+        GameObject vectorObj = Instantiate(physicsVectorPrefab);
+        PhysicsVector physicsVector = vectorObj.GetComponent<PhysicsVector>();
+
+        physicsVector.InitArrow(nadirPosition, headPosition, color);
+
+        physicsVector.updatesHead = true;
+        physicsVector.updatesNadir = true;
+        physicsVector.updatesBody = true;
+
+        physicsVector.transform.gameObject.SetActive(true);
+        physicsVector.headValue.gameObject.SetActive(true);
+        physicsVector.nadirValue.gameObject.SetActive(true);
+
+        return physicsVector;
+    }
+
+    public override void DescribeVectorDefinition(PhysicsVector physicsVector)
+    {
+        if (physicsVector.showCoordinates)
+        {
+            DrawCoordinates(physicsVector);
+        }
+
+        // Only a selected A or B drives the recomputation. Events from the resultant fall through,
+        // so no update loop forms.
+        if (physicsVector == physicsVector1 && physicsVector1.isSelected   || physicsVector == physicsVector2 && physicsVector2.isSelected)
+        {
+            Vector3 resultantHeadPosition = physicsVector1.headGO.transform.position + physicsVector2.headGO.transform.position;
+
+            resultantVector.OnVectorHeadPositionUpdate(resultantHeadPosition);
+            resultantVector.OnVectorNadirPositionUpdate(physicsVector.nadirGO.transform.position);
+
+            resultantVector.SetRotation((resultantVector.headGO.transform.position - resultantVector.nadirGO.transform.position).normalized);
+        }
+    }
+
+    public override void SetDimension(IDimension dimension)
+    {
+        // This guard lets a dimension switch arrive before the singleton exists.
+        if (instance == null) return;
+
+        instance.dimension = dimension;
+
+        instance.physicsVector1.OnVectorHeadPositionUpdate(dimension.GetHeadPosition(instance.physicsVector1.headGO.transform.position));
+        instance.physicsVector1.OnVectorNadirPositionUpdate(dimension.GetNadirPosition(instance.physicsVector1.nadirGO.transform.position));
+
+        instance.physicsVector2.OnVectorHeadPositionUpdate(dimension.GetHeadPosition(instance.physicsVector2.headGO.transform.position));
+        instance.physicsVector2.OnVectorNadirPositionUpdate(dimension.GetNadirPosition(instance.physicsVector2.nadirGO.transform.position));
+
+        instance.resultantVector.OnVectorHeadPositionUpdate(dimension.GetHeadPosition(instance.resultantVector.headGO.transform.position));
+        instance.resultantVector.OnVectorNadirPositionUpdate(dimension.GetNadirPosition(instance.resultantVector.nadirGO.transform.position));
+    }
+}

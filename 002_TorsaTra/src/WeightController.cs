@@ -1,0 +1,25 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Raises an event and parents itself to the basket when it lands.
+/// </summary>
+public class WeightController : MonoBehaviour
+{
+    public event Action<bool> OnCollideWithBusket;
+    public void OnCollisionEnter(Collision collision)
+    {
+        // The basket is matched by object name, either of two names.
+        if(collision.gameObject.name == "busket" || collision.gameObject.name == "WeightBMesh.002")
+        {
+            OnCollideWithBusket?.Invoke(true);
+            
+            gameObject.transform.parent = collision.gameObject.transform;
+
+            // Made kinematic so that it rides with the basket's tweens instead of falling.
+            GetComponent<Rigidbody>().isKinematic = true;
+        }
+    }
+
+
+}
