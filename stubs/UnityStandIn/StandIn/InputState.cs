@@ -1,0 +1,33 @@
+// Not Unity's: the input that the Player delivers, as the stand-in's Input and Input System read it.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UnityStandIn
+{
+    public static class InputState
+    {
+        private static readonly HashSet<KeyCode> Queued = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
+        /// <summary>The pointer's position in screen pixels.</summary>
+        public static Vector3 PointerPosition;
+
+        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); PointerPosition = Vector3.zero; }
+        internal static void Press(KeyCode key) => Queued.Add(key);
+
+        // A key given by the Player is down for one frame and up the frame after.
+        internal static void BeginFrame()
+        {
+            Down.Clear();
+            foreach (var k in Queued) { Down.Add(k); Held.Add(k); }
+            Queued.Clear();
+        }
+        internal static void EndFrame()
+        {
+            Up.Clear();
+            Up.UnionWith(Held);
+            Held.Clear();
+        }
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine (core module): ScriptableObject and Resources. There are no asset files:
+// Resources finds nothing that was not created at run time.
+using System;
+using System.Linq;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Serialization.ApplyDefaults(so);
+            Engine.Assets.Add(so);
+            var m = Messages.Find(type, "Awake");
+            if (m != null) Engine.Guard(() => m.Invoke(so, null));
+            m = Messages.Find(type, "OnEnable");
+            if (m != null) Engine.Guard(() => m.Invoke(so, null));
+            return so;
+        }
+        public static ScriptableObject CreateInstance(string className) =>
+            CreateInstance(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null));
+    }
+
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => null;
+        public static Object Load(string path) => null;
+        public static Object Load(string path, Type systemTypeInstance) => null;
+        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        public static Object[] LoadAll(string path) => new Object[0];
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest();
+        public static T GetBuiltinResource<T>(string path) where T : Object => null;
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Loaded(typeof(T), true).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.Loaded(type, true).ToArray();
+        public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Done();
+        public static void UnloadAsset(Object assetToUnload) { }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public ResourceRequest() { Complete(); }
+        public Object asset => null;
+    }
+}
