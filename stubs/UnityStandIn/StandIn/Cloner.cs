@@ -18,7 +18,7 @@ namespace UnityStandIn
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 copy.name = original.name + "(Clone)";
                 map[original] = copy;
-                Serialization.CopyInto(original, copy, map);
+                Serializer.CopyInto(original, copy, map);
                 if (copy is ScriptableObject so) Engine.Assets.Add(so);
                 return copy;
             }
@@ -26,7 +26,7 @@ namespace UnityStandIn
             var root = Build(source, map);
             root.name = source.name + "(Clone)";
             foreach (var pair in map)
-                if (pair.Key is Component from) Serialization.CopyInto(from, pair.Value, map);
+                if (pair.Key is Component from) Serializer.CopyInto(from, pair.Value, map);
             var t = root.transform;
             if (parent != null)
             {

@@ -192,7 +192,7 @@ namespace UnityStandIn
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = go;
             go.components.Add(c);
-            Serialization.ApplyDefaults(c);
+            Serializer.ApplyDefaults(c);
             if (c is MonoBehaviour mb)
             {
                 Behaviours.Add(mb);

@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace UnityStandIn
 {
-    public static class Serialization
+    public static class Serializer
     {
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static readonly Assembly StandIn = typeof(Engine).Assembly;

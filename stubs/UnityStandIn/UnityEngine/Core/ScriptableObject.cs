@@ -12,7 +12,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Serialization.ApplyDefaults(so);
+            Serializer.ApplyDefaults(so);
             Engine.Assets.Add(so);
             var m = Messages.Find(type, "Awake");
             if (m != null) Engine.Guard(() => m.Invoke(so, null));
