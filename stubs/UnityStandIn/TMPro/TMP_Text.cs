@@ -1,0 +1,118 @@
+// Stand-in for TextMesh Pro (TMPro): the text components. Strings and settings are kept; nothing is drawn.
+using System;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public enum TextAlignmentOptions
+    {
+        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, Left = 513, Center = 514, Right = 516, Justified = 520,
+        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
+        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100, CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
+        Flush = 528, CenterGeoAligned = 546
+    }
+    public enum HorizontalAlignmentOptions { Left = 1, Center = 2, Right = 4, Justified = 8, Flush = 16, Geometry = 32 }
+    public enum VerticalAlignmentOptions { Top = 256, Middle = 512, Bottom = 1024, Baseline = 2048, Geometry = 4096, Capline = 8192 }
+    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
+    public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Regular = 400, Medium = 500, SemiBold = 600, Bold = 700, Heavy = 800, Black = 900 }
+    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
+
+    public class TMP_Asset : ScriptableObject { }
+    public class TMP_FontAsset : TMP_Asset { }
+    public class TMP_SpriteAsset : TMP_Asset { }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = "";
+        private TextAlignmentOptions _alignment = TextAlignmentOptions.TopLeft;
+
+        public virtual string text { get => m_text; set { m_text = value ?? ""; SetVerticesDirty(); } }
+        public void SetText(string sourceText) => text = sourceText;
+        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
+        // TMP's SetText formats {0}, {0:2} (two decimals) and the like with the given numbers.
+        public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0);
+        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1);
+        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
+        public void SetText(System.Text.StringBuilder sourceText) => text = sourceText.ToString();
+        private static string Format(string source, params float[] args)
+        {
+            var sb = new System.Text.StringBuilder();
+            for (int i = 0; i < source.Length; i++)
+            {
+                int close = source[i] == '{' ? source.IndexOf('}', i) : -1;
+                if (close < 0) { sb.Append(source[i]); continue; }
+                var spec = source.Substring(i + 1, close - i - 1).Split(':');
+                if (!int.TryParse(spec[0], out int index) || index >= args.Length) { sb.Append(source[i]); continue; }
+                int decimals = spec.Length > 1 && int.TryParse(spec[1], out int d) ? d : 0;
+                sb.Append(args[index].ToString("F" + decimals, CultureInfo.InvariantCulture));
+                i = close;
+            }
+            return sb.ToString();
+        }
+
+        public TMP_FontAsset font { get; set; }
+        public Material fontSharedMaterial { get; set; }
+        public Material fontMaterial { get; set; }
+        public float fontSize { get; set; } = 36f;
+        public float fontSizeMin { get; set; } = 18f;
+        public float fontSizeMax { get; set; } = 72f;
+        public bool enableAutoSizing { get; set; }
+        public FontStyles fontStyle { get; set; }
+        public FontWeight fontWeight { get; set; } = FontWeight.Regular;
+        public TextAlignmentOptions alignment { get => _alignment; set => _alignment = value; }
+        public HorizontalAlignmentOptions horizontalAlignment { get => (HorizontalAlignmentOptions)((int)_alignment & 0xFF); set => _alignment = (TextAlignmentOptions)(((int)_alignment & 0xFF00) | (int)value); }
+        public VerticalAlignmentOptions verticalAlignment { get => (VerticalAlignmentOptions)((int)_alignment & 0xFF00); set => _alignment = (TextAlignmentOptions)(((int)_alignment & 0xFF) | (int)value); }
+        public bool richText { get; set; } = true;
+        public bool enableWordWrapping { get; set; } = true;
+        public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
+        public TextOverflowModes overflowMode { get; set; }
+        public float characterSpacing { get; set; }
+        public float wordSpacing { get; set; }
+        public float lineSpacing { get; set; }
+        public float paragraphSpacing { get; set; }
+        public Vector4 margin { get; set; }
+        public int maxVisibleCharacters { get; set; } = 99999;
+        public int maxVisibleLines { get; set; } = 99999;
+        public int maxVisibleWords { get; set; } = 99999;
+        public int firstVisibleCharacter { get; set; }
+        public bool isRightToLeftText { get; set; }
+        public bool autoSizeTextContainer { get; set; }
+        public bool isTextOverflowing => false;
+        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
+        public Color outlineColor { get; set; } = Color.black;
+        public float outlineWidth { get; set; }
+        public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
+        public TMP_SpriteAsset spriteAsset { get; set; }
+        public int pageToDisplay { get; set; } = 1;
+        // No font is rasterised: sizes are estimated from the character count and font size.
+        public float preferredWidth => GetPreferredValues(m_text).x;
+        public float preferredHeight => GetPreferredValues(m_text).y;
+        public float renderedWidth => preferredWidth;
+        public float renderedHeight => preferredHeight;
+        public Vector2 GetPreferredValues() => GetPreferredValues(m_text);
+        public Vector2 GetPreferredValues(string text)
+        {
+            var lines = (text ?? "").Split('\n');
+            int longest = 0;
+            foreach (var l in lines) longest = Math.Max(longest, l.Length);
+            return new Vector2(longest * fontSize * 0.5f, lines.Length * fontSize * 1.2f);
+        }
+        public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_text);
+        public Vector2 GetPreferredValues(string text, float width, float height) => GetPreferredValues(text);
+        public string GetParsedText() => System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]+>", "");
+        public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
+        public void Rebuild() { }
+        public virtual void UpdateMeshPadding() { }
+        public virtual void UpdateVertexData() { }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text
+    {
+        public int sortingOrder { get; set; }
+    }
+}
