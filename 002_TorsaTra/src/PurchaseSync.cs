@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using Script.LoginFolder.Server;
+using static Script.LoginFolder.Server;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Script.LoginFolder.Server;
+using static Script.LoginFolder.Server;
 using UnityEngine;
 
 public static class SubscriptionState

@@ -84,6 +84,12 @@ namespace UnityStandIn
         /// <summary>Holds a key down for the next frame (for Input and the Input System).</summary>
         public static void PressKey(KeyCode key) => InputState.Press(key);
 
+        /// <summary>Loads a scene by name now, as the player loads its first scene.</summary>
+        public static Scene LoadScene(string name) => SceneManager.Load(name, SceneManager.BuildScenes.IndexOf(name), LoadSceneMode.Single);
+
+        /// <summary>The root objects of the loaded scenes that are active, in load order.</summary>
+        public static IEnumerable<GameObject> Roots() => GameObjects.Where(g => g.transform.parent == null && g.activeInHierarchy).ToList();
+
         /// <summary>Applies the scene loads that scripts asked for, as the end of a frame does.</summary>
         public static void FlushSceneLoads() { ProcessDestroyQueue(); SceneManager.ProcessPending(); }
 
@@ -158,7 +164,8 @@ namespace UnityStandIn
             try { action(); }
             catch (Exception ex) { Report(ex); }
         }
-        internal static void Report(Exception ex)
+        /// <summary>Records and prints an exception that a script threw into the engine (or the Player's input).</summary>
+        public static void Report(Exception ex)
         {
             while (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
             Exceptions.Add(ex);

@@ -1,0 +1,368 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandIn;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    /// <summary>
+    /// Plays the Unity player's part for Assembly-CSharp: the [RuntimeInitializeOnLoadMethod] hooks in the
+    /// player's order, the scene (by name, or components added as a scene file would hold them), then
+    /// frames and a person's input, one command a line.
+    /// </summary>
+    public sealed class UnityPlayer
+    {
+        public const string FirstScene = "LoginScene";
+        public const string FirstScreen = "Script.LoginFolder.Server";
+
+        private readonly TextWriter _out;
+        private static readonly Assembly Scripts = Assembly.Load("Assembly-CSharp");
+
+        public UnityPlayer(TextWriter output) { _out = output; }
+
+        /// <summary>The objects that --add made, by type name.</summary>
+        public Dictionary<string, Component> Added { get; } = new Dictionary<string, Component>();
+        public bool Quit { get; private set; }
+        public int ExitCode => Engine.Exceptions.Count > 0 ? 1 : 0;
+
+        public int Run(string[] args, TextReader input)
+        {
+            try
+            {
+                Start(args);
+                string line;
+                while (!Quit && !Application.QuitRequested && (line = input.ReadLine()) != null) Execute(line);
+                if (!Quit) Execute("show");
+            }
+            catch (Exception ex)
+            {
+                Engine.Exceptions.Add(ex);
+                _out.WriteLine("[Exception] " + ex);
+            }
+            return ExitCode;
+        }
+
+        public void Start(params string[] args)
+        {
+            Engine.Reset();
+            Engine.Output = _out.WriteLine;
+            Engine.ExceptionReported = ex => _out.WriteLine("[Exception] " + ex);
+            string scene = null;
+            var adds = new List<string>();
+            var fields = new List<string>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                string value = i + 1 < args.Length ? args[i + 1] : throw new ArgumentException(args[i] + " needs a value");
+                switch (args[i])
+                {
+                    case "--scene": scene = value; break;
+                    case "--add": adds.Add(value); break;
+                    case "--field": fields.Add(value); break;
+                    default: throw new ArgumentException("unknown argument " + args[i]);
+                }
+                i++;
+            }
+            if (scene == null && adds.Count == 0) { scene = FirstScene; adds.Add(FirstScreen); }
+
+            foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+                         RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
+                Engine.RunInitializeHooks(Scripts, stage);
+            Engine.LoadScene(scene ?? "Scene");
+            foreach (var type in adds) Add(type, fields);
+            Engine.RunInitializeHooks(Scripts, RuntimeInitializeLoadType.AfterSceneLoad);
+            Engine.Step(1);
+        }
+
+        private static Type FindType(string name) =>
+            Scripts.GetType(name) ?? typeof(Engine).Assembly.GetType(name)
+            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name)
+            ?? throw new ArgumentException("no type " + name);
+
+        // As a scene file would: the component on its own object, its serialized values set before Awake.
+        private void Add(string typeName, List<string> fields)
+        {
+            var type = FindType(typeName);
+            var go = new GameObject(type.Name);
+            go.SetActive(false);
+            var component = go.AddComponent(type);
+            Added[typeName] = component;
+            foreach (var f in fields)
+            {
+                int eq = f.IndexOf('=');
+                int dot = eq < 0 ? -1 : f.LastIndexOf('.', eq);
+                if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
+                var owner = f.Substring(0, dot);
+                if (owner != typeName && owner != type.Name) continue;
+                var field = Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
+                            ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
+                field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
+            }
+            foreach (var field in Serializer.SerializedFields(type))
+            {
+                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
+                var blank = Placeholder(field.Name, field.FieldType, go);
+                if (blank != null) field.SetValue(component, blank);
+            }
+            go.SetActive(true);
+        }
+
+        // A blank object named after the field: a GameObject, or one carrying that component, under the new
+        // object; a blank asset for anything else.
+        private static Object Placeholder(string name, Type type, GameObject parent)
+        {
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                var concrete = Concrete(type);
+                if (concrete == null) return null;
+                var go = new GameObject(name);
+                go.transform.SetParent(parent.transform, false);
+                if (concrete == typeof(GameObject)) return go;
+                return go.GetComponent(concrete) ?? go.AddComponent(concrete);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+                return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
+            if (type.IsAbstract) return null;
+            var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+            if (ctor == null) return null;
+            var asset = (Object)ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
+            asset.name = name;
+            return asset;
+        }
+
+        private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
+        {
+            [typeof(TMP_Text)] = typeof(TextMeshProUGUI), [typeof(Graphic)] = typeof(Image), [typeof(MaskableGraphic)] = typeof(Image),
+            [typeof(Selectable)] = typeof(Button), [typeof(Component)] = typeof(Transform), [typeof(Behaviour)] = typeof(Transform),
+        };
+        private static Type Concrete(Type type)
+        {
+            if (!type.IsAbstract && !type.IsInterface) return type;
+            if (Defaults.TryGetValue(type, out var t)) return t;
+            return typeof(Engine).Assembly.GetTypes().Concat(Scripts.GetTypes())
+                .FirstOrDefault(x => type.IsAssignableFrom(x) && !x.IsAbstract && typeof(Component).IsAssignableFrom(x) && x.GetConstructor(Type.EmptyTypes) != null);
+        }
+
+        // A --field value: numbers, text, enums, vectors and colours as written; references by object name.
+        private static object Parse(string text, Type type, GameObject owner)
+        {
+            if (type == typeof(string)) return text;
+            if (type == typeof(bool)) return bool.Parse(text);
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+            float[] Floats() => text.Trim('(', ')').Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            if (type == typeof(Vector2)) { var v = Floats(); return new Vector2(v[0], v[1]); }
+            if (type == typeof(Vector3)) { var v = Floats(); return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0f); }
+            if (type == typeof(Color)) { if (ColorUtility.TryParseHtmlString(text, out var c)) return c; var v = Floats(); return new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f); }
+            if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                var items = text.Length == 0 ? new object[0] : text.Split(',').Select(x => Parse(x.Trim(), element, owner)).ToArray();
+                if (type.IsArray) { var a = Array.CreateInstance(element, items.Length); for (int i = 0; i < items.Length; i++) a.SetValue(items[i], i); return a; }
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in items) list.Add(item);
+                return list;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                var found = owner.transform.Find(text);
+                if (found != null)
+                    return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
+                return Placeholder(text, type, owner);
+            }
+            throw new ArgumentException($"can't set a {type.Name} from the command line");
+        }
+
+        /// <summary>Carries out one input command.</summary>
+        public void Execute(string line)
+        {
+            var words = Split(line);
+            if (words.Count == 0) return;
+            try
+            {
+                switch (words[0])
+                {
+                    case "click": Click(Find(words[1])); break;
+                    case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3])); break;
+                    case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
+                    case "set": Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
+                    case "key": Engine.PressKey(Key(words[1])); break;
+                    case "frames": Engine.Step(int.Parse(words[1], CultureInfo.InvariantCulture)); return;
+                    case "show": _out.Write(Show(words.Count > 1 ? words[1] : null)); return;
+                    case "quit": Quit = true; return;
+                    default: _out.WriteLine("? unknown command: " + words[0]); return;
+                }
+            }
+            catch (Exception ex) when (ex is PlayerInputException || ex is ArgumentOutOfRangeException && words.Count < 2)
+            {
+                _out.WriteLine("? " + (ex is PlayerInputException ? ex.Message : "missing argument in: " + line));
+                return;
+            }
+            catch (Exception ex) { Engine.Report(ex); }
+            Engine.Step(1);
+        }
+
+        private sealed class PlayerInputException : Exception { public PlayerInputException(string message) : base(message) { } }
+
+        private static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        private static List<string> Split(string line)
+        {
+            var words = new List<string>();
+            var sb = new StringBuilder();
+            bool quoted = false, any = false;
+            foreach (char c in line.Trim())
+            {
+                if (c == '"') { quoted = !quoted; any = true; continue; }
+                if (char.IsWhiteSpace(c) && !quoted) { if (any) words.Add(sb.ToString()); sb.Clear(); any = false; continue; }
+                sb.Append(c); any = true;
+            }
+            if (any) words.Add(sb.ToString());
+            return words;
+        }
+
+        private static KeyCode Key(string name)
+        {
+            if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
+            if (string.Equals(name, "enter", StringComparison.OrdinalIgnoreCase)) return KeyCode.Return;
+            if (Enum.TryParse(name, true, out KeyCode key)) return key;
+            throw new PlayerInputException("no key " + name);
+        }
+
+        /// <summary>An active object by name or path, as the person sees it.</summary>
+        public static GameObject Find(string name)
+        {
+            var active = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).ToList();
+            var go = active.FirstOrDefault(g => g.name == name) ?? active.FirstOrDefault(g => Path(g) == name || Path(g).EndsWith("/" + name));
+            return go ?? throw new PlayerInputException("no active object " + name);
+        }
+        private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
+
+        private static PointerEventData Pointer(GameObject target)
+        {
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1, pointerId = -1 };
+            var rt = target.transform as RectTransform;
+            data.position = rt != null ? (Vector2)rt.position : (Vector2)target.transform.position;
+            data.pressPosition = data.position;
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = data.position };
+            data.pointerPressRaycast = data.pointerCurrentRaycast;
+            InputState.PointerPosition = data.position;
+            return data;
+        }
+
+        private static void Click(GameObject target)
+        {
+            var data = Pointer(target);
+            data.pointerEnter = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerEnterHandler);
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            data.eligibleForClick = true;
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+            var clickTarget = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
+            ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        private static void Drag(GameObject target, float dx, float dy)
+        {
+            var data = Pointer(target);
+            var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
+            if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            data.pointerDrag = dragTarget;
+            ExecuteEvents.Execute(dragTarget, data, ExecuteEvents.initializePotentialDrag);
+            ExecuteEvents.Execute(dragTarget, data, ExecuteEvents.beginDragHandler);
+            data.dragging = true;
+            data.delta = new Vector2(dx, dy);
+            data.position += data.delta;
+            InputState.PointerPosition = data.position;
+            ExecuteEvents.Execute(dragTarget, data, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(dragTarget, data, ExecuteEvents.endDragHandler);
+            data.dragging = false;
+            if (data.pointerPress != null) ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        // Typed into the field, then submitted, as Enter would.
+        private static void TypeInto(GameObject target, string text)
+        {
+            var tmp = target.GetComponent<TMP_InputField>();
+            var legacy = target.GetComponent<InputField>();
+            if (tmp == null && legacy == null) throw new PlayerInputException(target.name + " takes no text");
+            var data = new BaseEventData(EventSystem.current);
+            if (tmp != null) { tmp.ActivateInputField(); tmp.text = text; tmp.OnSubmit(data); }
+            else { legacy.ActivateInputField(); legacy.text = text; legacy.OnSubmit(data); }
+        }
+
+        private static void Set(GameObject target, string value)
+        {
+            if (target.GetComponent<Slider>() is Slider slider) slider.value = Float(value);
+            else if (target.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = bool.Parse(value);
+            else if (target.GetComponent<TMP_Dropdown>() is TMP_Dropdown tmp) tmp.value = Option(value, tmp.options.Select(o => o.text).ToList());
+            else if (target.GetComponent<Dropdown>() is Dropdown dropdown) dropdown.value = Option(value, dropdown.options.Select(o => o.text).ToList());
+            else if (target.GetComponent<Scrollbar>() is Scrollbar bar) bar.value = Float(value);
+            else throw new PlayerInputException(target.name + " has no value to set");
+        }
+        private static int Option(string value, List<string> options)
+        {
+            int i = options.IndexOf(value);
+            return i >= 0 ? i : int.TryParse(value, out var n) ? n : throw new PlayerInputException("no option " + value);
+        }
+
+        /// <summary>The active hierarchy under name (or every root): texts, control values and, outside a canvas, positions.</summary>
+        public string Show(string name = null)
+        {
+            var sb = new StringBuilder();
+            var roots = name == null ? Engine.Roots().ToList() : new List<GameObject> { Find(name) };
+            foreach (var r in roots) Describe(r, 0, sb);
+            return sb.ToString();
+        }
+
+        private static void Describe(GameObject go, int depth, StringBuilder sb)
+        {
+            if (!go.activeInHierarchy) return;
+            sb.Append(' ', depth * 2).Append(go.name);
+            foreach (var c in go.GetComponents<Component>()) sb.Append(Value(c));
+            if (go.GetComponentInParent<Canvas>() == null)
+                sb.Append(" pos=").Append(go.transform.position.ToString());
+            sb.AppendLine();
+            foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
+        }
+
+        private static string Quote(string s) => "\"" + (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
+
+        private static string Value(Component c)
+        {
+            switch (c)
+            {
+                case TMP_InputField f: return $" [input {Quote(f.text)}{(f.IsInteractable() ? "" : " disabled")}]";
+                case InputField f: return $" [input {Quote(f.text)}{(f.IsInteractable() ? "" : " disabled")}]";
+                case TMP_Text t: return " text=" + Quote(t.text);
+                case Text t: return " text=" + Quote(t.text);
+                case Button b: return b.IsInteractable() ? " [button]" : " [button disabled]";
+                case Toggle t: return $" [toggle {(t.isOn ? "on" : "off")}{(t.IsInteractable() ? "" : " disabled")}]";
+                case Slider s: return $" [slider {s.value.ToString(CultureInfo.InvariantCulture)} of {s.minValue.ToString(CultureInfo.InvariantCulture)}..{s.maxValue.ToString(CultureInfo.InvariantCulture)}]";
+                case Scrollbar s: return $" [scrollbar {s.value.ToString(CultureInfo.InvariantCulture)}]";
+                case TMP_Dropdown d: return $" [dropdown {d.value} {Quote(d.options.Count > d.value ? d.options[d.value].text : "")}]";
+                case Dropdown d: return $" [dropdown {d.value} {Quote(d.options.Count > d.value ? d.options[d.value].text : "")}]";
+                default: return TextOf(c);
+            }
+        }
+
+        // Text components of other packages (TEXDraw, TextMesh) show their text property.
+        private static string TextOf(Component c)
+        {
+            var name = c.GetType().Name;
+            if (name != "TEXDraw" && name != "TextMesh" && name != "TEXDraw3D") return "";
+            var p = c.GetType().GetProperty("text");
+            return p == null ? "" : " text=" + Quote(p.GetValue(c) as string);
+        }
+    }
+}
