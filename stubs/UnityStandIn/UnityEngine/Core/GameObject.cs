@@ -144,7 +144,10 @@ namespace UnityEngine
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
-            return new GameObject(type.ToString());
+            var go = new GameObject(type.ToString());
+            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            return go;
         }
     }
 }
