@@ -1,0 +1,17 @@
+#if DOTWEEN_PENDING_TYPES
+// Stand-in for DOTween (DG.Tweening): the shortcut tweens on UI graphics (Graphic, Image). Pending until those types land.
+using UnityEngine.UI;
+
+namespace DG.Tweening
+{
+    public static partial class DOTweenModuleUI
+    {
+        // A fade tweens the colour's alpha alone.
+        public static TweenerCore<float> DOFade(this Graphic target, float endValue, float duration) =>
+            ShortcutExtensions.On(target, DOTween.Make(() => target.color.a, v => { var c = target.color; c.a = v; target.color = c; }, endValue, duration));
+
+        public static TweenerCore<float> DOFillAmount(this Image target, float endValue, float duration) =>
+            ShortcutExtensions.On(target, DOTween.Make(() => target.fillAmount, v => target.fillAmount = v, endValue, duration));
+    }
+}
+#endif
