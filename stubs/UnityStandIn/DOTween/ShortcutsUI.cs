@@ -1,5 +1,4 @@
-#if DOTWEEN_PENDING_TYPES
-// Stand-in for DOTween (DG.Tweening): the shortcut tweens on UI graphics (Graphic, Image). Pending until those types land.
+// Stand-in for DOTween (DG.Tweening): the shortcut tweens on UI graphics (Graphic, Image).
 using UnityEngine.UI;
 
 namespace DG.Tweening
@@ -14,4 +13,3 @@ namespace DG.Tweening
             ShortcutExtensions.On(target, DOTween.Make(() => target.fillAmount, v => target.fillAmount = v, endValue, duration));
     }
 }
-#endif
