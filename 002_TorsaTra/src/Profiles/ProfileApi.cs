@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using SesionManager;
+using static SesionManager;
 using UnityEngine;
 using UnityEngine.Networking;
 
