@@ -296,7 +296,7 @@ namespace Greetings
             if (_name == null)
                 return;
 
-            string template = Loc.Resolve(_teacher ? TeacherTitleKey : StudentTitleKey);
+            string template = Loc.Resolve(_teacher ? TeacherTitleKey : StudentTitleKey, "");
             titleLabel.text = FillNameSlot(template, _name);
             // A missing subtitle key resolves to an empty subtitle.
             subtitleLabel.text = Loc.Resolve(_teacher ? TeacherSubtitleKey : StudentSubtitleKey, "");

@@ -3,6 +3,13 @@
 namespace UnityEngine.InputSystem.UI
 {
     public enum UIPointerType { None, MouseOrPen, Touch, Tracked }
+
+    // The Player's pointer is a mouse.
+    public class ExtendedPointerEventData : EventSystems.PointerEventData
+    {
+        public ExtendedPointerEventData(EventSystems.EventSystem eventSystem) : base(eventSystem) { }
+        public UIPointerType pointerType = UIPointerType.MouseOrPen;
+    }
 }
 
 namespace UnityEngine.InputSystem.XInput
