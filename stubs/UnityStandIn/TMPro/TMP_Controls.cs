@@ -49,6 +49,7 @@ namespace TMPro
         public int selectionFocusPosition { get; set; }
         public bool isFocused => _focused;
         public char asteriskChar { get; set; } = '*';
+        public Color caretColor { get; set; } = new Color32(50, 50, 50, 255);
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();

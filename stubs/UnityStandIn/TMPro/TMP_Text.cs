@@ -1,5 +1,7 @@
-// Stand-in for TextMesh Pro (TMPro): the text components. Strings and settings are kept; nothing is drawn.
+// Stand-in for TextMesh Pro (TMPro): the text components and font assets. Strings and settings are kept;
+// textInfo is computed from the parsed characters; nothing is drawn.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,14 +22,49 @@ namespace TMPro
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
     public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
 
-    public class TMP_Asset : ScriptableObject { }
-    public class TMP_FontAsset : TMP_Asset { }
+    public class TMP_Asset : ScriptableObject
+    {
+        public Material material;
+        // TMP identifies assets by a hash of their name (the same hash that <font="Name"> tags carry).
+        public int hashCode => MaterialReferenceManager.GetSimpleHashCode(name);
+    }
+    public class TMP_FontAsset : TMP_Asset
+    {
+        public List<TMP_FontAsset> fallbackFontAssetTable = new List<TMP_FontAsset>();
+        // No glyph atlas is rasterised from the font here: the new asset only gets its material.
+        public static TMP_FontAsset CreateFontAsset(Font font)
+        {
+            var asset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            asset.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = font.name + " Material" };
+            return asset;
+        }
+    }
     public class TMP_SpriteAsset : TMP_Asset { }
 
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
         private TextAlignmentOptions _alignment = TextAlignmentOptions.TopLeft;
+        private TMP_TextInfo _textInfo;
+        private bool _dirty = true;
+
+        // TMP regenerates a changed text once a frame, before the canvas renders (and at once on
+        // ForceMeshUpdate); each regeneration refreshes textInfo and sends TEXT_CHANGED_EVENT.
+        private static readonly HashSet<TMP_Text> Pending = new HashSet<TMP_Text>();
+        static TMP_Text()
+        {
+            UnityStandIn.Engine.FrameTickers.Add(() =>
+            {
+                var texts = new List<TMP_Text>(Pending);
+                Pending.Clear();
+                foreach (var t in texts) if (t != null && t.IsActive() && t._dirty) t.GenerateTextInfo();
+            });
+            UnityStandIn.Engine.ResetHooks += () => { Pending.Clear(); TMPro_EventManager.TEXT_CHANGED_EVENT.Clear(); };
+        }
+        public static event Func<int, string, TMP_FontAsset> OnFontAssetRequest;
+        public TMP_TextInfo textInfo => _textInfo ??= new TMP_TextInfo();
+        public override void SetVerticesDirty() { _dirty = true; Pending.Add(this); }
+        protected override void OnEnable() { base.OnEnable(); SetVerticesDirty(); }
 
         public virtual string text { get => m_text; set { m_text = value ?? ""; SetVerticesDirty(); } }
         public void SetText(string sourceText) => text = sourceText;
@@ -102,8 +139,53 @@ namespace TMPro
         }
         public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_text);
         public Vector2 GetPreferredValues(string text, float width, float height) => GetPreferredValues(text);
-        public string GetParsedText() => System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]+>", "");
-        public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
+        public string GetParsedText() => richText ? System.Text.RegularExpressions.Regex.Replace(m_text, "<[^<>]+>", "") : m_text;
+        public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) => GenerateTextInfo();
+
+        // Nothing is drawn: the characters are parsed for real (rich-text tags stripped) and each visible
+        // one gets a quad placed from the font size alone (advance fontSize/2, line height 1.2 fontSize).
+        private void GenerateTextInfo()
+        {
+            _dirty = false;
+            Pending.Remove(this);
+            if (richText && OnFontAssetRequest != null)
+                foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(m_text, "<font=\"?([^\">]+)\"?>"))
+                {
+                    string fontName = m.Groups[1].Value;
+                    int hash = MaterialReferenceManager.GetSimpleHashCode(fontName);
+                    if (!MaterialReferenceManager.TryGetFontAsset(hash, out _) && OnFontAssetRequest(hash, fontName) is TMP_FontAsset found)
+                        MaterialReferenceManager.AddFontAsset(found);
+                }
+            string parsed = GetParsedText();
+            var info = textInfo;
+            Color32 c = color;
+            var r = rectTransform != null ? rectTransform.rect : new Rect(0, 0, 0, 0);
+            float advance = fontSize * 0.5f, lineHeight = fontSize * 1.2f, x = r.xMin, top = r.yMax;
+            int visible = 0;
+            foreach (char ch in parsed) if (!char.IsWhiteSpace(ch) && !char.IsControl(ch)) visible++;
+            info.characterCount = parsed.Length;
+            info.characterInfo = new TMP_CharacterInfo[parsed.Length];
+            var vertices = new Vector3[visible * 4];
+            var colors = new Color32[visible * 4];
+            int v = 0;
+            for (int i = 0; i < parsed.Length; i++)
+            {
+                char ch = parsed[i];
+                bool shown = !char.IsWhiteSpace(ch) && !char.IsControl(ch);
+                info.characterInfo[i] = new TMP_CharacterInfo { isVisible = shown, vertexIndex = shown ? v : 0, materialReferenceIndex = 0 };
+                if (ch == '\n') { x = r.xMin; top -= lineHeight; continue; }
+                if (shown)
+                {
+                    vertices[v] = new Vector3(x, top - fontSize); vertices[v + 1] = new Vector3(x, top);
+                    vertices[v + 2] = new Vector3(x + advance, top); vertices[v + 3] = new Vector3(x + advance, top - fontSize);
+                    for (int k = 0; k < 4; k++) colors[v + k] = c;
+                    v += 4;
+                }
+                x += advance;
+            }
+            info.meshInfo = new[] { new TMP_MeshInfo { vertices = vertices, colors32 = colors } };
+            TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this);
+        }
         public void Rebuild() { }
         public virtual void UpdateMeshPadding() { }
         public virtual void UpdateVertexData() { }
