@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
@@ -52,11 +52,43 @@ namespace UnityEngine.UI
             if (old != value) m_OnValueChanged.Invoke(value);
         }
         public void StopMovement() => velocity = Vector2.zero;
-        public virtual void OnBeginDrag(PointerEventData eventData) { }
-        public virtual void OnEndDrag(PointerEventData eventData) { }
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) velocity = Vector2.zero; }
+        // A drag that began moves the content with the pointer from where both were at its start.
+        private bool _dragging;
+        private Vector2 _pointerStart, _contentStart;
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || content == null) return;
+            _dragging = true;
+            _pointerStart = eventData.position;
+            _contentStart = content.anchoredPosition;
+        }
+        public virtual void OnEndDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) _dragging = false; }
+        // Moves the content on the scrolling axes, within the overflow unless unrestricted, and updates the position.
+        protected virtual void SetContentAnchoredPosition(Vector2 position)
+        {
+            if (content == null) return;
+            var old = content.anchoredPosition;
+            if (!horizontal) position.x = old.x;
+            if (!vertical) position.y = old.y;
+            var overflow = View != null ? content.rect.size - View.rect.size : Vector2.zero;
+            if (movementType != MovementType.Unrestricted)
+            {
+                position.x = overflow.x > 0 ? Mathf.Clamp(position.x, -overflow.x, 0f) : old.x;
+                position.y = overflow.y > 0 ? Mathf.Clamp(position.y, 0f, overflow.y) : old.y;
+            }
+            if (position == old) return;
+            content.anchoredPosition = position;
+            var n = _normalized;
+            if (overflow.x > 0) n.x = -position.x / overflow.x;
+            if (overflow.y > 0) n.y = 1f - position.y / overflow.y;
+            _normalized = n;
+            m_OnValueChanged.Invoke(n);
+        }
         public virtual void OnDrag(PointerEventData eventData)
         {
             if (content == null || View == null) return;
+            if (_dragging) { SetContentAnchoredPosition(_contentStart + eventData.position - _pointerStart); return; }
             var overflow = content.rect.size - View.rect.size;
             var n = _normalized;
             if (horizontal && overflow.x > 0) n.x = Mathf.Clamp01(n.x - eventData.delta.x / overflow.x);

@@ -28,13 +28,24 @@ namespace UnityEngine.UI
         public int depth => -1;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
-        public virtual void SetLayoutDirty() { }
+        public virtual void SetLayoutDirty() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
         public virtual void Rebuild(CanvasUpdate update) { if (update == CanvasUpdate.PreRender) UpdateGeometry(); }
         // The mesh a graphic would draw is still built, so a script's OnPopulateMesh runs as in Unity.
-        protected virtual void UpdateGeometry() { using (var vh = new VertexHelper()) OnPopulateMesh(vh); }
+        protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
+        protected override void OnDisable() { SetLayoutDirty(); base.OnDisable(); }
+        // The mesh a graphic would draw is still built, so a script's OnPopulateMesh and mesh effects run as in Unity.
+        protected virtual void UpdateGeometry()
+        {
+            using (var vh = new VertexHelper())
+            {
+                OnPopulateMesh(vh);
+                foreach (var c in GetComponents<Component>())
+                    if (c is IMeshModifier m && (!(c is Behaviour b) || b.isActiveAndEnabled)) m.ModifyMesh(vh);
+            }
+        }
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
             var r = rectTransform != null ? rectTransform.rect : new Rect(0, 0, 0, 0);
@@ -65,7 +76,7 @@ namespace UnityEngine.UI
         public virtual void RecalculateClipping() { }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
@@ -93,6 +104,16 @@ namespace UnityEngine.UI
         public float alphaHitTestMinimumThreshold { get; set; }
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
         public bool hasBorder => false;
+        // As a layout element an image prefers its sprite's size.
+        public virtual float minWidth => 0f;
+        public virtual float preferredWidth => overrideSprite != null ? overrideSprite.rect.width / pixelsPerUnitMultiplier : 0f;
+        public virtual float flexibleWidth => -1f;
+        public virtual float minHeight => 0f;
+        public virtual float preferredHeight => overrideSprite != null ? overrideSprite.rect.height / pixelsPerUnitMultiplier : 0f;
+        public virtual float flexibleHeight => -1f;
+        public virtual int layoutPriority => 0;
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
         public override void SetNativeSize()
         {
             if (overrideSprite != null && rectTransform != null) rectTransform.sizeDelta = overrideSprite.rect.size;
@@ -111,10 +132,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : MaskableGraphic, ILayoutElement
     {
         [SerializeField] protected string m_Text = "";
-        public virtual string text { get => m_Text; set { m_Text = value ?? ""; SetVerticesDirty(); } }
+        public virtual string text { get => m_Text; set { m_Text = value ?? ""; SetVerticesDirty(); SetLayoutDirty(); } }
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
@@ -130,6 +151,13 @@ namespace UnityEngine.UI
         // No font is rasterised: sizes are estimated from the character count and font size.
         public virtual float preferredWidth => m_Text.Length * fontSize * 0.5f;
         public virtual float preferredHeight => fontSize * 1.2f * (m_Text.Split('\n').Length);
+        public virtual float minWidth => 0f;
+        public virtual float flexibleWidth => -1f;
+        public virtual float minHeight => 0f;
+        public virtual float flexibleHeight => -1f;
+        public virtual int layoutPriority => 0;
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
     }
 
     public struct UIVertex
