@@ -200,6 +200,12 @@ namespace UnityStandIn
             c.go = go;
             go.components.Add(c);
             Serializer.ApplyDefaults(c);
+            // A root canvas covers the screen, its world units being screen pixels, as in Unity.
+            if (c is Canvas && go.transform.parent == null && go.transform is RectTransform rt)
+            {
+                rt.sizeDelta = new Vector2(Screen.width, Screen.height);
+                rt.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            }
             if (c is MonoBehaviour mb)
             {
                 Behaviours.Add(mb);
