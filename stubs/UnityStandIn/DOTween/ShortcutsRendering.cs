@@ -1,5 +1,4 @@
-#if DOTWEEN_PENDING_TYPES
-// Stand-in for DOTween (DG.Tweening): the shortcut tweens on SpriteRenderer. Pending until that type lands.
+// Stand-in for DOTween (DG.Tweening): the shortcut tweens on SpriteRenderer.
 using UnityEngine;
 
 namespace DG.Tweening
@@ -11,4 +10,3 @@ namespace DG.Tweening
             ShortcutExtensions.On(target, DOTween.Make(() => target.color.a, v => { var c = target.color; c.a = v; target.color = c; }, endValue, duration));
     }
 }
-#endif

@@ -19,6 +19,8 @@ namespace UnityEngine.InputSystem.EnhancedTouch
         public Vector2 screenPosition { get; private set; }
         public Vector2 startScreenPosition { get; private set; }
         public Vector2 delta { get; private set; }
+        public double time { get; private set; }
+        public ReadOnlyArray<Touch> history => new ReadOnlyArray<Touch>(new Touch[0]);
         public bool isInProgress => phase == TouchPhase.Began || phase == TouchPhase.Moved || phase == TouchPhase.Stationary;
     }
 }

@@ -81,6 +81,7 @@ namespace Unity.Mathematics
         public static float clamp(float x, float a, float b) => max(a, min(b, x));
         public static float saturate(float x) => clamp(x, 0f, 1f);
         public static float lerp(float a, float b, float t) => a + t * (b - a);
+        public static float3 lerp(float3 a, float3 b, float t) => a + t * (b - a);
         public static float round(float x) => (float)Math.Round(x, MidpointRounding.ToEven);
         public static float sqrt(float x) => (float)Math.Sqrt(x);
         // Remainder with the sign of x, as C's fmod.

@@ -183,10 +183,12 @@ namespace TMPro
                 }
                 x += advance;
             }
-            info.meshInfo = new[] { new TMP_MeshInfo { vertices = vertices, colors32 = colors } };
+            var mesh = new Mesh { vertices = vertices, colors32 = colors };
+            info.meshInfo = new[] { new TMP_MeshInfo { vertices = vertices, colors32 = colors, mesh = mesh } };
             TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this);
         }
         public void Rebuild() { }
+        public void UpdateGeometry(Mesh mesh, int index) { }
         public virtual void UpdateMeshPadding() { }
         public virtual void UpdateVertexData() { }
     }

@@ -25,6 +25,7 @@ namespace TMPro
     {
         public Vector3[] vertices;
         public Color32[] colors32;
+        public Mesh mesh;
     }
 
     // There is no TMP Settings asset here, so it names no default or fallback fonts.

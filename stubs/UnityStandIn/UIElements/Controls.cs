@@ -57,6 +57,7 @@ namespace UnityEngine.UIElements
     {
         private TValueType _value;
         public string label { get; set; }
+        public bool isReadOnly { get; set; }
 
         public virtual TValueType value
         {
@@ -173,7 +174,10 @@ namespace UnityEngine.UIElements
         public void CloneTree(VisualElement target) { }
     }
 
-    public class PanelSettings : ScriptableObject { }
+    public class PanelSettings : ScriptableObject
+    {
+        public RenderTexture targetTexture { get; set; }
+    }
 
     // A document's root is empty unless code builds it (no UXML asset is loaded).
     public sealed class UIDocument : MonoBehaviour

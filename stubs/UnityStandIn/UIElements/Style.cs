@@ -64,6 +64,10 @@ namespace UnityEngine.UIElements
         public T value { get; set; }
         public StyleKeyword keyword { get; set; }
         public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
+        public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => a.keyword == b.keyword && a.value.Equals(b.value);
+        public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !(a == b);
+        public override bool Equals(object obj) => obj is StyleEnum<T> other && this == other;
+        public override int GetHashCode() => value.GetHashCode() ^ (int)keyword;
         public static implicit operator StyleEnum<T>(StyleKeyword k) => new StyleEnum<T>(k);
     }
 

@@ -46,7 +46,7 @@ namespace UnityEngine.UIElements
             get => style.visibility.value != Visibility.Hidden;
             set => style.visibility = value ? Visibility.Visible : Visibility.Hidden;
         }
-        public bool enabledSelf => _enabledSelf;
+        public bool enabledSelf { get => _enabledSelf; set => _enabledSelf = value; }
         public bool enabledInHierarchy => _enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => _enabledSelf = value;
 

@@ -75,7 +75,15 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
+        public RefreshRate refreshRateRatio => new RefreshRate { numerator = (uint)refreshRate, denominator = 1 };
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+
+    public struct RefreshRate
+    {
+        public uint numerator;
+        public uint denominator;
+        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
     }
 
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }

@@ -145,6 +145,8 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
             if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
             else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
             return go;

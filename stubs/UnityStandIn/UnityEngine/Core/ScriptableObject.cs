@@ -39,6 +39,13 @@ namespace UnityEngine
         public static void UnloadAsset(Object assetToUnload) { }
     }
 
+    // Unity's bundle files can't be read here: loading one fails as a damaged file does.
+    public class AssetBundle : Object
+    {
+        public static AssetBundle LoadFromFile(string path) => null;
+        public string[] GetAllScenePaths() => new string[0];
+    }
+
     public class ResourceRequest : AsyncOperation
     {
         public ResourceRequest() { Complete(); }

@@ -41,7 +41,11 @@ namespace UnityEngine
     }
 
     public class Collider2D : Behaviour { }
-    public class BoxCollider2D : Collider2D { }
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        public Vector2 offset { get; set; }
+    }
     public class CircleCollider2D : Collider2D { }
 
     public class EdgeCollider2D : Collider2D

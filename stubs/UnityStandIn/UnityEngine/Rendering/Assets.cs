@@ -41,9 +41,41 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) { if (colors.Length == _pixels.Length) _pixels = (Color[])colors.Clone(); }
         public Color32[] GetPixels32() => _pixels.Select(c => (Color32)c).ToArray();
         public void SetPixels32(Color32[] colors) { if (colors.Length == _pixels.Length) _pixels = colors.Select(c => (Color)c).ToArray(); }
-        public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+        public void Apply() => ApplyRaw();
+        public void Apply(bool updateMipmaps) => ApplyRaw();
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => ApplyRaw();
+
+        // GetRawTextureData hands out the texture's pixels as RGBA32 data; what a script writes there
+        // reaches the pixels on Apply, as uploading does in Unity.
+        private Array _raw;
+        public Unity.Collections.NativeArray<T> GetRawTextureData<T>() where T : struct
+        {
+            _raw = ToRaw(typeof(T), GetPixels32());
+            return Unity.Collections.NativeArray<T>.View((T[])_raw);
+        }
+        public void SetPixelData<T>(Unity.Collections.NativeArray<T> data, int mipLevel, int sourceDataStartIndex = 0) where T : struct
+        {
+            _raw = data.ToArray();
+            ApplyRaw();
+        }
+        private static Array ToRaw(Type type, Color32[] pixels)
+        {
+            if (type == typeof(Color32)) return pixels;
+            if (type == typeof(byte)) return pixels.SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
+            if (type == typeof(Color)) return pixels.Select(c => (Color)c).ToArray();
+            throw new NotSupportedException("raw texture data of " + type.Name);
+        }
+        private void ApplyRaw()
+        {
+            switch (_raw)
+            {
+                case Color32[] c32 when c32.Length == _pixels.Length: SetPixels32(c32); _raw = c32; break;
+                case Color[] c when c.Length == _pixels.Length: _pixels = (Color[])c.Clone(); break;
+                case byte[] b when b.Length == _pixels.Length * 4:
+                    for (int i = 0; i < _pixels.Length; i++) _pixels[i] = new Color32(b[4 * i], b[4 * i + 1], b[4 * i + 2], b[4 * i + 3]);
+                    break;
+            }
+        }
         private void Reinitialize(int width, int height) { this.width = width; this.height = height; _pixels = new Color[width * height]; }
         // Copies pixels of the active render texture: nothing is rendered, so they read as clear.
         public void ReadPixels(Rect source, int destX, int destY)

@@ -65,6 +65,8 @@ namespace UnityEngine
     {
         public static int graphicsShaderLevel => 0;
         public static int maxTextureSize => 16384;
+        // One id for this machine, kept for the process.
+        public static string deviceUniqueIdentifier { get; } = Guid.NewGuid().ToString("N");
     }
 
     public static class Graphics

@@ -69,12 +69,12 @@ namespace UnityEngine
     public static class RectTransformUtility
     {
         // With a camera the point is taken through its projection; without one (an overlay canvas) screen and world agree.
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => worldPoint;
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
 
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
-            var ray = new Ray(new Vector3(screenPoint.x, screenPoint.y, 0f), Vector3.forward);
+            var ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, 0f), Vector3.forward);
             var plane = new Plane(rect.rotation * Vector3.back, rect.position);
             if (Mathf.Approximately(Vector3.Dot(ray.direction, plane.normal), 0f)) return false;
             plane.Raycast(ray, out float enter);
