@@ -280,7 +280,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             return (T)(_assets[key] = Own(make()));
         }
 
-        Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border)
+        Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border = 0f)
         {
             if (_assets.TryGetValue(key, out var o) && o is Sprite s && s) return s;
             var tex = makeTex();
@@ -410,7 +410,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             mat.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
         }
 
-        Material Lit(string key, Color c, float smooth, float metal, Color emission)
+        Material Lit(string key, Color c, float smooth, float metal = 0f, Color emission = default)
         {
             // The cache key holds only the name, so Polish re-applies smoothness, metallic and
             // emission on every call. The last caller's values win on the shared material; the
@@ -439,7 +439,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             return m;
         }
 
-        Material Glass(string key, Color c, float smooth, Color emission)
+        Material Glass(string key, Color c, float smooth, Color emission = default)
         {
             // Unlike Lit, a cached glass material keeps the values of whichever call built it
             // first.

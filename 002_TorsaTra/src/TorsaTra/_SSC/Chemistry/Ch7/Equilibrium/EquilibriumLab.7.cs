@@ -454,7 +454,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 
             => Make(objName, parent, true, keep).transform as RectTransform;
 
-        static void Stretch(RectTransform rt, float l, float b, float r, float t)
+        static void Stretch(RectTransform rt, float l = 0f, float b = 0f, float r = 0f, float t = 0f)
 
         {
 

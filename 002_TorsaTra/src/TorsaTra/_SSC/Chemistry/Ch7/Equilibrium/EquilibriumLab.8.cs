@@ -319,7 +319,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             BuildSparks();
             BuildMotes(26, new Vector3(4.2f, 3.2f, 1.6f), Vector3.zero, Hex("f8a5c8"));
             BuildEqStage();
-            _title3D = Label(_view, "", CLabel, 4.4f, "Title Label", persist: false);
+            _title3D = Label(_view, "", CLabel, 4.4f, "Title Label", keep: false);
             _title3D.gameObject.SetActive(false);
         }
 
@@ -402,8 +402,8 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             if (Application.isPlaying)
             {
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_resultBox, _mid);
-                Ch3Layout.KeepInFree(_titleBlock, _mid);
+                Ch3Layout.KeepInFree(_resultBox, _mid, 20f);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f);
             }
             MirrorTitle();
             if (_sky != null && _stage != null)

@@ -109,7 +109,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             _eqNeedle = Node("Needle", g, false).transform;
             _eqNeedle.localPosition = new Vector3(0, 0, -.04f);
             Solid(_eqNeedle, "Pointer", BoxMesh, Lit("eq_needle", Hex("e03131"), .6f, .1f, Hex("e03131") * .35f), new Vector3(0, .16f, 0), new Vector3(.028f, .38f, .012f));
-            Ball(_eqNeedle, "Cap", .035f, () => chrome).localPosition = Vector3.zero;
+            Ball(_eqNeedle, "Cap", .035f, () => chrome).transform.localPosition = Vector3.zero;
 
 
             // readout below the dial
@@ -122,7 +122,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             _eqTherm.localPosition = new Vector3(-2.5f, 1.85f, -0.4f);
             Solid(_eqTherm, "Tube", CylMesh, Glass("eq_thermo_glass", Hex("ffffff", .22f), .95f), Vector3.zero, new Vector3(0.24f, 3, 0.24f));
             Material merc = Lit("eq_mercury", Hex("e03131"), .8f, .2f, Hex("e03131") * .4f);
-            Ball(_eqTherm, "Bulb", .21f, () => merc).localPosition = new Vector3(0, -1.62f, 0);
+            Ball(_eqTherm, "Bulb", .21f, () => merc).transform.localPosition = new Vector3(0, -1.62f, 0);
             _eqMerc = Solid(_eqTherm, "Mercury", CylMesh, merc, Vector3.zero, new Vector3(0.11f, 1, 0.11f)).transform;
             _eqThermLabel = Label(_eqTherm, "", Color.white, 2.8f, "Reading"); _eqThermLabel.fontStyle = FontStyles.Bold; _eqThermLabel.transform.localPosition = new Vector3(0, 1.9f, 0);
         }
