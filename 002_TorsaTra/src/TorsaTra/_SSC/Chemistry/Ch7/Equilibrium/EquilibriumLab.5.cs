@@ -350,7 +350,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             int key = Mathf.RoundToInt(mult * 100f);
             return PersistSprite("sprite_stroke_" + key, () => RoundTexture(32, Mathf.Min(12f, 1.5f * mult)), 34f);
         }
-        Sprite IconSprite(int id) => PersistSprite("sprite_icon_" + id, () => _TALTANOR.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96), 0f);
+        Sprite IconSprite(int id) => PersistSprite("sprite_icon_" + id, () => Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96), 0f);
         void BuildUI()
         {
             var c = UiRect(UiName, transform, true);

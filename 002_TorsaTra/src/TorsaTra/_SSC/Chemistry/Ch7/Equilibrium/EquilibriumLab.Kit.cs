@@ -8,9 +8,9 @@ using UnityEngine.UI;
 namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 {
     /// <summary>
-    /// The lab's shared helpers and tables that its other pieces call: solids and meshes, notes,
-    /// meters, slider rows, guide card and pointers, the prediction card, mode and choice pills,
-    /// graphs, molecules, the reactions and the colour values.
+    /// The lab's shared helpers and tables that its other pieces call and no piece holds: solids,
+    /// notes, meters, slider rows, the guide card and pointers, molecules, the reactions and the
+    /// colour values.
     /// </summary>
     public partial class EquilibriumLab
     {
@@ -85,38 +85,6 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             t.localPosition = (a + b) * 0.5f;
             t.localRotation = Quaternion.FromToRotation(Vector3.up, dir.sqrMagnitude > 1e-8f ? dir.normalized : Vector3.up);
             t.localScale = new Vector3(thick, dir.magnitude, thick);
-        }
-
-        Material RealGlass => Persist<Material>("mat_real_glass", () => new Material(LabShaders.Find("WellaLio/Lab Glass")) { name = "RealGlass" });
-        Mesh VesselMesh => Persist<Mesh>("mesh_eq_vessel", () => Lathe("EqVessel",
-            new[] { new Vector2(2f, 0f), new Vector2(2f, GlassH), new Vector2(1.96f, GlassH), new Vector2(1.96f, 0f), new Vector2(2f, 0f) }, 96));
-        Mesh BandMesh => Persist<Mesh>("mesh_eq_band", () => TubeMesh(2.02f, 2.02f, 0.07f, 128, 14));
-        Mesh SealMesh => Persist<Mesh>("mesh_eq_seal", () => TubeMesh(1.95f, 1.95f, 0.045f, 128, 10));
-        Mesh BezelMesh => Persist<Mesh>("mesh_eq_bezel", () => TubeMesh(0.5f, 0.5f, 0.05f, 96, 12));
-        Mesh DiscMesh => Persist<Mesh>("mesh_eq_disc", BuildDisc);
-        static Mesh BuildDisc()
-        {
-            const int N = 64;
-            var v = new Vector3[N + 1];
-            var u = new Vector2[N + 1];
-            var t = new int[N * 3];
-            u[0] = new Vector2(0.5f, 0.5f);
-            for (int i = 0; i < N; i++)
-            {
-                float a = i / (float)N * Mathf.PI * 2f;
-                v[i + 1] = new Vector3(Mathf.Cos(a) * 0.5f, Mathf.Sin(a) * 0.5f, 0f);
-                u[i + 1] = new Vector2(0.5f + Mathf.Cos(a) * 0.5f, 0.5f + Mathf.Sin(a) * 0.5f);
-                // A fan round the centre; the modulo closes the disc.
-                t[i * 3] = 0; t[i * 3 + 1] = 1 + (i + 1) % N; t[i * 3 + 2] = 1 + i;
-            }
-            var m = new Mesh { name = "EqDisc", vertices = v, uv = u, triangles = t };
-            m.RecalculateNormals(); m.RecalculateBounds(); return m;
-        }
-
-        void ClearEqRefs()
-        {
-            _eqCoils.Clear(); _eqFrost.Clear(); _eqDial.Clear(); _eqM.Clear(); _eqPool.Clear(); _eqQ.Clear();
-            _tag = null; _tagAtom = null; ClearPanelRefs();
         }
 
         // ---- molecules
@@ -224,6 +192,22 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             foreach (var a in la) mx = Mathf.Max(mx, a.p.magnitude + AR(a.e));
             m.rad = mx;
             return m;
+        }
+
+        // A transform's position in the view's space, where bursts are placed.
+        Vector3 VL(Transform t) => _view.InverseTransformPoint(t.position);
+
+        // "A:2, B" lists species with counts; a missing count means 1.
+        static List<KeyValuePair<string, int>> ParseSp(string s)
+        {
+            var l = new List<KeyValuePair<string, int>>();
+            if (string.IsNullOrEmpty(s)) return l;
+            foreach (var tk in s.Split(','))
+            {
+                var p = tk.Split(':');
+                l.Add(new KeyValuePair<string, int>(p[0].Trim(), p.Length > 1 ? int.Parse(p[1]) : 1));
+            }
+            return l;
         }
 
         // ---- notes and results
@@ -383,86 +367,5 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
         void Point(params Pill[] dock) => PointAll(dock, null);
 
         void PointPanel(params RectTransform[] panel) => PointAll(null, panel);
-
-        // ---- the prediction card
-        Ask MakeAsk(Transform parent, string objName, int count, Action<int> pick)
-        {
-            RectTransform card = Card(parent, objName, CAccentSoft, 12f, new RectOffset(12, 12, 10, 12), 8f);
-            TextMeshProUGUI eyebrow = Txt(card, "আগে অনুমান করুন", 15f, CGold, FontStyles.Bold, TextAlignmentOptions.TopLeft, "Eyebrow");
-            TextMeshProUGUI q = InfoText(card, "", 17f, CInk, "Question");
-            List<Pill> opts = PillFlow(card, "Options", count, 1, 17f, pick);
-            return new Ask { card = card, eyebrow = eyebrow, q = q, opts = opts };
-        }
-
-        void ShowAsk(Ask a, string eyebrow, string q, string[] opts, int right, int picked)
-        {
-            if (a == null) return;
-            // An empty question hides the whole card.
-            a.card.gameObject.SetActive(!string.IsNullOrEmpty(q));
-            SetText(a.eyebrow, eyebrow);
-            SetText(a.q, q);
-            int n = opts == null ? 0 : opts.Length;
-            for (int k = 0; k < a.opts.Count; k++)
-            {
-                bool on = k < n;
-                a.opts[k].button.gameObject.SetActive(on);
-                if (on) SetPillText(a.opts[k], opts[k]);
-            }
-            // Right and wrong show only once a choice is made; picked below 0 is unanswered.
-            MarkPills(a.opts, picked >= 0, right, picked);
-            Transform stroke = a.card.Find("Stroke");
-            if (stroke) stroke.GetComponent<Image>().color = picked >= 0 ? CRim : Fade(CAccent, 0.8f);
-        }
-
-        // ---- mode and choice pills
-        List<Pill> Modes(Transform parent, string[] names, Action<int> pick)
-        {
-            Section(parent, "কী দেখবেন");
-            RectTransform row = ModeRow(parent);
-            var btns = new List<Pill>();
-            for (int i = 0; i < names.Length; i++)
-            {
-                int idx = i;
-                btns.Add(ModeCard(row, names[i], -1, () => pick(idx)));
-            }
-            return btns;
-        }
-
-        static void MarkModes(List<Pill> l, int m)
-        {
-            if (l == null) return;
-            for (int i = 0; i < l.Count; i++) SetPillOn(l[i], i == m);
-        }
-
-        List<Pill> Choices(Transform parent, string title, string[] names, float size, Action<int> pick, out RectTransform box)
-        {
-            box = VBox(parent, 8f, "Choices");
-            Section(box, title);
-            List<Pill> btns = PillFlow(box, "Choice Buttons", names.Length, 1, size, pick);
-            for (int i = 0; i < names.Length; i++) SetPillText(btns[i], names[i]);
-            return btns;
-        }
-
-        static void MarkChoice(List<Pill> l, int k)
-        {
-            if (l == null) return;
-            for (int i = 0; i < l.Count; i++) SetPillOn(l[i], i == k);
-        }
-
-        // ---- graphs
-        EquilibriumGraph MakeGraph(Transform parent, string objName, float height)
-        {
-            RectTransform rt = UiRect(objName, parent, true);
-            bool isNew = _fresh;
-            Get<CanvasRenderer>(rt.gameObject);
-            EquilibriumGraph g = Get<EquilibriumGraph>(rt.gameObject);
-            if (isNew)
-            {
-                LayoutElement le = Get<LayoutElement>(rt.gameObject);
-                le.minHeight = le.preferredHeight = height;
-                g.raycastTarget = false;
-            }
-            return g;
-        }
     }
 }

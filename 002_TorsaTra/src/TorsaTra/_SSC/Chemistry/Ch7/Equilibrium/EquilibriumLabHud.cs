@@ -327,9 +327,9 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             // The sprites are fetched through PersistSprite under fixed keys, so the paint
             // callback is passed in rather than run directly here.
             var pause = PersistSprite("sprite_icon_pause", () =>
-                _TALTANOR.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(10, Color.white));
+                RadioactiveIcons.Paint(10, Color.white));
             var play  = PersistSprite("sprite_icon_play",  () =>
-                _TALTANOR.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(11, Color.white));
+                RadioactiveIcons.Paint(11, Color.white));
 
             // Both the icon and the label are refreshed on every registered button. Entries whose
             // objects are gone are skipped by the null checks.
