@@ -242,6 +242,11 @@ namespace Player
         public static GameObject Find(string name)
         {
             var active = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).ToList();
+            // NAME#N: the Nth of several objects that share a name or path, in hierarchy order.
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0)
+                return active.Where(g => g.name == name.Substring(0, hash) || Path(g).EndsWith("/" + name.Substring(0, hash))).Skip(nth - 1).FirstOrDefault()
+                    ?? throw new PlayerInputException("no active object " + name);
             var go = active.FirstOrDefault(g => g.name == name) ?? active.FirstOrDefault(g => Path(g) == name || Path(g).EndsWith("/" + name));
             return go ?? throw new PlayerInputException("no active object " + name);
         }
