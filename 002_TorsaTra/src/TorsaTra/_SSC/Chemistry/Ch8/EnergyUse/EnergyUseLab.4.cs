@@ -278,7 +278,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             if (stroke) { var s = stroke.GetComponent<Image>(); s.color = tone == 2 ? Fade(CBad, 0.7f) : tone == 1 ? Fade(CGood, 0.7f) : CRim; }
         }
 
-        private void Note(TextMeshProUGUI t, string s, int tone)
+        private void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool show = !string.IsNullOrEmpty(s);

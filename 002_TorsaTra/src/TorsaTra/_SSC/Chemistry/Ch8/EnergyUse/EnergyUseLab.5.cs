@@ -28,7 +28,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             mat.renderQueue = (int)RenderQueue.Transparent;
         }
 
-        Material Lit(string key, Color c, float smooth, float metal, Color emission) => Polish(Persist("mat_" + key, () =>
+        Material Lit(string key, Color c, float smooth, float metal = 0f, Color emission = default) => Polish(Persist("mat_" + key, () =>
         {
             var m = LitBase(); m.name = key; SetColor(m, c);
             if (m.HasProperty("_Smoothness")) m.SetFloat("_Smoothness", smooth);
@@ -50,7 +50,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             if (m.HasProperty(EmissionId) && m.GetColor(EmissionId) != emission) SetEmission(m, emission);
             return m;
         }
-        Material Glass(string key, Color c, float smooth, Color emission) => Persist("mat_" + key, () =>
+        Material Glass(string key, Color c, float smooth = 0.95f, Color emission = default) => Persist("mat_" + key, () =>
         {
             var m = LitBase(); m.name = key; MakeTransparent(m, false); SetColor(m, c);
             if (m.HasProperty("_Smoothness")) m.SetFloat("_Smoothness", smooth);
@@ -59,7 +59,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             SetEmission(m, emission);
             return m;
         });
-        Material Unlit(string key, Color c, bool additive, Texture tex, bool transparent = true) => Persist("mat_" + key, () =>
+        Material Unlit(string key, Color c, bool additive = false, Texture tex = null, bool transparent = true) => Persist("mat_" + key, () =>
         {
             var m = new Material(LabShaders.Find("Universal Render Pipeline/Unlit")) { name = key };
             if (transparent) MakeTransparent(m, additive);

@@ -55,9 +55,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 				Get<ContentSizeFitter>(_titleBlock.gameObject).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 			}
 			_titleLine = Txt(_titleBlock, "", 34f, CLabel, FontStyles.Bold,
-				TextAlignmentOptions.Center + TextAlignmentOptions.Capline, "Title");
+				TextAlignmentOptions.Capline, "Title");
 			_resultLine = Txt(_titleBlock, "", 22f, CGood, FontStyles.Bold,
-				TextAlignmentOptions.Center + TextAlignmentOptions.Capline, "Result");
+				TextAlignmentOptions.Capline, "Result");
 			if (_fresh) _resultLine.lineSpacing = 10f;
 			_resultLine.gameObject.SetActive(false);
 
@@ -86,7 +86,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 			}
 			StrokeChild(flashRt, CAccent, 14f);
 			_flash = Txt(flashRt, "", 22f, CInk, FontStyles.Normal,
-				TextAlignmentOptions.Center + TextAlignmentOptions.Midline, "Text");
+				TextAlignmentOptions.Midline, "Text");
 			// No wrapping, so the fitter widens the flash to fit a single line of text.
 			if (flashNew) _flash.textWrappingMode = TextWrappingModes.NoWrap;
 			flashRt.gameObject.SetActive(false);
@@ -122,7 +122,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 			// is moved as well.
 			LowerCaption(_resultBox);
 			_result = Txt(_resultBox, "", 20f, CInk, FontStyles.Normal,
-				TextAlignmentOptions.Center + TextAlignmentOptions.Capline, "Text");
+				TextAlignmentOptions.Capline, "Text");
 			if (resultNew) _result.lineSpacing = 12f;
 			_resultBox.gameObject.SetActive(false);
 
@@ -180,7 +180,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 			StrokeChild(tipRt, CRim, 12f);
 			LowerCaption(tipRt);
 			_tip = Txt(tipRt, "", 19f, CInk, FontStyles.Normal,
-				TextAlignmentOptions.Center + TextAlignmentOptions.Capline, "Text");
+				TextAlignmentOptions.Capline, "Text");
 			if (tipNew) _tip.lineSpacing = 14f;
 			tipRt.gameObject.SetActive(false);
 
@@ -199,7 +199,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 				if (banglaFont) _hint.font = banglaFont;
 				_hint.fontSize = 17f;
 				_hint.color = Fade(CStageInk, 0.6f);
-				_hint.alignment = TextAlignmentOptions.Center + TextAlignmentOptions.Midline;
+				_hint.alignment = TextAlignmentOptions.Midline;
 				_hint.raycastTarget = false;
 			}
 		}
@@ -427,7 +427,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 			var card = Card(parent, "Info Card", CPanelCard, 12f, new RectOffset(14, 14, 12, 14), 8f);
 			if (!string.IsNullOrEmpty(title))
 				Txt(card, title, 16f, Fade(CStageInk, 0.65f), FontStyles.Bold,
-					TextAlignmentOptions.Left + TextAlignmentOptions.Capline, "Heading");
+					TextAlignmentOptions.CaplineLeft, "Heading");
 			return card;
 		}
 
@@ -439,7 +439,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 		private void Section(Transform parent, string title)
 		{
 			Txt(parent, title, 16f, Fade(CStageInk, 0.62f), FontStyles.Bold,
-				TextAlignmentOptions.Left + TextAlignmentOptions.Capline, "Heading");
+				TextAlignmentOptions.CaplineLeft, "Heading");
 		}
 	}
 }

@@ -187,7 +187,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             if (_fresh) t.lineSpacing = 16f;
             return t;
         }
-        void SectionHeader(Transform parent, string title, string right)
+        void SectionHeader(Transform parent, string title, string right = "")
         {
             RectTransform row = HBox(parent, 8f, TextAnchor.MiddleLeft, "Section Header");
             TextMeshProUGUI l = Txt(row, title, 16f, CAccent, FontStyles.Bold,
@@ -327,7 +327,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             // corner. All zeros fills the parent exactly.
             rt.offsetMin = new Vector2(l, b); rt.offsetMax = new Vector2(-r, -t);
         }
-        static void Flex(GameObject go, float w)
+        static void Flex(GameObject go, float w = 1f)
         {
             LayoutElement le = Get<LayoutElement>(go);
             // preferredWidth 0 lets the flexible share alone decide the width, so long text wraps

@@ -5,8 +5,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
     using TMPro;
     using UnityEngine;
     using UnityEngine.UI;
-    using static TorsaTra._SSC.Chemistry.Ch8.UseContent;
-    using static VFXManager;
+    using static TorsaTra._SSC.Chemistry.Ch8.EnergyUse.UseContent;
 
     public partial class EnergyUseLab
     {

@@ -151,7 +151,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
         void PointPanel(params RectTransform[] panel) { PointAll(null, panel); }
 
         /// <summary>The target to press = dock pills + control-panel buttons, all at once.</summary>
-        void PointAll(Pill[] dock, RectTransform[] panel)
+        void PointAll(Pill[] dock = null, RectTransform[] panel = null)
         {
             // Changing scale, sorting and active state while the canvas is rebuilding layout or
             // graphics is deferred. The request is stored and replayed from StepGuide on the next
@@ -326,7 +326,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             _assets[key] = made;
             return made;
         }
-        Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border)
+        Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border = 0f)
         {
             UnityEngine.Object existing;
             if (_assets.TryGetValue(key, out existing) && existing is Sprite && existing) return (Sprite)existing;

@@ -104,7 +104,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
         static readonly Vector3 GrSun = new Vector3(-3.8f, 1.5f, 0f);
         const float GrER = 1.6f, GrAR = 2.15f;
 
-        struct AcRx { public string eq; public string rs; }
+        struct AcRx { public string eq; public string rs; public string q, re, pr, lay; public string[] o; public string n => eq; public string x => rs; }
         static readonly AcRx[] AcRxs =
         {
             new AcRx { eq = "S(s) + O<sub>2</sub>(g) → SO<sub>2</sub>(g)", rs = "কারখানার চিমনি থেকে নির্গত গন্ধক (S) পুড়ে সালফার ডাইঅক্সাইড (SO<sub>2</sub>) তৈরি হয়।\nSO<sub>2</sub> বাতাসের জলীয় বাষ্প (H<sub>2</sub>O) ও অক্সিজেনের (O<sub>2</sub>) সাথে বিক্রিয়া করে সালফিউরিক এসিড (H<sub>2</sub>SO<sub>4</sub>) তৈরি করে।\nAtmospheric:-\nSO<sub>2</sub>(g) + O<sub>2</sub>(g) + H<sub>2</sub>O(g) → H<sub>2</sub>SO<sub>4</sub>(aq) (Acid rain)" },
@@ -133,7 +133,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
         static readonly int[] GrYears = { 2025, 1990, 1950, 1850 };
         static readonly int[] GrPpm = { 430, 345, 305, 285 };
         static readonly string[] GrYearName = { "২০২৫", "১৯৯০", "১৯৫০", "১৮৫০" };
-        struct FuData { public string fuel, eq, note, cor, unburn; public float h, t; }
+        struct FuData { public string fuel, eq, note, cor, unburn; public float h, t; public string k, fi, lc; public float y, S, N, H, soot, hg; public int g; public bool ren; public string n => fuel; public string sn => fuel; public string f => eq; }
         static readonly FuData[] FuFuels = new FuData[]
         {
             new FuData { fuel = "মিথেন", eq = "CH<sub>4</sub>(g) + 2O<sub>2</sub>(g) → CO<sub>2</sub>(g) + 2H<sub>2</sub>O(l)   ΔH = –890 kJ/mol", note = "প্রাকৃতিক গ্যাস (PNG) — সস্তা, স্বচ্ছ নীল শিখা; বারনার/চুলা/রান্নায় ও CNG হিসেবে ব্যবহার হয়। \nMethane is the simplest hydrocarbon burns with a clean, transparent blue flame in burners, stoves and cooking, and also as CNG.।", cor = "fu_ng", unburn = "fu_ng2", h = 890, t = 10.2f },
