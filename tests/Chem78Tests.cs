@@ -4,10 +4,21 @@ using Xunit;
 
 namespace Tests
 {
-    // Part 7 (chem-7-8): the equilibrium lab (Le Chatelier), driven as a person would.
+    // Part 7 (chem-7-8): the equilibrium lab (Le Chatelier) and the energy-use lab's four parts,
+    // driven as a person would.
     public class Chem78Tests
     {
         private const string Equilibrium = "TorsaTra._SSC.Chemistry.Ch7.Equilibrium.EquilibriumLab";
+        private const string EnergyUse = "TorsaTra._SSC.Chemistry.Ch8.EnergyUse.EnergyUseLab";
+
+        private static Run EnergyUsePart(int part) => Run.Start("--add", EnergyUse, "--field", EnergyUse + ".part=" + part);
+
+        // A meter's value as the lab prints it: digits with the decimal point in its own font tag.
+        private static float Value(string meter, int n)
+        {
+            var m = Regex.Matches(meter, "Value text=\"(\\d+)(?:<font=\\\\\"LiberationSans SDF\\\\\">\\.</font>(\\d))?")[n];
+            return float.Parse(m.Groups[1].Value + "." + (m.Groups[2].Success ? m.Groups[2].Value : "0"), System.Globalization.CultureInfo.InvariantCulture);
+        }
 
         // The lab shows its Bangla through the app's font conversion; a word is found in that form.
         private static string Shown(string word) => MultiLangText.Process(word);
@@ -76,6 +87,67 @@ namespace Tests
 
             Assert.Contains("520", run.Show("Badge"));
             Assert.Contains("Value text=\"520", run.Show("Free Controls"));
+        }
+    
+        [Fact]
+        public void EnergyUseCellSwitchedOnMovesCopperFromZincToTheCopperRodAndLightsTheBulb()
+        {
+            var run = EnergyUsePart(0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 60");
+
+            string meters = run.Show("Meters");
+            Assert.True(Value(meters, 0) < 20f, meters);   // the Zn rod dissolves
+            Assert.True(Value(meters, 1) > 20f, meters);   // Cu plates onto the copper rod
+            Assert.Equal(100f, Value(meters, 3));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyUseCellWithoutSaltBridgeLightsNothing()
+        {
+            var run = EnergyUsePart(0);
+            run.Input("click \"Action Bar/Button\"", "frames 10");
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 30");
+
+            Assert.Equal(0f, Value(run.Show("Meters"), 3));
+        }
+
+        [Fact]
+        public void EnergyUseEngineTakesFuelInSteps()
+        {
+            var run = EnergyUsePart(1);
+            Assert.Contains("[button disabled]", run.Show("Action Bar"));   // nothing to take away yet
+
+            run.Input("click \"Action Bar/Button#2\"", "click \"Action Bar/Button#2\"", "frames 30");
+
+            Assert.Contains(">40<", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyUseFuelWithLittleAirBurnsIncompletelyToCarbonMonoxide()
+        {
+            var run = EnergyUsePart(2);
+
+            run.Input("set \"Air Input/Slider\" 10", "frames 20");
+
+            Assert.Contains("2CO + 4H<sub>2</sub>O", run.Show("Tip"));
+            run.Input("set \"Air Input/Slider\" 90", "frames 20");
+            Assert.DoesNotContain("2CO", run.Show("Tip"));
+        }
+
+        [Fact]
+        public void EnergyUseAcidRainReactionRunsAndJudgesThePrediction()
+        {
+            var run = EnergyUsePart(3);
+            run.Input("click \"Mode Card#2\"", "frames 2");
+
+            run.Input("click \"Options/Button\"", "click \"Action Bar/Button\"", "frames 200");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
     }
 }
