@@ -63,6 +63,21 @@ namespace Tests
         }
 
         [Fact]
+        public void EquilibriumLabHeatingAnExothermicEquilibriumShiftsItLeftInTheNotebook()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            run.Input("click \"Choice Buttons/Button#3\"", "click \"Options/Button#2\"", "frames 300");
+
+            // heat, predict "left", then let the simulation settle and judge
+            run.Input("click \"Action Bar/Button\"", "frames 2", "click \"Options/Button#2\"", "frames 240");
+
+            string book = run.Show("Lab Notebook");
+            Assert.Contains("Row", book);
+            Assert.Contains("Cell text=\"" + Shown("বামে") + "\"", book);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void EquilibriumLabFreeModeNo2PressureFallsAsN2O4Forms()
         {
             var run = Run.Start("--add", Equilibrium);
