@@ -2,7 +2,6 @@ using System;
 using DG.Tweening;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
 using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
-using TEXDraw;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

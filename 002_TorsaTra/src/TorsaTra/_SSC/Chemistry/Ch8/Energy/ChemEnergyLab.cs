@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using TEXDraw;
 using System;
 using System.Collections;
 using System.Collections.Generic;
