@@ -164,5 +164,26 @@ namespace Tests
             Assert.Contains(Shown("ঠিক"), run.Show("Note"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void EnergyUseGreenhouseMoreCo2WarmsTheEarth()
+        {
+            var run = EnergyUsePart(3);
+            run.Input("click \"Mode Card#3\"", "frames 60");
+            float before = Temperature(run.Show("Tip"));
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 60");
+
+            Assert.True(Temperature(run.Show("Tip")) > before);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The mean temperature that the greenhouse tip prints after its word for temperature.
+        private static float Temperature(string tip)
+        {
+            int at = tip.IndexOf(Shown("তাপমাত্রা"));
+            var m = Regex.Match(tip.Substring(at), "(\\d+)<font=\\\\\"LiberationSans SDF\\\\\">\\.</font>(\\d)");
+            return float.Parse(m.Groups[1].Value + "." + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
