@@ -53,6 +53,7 @@ namespace UnityStandIn
             PlayerPrefs.DeleteAll();
             InputState.Clear();
             SceneManager.ResetScenes();
+            Application.ResetState();
             ResetHooks?.Invoke();
             _context = new PlayerLoopContext(Thread.CurrentThread);
             SynchronizationContext.SetSynchronizationContext(_context);

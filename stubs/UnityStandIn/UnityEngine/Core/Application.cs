@@ -54,6 +54,15 @@ namespace UnityEngine
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
 
+        // A new player starts with no handlers and no quit asked for.
+        internal static void ResetState()
+        {
+            quitting = null; wantsToQuit = null; focusChanged = null; lowMemory = null;
+            logMessageReceived = null; logMessageReceivedThreaded = null;
+            QuitRequested = false; targetFrameRate = -1;
+            Screen.SetResolution(1920, 1080, true);
+        }
+
         /// <summary>True once a script asked to quit; the Player stops there.</summary>
         public static bool QuitRequested { get; internal set; }
         public static void Quit() => Quit(0);

@@ -71,6 +71,7 @@ namespace UnityEngine.SceneManagement
         internal static void ResetScenes()
         {
             Scenes.Clear(); Pending.Clear(); _dontDestroy = null;
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
             _active = NewScene("Untitled", -1);
         }
         private static SceneData NewScene(string name, int index)
