@@ -50,7 +50,7 @@ namespace Utilities.TextRenderSystem
         const int CacheLimit = 512;
         static readonly Dictionary<string, string> _cache = new Dictionary<string, string>(CacheLimit);
 
-        public static string Process(string input)
+        public static string Process(this string input)
         {
             if (string.IsNullOrEmpty(input)) return input;
 

@@ -219,7 +219,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
             // ends at V, phase 2 holds V, and phase 3 falls from V to 0.
             _graphSegments.Add(new()
             {
-                Segment = Segment.Acceleration,
+                Segment = Segment.OA,
                 T = _t1,
                 U = 0f,
                 V = _V
@@ -227,7 +227,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
 
             _graphSegments.Add(new()
             {
-                Segment = Segment.ConstantVelocity,
+                Segment = Segment.AB,
                 T = _t2,
                 U = _V,
                 V = _V
@@ -235,7 +235,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
 
             _graphSegments.Add(new()
             {
-                Segment = Segment.Deceleration,
+                Segment = Segment.BC,
                 T = _t3,
                 U = _V,
                 V = 0f

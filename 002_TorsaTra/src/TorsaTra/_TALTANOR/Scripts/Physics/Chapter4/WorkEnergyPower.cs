@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
+using Utilities.TextRenderSystem;
 
 namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter4
 {
