@@ -177,6 +177,9 @@ namespace Player
                 var found = owner.transform.Find(text);
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
+                // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
+                int slash = text.LastIndexOf('/');
+                if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
             throw new ArgumentException($"can't set a {type.Name} from the command line");
