@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
-using Utilities.TextRenderSystem;
 
 namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter4
 {
