@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch2.Matter
+namespace TorsaTra._SSC.Chemistry.Ch2.Matter
 {
     public partial class MatterLab : MonoBehaviour
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.ElectronConfig
+namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 {
     // Primitive-shape icons rasterized into Texture2D. 4x4 supersampling with porter-duff "over"
     // against transparent keeps edges clean at 96px.

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.ElectronConfig
+namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 {
     [ExecuteAlways]
     [DefaultExecutionOrder(1000)]

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.ElementSymbols
+namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
 {
     internal static class ElementsIcons
     {

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using TMPro;
 using Script.NewInputSystem;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.ElementSymbols {
+namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols {
 
 public partial class ElementsLab : MonoBehaviour {
     #region Controls

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.Isotope
+namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
 {
     /// <summary>
     /// Flat-style icons for the isotope chapter, drawn from simple shapes

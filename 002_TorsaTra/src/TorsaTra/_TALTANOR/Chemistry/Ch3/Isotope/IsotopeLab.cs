@@ -14,7 +14,7 @@ using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.InputSystem;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.Isotope {
+namespace TorsaTra._SSC.Chemistry.Ch3.Isotope {
     public partial class IsotopeLab : MonoBehaviour {
         /// <summary>
         /// Each lesson part has its own guided steps. Part 3 and any higher value use the molecule

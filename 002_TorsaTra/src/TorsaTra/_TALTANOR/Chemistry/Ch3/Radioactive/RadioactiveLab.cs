@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive
+namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 {
     public partial class RadioactiveLab : MonoBehaviour
     {

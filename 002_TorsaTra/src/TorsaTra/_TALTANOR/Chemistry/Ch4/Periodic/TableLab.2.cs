@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch4.Periodic
+namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 {
     public partial class TableLab : MonoBehaviour
     {

@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using DG.Tweening;
 using TMPro;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch4.Periodic
+namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 {
     public partial class TableLab : MonoBehaviour
     {

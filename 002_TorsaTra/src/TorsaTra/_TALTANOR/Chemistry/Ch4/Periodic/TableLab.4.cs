@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch4.Periodic
+namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 {
     public partial class TableLab : MonoBehaviour
     {

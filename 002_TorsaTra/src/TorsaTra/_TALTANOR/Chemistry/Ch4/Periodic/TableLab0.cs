@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch4.Periodic
+namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 {
     public partial class TableLab : MonoBehaviour
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch6.Mole
+namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 {
     public partial class MoleLab
     {

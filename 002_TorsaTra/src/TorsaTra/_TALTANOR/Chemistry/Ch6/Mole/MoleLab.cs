@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch6.Mole
+namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 {
     /// <summary>
     /// Ch.6 — The Mole. Interactive 3D model lab.

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch7.Equilibrium
+namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 {
     public partial class EquilibriumLab : MonoBehaviour
     {

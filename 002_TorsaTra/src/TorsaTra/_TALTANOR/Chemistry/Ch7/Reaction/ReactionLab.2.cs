@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch7.Reaction
+namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
     public partial class ReactionLab : MonoBehaviour
     {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch7.Reaction
+namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
 #pragma warning disable CS0169, CS0414, CS8618
     public partial class ReactionLab : MonoBehaviour

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch7.Reaction
+namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
     public partial class ReactionLab : MonoBehaviour
     {

@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch7.Reaction
+namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
     public partial class ReactionLab
     {

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
     /// <summary>
     /// PowerLab GUIDE — a little card with the engine's job steps, each marked as it is done,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
     public partial class PowerLab
     {

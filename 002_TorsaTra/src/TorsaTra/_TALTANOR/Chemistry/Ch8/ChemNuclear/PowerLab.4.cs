@@ -9,7 +9,7 @@ using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using EventTrigger = UnityEngine.EventSystems.EventTrigger;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
     /// <summary>
     /// Lab stage: Galvanic cell, dry cell, fuel cell and glucose meter,

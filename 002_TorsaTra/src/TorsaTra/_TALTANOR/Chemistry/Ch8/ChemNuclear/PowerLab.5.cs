@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
     public partial class PowerLab : MonoBehaviour
     {

@@ -7,7 +7,7 @@ using TorsaTra._TALTANOR.AnimationSystem;
 using System;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
 
     public partial class PowerLab : MonoBehaviour

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
     internal static class PowerLineExt
     {

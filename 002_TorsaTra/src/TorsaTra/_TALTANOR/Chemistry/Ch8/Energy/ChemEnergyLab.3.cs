@@ -1,4 +1,4 @@
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.Energy {
+namespace TorsaTra._SSC.Chemistry.Ch8.Energy {
 using System.Collections.Generic;using UnityEngine;using UnityEngine.UI;using TMPro;
 /// <summary>Dữ liệu cấu trúc phân tử (cây nguyên tử) và bố trí nguyên tử trong không gian.</summary>
 public partial class ChemEnergyLab

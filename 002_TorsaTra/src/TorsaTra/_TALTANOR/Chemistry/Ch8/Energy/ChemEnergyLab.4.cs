@@ -9,7 +9,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.Energy
+namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 {
     public partial class ChemEnergyLab : MonoBehaviour
     {

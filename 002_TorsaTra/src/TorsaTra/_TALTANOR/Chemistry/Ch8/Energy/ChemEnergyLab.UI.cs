@@ -1,4 +1,4 @@
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.Energy
+namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 {
     using System;
 

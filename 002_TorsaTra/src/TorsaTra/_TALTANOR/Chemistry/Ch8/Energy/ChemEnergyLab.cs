@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using TMPro;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.Energy
+namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 {
     public partial class ChemEnergyLab : MonoBehaviour
     {

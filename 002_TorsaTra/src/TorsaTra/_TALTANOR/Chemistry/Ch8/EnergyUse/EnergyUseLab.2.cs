@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.EnergyUse
+namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 {
     public partial class EnergyUseLab : MonoBehaviour
     {

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.EnergyUse {
+namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
 /// Chapter 8: Energy Use.
 public partial class EnergyUseLab : MonoBehaviour {
     readonly List<Fish> _acFish = new List<Fish>();

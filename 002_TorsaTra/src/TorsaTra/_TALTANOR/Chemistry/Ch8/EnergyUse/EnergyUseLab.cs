@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.EnergyUse {
+namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
     // 8.2 使用化学反应获得的能量 · 各实验区的程序化装饰（网格、接触阴影、点光）与逐帧动画。
     public partial class EnergyUseLab : MonoBehaviour {
         /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Physics.Ch1.Measure {
+namespace TorsaTra._SSC.Physics.Ch1.Measure {
     public partial class MeasureLab : MonoBehaviour {
 
         // ==================== 虛擬分子 ====================

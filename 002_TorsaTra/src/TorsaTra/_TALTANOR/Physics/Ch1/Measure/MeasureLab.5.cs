@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Physics.Ch1.Measure
+namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
     [ExecuteAlways]
     [DefaultExecutionOrder(1000)]

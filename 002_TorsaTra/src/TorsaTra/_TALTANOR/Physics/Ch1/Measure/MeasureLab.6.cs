@@ -16,7 +16,7 @@ using UnityEngine.InputSystem.Controls;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Physics.Ch1.Measure
+namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
     public partial class MeasureLab : MonoBehaviour
     {

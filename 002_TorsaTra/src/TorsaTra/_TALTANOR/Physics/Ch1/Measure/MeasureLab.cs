@@ -10,7 +10,7 @@ using UnityEngine.InputSystem.UI;
 using Newtonsoft.Json.Linq;
 using DG.Tweening;
 
-namespace TorsaTra._TALTANOR.Physics.Ch1.Measure
+namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
     public partial class MeasureLab : MonoBehaviour
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     public partial class EnergyLab : MonoBehaviour
     {

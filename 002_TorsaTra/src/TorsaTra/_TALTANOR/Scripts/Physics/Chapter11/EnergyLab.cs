@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     [DefaultExecutionOrder(1000)]
     public partial class EnergyLab : MonoBehaviour

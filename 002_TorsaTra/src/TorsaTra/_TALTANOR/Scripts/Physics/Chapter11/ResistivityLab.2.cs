@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 using Random = UnityEngine.Random;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     public partial class ResistivityLab : MonoBehaviour
 {

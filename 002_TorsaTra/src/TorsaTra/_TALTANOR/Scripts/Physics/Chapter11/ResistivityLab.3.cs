@@ -1,4 +1,4 @@
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     using System;
     using System.Collections.Generic;

@@ -7,7 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     // A material's resistivity — how strongly it opposes current — and how ρ = RA / L
     // pulls it out of a wire by measuring R against the wire's area and length.

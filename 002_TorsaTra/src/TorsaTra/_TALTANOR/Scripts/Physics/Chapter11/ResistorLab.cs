@@ -1,4 +1,4 @@
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11 {
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11 {
     using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
     using DG.Tweening;
     using System.Collections.Generic;

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     /// <summary>Lightweight mesh-based Q–V axis. No MonoBehaviour per line/dot.</summary>
     [RequireComponent(typeof(CanvasRenderer))]

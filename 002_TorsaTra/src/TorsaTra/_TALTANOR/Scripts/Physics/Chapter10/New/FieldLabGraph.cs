@@ -1,4 +1,4 @@
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     using System;
     using System.Collections.Generic;

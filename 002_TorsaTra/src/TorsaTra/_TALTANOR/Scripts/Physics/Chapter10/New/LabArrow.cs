@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     /// <summary>
     /// Field / velocity arrow drawn in WORLD space (not canvas) so it can sit between the

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     /// <summary>
     /// Draws a simple Cartesian plot directly into UGUI geometry:

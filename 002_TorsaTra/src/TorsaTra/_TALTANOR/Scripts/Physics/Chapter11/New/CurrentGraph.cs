@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New
 {
     [RequireComponent(typeof(CanvasRenderer))]
     public class CurrentGraph : Graphic
