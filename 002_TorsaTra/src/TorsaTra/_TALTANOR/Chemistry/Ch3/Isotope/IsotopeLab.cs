@@ -1,7 +1,6 @@
 using Utilities.TTS;
 using System;
 using System.Collections.Generic;
-using TEXDraw;
 using TMPro;
 using UnityEngine;
 using Utilities.DialogueSystem;

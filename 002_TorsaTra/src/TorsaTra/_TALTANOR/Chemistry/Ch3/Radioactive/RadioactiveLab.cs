@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.Edu;
+using TorsaTra._SSC.Edu;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.Chemistry;
-using TorsaTra._TALTANOR.Chemistry.Ch6.Mole;
-using TorsaTra._TALTANOR.UI.Theme;
+using TorsaTra._SSC.Chemistry;
+using TorsaTra._SSC.Chemistry.Ch6.Mole;
+using TorsaTra._SSC.UI.Theme;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

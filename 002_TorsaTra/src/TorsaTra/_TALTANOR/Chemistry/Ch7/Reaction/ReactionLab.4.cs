@@ -1,6 +1,6 @@
 using System;
 using DG.Tweening;
-using TorsaTra._TALTANOR.Chemistry.Ch3.AtomicModel;
+using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.SublimeText;
+using TorsaTra._SSC.SublimeText;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem.UI;
-using TorsaTra._TALTANOR.AnimationSystem;
+using TorsaTra._SSC.AnimationSystem;
 using System;
 using UnityEngine.UI;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.Chemistry.Ch3;
+using TorsaTra._SSC.Chemistry.Ch3;
 using Script.NewInputSystem;
 using TMPro;
 using Unity.Cinemachine;

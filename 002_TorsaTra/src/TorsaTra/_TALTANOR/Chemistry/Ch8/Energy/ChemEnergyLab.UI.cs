@@ -4,8 +4,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 
     using DG.Tweening;
 
-    using TorsaTra._TALTANOR.Chemistry.Ch3;
-    using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
+    using TorsaTra._SSC.Chemistry.Ch3;
+    using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
 
     using TMPro;
 

@@ -39,7 +39,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             // the same length.
             for (int i = 0; i < BeKeys.Length; i++)
                 _ccTable.Add(Txt(tableFlow, BeKeys[i] + "  " + EnergyContent.Bn(BeVals[i]), 16f, CMuted,
-                    TMPro.FontStyles.Normal, TextAlignmentOptions.LeftGeoAligned, "Bond " + BeKeys[i]));
+                    TMPro.FontStyles.Normal, TextAlignmentOptions.Left, "Bond " + BeKeys[i]));
             // This panel fills slot 3 of _panes, matching PartTags[3] in the header.
             _panes[3] = root.gameObject;
         }

@@ -152,7 +152,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         private static readonly string[] DevKeys;
         private static readonly string[] DevNames;
 
-        private TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New.CurrentGraph _graph;
+        private TorsaTra._SSC.Scripts.Physics.Chapter11.New.CurrentGraph _graph;
 
         private T Own<T>(T obj) where T : UnityEngine.Object
         {

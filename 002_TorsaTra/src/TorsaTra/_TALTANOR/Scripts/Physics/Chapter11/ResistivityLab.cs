@@ -95,7 +95,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         private Camera _cam;
 
         private const string SectionName = "Resistance and Resistivity Lab";
-        private TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New.CurrentGraph _graph;
+        private TorsaTra._SSC.Scripts.Physics.Chapter11.New.CurrentGraph _graph;
 
         private RectTransform _popRt, _popRow;
         private TextMeshProUGUI _popTitle, _popUnit, _popNote;

@@ -1,5 +1,5 @@
 namespace TorsaTra._SSC.Scripts.Physics.Chapter11 {
-    using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
+    using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
     using DG.Tweening;
     using System.Collections.Generic;
     using System.Globalization;
