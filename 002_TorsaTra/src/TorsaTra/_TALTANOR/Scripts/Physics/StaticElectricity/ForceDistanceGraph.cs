@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity
+namespace TorsaTra._SSC.Scripts.Physics.StaticElectricity
 {
     /// <summary>
     /// Inverse-square force vs distance graph.  Draws a reference curve kq/r²
