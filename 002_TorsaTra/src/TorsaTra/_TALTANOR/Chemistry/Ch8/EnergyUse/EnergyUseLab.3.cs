@@ -226,5 +226,11 @@ public partial class EnergyUseLab : MonoBehaviour {
   /// inside it still apply.
   /// </summary>
   static string Q(string s) => "<color=#A9CFC9>" + s + "</color>";
+
+  // A labelled bar: fill is scaled by SetMeter, value shows its reading.
+  class Meter { public RectTransform fill; public Image fillImg; public TextMeshProUGUI value; }
+
+  // A rounded button with its fill, outline and label; style picks its colours.
+  class Pill { public Button button; public Image fill, stroke; public TextMeshProUGUI label; public CanvasGroup group; public int style; }
 }
 }

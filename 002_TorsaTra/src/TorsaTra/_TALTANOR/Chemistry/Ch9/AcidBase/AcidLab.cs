@@ -547,5 +547,8 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             _cells.Add(c);
             return c;
         }
+
+        // A labelled bar: fill is scaled by SetMeter, value shows its reading.
+        class Meter { public RectTransform fill; public UnityEngine.UI.Image fillImg; public TMPro.TextMeshProUGUI value; }
     }
 }

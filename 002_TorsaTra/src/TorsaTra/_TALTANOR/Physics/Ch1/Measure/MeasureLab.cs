@@ -501,5 +501,8 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             _gRows.Clear(); _gOn.Clear(); _gTargets.Clear(); _gTagTargets.Clear(); _gHalos.Clear();
             _gTag = null;
         }
+
+        // A labelled bar: fill is scaled by SetMeter, value shows its reading.
+        class Meter { public RectTransform fill; public Image fillImg; public TextMeshProUGUI value; }
     }
 }
