@@ -83,5 +83,15 @@ namespace Tests
             Assert.Contains("P = 2.0 Pa", info);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ForceTypedBelowTheRangeIsClampedToItsFloor()
+        {
+            var run = Run.Start("--add", Physics + "Chapter5.New_Code.PressureSimulator");
+            run.Input("type forceInput 20", "click squareButton", "frames 2");
+
+            Assert.Contains("forceInput [input \"100\"]", run.Show("forceInput"));
+            Assert.Contains("[slider 100 of 100..2000]", run.Show("forceSlider"));
+        }
     }
 }
