@@ -6,8 +6,6 @@ using Object = UnityEngine.Object;
 
 namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 {
-    [ExecuteAlways]
-    [DefaultExecutionOrder(1000)]
     public partial class ElectronConfigLab : MonoBehaviour
     {
         // =====================================================================

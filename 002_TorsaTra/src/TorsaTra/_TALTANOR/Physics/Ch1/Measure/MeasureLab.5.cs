@@ -10,8 +10,6 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
-    [ExecuteAlways]
-    [DefaultExecutionOrder(1000)]
     public partial class MeasureLab : MonoBehaviour
     {
         private void BuildSiInfo(Transform content)
