@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using DG.Tweening;
-using TorsaTra._TALTANOR.Chemistry.Ch3;
-using TorsaTra._TALTANOR.Common;
+using TorsaTra._SSC.Chemistry.Ch3;
+using TorsaTra._SSC.Common;
 using PhysicsSim.Runtime;
 using Script.NewInputSystem;
-using TEXDraw;
 using TMPro;
 using Unity.Cinemachine;
 using UnityEngine;
@@ -16,7 +15,7 @@ using UnityEngine.InputSystem.Controls;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Physics.Ch1.Measure
+namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
     public partial class MeasureLab : MonoBehaviour
     {
