@@ -319,12 +319,6 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             public Pill minus, plus;
         }
 
-        class Meter
-        {
-            public RectTransform fill;
-            public Image fillImg;
-            public TextMeshProUGUI value;
-        }
 
         class Notation
         {

@@ -455,9 +455,9 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
 				{
 					c.t.localPosition += c.v * dt;
 					c.v *= Mathf.Exp(-dt * 4f);
-					float f = Mathf.Clamp01(c.life / c.max);
-					c.t.localScale = c.size * (0.3f + 0.7f * f);
-					TintColor(c.r, new Color(c.c.r, c.c.g, c.c.b, f * f * glowStrength));
+					float fs = Mathf.Clamp01(c.life / c.max);
+					c.t.localScale = c.size * (0.3f + 0.7f * fs);
+					TintColor(c.r, new Color(c.c.r, c.c.g, c.c.b, fs * fs * glowStrength));
 					if (c.life <= 0f) c.t.gameObject.SetActive(false);
 					continue;
 				}

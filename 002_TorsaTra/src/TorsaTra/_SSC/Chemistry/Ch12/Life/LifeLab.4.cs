@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TorsaTra._SSC.CircuitLab.CircuitMenu;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -146,7 +145,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             if (st) st.GetComponent<Image>().color = tone == 2 ? Fade(CBad, 0.7f) : (tone == 1 ? Fade(CGood, 0.7f) : CRim);
         }
 
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool has = !string.IsNullOrEmpty(s);
@@ -302,7 +301,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             TopicGuide();
         }
 
-        void Hint(string key, Pill[] pills, params RectTransform[] rects)
+        void Hint(string key, Pill[] pills = null, params RectTransform[] rects)
         {
             foreach (var p in _gOn) if (p != null && p.button) { SetPillOn(p, false); p.button.transform.localScale = Vector3.one; }
             _gOn.Clear();

@@ -104,18 +104,6 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
         static string Formula(string f) => F(f);
 
         // ==================================================================== 1) Preserve
-        [System.NonSerialized] Transform _fpRoot, _fpJars;
-        [System.NonSerialized] readonly List<Transform> _fpMold = new List<Transform>();
-        [System.NonSerialized] readonly List<MeshRenderer> _fpMango = new List<MeshRenderer>();
-        [System.NonSerialized] Transform _fpShelf;
-        [System.NonSerialized] readonly List<Transform> _fpBottles = new List<Transform>();
-        [System.NonSerialized] readonly List<Transform> _fpRings = new List<Transform>();
-        [System.NonSerialized] TextMeshProUGUI _fpTitle, _fpDayL;
-        [System.NonSerialized] List<Pill> _fpModes, _fpPick, _fpYesNo;
-        [System.NonSerialized] Slider _fpDays;
-        [System.NonSerialized] TextMeshProUGUI _fpDayT, _fpCount, _fpMsg;
-        [System.NonSerialized] RectTransform _fpJarBox, _fpSortBox, _fpDecide;
-        [System.NonSerialized] AskBox _fpAsk;
 
         // সাফ করুন এবং পুনরায় বেঁধে দিন
         void ClearPreserveRefs()
@@ -392,19 +380,13 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
         }
 
         // ==================================================================== 2) Soap
-        [System.NonSerialized] Transform _spRoot, _spMix, _spLayer, _spBowl, _spRod, _spCake;
-        [System.NonSerialized] readonly List<Transform> _spCurds = new List<Transform>();
-        [System.NonSerialized] MeshRenderer _spMixR, _spLayerR, _spPh;
-        [System.NonSerialized] Transform _spBurner, _spSteam;
-        [System.NonSerialized] TextMeshProUGUI _spTitle, _spNext, _spTest, _spRead, _spMsg;
-        [System.NonSerialized] AskBox _spAsk;
 
         // সাফ করুন এবং পুনরায় বেঁধে দিন
         void ClearSoapRefs()
         {
             _spRoot = _spMix = _spLayer = _spBowl = _spRod = _spCake = null;
-            _spCurds.Clear(); _spMixR = _spLayerR = _spPh = null; _spBurner = _spSteam = null;
-            _spTitle = _spNext = _spTest = _spRead = _spMsg = null; _spAsk = null;
+            _spCurds.Clear(); _spMixR = _spLayerR = _spPh = null; _spBurner = null; _spSteam = null;
+            _spTitle = null; _spNext = _spTest = null; _spRead = _spMsg = null; _spAsk = null;
         }
 
         // তৈরি করুন

@@ -301,7 +301,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             rt.offsetMin = new Vector2(l, b); rt.offsetMax = new Vector2(-r, -t);
         }
 
-        static void Flex(GameObject go, float w)
+        static void Flex(GameObject go, float w = 1f)
         {
             var le = Get<LayoutElement>(go);
             // A preferredWidth of 0 means the width comes only from the flexible share, not from

@@ -449,7 +449,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             if (Application.isPlaying)
             {
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_titleBlock, _mid);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f);
             }
             MirrorTitles();
             // The sky is moved after the stage has been placed for this frame, so it never lags a

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive
+namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 {
     // ---------------------------------------------------------------------
     // Procedural concept illustrations for the radioactivity cards. Each
