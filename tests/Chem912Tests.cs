@@ -1,0 +1,99 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    // Part 8 (chem-9-12): the code-built chapter labs; each topic (the `part` field) is a job.
+    public class Chem912Tests
+    {
+        private const string Life = "TorsaTra._SSC.Chemistry.Ch12.Life.LifeLab";
+
+        private static Run Lab(string type, int part) =>
+            Run.Start("--add", type, "--field", type.Split('.').Last() + ".part=" + part);
+
+        // A text as shown, less its rich-text tags.
+        private static string Plain(string shown) => Regex.Replace(shown, "<[^>]*>", "");
+
+        private static int Count(string shown, string name) =>
+            shown.Split('\n').Count(l => l.TrimStart().StartsWith(name + " "));
+
+        [Fact]
+        public void SaltBedDriesOverTheDaysAndIsHarvestedOnlyWhenDry()
+        {
+            var run = Lab(Life, 0);
+
+            run.Input("set \"Salt Box/Slider\" 4", "click \"Salt Box/Button\"");
+            Assert.Contains(": 60%", Plain(run.Show("Kitchen Panel/Reading")));
+            Assert.DoesNotContain("Salt Heap", run.Show("Salt Bed"));
+
+            run.Input("set \"Salt Box/Slider\" 12", "click \"Salt Box/Button\"", "frames 2");
+            Assert.Contains(": 0%", Plain(run.Show("Kitchen Panel/Reading")));
+            Assert.Contains("Salt Heap", run.Show("Salt Bed"));
+            Assert.Equal(0, Count(run.Show("Salt Bed"), "Crystal"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PickleWithoutVinegarGrowsMoldAfterTheFourthDay()
+        {
+            var run = Lab(Life, 1);
+
+            run.Input("set \"Jar Box/Slider\" 4", "frames 1");
+            Assert.Equal(0, Count(run.Show("Pickle Jars"), "Mold"));
+
+            run.Input("set \"Jar Box/Slider\" 14", "frames 1");
+            Assert.Equal(11, Count(run.Show("Pickle Jars"), "Mold"));
+            Assert.StartsWith("Day Label text=\"14", run.Show("Day Label"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SoapMakingStepsForwardOneStepAClick()
+        {
+            var run = Lab(Life, 2);
+
+            run.Input("click \"Soap Panel/Button\"", "click \"Soap Panel/Button\"");
+
+            Assert.Contains(" 2/5", Plain(run.Show("Input Panel/Viewport/Content/Badge")));
+            Assert.Contains("3", Plain(run.Show("Soap Panel/Button")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CleaningRubIsOpenOnlyAfterTheCleanerIsAdded()
+        {
+            var run = Lab(Life, 3);
+            Assert.Matches(@"Clean Actions\s+Button \[button\][\s\S]*Button \[button disabled\]", run.Show("Clean Actions"));
+
+            run.Input("click \"Clean Actions/Button\"");
+
+            Assert.Matches(@"Clean Actions\s+Button \[button disabled\][\s\S]*Button \[button\]", run.Show("Clean Actions"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BleachIsAppliedOnceUntilAnotherCleanerIsPicked()
+        {
+            var run = Lab(Life, 4);
+
+            run.Input("click \"Bleach Panel/Button\"", "frames 3");
+
+            Assert.StartsWith("Button [button disabled]", run.Show("Bleach Panel/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LimeRaisesAcidSoilPhAndStopsAtTen()
+        {
+            var run = Lab(Life, 5);
+
+            run.Input("click \"Add Buttons/Button\"", "click \"Add Buttons/Button\"", "click \"Add Buttons/Button\"");
+            Assert.Contains("pH 6.3", Plain(run.Show("Agri Panel/Reading/Values")));
+
+            run.Input(Enumerable.Repeat("click \"Add Buttons/Button\"", 8).ToArray());
+            Assert.Contains("pH 10 ", Plain(run.Show("Agri Panel/Reading/Values")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
