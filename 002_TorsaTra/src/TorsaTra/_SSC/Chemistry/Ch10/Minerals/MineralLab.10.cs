@@ -471,12 +471,5 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             }
             return row;
         }
-
-        private sealed class TabCard
-        {
-            public Image bg, stroke, glow, tagBg;
-            public TextMeshProUGUI title, tag, sub;
-            public TextMeshProUGUI chevron;
-        }
     }
 }

@@ -65,7 +65,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             return p;
         }
 
-        private Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size)
+        private Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size = 16f)
         {
             // style: 0 = selection button (tinted with stroke)   1 = compact dark tag pill
             var tr = UiRect("Button", parent);

@@ -11,7 +11,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
         #region ---------------------------------------------------------- auto-rig (shared + topic panels)
 
         /// <summary>Section heading: accent title with optional muted hint on the right.</summary>
-        void SectionHeader(Transform parent, string title, string right)
+        void SectionHeader(Transform parent, string title, string right = "")
         {
             RectTransform row = HBox(parent, 8f, TextAnchor.MiddleLeft, "Section Header");
             TextMeshProUGUI l = Txt(row, title, 16f, CAccent, FontStyles.Bold, TextAlignmentOptions.MidlineLeft, "Title");
@@ -127,7 +127,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
         RectTransform UiRect(string objName, Transform parent, bool keep = true)
             => (RectTransform)Make(objName, parent, true, keep).transform;
 
-        static void Stretch(RectTransform rt, float l, float b, float r, float t)
+        static void Stretch(RectTransform rt, float l = 0f, float b = 0f, float r = 0f, float t = 0f)
         {
             rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.pivot = new Vector2(0.5f, 0.5f);
             // Each value insets from its own edge. Right and top are negated because offsetMax
@@ -135,7 +135,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             rt.offsetMin = new Vector2(l, b); rt.offsetMax = new Vector2(-r, -t);
         }
 
-        static void Flex(GameObject go, float w)
+        static void Flex(GameObject go, float w = 1f)
         {
             LayoutElement le = Get<LayoutElement>(go);
             // A preferred width of 0 means the width comes only from the flexible share. Siblings

@@ -471,7 +471,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             }
         }
 
-        void Note(TextMeshProUGUI t, string s, int tone)            // tone: 0 neutral · 1 milestone · 2 blocked
+        void Note(TextMeshProUGUI t, string s, int tone = 0)            // tone: 0 neutral · 1 milestone · 2 blocked
         {
             if (!t) { return; }
             bool on = !string.IsNullOrEmpty(s);

@@ -57,7 +57,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
         private void RefreshGuide() { if (!_gTag) return; TopicGuide(); }
 
         // pills = the legit picks (each gets the full halo+pulse treatment). rects = extra stops for this task.
-        private void Hint(string key, Pill[] pills, params RectTransform[] rects)
+        private void Hint(string key, Pill[] pills = null, params RectTransform[] rects)
         {
             // Every hint pass first fully undoes the previous one: pill highlight and pulse scale
             // reset, halos hidden, lifted canvases dropped back. Only then is the new set built,
@@ -248,7 +248,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             return made;
         }
 
-        private Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border)
+        private Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border = 0f)
         {
             if (_assets.TryGetValue(key, out var cached) && cached is Sprite hit && hit) return hit;
             var tex = makeTex();
@@ -351,7 +351,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             mat.SetColor(EmissionId, c);
         }
 
-        private static void MakeTransparent(Material mat, bool additive)
+        private static void MakeTransparent(Material mat, bool additive = false)
         {
             if (mat.HasProperty("_Surface")) mat.SetFloat("_Surface", 1f);
             // A URP _Blend value of 2 selects additive and 0 selects alpha blending. This stays
@@ -437,7 +437,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
         private Material RingMat(Color c) => Unlit("ring_" + Key(c), c, false, null, true);
         private Material RingGlowMat(Color c) => Unlit("ringglow_" + Key(c), c, true, null, true);
 
-        private void Tint(Renderer r, Color c, Color emission)
+        private void Tint(Renderer r, Color c, Color emission = default)
         {
             if (!r) return;
             if (_mpb == null) _mpb = new MaterialPropertyBlock();

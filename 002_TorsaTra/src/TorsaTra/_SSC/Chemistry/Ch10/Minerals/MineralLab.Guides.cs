@@ -198,9 +198,9 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
                 ElectroUI();
             });
 
-            var read = Card(panel, "Reading", padding: new RectOffset(12, 12, 10, 12), gap: 6f);
+            var read = Card(panel, "Reading", CPanelCard, 12f, new RectOffset(12, 12, 10, 12), 6f);
             SectionHeader(read, "কী ঘটছে", "অ্যানোড + · ক্যাথোড -");
-            _elRead = InfoText(read, "", boxId: "Values");
+            _elRead = InfoText(read, "", 16f, CInk, "Values");
             NoteCard(panel, out _elMsg);
 
             _elAsk = MakeAsk(panel, "Electro Ask", MineralContent.EQuiz);
@@ -216,7 +216,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             var intro = InfoBlock(p, "Intro");
             InfoText(intro, "গলিত বা দ্রবীভূত আয়নিক যৌগে বিদ্যুৎ চালালে ধনাত্মক ধাতব আয়ন <b>ক্যাথোডে</b> (ঋণাত্মক প্রান্ত) গিয়ে ইলেকট্রন নিয়ে ধাতু হয়, আর ঋণাত্মক আয়ন <b>অ্যানোডে</b> ইলেকট্রন ছেড়ে দেয়। এভাবে সক্রিয় ধাতু নিষ্কাশন, অবিশুদ্ধ ধাতু বিশোধন আর ধাতুর প্রলেপ দেওয়া হয়।", 18f, CInk, "Body");
             var eqs = Block(p, "Equations", "কপার বিশোধনের বিক্রিয়া");
-            InfoText(eqs, "অ্যানোডে: Cu(s) → Cu<sup>2+</sup> + 2e<sup>-</sup><br>ক্যাথোডে: Cu<sup>2+</sup> + 2e<sup>-</sup> → Cu(s)<br>অ্যানোডের অপদ্রব্য নিচে জমে অ্যানোড মাড হয়।", color: CStageInk, boxId: "Text");
+            InfoText(eqs, "অ্যানোডে: Cu(s) → Cu<sup>2+</sup> + 2e<sup>-</sup><br>ক্যাথোডে: Cu<sup>2+</sup> + 2e<sup>-</sup> → Cu(s)<br>অ্যানোডের অপদ্রব্য নিচে জমে অ্যানোড মাড হয়।", 16f, CStageInk, "Text");
             PointCards(p, MineralContent.EPoints);
             ExampleCards(p, MineralContent.EExamples);
             _panes[Part] = p.gameObject;

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch10.Minerals
+namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
 {
     public partial class MineralLab : MonoBehaviour
     {

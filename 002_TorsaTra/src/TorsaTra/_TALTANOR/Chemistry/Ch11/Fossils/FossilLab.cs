@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch11.Fossils {
+namespace TorsaTra._SSC.Chemistry.Ch11.Fossils {
     /// <summary>
     /// Chapter 11 (FOSSILS) - ONE simulator. Every concept of the unit is its own tab;
     /// the student moves between them without restarting.

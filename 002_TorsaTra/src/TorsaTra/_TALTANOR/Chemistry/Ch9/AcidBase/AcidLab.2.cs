@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch9.AcidBase
+namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 {
     public partial class AcidLab : MonoBehaviour
     {

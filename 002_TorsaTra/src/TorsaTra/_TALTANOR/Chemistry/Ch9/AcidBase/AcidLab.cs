@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch9.AcidBase
+namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 {
     public partial class AcidLab : MonoBehaviour
     {
