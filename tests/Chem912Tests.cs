@@ -8,6 +8,7 @@ namespace Tests
     public class Chem912Tests
     {
         private const string Life = "TorsaTra._SSC.Chemistry.Ch12.Life.LifeLab";
+        private const string Mineral = "TorsaTra._SSC.Chemistry.Ch10.Minerals.MineralLab";
 
         private static Run Lab(string type, int part) =>
             Run.Start("--add", type, "--field", type.Split('.').Last() + ".part=" + part);
@@ -93,6 +94,92 @@ namespace Tests
 
             run.Input(Enumerable.Repeat("click \"Add Buttons/Button\"", 8).ToArray());
             Assert.Contains("pH 10 ", Plain(run.Show("Agri Panel/Reading/Values")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OreSortingCountsARightAnswer()
+        {
+            var run = Lab(Mineral, 0);
+
+            run.Input("click \"Decide Buttons/Button\"");
+
+            Assert.Contains(": 1 / 6", Plain(run.Show("Ores Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ConcentrationStepLocksUntilItHasRun()
+        {
+            var run = Lab(Mineral, 1);
+
+            run.Input("click \"Concentrate Actions/Button\"");
+
+            Assert.Matches(@"Concentrate Actions\s+Button \[button disabled\]", run.Show("Concentrate Actions"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ExtractionMethodIsJudgedForTheMetal()
+        {
+            var run = Lab(Mineral, 2);
+
+            run.Input("click \"Method Buttons/Button\"");
+
+            Assert.Contains("2Al3+ + 6e- → 2Al", Plain(run.Show("Reactivity Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CryoliteLowersTheMeltAndPowerOverASolidMixMakesNoAluminium()
+        {
+            var run = Lab(Mineral, 3);
+            Assert.Contains("2050°C", Plain(run.Show("Electro Panel/Reading")));
+
+            run.Input("click \"Electro Panel/Switch Row\"", "frames 10");
+            Assert.Contains("Al: 0%", Plain(run.Show("Electro Panel/Reading")));
+            Assert.NotEqual("Note text=\"\"", run.Show("Electro Panel/Note Card/Note").Trim());
+
+            run.Input("click \"Aluminium Box/Switch Row\"");
+            Assert.Contains("900°C", Plain(run.Show("Electro Panel/Reading")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AlloyShareSplitsTheHundredPercent()
+        {
+            var run = Lab(Mineral, 4);
+
+            run.Input("set \"Alloys Panel/Slider\" 30");
+
+            var read = Plain(run.Show("Alloys Panel/Reading"));
+            Assert.Contains("(Cu): 70%", read);
+            Assert.Contains("(Zn): 30%", read);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AfterAWeekOnlyTheTubeWithAirAndWaterRusts()
+        {
+            var run = Lab(Mineral, 5);
+
+            run.Input("set \"Corrosion Panel/Slider\" 7", "frames 2");
+
+            Assert.Matches(@" 4 ", Plain(run.Show("Corrosion Panel/Note Card/Note")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ContactProcessConvertsBestAtFourHundredFifty()
+        {
+            var run = Lab(Mineral, 6);
+
+            run.Input("set \"Plant Box/Slider\" 300");
+            Assert.Contains("SO3", Plain(run.Show("Sulfur Panel/Reading")));
+            Assert.Contains(": 30%", Plain(run.Show("Sulfur Panel/Reading")));
+
+            run.Input("set \"Plant Box/Slider\" 450");
+            Assert.Contains(": 98%", Plain(run.Show("Sulfur Panel/Reading")));
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
