@@ -10,6 +10,9 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
     /// </summary>
     internal static class FossilContent
     {
+        // The icon ids that the lab names (IconSprite paints them).
+        internal static class Icon { internal const int Bulb = 9; }
+
         internal const string ChapterTitle = "খনিজ সম্পদ: জীবাশ্ম";
 
         internal const string FEyebrow = "জীবাশ্ম জ্বালানি";

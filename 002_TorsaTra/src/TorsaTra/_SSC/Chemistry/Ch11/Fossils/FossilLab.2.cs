@@ -134,7 +134,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
             }
         }
 
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t)
             {
@@ -669,6 +669,8 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
             // atom order added here.
             b.Clear();
             group = Vector3.zero;
+            void AddAtom(string el, float x, float y) => a.Add(new SAtom { el = el, p = new Vector3(x, y, 0f) });
+            void AddBond(int from, int to, int order) => b.Add(new SBond { a = from, b = to, order = order });
             switch (id)
             {
                 case 0: // ethene, C=C

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Notes;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
 using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
 using TMPro;
@@ -104,12 +103,6 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
         private void Section(Transform parent, string title)
         {
             Txt(parent, title, 16, Fade(CStageInk, 0.62f), FontStyles.Bold, TextAlignmentOptions.TopLeft, "Heading");
-        }
-
-        private class TabCard
-        {
-            public Image bg, stroke, glow, tagBg;
-            public TextMeshProUGUI title, tag, sub, chevron;
         }
 
         /// Module/element list card: title + small tag, subtitle, chevron.
@@ -280,19 +273,6 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
             }
 
             return rt;
-        }
-
-        private class Pill
-        {
-            public Button button;
-            public Image fill, stroke;
-            public TextMeshProUGUI label;
-            public CanvasGroup group;
-            /// <summary>
-            /// SetPillOn gives style 0 and style 1 their own colours. Styles 2 and 3 share the card
-            /// colours.
-            /// </summary>
-            public int style; // 0 choice, 1 mode, 2 option, 3 mode-card (icon)
         }
 
         /// Step / Zoomed mode as a large icon + label card (no number).

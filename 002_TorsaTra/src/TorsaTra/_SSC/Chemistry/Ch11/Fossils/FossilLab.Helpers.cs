@@ -12,12 +12,6 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
     {
         // ---------- REUSABLE CONTROLS: shared building pieces ----------
 
-        private struct Stepper
-        {
-            public TextMeshProUGUI value;
-            public Pill minus, plus;
-        }
-
         private static Texture2D BevelTexture()
         {
             const int n = 68;

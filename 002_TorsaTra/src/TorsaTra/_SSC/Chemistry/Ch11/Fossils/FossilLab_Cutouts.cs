@@ -56,7 +56,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils {
             RectTransform r = HBox(p, 8, TextAnchor.MiddleLeft, "Groups Actions");
             _fgGo = MakePill(r, "বিক্রিয়া ঘটান", 0, GroupsGo, 16);
             _fgTest = MakePill(r, "নীল লিটমাস দিন", 1, GroupsLitmus, 15);
-            RectTransform a = Card(p, "Reading", CPanelCard, 12, new RectOffset(12, 12, PmCount, 12));
+            RectTransform a = Card(p, "Reading", CPanelCard, 12, new RectOffset(12, 12, PmCount, 12), 6);
             SectionHeader(a, "সমীকরণ", "");
             _fgRead = InfoText(a, "", 16, CInk, "Values");
             NoteCard(p, out _fgMsg);
@@ -70,7 +70,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils {
             RectTransform p = VBox(content, 12, "Groups Info");
             InfoHeader(p, "কার্যকরী মূলক", FossilContent.PartTags[4], "হাইড্রোকার্বন থেকে নতুন যৌগ");
             RectTransform a = InfoBlock(p, "Intro");
-            InfoText(a, "হাইড্রোকার্বনে একটি বিশেষ পরমাণুগুচ্ছ বা <b>কার্যকরী মূলক</b> যোগ হলে নতুন ধর্মের যৌগ তৈরি হয়: <b>-OH</b> থাকলে অ্যালকোহল, <b>-CHO</b> থাকলে অ্যালডিহাইড, <b>-COOH</b> থাকলে জৈব এসিড বা ফ্যাটি এসিড। পেট্রোলিয়াম থেকে পাওয়া হাইড্রোকার্বন থেকেই এগুলো তৈরি করা যায়।");
+            InfoText(a, "হাইড্রোকার্বনে একটি বিশেষ পরমাণুগুচ্ছ বা <b>কার্যকরী মূলক</b> যোগ হলে নতুন ধর্মের যৌগ তৈরি হয়: <b>-OH</b> থাকলে অ্যালকোহল, <b>-CHO</b> থাকলে অ্যালডিহাইড, <b>-COOH</b> থাকলে জৈব এসিড বা ফ্যাটি এসিড। পেট্রোলিয়াম থেকে পাওয়া হাইড্রোকার্বন থেকেই এগুলো তৈরি করা যায়।", 16, CInk);
             Table(p, "Uses Table", "অ্যালকোহল, অ্যালডিহাইড ও এসিডের ব্যবহার", FossilContent.GHead, FossilContent.GRows);
             PointCards(p, FossilContent.GPoints);
             ExampleCards(p, FossilContent.GExamples);
@@ -270,7 +270,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils {
 
         // Highlight the given pills/controls after clearing the previous
         // highlights; a key that is already done just hides the tag.
-        void Hint(string key, Pill[] pills, params RectTransform[] rects)
+        void Hint(string key, Pill[] pills = null, params RectTransform[] rects)
         {
             // Revert previous pill scaling; remove previous highlights.
             foreach (Pill p in _gOn)
@@ -489,7 +489,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils {
             { Done("h_series"); _hcS = i; _hcCount = Mathf.Max(HcMin, _hcCount); HcBuild(); HydrocarbonUI(); });
             for (int i = 0; i < 3; i++) SetPillText(_hcSeries[i], FossilContent.HSeries[i]);
             _hcN = MakeStepper(p, "কার্বন সংখ্যা (n)", delegate { HcSetN(_hcCount - 1); }, delegate { HcSetN(_hcCount + 1); });
-            RectTransform a = Card(p, "Reading", CPanelCard, 12, new RectOffset(12, 12, PmCount, 12));
+            RectTransform a = Card(p, "Reading", CPanelCard, 12, new RectOffset(12, 12, PmCount, 12), 6);
             SectionHeader(a, "সংকেত বের করি", "");
             _hcRead = InfoText(a, "", 16, CInk, "Values");
             NoteCard(p, out _hcMsg);
