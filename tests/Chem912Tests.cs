@@ -9,6 +9,7 @@ namespace Tests
     {
         private const string Life = "TorsaTra._SSC.Chemistry.Ch12.Life.LifeLab";
         private const string Mineral = "TorsaTra._SSC.Chemistry.Ch10.Minerals.MineralLab";
+        private const string Fossil = "TorsaTra._SSC.Chemistry.Ch11.Fossils.FossilLab";
 
         private static Run Lab(string type, int part) =>
             Run.Start("--add", type, "--field", type.Split('.').Last() + ".part=" + part);
@@ -180,6 +181,81 @@ namespace Tests
 
             run.Input("set \"Plant Box/Slider\" 450");
             Assert.Contains(": 98%", Plain(run.Show("Sulfur Panel/Reading")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FossilFormationTimeFollowsTheSlider()
+        {
+            var run = Lab(Fossil, 0);
+
+            run.Input("set \"Formation Panel/Slider\" 150", "frames 2");
+
+            Assert.Contains("Value text=\"150 ", Plain(run.Show("Formation Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistillationFractionShowsItsBoilingRangeAndCarbons()
+        {
+            var run = Lab(Fossil, 1);
+
+            run.Input("click \"Fraction Buttons/Button\"");
+
+            var read = Plain(run.Show("Distill Panel"));
+            Assert.Contains(": 0-20°C", read);
+            Assert.Contains(": 1-4", read);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AlkaneFormulaIsWorkedOutFromTheCarbonCount()
+        {
+            var run = Lab(Fossil, 2);
+
+            run.Input("click \"Series Buttons/Button\"");
+
+            var read = Plain(run.Show("Hydrocarbon Panel/Reading"));
+            Assert.Contains("CnH2n+2", read);
+            Assert.Contains("H = 2n + 2 = 4", read);
+            Assert.Contains("CH4", read);
+            Assert.StartsWith("Button [button disabled]", run.Show("Stepper/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GasIsPassedThroughBromineWaterOnce()
+        {
+            var run = Lab(Fossil, 3);
+
+            run.Input("click \"Gas Buttons/Button\"", "click \"Gas Box/Button\"");
+
+            Assert.StartsWith("Button [button disabled]", run.Show("Gas Box/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FunctionalGroupReactionRunsOnce()
+        {
+            var run = Lab(Fossil, 4);
+
+            run.Input("click \"Groups Actions/Button\"");
+
+            Assert.StartsWith("Button [button disabled]", run.Show("Groups Actions/Button"));
+            Assert.Contains("CH2=CH2 + H2O → CH3-CH2OH", Plain(run.Show("Groups Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PolymerisationRefusesAtRoomTemperature()
+        {
+            var run = Lab(Fossil, 5);
+
+            run.Input("set \"Polymer Panel/Slider\" 1000", "click \"Polymer Panel/Button\"", "frames 3");
+
+            var note = Plain(run.Show("Polymer Panel/Note Card/Note"));
+            Assert.Contains("1000 atm", note);
+            Assert.Contains("200°C", note);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
