@@ -10,17 +10,6 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
     // The shared ones are as the sibling chemistry labs declare them.
     public partial class EnergyUseLab
     {
-        class Pill
-        {
-            public Button button;
-            public Image fill, stroke;
-            public TextMeshProUGUI label;
-            public CanvasGroup group;
-            public int style;
-        }
-
-        class Meter { public RectTransform fill; public Image fillImg; public TextMeshProUGUI value; }
-
         class QFlow
         {
             public Ask ask;
