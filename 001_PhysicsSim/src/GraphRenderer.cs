@@ -60,7 +60,7 @@ namespace PhysicsSim
 
         private static readonly Vector2 UV = Vector2.zero;
 
-        public void SetSegments(List<SegmentResult> segments, bool showLabels)
+        public void SetSegments(List<SegmentResult> segments, bool showLabels = false)
         {
             // The list is copied, so later changes to the caller's list do not reach the plot
             // until SetSegments is called again.

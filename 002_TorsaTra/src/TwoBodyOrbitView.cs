@@ -29,7 +29,7 @@ public class TwoBodyOrbitView : MonoBehaviour
 
     void Update()
     {
-        if (lab.playing && lab.mode == GravityLabManager.ProblemMode.MutualForce)
+        if (lab.playing && lab.mode == GravityLabManager.LabMode.Force)
         {
             // Angular speed falls as distance^1.5, echoing Kepler's third law; at D = 6 it is 1.6
             // / 1.6^1.5 ≈ 0.79 rad/s.

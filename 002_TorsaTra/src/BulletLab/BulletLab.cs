@@ -217,7 +217,7 @@ namespace BulletLab
         }
 
         // Graph segment holding the penetration phase.
-        const Segment PenSeg = Segment.Seg0;
+        const Segment PenSeg = Segment.OA;
 
         void BuildGraph()
         {

@@ -201,10 +201,10 @@ namespace ForceLab
             // Two-phase runs graph only the first phase up to t, not the full Duration.
             float tTotal = (core.Method == ForceMethod.TwoPhase) ? core.t : core.Duration();
             float vEnd   = core.VAt(tTotal);
-            var r = _gmodel.Compute(Segment.End, core.u, tTotal, vEnd);
+            var r = _gmodel.Compute(Segment.OA, core.u, tTotal, vEnd);
             if (r.Ok)
             {
-                var tl = _gmodel.BuildTimeline(Segment.End);
+                var tl = _gmodel.BuildTimeline(Segment.OA);
                 if (tl.Count > 0) graph.SetSegments(tl);
                 else graph.Clear();
             }

@@ -178,12 +178,12 @@ namespace FrictionLab
             float amt = (invertScroll ? -meters : meters) * unitsPerMeter;
             Vector4 v = _offsetBase;
             // Any axis other than X moves the y component of the offset vector.
-            if (scrollAxis == GridAxis.X) v.x = _offsetBase.x + amt;
+            if (scrollAxis == GridAxis.WorldX) v.x = _offsetBase.x + amt;
             else                          v.y = _offsetBase.y + amt;
             _gridMat.SetVector(_offsetId, v);
         }
         private float GridShift => _gridReady
-            ? (scrollAxis == GridAxis.X ? _gridMat.GetVector(_offsetId).x
+            ? (scrollAxis == GridAxis.WorldX ? _gridMat.GetVector(_offsetId).x
                                         : _gridMat.GetVector(_offsetId).y) : 0f;
         void CacheBox()
         { if (box == null) return; _boxBaseScale = box.localScale; _boxBasePos = box.localPosition; }
@@ -306,10 +306,10 @@ namespace FrictionLab
             float dur = Mathf.Max(simDuration, 0.01f);
             float ve  = core.VAt(dur);
 
-            var okA = _gmodel.Compute(Segment.UpdateModel, 0f, dur, ve);
+            var okA = _gmodel.Compute(Segment.OA, 0f, dur, ve);
             if (okA.Ok)
             {
-                var nat = _gmodel.BuildTimeline(Segment.UpdateModel);
+                var nat = _gmodel.BuildTimeline(Segment.OA);
                 if (nat.Count > 0) graph.SetSegments(nat, false);
                 else               graph.Clear();
             }

@@ -8,7 +8,7 @@ namespace MirrorSim
         [Header("Mirror Surface")]
         public SurfaceType surfaceType = SurfaceType.Spherical;
 
-        [Header("Simulation Plane")]
+        // Simulation Plane
         [Tooltip("Local axis for the principal axis. Usually X (transform.right).")]
         public Vector3 axisWorld => transform.right.normalized;
 

@@ -1154,8 +1154,8 @@ namespace MirrorSim
         {
             // Only the active modes are stopped. An inactive controller keeps whatever animation
             // state it had.
-            if (rayMode != null && rayMode.enabledRayMode) rayMode.StopAnimation(resetToStart: true);
-            if (objectMode != null && objectMode.enabledObjectMode) objectMode.StopAnimation(resetToStart: true);
+            if (rayMode != null && rayMode.enabledRayMode) rayMode.StopAnimation(showFullRays: true);
+            if (objectMode != null && objectMode.enabledObjectMode) objectMode.StopAnimation(showFullRays: true);
         }
 
         public void SetAnimationSpeed(float v)

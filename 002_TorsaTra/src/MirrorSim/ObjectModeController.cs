@@ -252,7 +252,7 @@ namespace MirrorSim
             bool drawObjLine = !(useSprites && hideArrowWhenUsingSprites && objectSpriteRenderer != null && objectSpriteRenderer.enabled);
             if (drawObjLine)
             {
-                renderer.DrawRay(objBase, objTip, dashed: false, arrow: true);
+                renderer.DrawRay(objBase, objTip, isVirtual: false, isConstruction: false, drawArrow: true);
             }
 
             if (renderer.showLabels)
@@ -293,8 +293,8 @@ namespace MirrorSim
             if (drawImgLine)
             {
                 // Draw the vector from base to tip; dashed flag indicates "virtual".
-                if (isReal) renderer.DrawRay(imgBase, imgTip, dashed: false, arrow: false);
-                else renderer.DrawRay(imgBase, imgTip, dashed: true, arrow: false);
+                if (isReal) renderer.DrawRay(imgBase, imgTip, isVirtual: false, isConstruction: false, drawArrow: false);
+                else renderer.DrawRay(imgBase, imgTip, isVirtual: true, isConstruction: false, drawArrow: false);
             }
 
             if (renderer.showLabels)
@@ -787,7 +787,7 @@ namespace MirrorSim
 
             Vector3 p0 = model.Local2DToWorld(origin);
             Vector3 p1 = model.Local2DToWorld(inHit.point);
-            renderer.DrawRay(p0, p1, dashed: false, arrow: true);
+            renderer.DrawRay(p0, p1, isVirtual: false, isConstruction: false, drawArrow: true);
 
             Vector2 outDir;
             switch (outgoingMode)
@@ -809,7 +809,7 @@ namespace MirrorSim
             }
 
             Vector3 p2 = model.Local2DToWorld(inHit.point + outDir * rayDrawLength);
-            renderer.DrawRay(p1, p2, dashed: false, arrow: true);
+            renderer.DrawRay(p1, p2, isVirtual: false, isConstruction: false, drawArrow: true);
 
             Vector3 vEnd = model.Local2DToWorld(inHit.point - outDir * (rayDrawLength * 0.65f));
             renderer.DrawRay(p1, vEnd, true, true, false);
@@ -825,11 +825,11 @@ namespace MirrorSim
 
             Vector3 p0 = model.Local2DToWorld(origin);
             Vector3 p1 = model.Local2DToWorld(inHit.point);
-            renderer.DrawRay(p0, p1, dashed: false, arrow: true);
+            renderer.DrawRay(p0, p1, isVirtual: false, isConstruction: false, drawArrow: true);
 
             Vector2 outDir = model.Reflect(incomingDir, inHit.normal);
             Vector3 p2 = model.Local2DToWorld(inHit.point + outDir * rayDrawLength);
-            renderer.DrawRay(p1, p2, dashed: false, arrow: true);
+            renderer.DrawRay(p1, p2, isVirtual: false, isConstruction: false, drawArrow: true);
 
             Vector3 vEnd = model.Local2DToWorld(inHit.point - outDir * (rayDrawLength * 0.65f));
             renderer.DrawRay(p1, vEnd, true, true, false);

@@ -304,7 +304,7 @@ namespace MirrorSim
                 if (!ar.hasHit)
                 {
                     Vector3 headEnd = LerpAlong(ar.p0, ar.p1, travel, ar.totalLen);
-                    renderer.DrawRay(ar.p0, headEnd, isVirtualSegment: false, isConstruction: ar.isConstruction, showArrow: true);
+                    renderer.DrawRay(ar.p0, headEnd, isVirtual: false, isConstruction: ar.isConstruction, drawArrow: true);
                     continue;
                 }
 
@@ -313,13 +313,13 @@ namespace MirrorSim
                 {
                     // head is before / at the mirror hit
                     Vector3 headEnd = ar.p0 + (ar.p1 - ar.p0).normalized * travel;
-                    renderer.DrawRay(ar.p0, headEnd, isVirtualSegment: false, isConstruction: ar.isConstruction, showArrow: true);
+                    renderer.DrawRay(ar.p0, headEnd, isVirtual: false, isConstruction: ar.isConstruction, drawArrow: true);
                     continue;
                 }
 
                 // reflected part
                 // draw the "locked" incoming segment fully
-                renderer.DrawRay(ar.p0, ar.p1, isVirtualSegment: false, isConstruction: ar.isConstruction, showArrow: false);
+                renderer.DrawRay(ar.p0, ar.p1, isVirtual: false, isConstruction: ar.isConstruction, drawArrow: false);
 
                 // draw reflected head segment
                 float remaining = travel - ar.len01;
@@ -327,12 +327,12 @@ namespace MirrorSim
                 // finish the cycle.
                 float headLen = Mathf.Min(remaining, ar.len12);
                 Vector3 reflEnd = ar.p1 + (ar.p2 - ar.p1).normalized * headLen;
-                renderer.DrawRay(ar.p1, reflEnd, isVirtualSegment: false, isConstruction: ar.isConstruction, showArrow: true);
+                renderer.DrawRay(ar.p1, reflEnd, isVirtual: false, isConstruction: ar.isConstruction, drawArrow: true);
 
                 // virtual extension
                 if (ar.showVirtual && (!revealVirtualAfterHit || remaining > 0.02f))
                 {
-                    renderer.DrawRay(ar.p1, ar.vEnd, isVirtualSegment: true, isConstruction: ar.isConstruction, showArrow: false);
+                    renderer.DrawRay(ar.p1, ar.vEnd, isVirtual: true, isConstruction: ar.isConstruction, drawArrow: false);
                 }
             }
         }
@@ -419,23 +419,23 @@ namespace MirrorSim
             {
                 Vector3 p0 = model.Local2DToWorld(originLocal);
                 Vector3 p1 = model.Local2DToWorld(hit.point);
-                renderer.DrawRay(p0, p1, isVirtualSegment: false, isConstruction: isConstruction);
+                renderer.DrawRay(p0, p1, isVirtual: false, isConstruction: isConstruction);
 
                 Vector2 reflectedDir = model.Reflect(dirLocal, hit.normal);
                 Vector3 p2 = model.Local2DToWorld(hit.point + reflectedDir * rayDrawLength);
-                renderer.DrawRay(p1, p2, isVirtualSegment: false, isConstruction: isConstruction);
+                renderer.DrawRay(p1, p2, isVirtual: false, isConstruction: isConstruction);
 
                 if (showVirtualExtensions)
                 {
                     Vector3 p2v = model.Local2DToWorld(hit.point - reflectedDir * virtualLength);
-                    renderer.DrawRay(p1, p2v, isVirtualSegment: true, isConstruction: isConstruction, showArrow: false);
+                    renderer.DrawRay(p1, p2v, isVirtual: true, isConstruction: isConstruction, drawArrow: false);
                 }
             }
             else
             {
                 Vector3 p0 = model.Local2DToWorld(originLocal);
                 Vector3 p1 = model.Local2DToWorld(originLocal + dirLocal * rayDrawLength);
-                renderer.DrawRay(p0, p1, isVirtualSegment: false, isConstruction: isConstruction);
+                renderer.DrawRay(p0, p1, isVirtual: false, isConstruction: isConstruction);
             }
         }
     }

@@ -364,13 +364,13 @@ namespace MomentumLab
             _gmodel.Reset();
             // The graph is drawn from u, dur and Vfin of core; if the model rejects these numbers,
             // the board is cleared rather than left showing the previous run.
-            if (!_gmodel.Compute(PhysicsSim.Segment.One, core.u, core.dur, core.Vfin()).Ok)
+            if (!_gmodel.Compute(PhysicsSim.Segment.OA, core.u, core.dur, core.Vfin()).Ok)
             {
                 graph.Clear();
                 return;
             }
 
-            var timeline = _gmodel.BuildTimeline(PhysicsSim.Segment.One);
+            var timeline = _gmodel.BuildTimeline(PhysicsSim.Segment.OA);
             if (timeline.Count == 0) graph.Clear();
             else graph.SetSegments(timeline);
 

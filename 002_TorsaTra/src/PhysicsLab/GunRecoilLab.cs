@@ -387,7 +387,7 @@ namespace PhysicsLab
                 $"\\Rightarrow V = \\frac{{-mv}}{{M}}\\\\\r\n                       \\Rightarrow V = \\frac{{-({m:0.##} \\times {v:0})}}{{{M:0.#}}} \\\\\r\n                       \\therefore V= {V:0.##}\\ \\text{{ms}}^{{-1}}",
                 trailingBreak: true);
 
-            SimUi.SetTex(derivationText, _sb.ToString(), singleLine: false);
+            SimUi.SetTex(derivationText, _sb.ToString());
         }
 
         private void AppendLatexLine(string color, bool bold, string body, bool trailingBreak = true)

@@ -300,7 +300,7 @@ namespace PhysicsLab
                     : $"\\therefore m_1 v_{{01}} + m_2 v_{{02}} = m_1 v_1 + m_2 v_2",
                 trailingBreak: false);
 
-            SimUi.SetTex(derivationText, _sb.ToString(), singleLine: false);
+            SimUi.SetTex(derivationText, _sb.ToString());
 
             if (textObject != null)
             {

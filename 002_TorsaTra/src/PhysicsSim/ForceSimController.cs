@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
-using _TALTANOR.Script.Physic.Chapter2Motion;
+using _SSC.Script.Physic.Chapter2Motion;
 
 namespace PhysicsSim
 {
@@ -578,9 +578,9 @@ namespace PhysicsSim
             // also never go below zero.
             float vEnd = Mathf.Max(0f, _solution.VelocityAt(_duration));
 
-            if (_kinematics.Compute(Segment.DriveNormal, _solution.InitialVelocity, _duration, vEnd).Ok)
+            if (_kinematics.Compute(Segment.OA, _solution.InitialVelocity, _duration, vEnd).Ok)
             {
-                List<SegmentResult> timeline = _kinematics.BuildTimeline(Segment.DriveNormal);
+                List<SegmentResult> timeline = _kinematics.BuildTimeline(Segment.OA);
                 if (timeline != null && timeline.Count > 0)
                     graph.SetSegments(timeline, false);
                 else

@@ -509,7 +509,7 @@ namespace PhysicsSim
                 float p2 = Mathf.Min(pMaxKPa, r.F / (x2 / 10000f));
                 // Colour bands come from segment position only: the first third is High, the
                 // middle third Mid, the rest Low.
-                var segCalc = i < n / 3 ? Segment.High : i < 2 * n / 3 ? Segment.Mid : Segment.Low;
+                var segCalc = i < n / 3 ? Segment.OA : i < 2 * n / 3 ? Segment.AB : Segment.BC;
                 _segBuffer.Add(new SegmentResult { Segment = segCalc, U = p1, V = p2, T = segW });
             }
             graph.SetSegments(_segBuffer, false);

@@ -21,11 +21,4 @@ namespace PhysicsLab.Energy
         [Min(0.0001f)]
         public float multiplier = 2f;
     }
-
-    public enum EnergyProblemMode
-    {
-        EnergyEqualAtHeight,
-
-        PotentialEnergyIsMultipleOfKineticEnergyAtHeight
-    }
 }

@@ -33,7 +33,7 @@ namespace PhysicsSim.Perf
         }
 
         /// <summary>Same guard for TMP_InputField, so unchanged values do not mark its mesh dirty every frame.</summary>
-        public static void SetInput(TMP_InputField input, string value)
+        public static void SetInput(this TMP_InputField input, string value)
         {
             if (input == null) return;
             if (string.Equals(input.text, value, System.StringComparison.Ordinal)) return;
@@ -44,7 +44,7 @@ namespace PhysicsSim.Perf
         /// Writes a heavy label through the throttle. Outside play mode the
         /// value is applied at once.
         /// </summary>
-        public static void SetTex(TEXDraw label, string value, bool immediate = false)
+        public static void SetTex(this TEXDraw label, string value, bool immediate = false)
         {
             if (label == null) return;
             // Outside play mode there is no runner frame loop to land a staged value, so the write
@@ -58,7 +58,7 @@ namespace PhysicsSim.Perf
         }
 
         /// <summary>Writes a non-TEXDraw label (mass / speed / volume readouts) through the same throttle as <see cref="SetTex"/>.</summary>
-        public static void SetTextThrottled(TMP_Text label, string value, bool immediate = false)
+        public static void SetTextThrottled(this TMP_Text label, string value, bool immediate = false)
         {
             if (label == null) return;
             if (!Application.isPlaying)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using _SSC.Script.Physic.Chapter12;
 
 namespace _TALTANOR.Script.Physic.Chapter12
 {

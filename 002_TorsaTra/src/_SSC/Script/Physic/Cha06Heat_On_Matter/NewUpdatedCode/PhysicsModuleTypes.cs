@@ -1,3 +1,6 @@
+using _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode;
+using _TALTANOR.Script.Physic.Chapter12;
+
 namespace _SSC.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
 {
     public interface ICalculationStrategy
