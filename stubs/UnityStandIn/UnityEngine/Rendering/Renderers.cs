@@ -95,7 +95,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        private Vector3[] _positions = new Vector3[0];
+        private Vector3[] _positions = { Vector3.zero, new Vector3(0f, 0f, 1f) }; // a new LineRenderer holds two points, as in Unity
         private float _startWidth = 1f, _endWidth = 1f;
         public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;

@@ -1,0 +1,79 @@
+using Xunit;
+
+namespace Tests
+{
+    // Part 2 (motion): 001's distance-time simulator and the motion, force and mirror labs.
+    public class MotionTests
+    {
+        const string Simulator = "PhysicsSim.SimulationController";
+
+        [Fact]
+        public void SimulatorAppliesTheThreeSegmentsTotalsTheJourneyAndPlaysIt()
+        {
+            var run = Run.Start("--add", Simulator);
+            // Each segment's reference values stand in the fields: OA 0→15 in 6 s, AB 15→15 in 4 s, BC 15→0 in 6 s.
+            run.Input("click buttonApply");
+            Assert.Contains("a = 2.5 ms<sup>-2</sup>   |   s = 45 m", run.Show("resultOA"));
+            Assert.Contains("Phase AB", run.Show("hintText"));
+
+            run.Input("click buttonApply", "click buttonApply");
+            Assert.Contains("a = 0 ms<sup>-2</sup>   |   s = 60 m", run.Show("resultAB"));
+            Assert.Contains("a = -2.5 ms<sup>-2</sup>   |   s = 45 m", run.Show("resultBC"));
+            Assert.Contains("text=\"150 m\"", run.Show("totalDistText"));
+            Assert.Contains("buttonPlay [button]", run.Show("buttonPlay"));
+
+            run.Input("click buttonPlay", "frames 20");
+            Assert.Contains("text=\"Acceleration\"", run.Show("telePhase"));
+            Assert.DoesNotContain("Distance = 0.0 m", run.Show("teleDist"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatorRejectsAZeroTimeAndABrokenContinuationAndKeepsTheEarlierResult()
+        {
+            var run = Run.Start("--add", Simulator);
+            run.Input("type inputT 0", "click buttonApply");
+            Assert.Contains("Warning: Time (t) must be > 0", run.Show("messageText"));
+            Assert.Contains("Awaiting input...", run.Show("resultOA"));
+
+            run.Input("type inputT 6", "click buttonApply", "type inputU 10", "click buttonApply");
+            Assert.Contains("Warning: Continuation: AB", run.Show("messageText"));
+            Assert.Contains("s = 45 m", run.Show("resultOA"));
+            Assert.Contains("Awaiting input...", run.Show("resultAB"));
+        }
+
+        [Fact]
+        public void SimulatorAsksForTheEarlierSegmentsInContinuousModeButNotInSingleMode()
+        {
+            var run = Run.Start("--add", Simulator);
+            run.Input("set segmentDropdown BC", "click buttonApply");
+            Assert.Contains("Warning: Before OA", run.Show("messageText"));
+
+            run.Input("set modeDropdown Single", "set segmentDropdown BC", "click buttonApply");
+            Assert.Contains("a = -2.5 ms<sup>-2</sup>   |   s = 45 m", run.Show("resultBC"));
+            Assert.Contains("text=\"45 m\"", run.Show("totalDistText"));
+            Assert.Contains("Single mode: only segment BC", run.Show("hintText"));
+        }
+
+        [Fact]
+        public void PressureLabWorksOutForceAreaAndPressureForEachShape()
+        {
+            var run = Run.Start("--add", "PhysicsSim.PressureSim");
+            Assert.Contains("P = F ÷ A = 49 ÷ 0.01 = 4,900 Pa", run.Show("stepsText"));
+
+            run.Input("set shapeDropdown 1");
+            Assert.Contains("A = L × B = 0.15 × 0.1 = 0.015 m²", run.Show("stepsText"));
+            Assert.Contains("text=\"3,267 Pa\"", run.Show("pressureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerConceptShowsTheWorkAndEachMotorsPower()
+        {
+            var run = Run.Start("--add", "PhysicsSim.PowerConceptController");
+            Assert.Contains("W = mgh = 490 × 8 = <b>3920 J</b>", run.Show("derivationText"));
+            Assert.Contains("text=\"P = 392 W\"", run.Show("motor2PowerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
