@@ -75,5 +75,55 @@ namespace Tests
             Assert.Contains("text=\"P = 392 W\"", run.Show("motor2PowerText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void EnergyLabFindsTheHeightWhereOneEnergyIsNTimesTheOther()
+        {
+            var run = Run.Start("--add", "PhysicsLab.Energy.EnergySimulationController");
+            Assert.Contains("text=\"x = 33.33 m\"", run.Show("targetHeightText"));
+
+            run.Input("set heightSlider 90", "set multiplierSlider 3");
+            Assert.Contains("text=\"x = 3h / (3 + 1)\"", run.Show("formulaText"));
+            Assert.Contains("text=\"x = 67.5 m\"", run.Show("targetHeightText"));
+
+            run.Input("click ekEqualsNTimesEpButton");
+            Assert.Contains("text=\"Ek = 3 × Ep\"", run.Show("conditionText"));
+            Assert.Contains("text=\"x = 22.5 m\"", run.Show("targetHeightText"));
+
+            run.Input("type heightInput abc");
+            Assert.Contains("[input \"90 m\"]", run.Show("heightInput"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MirrorLabLocatesTheImageForConcaveAndConvexMirrors()
+        {
+            var run = Run.Start("--add", "MirrorSim.MirrorUIBindings");
+            Assert.Contains("u = 2 m   |   v = 2 m   |   m = -1x   |   Real Image, Inverted, Same size", run.Show("objectReadoutText"));
+
+            run.Input("set objectDistanceSlider 0.5", "frames 10");
+            Assert.Contains("v = -1 m   |   m = 2x   |   Virtual Image, Upright, Enlarged", run.Show("objectReadoutText"));
+
+            run.Input("set mirrorTypeDropdown Convex", "frames 10");
+            Assert.Contains("Convex Mirror   |   R = -2 m   |   f = -1 m", run.Show("mirrorReadoutText"));
+            Assert.Contains("v = -0.333 m   |   m = 0.667x   |   Virtual Image, Upright, Diminished", run.Show("objectReadoutText"));
+
+            run.Input("type radiusInput 4", "frames 10");
+            Assert.Contains("Concave Mirror   |   R = 4 m   |   f = 2 m", run.Show("mirrorReadoutText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BulletLabWorksOutTheDecelerationAndFiresThroughTheBlock()
+        {
+            var run = Run.Start("--add", "BulletLab.BulletLab", "--field", "BulletLab.BulletLab.fireFallbackDelay=0");
+            run.Input("set presetDropdown 1");
+            Assert.Contains("a = -23438 ms<sup>-2</sup>", run.Show("answerText"));
+            Assert.Contains("= 1.333 cm", run.Show("answerText"));
+
+            run.Input("click playButton", "frames 20");
+            Assert.DoesNotContain("t = 0.00 s", run.Show("readT"));
+            Assert.DoesNotContain("text=\"0.00 cm\"", run.Show("readDepth"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
