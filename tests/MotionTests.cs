@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -21,6 +23,9 @@ namespace Tests
             Assert.Contains("a = -2.5 ms<sup>-2</sup>   |   s = 45 m", run.Show("resultBC"));
             Assert.Contains("text=\"150 m\"", run.Show("totalDistText"));
             Assert.Contains("buttonPlay [button]", run.Show("buttonPlay"));
+            // The question table holds the journey's (t, v) columns, two a segment, running on from t = 0.
+            var table = string.Join(" ", Regex.Matches(run.Show("questionTable"), "text=\"([^\"]*)\"").Select(m => m.Groups[1].Value).Skip(1));
+            Assert.Equal("সময়\\nt(s) 0 3 6 8 10 13 16 বেগ\\nv(ms<sup>-1</sup>) 0 7.5 15 15 15 7.5 0", table);
 
             run.Input("click buttonPlay", "frames 20");
             Assert.Contains("text=\"Acceleration\"", run.Show("telePhase"));
@@ -53,6 +58,8 @@ namespace Tests
             Assert.Contains("a = -2.5 ms<sup>-2</sup>   |   s = 45 m", run.Show("resultBC"));
             Assert.Contains("text=\"45 m\"", run.Show("totalDistText"));
             Assert.Contains("Single mode: only segment BC", run.Show("hintText"));
+            Assert.EndsWith(" 0 3 6 বেগ\\nv(ms<sup>-1</sup>) 15 7.5 0",
+                string.Join(" ", Regex.Matches(run.Show("questionTable"), "text=\"([^\"]*)\"").Select(m => m.Groups[1].Value)));
         }
 
         [Fact]

@@ -95,6 +95,7 @@ namespace PhysicsSim
         public GraphRenderer graph;
         public CarController car;
         public PlaybackController playback;
+        public QuestionTableView questionTable;  // the (t, v) table of the journey
 
         [Header("── Colors")]
         public Color msgErrorColor   = new Color(1f, 0.36f, 0.36f);
@@ -354,6 +355,7 @@ namespace PhysicsSim
             // numbers.
             SetFormulaA(GetADisplay(_currentSegment), v, u, t);
             SetFormulaS(GetSDisplay(_currentSegment), v, u, t);
+            RefreshQuestionTable();
         }
 
         /// <summary>
@@ -643,6 +645,28 @@ namespace PhysicsSim
 
             // ── Refresh displacement formula inside segment panels ──
             RefreshAllFormulaDisplays();
+            RefreshQuestionTable();
+        }
+
+        /// <summary>
+        /// Hands the journey to the question table: samplesPerSegment columns a segment (Single:
+        /// the selected segment only), times running on from 0, segment borders highlighted.
+        /// </summary>
+        void RefreshQuestionTable()
+        {
+            if (questionTable == null) return;
+            var times = new List<float>();
+            var vels = new List<float>();
+            var mark = new List<bool>();
+            float t0 = 0f;
+            foreach (Segment seg in SegmentCatalog.Order)
+            {
+                if (_model.Mode == SimMode.Single && seg != _currentSegment) continue;
+                GetSegmentValues(seg, out float u, out float v, out float t);
+                AddSamples(times, vels, mark, t0, u, t, v, questionTable.samplesPerSegment, times.Count == 0);
+                t0 += t;
+            }
+            questionTable.SetData(times, vels, mark);
         }
 
         void RefreshResultBar(Segment seg, TMP_Text bar, CanvasGroup panel)
