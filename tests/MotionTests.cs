@@ -132,5 +132,31 @@ namespace Tests
             Assert.DoesNotContain("text=\"0.00 cm\"", run.Show("readDepth"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void NumberSystemConverterShowsBinaryOctalAndHexAndTakesNoNegatives()
+        {
+            var run = Run.Start("--add", "Phys.HSC_Part2.CH10.NumberSystemVisualizer");
+            run.Input("type decimalInput 45", "click convertButton");
+            Assert.Contains("text=\"101101\"", run.Show("binaryText"));
+            Assert.Contains("text=\"55\"", run.Show("octalText"));
+            Assert.Contains("text=\"2D\"", run.Show("hexText"));
+
+            run.Input("type decimalInput -3", "click convertButton");
+            Assert.Contains("text=\"0\"", run.Show("binaryText"));
+            Assert.Contains("[input \"0\"]", run.Show("decimalInput"));
+        }
+
+        [Fact]
+        public void AmplifierMultipliesTheInputAndSaturatesAtItsCap()
+        {
+            var run = Run.Start("--add", "Phys.HSC_Part2.CH10.WaveAmplifierBySlider");
+            run.Input("set inputSlider 0.5");
+            Assert.Contains("text=\"Input Volume 0.15\"", run.Show("inputVolumeText"));
+            Assert.Contains("text=\"Output Volume 0.80\"", run.Show("outputVolumeText"));
+
+            run.Input("set inputSlider 1");
+            Assert.Contains("text=\"Output Volume 1.00\"", run.Show("outputVolumeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
