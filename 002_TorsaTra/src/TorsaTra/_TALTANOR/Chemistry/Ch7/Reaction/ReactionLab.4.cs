@@ -1,12 +1,12 @@
 using System;
 using DG.Tweening;
-using TorsaTra._TALTANOR.Chemistry.Ch3.AtomicModel;
+using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch7.Reaction
+namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
     public partial class ReactionLab : MonoBehaviour
     {

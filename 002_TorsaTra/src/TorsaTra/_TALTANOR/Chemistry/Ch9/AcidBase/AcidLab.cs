@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch9.AcidBase
+namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 {
     public partial class AcidLab : MonoBehaviour
     {
@@ -547,5 +547,8 @@ namespace TorsaTra._TALTANOR.Chemistry.Ch9.AcidBase
             _cells.Add(c);
             return c;
         }
+
+        // A labelled bar: fill is scaled by SetMeter, value shows its reading.
+        class Meter { public RectTransform fill; public UnityEngine.UI.Image fillImg; public TMPro.TextMeshProUGUI value; }
     }
 }

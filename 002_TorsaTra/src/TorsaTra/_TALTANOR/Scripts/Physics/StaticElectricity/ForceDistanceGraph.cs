@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity
+namespace TorsaTra._SSC.Scripts.Physics.StaticElectricity
 {
     /// <summary>
     /// Inverse-square force vs distance graph.  Draws a reference curve kq/r²
@@ -373,7 +373,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity
                     markerValueLabel.gameObject.SetActive(true);
 
                 markerValueLabel.rectTransform.anchoredPosition = mark + markerLabelOffset;
-                markerValueLabel.text = "F = " + TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New.
+                markerValueLabel.text = "F = " + TorsaTra._SSC.Scripts.Physics.Chapter10.New.
                     CoulombsLaw.Plain(F) + " N";
             }
         }
