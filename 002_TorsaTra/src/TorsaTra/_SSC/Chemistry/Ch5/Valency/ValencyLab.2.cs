@@ -254,7 +254,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             if (stroke) stroke.GetComponent<Image>().color = tone == 1 ? Fade(CGood, 0.7f) : tone == 2 ? Fade(CBad, 0.7f) : CRim;
         }
 
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool has = !string.IsNullOrEmpty(s);

@@ -74,7 +74,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             // Without a formula scene root there is nothing to build into.
             if (!_fRoot) return;
             ClearCluster();
-            Ion pi = PIon, ni = NIon;
+            ValencyContent.Ion pi = PIon, ni = NIon;
             int a = _ua, b = _ub;
             // উপাদানগুলো ক্লাস্টারে এক একটা করে যোগ হয়,
             // হিসাবটি চার্জ সমতার (যৌগ নিরপেক্ষ)।

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
+using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
 
 namespace TorsaTra._SSC.Chemistry.Ch5.Valency
 {
@@ -131,7 +131,6 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             Txt(parent, title, 16f, Fade(CStageInk, 0.62f), FontStyles.Bold, TextAlignmentOptions.TopLeft, "Heading");
         }
 
-        class TabCard { public Image bg, stroke, glow, tagBg; public TextMeshProUGUI title, tag, sub; public Image chevron; }
 
         // A full-width rounded tab-menu card (title + tag on the first row, a
         // hint under it, a chevron, glow + depth + hover FX).

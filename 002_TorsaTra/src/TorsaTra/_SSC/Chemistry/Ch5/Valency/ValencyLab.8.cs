@@ -13,8 +13,7 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch5.Valency {
     // Valency & Ions: four interactive models, one per part, built in code.
-    [ExecuteAlways] [DefaultExecutionOrder(1000)]
-    public class ValencyLab : MonoBehaviour {
+    public partial class ValencyLab : MonoBehaviour {
         /// <summary>
         /// Builds a 68×68 rounded-square overlay: a white highlight on the upper half and a faint
         /// dark shade on the lower half, both strongest at the rim and fading inward.

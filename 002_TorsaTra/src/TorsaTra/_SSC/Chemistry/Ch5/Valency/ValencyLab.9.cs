@@ -10,8 +10,6 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch5.Valency
 {
-    [DefaultExecutionOrder(1000)]
-    [ExecuteAlways]
     public partial class ValencyLab : MonoBehaviour
     {
         private void ApplyStage(float dt)
@@ -390,19 +388,12 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
         private static readonly float[] ShellR = { 1.25f, 2f, 2.75f, 3.5f };
 
         public static readonly string[] PartObjects = { "Valence Electrons", "Valency", "Radicals", "Chemical Formula" };
-        private class Ball3 { public Transform root; public MeshRenderer body; public Transform glow; public MeshRenderer glowR; public float size; }
         private class ShellE { public Ball3 b; public int k, i, n; public bool outer; }
-        private class Pill
-        {
-            public Button button; public Image fill, stroke;
-            public TextMeshProUGUI label; public CanvasGroup group; public int style;
-        }
         private class TabCard
         {
             public Image bg, stroke, glow, tagBg;
             public TextMeshProUGUI title, tag, sub, chevron;
         }
-        private class PauseButton { public Image icon; public TextMeshProUGUI label; }
         private class SwitchRow { public Image track; public RectTransform knob; public TextMeshProUGUI state; }
         private class Stepper { public TextMeshProUGUI value; public Pill minus, plus; }
         private class Notation { public TextMeshProUGUI a, z, sym; }
