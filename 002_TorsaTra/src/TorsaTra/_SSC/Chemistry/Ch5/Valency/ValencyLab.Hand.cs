@@ -35,8 +35,6 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 _hGrp = Node("Atoms", _hRoot, false).transform;
                 float r = ElRad(y.c);
                 Atom(_hGrp, y.c, y.c, r, false);
-                var lbl = Label(_hGrp, y.c, Color.white, 4f, "Symbol", false);
-                lbl.transform.localPosition = new Vector3(0, 0, -r - 0.05f);
                 // Hands spread evenly round the atom in the view plane.
                 for (int k = 0; k < y.max; k++)
                 {
