@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using TEXDraw;
 
 namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Game.UI;
 using Newtonsoft.Json;
-using TEXDraw;
 using TMPro;
 using Unity.Collections;
 using Unity.Mathematics;
