@@ -95,5 +95,27 @@ namespace Tests
             Assert.Contains("! Al<sub>2</sub>(SO<sub>4</sub>)<sub>3</sub></b>", run.Show("Build Mode/Note Card"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void BalancedButUnreducedCountsAskToDivideByTheCommonFactor()
+        {
+            var run = Valency(3);
+            run.Input("frames 2", "click \"Positive Buttons/Button#6\"", "click \"Negative Buttons/Button#5\"",
+                "click \"Stepper/Button#2\"", "click \"Stepper/Button#4\"", "click \"Build Mode/Mode Row/Button\"", "frames 1");
+
+            Assert.Contains("= Mg<sub>2</sub>O<sub>2</sub>", run.Show("Preview"));
+            string note = run.Show("Build Mode/Note Card");
+            Assert.Contains(" = </font>4", note);
+            Assert.DoesNotContain("<b>wVK", note);
+        }
+
+        [Fact]
+        public void CarbonIsPairedOnlyWithOxide()
+        {
+            var run = Valency(3);
+            run.Input("frames 2", "click \"Positive Buttons/Button#12\"", "frames 1");
+
+            Assert.Contains("= CO</font>", run.Show("Preview"));
+        }
     }
 }
