@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.Chemistry;
-using TorsaTra._TALTANOR.Chemistry.Ch6.Mole;
-using TorsaTra._TALTANOR.UI.Theme;
+using TorsaTra._SSC.Chemistry;
+using TorsaTra._SSC.Chemistry.Ch6.Mole;
+using TorsaTra._SSC.UI.Theme;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch6.Mole
+namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 {
     /// <summary>
     /// Ch.6 — The Mole. Interactive 3D model lab.

@@ -1,11 +1,11 @@
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.Energy
+namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 {
     using System;
 
     using DG.Tweening;
 
-    using TorsaTra._TALTANOR.Chemistry.Ch3;
-    using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
+    using TorsaTra._SSC.Chemistry.Ch3;
+    using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
 
     using TMPro;
 
