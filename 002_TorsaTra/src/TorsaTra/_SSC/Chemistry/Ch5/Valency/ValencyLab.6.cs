@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
+using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
 
 namespace TorsaTra._SSC.Chemistry.Ch5.Valency
 {

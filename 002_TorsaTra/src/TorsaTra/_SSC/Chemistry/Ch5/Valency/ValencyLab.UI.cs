@@ -1,5 +1,5 @@
 using TorsaTra._SSC.Chemistry.Ch3;
-using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
+using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
