@@ -309,7 +309,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole {
 
             if (Application.isPlaying) {
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_titleBlock, _mid);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f);
             }
             MirrorTitles();
             // The sky follows the stage so the backdrop stays centred on the model.

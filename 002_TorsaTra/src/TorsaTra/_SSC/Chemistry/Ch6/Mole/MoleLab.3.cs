@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
-using TorsaTra._Core;
 
 namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 {

@@ -24,7 +24,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             if (stroke) stroke.GetComponent<Image>().color = tone == 2 ? Fade(CBad, 0.7f) : tone == 1 ? Fade(CGood, 0.7f) : CRim;
         }
 
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             var on = !string.IsNullOrEmpty(s);
@@ -208,7 +208,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         /// Each call replaces the whole highlight set: pills lose their on state and scale, halos
         /// hide and front canvases stop overriding sort order before the new targets are added.
         /// </summary>
-        void Hint(string key, Pill[] pills, params RectTransform[] rects)
+        void Hint(string key, Pill[] pills = null, params RectTransform[] rects)
         {
             foreach (var p in _gOn)
                 if (p != null && p.button) { SetPillOn(p, false); p.button.transform.localScale = Vector3.one; }
@@ -467,7 +467,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         }
 
         /// <summary>Shared lit material per key; <paramref name="emission"/> black = off.</summary>
-        UnityEngine.Material Lit(string key, Color c, float smooth, float metal, Color emission)
+        UnityEngine.Material Lit(string key, Color c, float smooth, float metal, Color emission = default)
             => Polish(Persist("mat_" + key, () =>
             {
                 var m = LitBase(); m.name = key; SetColor(m, c);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra._SSC.Mathematics.Geometry;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -14,7 +14,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         // ── 3D HELPERS ──
         static void Wipe(ref Transform t) { if (t) Zap(t.gameObject); t = null; }
         // Grid slot for item i of count: capped per row, each row centred.
-        static Vector3 Slot(int i, int count, int cols, float gap, Vector3 centre)
+        static Vector3 Slot(int i, int count, int cols, float gap, Vector3 centre = default)
         {
             // Never fewer than one column, and never more columns than items, so a short list
             // stays in one centred row.
@@ -197,7 +197,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             SetText(_mcN, Sci(n * 6.023e23) + "টি " + s.entity);
             SetText(_mcV, s.gas ? "<b>" + Num(n * 22.4, 2) + " লিটার</b>"
                 : "প্রযোজ্য নয় (গ্যাস নয়)");
-            string m = s != null && s.gas
+            string m = s.gas
                 ? "<b>" + Formula(s.f) + "</b> গ্যাস: " + Num(n, 1) + " মোল = " + Num(mass, 2)
                   + " গ্রাম = " + Num(n * 22.4, 1) + " লিটার (STP)। গ্যাস বদলে দেখুন, "
                   + "আয়তন একই থাকে কিন্তু ভর বদলায়!"

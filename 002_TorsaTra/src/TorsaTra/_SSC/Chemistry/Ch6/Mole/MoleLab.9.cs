@@ -493,7 +493,6 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         /// Holds the value label and both buttons so the caller can update the number and enable or
         /// disable the buttons.
         /// </summary>
-        private struct Stepper { public TextMeshProUGUI value; public Pill minus, plus; }
 
         private Stepper MakeStepper(Transform parent, string label, UnityEngine.Events.UnityAction dec, UnityEngine.Events.UnityAction inc)
         {

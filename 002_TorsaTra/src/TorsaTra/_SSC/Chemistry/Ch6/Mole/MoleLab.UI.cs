@@ -10,11 +10,6 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
     {
         /* ------------------------------------------------------- helpers */
 
-        private Sprite Round => Shapes.RoundedRect(40, 40, 10, out _, true);
-
-        /// <summary>Soft accent glow.</summary>
-        private Sprite CardGlow => Shapes.RadialGlow(64, 64, 0.62f, 16, out _, true);
-
         private void Section(Transform parent, string title)
         {
             Txt(parent, title, 16, Fade(CStageInk, 0.62f), FontStyles.Bold,

@@ -9,7 +9,6 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 {
-    [ExecuteAlways, DefaultExecutionOrder(1000)]
     public partial class MoleLab : MonoBehaviour
     {
         const int     CpMaxUnits = 8;

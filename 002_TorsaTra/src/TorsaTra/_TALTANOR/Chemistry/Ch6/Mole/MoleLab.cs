@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TorsaTra._SSC.Chemistry;
 using TorsaTra._SSC.Chemistry.Ch6.Mole;
-using TorsaTra._SSC.UI.Theme;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
