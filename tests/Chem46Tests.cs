@@ -117,5 +117,99 @@ namespace Tests
 
             Assert.Contains("= CO</font>", run.Show("Preview"));
         }
+
+        // The mole lab (chapter 6): one topic a part, 0 to 6.
+        static Run Mole(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch6.Mole.MoleLab",
+            "--field", "MoleLab.part=" + part);
+
+        // A shown text without its font tags.
+        static string Plain(string shown) => System.Text.RegularExpressions.Regex.Replace(shown, "<font=[^>]*>|</font>", "");
+
+        [Fact]
+        public void MolesProblemChecksThePickAndShowsTheSteps()
+        {
+            var run = Mole(0);
+            run.Input("frames 2", "click \"Problem Card/Answers/Button#2\"", "frames 1");
+            Assert.Contains("<b>‡g‡jwb|</b>", run.Show("Problems Panel/Note Card"));
+
+            run.Input("click \"Problem Card/Answers/Button#1\"", "click \"Solution Actions/Button#2\"", "frames 1");
+            Assert.Contains("<b>mwVK", run.Show("Problems Panel/Note Card"));
+            Assert.Contains("3. n = 36 / 18 = 2", Plain(run.Show("Step Line 3")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleConceptGivesMassParticlesAndGasVolume()
+        {
+            var run = Mole(1);
+            run.Input("frames 2", "set Slider 2", "click \"Substance Buttons/Button#6\"", "frames 1");
+
+            string readout = Plain(run.Show("Mole Readout"));
+            Assert.Contains("2 × 44 = <b>88", readout);
+            Assert.Contains("1.205 × 10<sup>24</sup>", readout);
+            Assert.Contains("<b>44.8", readout);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OneGramOfSodiumHydroxideIsAQuarterOfATenthMole()
+        {
+            var run = Mole(2);
+            run.Input("frames 2", "click \"Stepper/Button#2\"", "click \"Molarity Actions/Button#1\"", "frames 1");
+
+            Assert.Contains("n = 1 / 40 = <b>0.025", Plain(run.Show("Molarity Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WaterIsElevenPercentHydrogenByMass()
+        {
+            var run = Mole(3);
+            run.Input("frames 2", "click \"Sample Buttons/Button#1\"", "frames 1");
+            Assert.Contains("H: 2 × 1 = 2", Plain(run.Show("Composition Card")));
+            Assert.Contains("<b>11.11%</b>", Plain(run.Show("Composition Card")));
+
+            run.Input("click \"Composition Ask/Answers/Button#2\"", "frames 1");
+            Assert.Contains(": <b>CH</b>", Plain(run.Show("Result")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CoefficientsTwoOneTwoBalanceWaterFormation()
+        {
+            var run = Mole(4);
+            run.Input("frames 2");
+            Assert.Contains("<color=#ff8a80>1</color>", run.Show("Atom Table"));
+
+            run.Input("click \"Coefficient 1/Stepper/Button#2\"", "click \"Coefficient 3/Stepper/Button#2\"", "frames 1");
+            string table = run.Show("Atom Table");
+            Assert.DoesNotContain("ff8a80", table);
+            Assert.Contains("<color=#8ce99a>4</color>", table);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HydrogenRunsOutFirstAndOxygenIsLeft()
+        {
+            var run = Mole(5);
+            run.Input("frames 2", "click \"Guess Buttons/Button#1\"", "click \"Limiting Actions/Button#1\"", "frames 140");
+
+            Assert.Contains("H<sub>2</sub> = 4 / 2 = 2 · O<sub>2</sub> = 3 / 1 = 3", Plain(run.Show("Limiting Panel")));
+            Assert.Contains("<b>Abygvb wVK!</b>", Plain(run.Show("Limiting Panel/Note Card")));
+            Assert.Contains("O<sub>2</sub>: 1", Plain(run.Show("Label B")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheoreticalLimeFollowsTheSampleAndTheYieldAnswerIsChecked()
+        {
+            var run = Mole(6);
+            run.Input("frames 2", "set \"Yield Panel/Slider\" 20", "frames 1");
+            Assert.Contains("CaO = 20 × 56 / 100 = 11.2", Plain(run.Show("Reading")));
+
+            run.Input("click \"Yield Ask/Answers/Button#1\"", "frames 1");
+            Assert.Contains("(15 / 20) × 100 = 75%", Plain(run.Show("Result")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
