@@ -9,8 +9,8 @@ public class KeplarsTimePeriodLawController : MonoBehaviour
     public float a1 = 15.11f;
     public float a2 = 19.52f;
 
-    public KeplerSplineController earth1Controller;
-    public KeplerSplineController earth2Controller;
+    public SplineController earth1Controller;
+    public SplineController earth2Controller;
 
     public TextMeshProUGUI earth1Result;
     public TextMeshProUGUI earth2Result;
