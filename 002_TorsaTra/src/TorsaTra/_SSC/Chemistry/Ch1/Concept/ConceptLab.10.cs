@@ -195,7 +195,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             return img;
         }
 
-        void Rule(Transform parent, Color c, float height)
+        void Rule(Transform parent, Color c, float height = 1f)
         {
             RectTransform go = UiRect("Rule", parent);
             bool fresh = _fresh;
@@ -259,7 +259,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             return (RectTransform)Make(objName, parent, true, keep).transform;
         }
 
-        static void Stretch(RectTransform rt, float l, float b, float r, float t)
+        static void Stretch(RectTransform rt, float l = 0f, float b = 0f, float r = 0f, float t = 0f)
         {
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.one;

@@ -425,7 +425,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             }
         }
 
-        Transform Bond(Transform parent, Vector3 a, Vector3 b, float thick, bool keep = false)
+        Transform Bond(Transform parent, Vector3 a, Vector3 b, float thick = 0.12f, bool keep = false)
         {
             var m = MeshObj(parent, "Bond", CylMesh, BondMat, Vector3.one, keep);
             Rod(m.transform, a, b, thick);

@@ -321,7 +321,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept {
       var hair = t.transform.parent ? t.transform.parent.Find("Stroke") : null;
       if (hair) hair.GetComponent<Image>().color = tone == 2 ? Fade(CBad, 0.7f) : (tone == 1 ? Fade(CGood, 0.7f) : CRim);
     }
-    void Note(TextMeshProUGUI t, string s, int tone){
+    void Note(TextMeshProUGUI t, string s, int tone = 0){
       if (!t) return; bool has = !string.IsNullOrEmpty(s);
       // This assumes the text sits inside a card parent, with no null check on the parent.
       t.transform.parent.gameObject.SetActive(has);   // the whole card hides with the text

@@ -1,10 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using TorsaTra.Core;
-using TorsaTra.Core.Extensions;
-using TorsaTra.Core.Resources;
-using TorsaTra.Core.SceneManagement;
-using TorsaTra.Core.UserData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
@@ -27,7 +22,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
       TopicGuide();
     }
 
-    void Hint(string key, Pill[] pills, params RectTransform[] rects)
+    void Hint(string key, Pill[] pills = null, params RectTransform[] rects)
     {
       // Everything lit by the previous hint is reset first, so calling Hint again with a new key
       // never leaves old halos, enlarged pills or raised sorting behind.
@@ -284,9 +279,9 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
           d = Mathf.Max(d, -SdTri(p, new Vector2(-0.03f, 0.03f), new Vector2(0.03f, 0.03f), new Vector2(0f, 0.08f)));
           d = Mathf.Min(d, SdSeg(p, new Vector2(-0.3f, -0.4f), new Vector2(0.3f, -0.16f), 0.035f)); // Crossed bones
           d = Mathf.Min(d, SdSeg(p, new Vector2(-0.3f, -0.16f), new Vector2(0.3f, -0.4f), 0.035f));
-          foreach (var c in new[] { new Vector2(-0.31f, -0.43f), new Vector2(-0.33f, -0.37f), new Vector2(0.31f, -0.43f), new Vector2(0.33f, -0.37f),
+          foreach (var dot in new[] { new Vector2(-0.31f, -0.43f), new Vector2(-0.33f, -0.37f), new Vector2(0.31f, -0.43f), new Vector2(0.33f, -0.37f),
                                     new Vector2(-0.31f, -0.13f), new Vector2(-0.33f, -0.19f), new Vector2(0.31f, -0.13f), new Vector2(0.33f, -0.19f) })
-            d = Mathf.Min(d, SdCircle(p, c, 0.035f));
+            d = Mathf.Min(d, SdCircle(p, dot, 0.035f));
           break;
         case 4: // Corrosion: two tubes dripping onto surfaces being eaten
           d = SdSeg(p, new Vector2(-0.3f, 0.36f), new Vector2(-0.12f, 0.2f), 0.045f);   // Tubes...

@@ -13,9 +13,9 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         // ══════════════════ content builders ══════════════════
         /// <summary>Floating 3D label that always faces the camera.</summary>
         private TextMeshPro Label(Transform parent, string text, Color c, float size,
-            string objName = "Label", bool keep = true)
+            string name = "Label", bool keep = true)
         {
-            GameObject go = Node(objName, parent, keep);
+            GameObject go = Node(name, parent, keep);
             // _fresh must be read straight after Node, because Get and later Node calls can
             // overwrite it.
             bool fresh = _fresh;

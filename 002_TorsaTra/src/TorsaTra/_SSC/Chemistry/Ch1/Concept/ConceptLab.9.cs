@@ -1,6 +1,6 @@
 using System;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
+using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -93,7 +93,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
       return p;
     }
 
-    Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size)
+    Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size = 16f)
     {
       var t = UiRect("Button", parent);
       bool fresh = _fresh;

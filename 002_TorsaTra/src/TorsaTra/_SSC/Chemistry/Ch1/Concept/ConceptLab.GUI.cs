@@ -126,7 +126,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         private Sprite IconSprite(int id)
         {
             return PersistSprite("sprite_icon_" + id,
-                () => TorsaTra._SSC.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96), 0f);
+                () => TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96), 0f);
         }
 
         private void BuildUI()
@@ -371,7 +371,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         #region UI plumbing
 
         // Auto-hide flash.
-        private void ShowFlash(string title, string sub, float time)
+        private void ShowFlash(string title, string sub, float time = 2.6f)
         {
             // Both methods cope with a UI that was never built, because the text reference is
             // checked first.

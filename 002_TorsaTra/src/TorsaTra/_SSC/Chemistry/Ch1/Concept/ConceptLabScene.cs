@@ -274,7 +274,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             return made;
         }
 
-        private Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border)
+        private Sprite PersistSprite(string key, Func<Texture2D> makeTex, float border = 0f)
         {
             // Keys are shared with Persist; an entry of another type under the same key is
             // replaced.
@@ -448,7 +448,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             });
         }
 
-        private Material Unlit(string key, Color c, bool additive, Texture tex, bool transparent = true)
+        private Material Unlit(string key, Color c, bool additive, Texture tex = null, bool transparent = true)
         {
             return Persist("mat_" + key, () =>
             {
