@@ -1,0 +1,84 @@
+using Xunit;
+
+namespace Tests
+{
+    // Part 5 (chem-1-3): the code-built chemistry labs of chapters 1-3, one job a topic (`part`).
+    public class Chem13Tests
+    {
+        private const string Latin = "<font=\\\"LiberationSans SDF\\\">";
+
+        private static Run Lab(string type, int part) =>
+            Run.Start("--add", type, "--field", type + ".part=" + part);
+
+        private static Run Concept(int part) => Lab("TorsaTra._SSC.Chemistry.Ch1.Concept.ConceptLab", part);
+
+        // "a/b" as the labs print it: Bangla text with the Latin slash in its own font.
+        private static string Of(int a, int b) => a + Latin + "/</font>" + b;
+
+        [Fact]
+        public void MangoRipensADayWhenTheDaysRunByThemselves()
+        {
+            var run = Concept(0);
+            run.Input("click \"Mango Panel/Switch Row\"", "frames 160");
+
+            Assert.Contains("1" + Latin + " / </font>8", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnAntacidTabletRaisesTheStomachPh()
+        {
+            var run = Concept(1);
+            Assert.Contains("pH </font>1" + Latin + ".</font>0", run.Show("pH Card"));
+
+            run.Input("click \"Antacid Actions/Button\"", "frames 120");
+
+            Assert.Contains("pH </font>2" + Latin + ".</font>0", run.Show("pH Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheFurnaceHeatsTheChosenMetal()
+        {
+            var run = Concept(2);
+            run.Input("click \"Metal Buttons/Button\"", "set \"Alchemy Panel/Slider\" 1200");
+
+            Assert.Contains("1200" + Latin + "°C · Cu</font>", run.Show("Title Block"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResearchMovesToItsNextStep()
+        {
+            var run = Concept(3);
+            Assert.Contains(Of(1, 6), run.Show("Badge"));
+
+            run.Input("click \"Step Card/Button\"");
+
+            Assert.Contains(Of(2, 6), run.Show("Badge"));
+        }
+
+        [Fact]
+        public void EachSafetyItemWornCountsTowardsReadiness()
+        {
+            var run = Concept(4);
+            run.Input("click \"Safety Panel/Switch Row\"");
+
+            Assert.Contains(Of(1, 5), run.Show("Ready Card"));
+        }
+
+        [Fact]
+        public void TheHazardSignOfABottleIsJudged()
+        {
+            // "হয়নি" (not right) for the explosive sign on petrol, "ঠিক" (right) for the flammable one.
+            var wrong = Concept(5);
+            wrong.Input("click \"Sign 1\"");
+            Assert.Contains("<b>nয়wb|</b>", wrong.Show("Note Card"));
+
+            var right = Concept(5);
+            right.Input("click \"Sign 2\"");
+            Assert.Contains("<b>wVK" + Latin + "!</b>", right.Show("Note Card"));
+            Assert.Contains(Of(1, 9), right.Show("Badge"));
+        }
+    }
+}
