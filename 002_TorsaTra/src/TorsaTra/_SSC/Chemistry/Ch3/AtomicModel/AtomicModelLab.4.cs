@@ -54,7 +54,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
         /// The pivot picks both the anchor point and the text alignment. Its x near 1 right-aligns,
         /// near 0 left-aligns, and anything between centres.
         /// </summary>
-        void UText(string s, float size, Vector2 p, Color c, Vector2 pivot, float rot)
+        void UText(string s, float size, Vector2 p, Color c, Vector2 pivot, float rot = 0f)
         {
             float sc = LadScale;
             RectTransform rt = UiRect("Label", _ladder, false);

@@ -248,7 +248,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
             return st;
         }
 
-        void Rule(Transform parent, Color c, float height)
+        void Rule(Transform parent, Color c, float height = 1f)
         {
             var go = UiRect("Rule", parent);
             bool fresh = _fresh;
@@ -325,7 +325,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
             rt.offsetMin = new Vector2(l, b); rt.offsetMax = new Vector2(-r, -t);
         }
 
-        static void Flex(GameObject go, float w)
+        static void Flex(GameObject go, float w = 1f)
         {
             var le = Get<LayoutElement>(go);
             le.flexibleWidth = w;
