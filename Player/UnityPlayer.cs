@@ -238,11 +238,13 @@ namespace Player
             throw new PlayerInputException("no key " + name);
         }
 
-        /// <summary>An active object by name or path, as the person sees it.</summary>
+        /// <summary>An active object by name or path, as the person sees it; NAME#N is the Nth of that name.</summary>
         public static GameObject Find(string name)
         {
             var active = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).ToList();
-            var go = active.FirstOrDefault(g => g.name == name) ?? active.FirstOrDefault(g => Path(g) == name || Path(g).EndsWith("/" + name));
+            int hash = name.LastIndexOf('#'), skip = 0;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0) { skip = nth - 1; name = name.Substring(0, hash); }
+            var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
             return go ?? throw new PlayerInputException("no active object " + name);
         }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;

@@ -80,5 +80,60 @@ namespace Tests
             Assert.Contains("<b>wVK" + Latin + "!</b>", right.Show("Note Card"));
             Assert.Contains(Of(1, 9), right.Show("Badge"));
         }
+            private static Run Atomic(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.AtomicModel.AtomicModelLab", part);
+
+        [Fact]
+        public void TheSolarComparisonRenamesNucleusAndElectron()
+        {
+            var run = Atomic(0);
+            run.Input("click \"Mode Row/Mode Card#2\"");
+
+            // "সূর্য" (sun) and "গ্রহ" (planet).
+            Assert.Contains("text=\"m~h©\"", run.Show("Nucleus Label"));
+            Assert.Contains("text=\"MÖn\"", run.Show("Electron Label"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AReleasedElectronSpiralsInwards()
+        {
+            var run = Atomic(1);
+            Assert.Contains("100" + Latin + "%</font>", run.Show("Info Card"));
+
+            run.Input("click \"Mode Card\"", "frames 90");
+
+            Assert.DoesNotContain("100" + Latin + "%</font>", run.Show("Info Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnAbsorbedPhotonLiftsTheElectronToTheChosenShell()
+        {
+            var run = Atomic(2);
+            run.Input("click \"Buttons/Button#2\"", "frames 130");
+
+            Assert.Contains("n = </font>2" + Latin + " (L) · E = -</font>3" + Latin + ".</font>40", run.Show("Info Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AShellAskedForMidJumpIsIgnored()
+        {
+            var run = Atomic(2);
+            run.Input("click \"Buttons/Button#2\"", "click \"Buttons/Button#3\"", "frames 130");
+
+            Assert.Contains("n = </font>2" + Latin + " (L)", run.Show("Info Card"));
+        }
+
+        [Fact]
+        public void TheMultiElectronViewShowsHelium()
+        {
+            var run = Atomic(3);
+            run.Input("click \"Mode Card#2\"");
+
+            // "হিলিয়াম · ২টি ইলেকট্রন"
+            Assert.Contains("wnwjয়vg" + Latin + " · </font>2wU", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
