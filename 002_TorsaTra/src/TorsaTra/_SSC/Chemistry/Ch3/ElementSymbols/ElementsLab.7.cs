@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._SSC.Chemistry.Ch3.GroupCarrier;
-using TorsaTra._SSC.Common.Narration;
-using TorsaTra._SSC.Common.Ui;
+using TorsaTra._TALTANOR.Chemistry.Ch3.ElementSymbols;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -440,7 +438,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
 
         // ----------------------------------------- ui state management
 
-        private void ShowFlash(string title, string sub, float time)
+        private void ShowFlash(string title, string sub, float time = 2.6f)
         {
             if (!_flash) return;
             string body = "<b><color=#F8A5C8>" + title + "</color></b>" + (string.IsNullOrEmpty(sub) ? "" : "\n<size=80%>" + sub + "</size>");

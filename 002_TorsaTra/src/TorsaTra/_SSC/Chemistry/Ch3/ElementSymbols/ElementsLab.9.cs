@@ -1,5 +1,6 @@
 using System;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
+using TorsaTra._TALTANOR.Chemistry.Ch3.ElementSymbols;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -403,7 +404,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
         }
 
         /// <summary>An eyebrow title on the left, an optional note on the right.</summary>
-        private void SectionHeader(Transform parent, string title, string right)
+        private void SectionHeader(Transform parent, string title, string right = "")
         {
             var row = HBox(parent, 8f, TextAnchor.MiddleLeft, "Section Header");
             var ttl = Txt(row, title, 16f, CAccent, FontStyles.Bold, TextAlignmentOptions.MidlineLeft, "Title");
@@ -478,7 +479,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             return img;
         }
 
-        private void Rule(Transform parent, Color c, float height)
+        private void Rule(Transform parent, Color c, float height = 1f)
         {
             var go = UiRect("Rule", parent).gameObject;
             bool fresh = _fresh;
@@ -549,7 +550,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             rt.offsetMax = new Vector2(-r, -t);
         }
 
-        private static void Flex(GameObject go, float w)
+        private static void Flex(GameObject go, float w = 1f)
         {
             var le = Get<LayoutElement>(go);
             le.flexibleWidth = w;

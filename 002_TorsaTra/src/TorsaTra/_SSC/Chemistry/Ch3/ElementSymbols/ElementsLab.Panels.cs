@@ -210,7 +210,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
 
                     // idx is a fresh local on each pass, so every button keeps its own cell index
                     // in its closure.
-                    Button em = MakePill(cell, "−", 1, () => TaskStep(idx, -1), 18f);
+                    Pill em = MakePill(cell, "−", 1, () => TaskStep(idx, -1), 18f);
                     SizeButton(em, 30f, 36f);
                     // The value starts at the Bengali digit zero.
                     TextMeshProUGUI val = Txt(cell, "০", 20f, CInk, FontStyles.Bold, TextAlignmentOptions.Center, "Value");
@@ -222,7 +222,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                         // grow the cell.
                         val.textWrappingMode = TextWrappingModes.NoWrap;
                     }
-                    Button ep = MakePill(cell, "+", 1, () => TaskStep(idx, 1), 18f);
+                    Pill ep = MakePill(cell, "+", 1, () => TaskStep(idx, 1), 18f);
                     SizeButton(ep, 30f, 36f);
 
                     _task.Add(new TaskCell { value = val, bg = cbg, stroke = cs });

@@ -161,7 +161,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                 return p;
             }
 
-            void PoolSet(Pool p, int i, string sym, Vector3 pos, float radius, bool snap)
+            void PoolSet(Pool p, int i, string sym, Vector3 pos, float radius, bool snap = false)
             {
                 // Indices beyond the pool's capacity are ignored without any error.
                 if (i >= p.atoms.Count) return;
