@@ -135,5 +135,69 @@ namespace Tests
             Assert.Contains("wnwjয়vg" + Latin + " · </font>2wU", run.Show("Badge"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            private static Run Elements(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.ElementSymbols.ElementsLab", part);
+
+        [Fact]
+        public void BreakingWaterJudgesTheCompoundGuessRight()
+        {
+            var run = Elements(0);
+            run.Input("click \"Substances/Button#4\"", "click \"Guess Buttons/Button#2\"", "click \"Actions/Button\"");
+
+            // "উত্তরটি সঠিক হয়েছে!" (the answer is right)
+            Assert.Contains("mwVK" + Latin + " </font>n‡য়‡Q", run.Show("Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BreakingWaterJudgesTheElementGuessWrong()
+        {
+            var run = Elements(0);
+            run.Input("click \"Substances/Button#4\"", "click \"Guess Buttons/Button\"", "click \"Actions/Button\"");
+
+            // "উত্তরটি সঠিক হয়নি।" (the answer is not right)
+            Assert.Contains("mwVK" + Latin + " </font>nয়wb|", run.Show("Note Card"));
+        }
+
+        [Fact]
+        public void JoiningTwoHydrogensAndAnOxygenAsksAboutWater()
+        {
+            var run = Elements(1);
+            run.Input("click \"Pairs/Button#4\"");
+
+            // "দুটি হাইড্রোজেন (H) আর একটি অক্সিজেন (O)"
+            Assert.Contains("`ywU" + Latin + " </font>nvB‡Wªv‡Rb" + Latin + " (H) </font>", run.Show("Join Controls"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PickingAnElementShowsItsName()
+        {
+            var run = Elements(2);
+            run.Input("click \"Elements a/Button\"");
+
+            Assert.Contains(Latin + "Hydrogen</font>", run.Show("English"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PickingAMoleculeReadsItsFormula()
+        {
+            var run = Elements(3);
+            run.Input("click \"Molecules/Button#5\"");
+
+            // The floating formula over the stage.
+            Assert.Contains("Formula text=\"" + Latin + "HCl</font>\" pos=", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AProtonMoreMakesHydrogenHelium()
+        {
+            var run = Elements(4);
+            run.Input("click \"Stepper/Button#2\"");
+
+            Assert.Contains(": H </font><font=\\\"MathFont\\\">→</font>" + Latin + " He</color>", run.Show("Flash"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
