@@ -98,7 +98,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter {
 
         }
 
-        Sprite IconSprite(int id) => PersistSprite("sprite_icon_" + id, () => TorsaTra._SSC.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96));
+        Sprite IconSprite(int id) => PersistSprite("sprite_icon_" + id, () => TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96));
 
 
 

@@ -1,6 +1,6 @@
 using TMPro;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
+using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -101,7 +101,7 @@ Pill ModeCard(Transform parent, string text, int icon, UnityEngine.Events.UnityA
 /// Builds a text button. Style 0 is a fully rounded secondary button, style 1 a panel chip with
 /// deeper depth, and other styles get the default tab-card colours.
 /// </summary>
-Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size)
+Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size = 16f)
         {
                         var card = UiRect("Button", parent, true);
             bool fresh = _fresh;

@@ -78,7 +78,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             return t;
         }
 
-        void SectionHeader(Transform parent, string title, string right)
+        void SectionHeader(Transform parent, string title, string right = "")
         {
             var row = HBox(parent, 8, TextAnchor.MiddleLeft, "Section Header");
             var t = Txt(row, title, 16, CAccent, FontStyles.Bold, TextAlignmentOptions.Left, "Title");
@@ -123,7 +123,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
 
         // ─── উপাদান ৩: কাচের ধার ───────────
         /// <summary>ভেতরের শিশু — গোল ফর্মের গায়ে কাচ-বর্ডার।</summary>
-        Image StrokeChild(RectTransform parent, Color c, float radius)
+        Image StrokeChild(RectTransform parent, Color c, float radius = 14f)
         {
             var r = UiRect("Stroke", parent);
             var img = Get<Image>(r.gameObject);
@@ -258,7 +258,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
         }
 
         // গোল কোণের টেক্সচার — দূরত্ব-ফাংশন দিয়ে আঁকা
-        static Texture2D RoundTexture(int r, float stroke)
+        static Texture2D RoundTexture(int r, float stroke = 0f)
         {
             // Texture side is twice the corner radius plus a 4-pixel margin, so the anti-aliased
             // edge never touches the border; r = 14 gives a 32-pixel texture, which is why callers
