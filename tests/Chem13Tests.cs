@@ -199,5 +199,74 @@ namespace Tests
             Assert.Contains(": H </font><font=\\\"MathFont\\\">→</font>" + Latin + " He</color>", run.Show("Flash"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            private static Run Matter(int part) => Lab("TorsaTra._SSC.Chemistry.Ch2.Matter.MatterLab", part);
+
+        [Fact]
+        public void WarmedWaterIsLiquid()
+        {
+            var run = Matter(0);
+            run.Input("set \"Particles Panel/Slider\" 50");
+
+            // "পানি · তরল · 50°C"
+            Assert.Contains("cvwb" + Latin + " · </font>Zij" + Latin + " · </font>50", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheRingFormsNearTheHydrogenChlorideEnd()
+        {
+            var run = Matter(1);
+            run.Input("click \"Guess Buttons/Button#3\"", "click \"Cotton Actions/Button\"", "frames 240");
+
+            // "অনুমান ঠিক!" (the guess is right)
+            Assert.Contains("<b>Abygvb" + Latin + " </font>wVK" + Latin + "!</b>", run.Show("Cotton Panel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HydrogenMixesThroughTheBoxOnceThePartitionLifts()
+        {
+            var run = Matter(2);
+            Assert.Contains("Value text=\"0" + Latin + "%</font>\"", run.Show("Mix Card"));
+
+            run.Input("click \"Gas Buttons/Button\"", "click \"Spread Actions/Button\"", "frames 150");
+
+            Assert.DoesNotContain("Value text=\"0" + Latin + "%</font>\"", run.Show("Mix Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheLighterGasLeavesItsBalloonFaster()
+        {
+            var run = Matter(2);
+            run.Input("click \"Mode Buttons/Button#2\"", "click \"Spread Actions/Button\"", "frames 100");
+
+            var values = System.Text.RegularExpressions.Regex.Matches(run.Show("Balloon Card"), @"Value text=""(\d+)");
+            Assert.Equal(2, values.Count);
+            // Balloon A holds helium (4), balloon B oxygen (32): helium has less left.
+            Assert.True(int.Parse(values[0].Groups[1].Value) < int.Parse(values[1].Groups[1].Value));
+        }
+
+        [Fact]
+        public void TheBurnerWarmsTheIceToItsMeltingPoint()
+        {
+            var run = Matter(3);
+            run.Input("click \"Latent Panel/Switch Row\"", "frames 60");
+
+            Assert.Contains("· </font>0" + Latin + ".</font>0" + Latin + "°C</font>", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBurnerHeatsTheChosenSolid()
+        {
+            var run = Matter(4);
+            Assert.Contains("Value text=\"0" + Latin + "%</font>\"", run.Show("Sublime Card"));
+
+            run.Input("click \"Sublime Panel/Switch Row\"", "frames 60");
+
+            Assert.DoesNotContain("Value text=\"0" + Latin + "%</font>\"", run.Show("Sublime Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
