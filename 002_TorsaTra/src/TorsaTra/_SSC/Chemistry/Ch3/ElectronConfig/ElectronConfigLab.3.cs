@@ -102,7 +102,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                     hg.childControlWidth = hg.childControlHeight = true; hg.childForceExpandWidth = hg.childForceExpandHeight = false;
                 }
                 Image stroke = StrokeChild(row, new Color(1, 1, 1, 0.06f), 10);
-                TextMeshProUGUI label = Txt(row, n + "spdf"[l], 19, LCol[l], FontStyles.Bold, TextAlignmentOptions.Left, "Label");
+                TextMeshProUGUI label = Txt(row, n.ToString() + "spdf"[l], 19, LCol[l], FontStyles.Bold, TextAlignmentOptions.Left, "Label");
                 if (_fresh) { float lw = Get<LayoutElement>(label.gameObject).preferredWidth = Get<LayoutElement>(label.gameObject).minWidth = 52; label.textWrappingMode = TextWrappingModes.NoWrap; }
                 RectTransform boxes = HBox(row, 0, TextAnchor.MiddleLeft, "Boxes");
                 OrbRow o = new OrbRow { go = row.gameObject, bg = rowImg, stroke = stroke, label = label, n = n, l = l };
@@ -195,7 +195,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                     b.onClick.AddListener(() => PracticeTap(pN, pL));
                     imgs.Add(box); texts.Add(arr);
                 }
-                Txt(sub, n + "spdf"[l], 17, LCol[l], FontStyles.Bold, TextAlignmentOptions.Center, "Label");
+                Txt(sub, n.ToString() + "spdf"[l], 17, LCol[l], FontStyles.Bold, TextAlignmentOptions.Center, "Label");
                 _prBoxImgs.Add(imgs); _prBoxTxt.Add(texts);
             }
             RectTransform actions = Flow(card, 8, 8, "Actions");

@@ -332,7 +332,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
         /// tangents. With <paramref name="inside"/> the winding and normals are
         /// flipped, so it can serve as a dome seen from within.
         /// </summary>
-        private static Mesh BuildSphere(int lon, int lat, bool inside)
+        private static Mesh BuildSphere(int lon, int lat, bool inside = false)
         {
             // Each ring gets lon + 1 vertices so the seam column has its own UVs (u = 0 and u =
             // 1). lat + 1 rows include both poles.

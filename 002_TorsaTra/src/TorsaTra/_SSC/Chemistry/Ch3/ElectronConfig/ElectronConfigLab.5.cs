@@ -1,4 +1,5 @@
 using System;
+using TorsaTra._TALTANOR.Chemistry.Ch3.ElectronConfig;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using TorsaTra._SSC.Chemistry.Ch3.Shared;
 
 namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 {
@@ -13,7 +12,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
             // copies it at once because later UiRect calls (badge, stroke, text) overwrite it.
             // One-time setup is skipped on a rebuild, and the per-call steps below it run every
             // time.
-            var panel = UiRect("Input Panel", safe, topStroke: true);
+            var panel = UiRect("Input Panel", safe, true);
             bool fresh = _fresh;
             var img = Get<Image>(panel.gameObject);
             if (fresh)
@@ -57,7 +56,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 
         void BuildSide(RectTransform safe)
         {
-            var panel = UiRect("Information Panel", safe, topStroke: true);
+            var panel = UiRect("Information Panel", safe, true);
             bool fresh = _fresh;
             var img = Get<Image>(panel.gameObject);
             if (fresh)

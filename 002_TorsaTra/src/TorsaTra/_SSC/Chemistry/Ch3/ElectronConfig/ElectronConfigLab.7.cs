@@ -12,7 +12,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 {
 	public partial class ElectronConfigLab : MonoBehaviour
 	{
-		void Rule(Transform parent, Color c, float height)
+		void Rule(Transform parent, Color c, float height = 1f)
 		{
 			// _fresh is read right after UiRect, before any other node is made, so it reflects
 			// whether this rule was just created. On a kept node only the components are ensured,
@@ -94,7 +94,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 			rt.offsetMax = new Vector2(-r, -t);
 		}
 
-		static void Flex(GameObject go, float w)
+		static void Flex(GameObject go, float w = 1f)
 		{
 			var le = Get<LayoutElement>(go);
 			le.flexibleWidth = w;

@@ -1,5 +1,6 @@
 using System;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
+using TorsaTra._TALTANOR.Chemistry.Ch3.ElectronConfig;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

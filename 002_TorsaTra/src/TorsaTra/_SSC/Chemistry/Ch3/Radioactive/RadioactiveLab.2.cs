@@ -460,7 +460,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             return 0.5f * (2f * p1 + (p2 - p0) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * t2 + (3f * p1 - p0 - 3f * p2 + p3) * t3);
         }
 
-        static Mesh TubeAlong(IList<Vector3> pts, float r0, float r1, int seg, int sides, bool closed = false)
+        static Mesh TubeAlong(IList<Vector3> pts, float r0, float r1, int seg = 24, int sides = 8, bool closed = false)
         {
             var v = new List<Vector3>();
             var nm = new List<Vector3>();

@@ -13,7 +13,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
     {
         private void ClearHarmRefs() { _pairs.Clear(); _rays.Clear(); }
 
-        private static Mesh LeafMesh(float len, float width, float bend, int seg)
+        private static Mesh LeafMesh(float len, float width, float bend, int seg = 16)
         {
             List<Vector3> v = new List<Vector3>(), n = new List<Vector3>();
             List<int> t = new List<int>();
@@ -141,7 +141,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 st.GetComponent<Image>().color = tone == 1 ? Fade(CGood, 0.7f) : tone == 2 ? Fade(CBad, 0.7f) : CRim;
         }
 
-        private void Note(TextMeshProUGUI t, string s, int tone)
+        private void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t)
                 return;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using TorsaTra._SSC.Chemistry.Ch3;
+using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
 
 namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 {
@@ -330,7 +331,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 
             var intro = InfoBlock(root, "Intro");
             InfoText(intro, "কিছু বড় পরমাণুকে ভেঙে ছোট ছোট পরমাণুতে পরিণত করলে, অর্থাৎ <b>ফিশন বিক্রিয়া</b> ঘটালে, প্রচুর তাপশক্তি বের হয়। এই তাপ দিয়ে জেনারেটর চালিয়ে বিদ্যুৎ তৈরি হয়। একে বলে নিউক্লিয়ার বিদ্যুৎকেন্দ্র।", 17f, CInk);
-            InfoText(intro, "বিস্তারিত আপনার পদার্থবিজ্ঞান বইয়ের চতুর্থ অধ্যায়ে।", 14f, CMuted, layoutName: "More");
+            InfoText(intro, "বিস্তারিত আপনার পদার্থবিজ্ঞান বইয়ের চতুর্থ অধ্যায়ে।", 14f, CMuted, objName: "More");
 
             var ord = Block(root, "Order Game", "বিদ্যুৎকেন্দ্র চালু করুন: ধাপগুলো ঠিক ক্রমে চাপুন");
             _tiles = PillFlow(ord, "Tiles", RadioactiveContent.PlantSteps.Length, 1, 16f, OrderClick);

@@ -186,7 +186,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 
         /// <summary>굵은 제목 + 회색 본문을 담는 정보 칸 — 본문은 아래에 붙여 이어서 쌓는다.
         /// 제목이 null/빈 문자열이면 헤딩을 두지 않는다(본문이 맨 위에서 시작).</summary>
-        private RectTransform InfoCard(Transform parent, string title)
+        private RectTransform InfoCard(Transform parent, string title = null)
         {
             RectTransform card = Card(parent, "Info Card", CPanelCard, 12f, new RectOffset(14, 14, 12, 14), 8f);
             // Heading/Subheading 스타일
@@ -389,7 +389,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         }
 
         /// <summary>알약 버튼. style 0=주동작(강조 채움+흰 글씨) · 1=패널 위 버튼(밝은 면에 얇은 틀) · 2=한줄(카드 톤 채움+틀). size는 글자 크기.</summary>
-        private Pill MakePill(Transform parent, string text, int style, UnityAction onClick, float size)
+        private Pill MakePill(Transform parent, string text, int style, UnityAction onClick, float size = 16f)
         {
             RectTransform card = UiRect("Button", parent);
             Image fill = Get<Image>(card.gameObject);

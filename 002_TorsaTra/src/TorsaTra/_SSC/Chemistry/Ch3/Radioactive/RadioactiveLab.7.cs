@@ -2,6 +2,7 @@ using System;
 using DG.Tweening;
 using RectTransform = UnityEngine.RectTransform;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
+using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra.Script.NewInputSystem;
+using Script.NewInputSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -493,4 +493,11 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             _zonePills = null;
         }
     }
+
+    // A float in [min, max) from a seeded System.Random, as the crop model's layout draws its
+    // values; no file held it.
+    static class RandomRange
+    {
+        public static float Range(this System.Random rnd, float min, float max) => min + (float)rnd.NextDouble() * (max - min);
+    }
 }

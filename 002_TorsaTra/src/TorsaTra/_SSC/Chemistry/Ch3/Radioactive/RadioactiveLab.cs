@@ -223,7 +223,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 // belongs to.
                 int r = i % RootCount;
                 Vector3 tip = _rootPaths[r][3] + new Vector3(rnd.Range(-0.18f, 0.18f), rnd.Range(-0.15f, 0.15f), rnd.Range(-0.18f, 0.18f));
-                var g = Ball(_granRoot, "Granule " + (i + 1).ToString("00"), 0.03f, () => granMat, sphere: true);
+                var g = Ball(_granRoot, "Granule " + (i + 1).ToString("00"), 0.03f, () => granMat);
                 // The position is set only on a fresh build, so a granule moved in the scene keeps
                 // its place when the stage is rebuilt.
                 if (_fresh) g.transform.localPosition = tip;
@@ -243,9 +243,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             for (int i = 0; i < 4; i++)
             {
                 var b = Node("Insect", bugs, false).transform;
-                Solid(b, "Body", SphereMesh, bugMat, Vector3.zero, new Vector3(0.09f, 0.05f, 0.05f), Quaternion.identity, shadow: false);
-                Transform wl = Solid(b, "Wing L", QuadMesh, wingMat, new Vector3(0, 0.03f, 0.04f), new Vector3(0.07f, 0.1f, 1f), Quaternion.Euler(80, 0, 0), shadow: false).transform;
-                Transform wr = Solid(b, "Wing R", QuadMesh, wingMat, new Vector3(0, 0.03f, -0.04f), new Vector3(0.07f, 0.1f, 1f), Quaternion.Euler(100, 0, 0), shadow: false).transform;
+                Solid(b, "Body", SphereMesh, bugMat, Vector3.zero, new Vector3(0.09f, 0.05f, 0.05f), Quaternion.identity);
+                Transform wl = Solid(b, "Wing L", QuadMesh, wingMat, new Vector3(0, 0.03f, 0.04f), new Vector3(0.07f, 0.1f, 1f), Quaternion.Euler(80, 0, 0)).transform;
+                Transform wr = Solid(b, "Wing R", QuadMesh, wingMat, new Vector3(0, 0.03f, -0.04f), new Vector3(0.07f, 0.1f, 1f), Quaternion.Euler(100, 0, 0)).transform;
                 _bugs.Add(b); _wings.Add(wl); _wings.Add(wr);
             }
 

@@ -362,7 +362,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             mat.SetColor(EmissionId, c);
         }
 
-        private static void MakeTransparent(Material mat, bool additive)
+        private static void MakeTransparent(Material mat, bool additive = false)
         {
             if (mat.HasProperty("_Surface")) mat.SetFloat("_Surface", 1f);
             // URP's _Blend value 2 is additive and 0 is alpha. The src and dst blend factors below
@@ -382,7 +382,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             mat.renderQueue = 3000;
         }
 
-        private Material Lit(string key, Color c, float smooth, float metal, Color emission)
+        private Material Lit(string key, Color c, float smooth, float metal = 0f, Color emission = default)
         {
             Material mat = Persist("mat_" + key, () =>
             {
@@ -435,7 +435,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             });
         }
 
-        private Material Unlit(string key, Color c, bool additive, Texture tex, bool transparent = true)
+        private Material Unlit(string key, Color c, bool additive = false, Texture tex = null, bool transparent = true)
         {
             return Persist("mat_" + key, () =>
             {
