@@ -177,6 +177,9 @@ namespace Player
                 var found = owner.transform.Find(text);
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
+                // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
+                int slash = text.LastIndexOf('/');
+                if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
             throw new ArgumentException($"can't set a {type.Name} from the command line");
@@ -238,13 +241,16 @@ namespace Player
             throw new PlayerInputException("no key " + name);
         }
 
-        /// <summary>An active object by name or path, as the person sees it; NAME#N is the Nth of that name.</summary>
+        /// <summary>An active object by name or path, as the person sees it.</summary>
         public static GameObject Find(string name)
         {
             var active = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).ToList();
-            int hash = name.LastIndexOf('#'), skip = 0;
-            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0) { skip = nth - 1; name = name.Substring(0, hash); }
-            var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
+            // NAME#N: the Nth of several objects that share a name or path, in hierarchy order.
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0)
+                return active.Where(g => g.name == name.Substring(0, hash) || Path(g).EndsWith("/" + name.Substring(0, hash))).Skip(nth - 1).FirstOrDefault()
+                    ?? throw new PlayerInputException("no active object " + name);
+            var go = active.FirstOrDefault(g => g.name == name) ?? active.FirstOrDefault(g => Path(g) == name || Path(g).EndsWith("/" + name));
             return go ?? throw new PlayerInputException("no active object " + name);
         }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;

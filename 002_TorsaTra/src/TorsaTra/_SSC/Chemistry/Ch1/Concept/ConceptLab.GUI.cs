@@ -126,7 +126,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         private Sprite IconSprite(int id)
         {
             return PersistSprite("sprite_icon_" + id,
-                () => TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96), 0f);
+                () => TorsaTra._SSC.Chemistry.Ch3.Radioactive.RadioactiveIcons.Paint(id, CInk, 96), 0f);
         }
 
         private void BuildUI()

@@ -1,6 +1,6 @@
 using TMPro;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
+using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
 using UnityEngine;
 using UnityEngine.UI;
 

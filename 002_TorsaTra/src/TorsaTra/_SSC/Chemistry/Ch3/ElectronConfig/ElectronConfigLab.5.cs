@@ -1,5 +1,4 @@
 using System;
-using TorsaTra._TALTANOR.Chemistry.Ch3.ElectronConfig;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._TALTANOR.Chemistry.Ch3.ElementSymbols;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

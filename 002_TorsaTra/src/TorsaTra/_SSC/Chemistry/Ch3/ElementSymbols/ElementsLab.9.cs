@@ -1,6 +1,5 @@
 using System;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._TALTANOR.Chemistry.Ch3.ElementSymbols;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using TorsaTra._SSC.Chemistry.Ch3;
-using TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive;
 
 namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 {

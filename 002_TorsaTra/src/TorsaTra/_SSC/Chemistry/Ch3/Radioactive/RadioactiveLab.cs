@@ -473,4 +473,11 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             while (_tickAcc >= 1f) { _tickAcc -= 1f; if (_sound && _audio && _tick) _audio.PlayOneShot(_tick, 0.6f); }
         }
     }
+
+    // A float in [min, max) from a seeded System.Random, as the crop model's layout draws its
+    // values; no file held it.
+    static class RandomRange
+    {
+        public static float Range(this System.Random rnd, float min, float max) => min + (float)rnd.NextDouble() * (max - min);
+    }
 }

@@ -4,10 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.ElectronConfig
+namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 {
-    [ExecuteAlways]
-    [DefaultExecutionOrder(1000)]
     public partial class ElectronConfigLab : MonoBehaviour
     {
         // =====================================================================

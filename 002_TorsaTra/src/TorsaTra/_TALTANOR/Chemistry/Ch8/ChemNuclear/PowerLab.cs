@@ -1,13 +1,13 @@
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.SublimeText;
+using TorsaTra._SSC.SublimeText;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem.UI;
-using TorsaTra._TALTANOR.AnimationSystem;
+using TorsaTra._SSC.AnimationSystem;
 using System;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.ChemNuclear
+namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
 
     public partial class PowerLab : MonoBehaviour

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.Chemistry.Ch3;
+using TorsaTra._SSC.Chemistry.Ch3;
 using Script.NewInputSystem;
 using TMPro;
 using Unity.Cinemachine;
@@ -9,7 +9,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch8.Energy
+namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 {
     public partial class ChemEnergyLab : MonoBehaviour
     {

@@ -7,7 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     // A material's resistivity — how strongly it opposes current — and how ρ = RA / L
     // pulls it out of a wire by measuring R against the wire's area and length.
@@ -95,7 +95,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
         private Camera _cam;
 
         private const string SectionName = "Resistance and Resistivity Lab";
-        private TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New.CurrentGraph _graph;
+        private TorsaTra._SSC.Scripts.Physics.Chapter11.New.CurrentGraph _graph;
 
         private RectTransform _popRt, _popRow;
         private TextMeshProUGUI _popTitle, _popUnit, _popNote;
