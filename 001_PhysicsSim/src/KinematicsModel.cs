@@ -117,7 +117,7 @@ namespace PhysicsSim
                 return ComputeOutcome.Fail("Velocity cannot be negative");
 
             // step mode continuity check
-            if (Mode == SimMode.Step)
+            if (Mode == SimMode.Continuous)
             {
                 int idx = idx_of(seg);
                 // In step mode every earlier segment must already be computed; for example, BC

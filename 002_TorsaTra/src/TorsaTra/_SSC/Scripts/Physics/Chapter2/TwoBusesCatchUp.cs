@@ -1,6 +1,6 @@
 using System;
 using DG.Tweening;
-using TorsaTra.Utilities.TextRenderSystem;
+using Utilities.TextRenderSystem;
 using PhysicsSim;
 using TMPro;
 using UnityEngine;

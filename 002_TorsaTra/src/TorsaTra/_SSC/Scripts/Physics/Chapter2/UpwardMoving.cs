@@ -264,7 +264,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
             _segments.Clear();
             if (v >= 0f)
             {
-                _segments.Add(new SegmentResult { Segment = Segment.Rising, U = u, V = v, T = t });
+                _segments.Add(new SegmentResult { Segment = Segment.OA, U = u, V = v, T = t });
             }
             else
             {
@@ -273,10 +273,10 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
                 // positive values because the graph plots the magnitude of velocity, which is why
                 // MoveGraphMarker uses Abs.
                 float tPeak = Mathf.Clamp(u / G, 0f, t);
-                _segments.Add(new SegmentResult { Segment = Segment.Rising, U = u, V = 0f, T = tPeak });
-                _segments.Add(new SegmentResult { Segment = Segment.Falling, U = 0f, V = -v, T = t - tPeak });
+                _segments.Add(new SegmentResult { Segment = Segment.OA, U = u, V = 0f, T = tPeak });
+                _segments.Add(new SegmentResult { Segment = Segment.AB, U = 0f, V = -v, T = t - tPeak });
             }
-            velocityGraph.SetSegments(_segments, showValueLabels: true);
+            velocityGraph.SetSegments(_segments, showLabels: true);
             velocityGraph.HideMarker();
         }
 

@@ -416,9 +416,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
 
             _segments.Clear();
             // Ascending phase: v from u to 0 over [0, t_max]
-            _segments.Add(new SegmentResult { Segment = Segment.Phase1, U = u, V = 0f, T = tPeak });
+            _segments.Add(new SegmentResult { Segment = Segment.OA, U = u, V = 0f, T = tPeak });
             // Descending phase: speed from 0 back to u over [t_max, T_total]
-            _segments.Add(new SegmentResult { Segment = Segment.Phase2, U = 0f, V = u, T = total - tPeak });
+            _segments.Add(new SegmentResult { Segment = Segment.AB, U = 0f, V = u, T = total - tPeak });
 
             velocityGraph.SetSegments(_segments, true);
             velocityGraph.HideMarker();
