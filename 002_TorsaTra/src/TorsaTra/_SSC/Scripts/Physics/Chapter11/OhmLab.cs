@@ -4,6 +4,8 @@ using System.Globalization;
 using DG.Tweening;
 using TexDrawLib;
 using TMPro;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -13,7 +15,7 @@ using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
 using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
-using TorsaTra._SSC.Scripts.Physics.StaticElectricity;
+using TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
@@ -2298,7 +2300,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             // Both legs drop to YW so they meet the wires.
             Seg(_batLegA, L(-0.92f, 0.36f, ZB), L(-0.92f, YW, ZB), 0.055f);
             Seg(_batLegB, L(0.8f, 0.36f, ZB), L(0.8f, YW, ZB), 0.055f);
-            ShowLabel("bat", label, L(0f, 0.05f, 2.45f), Ink);
+            ShowLabel("bat", label, L(0f, 0.05f, 2.45f), Ink, 1f);
         }
 
         // coords holds four numbers per wire: x and z of one end, then of the other.

@@ -373,7 +373,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity
                     markerValueLabel.gameObject.SetActive(true);
 
                 markerValueLabel.rectTransform.anchoredPosition = mark + markerLabelOffset;
-                markerValueLabel.text = "F = " + TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New.
+                markerValueLabel.text = "F = " + TorsaTra._SSC.Scripts.Physics.Chapter10.New.
                     CoulombsLaw.Plain(F) + " N";
             }
         }

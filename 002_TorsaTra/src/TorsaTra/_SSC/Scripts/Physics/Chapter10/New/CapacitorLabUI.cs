@@ -4,6 +4,7 @@ using System.Globalization;
 using TexDrawLib;
 using TMPro;
 using Unity.Cinemachine;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.UI;
 

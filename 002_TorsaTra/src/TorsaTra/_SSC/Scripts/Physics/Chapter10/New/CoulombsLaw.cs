@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using DG.Tweening;
-using TorsaTra._SSC.Scripts.Physics.StaticElectricity;
+using TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity;
 using TexDrawLib;
 using TMPro;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -807,7 +808,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
                     top = swap ? bottom : t,
                     bottom = swap ? t : bottom,
                     box = box ? box : t.rectTransform,
-                    item = _labelUi.Build(t.transform.parent ? t.transform.parent.name : t.name),
+                    item = _labelUi.Build(t.transform.parent ? t.transform.parent.name : t.name, 1f, true),
                 });
                 // The world-space label canvas is hidden because SectionLabelUI draws a copy of
                 // its text instead.
@@ -1185,14 +1186,14 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             if (forceArrowRight) forceArrowRight.localScale = _arrowBaseScaleR * scale;
 
             Color col = repel ? repulsionColor : attractionColor;
-            foreach (Renderer r in _arrowRenderers)
+            foreach (Renderer rend in _arrowRenderers)
             {
-                if (!r) continue;
+                if (!rend) continue;
                 // A property block recolors the arrows without creating per-renderer material
                 // instances.
-                r.GetPropertyBlock(_mpb);
+                rend.GetPropertyBlock(_mpb);
                 _mpb.SetColor(_colorId, col);
-                r.SetPropertyBlock(_mpb);
+                rend.SetPropertyBlock(_mpb);
             }
         }
 

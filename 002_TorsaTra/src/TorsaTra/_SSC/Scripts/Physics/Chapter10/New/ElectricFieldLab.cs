@@ -5,6 +5,7 @@ using TEXDraw = TexDrawLib.TEXDraw;
 using Math = System.Math;
 using Utilities.TextRenderSystem;
 using TMPro;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;

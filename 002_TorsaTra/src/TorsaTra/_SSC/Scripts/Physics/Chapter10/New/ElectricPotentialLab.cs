@@ -4,6 +4,7 @@ using System.Globalization;
 using DG.Tweening;
 using TexDrawLib;
 using TMPro;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,7 @@ using TexDrawLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using TorsaTra._SSC.Scripts.Physics.Chapter16;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {

@@ -1,4 +1,5 @@
 using System;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New

@@ -1,3 +1,4 @@
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
 using UnityEngine;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New

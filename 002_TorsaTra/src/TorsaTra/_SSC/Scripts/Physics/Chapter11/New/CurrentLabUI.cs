@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using TexDrawLib;
 using TMPro;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -631,7 +632,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New
 
         // ------------------------------------------------------------- popup
         /// <summary>Opens the shared popup. onDelete, when given, shows the delete button.</summary>
-        public void OpenPopup(string title, int row, string unit, Action onDelete)
+        public void OpenPopup(string title, int row, string unit, Action onDelete = null)
         {
             if (!popupPanel) return;
             _popupRow = row;

@@ -104,7 +104,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New
             ui.onSwitch = () => { _switch = !_switch; Refresh(); };
             ui.onFuse = () => { _fuseOk = true; Refresh(); };
             // Only wire positions ordered before Bottom can hold the ammeter in this circuit.
-            ui.onWire = p => { if (p < CurrentLabUI.WirePos.Bottom) _amm = p; };
+            ui.onWire = p => { if (p < CurrentLabUI.WirePos.BottomLeft) _amm = p; };
             ui.onBattery = () => ui.OpenPopup("ব্যাটারির বিভব, V", 0, "V");
             ui.onResistor = i =>
             {

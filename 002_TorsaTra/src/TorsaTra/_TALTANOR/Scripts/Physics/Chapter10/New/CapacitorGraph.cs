@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
+using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;

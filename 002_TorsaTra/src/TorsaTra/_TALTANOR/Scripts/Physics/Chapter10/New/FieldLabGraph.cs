@@ -4,6 +4,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
     using System.Collections.Generic;
     using System.Globalization;
     using TMPro;
+    using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
     using UnityEngine;
     using UnityEngine.UI;
     using Utilities.TextRenderSystem;

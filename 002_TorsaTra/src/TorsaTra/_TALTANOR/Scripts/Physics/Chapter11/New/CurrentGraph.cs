@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
+using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
 using UnityEngine;
 using UnityEngine.UI;
 
