@@ -177,6 +177,10 @@ namespace Player
                 var found = owner.transform.Find(text);
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
+                // GROUP/NAME: the blank sits under a group object, as a scene's panel would hold it.
+                for (int slash; (slash = text.IndexOf('/')) > 0; text = text.Substring(slash + 1))
+                    owner = owner.transform.Find(text.Substring(0, slash))?.gameObject
+                            ?? (GameObject)Placeholder(text.Substring(0, slash), typeof(GameObject), owner);
                 return Placeholder(text, type, owner);
             }
             throw new ArgumentException($"can't set a {type.Name} from the command line");

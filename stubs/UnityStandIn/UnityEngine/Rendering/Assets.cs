@@ -222,7 +222,9 @@ namespace UnityEngine
         private List<string> _keywords = new List<string>();
         private int _renderQueue = -1;
         internal Renderer owner;
-        public Shader shader { get; set; }
+        private Shader _shader;
+        // As in Unity, a material whose shader is missing renders with the error shader.
+        public Shader shader { get => _shader ? _shader : Shader.Find("Hidden/InternalErrorShader"); set => _shader = value; }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; CopyPropertiesFromMaterial(source); name = source.name; }
         private void CopyPropertiesFromMaterial(Material mat)
