@@ -91,8 +91,13 @@ namespace Player
         // As a scene file would: the component on its own object, its serialized values set before Awake.
         private void Add(string typeName, List<string> fields)
         {
-            var type = FindType(typeName);
-            var go = new GameObject(type.Name);
+            // PARENT/TYPE: the component goes on PARENT's child of the type's name (the blank that a field of
+            // PARENT made, or a new one), as a scene nests a panel's parts.
+            int slash = typeName.LastIndexOf('/');
+            var type = FindType(typeName.Substring(slash + 1));
+            var parent = slash < 0 ? null : Find(typeName.Substring(0, slash)).transform;
+            var go = parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             var component = go.AddComponent(type);
             Added[typeName] = component;
@@ -174,7 +179,7 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text);
+                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 // GROUP/NAME: the blank sits under a group object, as a scene's panel would hold it.

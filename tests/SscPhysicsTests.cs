@@ -140,5 +140,170 @@ namespace Tests
             Assert.Contains(@"E_p = 1183.84", run.Show("eq2ResultTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Chapters 10 and 11: static and current electricity ---
+
+        private static readonly string[] Rows3 = { "--field", "X.rowInputs=row0/input0,row1/input1,row2/input2",
+            "--field", "X.rowSliders=row0/slider0,row1/slider1,row2/slider2", "--field", "X.rowLabels=row0/label0,row1/label1,row2/label2" };
+        private static readonly string[] Rows5 = { "--field", "X.rowInputs=row0/input0,row1/input1,row2/input2,row3/input3,row4/input4",
+            "--field", "X.rowSliders=row0/slider0,row1/slider1,row2/slider2,row3/slider3,row4/slider4",
+            "--field", "X.rowLabels=row0/label0,row1/label1,row2/label2,row3/label3,row4/label4" };
+
+        // A problem panel as its scene holds it: the lab's UI with its rows, and the problem on the child that the
+        // UI's problem list names.
+        private static Run Problem(string ui, string[] rows, string problem, params string[] fields)
+        {
+            var args = new System.Collections.Generic.List<string> { "--add", Ns + ui, "--field", Name(ui) + ".problems=" + Name(problem) };
+            foreach (var a in rows) args.Add(a.Replace("X.", Name(ui) + "."));
+            args.AddRange(new[] { "--add", Name(ui) + "/" + Ns + problem, "--field", Name(problem) + ".ui=" + Name(ui) });
+            args.AddRange(fields);
+            return Run.Start(args.ToArray());
+        }
+        private static string Name(string type) => type.Substring(type.LastIndexOf('.') + 1);
+
+        [Fact]
+        public void CapacitorProblemGivesTheStoredEnergyAfterPlay()
+        {
+            var run = Problem("Chapter10.New.CapacitorLabUI", Rows3, "Chapter10.New.CapacitorProblem",
+                "--field", "CapacitorProblem.mode=P123_StoredEnergy", "--field", "CapacitorProblem.playDuration=0.1");
+            run.Input("type input0 20", "type input1 10", "click playButton", "frames 12");
+
+            // W = ½CV² = ½ × 20 µF × 10².
+            Assert.Contains(@"W = 1 \\times 10^{-3}", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SphereCapacitanceProblemDividesTheRadiusByK()
+        {
+            var run = Problem("Chapter10.New.CapacitorLabUI", Rows3, "Chapter10.New.SphereCapacitanceProblem",
+                "--field", "SphereCapacitanceProblem.playDuration=0.1");
+            run.Input("type input0 10", "type input1 5", "click playButton", "frames 12");
+
+            Assert.Contains(@"C = 1.11 \\times 10^{-11}", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PotentialFlowProblemSendsElectronsTowardTheHigherPotential()
+        {
+            var run = Problem("Chapter10.New.PotentialLabUI", Rows3, "Chapter10.New.PotentialFlowProblem",
+                "--field", "PotentialFlowProblem.playDuration=0.1");
+            run.Input("type input0 10", "type input1 20", "type input2 2", "click playButton", "frames 12");
+
+            // V(q2) = W1/q1 = 10/2 = 5 V is above V(q1) = 20/40 V.
+            Assert.Contains(@"\\frac{10}{2} = 5", run.Show("solutionText"));
+            Assert.Contains("q₁ থেকে q₂", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PotentialChargeProblemFindsNoEquilibriumForUnequalPotentials()
+        {
+            var run = Problem("Chapter10.New.PotentialLabUI", Rows3, "Chapter10.New.PotentialChargeProblem");
+            run.Input("type input0 10", "type input1 30", "click playButton", "frames 12");
+
+            Assert.Contains(@"F_{AC} \\neq F_{BC}", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChargeFlowProblemGivesCurrentAndClampsChargeToTheSliderRange()
+        {
+            var run = Problem("Chapter11.New.CurrentLabUI", Rows5, "Chapter11.New.ChargeFlowProblem",
+                "--field", "ChargeFlowProblem.mode=P13_CurrentFromCharge", "--field", "ChargeFlowProblem.playDuration=0.1");
+            run.Input("type input0 600", "type input1 5", "click playButton", "frames 12");
+            // I = Q/t = 600 C / 300 s.
+            Assert.Contains(@"I = 2\\ \\text{A}", run.Show("answerText"));
+
+            // A charge under the row's minimum of 10 C counts as 10 C.
+            run.Input("type input0 2", "click playButton", "frames 12");
+            Assert.Contains(@"I = 0.03333", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OhmLawProblemDividesVoltageByResistance()
+        {
+            var run = Problem("Chapter11.New.CurrentLabUI", Rows5, "Chapter11.New.OhmLawProblem",
+                "--field", "OhmLawProblem.playDuration=0.1");
+            run.Input("type input0 12", "type input1 4", "click playButton", "frames 12");
+
+            Assert.Contains(@"I = 3\\ \\text{A}", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SeriesCircuitProblemSharesTheVoltageByResistance()
+        {
+            var run = Problem("Chapter11.New.CurrentLabUI", Rows5, "Chapter11.New.SeriesCircuitProblem",
+                "--field", "CurrentLabUI.nodes=n0,n1,n2,n3,n4", "--field", "SeriesCircuitProblem.playDuration=0.1");
+            run.Input("type input1 12", "click playButton", "frames 12");
+
+            // 16 V over 10 + 12 + 5 Ω; C to D is the 5 Ω resistor.
+            Assert.Contains(@"V_{CD} = 2.963", run.Show("answerText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CoulombsLawFollowsTheInverseSquare()
+        {
+            var run = Run.Start("--add", Ns + "Chapter10.New.CoulombsLaw");
+            run.Input("type inputA 10", "type inputB 40", "type inputC 20", "frames 2");
+            Assert.Contains(@"F = 9 \\times 10^{9}", run.Show("eq1ResultTxt"));
+
+            // A distance of 0 is floored, so the force stays finite.
+            run.Input("type inputC 0", "frames 2");
+            Assert.Contains(@"F = 3.6 \\times 10^{16}", run.Show("eq1ResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricFieldLabGivesTheForceOnTheTestCharge()
+        {
+            var f = "ElectricFieldLab.";
+            var run = Run.Start("--add", Ns + "Chapter10.New.ElectricFieldLab",
+                "--field", f + "inputA=gA/inputA", "--field", f + "sliderA=gA/sliderA", "--field", f + "inputB=gB/inputB",
+                "--field", f + "sliderB=gB/sliderB", "--field", f + "inputC=gC/inputC", "--field", f + "sliderC=gC/sliderC");
+            run.Input("type inputA -5", "type inputB 3", "frames 2");
+
+            // F = q'E.
+            Assert.Contains(@"F = -15\\ \\text{N}", run.Show("eq1ResultTxt"));
+            Assert.DoesNotContain("inputC", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricPotentialLabComparesThePotentialsOfBothBodies()
+        {
+            var run = Run.Start("--add", Ns + "Chapter10.New.ElectricPotentialLab", "--field", "ElectricPotentialLab.flowDuration=0.1");
+            run.Input("click playButton", "frames 12");
+
+            Assert.Contains(@"\\frac{W_1}{q_1} = \\frac{\\color{FFD93D}{25}", run.Show("eq1ExplanationTxt"));
+            Assert.DoesNotContain("text=\"\"", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CapacitorLabShowsTheCapacitanceWhenPlayEnds()
+        {
+            var run = Run.Start("--add", Ns + "Chapter10.New.CapacitorLab", "--field", "CapacitorLab.capacitorDuration=0.1");
+            Assert.Contains("text=\"\"", run.Show("resultLabel"));
+            run.Input("click playButton", "frames 12");
+
+            Assert.Contains("C = 0.025 F", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OhmLabShowsTheCurrentWhenPlayEnds()
+        {
+            var run = Run.Start("--add", Ns + "Chapter11.OhmLab");
+            Assert.Contains(@"I = 5\\ \\text{A}", run.Show("eq1ResultTxt"));
+            run.Input("click playButton", "frames 370");
+
+            Assert.Contains(">5 A<", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
