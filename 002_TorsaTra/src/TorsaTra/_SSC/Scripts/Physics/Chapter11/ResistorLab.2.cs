@@ -1,7 +1,7 @@
 using System; using System.Collections; using System.Collections.Generic; using System.Globalization; using System.Linq;
-using DG.Tweening; using TMPro; using TexDrawLib; using UI.Dialogs; using UnityEngine; using UnityEngine.EventSystems;
+using DG.Tweening; using TMPro; using TexDrawLib; using UnityEngine; using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement; using UnityEngine.UI; using Utilities.TextRenderSystem; using XInputDotNetPure;
-namespace TorsaTra._SSC.Scripts.Physics.Chapter11 {
+namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11 {
 public partial class ResistorLab : MonoBehaviour
 {
     void OpenResPop(string key, Vector2 screen)

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using TexDrawLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
-namespace TorsaTra._SSC.Scripts.Physics.Chapter11
+namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
 {
     public partial class ResistorLab : MonoBehaviour
     {

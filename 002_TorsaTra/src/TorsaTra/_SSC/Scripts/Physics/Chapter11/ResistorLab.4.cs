@@ -2,16 +2,35 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
-using TorsaTra._SSC.Scripts.Physics.StaticElectricity;
+using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
+using TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._SSC.Scripts.Physics.Chapter11
+namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
 {
     public partial class ResistorLab : MonoBehaviour
     {
+        // The static fields declare no values: the palette is the chapter 11 labs' one, and the
+        // problem table is the one BuildProblems makes.
+        static ResistorLab()
+        {
+            Inv = System.Globalization.CultureInfo.InvariantCulture;
+            Ink = new Color32(220, 232, 247, 255);
+            Muted = new Color32(143, 163, 194, 255);
+            Field = new Color32(63, 214, 196, 255);
+            Pos = new Color32(255, 94, 120, 255);
+            Force = new Color32(255, 200, 87, 255);
+            Cur = new Color32(255, 164, 92, 255);
+            Purple = new Color32(182, 156, 255, 255);
+            Gold = new Color32(212, 175, 55, 255);
+            Bad = new Color32(255, 59, 59, 255);
+            LabelBack = new Color(0.031f, 0.071f, 0.122f, 0.72f);
+            ElectronGlow = new Color32(0, 229, 255, 255);
+            Problems = BuildProblems();
+        }
+
         #region State + circuit solver
         readonly Dictionary<Color, Material> _solids = new Dictionary<Color, Material>();
         readonly List<UnityEngine.Object> _owned = new List<UnityEngine.Object>();

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace TorsaTra._SSC.Scripts.Physics.Chapter11
+namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
 {
     public partial class ResistorLab : MonoBehaviour {
         void PlaceRes(string id, string key, float x, float z, float len, float alpha, double ohms, bool eq, bool dim, bool selected) {
