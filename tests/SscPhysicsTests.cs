@@ -69,6 +69,19 @@ namespace Tests
         }
 
         [Fact]
+        public void UpwardMovingRefusesATimeThatEndsBelowTheGround()
+        {
+            var run = Run.Start("--add", Ns + "Chapter2.UpwardMoving");
+            run.Input("type inputU 9.8", "type inputT 5", "click simulateButton", "frames 3");
+
+            // h = 9.8 × 5 − 4.9 × 25 is shown, and the run is refused with the h message.
+            Assert.Contains("[input \"-73.50\" disabled]", run.Show("inputH"));
+            Assert.StartsWith("validityDataShowText text=\"<font=\\\"LiberationSans SDF\\\">h </font>", run.Show("validityDataShowText"));
+            Assert.Contains("resultShowText text=\"\"", run.Show("resultShowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void UpwardProjectileGivesPeakHeightAndFlightTime()
         {
             var run = Run.Start("--add", Ns + "Chapter2.UpwardProjectile");
@@ -303,6 +316,19 @@ namespace Tests
             run.Input("click playButton", "frames 370");
 
             Assert.Contains(">5 A<", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResistorLabShowsTheDropAcrossTheFirstResistorWhenPlayEnds()
+        {
+            // Its class stands in two folders: the _SSC pieces and the _TALTANOR ones.
+            var run = Run.Start("--add", "TorsaTra._TALTANOR.Scripts.Physics.Chapter11.ResistorLab");
+            // 6 V over 2 + 4 + 6 Ω gives 0.5 A, so AB drops 1 V.
+            Assert.Contains(@"I = \\frac{E}{R} = \\frac{\\color{FFD93D}{6}}{12} = 0.5", run.Show("eq1ExplanationTxt"));
+            run.Input("click playButton", "frames 545");
+
+            Assert.Contains(">1 V<", run.Show("resultLabel"));
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
