@@ -322,8 +322,7 @@ namespace Tests
         [Fact]
         public void ResistorLabShowsTheDropAcrossTheFirstResistorWhenPlayEnds()
         {
-            // Its class stands in two folders: the _SSC pieces and the _TALTANOR ones.
-            var run = Run.Start("--add", "TorsaTra._TALTANOR.Scripts.Physics.Chapter11.ResistorLab");
+            var run = Run.Start("--add", Ns + "Chapter11.ResistorLab");
             // 6 V over 2 + 4 + 6 Ω gives 0.5 A, so AB drops 1 V.
             Assert.Contains(@"I = \\frac{E}{R} = \\frac{\\color{FFD93D}{6}}{12} = 0.5", run.Show("eq1ExplanationTxt"));
             run.Input("click playButton", "frames 545");

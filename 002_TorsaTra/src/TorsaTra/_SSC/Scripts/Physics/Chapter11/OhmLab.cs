@@ -4,8 +4,6 @@ using System.Globalization;
 using DG.Tweening;
 using TexDrawLib;
 using TMPro;
-using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
-using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -15,7 +13,7 @@ using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
 using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
-using TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity;
+using TorsaTra._SSC.Scripts.Physics.StaticElectricity;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {

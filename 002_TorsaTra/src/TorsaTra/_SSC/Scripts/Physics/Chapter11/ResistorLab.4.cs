@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
-using TorsaTra._TALTANOR.Scripts.Physics.StaticElectricity;
+using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
+using TorsaTra._SSC.Scripts.Physics.StaticElectricity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     public partial class ResistorLab : MonoBehaviour
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra._TALTANOR.Edu;
+using TorsaTra._SSC.Edu;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-namespace TorsaTra._TALTANOR.Chemistry.Ch3.Radioactive
+namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 {
     public partial class RadioactiveLab : MonoBehaviour
     {

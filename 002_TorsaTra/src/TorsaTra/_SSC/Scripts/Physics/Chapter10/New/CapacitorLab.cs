@@ -4,7 +4,6 @@ using System.Globalization;
 using DG.Tweening;
 using TexDrawLib;
 using TMPro;
-using TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;

@@ -1,4 +1,3 @@
-using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
 using UnityEngine;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using TexDrawLib;
 using TMPro;
-using TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
-using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     /// <summary>Lightweight mesh-based Q–V axis. No MonoBehaviour per line/dot.</summary>
     [RequireComponent(typeof(CanvasRenderer))]

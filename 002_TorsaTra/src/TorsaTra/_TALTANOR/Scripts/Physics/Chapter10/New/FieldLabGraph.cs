@@ -1,10 +1,9 @@
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     using System;
     using System.Collections.Generic;
     using System.Globalization;
     using TMPro;
-    using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
     using UnityEngine;
     using UnityEngine.UI;
     using Utilities.TextRenderSystem;

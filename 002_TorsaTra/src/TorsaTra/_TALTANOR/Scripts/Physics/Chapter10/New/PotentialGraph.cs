@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
-using TorsaTra._SSC.Scripts.Physics.Chapter10.New;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter10.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
     /// <summary>
     /// Draws a simple Cartesian plot directly into UGUI geometry:

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using TorsaTra._SSC.Scripts.Physics.Chapter11.New;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter11.New
+namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New
 {
     [RequireComponent(typeof(CanvasRenderer))]
     public class CurrentGraph : Graphic
