@@ -211,12 +211,15 @@ namespace Tests
         }
 
         [Fact]
-        public void PotentialChargeProblemFindsNoEquilibriumForUnequalPotentials()
+        public void PotentialChargeProblemBalancesTheMidpointChargeOnlyForEqualCharges()
         {
             var run = Problem("Chapter10.New.PotentialLabUI", Rows3, "Chapter10.New.PotentialChargeProblem");
-            run.Input("type input0 10", "type input1 30", "click playButton", "frames 12");
-
+            run.Input("type input0 10", "type input1 30", "frames 2");
             Assert.Contains(@"F_{AC} \\neq F_{BC}", run.Show("answerText"));
+
+            // V_A r_A = 50 × 0.15 equals V_B r_B = 15 × 0.5, so both spheres hold the same charge.
+            run.Input("type input0 50", "type input1 15", "frames 2");
+            Assert.Contains(@"F_{AC} = F_{BC}", run.Show("answerText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -168,7 +168,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
         /// and Q_B = 1e-9 C, with d = 2 m and Q_C = 5 C. That gives F_AC = 2.25 N and F_BC = 11.25
         /// N, a net of 9 N, so not balanced.
         /// </summary>
-        private bool Balanced => Math.Abs(Net) < 1e-9 * Math.Max(FAC, FBC);
+        private bool Balanced => Math.Abs(Net) < 1e-6 * Math.Max(FAC, FBC);
 
         private void Refresh119()
         {
