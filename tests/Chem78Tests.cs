@@ -1,0 +1,189 @@
+using System.Text.RegularExpressions;
+using Utilities.TextRenderSystem;
+using Xunit;
+
+namespace Tests
+{
+    // Part 7 (chem-7-8): the equilibrium lab (Le Chatelier) and the energy-use lab's four parts,
+    // driven as a person would.
+    public class Chem78Tests
+    {
+        private const string Equilibrium = "TorsaTra._SSC.Chemistry.Ch7.Equilibrium.EquilibriumLab";
+        private const string EnergyUse = "TorsaTra._SSC.Chemistry.Ch8.EnergyUse.EnergyUseLab";
+
+        private static Run EnergyUsePart(int part) => Run.Start("--add", EnergyUse, "--field", EnergyUse + ".part=" + part);
+
+        // A meter's value as the lab prints it: digits with the decimal point in its own font tag.
+        private static float Value(string meter, int n)
+        {
+            var m = Regex.Matches(meter, "Value text=\"(\\d+)(?:<font=\\\\\"LiberationSans SDF\\\\\">\\.</font>(\\d))?")[n];
+            return float.Parse(m.Groups[1].Value + "." + (m.Groups[2].Success ? m.Groups[2].Value : "0"), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // The lab shows its Bangla through the app's font conversion; a word is found in that form.
+        private static string Shown(string word) => MultiLangText.Process(word);
+
+        private static int Percent(string meter) => int.Parse(Regex.Match(meter, "Value text=\"(\\d+)").Groups[1].Value);
+
+        [Fact]
+        public void EquilibriumLabRightPredictionIsPraisedAndTheReactionMakesProduct()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            Assert.Equal(0, Percent(run.Show("Meter")));
+
+            run.Input("click \"Options/Button#2\"", "frames 60");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            Assert.InRange(Percent(run.Show("Meter")), 1, 99);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquilibriumLabWrongPredictionIsNotPraised()
+        {
+            var run = Run.Start("--add", Equilibrium);
+
+            run.Input("click \"Options/Button\"", "frames 2");
+
+            string note = run.Show("Note");
+            Assert.Contains(Shown("দেখা"), note);
+            Assert.DoesNotContain(Shown("ঠিক"), note);
+        }
+
+        [Fact]
+        public void EquilibriumLabRefusesAChangeBeforeEquilibrium()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            run.Input("click \"Options/Button#2\"", "frames 2");
+
+            run.Input("click \"Action Bar/Button\"", "frames 2");
+
+            Assert.Contains(Shown("পৌঁছাতে"), run.Show("Note"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquilibriumLabHeatingAnExothermicEquilibriumShiftsItLeftInTheNotebook()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            run.Input("click \"Choice Buttons/Button#3\"", "click \"Options/Button#2\"", "frames 300");
+
+            // heat, predict "left", then let the simulation settle and judge
+            run.Input("click \"Action Bar/Button\"", "frames 2", "click \"Options/Button#2\"", "frames 240");
+
+            string book = run.Show("Lab Notebook");
+            Assert.Contains("Row", book);
+            Assert.Contains("Cell text=\"" + Shown("বামে") + "\"", book);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquilibriumLabFreeModeNo2PressureFallsAsN2O4Forms()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            run.Input("click \"Mode Card#2\"", "click \"Choice Buttons/Button#3\"", "frames 2");
+            Assert.Contains("25", run.Show("Badge"));
+            Assert.Contains("N<sub>2</sub>O<sub>4</sub>-", run.Show("Meter"));
+
+            run.Input("frames 60");
+
+            // 2NO2 -> N2O4 halves the moles that form, so the pressure drops below its 1 atm start.
+            Assert.Matches(">0<font=\\\\\"LiberationSans SDF\\\\\">\\.</font>\\d", run.Show("Badge"));
+            Assert.InRange(Percent(run.Show("Meter")), 1, 99);
+        }
+
+        [Fact]
+        public void EquilibriumLabFreeModeTemperatureSliderSetsTheLabsTemperature()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            run.Input("click \"Mode Card#2\"", "frames 2");
+
+            run.Input("set তাপমাত্রা 520", "frames 2");
+
+            Assert.Contains("520", run.Show("Badge"));
+            Assert.Contains("Value text=\"520", run.Show("Free Controls"));
+        }
+    
+        [Fact]
+        public void EnergyUseCellSwitchedOnMovesCopperFromZincToTheCopperRodAndLightsTheBulb()
+        {
+            var run = EnergyUsePart(0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 60");
+
+            string meters = run.Show("Meters");
+            Assert.True(Value(meters, 0) < 20f, meters);   // the Zn rod dissolves
+            Assert.True(Value(meters, 1) > 20f, meters);   // Cu plates onto the copper rod
+            Assert.Equal(100f, Value(meters, 3));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyUseCellWithoutSaltBridgeLightsNothing()
+        {
+            var run = EnergyUsePart(0);
+            run.Input("click \"Action Bar/Button\"", "frames 10");
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 30");
+
+            Assert.Equal(0f, Value(run.Show("Meters"), 3));
+        }
+
+        [Fact]
+        public void EnergyUseEngineTakesFuelInSteps()
+        {
+            var run = EnergyUsePart(1);
+            Assert.Contains("[button disabled]", run.Show("Action Bar"));   // nothing to take away yet
+
+            run.Input("click \"Action Bar/Button#2\"", "click \"Action Bar/Button#2\"", "frames 30");
+
+            Assert.Contains(">40<", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyUseFuelWithLittleAirBurnsIncompletelyToCarbonMonoxide()
+        {
+            var run = EnergyUsePart(2);
+
+            run.Input("set \"Air Input/Slider\" 10", "frames 20");
+
+            Assert.Contains("2CO + 4H<sub>2</sub>O", run.Show("Tip"));
+            run.Input("set \"Air Input/Slider\" 90", "frames 20");
+            Assert.DoesNotContain("2CO", run.Show("Tip"));
+        }
+
+        [Fact]
+        public void EnergyUseAcidRainReactionRunsAndJudgesThePrediction()
+        {
+            var run = EnergyUsePart(3);
+            run.Input("click \"Mode Card#2\"", "frames 2");
+
+            run.Input("click \"Options/Button\"", "click \"Action Bar/Button\"", "frames 200");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyUseGreenhouseMoreCo2WarmsTheEarth()
+        {
+            var run = EnergyUsePart(3);
+            run.Input("click \"Mode Card#3\"", "frames 60");
+            float before = Temperature(run.Show("Tip"));
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 60");
+
+            Assert.True(Temperature(run.Show("Tip")) > before);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The mean temperature that the greenhouse tip prints after its word for temperature.
+        private static float Temperature(string tip)
+        {
+            int at = tip.IndexOf(Shown("তাপমাত্রা"));
+            var m = Regex.Match(tip.Substring(at), "(\\d+)<font=\\\\\"LiberationSans SDF\\\\\">\\.</font>(\\d)");
+            return float.Parse(m.Groups[1].Value + "." + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+}
