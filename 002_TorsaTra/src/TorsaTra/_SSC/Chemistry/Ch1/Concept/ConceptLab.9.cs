@@ -93,7 +93,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
       return p;
     }
 
-    Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size)
+    Pill MakePill(Transform parent, string text, int style, UnityEngine.Events.UnityAction onClick, float size = 16f)
     {
       var t = UiRect("Button", parent);
       bool fresh = _fresh;
