@@ -132,7 +132,10 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
-                return go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                // A renderer in a scene is drawn with a material: the blank one gets a blank material.
+                if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                return made;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);

@@ -571,8 +571,8 @@ public class LiquidPressureSim1 : MonoBehaviour
             if (_isUpdatingUI) return;
             _isUpdatingUI = true;
             input.SetTextWithoutNotify(v.ToString(format));
-            onChanged?.Invoke(v);
             _isUpdatingUI = false;
+            onChanged?.Invoke(v);
         });
 
         // Input → Slider (parse + clamp)
@@ -585,8 +585,8 @@ public class LiquidPressureSim1 : MonoBehaviour
             val = Mathf.Clamp(val, slider.minValue, slider.maxValue);
             _isUpdatingUI = true;
             slider.SetValueWithoutNotify(val);
-            onChanged?.Invoke(val);
             _isUpdatingUI = false;
+            onChanged?.Invoke(val);
         });
     }
 

@@ -508,8 +508,8 @@ private void Solve()
             if (_isUpdatingUI) return;
             _isUpdatingUI = true;
             input.SetTextWithoutNotify(v.ToString(format));
-            onChanged?.Invoke(v);
             _isUpdatingUI = false;
+            onChanged?.Invoke(v);
         };
 
         onInputValueChanged = (txt) =>
@@ -523,8 +523,8 @@ private void Solve()
 
             _isUpdatingUI = true;
             slider.SetValueWithoutNotify(val);
-            onChanged?.Invoke(val);
             _isUpdatingUI = false;
+            onChanged?.Invoke(val);
         };
 
         slider.onValueChanged.AddListener(onSliderValueChanged);
