@@ -1,0 +1,172 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    // Part 13 (root I-O): the stand-alone simulations of the root files I* to O*.
+    public class RootIOTests
+    {
+        static float[] Position(string shown)
+        {
+            var m = Regex.Match(shown, @"pos=\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
+            return new[] { 1, 2, 3 }.Select(i => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        [Fact]
+        public void LogicGatesFollowTheTwoInputs()
+        {
+            var run = Run.Start("--add", "LogicGateVisualizer");
+            run.Input("click inputA");
+            Assert.Contains("text=\"AND  = 0\"", run.Show("andText"));
+            Assert.Contains("text=\"XOR  = 1\"", run.Show("xorText"));
+            Assert.Contains("text=\"NOT A = 0\"", run.Show("notText"));
+
+            run.Input("click inputB");
+            Assert.Contains("text=\"AND  = 1\"", run.Show("andText"));
+            Assert.Contains("text=\"XNOR = 1\"", run.Show("xnorText"));
+            Assert.Contains("text=\"NOR  = 0\"", run.Show("norText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureLabWorksOutPressureAreaAndForce()
+        {
+            var run = Run.Start("--add", "LiquidPressure");
+            run.Input("set sliderLiquidHeight 2");
+            Assert.Contains(@"P = 1000 \\times 9.81 \\times 2", run.Show("texPanelPart2"));
+            Assert.Contains(@"P = 19620 \\text{ Pa}", run.Show("texPanelPart2"));
+
+            // A cylinder 2 m across: A = π r², with the typed density.
+            run.Input("click btnCyl", "set sliderWidth 2", "type inputDensity 1200");
+            Assert.Contains(@"A = 3.1416 \\text{ m}^2", run.Show("texPanelPart1"));
+            Assert.Contains(@"F = 73965.66 \\text{ N}", run.Show("texPanelPart2"));
+            Assert.Contains("text=\"Area (A)\\n3.14 m²\"", run.Show("area3DText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureKeepsTheLiquidInsideTheJarAndIgnoresText()
+        {
+            var run = Run.Start("--add", "LiquidPressure");
+            // 9 m is clamped to the slider's 5 m, then to the 3 m jar.
+            run.Input("type inputLiquidHeight 9");
+            Assert.Contains(@"P = 29430 \\text{ Pa}", run.Show("texPanelPart2"));
+            Assert.Contains("[slider 5 of 0..5]", run.Show("sliderLiquidHeight"));
+
+            run.Input("type inputLiquidHeight abc");
+            Assert.Contains(@"P = 29430 \\text{ Pa}", run.Show("texPanelPart2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureSim1SolvesWhenTheSlidersMove()
+        {
+            var run = Run.Start("--add", "LiquidPressureSim1");
+            run.Input("set sliderDensity 1200", "set sliderLiquidHeight 2");
+            Assert.Contains("text=\"Pressure = 23544 Pa\"", run.Show("resultText"));
+            Assert.Contains("Density: 1200 | Height: 2.00m", run.Show("statsText"));
+
+            // A typed height past the 3 m jar fills it to the brim.
+            run.Input("type inputLiquidHeight 7");
+            Assert.Contains("text=\"Pressure = 35316 Pa\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureSim2SolvesAndFollowsTheJarHeight()
+        {
+            var run = Run.Start("--add", "LiquidPressureSim2");
+            run.Input("set sliderDensity 1200", "set sliderLiquidHeight 2");
+            Assert.Contains("text=\"Pressure = 23544 Pa\"", run.Show("resultText"));
+
+            // Lowering the jar to 1.5 m lowers the liquid slider's limit and the liquid with it.
+            run.Input("set sliderHeight 1.5");
+            Assert.Contains("[slider 1.5 of 0..1.5]", run.Show("sliderLiquidHeight"));
+            Assert.Contains("text=\"Pressure = 17658 Pa\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PascalPressAreasFollowTheTypedRadii()
+        {
+            var run = Run.Start("--add", "InteractivePascalSim");
+            run.Input("type inputR1 0.5", "frames 1");
+            Assert.Contains("Area1: 0.8m²", run.Show("txtInfoLeft"));
+
+            // Past the 2 m maximum the radius is clamped; text that is no number gets the slider's value back.
+            run.Input("type inputR2 9", "frames 1");
+            Assert.Contains("[input \"2.0\"]", run.Show("inputR2"));
+            Assert.Contains("Area2: 12.6m²", run.Show("txtInfoRight"));
+            run.Input("type inputMass1 heavy");
+            Assert.Contains("[input \"100\"]", run.Show("inputMass1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleculeStatesFollowTheTemperature()
+        {
+            var run = Run.Start("--add", "MoleculeStateSim");
+            run.Input("set tempSlider 50");
+            Assert.Contains("text=\"Liquid\"", run.Show("stateText"));
+            Assert.Contains("text=\"50°C\"", run.Show("tempText"));
+
+            // The button glides to the gas temperature over half a second.
+            run.Input("click btnGas", "frames 40");
+            Assert.Contains("text=\"Gas\"", run.Show("stateText"));
+            Assert.Contains("[slider 115 of -25..125]", run.Show("tempSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleculePhaseChangesAtZeroAndAHundredDegrees()
+        {
+            var run = Run.Start("--add", "MoleculeStateSim");
+            run.Input("set tempSlider -1");
+            Assert.Contains("text=\"Solid\"", run.Show("stateText"));
+            run.Input("set tempSlider 0");
+            Assert.Contains("text=\"Liquid\"", run.Show("stateText"));
+            run.Input("set tempSlider 99");
+            Assert.Contains("text=\"Liquid\"", run.Show("stateText"));
+            run.Input("set tempSlider 100");
+            Assert.Contains("text=\"Gas\"", run.Show("stateText"));
+        }
+
+        [Fact]
+        public void InertiaSpaceStoneKeepsItsLineWhileTheGroundStoneFalls()
+        {
+            var run = Run.Start("--add", "Inertia");
+            run.Input("set speedSlider 300", "set angleSlider 30", "click playButton", "frames 20");
+
+            var space = Position(run.Show("spaceStone"));
+            var ground = Position(run.Show("groundStone"));
+            Assert.True(space[0] > 0);
+            // Straight along the launch angle, and the same horizontal speed for both.
+            Assert.Equal(System.MathF.Tan(30 * System.MathF.PI / 180), space[1] / space[0], 2);
+            Assert.Equal(space[0], ground[0], 1);
+            Assert.True(ground[1] < space[1]);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OxidationTimelineCountsDownWhilePlaying()
+        {
+            var run = Run.Start("--add", "OxidationReductionSimulation");
+            Assert.Contains("text=\"10s\"", run.Show("countdownText"));
+            run.Input("click playButton", "frames 60");
+            Assert.Contains("text=\"9s\"", run.Show("countdownText"));
+            Assert.DoesNotContain("[slider 0 of", run.Show("timelineSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CurvedMirrorFocusIsHalfTheRadius()
+        {
+            var run = Run.Start("--add", "Module3_Curvature");
+            run.Input("set sliderRadius 0.5");
+            Assert.Contains("text=\"Radius (R) = 0.5cm\\nFocus (f) = R / 2 = 0.25cm\"", run.Show("mathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
