@@ -168,5 +168,22 @@ namespace Tests
             Assert.Contains("text=\"Radius (R) = 0.5cm\\nFocus (f) = R / 2 = 0.25cm\"", run.Show("mathText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ThrownBallKineticEnergyFollowsTheTypedMass()
+        {
+            // Each input and slider sits in its row, which the lab hides with it.
+            var args = new System.Collections.Generic.List<string> { "--add", "KineticEnergyLab" };
+            foreach (var x in "MUVTH")
+                args.AddRange(new[] { "--field", $"KineticEnergyLab.input{x}=row{x}/input{x}", "--field", $"KineticEnergyLab.slider{x}=row{x}/slider{x}" });
+            var run = Run.Start(args.ToArray());
+            Assert.Contains("{1536.64}", run.Show("eq1ResultTxt"));
+
+            run.Input("type inputM 4", "click simulateButton", "frames 160");
+            Assert.Contains("{3073.28}", run.Show("eq1ResultTxt"));
+            Assert.Contains("text=\"E_k = 3073.28 J\"", run.Show("ekLabel"));
+            Assert.Contains("text=\"v = 39.2 m/s\"", run.Show("velocityLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
