@@ -1,6 +1,7 @@
 using UnityEngine;
 using TMPro;
 using _SSC.Script.Physic.Chapter2Motion;
+using _TALTANOR.Script.Physic.Chapter2Motion;
 
 public class MomentumSim : BaseCar
 {
