@@ -185,5 +185,32 @@ namespace Tests
             Assert.Contains("text=\"v = 39.2 m/s\"", run.Show("velocityLabel"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void LabelButtonsHideAndShowTheLabelsTogether()
+        {
+            var run = Run.Start("--add", "LabelButtonController", "--field", "LabelButtonController.labels=nameTag,unitTag");
+            Assert.Contains("nameTag", run.Show());
+
+            run.Input("click labelButton");
+            Assert.DoesNotContain("nameTag", run.Show());
+            Assert.DoesNotContain("unitTag", run.Show());
+
+            // The submenu's button shares the toggle.
+            run.Input("click subMenuLabelBtn");
+            Assert.Contains("unitTag", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OpticsLabOpensOnItsFirstTopicAlone()
+        {
+            var run = Run.Start("--add", "OpticsManager", "--field", "OpticsManager.moduleRoots=shadows,reflection,curvature,rays");
+            var shown = run.Show();
+            Assert.Contains("shadows", shown);
+            Assert.DoesNotContain("reflection", shown);
+            Assert.DoesNotContain("rays", shown);
+            Assert.Contains("text=\"Topic 1: Rectilinear Propagation (Shadows)\"", run.Show("welcomeText"));
+        }
     }
 }
