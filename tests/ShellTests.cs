@@ -1,10 +1,45 @@
+using System;
+using System.Linq;
+using ApiServer;
+using Script.LoginFolder;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
 {
     // Part 1 (shell): sign-in and the screens around the labs.
-    public class ShellTests
+    public class ShellTests : IDisposable
     {
+        private const string User = "01712345678", Password = "secret-1";
+        private Api _api;
+
+        // The API stand-in in-process on a free port; the scripts' requests go to it through UNITY_WEB_BASE.
+        private Api StartApi()
+        {
+            _api = Api.Start();
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            return _api;
+        }
+
+        public void Dispose()
+        {
+            if (_api == null) return;
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
+            _api.Dispose();
+        }
+
+        private static Run SignInScreen(params string[] more) =>
+            Run.Start(new[] { "--scene", "LoginScene", "--add", "Script.LoginFolder.Server",
+                "--field", "Script.LoginFolder.Server.loginUrl=https://apiservice.example/oauth/token",
+                "--field", "Script.LoginFolder.Server.sceneName=MenuScene" }.Concat(more).ToArray());
+
+        private static void SignIn(Run run, string user, string password)
+        {
+            run.Input($"type username {user}", $"type password {password}", "click signInBtn");
+            for (int i = 0; i < 120 && Server.Instance.IsSigningIn; i++) run.Input("frames 5");
+        }
+
         [Fact]
         public void SignInWithoutPasswordShowsTheScreensMessageAndFreesTheButton()
         {
@@ -14,6 +49,125 @@ namespace Tests
             Assert.Contains("text=\"Please enter your password\"", run.Show("errorMessage"));
             Assert.Contains("signInBtn [button]", run.Show("signInBtn"));
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SignInWithAWrongPasswordShowsTheRefusalAndStays()
+        {
+            StartApi().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen();
+
+            SignIn(run, User, "wrong");
+
+            Assert.Contains("text=\"Invalid username or password.\"", run.Show("errorMessage"));
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("", PlayerPrefs.GetString("SavedAuthToken", ""));
+        }
+
+        [Fact]
+        public void SignInSavesTheTokenFetchesProfileAndCoursesQueuesTheGreetingAndLoadsTheScene()
+        {
+            StartApi().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen();
+
+            SignIn(run, "+880 1712-345678", Password);
+
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Matches("^[0-9a-f]{32}$", PlayerPrefs.GetString("SavedAuthToken"));
+            Assert.Equal(User, PlayerPrefs.GetString("LoggedInUsername"));
+            Assert.Equal("", PlayerPrefs.GetString("PurchasedSubjects", "unset"));
+            Assert.Contains("/user/view gave userType 1, name found", run.Output);
+            Assert.Contains("[LoginGreeting] No toast prefab", run.Output); // queued for MenuScene, played on its load
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RememberPasswordFillsTheNextSignInScreenAndForgetsWhenOff()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            // The next sign-in screen, as the login scene holds it, kept until the first one has signed in.
+            var first = run.Player.Added["Script.LoginFolder.Server"].gameObject;
+            first.SetActive(false);
+            var next = UnityEngine.Object.Instantiate(first);
+            UnityEngine.Object.DontDestroyOnLoad(next);
+            first.SetActive(true);
+            run.Input("set rememberPasswordToggle true");
+
+            SignIn(run, User, Password);
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            next.SetActive(true);
+            run.Input("frames 2");
+
+            Assert.Contains($"[input \"{User}\"]", run.Show("username"));
+            Assert.Contains($"[input \"{Password}\"]", run.Show("password"));
+
+            run.Input("set rememberPasswordToggle false");
+            SignIn(run, User, Password);
+            Assert.False(PlayerPrefs.HasKey("SavedPassword"));
+        }
+
+        [Fact]
+        public void ForgotOpensItsPage()
+        {
+            var run = SignInScreen("--field", "Script.LoginFolder.Server.forgotWebsitePage=https://learning-portal.example/forgot");
+
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/forgot", run.Input("click forgotBtn"));
+        }
+
+        [Fact]
+        public void TheDeviceCheckRefusesAnAccountBoundToAnotherDevice()
+        {
+            StartApi().AddAccount(User, Password).DeviceId = "another-device";
+            var run = SignInScreen("--add", "Script.LoginFolder.DeviceRestriction",
+                "--field", "Script.LoginFolder.DeviceRestriction.registerUrl=https://apiservice.example/device/register");
+
+            SignIn(run, User, Password);
+
+            Assert.Contains("text=\"This device could not be verified. Please try again.\"", run.Show("errorMessage"));
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheDeviceCheckBindsTheFirstDeviceAndSignsIn()
+        {
+            var api = StartApi();
+            api.AddAccount(User, Password);
+            var run = SignInScreen("--add", "Script.LoginFolder.DeviceRestriction",
+                "--field", "Script.LoginFolder.DeviceRestriction.registerUrl=https://apiservice.example/device/register");
+
+            SignIn(run, User, Password);
+
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, api.Find(User).DeviceId);
+        }
+
+        [Fact]
+        public void SignUpMakesAnAccountThatThenSignsIn()
+        {
+            var api = StartApi();
+            var run = Run.Start("--add", "SignUpManager");
+            var signUp = (SignUpManager)run.Player.Added["SignUpManager"];
+            signUp.userTypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "Select", "Student", "Teacher" });
+            run.Input("type fullNameInput Rafi Ahmed", "type phoneInput 01812345678", "type emailInput rafi@example.com",
+                "set userTypeDropdown Student", "type passwordInput pw-1", "type confirmPasswordInput pw-2");
+
+            signUp.Register(); // the Register button's onClick
+            Assert.Contains("text=\"Passwords do not match\"", run.Show("messageText"));
+
+            run.Input("type confirmPasswordInput pw-1");
+            signUp.Register();
+            for (int i = 0; i < 40 && !run.Show("messageText").Contains("successful"); i++) run.Input("frames 3");
+            Assert.Contains("text=\"Registration successful!\"", run.Show("messageText"));
+            Assert.Equal("Rafi Ahmed", api.Find("01812345678").NickName);
+
+            signUp.Register(); // the same number again
+            for (int i = 0; i < 40 && !run.Show("messageText").Contains("exist"); i++) run.Input("frames 3");
+            Assert.Contains("text=\"User already exists\"", run.Show("messageText"));
+
+            var signIn = SignInScreen();
+            SignIn(signIn, "01812345678", "pw-1");
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
