@@ -230,13 +230,6 @@ public enum ImageType
     Virtual
 }
 
-public enum KeyboardMode
-{
-    Auto,
-    Always,
-    Never
-}
-
 public enum Law
 {
     ORBIT,

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using MCQQuiz;
 using Profiles;
-using SesionManager;
+using static SesionManager;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -3,25 +3,6 @@ using System.Text.RegularExpressions;
 namespace Profiles
 {
     /// <summary>
-    /// What is wrong with a profile form, as data the panel renders - so the rules can be
-    /// checked without building a tree of UI objects first.
-    /// </summary>
-    public enum ProfileProblem
-    {
-        None,
-        NameRequired,
-        NameTooLong,
-        MobileInvalid,
-        EmailInvalid,
-        InstituteTooLong,
-        AddressTooLong,
-        ThanaRequired,
-        CurrentPasswordRequired,
-        NewPasswordTooShort,
-        NewPasswordSameAsCurrent
-    }
-
-    /// <summary>
     /// The client-side rules for the profile form.
     /// </summary>
     public static class ProfileValidator
