@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities;
+using TextRenderSystem = Utilities.TextRenderSystem;
 
 /// <summary>
 /// The leaderboard drawer: Student/Teacher tabs, a scrolling table with a pinned own row,

@@ -232,9 +232,9 @@ namespace Censor
         private void RefreshTexts()
         {
             bool on = CensorSystem.IsOn;
-            title.text = Loc.Resolve(on ? OnKey : OffKey);
+            title.text = Loc.Resolve(on ? OnKey : OffKey, null);
             // The hold hint wins over both state hints while a hold is in progress.
-            hint.text = Loc.Resolve(_holding ? HintHoldKey : on ? HintOnKey : HintOffKey);
+            hint.text = Loc.Resolve(_holding ? HintHoldKey : on ? HintOnKey : HintOffKey, null);
         }
 
         // ------------------------------------------------------------------ visuals

@@ -174,14 +174,14 @@ namespace Guides
                 var found = wantsControl && GuideTargets.TryFind(scene, step.targetName, skipRoot, out _);
                 // A step with no target name is kept only if it asks for no tap. A tap step with
                 // no target could never be completed, so it is dropped.
-                if (!wantsControl && step.action != GuideDeckSO.TargetAction.TapButton)
+                if (!wantsControl && step.action != GuideStepAction.Interact)
                 {
                     _steps.Add(step);
                 }
                 else if (found)
                 {
                     _steps.Add(step);
-                    if (step.action == GuideDeckSO.TargetAction.TapButton)
+                    if (step.action == GuideStepAction.Interact)
                     {
                         withAction++;
                     }
@@ -351,7 +351,7 @@ namespace Guides
                 return;
             }
 
-            if (step.action == GuideDeckSO.TargetAction.TapButton)
+            if (step.action == GuideStepAction.Interact)
             {
                 Hook(_target);
             }

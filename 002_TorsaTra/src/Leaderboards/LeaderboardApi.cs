@@ -41,7 +41,7 @@ namespace Leaderboards
                 Debug.LogWarning("[Leaderboard] GET reply is not the expected JSON.");
             // Null rows mean the reply could not be read; a reply without an item array becomes an
             // empty board rather than a failure.
-            return new LeaderboardPage(reply == null ? null : reply.item ?? Array.Empty<LeaderboardRow>());
+            return new LeaderboardPage(reply == null ? null : reply.item ?? Array.Empty<LeaderboardRow>(), false);
         }
 
         /// <summary>Sends a finished exam's percentage as a score.</summary>

@@ -161,7 +161,7 @@ namespace Leaderboards
                     Debug.Log($"[Leaderboard] POST score {score} -> {result.Status}: {result.Body}");
                 // The board refreshes only if the same account is still signed in.
                 if (account == _account)
-                    Leaderboard.Request(LeaderboardRole.Student, refresh: true);
+                    Leaderboard.Request(LeaderboardRole.Student, force: true);
             }
             catch (Exception e) { Debug.LogException(e); }
         }

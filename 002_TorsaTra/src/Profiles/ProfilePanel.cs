@@ -183,7 +183,7 @@ namespace Profiles
             _avatarRefreshed = true;
             // Started before the location lists load and awaited after them, so both fetches run
             // at the same time.
-            Task avatar = AvatarStore.EnsureAsync(item.userPhoto, force: forceAvatar);
+            Task avatar = AvatarStore.EnsureAsync(item.userPhoto, refresh: forceAvatar);
 
             await LoadLocationsAsync(session);
             await avatar;
@@ -395,7 +395,7 @@ namespace Profiles
             _status = Status.Saved;
             Refresh();
             _ = LoadLocationsAsync(session);
-            await AvatarStore.EnsureAsync(fresh.userPhoto, force: true);
+            await AvatarStore.EnsureAsync(fresh.userPhoto, refresh: true);
         }
 
         // Validates the whole form, marking every bad field at once but still scrolling

@@ -67,12 +67,12 @@ namespace Utilities
 
             switch (exitMode)
             {
-                case BackExitMode.ImmediatePopup:
+                case BackExitMode.PopupOnly:
                     TryShowPopup();
                     break;
 
                 case BackExitMode.DoubleTapThenPopup:
-                case BackExitMode.DoubleTapThenQuit:
+                case BackExitMode.DoubleTapQuit:
                     HandleDoubleTap();
                     break;
             }
@@ -142,8 +142,8 @@ namespace Utilities
             noticePopUP.SetPopUpNoticeTextContents("Exit?",
                 "Are you sure You want to Exit?", null, "Yes", null, null, "No");
             noticePopUP.ShowQuitPopup(
-                onConfirm: QuitApp,
-                onCancel:  () => { });
+                onYes: QuitApp,
+                onNo:  () => { });
         }
 
         static void QuitApp()
