@@ -24,6 +24,7 @@ namespace Tests
 
         public void Dispose()
         {
+            SubscriptionState.LockExpired = false;
             if (_api == null) return;
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
             _api.Dispose();
@@ -168,6 +169,55 @@ namespace Tests
             var signIn = SignInScreen();
             SignIn(signIn, "01812345678", "pw-1");
             Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+        }
+
+        // Purchases and expiry: the API stand-in sells nothing; only the test's own call adds a purchase.
+        [Fact]
+        public void WithoutAPurchaseTheSubjectStaysLocked()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+
+            Assert.Equal("", PlayerPrefs.GetString("PurchasedSubjects"));
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
+            var ids = Await(run, PurchaseSync.FetchPurchasedIdsAsync());
+            Assert.Empty(ids);
+        }
+
+        [Fact]
+        public void ATestsPurchaseUnlocksItsSubjectAloneWithItsDaysLeft()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(30).AddMinutes(-5));
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+
+            Assert.True(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper));
+            Assert.True(SubscriptionState.TryGetStatus(SubjectId.Physics_HSC_1stPaper, out var status));
+            Assert.False(status.Expired);
+            Assert.Equal(30, status.DaysLeft);
+            Assert.Equal(new[] { (int)SubjectId.Physics_HSC_1stPaper }, Await(run, PurchaseSync.FetchPurchasedIdsAsync()));
+        }
+
+        [Fact]
+        public void AnExpiredPurchaseStaysLocked()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(-1));
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+            SubscriptionState.LockExpired = true; // the subject menu's default
+
+            Assert.True(SubscriptionState.IsLockedByExpiry(SubjectId.Physics_HSC_1stPaper));
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
+        }
+
+        private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
+        {
+            for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
+            return task.Result;
         }
 
         [Fact]
