@@ -214,6 +214,67 @@ namespace Tests
             Assert.False(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
         }
 
+        // The version check: the manifest and the installer come from the API stand-in's files.
+        private Api StartApiWithUpdate(string latest, string sha256)
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-files-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "swift/v1/AUTH_PLACEHOLDER/versioncontrol"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "dl"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "swift/v1/AUTH_PLACEHOLDER/versioncontrol/version.json"),
+                "{\"latestVersion\":\"" + latest + "\",\"installerUrl\":\"https://storage.example/dl/Setup.exe\",\"sha256\":\"" + sha256 + "\",\"releaseNotes\":\"Faster labs\"}");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "dl/Setup.exe"), "installer");
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            return _api;
+        }
+
+        [Fact]
+        public void TheVersionCheckOffersANewerVersionAndLaterClosesIt()
+        {
+            StartApiWithUpdate("9.9.9", "");
+            var run = Run.Start("--add", "AutoUpdater");
+            for (int i = 0; i < 40 && !run.Output.Contains("Latest: 9.9.9"); i++) run.Input("frames 3");
+            run.Input("frames 2");
+
+            Assert.Contains("text=\"New Update Available - Version 9.9.9\\n\\nFaster labs\"", run.Show("releaseNotesText"));
+            Assert.Contains("laterButton [button]", run.Show("AutoUpdater"));
+            run.Input("click laterButton");
+            Assert.DoesNotContain("updatePanel", run.Show("AutoUpdater"));
+        }
+
+        [Fact]
+        public void TheVersionCheckRefusesAnInstallerWhoseChecksumDiffers()
+        {
+            StartApiWithUpdate("9.9.9", "00");
+            var run = Run.Start("--add", "AutoUpdater");
+            for (int i = 0; i < 40 && !run.Output.Contains("Latest: 9.9.9"); i++) run.Input("frames 3");
+            run.Input("frames 2", "click downloadButton");
+            for (int i = 0; i < 60 && !run.Output.Contains("verification failed"); i++) run.Input("frames 3");
+
+            Assert.Contains("text=\"File verification failed. The download may be corrupt. Please retry.\"", run.Show("progressText"));
+            Assert.Contains("retryButton [button]", run.Show("AutoUpdater"));
+        }
+
+        [Fact]
+        public void TheVersionCheckStaysQuietWhenUpToDate()
+        {
+            StartApiWithUpdate("1.0", "");
+            var run = Run.Start("--add", "AutoUpdater");
+            for (int i = 0; i < 40 && !run.Output.Contains("up to date"); i++) run.Input("frames 3");
+
+            Assert.Contains("[AutoUpdater] App is up to date.", run.Output);
+            Assert.DoesNotContain("updatePanel", run.Show("AutoUpdater"));
+        }
+
+        [Fact]
+        public void DeleteAccountOpensItsPageSignedIn()
+        {
+            var run = Run.Start("--add", "DeleteAccount", "--field", "DeleteAccount.url=https://learning-portal.example/delete-account");
+            PlayerPrefs.SetString("SavedAuthToken", "abc123");
+
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/delete-account?token=abc123", run.Input("click yesBtn"));
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
