@@ -107,13 +107,23 @@ namespace Player
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
-            foreach (var field in Serializer.SerializedFields(type))
+            FillPlaceholders(component, go, 0);
+            go.SetActive(true);
+        }
+
+        // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
+        // component gets its own references filled the same way, a few levels deep.
+        private static void FillPlaceholders(Component component, GameObject go, int depth)
+        {
+            foreach (var field in Serializer.SerializedFields(component.GetType()))
             {
                 if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
-                if (blank != null) field.SetValue(component, blank);
+                if (blank == null) continue;
+                field.SetValue(component, blank);
+                if (depth < 3 && blank is Component c && c.GetType().Assembly == Scripts && c.gameObject != go)
+                    FillPlaceholders(c, c.gameObject, depth + 1);
             }
-            go.SetActive(true);
         }
 
         // A blank object named after the field: a GameObject, or one carrying that component, under the new
@@ -127,6 +137,7 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
+                if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 return go.GetComponent(concrete) ?? go.AddComponent(concrete);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -138,6 +149,10 @@ namespace Player
             asset.name = name;
             return asset;
         }
+
+        // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
+        private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
+            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro");
 
         private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
         {

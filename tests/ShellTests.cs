@@ -275,6 +275,51 @@ namespace Tests
             Assert.Contains("[Application.OpenURL] https://learning-portal.example/delete-account?token=abc123", run.Input("click yesBtn"));
         }
 
+        // Profiles: the panel reads the signed-in account, checks the form and saves it to the API stand-in.
+        private Run ProfileOpen(string photo = "")
+        {
+            var account = StartApi().AddAccount(User, Password, "Rafi");
+            account.ThanaId = 112;
+            account.Photo = photo;
+            var run = Run.Start("--add", "Profiles.ProfilePanel");
+            PlayerPrefs.SetString("SavedAuthToken", _api.TokenFor(User));
+            var panel = run.Player.Added["Profiles.ProfilePanel"].gameObject;
+            panel.SetActive(false);
+            panel.SetActive(true); // opened again, now signed in
+            for (int i = 0; i < 60 && !run.Show("thanaSelect").Contains("Mirpur"); i++) run.Input("frames 3");
+            return run;
+        }
+
+        [Fact]
+        public void TheProfileShowsTheAccountAndSavesAnEdit()
+        {
+            var run = ProfileOpen();
+            Assert.Contains("[input \"Rafi\"]", run.Show("nameField"));
+            Assert.Contains("Mirpur", run.Show("thanaSelect"));
+            Assert.Contains("saveButton [button disabled]", run.Show("saveButton"));
+
+            run.Input("type nameField/input Rafi Hasan", "type instituteField/input Dhaka College", "click saveButton");
+            for (int i = 0; i < 60 && _api.Find(User).NickName != "Rafi Hasan"; i++) run.Input("frames 3");
+
+            Assert.Equal("Rafi Hasan", _api.Find(User).NickName);
+            Assert.Equal("Dhaka College", _api.Find(User).InstituteName);
+            Assert.Equal(112, _api.Find(User).ThanaId);
+        }
+
+        [Fact]
+        public void TheProfileRefusesABadMobileAndAWrongCurrentPassword()
+        {
+            var run = ProfileOpen();
+            run.Input("type mobileField/input 0123", "click saveButton");
+            Assert.Contains("Fix the highlighted fields", run.Show("statusLabel"));
+            Assert.Equal(User, _api.Find(User).MobileNo);
+
+            run.Input("type mobileField/input " + User, "type currentPasswordField/input not-it", "type newPasswordField/input brand-new-1", "click saveButton");
+            for (int i = 0; i < 60 && !run.Show("statusLabel").Contains("incorrect"); i++) run.Input("frames 3");
+            Assert.Contains("Current password is incorrect", run.Show("statusLabel"));
+            Assert.Equal(Password, _api.Find(User).Password);
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");

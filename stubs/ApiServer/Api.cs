@@ -83,6 +83,14 @@ namespace ApiServer
                 _accounts[username].Purchases.Add(new Purchase { SubjectId = subjectId, SubjectName = subjectName, ClassName = className, ClassId = classId, ExpiryUtc = expiryUtc });
         }
 
+        /// <summary>A token for the account, as its sign-in would give.</summary>
+        public string TokenFor(string username)
+        {
+            string token = Guid.NewGuid().ToString("N");
+            lock (_lock) _tokens[token] = _accounts[username].Username;
+            return token;
+        }
+
         public Account Find(string username) { lock (_lock) return _accounts.TryGetValue(username, out var a) ? a : null; }
 
         public IReadOnlyList<(string user, int score)> Scores { get { lock (_lock) return _scores.ToList(); } }
@@ -143,7 +151,8 @@ namespace ApiServer
                         userName = a.Username, nickName = a.NickName, mobileNo = a.MobileNo, email = a.Email, userType = a.UserType,
                         userPhoto = a.Photo, userStatus = a.UserStatus, address = a.Address, thanaId = a.ThanaId,
                         districtId = Locations.DistrictOf(a.ThanaId), divisionId = Locations.DivisionOf(a.ThanaId),
-                        thanaName = Locations.Name(a.ThanaId), userInstituteName = a.InstituteName, roleList = new string[0]
+                        thanaName = Locations.Name(a.ThanaId), districtName = Locations.DistrictName(a.ThanaId), divisionName = Locations.DivisionName(a.ThanaId),
+                        userInstituteName = a.InstituteName, roleList = new string[0]
                     }
                 });
             });

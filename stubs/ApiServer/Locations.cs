@@ -18,5 +18,7 @@ namespace ApiServer
         public static int DistrictOf(int thana) => ThanaRows.FirstOrDefault(t => t.id == thana).district;
         public static int DivisionOf(int thana) => DistrictRows.FirstOrDefault(d => d.id == DistrictOf(thana)).division;
         public static string Name(int thana) => ThanaRows.FirstOrDefault(t => t.id == thana).name ?? "";
+        public static string DistrictName(int thana) => DistrictRows.FirstOrDefault(d => d.id == DistrictOf(thana)).name ?? "";
+        public static string DivisionName(int thana) => DivisionRows.FirstOrDefault(d => d.id == DivisionOf(thana)).name ?? "";
     }
 }

@@ -399,7 +399,7 @@ namespace Utilities.TextRenderSystem
         // signs, or a single sign, digit or character.
         // Group 3 holds the leading cluster, group 4 the last phala.
         static readonly Regex _rx = new Regex(
-            "((([অ-হড়-য়](?:্[অ-মশ-হড়-য়])*)(\u200D?্[য-ল])*)|[অ-হড়-য়]্|[অ-হড়-য়])[া-ৌ]*|[ঁঃং]|ৎ|[০-৯]|.",
+            "((([অ-হ\u09DC-\u09DF](?:্[অ-মশ-হ\u09DC-\u09DF])*)(\u200D?্[য-ল])*)|[অ-হ\u09DC-\u09DF]্|[অ-হ\u09DC-\u09DF])[া-ৌ]*|[ঁঃং]|ৎ|[০-৯]|.",
             RegexOptions.Singleline | RegexOptions.Compiled);
         /// <summary>
         /// The delegate is cached once so the recursive _rx.Replace calls inside Replacer do not
