@@ -117,6 +117,10 @@ namespace Player
         {
             foreach (var field in Serializer.SerializedFields(component.GetType()))
             {
+                // An array of references sized in code gets a placeholder in each empty slot.
+                if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(component) is Array slots)
+                    for (int i = 0; i < slots.Length; i++)
+                        if (!(slots.GetValue(i) as Object)) slots.SetValue(Placeholder(field.Name + i, field.FieldType.GetElementType(), go), i);
                 if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
                 if (blank == null) continue;

@@ -320,6 +320,45 @@ namespace Tests
             Assert.Equal(Password, _api.Find(User).Password);
         }
 
+        // MCQ: the question bank comes from the API stand-in's files; pick, answer, score.
+        [Fact]
+        public void TheQuizLoadsItsBankAndScoresTheAnswers()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-mcq-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "mcq"));
+            string Row(int id, int chapter, string q) =>
+                "{\"question_bank_id\":" + id + ",\"question_name\":\"" + q + "\",\"option_one\":\"1 N\",\"option_two\":\"2 N\",\"option_three\":\"3 N\",\"option_four\":\"4 N\",\"right_ans\":\"2 N\",\"class_id\":9,\"subject_id\":31,\"chapter_id\":" + chapter + "}";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "mcq/bank-2026-12.json"),
+                "[" + Row(1, 5, "F = ma, m = 1, a = 2") + "," + Row(2, 5, "W = mg, m = 0.2, g = 10") + "," + Row(3, 6, "Other chapter") + "]");
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+
+            var run = Run.Start("--add", "MCQQuiz.QuizManager", "--field", "MCQQuiz.QuizManager.classId=9",
+                "--field", "MCQQuiz.QuizManager.subjectId=31", "--field", "MCQQuiz.QuizManager.chapterId=5",
+                "--field", "MCQQuiz.QuizManager.numberOfQuestions=5", "--field", "MCQQuiz.QuizManager.shuffleOptions=false");
+            run.Input("frames 5");
+            Assert.Contains("[MCQ] No question bank link is set.", run.Output);
+            Assert.Contains("Could not load questions.", run.Show("messageText"));
+
+            var quiz = (MCQQuiz.QuizManager)run.Player.Added["MCQQuiz.QuizManager"];
+            quiz.Bank.ClearCache();
+            quiz.Bank.QuestionBankUrl = "https://bucket.example/mcq/bank-2026-12.json"; // as the Inspector sets it
+            run.Input("click messageRetryButton");
+            for (int i = 0; i < 60 && !run.Output.Contains("Question 2") && !Shows(run, "Question 2"); i++) run.Input("frames 3");
+
+            Assert.False(Shows(run, "Question 3")); // the other chapter's question is left out
+            run.Input("click \"Question 1/optionButtons1\"", "click \"Question 2/optionButtons0\"");
+            run.Input("click submitButton");
+
+            Assert.Contains("text=\"Score: 1 / 2  (50%)\"", run.Show("statusText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private static bool Shows(Run run, string name)
+        {
+            try { run.Show(name); return true; } catch (Exception) { return false; }
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
