@@ -333,6 +333,8 @@ namespace Tests
             _api = Api.Start(0, dir);
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
 
+            string cache = System.IO.Path.Combine(Application.persistentDataPath, "MCQQuiz"); // a first start: nothing saved
+            if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true);
             var run = Run.Start("--add", "MCQQuiz.QuizManager", "--field", "MCQQuiz.QuizManager.classId=9",
                 "--field", "MCQQuiz.QuizManager.subjectId=31", "--field", "MCQQuiz.QuizManager.chapterId=5",
                 "--field", "MCQQuiz.QuizManager.numberOfQuestions=5", "--field", "MCQQuiz.QuizManager.shuffleOptions=false");
@@ -341,7 +343,6 @@ namespace Tests
             Assert.Contains("Could not load questions.", run.Show("messageText"));
 
             var quiz = (MCQQuiz.QuizManager)run.Player.Added["MCQQuiz.QuizManager"];
-            quiz.Bank.ClearCache();
             quiz.Bank.QuestionBankUrl = "https://bucket.example/mcq/bank-2026-12.json"; // as the Inspector sets it
             run.Input("click messageRetryButton");
             for (int i = 0; i < 60 && !run.Output.Contains("Question 2") && !Shows(run, "Question 2"); i++) run.Input("frames 3");
