@@ -320,9 +320,8 @@ namespace Tests
             Assert.Equal(Password, _api.Find(User).Password);
         }
 
-        // MCQ: the question bank comes from the API stand-in's files; pick, answer, score.
-        [Fact]
-        public void TheQuizLoadsItsBankAndScoresTheAnswers()
+        // A question bank file: two questions of chapter 5 (the second option right), one of chapter 6.
+        private Api StartApiWithBank()
         {
             string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-mcq-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "mcq"));
@@ -332,9 +331,51 @@ namespace Tests
                 "[" + Row(1, 5, "F = ma, m = 1, a = 2") + "," + Row(2, 5, "W = mg, m = 0.2, g = 10") + "," + Row(3, 6, "Other chapter") + "]");
             _api = Api.Start(0, dir);
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
-
             string cache = System.IO.Path.Combine(Application.persistentDataPath, "MCQQuiz"); // a first start: nothing saved
             if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true);
+            return _api;
+
+        }
+
+        private static void Answer(Run run, params int[] options)
+        {
+            for (int i = 0; i < 60 && !Shows(run, "Question 2"); i++) run.Input("frames 3");
+            for (int q = 0; q < options.Length; q++) run.Input($"click \"Question {q + 1}/optionButtons{options[q]}\"");
+            run.Input("click submitButton");
+        }
+
+        // Leaderboards: two board exams make a weekly score, which is submitted and then shown in the ranking.
+        [Fact]
+        public void BoardExamsSubmitTheWeeklyScoreAndTheRankingShowsIt()
+        {
+            StartApiWithBank().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen("--add", "MCQQuiz.QuizManager", "--field", "MCQQuiz.QuizManager.startOnEnable=false",
+                "--field", "MCQQuiz.QuizManager.shuffleOptions=false");
+            var quiz = (MCQQuiz.QuizManager)run.Player.Added["MCQQuiz.QuizManager"];
+            UnityEngine.Object.DontDestroyOnLoad(quiz.gameObject); // the exam screen outlives the sign-in scene
+            quiz.Bank.QuestionBankUrl = "https://bucket.example/mcq/bank-2026-12.json";
+            SignIn(run, User, Password);
+
+            quiz.ConfigureBoard(9, 31, new[] { 5 }, 2);
+            quiz.StartQuiz();
+            Answer(run, 1, 1);                 // 100%: one exam stands no score yet
+            Assert.Empty(_api.Scores);
+            run.Input("click retryButton");
+            Answer(run, 1, 0);                 // 50%: the best two average 75
+            for (int i = 0; i < 60 && _api.Scores.Count == 0; i++) run.Input("frames 3");
+
+            Assert.Equal(new[] { (User, 75) }, _api.Scores);
+            for (int i = 0; i < 60 && Leaderboards.Leaderboard.GetState(Leaderboards.LeaderboardRole.Student).status != Leaderboards.LeaderboardStatus.Ready; i++)
+                run.Input("frames 3");
+            var entry = Leaderboards.Leaderboard.GetState(Leaderboards.LeaderboardRole.Student).board.entries.Single();
+            Assert.Equal(("Rafi", 75, 1, true), (entry.name, entry.points, entry.rank, entry.isMe));
+        }
+
+        // MCQ: the question bank comes from the API stand-in's files; pick, answer, score.
+        [Fact]
+        public void TheQuizLoadsItsBankAndScoresTheAnswers()
+        {
+            StartApiWithBank();
             var run = Run.Start("--add", "MCQQuiz.QuizManager", "--field", "MCQQuiz.QuizManager.classId=9",
                 "--field", "MCQQuiz.QuizManager.subjectId=31", "--field", "MCQQuiz.QuizManager.chapterId=5",
                 "--field", "MCQQuiz.QuizManager.numberOfQuestions=5", "--field", "MCQQuiz.QuizManager.shuffleOptions=false");
