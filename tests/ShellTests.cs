@@ -401,6 +401,38 @@ namespace Tests
             try { run.Show(name); return true; } catch (Exception) { return false; }
         }
 
+        // The books menu reads the purchases sign-in stored: bought books open, an ended plan shows expired, others stay locked.
+        [Fact]
+        public void TheBooksMenuShowsBoughtExpiredAndLockedBooks()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(10));
+            _api.AddPurchase(User, (int)SubjectId.Chemistry_HSC_1stPaper, DateTime.UtcNow.AddDays(-2));
+            var run = SignInScreen("--add", "AllSubjectMenuLoader");
+            var loader = (AllSubjectMenuLoader)run.Player.Added["AllSubjectMenuLoader"];
+            UnityEngine.Object.DontDestroyOnLoad(loader.gameObject); // stands in for the menu scene's own copy
+            SignIn(run, User, Password);
+
+            // The class asset the editor holds: three books.
+            var classData = ScriptableObject.CreateInstance<ClassSO>();
+            foreach (var id in new[] { SubjectId.Physics_HSC_1stPaper, SubjectId.Chemistry_HSC_1stPaper, SubjectId.Biology_HSC_2ndPaper })
+            {
+                var book = ScriptableObject.CreateInstance<BookSO>();
+                book.subjectId = id;
+                book.displayNameEnglish = id.ToString();
+                classData.books.Add(book);
+            }
+            loader.Populate(classData);
+            run.Input("frames 2");
+
+            string physics = run.Show("Physics_HSC_1stPaper"), chemistry = run.Show("Chemistry_HSC_1stPaper"), biology = run.Show("Biology_HSC_2ndPaper");
+            Assert.DoesNotContain("lockedOverlay", physics);
+            Assert.DoesNotContain("expiredOverlay", physics);
+            Assert.Contains("expiredOverlay", chemistry);
+            Assert.Contains("lockedOverlay", biology);
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper)); // the screen locks ended plans
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
