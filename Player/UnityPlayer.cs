@@ -94,6 +94,7 @@ namespace Player
             var type = FindType(typeName);
             var go = new GameObject(type.Name);
             go.SetActive(false);
+            if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             Added[typeName] = component;
             foreach (var f in fields)
