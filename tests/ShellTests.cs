@@ -433,6 +433,35 @@ namespace Tests
             Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper)); // the screen locks ended plans
         }
 
+        // The on-screen keyboard: its keys (as the scene holds them) type into the bound output; shift is one-shot.
+        [Fact]
+        public void TheOnScreenKeyboardTypesShiftsOnceAndErases()
+        {
+            var run = Run.Start();
+            var board = new GameObject("Keyboard");
+            board.SetActive(false);
+            var keyboard = board.AddComponent<OSKey.OSKeyController>();
+            void Key(string name, KeyCode code, char plain, char shifted)
+            {
+                var key = new GameObject(name, typeof(RectTransform)).AddComponent<OSKey.DeckKey>();
+                key.transform.SetParent(board.transform, false);
+                key.gameObject.AddComponent<UnityEngine.UI.Image>();
+                (key.keyCode, key.plainGlyph, key.shiftedGlyph) = (code, plain, shifted);
+            }
+            Key("Key_H", KeyCode.H, 'h', 'H');
+            Key("Key_I", KeyCode.I, 'i', 'I');
+            Key("Key_Shift", KeyCode.LeftShift, '\0', '\0');
+            Key("Key_Backspace", KeyCode.Backspace, '\0', '\0');
+            var output = new GameObject("Output", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            keyboard.BindTextOutputs(richOutput: output);
+            board.SetActive(true);
+
+            run.Input("click Key_Shift", "click Key_H", "click Key_I", "click Key_I", "click Key_Backspace", "click Key_I");
+
+            Assert.Equal("Hii", output.text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
