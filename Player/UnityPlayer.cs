@@ -72,7 +72,13 @@ namespace Player
                 }
                 i++;
             }
-            if (scene == null && adds.Count == 0) { scene = FirstScene; adds.Add(FirstScreen); }
+            if (scene == null && adds.Count == 0)
+            {
+                // The first screen with the values its scene holds: the sign-in path and the scene it opens.
+                scene = FirstScene; adds.Add(FirstScreen);
+                fields.Insert(0, FirstScreen + ".loginUrl=https://apiservice.example/oauth/token");
+                fields.Insert(1, FirstScreen + ".sceneName=MenuScene");
+            }
 
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
