@@ -462,6 +462,42 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void CourseSelectionShowsOneListAtATimeAndKeepsItAcrossALoad()
+        {
+            string[] args = { "--add", "Script.MenuSceneLoad.CourseSelectionController",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.sscBtns=ssc",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.hscBtns=hsc",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.exitBtn=exit" };
+            var run = Run.Start(args);
+            run.Input("click ssc");
+            string shown = run.Show("CourseSelectionController");
+            Assert.Contains("sscSubjectListTransform", shown);
+            Assert.DoesNotContain("panel", shown);
+            run.Input("click exit", "click hsc");
+
+            run = Run.Start(args); // the menu scene loaded again
+            shown = run.Show("CourseSelectionController");
+            Assert.Contains("hscSubjectListTransform", shown);
+            Assert.DoesNotContain("sscSubjectListTransform", shown);
+            run.Input("click exit");
+            Assert.Contains("panel", run.Show("CourseSelectionController"));
+        }
+
+        [Fact]
+        public void TheLoadingScreenShowsEveryQuoteOnceBeforeRepeating()
+        {
+            var run = Run.Start("--add", "LoadingQuoteSelector", "--field", "LoadingQuoteSelector.quotes=Atoms,Bonds,Cells",
+                "--field", "LoadingQuoteSelector.changeInterval=0.1");
+            var seen = new System.Collections.Generic.HashSet<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                seen.Add(System.Text.RegularExpressions.Regex.Match(run.Show("quoteText"), "text=\"([^\"]*)\"").Groups[1].Value);
+                run.Input("frames 7");
+            }
+            Assert.Equal(new[] { "Atoms", "Bonds", "Cells" }, seen.OrderBy(x => x));
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
