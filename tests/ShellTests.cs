@@ -498,6 +498,29 @@ namespace Tests
             Assert.Equal(new[] { "Atoms", "Bonds", "Cells" }, seen.OrderBy(x => x));
         }
 
+        // The session check in the menus: a token the server knows keeps the learner in; one it refuses signs out.
+        [Fact]
+        public void TheSessionCheckKeepsAValidSessionAndSignsOutARefusedOne()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+            var session = new GameObject("Session").AddComponent<SesionManager>();
+            run.Input("frames 30");
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(User, PlayerPrefs.GetString("LoggedInUsername"));
+            UnityEngine.Object.Destroy(session.gameObject);
+            run.Input("frames 1");
+
+            PlayerPrefs.SetString("SavedAuthToken", "a-token-the-server-no-longer-knows");
+            new GameObject("Session").AddComponent<SesionManager>();
+            for (int i = 0; i < 40 && SceneManager.GetActiveScene().name != "LoginScene"; i++) run.Input("frames 3");
+
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            Assert.False(PlayerPrefs.HasKey("SavedAuthToken"));
+            Assert.Equal(1, PlayerPrefs.GetInt("SessionExpired"));
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
