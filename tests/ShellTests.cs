@@ -521,6 +521,54 @@ namespace Tests
             Assert.Equal(1, PlayerPrefs.GetInt("SessionExpired"));
         }
 
+        // The PDF viewer's path: a book is downloaded from the API stand-in's files into the cache and opened by PDFium.
+        [Fact]
+        public void ABookIsDownloadedCachedAndOpenedWithItsPages()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-pdf-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "books"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "books/ch1.pdf"), TwoPagePdf());
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            var run = Run.Start();
+            string url = "https://files.example/books/ch1.pdf#page=2", path = null, error = null;
+            if (PdfFileCache.IsCached(url)) System.IO.File.Delete(PdfFileCache.LocalPathFor(url));
+
+            ((MonoBehaviour)run.Player.Added[Player.UnityPlayer.FirstScreen]).StartCoroutine(PdfFileCache.Fetch(url, null, (p, e) => { path = p; error = e; }));
+            for (int i = 0; i < 60 && path == null && error == null; i++) run.Input("frames 3");
+            Assert.Null(error);
+            Assert.True(PdfFileCache.IsCached(url));
+
+            using var book = PdfDocuments.Open(path);
+            for (int i = 0; i < 60 && !book.IsOpenFinished; i++) { run.Input("frames 1"); book.PollOpen(); }
+            Assert.Null(book.OpenError);
+            Assert.Equal(2, book.PageCount);
+            Assert.Equal(new Vector2(200, 300), book.GetPageSize(1));
+        }
+
+        private static byte[] TwoPagePdf()
+        {
+            string[] objects =
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R 4 0 R] /Count 2 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 300] >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 300] >>",
+            };
+            var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            var offsets = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+            }
+            int xref = pdf.Length;
+            pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+            foreach (int offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
+            pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
