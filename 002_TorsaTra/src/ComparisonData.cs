@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static Utilities.Localization.LocalizationTable;
+using Utilities.Localization.LocalizationTable;
 using Utilities.TextRenderSystem;
 
 /// <summary>
