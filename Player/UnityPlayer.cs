@@ -72,7 +72,13 @@ namespace Player
                 }
                 i++;
             }
-            if (scene == null && adds.Count == 0) { scene = FirstScene; adds.Add(FirstScreen); }
+            if (scene == null && adds.Count == 0)
+            {
+                // The first screen with the values its scene holds: the sign-in path and the scene it opens.
+                scene = FirstScene; adds.Add(FirstScreen);
+                fields.Insert(0, FirstScreen + ".loginUrl=https://apiservice.example/oauth/token");
+                fields.Insert(1, FirstScreen + ".sceneName=MenuScene");
+            }
 
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
@@ -99,6 +105,7 @@ namespace Player
             var go = parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
+            if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             Added[typeName] = component;
             foreach (var f in fields)
@@ -112,13 +119,27 @@ namespace Player
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
-            foreach (var field in Serializer.SerializedFields(type))
+            FillPlaceholders(component, go, 0);
+            go.SetActive(true);
+        }
+
+        // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
+        // component gets its own references filled the same way, a few levels deep.
+        private static void FillPlaceholders(Component component, GameObject go, int depth)
+        {
+            foreach (var field in Serializer.SerializedFields(component.GetType()))
             {
+                // An array of references sized in code gets a placeholder in each empty slot.
+                if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(component) is Array slots)
+                    for (int i = 0; i < slots.Length; i++)
+                        if (!(slots.GetValue(i) as Object)) slots.SetValue(Placeholder(field.Name + i, field.FieldType.GetElementType(), go), i);
                 if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
-                if (blank != null) field.SetValue(component, blank);
+                if (blank == null) continue;
+                field.SetValue(component, blank);
+                if (depth < 3 && blank is Component c && c.GetType().Assembly == Scripts && c.gameObject != go)
+                    FillPlaceholders(c, c.gameObject, depth + 1);
             }
-            go.SetActive(true);
         }
 
         // A blank object named after the field: a GameObject, or one carrying that component, under the new
@@ -132,6 +153,7 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
+                if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 return go.GetComponent(concrete) ?? go.AddComponent(concrete);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -143,6 +165,10 @@ namespace Player
             asset.name = name;
             return asset;
         }
+
+        // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
+        private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
+            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro");
 
         private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
         {
