@@ -137,15 +137,21 @@ namespace Tests
         public void InertiaSpaceStoneKeepsItsLineWhileTheGroundStoneFalls()
         {
             var run = Run.Start("--add", "Inertia");
-            run.Input("set speedSlider 300", "set angleSlider 30", "click playButton", "frames 20");
+            run.Input("set speedSlider 300", "set angleSlider 30", "click playButton", "frames 9");
 
             var space = Position(run.Show("spaceStone"));
             var ground = Position(run.Show("groundStone"));
-            Assert.True(space[0] > 0);
             // Straight along the launch angle, and the same horizontal speed for both.
             Assert.Equal(System.MathF.Tan(30 * System.MathF.PI / 180), space[1] / space[0], 2);
             Assert.Equal(space[0], ground[0], 1);
             Assert.True(ground[1] < space[1]);
+
+            // The ground stone stops 30 units above its 100-unit panel's bottom edge; the space
+            // stone leaves the panel on the right and comes back in on the left, still climbing.
+            run.Input("frames 60");
+            Assert.Equal(-20f, Position(run.Show("groundStone"))[1], 2);
+            space = Position(run.Show("spaceStone"));
+            Assert.True(space[0] < 50f && space[1] > 100f);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
