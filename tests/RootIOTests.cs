@@ -218,5 +218,53 @@ namespace Tests
             Assert.DoesNotContain("rays", shown);
             Assert.Contains("text=\"Topic 1: Rectilinear Propagation (Shadows)\"", run.Show("welcomeText"));
         }
+
+        [Fact]
+        public void IsobarsShareTheReferencesMassNumber()
+        {
+            var run = Run.Start("--add", "IsobarDemoController");
+            run.Input("set referenceDropdown 17");
+            Assert.Contains("A = 40", run.Show("fixedALabel"));
+            Assert.Contains("[slider 1 of 0..2]", run.Show("isobarSlider"));
+
+            run.Input("set isobarSlider 0");
+            Assert.Contains("text=\"Isobar: Cl-40   (Z=17, N=23)\"", run.Show("simulationLabel"));
+            run.Input("set isobarSlider 2");
+            Assert.Contains("text=\"Isobar: K-40   (Z=19, N=21)\"", run.Show("simulationLabel"));
+
+            // Hydrogen-1 has no isobar in the band: the slider holds one choice, itself.
+            run.Input("set referenceDropdown 0");
+            Assert.Contains("[slider 0 of 0..0]", run.Show("isobarSlider"));
+            Assert.Contains("Isobar: H-1", run.Show("simulationLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IsotonesShareTheReferencesNeutronCount()
+        {
+            var run = Run.Start("--add", "IsotoneDemoController");
+            run.Input("set referenceDropdown 17");
+            Assert.Contains("N = 22", run.Show("fixedNLabel"));
+
+            run.Input("set isotoneSlider 0");
+            Assert.Contains("text=\"Isotone: S-38   (Z=16, N=22)\"", run.Show("simulationLabel"));
+            run.Input("set isotoneSlider 5");
+            Assert.Contains("text=\"Isotone: Sc-43   (Z=21, N=22)\"", run.Show("simulationLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InclineHoldsTheBlockWhileFrictionCanMatchTheSlope()
+        {
+            var run = Run.Start("--add", "InclineStaticSim");
+            run.Input("type inputMass 10", "type inputAngle 30", "type inputMu 0.5");
+            Assert.Contains("text=\"R = mg cos(30°) = 85.0N\"", run.Show("formulaText"));
+            Assert.Contains("R: 85.0N | Fs(max): 42.5N", run.Show("liveStatsText"));
+            // tan 30° = 0.577 is past μ = 0.5, and short of μ = 0.6.
+            Assert.Contains("Status: SLIPPING!", run.Show("feedbackText"));
+            run.Input("type inputMu 0.6");
+            Assert.Contains("Status: STABLE", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
