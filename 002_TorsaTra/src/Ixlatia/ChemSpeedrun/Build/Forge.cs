@@ -189,13 +189,13 @@ namespace Ixlatia.ChemSpeedrun.Build
         /// Object with a mesh filter and renderer, no collider.
         /// </summary>
         public GameObject FromMesh(string name, Transform parent, UnityEngine.Mesh mesh,
-                                   Material material, Vector3 pos, Vector3 scale,
+                                   Material material, Vector3 pos = default(Vector3), Vector3? scale = null,
                                    Vector3 euler = default(Vector3))
         {
             GameObject go = Scope.New(name, parent);
             go.transform.localPosition = pos;
             go.transform.localEulerAngles = euler;
-            go.transform.localScale = scale;
+            go.transform.localScale = scale ?? Vector3.one;
             MeshFilter mf = go.AddComponent<MeshFilter>();
             mf.sharedMesh = mesh;
             MeshRenderer mr = go.AddComponent<MeshRenderer>();

@@ -34,7 +34,8 @@ public class DeviceFactory
     // ------------------------------------------------------------------
     public DigitalScale Scale(Transform parent, string name, Vector3 localPos,
                               int decimals = 2, float width = 0.34f,
-                              Mesh bodyMesh = null, Material bodyMaterial = null) {
+                              Mesh bodyMesh = null, Material bodyMaterial = null,
+                              PanSide panSide = PanSide.Back) {
         // The caller owns the returned component; its tray transform is the PanAnchor child, which
         // PanOf looks up by that name.
         GameObject go = _f.Scope.New(name, parent);
@@ -57,7 +58,7 @@ public class DeviceFactory
 
         // LCD back-lit panel on the rear edge of the chassis
         RectTransform screen = _ui.WorldPanel("Screen", go.transform,
-            new Vector3(0f, 0.052f, -width * 0.44f), new Vector2(210f, 92f), 0.0011f,
+            new Vector3(0f, 0.052f, (panSide == PanSide.Front ? 1f : -1f) * width * 0.44f), new Vector2(210f, 92f), 0.0011f,
             new Vector3(22f, 180f, 0f));
         _ui.Block("ScreenFill", screen, Hex("#080B0F"));
         TMP_Text readout = _ui.Label("Readout", screen, "0", 46f, Accent, TextAlignmentOptions.MidlineRight, true);
@@ -81,6 +82,12 @@ public class DeviceFactory
         s.decimals = decimals;
         s.Bind(readout, unit, status, dot, _theme);
         return s;
+    }
+
+    /// <summary>The scale with its pan on the given side: the LCD sits on the other edge.</summary>
+    public DigitalScale Scale(Transform parent, string name, Vector3 localPos, PanSide panSide,
+                              float width = 0.34f, Mesh bodyMesh = null, Material bodyMaterial = null) {
+        return Scale(parent, name, localPos, 2, width, bodyMesh, bodyMaterial, panSide);
     }
 
     public Transform PanOf(DigitalScale scale) {
@@ -223,6 +230,9 @@ public class DeviceFactory
         Color c; return ColorUtility.TryParseHtmlString(hex, out c) ? c : Color.magenta;
     }
 }
+
+/// <summary>Which edge of a scale's chassis its pan sits on.</summary>
+public enum PanSide { Back, Front }
 
 /// <summary>A world-space LCD-style numeric readout with eased counting.</summary>
 public class DigitalReadout : MonoBehaviour

@@ -87,8 +87,8 @@ namespace Ixlatia.ChemSpeedrun.M01
 
             _eggCounter = _kit.Devices.Readout(side.transform, "EggCounter",
                 new Vector3(0f, 0.42f, 0f), "m01.p1.caption.count", "unit.items",
-                digits: 0, worldWidth: 40f);
-            _eggCounter.SetValue(0f, instant: true);
+                decimals: 0, valueSize: 40f);
+            _eggCounter.SetValue(0f, immediate: true);
 
             _kit.Devices.WorldLabel(side.transform, "EggLabel",
                 new Vector3(0f, 0.56f, 0f), ChemLoc.T("m01.p1.label.eggs"), 28f);
@@ -270,7 +270,7 @@ namespace Ixlatia.ChemSpeedrun.M01
             for (var i = 0; i < _eggs.Count; i++)
                 if (_eggs[i] != null) Destroy(_eggs[i]);
             _eggs.Clear();
-            if (_eggCounter != null) _eggCounter.SetValue(0f, instant: true);
+            if (_eggCounter != null) _eggCounter.SetValue(0f, immediate: true);
             if (_groceryScale != null) _groceryScale.ClearPan();
             if (_techScale != null) _techScale.ClearPan();
             if (_carbonPile != null) _carbonPile.localScale = Vector3.zero;

@@ -122,26 +122,26 @@ namespace Ixlatia.ChemSpeedrun.M01
                 // The gas branch leaves Vessel null and the solid branch leaves Gas null;
                 // ApplyToStations checks each for null and so drives only the one that exists.
                 _kit.Devices.Clickable(result.Gas.gameObject,
-                    meshFitSize: new Vector3(0.3f, 0.3f, 0.3f), meshFitCenter: new Vector3(0f, 0f, 0f),
-                    openSteps: new[] { spec.OpenStep },
+                    colliderSize: new Vector3(0.3f, 0.3f, 0.3f), colliderCentre: new Vector3(0f, 0f, 0f),
+                    openDuringSteps: new[] { spec.OpenStep },
                     onClick: () => onClicked?.Invoke(spec.Id),
-                    highlightLift: 0.19f, touchInset: -0.17f);
+                    ringHeight: 0.19f);
             }
             else
             {
                 result.Vessel = _kit.Devices.Beaker(pan, "Beaker", Vector3.zero, spec.Colour,
                                                     capacityMl: 250f, radius: 0.045f, height: 0.12f,
-                                                    bodyMesh: art.beakerMesh, glassMaterial: art.glassMaterial);
+                                                    glassMesh: art.beakerMesh, glassMaterial: art.glassMaterial);
                 _kit.Devices.Clickable(result.Vessel.gameObject,
-                    meshFitSize: new Vector3(0.1f, 0.14f, 0.1f), meshFitCenter: new Vector3(0f, 0.07f, 0f),
-                    openSteps: new[] { spec.OpenStep },
+                    colliderSize: new Vector3(0.1f, 0.14f, 0.1f), colliderCentre: new Vector3(0f, 0.07f, 0f),
+                    openDuringSteps: new[] { spec.OpenStep },
                     onClick: () => onClicked?.Invoke(spec.Id),
-                    highlightLift: 0.072f, touchInset: 0.002f);
+                    ringHeight: 0.072f);
             }
 
             // On-model name tag above the vessel.
             _kit.Devices.WorldLabel(st.transform, "NameLabel", new Vector3(0f, 0.42f, 0f),
-                                    ChemLoc.T(spec.LabelKey), fontSize: 24f, width: 340f);
+                                    ChemLoc.T(spec.LabelKey), size: 24f, width: 340f);
 
             return result;
         }

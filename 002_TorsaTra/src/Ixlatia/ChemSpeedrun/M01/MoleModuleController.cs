@@ -279,18 +279,18 @@ namespace Ixlatia.ChemSpeedrun.M01
             flow.Phase("p1", "m01.p1.title", "m01.p1.sub", EnterPhase1)
                 .Step(StepDozen, "m01.p1.step.dozen")
                 .Step(StepMole, "m01.p1.step.mole")
-                .Step(StepCompare, "m01.p1.step.compare", onReached: ConcludePhase1);
+                .Step(StepCompare, "m01.p1.step.compare", onComplete: ConcludePhase1);
 
             flow.Phase("p2", "m01.p2.title", "m01.p2.sub", EnterPhase2)
                 .Step(StepOneMole, "m01.p2.step.slider")
                 .Step(StepReadC, "m01.p2.step.read_c")
                 .Step(StepReadH2O, "m01.p2.step.read_h2o")
-                .Step(StepReadCO2, "m01.p2.step.read_co2", onReached: ConcludePhase2);
+                .Step(StepReadCO2, "m01.p2.step.read_co2", onComplete: ConcludePhase2);
 
             flow.Phase("p3", "m01.p3.title", "m01.p3.sub", EnterPhase3)
                 .Step(StepRoomVol, "m01.p3.step.observe")
                 .Step(StepToggleStp, "m01.p3.step.toggle")
-                .Step(StepReadVol, "m01.p3.step.read", onReached: ConcludePhase3);
+                .Step(StepReadVol, "m01.p3.step.read", onComplete: ConcludePhase3);
 
             flow.Phase("p4", "m01.p4.title", "m01.p4.sub", EnterPhase4)
                 .Step(StepAnswer, "m01.p4.step");

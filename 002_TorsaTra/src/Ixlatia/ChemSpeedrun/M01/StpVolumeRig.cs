@@ -70,7 +70,7 @@ namespace Ixlatia.ChemSpeedrun.M01
             // Its outline therefore matches the balloon exactly when the balloon holds 22.4 L.
             ringRoot.transform.localPosition = home;
             rig._marker = kit.Forge.Circle("Ring", ringRoot.transform,
-                                           BalloonDiameterAt22L / 2f, kit.Theme.inkMuted, 0.004f, 96, overlay: false);
+                                           BalloonDiameterAt22L / 2f, kit.Theme.inkMuted, 0.004f, 96, flatOnXZ: false);
 
             // The cooling burst that plays when "at STP" is switched on.
             rig._vapour = SteamPuff.Build(kit.Forge, go.transform, "CoolingVapour",

@@ -373,7 +373,7 @@ namespace Ixlatia.ChemSpeedrun.Notebook
             // A row whose view was destroyed falls through here and is written again as a new row.
             if (_dataRows.TryGetValue(id, out var existing) && existing != null)
             {
-                existing.UpdateValue(value, emphasise: true);
+                existing.UpdateValue(value, flash: true);
                 return;
             }
 
