@@ -96,6 +96,7 @@ namespace Player
             go.SetActive(false);
             var component = go.AddComponent(type);
             Added[typeName] = component;
+            var empty = new HashSet<string>();
             foreach (var f in fields)
             {
                 int eq = f.IndexOf('=');
@@ -105,11 +106,13 @@ namespace Player
                 if (owner != typeName && owner != type.Name) continue;
                 var field = Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
+                // "null": the scene's slot is left empty, so no blank fills it.
+                if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { empty.Add(field.Name); continue; }
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
             foreach (var field in Serializer.SerializedFields(type))
             {
-                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
+                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object || empty.Contains(field.Name)) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
                 if (blank != null) field.SetValue(component, blank);
             }
