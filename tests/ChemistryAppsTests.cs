@@ -20,6 +20,17 @@ namespace Tests
             return Run.Start(args.ToArray());
         }
 
+        // --add TYPE with its --field values, each given as "field=VALUE".
+        private static Run StartLab(string type, params string[] fields)
+        {
+            var args = new List<string> { "--add", type };
+            string name = type.Substring(type.LastIndexOf('.') + 1);
+            foreach (var f in fields) args.AddRange(new[] { "--field", name + "." + f });
+            return Run.Start(args.ToArray());
+        }
+
+        private const string Six = "WellaLio.Chemistry.ChapterSix.";
+
         [Fact]
         public void SpeedRunDozenAndMoleAreCountedIntoTheNotebook()
         {
@@ -44,6 +55,101 @@ namespace Tests
             Assert.Contains("m01.p1.step.mole [button disabled]", run.Show("M01_Phase1Controls"));
             Assert.Contains("Value text=\"০\"", run.Show("MoleCounter"));
             Assert.Contains("PromptLabel text=\"বাঁ পাশের দাঁড়িপাল্লায় ১ ডজন ডিম রাখো।\"", run.Show("PromptStrip"));
+        }
+    
+
+        private static Run StartLimitingLab() => StartLab(Six + "LimitingConceptLab", "quantities=q0,q1", "inputs=i0,i1",
+            "inputLabels=l0,l1", "vesselLabels=v0,v1,v2,v3,v4", "vesselFills=f0,f1,f2,f3,f4", "vessels=g0,g1,g2,g3,g4");
+
+        [Fact]
+        public void LimitingLabRunsOutOfHydrogenFirst()
+        {
+            var run = StartLimitingLab();
+            run.Input("type i0 2", "click run", "frames 185");
+
+            Assert.Contains("H2 = </font>1<font", run.Show("results"));
+            Assert.Contains("O2 = </font>4\\n", run.Show("results"));
+            Assert.Contains("H2O = </font>2", run.Show("results"));
+            Assert.Contains("O2 = </font>3", run.Show("results"));
+            Assert.Contains("36<font", run.Show("v2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LimitingLabRefusesAQuantityAboveItsRange()
+        {
+            var run = StartLimitingLab();
+            run.Input("type i1 99");
+
+            Assert.Contains("[slider 4 of 0..10]", run.Show("q1"));
+            Assert.Contains(">10<font", run.Show("feedback"));
+        }
+
+        private const string Nine = "WellaLio.Chemistry.ChapterNine.";
+
+        // A chapter nine lab with its sample and answer buttons, as its panel holds them.
+        private static Run StartNineLab(string type, int samples)
+        {
+            var names = new List<string>(); var labels = new List<string>();
+            for (int i = 0; i < samples; i++) { names.Add("s" + i); labels.Add("sl" + i); }
+            return StartLab(Nine + type, "samples=" + string.Join(",", names), "sampleLabels=" + string.Join(",", labels),
+                "answers=a0,a1,a2", "answerLabels=al0,al1,al2");
+        }
+
+        [Fact]
+        public void IonLabWeakAcidIonisesAboutTwoPercent()
+        {
+            var run = StartNineLab("IonLab", 5);
+            run.Input("click s1", "click action", "click action");
+
+            Assert.Contains(" 1.9%", run.Show("notebook"));
+            Assert.Contains(" 9.40E-4 mol/L", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonLabQuestionStaysOpenAfterAWrongAnswerAndLocksAfterTheRightOne()
+        {
+            var run = StartNineLab("IonLab", 5);
+            run.Input("click action", "click action", "click action", "click a2");
+            Assert.Contains("a0 [button]", run.Show("a0"));
+
+            run.Input("click a0");
+            Assert.Contains("a0 [button disabled]", run.Show("a0"));
+            Assert.Contains("a2 [button disabled]", run.Show("a2"));
+        }
+
+        [Fact]
+        public void NeutralisationReachesPhSevenAtTwentyFiveMillilitres()
+        {
+            var run = StartNineLab("NeutralisationLab", 2);
+            run.Input("click action", "set control 5", "click action", "click action", "click action", "click action", "click action");
+
+            Assert.Contains("pH: 7.00", run.Show("notebook"));
+            Assert.Contains(" 25.0 mL", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NeutralisationPastTheEndpointTurnsBasic()
+        {
+            var run = StartNineLab("NeutralisationLab", 2);
+            run.Input("click action", "set control 4");
+            for (int i = 0; i < 7; i++) run.Input("click action");
+
+            Assert.Contains("pH: 11.75", run.Show("notebook"));
+        }
+
+        [Fact]
+        public void PhLabOneTenfoldDilutionRaisesAcidPhByOne()
+        {
+            var run = StartNineLab("PHLab", 3);
+            run.Input("click action");
+            Assert.Contains("pH = 2.00", run.Show("notebook"));
+
+            run.Input("click action");
+            Assert.Contains("pH = 3.00", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
     }
 }
