@@ -151,5 +151,45 @@ namespace Tests
             Assert.Contains("pH = 3.00", run.Show("notebook"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void WaterLabBoilingLeavesPermanentHardnessAndCarbonateThenFilterClearsIt()
+        {
+            var run = StartNineLab("WaterLab", 5);
+            run.Input("click s1", "click action", "click action", "click secondary");
+            Assert.Contains(" 200 mg/L", run.Show("notebook"));
+            Assert.Contains("question text=\"\"", run.Show("question"));
+
+            run.Input("set control 1", "click action", "set control 2", "click action", "click secondary");
+            Assert.Contains(" 0 mg/L", run.Show("notebook"));
+            Assert.Contains("a1 [button]", run.Show("a1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The oxidation-number module of chapter seven, drawn without its shape pool.
+        private static Run StartOxidationLab() => StartLab("WellaLio.Chemistry.ChapterSeven.ChapterSevenLab", "module=2",
+            "choices=c0,c1,c2", "choiceLabels=cl0,cl1,cl2", "richVisual=null");
+
+        [Fact]
+        public void ChapterSevenManganeseInPermanganateIsPlusSevenInBengaliDigits()
+        {
+            var run = StartOxidationLab();
+            run.Input("type answer ৭", "click check");
+
+            Assert.Contains(">1<font=\\\"LiberationSans SDF\\\"> / </font>1\"", run.Show("scoreLabel"));
+            Assert.Contains(" + x </font>", run.Show("feedback"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChapterSevenCountsOnlyTheFirstNumericTryOfACase()
+        {
+            var run = StartOxidationLab();
+            run.Input("type answer abc", "click check");
+            Assert.DoesNotContain(" / </font>", run.Show("scoreLabel"));
+
+            run.Input("type answer 5", "click check", "type answer 7", "click check");
+            Assert.Contains(">0<font=\\\"LiberationSans SDF\\\"> / </font>1\"", run.Show("scoreLabel"));
+        }
     }
 }
