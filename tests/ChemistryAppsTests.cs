@@ -191,5 +191,79 @@ namespace Tests
             run.Input("type answer 5", "click check", "type answer 7", "click check");
             Assert.Contains(">0<font=\\\"LiberationSans SDF\\\"> / </font>1\"", run.Show("scoreLabel"));
         }
+
+        [Fact]
+        public void ChapterEightBondLedgerTakesMinusNinetyNinePerWrittenReactionTimesItsAmount()
+        {
+            const string T = "ChapterEightLab";
+            var run = StartLab("WellaLio.Chemistry.ChapterEight." + T, "module=2", "choices=c0,c1,c2", "choiceTexts=ct0,ct1,ct2",
+                "palette=p0,p1,p2,p3,p4,p5,p6,p7,p8,p9");
+            run.Input("type numeric 99", "click numericCheck");
+            Assert.DoesNotContain("Δ", run.Show("feedback"));
+
+            run.Input("set amount 2", "type numeric −১৯৮", "click numericCheck");
+            Assert.Contains("Δ</font>", run.Show("feedback"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleConceptHalfAMoleOfCarbonWeighsSixGramsAndHidesTheGasBar()
+        {
+            var run = StartLab(Six + "MoleConceptLab", "gasFill=gasBar/gasFill");
+            run.Input("set amount 0.5");
+
+            Assert.Contains(" = </font>6<font", run.Show("massLabel"));
+            Assert.Contains("22<font=\\\"LiberationSans SDF\\\">.</font>4", run.Show("volumeLabel"));
+            Assert.DoesNotContain("gasBar", run.Show("MoleConceptLab"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonFormationOxygenTakesTwoElectronsToBecomeOxide()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonFormationSimulation");
+            run.Input("click oxygenButton", "click addElectronButton", "click addElectronButton");
+
+            Assert.Contains("text=\"O2−\"", run.Show("ionSymbolText"));
+            Assert.Contains("text=\"-2\"", run.Show("netChargeText"));
+            Assert.Contains("text=\"2, 8\"", run.Show("shellConfigurationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonFormationStopsAddingElectronsFourPastTheAtomicNumber()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonFormationSimulation");
+            run.Input("click oxygenButton");
+            for (int i = 0; i < 6; i++) run.Input("click addElectronButton");
+
+            Assert.Contains("text=\"12\"", run.Show("electronCountText"));
+        }
+
+        [Fact]
+        public void IonicBondMagnesiumGivesOxygenTwoElectronsAndTakesThemBackAStepEarlier()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonicBondSimulation", "electronTransferDuration=0.1", "redistributionDuration=0.1",
+                "delayBetweenElectrons=0.05", "shellFadeDuration=0.1");
+            run.Input("click magnesiumOxideButton", "click nextStepButton", "click nextStepButton", "click nextStepButton", "frames 90");
+            Assert.Contains("text=\"2+\"", run.Show("donorChargeText"));
+            Assert.Contains("text=\"2−\"", run.Show("acceptorChargeText"));
+            Assert.Contains("text=\"2,8\"", run.Show("acceptorConfigurationText"));
+
+            run.Input("click previousStepButton", "frames 90");
+            Assert.Contains("text=\"2,8,2\"", run.Show("donorConfigurationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CovalentBondCarbonDioxideSharesFourElectronPairs()
+        {
+            var run = StartLab("WellaLio.Chemistry.CovalentBondSimulation");
+            run.Input("click co2Button");
+
+            Assert.Contains("text=\"CO₂\"", run.Show("formulaText"));
+            Assert.Contains(": 4</font>", run.Show("sharedPairText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
