@@ -265,5 +265,31 @@ namespace Tests
             Assert.Contains(": 4</font>", run.Show("sharedPairText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void StoichiometryForgeBalancesWithTwoHydrochloricAcidThenFindsOxygenLimiting()
+        {
+            var run = StartLab(Six + "StoichiometryForge");
+            run.Input("click btnUpB");
+            Assert.Contains("m_{left} = 97g", run.Show("texNotebookMath"));
+
+            run.Input("frames 185", "click btnReact", "click btnSelectMg");
+            Assert.Contains("(Limiting Reactant)", run.Show("txtPhaseTitle"));
+            Assert.DoesNotContain("Limiting Reactant = O_2", run.Show("texNotebookMath"));
+
+            run.Input("click btnSelectO2");
+            Assert.Contains("Limiting Reactant = O_2", run.Show("texNotebookMath"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void StoichiometryForgeUnbalancedSidesShowTheLeftMass()
+        {
+            var run = StartLab(Six + "StoichiometryForge");
+            run.Input("click btnUpA", "frames 185");
+
+            Assert.Contains("m_{left} = 84.5g", run.Show("texNotebookMath"));
+            Assert.Contains("(Balancing)", run.Show("txtPhaseTitle"));
+        }
     }
 }
