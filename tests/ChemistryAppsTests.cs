@@ -47,6 +47,21 @@ namespace Tests
         }
 
         [Fact]
+        public void SpeedRunReadsAStationOnlyAtExactlyOneMole()
+        {
+            var run = StartMoleModule();
+            run.Input("click m01.p1.step.dozen", "frames 100", "click m01.p1.step.mole", "frames 100", "click ui.continue",
+                "set MoleSlider 1", "frames 2", "set MoleSlider 0.5", "click Station_c/Scale/PanAnchor/Beaker", "frames 2");
+            Assert.Contains("PromptLabel text=\"আগে ঠিক ১.০০ মোল নির্বাচন করো।\"", run.Show("PromptStrip"));
+            Assert.DoesNotContain("১ মোল C এর ভর", run.Show("__LabNotebook"));
+
+            run.Input("set MoleSlider 0.98", "frames 90", "click Station_c/Scale/PanAnchor/Beaker");
+            Assert.Contains("text=\"১.০০ মোল\"", run.Show("MoleValue"));
+            Assert.Contains("Label text=\"১ মোল C এর ভর\"", run.Show("__LabNotebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SpeedRunRefusesTheMoleBeforeTheDozen()
         {
             var run = StartMoleModule();
@@ -290,6 +305,19 @@ namespace Tests
 
             Assert.Contains("m_{left} = 84.5g", run.Show("texNotebookMath"));
             Assert.Contains("(Balancing)", run.Show("txtPhaseTitle"));
+        }
+
+        [Fact]
+        public void UiAtomGeneratorDrawsSodiumAsTwoEightOne()
+        {
+            var run = StartLab("Chemistry.UIAtomGenerator", "properties=null", "electronCount=11");
+            run.Input("frames 2");
+
+            Assert.Contains("Electron_8", run.Show("ElectronGroup_2"));
+            Assert.DoesNotContain("Electron_9", run.Show("ElectronGroup_2"));
+            Assert.DoesNotContain("Electron_2", run.Show("ElectronGroup_3"));
+            Assert.DoesNotContain("Shell_4", run.Show("canvasRoot"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
     }
 }
