@@ -12,8 +12,8 @@ namespace Ixlatia.ChemSpeedrun.Build
     /// </summary>
     public class UiForge
     {
-        public readonly SpawnScope Scope;
-        public readonly NotebookTheme Theme;
+        private readonly SpawnScope Scope;
+        private readonly NotebookTheme Theme;
 
         private Sprite _solid, _panel, _pill, _circle;
 
