@@ -319,5 +319,28 @@ namespace Tests
             Assert.DoesNotContain("Shell_4", run.Show("canvasRoot"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void BondPropertiesConductivityTestRunsToItsObservation()
+        {
+            var run = StartLab("WellaLio.Chemistry.BondPropertiesLabController");
+            run.Input("click conductivityStationButton", "frames 60", "click conductivityTestButton", "frames 200");
+
+            Assert.Contains("[slider 1 of 0..1]", run.Show("experimentProgressSlider"));
+            Assert.Contains(" electrode-</font>", run.Show("observationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BondPropertiesThermalBandsChangeAtThirtyAndSeventyPercent()
+        {
+            var run = StartLab("WellaLio.Chemistry.BondPropertiesLabController");
+            string At(string value) { run.Input("set thermalEnergySlider " + value); return run.Show("thermalLevelText"); }
+
+            string low = At("0.29"), mediumFrom = At("0.3"), mediumTo = At("0.69"), high = At("0.7");
+            Assert.NotEqual(low, mediumFrom);
+            Assert.Equal(mediumFrom, mediumTo);
+            Assert.NotEqual(mediumTo, high);
+        }
     }
 }
