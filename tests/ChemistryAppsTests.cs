@@ -342,5 +342,20 @@ namespace Tests
             Assert.Equal(mediumFrom, mediumTo);
             Assert.NotEqual(mediumTo, high);
         }
+
+        [Fact]
+        public void CovalentBondStepsShowNitrogensThreeSharedPairsOnlyOnceTheyAreShared()
+        {
+            var run = StartLab("WellaLio.Chemistry.CovalentBondSimulation1", "atomApproachDuration=0.1", "electronSharingDuration=0.1",
+                "electronRedistributionDuration=0.1", "delayBetweenSharedPairs=0.02", "commonShellFadeDuration=0.1",
+                "bondLineFadeDuration=0.1");
+            run.Input("click n2Button", "click nextButton", "frames 30");
+            Assert.DoesNotContain(": 3</font>", run.Show("sharedPairText"));
+
+            run.Input("click nextButton", "frames 30", "click nextButton", "frames 60", "click nextButton", "frames 60");
+            Assert.Contains("[slider 4 of 0..6]", run.Show("progressSlider"));
+            Assert.Contains(": 3</font>", run.Show("sharedPairText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
