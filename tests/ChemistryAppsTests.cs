@@ -357,5 +357,18 @@ namespace Tests
             Assert.Contains(": 3</font>", run.Show("sharedPairText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ReactionLabCopperWithBaseShowsItsHydroxidePrecipitateOnlyAfterReacting()
+        {
+            var run = StartNineLab("ReactionLab", 6);
+            run.Input("click s3", "click action");
+            Assert.DoesNotContain("Cu(OH)", run.Show("equation"));
+
+            run.Input("click action");
+            Assert.Contains(" + 2OH</font>", run.Show("equation"));
+            Assert.Contains(" Cu(OH)</font>", run.Show("equation"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
