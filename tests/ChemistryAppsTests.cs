@@ -370,5 +370,32 @@ namespace Tests
             Assert.Contains(" Cu(OH)</font>", run.Show("equation"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // One practice panel of chapter six's mathematics module, with its four input rows and bars.
+        private static Run StartMathPractice(int category) => StartLab(Six + "ChapterSixMathPractice", "category=" + category,
+            "rows=r0,r1,r2,r3", "sliders=sl0,sl1,sl2,sl3", "inputs=i0,i1,i2,i3", "labels=l0,l1,l2,l3",
+            "bars=g0/b0,g1/b1,g2/b2,g3/b3", "barLabels=bl0,bl1,bl2,bl3");
+
+        [Fact]
+        public void MathPracticeMolarityOfFourGramsOfWaterInOneHundredMillilitres()
+        {
+            var run = StartMathPractice(4);
+            run.Input("type answer 5", "click checkButton");
+            Assert.Contains(" = ?</font>", run.Show("resultLabel"));
+
+            run.Input("type answer ২.২২২২", "click checkButton");
+            Assert.Contains(">2<font=\\\"LiberationSans SDF\\\">.</font>222222<", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MathPracticeGasVolumeRefusesALiquidAndTakesAGas()
+        {
+            var run = StartMathPractice(1);
+            Assert.Contains("checkButton [button disabled]", run.Show("checkButton"));
+
+            run.Input("set choiceDropdown 1", "click solutionButton");
+            Assert.Contains(">11<font=\\\"LiberationSans SDF\\\">.</font>2<", run.Show("resultLabel"));
+        }
     }
 }

@@ -383,7 +383,7 @@ namespace WellaLio.Chemistry.ChapterSix
                         steps="১. মোলের অনুপাত = "+string.Join(" : ",ratioOut.Select(B))+"\n২. স্থূল সংকেত = "+chemical+"; ভর = "+B(empiricalMass)+"\n৩. "+((c==6)?"স্থূল সংকেত":"আণবিক সংকেত")+" = "+actual,
                         bars=ratio.Select(z=>(double)z).ToArray(),barLabels=Elements[s]};
                 }
-                var r=Reactions[s];int bx=r.reactants+Math.Min(t,r.species.Length-r.reactants-1);
+                if(c>=8){var r=Reactions[s];int bx=r.reactants+Math.Min(t,r.species.Length-r.reactants-1);
                 if(c==8){int from,to;Pair(r,t,out from,out to);
                     if(m==8)return new Result{answer=string.Join(":",r.coeff.Select(F)),value=1,formula="$N_{left}=N_{right}$",
                         substitution="$a="+string.Join(":",r.coeff.Select(F))+"$",steps="১. প্রতিটি মৌলের পরমাণু দুই পাশে গুনে নাও\n২. ক্ষুদ্রতম সহগ: "+string.Join(" : ",r.coeff.Select(B))+"\n৩. "+r.equation};
@@ -431,7 +431,7 @@ namespace WellaLio.Chemistry.ChapterSix
                         eq=m==2?"m_R=\\frac{m_P}{r(Y/100)}":(m==4?"m_P=m_Rr\\frac{p}{100}\\frac{Y}{100}":"m_P=m_Rr\\frac{p}{100}");
                         sub=m==2?"\\frac{"+Tex(a)+"}{"+Tex(ratio*b/100)+"}":Tex(a)+"\\times"+Tex(ratio*b/100*(m==4?d/100:1));
                         steps="১. সমীকরণ থেকে ভরের অনুপাত = "+B(ratio)+"\n২. "+(m==3||m==4?"বিশুদ্ধতার":"উৎপাদের")+" শতাংশকে ভগ্নাংশ করো\n৩. চাওয়া ভর = "+B(h)+" গ্রাম";
-                }}
+                }}}
                 // Only the gas-volume modes of chapter 1 and the molar-volume modes of chapter 3
                 // offer a millilitre target, so only they are scaled here.
                 if(t==1&&(c==1&&m<3||c==3)){h*=1000;sub="("+sub+")\\times1000";steps+="\n৪. মিলিলিটারে রূপান্তর করতে × ১০০০";}
