@@ -397,5 +397,18 @@ namespace Tests
             run.Input("set choiceDropdown 1", "click solutionButton");
             Assert.Contains(">11<font=\\\"LiberationSans SDF\\\">.</font>2<", run.Show("resultLabel"));
         }
+
+        [Fact]
+        public void ChapterNineTabsShowOneLabAtATime()
+        {
+            var run = StartLab(Nine + "ChapterNineLab", "modules=m0,m1", "tabs=t0,t1");
+            run.Input("click t1");
+
+            var shown = run.Show("ChapterNineLab");
+            Assert.DoesNotContain("m0", shown);
+            Assert.Contains("m1", shown);
+            Assert.Contains("t1 [button disabled]", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
