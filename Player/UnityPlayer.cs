@@ -91,8 +91,13 @@ namespace Player
         // As a scene file would: the component on its own object, its serialized values set before Awake.
         private void Add(string typeName, List<string> fields)
         {
-            var type = FindType(typeName);
-            var go = new GameObject(type.Name);
+            // PARENT/TYPE: the component goes on PARENT's child of the type's name (the blank that a field of
+            // PARENT made, or a new one), as a scene nests a panel's parts.
+            int slash = typeName.LastIndexOf('/');
+            var type = FindType(typeName.Substring(slash + 1));
+            var parent = slash < 0 ? null : Find(typeName.Substring(0, slash)).transform;
+            var go = parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             var component = go.AddComponent(type);
             Added[typeName] = component;
@@ -177,7 +182,7 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text);
+                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
@@ -244,11 +249,14 @@ namespace Player
             throw new PlayerInputException("no key " + name);
         }
 
-        /// <summary>An active object by name or path, as the person sees it.</summary>
+        /// <summary>An active object by name or path, as the person sees it; NAME#N is the Nth of that name.</summary>
         public static GameObject Find(string name)
         {
             var active = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).ToList();
-            var go = active.FirstOrDefault(g => g.name == name) ?? active.FirstOrDefault(g => Path(g) == name || Path(g).EndsWith("/" + name));
+            // NAME#N: the Nth of several objects that share a name or path, in hierarchy order.
+            int hash = name.LastIndexOf('#'), skip = 0;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0) { skip = nth - 1; name = name.Substring(0, hash); }
+            var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
             return go ?? throw new PlayerInputException("no active object " + name);
         }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;

@@ -343,6 +343,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
 		private static readonly Color CIsoB = Hex("ff922b", 1f);
 		private static readonly Color COrange = Hex("ffa94d", 1f);
 		public static readonly string[] PartObjects = { "Simple and compound", "Atoms and Molecules", "Symbol of an element", "Signal", "Particles of an atom" };
+		// The topics in PartObjects order, as _tab and _panes number them.
+		enum Tab { Matter, Join, Symbols, Formula, Particle }
 		private static readonly string[] Hints =
 		{
 			"আগে অনুমান করুন, তারপর ভেঙে দেখুন · মডেল ঘোরান",

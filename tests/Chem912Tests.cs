@@ -1,0 +1,262 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    // Part 8 (chem-9-12): the code-built chapter labs; each topic (the `part` field) is a job.
+    public class Chem912Tests
+    {
+        private const string Life = "TorsaTra._SSC.Chemistry.Ch12.Life.LifeLab";
+        private const string Mineral = "TorsaTra._SSC.Chemistry.Ch10.Minerals.MineralLab";
+        private const string Fossil = "TorsaTra._SSC.Chemistry.Ch11.Fossils.FossilLab";
+
+        private static Run Lab(string type, int part) =>
+            Run.Start("--add", type, "--field", type.Split('.').Last() + ".part=" + part);
+
+        // A text as shown, less its rich-text tags.
+        private static string Plain(string shown) => Regex.Replace(shown, "<[^>]*>", "");
+
+        private static int Count(string shown, string name) =>
+            shown.Split('\n').Count(l => l.TrimStart().StartsWith(name + " "));
+
+        [Fact]
+        public void SaltBedDriesOverTheDaysAndIsHarvestedOnlyWhenDry()
+        {
+            var run = Lab(Life, 0);
+
+            run.Input("set \"Salt Box/Slider\" 4", "click \"Salt Box/Button\"");
+            Assert.Contains(": 60%", Plain(run.Show("Kitchen Panel/Reading")));
+            Assert.DoesNotContain("Salt Heap", run.Show("Salt Bed"));
+
+            run.Input("set \"Salt Box/Slider\" 12", "click \"Salt Box/Button\"", "frames 2");
+            Assert.Contains(": 0%", Plain(run.Show("Kitchen Panel/Reading")));
+            Assert.Contains("Salt Heap", run.Show("Salt Bed"));
+            Assert.Equal(0, Count(run.Show("Salt Bed"), "Crystal"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PickleWithoutVinegarGrowsMoldAfterTheFourthDay()
+        {
+            var run = Lab(Life, 1);
+
+            run.Input("set \"Jar Box/Slider\" 4", "frames 1");
+            Assert.Equal(0, Count(run.Show("Pickle Jars"), "Mold"));
+
+            run.Input("set \"Jar Box/Slider\" 14", "frames 1");
+            Assert.Equal(11, Count(run.Show("Pickle Jars"), "Mold"));
+            Assert.StartsWith("Day Label text=\"14", run.Show("Day Label"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SoapMakingStepsForwardOneStepAClick()
+        {
+            var run = Lab(Life, 2);
+
+            run.Input("click \"Soap Panel/Button\"", "click \"Soap Panel/Button\"");
+
+            Assert.Contains(" 2/5", Plain(run.Show("Input Panel/Viewport/Content/Badge")));
+            Assert.Contains("3", Plain(run.Show("Soap Panel/Button")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CleaningRubIsOpenOnlyAfterTheCleanerIsAdded()
+        {
+            var run = Lab(Life, 3);
+            Assert.Matches(@"Clean Actions\s+Button \[button\][\s\S]*Button \[button disabled\]", run.Show("Clean Actions"));
+
+            run.Input("click \"Clean Actions/Button\"");
+
+            Assert.Matches(@"Clean Actions\s+Button \[button disabled\][\s\S]*Button \[button\]", run.Show("Clean Actions"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BleachIsAppliedOnceUntilAnotherCleanerIsPicked()
+        {
+            var run = Lab(Life, 4);
+
+            run.Input("click \"Bleach Panel/Button\"", "frames 3");
+
+            Assert.StartsWith("Button [button disabled]", run.Show("Bleach Panel/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LimeRaisesAcidSoilPhAndStopsAtTen()
+        {
+            var run = Lab(Life, 5);
+
+            run.Input("click \"Add Buttons/Button\"", "click \"Add Buttons/Button\"", "click \"Add Buttons/Button\"");
+            Assert.Contains("pH 6.3", Plain(run.Show("Agri Panel/Reading/Values")));
+
+            run.Input(Enumerable.Repeat("click \"Add Buttons/Button\"", 8).ToArray());
+            Assert.Contains("pH 10 ", Plain(run.Show("Agri Panel/Reading/Values")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OreSortingCountsARightAnswer()
+        {
+            var run = Lab(Mineral, 0);
+
+            run.Input("click \"Decide Buttons/Button\"");
+
+            Assert.Contains(": 1 / 6", Plain(run.Show("Ores Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ConcentrationStepLocksUntilItHasRun()
+        {
+            var run = Lab(Mineral, 1);
+
+            run.Input("click \"Concentrate Actions/Button\"");
+
+            Assert.Matches(@"Concentrate Actions\s+Button \[button disabled\]", run.Show("Concentrate Actions"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ExtractionMethodIsJudgedForTheMetal()
+        {
+            var run = Lab(Mineral, 2);
+
+            run.Input("click \"Method Buttons/Button\"");
+
+            Assert.Contains("2Al3+ + 6e- → 2Al", Plain(run.Show("Reactivity Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CryoliteLowersTheMeltAndPowerOverASolidMixMakesNoAluminium()
+        {
+            var run = Lab(Mineral, 3);
+            Assert.Contains("2050°C", Plain(run.Show("Electro Panel/Reading")));
+
+            run.Input("click \"Electro Panel/Switch Row\"", "frames 10");
+            Assert.Contains("Al: 0%", Plain(run.Show("Electro Panel/Reading")));
+            Assert.NotEqual("Note text=\"\"", run.Show("Electro Panel/Note Card/Note").Trim());
+
+            run.Input("click \"Aluminium Box/Switch Row\"");
+            Assert.Contains("900°C", Plain(run.Show("Electro Panel/Reading")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AlloyShareSplitsTheHundredPercent()
+        {
+            var run = Lab(Mineral, 4);
+
+            run.Input("set \"Alloys Panel/Slider\" 30");
+
+            var read = Plain(run.Show("Alloys Panel/Reading"));
+            Assert.Contains("(Cu): 70%", read);
+            Assert.Contains("(Zn): 30%", read);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AfterAWeekOnlyTheTubeWithAirAndWaterRusts()
+        {
+            var run = Lab(Mineral, 5);
+
+            run.Input("set \"Corrosion Panel/Slider\" 7", "frames 2");
+
+            Assert.Matches(@" 4 ", Plain(run.Show("Corrosion Panel/Note Card/Note")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ContactProcessConvertsBestAtFourHundredFifty()
+        {
+            var run = Lab(Mineral, 6);
+
+            run.Input("set \"Plant Box/Slider\" 300");
+            Assert.Contains("SO3", Plain(run.Show("Sulfur Panel/Reading")));
+            Assert.Contains(": 30%", Plain(run.Show("Sulfur Panel/Reading")));
+
+            run.Input("set \"Plant Box/Slider\" 450");
+            Assert.Contains(": 98%", Plain(run.Show("Sulfur Panel/Reading")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FossilFormationTimeFollowsTheSlider()
+        {
+            var run = Lab(Fossil, 0);
+
+            run.Input("set \"Formation Panel/Slider\" 150", "frames 2");
+
+            Assert.Contains("Value text=\"150 ", Plain(run.Show("Formation Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistillationFractionShowsItsBoilingRangeAndCarbons()
+        {
+            var run = Lab(Fossil, 1);
+
+            run.Input("click \"Fraction Buttons/Button\"");
+
+            var read = Plain(run.Show("Distill Panel"));
+            Assert.Contains(": 0-20°C", read);
+            Assert.Contains(": 1-4", read);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AlkaneFormulaIsWorkedOutFromTheCarbonCount()
+        {
+            var run = Lab(Fossil, 2);
+
+            run.Input("click \"Series Buttons/Button\"");
+
+            var read = Plain(run.Show("Hydrocarbon Panel/Reading"));
+            Assert.Contains("CnH2n+2", read);
+            Assert.Contains("H = 2n + 2 = 4", read);
+            Assert.Contains("CH4", read);
+            Assert.StartsWith("Button [button disabled]", run.Show("Stepper/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GasIsPassedThroughBromineWaterOnce()
+        {
+            var run = Lab(Fossil, 3);
+
+            run.Input("click \"Gas Buttons/Button\"", "click \"Gas Box/Button\"");
+
+            Assert.StartsWith("Button [button disabled]", run.Show("Gas Box/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FunctionalGroupReactionRunsOnce()
+        {
+            var run = Lab(Fossil, 4);
+
+            run.Input("click \"Groups Actions/Button\"");
+
+            Assert.StartsWith("Button [button disabled]", run.Show("Groups Actions/Button"));
+            Assert.Contains("CH2=CH2 + H2O → CH3-CH2OH", Plain(run.Show("Groups Panel")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PolymerisationRefusesAtRoomTemperature()
+        {
+            var run = Lab(Fossil, 5);
+
+            run.Input("set \"Polymer Panel/Slider\" 1000", "click \"Polymer Panel/Button\"", "frames 3");
+
+            var note = Plain(run.Show("Polymer Panel/Note Card/Note"));
+            Assert.Contains("1000 atm", note);
+            Assert.Contains("200°C", note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
