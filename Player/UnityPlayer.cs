@@ -108,6 +108,7 @@ namespace Player
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             Added[typeName] = component;
+            var empty = new HashSet<string>();
             foreach (var f in fields)
             {
                 int eq = f.IndexOf('=');
@@ -117,15 +118,17 @@ namespace Player
                 if (owner != typeName && owner != type.Name) continue;
                 var field = Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
+                // "null": the scene's slot is left empty, so no blank fills it.
+                if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { empty.Add(field.Name); continue; }
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
-            FillPlaceholders(component, go, 0);
+            FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);
         }
 
         // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
         // component gets its own references filled the same way, a few levels deep.
-        private static void FillPlaceholders(Component component, GameObject go, int depth)
+        private static void FillPlaceholders(Component component, GameObject go, int depth, ISet<string> empty = null)
         {
             foreach (var field in Serializer.SerializedFields(component.GetType()))
             {
@@ -133,7 +136,7 @@ namespace Player
                 if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(component) is Array slots)
                     for (int i = 0; i < slots.Length; i++)
                         if (!(slots.GetValue(i) as Object)) slots.SetValue(Placeholder(field.Name + i, field.FieldType.GetElementType(), go), i);
-                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
+                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object || empty != null && empty.Contains(field.Name)) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
                 if (blank == null) continue;
                 field.SetValue(component, blank);
