@@ -1,0 +1,414 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Tests
+{
+    // Part 9 (chemistry-apps): element data and bond simulations, the chemistry chapter labs and the
+    // chemistry speed-run game.
+    public class ChemistryAppsTests
+    {
+        // The speed-run module as its scene holds it: everything but the camera left empty, so it
+        // generates its notebook, controls and check question.
+        private static Run StartMoleModule()
+        {
+            const string T = "Ixlatia.ChemSpeedrun.M01.MoleModuleController";
+            var args = new List<string> { "--add", T };
+            foreach (var f in new[] { "notebook", "uiRoot", "btnPlaceDozen", "btnPlaceMole", "btnContinue", "moleSlider",
+                         "moleValueLabel", "moleLockDot", "stpToggle", "stpConditionLabel", "btnNoteRoomVolume",
+                         "btnReadStpVolume", "checkQuestion" })
+                args.AddRange(new[] { "--field", T + "." + f + "=null" });
+            return Run.Start(args.ToArray());
+        }
+
+        // --add TYPE with its --field values, each given as "field=VALUE".
+        private static Run StartLab(string type, params string[] fields)
+        {
+            var args = new List<string> { "--add", type };
+            string name = type.Substring(type.LastIndexOf('.') + 1);
+            foreach (var f in fields) args.AddRange(new[] { "--field", name + "." + f });
+            return Run.Start(args.ToArray());
+        }
+
+        private const string Six = "WellaLio.Chemistry.ChapterSix.";
+
+        [Fact]
+        public void SpeedRunDozenAndMoleAreCountedIntoTheNotebook()
+        {
+            var run = StartMoleModule();
+            run.Input("click m01.p1.step.dozen", "frames 100", "click m01.p1.step.mole", "frames 100");
+
+            Assert.Contains("Value text=\"১২\"", run.Show("EggCounter"));
+            Assert.Contains("Readout text=\"৬০০.০০\"", run.Show("GroceryScale"));
+            var notebook = run.Show("__LabNotebook");
+            Assert.Contains("Value text=\"৬.০২৩ × ১০<sup>২৩</sup>\"", notebook);
+            Assert.Contains("MathText text=\"1 mol C = 6.023 × 10<sup>23</sup> atoms = 12 g\"", notebook);
+            Assert.Contains("ui.continue [button]", run.Show("M01_Phase1Controls"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SpeedRunReadsAStationOnlyAtExactlyOneMole()
+        {
+            var run = StartMoleModule();
+            run.Input("click m01.p1.step.dozen", "frames 100", "click m01.p1.step.mole", "frames 100", "click ui.continue",
+                "set MoleSlider 1", "frames 2", "set MoleSlider 0.5", "click Station_c/Scale/PanAnchor/Beaker", "frames 2");
+            Assert.Contains("PromptLabel text=\"আগে ঠিক ১.০০ মোল নির্বাচন করো।\"", run.Show("PromptStrip"));
+            Assert.DoesNotContain("১ মোল C এর ভর", run.Show("__LabNotebook"));
+
+            run.Input("set MoleSlider 0.98", "frames 90", "click Station_c/Scale/PanAnchor/Beaker");
+            Assert.Contains("text=\"১.০০ মোল\"", run.Show("MoleValue"));
+            Assert.Contains("Label text=\"১ মোল C এর ভর\"", run.Show("__LabNotebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SpeedRunRefusesTheMoleBeforeTheDozen()
+        {
+            var run = StartMoleModule();
+            run.Input("click m01.p1.step.mole", "frames 40");
+
+            Assert.Contains("m01.p1.step.mole [button disabled]", run.Show("M01_Phase1Controls"));
+            Assert.Contains("Value text=\"০\"", run.Show("MoleCounter"));
+            Assert.Contains("PromptLabel text=\"বাঁ পাশের দাঁড়িপাল্লায় ১ ডজন ডিম রাখো।\"", run.Show("PromptStrip"));
+        }
+    
+
+        private static Run StartLimitingLab() => StartLab(Six + "LimitingConceptLab", "quantities=q0,q1", "inputs=i0,i1",
+            "inputLabels=l0,l1", "vesselLabels=v0,v1,v2,v3,v4", "vesselFills=f0,f1,f2,f3,f4", "vessels=g0,g1,g2,g3,g4");
+
+        [Fact]
+        public void LimitingLabRunsOutOfHydrogenFirst()
+        {
+            var run = StartLimitingLab();
+            run.Input("type i0 2", "click run", "frames 185");
+
+            Assert.Contains("H2 = </font>1<font", run.Show("results"));
+            Assert.Contains("O2 = </font>4\\n", run.Show("results"));
+            Assert.Contains("H2O = </font>2", run.Show("results"));
+            Assert.Contains("O2 = </font>3", run.Show("results"));
+            Assert.Contains("36<font", run.Show("v2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LimitingLabRefusesAQuantityAboveItsRange()
+        {
+            var run = StartLimitingLab();
+            run.Input("type i1 99");
+
+            Assert.Contains("[slider 4 of 0..10]", run.Show("q1"));
+            Assert.Contains(">10<font", run.Show("feedback"));
+        }
+
+        private const string Nine = "WellaLio.Chemistry.ChapterNine.";
+
+        // A chapter nine lab with its sample and answer buttons, as its panel holds them.
+        private static Run StartNineLab(string type, int samples)
+        {
+            var names = new List<string>(); var labels = new List<string>();
+            for (int i = 0; i < samples; i++) { names.Add("s" + i); labels.Add("sl" + i); }
+            return StartLab(Nine + type, "samples=" + string.Join(",", names), "sampleLabels=" + string.Join(",", labels),
+                "answers=a0,a1,a2", "answerLabels=al0,al1,al2");
+        }
+
+        [Fact]
+        public void IonLabWeakAcidIonisesAboutTwoPercent()
+        {
+            var run = StartNineLab("IonLab", 5);
+            run.Input("click s1", "click action", "click action");
+
+            Assert.Contains(" 1.9%", run.Show("notebook"));
+            Assert.Contains(" 9.40E-4 mol/L", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonLabQuestionStaysOpenAfterAWrongAnswerAndLocksAfterTheRightOne()
+        {
+            var run = StartNineLab("IonLab", 5);
+            run.Input("click action", "click action", "click action", "click a2");
+            Assert.Contains("a0 [button]", run.Show("a0"));
+
+            run.Input("click a0");
+            Assert.Contains("a0 [button disabled]", run.Show("a0"));
+            Assert.Contains("a2 [button disabled]", run.Show("a2"));
+        }
+
+        [Fact]
+        public void NeutralisationReachesPhSevenAtTwentyFiveMillilitres()
+        {
+            var run = StartNineLab("NeutralisationLab", 2);
+            run.Input("click action", "set control 5", "click action", "click action", "click action", "click action", "click action");
+
+            Assert.Contains("pH: 7.00", run.Show("notebook"));
+            Assert.Contains(" 25.0 mL", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NeutralisationPastTheEndpointTurnsBasic()
+        {
+            var run = StartNineLab("NeutralisationLab", 2);
+            run.Input("click action", "set control 4");
+            for (int i = 0; i < 7; i++) run.Input("click action");
+
+            Assert.Contains("pH: 11.75", run.Show("notebook"));
+        }
+
+        [Fact]
+        public void PhLabOneTenfoldDilutionRaisesAcidPhByOne()
+        {
+            var run = StartNineLab("PHLab", 3);
+            run.Input("click action");
+            Assert.Contains("pH = 2.00", run.Show("notebook"));
+
+            run.Input("click action");
+            Assert.Contains("pH = 3.00", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WaterLabBoilingLeavesPermanentHardnessAndCarbonateThenFilterClearsIt()
+        {
+            var run = StartNineLab("WaterLab", 5);
+            run.Input("click s1", "click action", "click action", "click secondary");
+            Assert.Contains(" 200 mg/L", run.Show("notebook"));
+            Assert.Contains("question text=\"\"", run.Show("question"));
+
+            run.Input("set control 1", "click action", "set control 2", "click action", "click secondary");
+            Assert.Contains(" 0 mg/L", run.Show("notebook"));
+            Assert.Contains("a1 [button]", run.Show("a1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The oxidation-number module of chapter seven, drawn without its shape pool.
+        private static Run StartOxidationLab() => StartLab("WellaLio.Chemistry.ChapterSeven.ChapterSevenLab", "module=2",
+            "choices=c0,c1,c2", "choiceLabels=cl0,cl1,cl2", "richVisual=null");
+
+        [Fact]
+        public void ChapterSevenManganeseInPermanganateIsPlusSevenInBengaliDigits()
+        {
+            var run = StartOxidationLab();
+            run.Input("type answer ৭", "click check");
+
+            Assert.Contains(">1<font=\\\"LiberationSans SDF\\\"> / </font>1\"", run.Show("scoreLabel"));
+            Assert.Contains(" + x </font>", run.Show("feedback"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChapterSevenCountsOnlyTheFirstNumericTryOfACase()
+        {
+            var run = StartOxidationLab();
+            run.Input("type answer abc", "click check");
+            Assert.DoesNotContain(" / </font>", run.Show("scoreLabel"));
+
+            run.Input("type answer 5", "click check", "type answer 7", "click check");
+            Assert.Contains(">0<font=\\\"LiberationSans SDF\\\"> / </font>1\"", run.Show("scoreLabel"));
+        }
+
+        [Fact]
+        public void ChapterEightBondLedgerTakesMinusNinetyNinePerWrittenReactionTimesItsAmount()
+        {
+            const string T = "ChapterEightLab";
+            var run = StartLab("WellaLio.Chemistry.ChapterEight." + T, "module=2", "choices=c0,c1,c2", "choiceTexts=ct0,ct1,ct2",
+                "palette=p0,p1,p2,p3,p4,p5,p6,p7,p8,p9");
+            run.Input("type numeric 99", "click numericCheck");
+            Assert.DoesNotContain("Δ", run.Show("feedback"));
+
+            run.Input("set amount 2", "type numeric −১৯৮", "click numericCheck");
+            Assert.Contains("Δ</font>", run.Show("feedback"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleConceptHalfAMoleOfCarbonWeighsSixGramsAndHidesTheGasBar()
+        {
+            var run = StartLab(Six + "MoleConceptLab", "gasFill=gasBar/gasFill");
+            run.Input("set amount 0.5");
+
+            Assert.Contains(" = </font>6<font", run.Show("massLabel"));
+            Assert.Contains("22<font=\\\"LiberationSans SDF\\\">.</font>4", run.Show("volumeLabel"));
+            Assert.DoesNotContain("gasBar", run.Show("MoleConceptLab"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonFormationOxygenTakesTwoElectronsToBecomeOxide()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonFormationSimulation");
+            run.Input("click oxygenButton", "click addElectronButton", "click addElectronButton");
+
+            Assert.Contains("text=\"O2−\"", run.Show("ionSymbolText"));
+            Assert.Contains("text=\"-2\"", run.Show("netChargeText"));
+            Assert.Contains("text=\"2, 8\"", run.Show("shellConfigurationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonFormationStopsAddingElectronsFourPastTheAtomicNumber()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonFormationSimulation");
+            run.Input("click oxygenButton");
+            for (int i = 0; i < 6; i++) run.Input("click addElectronButton");
+
+            Assert.Contains("text=\"12\"", run.Show("electronCountText"));
+        }
+
+        [Fact]
+        public void IonicBondMagnesiumGivesOxygenTwoElectronsAndTakesThemBackAStepEarlier()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonicBondSimulation", "electronTransferDuration=0.1", "redistributionDuration=0.1",
+                "delayBetweenElectrons=0.05", "shellFadeDuration=0.1");
+            run.Input("click magnesiumOxideButton", "click nextStepButton", "click nextStepButton", "click nextStepButton", "frames 90");
+            Assert.Contains("text=\"2+\"", run.Show("donorChargeText"));
+            Assert.Contains("text=\"2−\"", run.Show("acceptorChargeText"));
+            Assert.Contains("text=\"2,8\"", run.Show("acceptorConfigurationText"));
+
+            run.Input("click previousStepButton", "frames 90");
+            Assert.Contains("text=\"2,8,2\"", run.Show("donorConfigurationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CovalentBondCarbonDioxideSharesFourElectronPairs()
+        {
+            var run = StartLab("WellaLio.Chemistry.CovalentBondSimulation");
+            run.Input("click co2Button");
+
+            Assert.Contains("text=\"CO₂\"", run.Show("formulaText"));
+            Assert.Contains(": 4</font>", run.Show("sharedPairText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void StoichiometryForgeBalancesWithTwoHydrochloricAcidThenFindsOxygenLimiting()
+        {
+            var run = StartLab(Six + "StoichiometryForge");
+            run.Input("click btnUpB");
+            Assert.Contains("m_{left} = 97g", run.Show("texNotebookMath"));
+
+            run.Input("frames 185", "click btnReact", "click btnSelectMg");
+            Assert.Contains("(Limiting Reactant)", run.Show("txtPhaseTitle"));
+            Assert.DoesNotContain("Limiting Reactant = O_2", run.Show("texNotebookMath"));
+
+            run.Input("click btnSelectO2");
+            Assert.Contains("Limiting Reactant = O_2", run.Show("texNotebookMath"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void StoichiometryForgeUnbalancedSidesShowTheLeftMass()
+        {
+            var run = StartLab(Six + "StoichiometryForge");
+            run.Input("click btnUpA", "frames 185");
+
+            Assert.Contains("m_{left} = 84.5g", run.Show("texNotebookMath"));
+            Assert.Contains("(Balancing)", run.Show("txtPhaseTitle"));
+        }
+
+        [Fact]
+        public void UiAtomGeneratorDrawsSodiumAsTwoEightOne()
+        {
+            var run = StartLab("Chemistry.UIAtomGenerator", "properties=null", "electronCount=11");
+            run.Input("frames 2");
+
+            Assert.Contains("Electron_8", run.Show("ElectronGroup_2"));
+            Assert.DoesNotContain("Electron_9", run.Show("ElectronGroup_2"));
+            Assert.DoesNotContain("Electron_2", run.Show("ElectronGroup_3"));
+            Assert.DoesNotContain("Shell_4", run.Show("canvasRoot"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BondPropertiesConductivityTestRunsToItsObservation()
+        {
+            var run = StartLab("WellaLio.Chemistry.BondPropertiesLabController");
+            run.Input("click conductivityStationButton", "frames 60", "click conductivityTestButton", "frames 200");
+
+            Assert.Contains("[slider 1 of 0..1]", run.Show("experimentProgressSlider"));
+            Assert.Contains(" electrode-</font>", run.Show("observationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BondPropertiesThermalBandsChangeAtThirtyAndSeventyPercent()
+        {
+            var run = StartLab("WellaLio.Chemistry.BondPropertiesLabController");
+            string At(string value) { run.Input("set thermalEnergySlider " + value); return run.Show("thermalLevelText"); }
+
+            string low = At("0.29"), mediumFrom = At("0.3"), mediumTo = At("0.69"), high = At("0.7");
+            Assert.NotEqual(low, mediumFrom);
+            Assert.Equal(mediumFrom, mediumTo);
+            Assert.NotEqual(mediumTo, high);
+        }
+
+        [Fact]
+        public void CovalentBondStepsShowNitrogensThreeSharedPairsOnlyOnceTheyAreShared()
+        {
+            var run = StartLab("WellaLio.Chemistry.CovalentBondSimulation1", "atomApproachDuration=0.1", "electronSharingDuration=0.1",
+                "electronRedistributionDuration=0.1", "delayBetweenSharedPairs=0.02", "commonShellFadeDuration=0.1",
+                "bondLineFadeDuration=0.1");
+            run.Input("click n2Button", "click nextButton", "frames 30");
+            Assert.DoesNotContain(": 3</font>", run.Show("sharedPairText"));
+
+            run.Input("click nextButton", "frames 30", "click nextButton", "frames 60", "click nextButton", "frames 60");
+            Assert.Contains("[slider 4 of 0..6]", run.Show("progressSlider"));
+            Assert.Contains(": 3</font>", run.Show("sharedPairText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabCopperWithBaseShowsItsHydroxidePrecipitateOnlyAfterReacting()
+        {
+            var run = StartNineLab("ReactionLab", 6);
+            run.Input("click s3", "click action");
+            Assert.DoesNotContain("Cu(OH)", run.Show("equation"));
+
+            run.Input("click action");
+            Assert.Contains(" + 2OH</font>", run.Show("equation"));
+            Assert.Contains(" Cu(OH)</font>", run.Show("equation"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // One practice panel of chapter six's mathematics module, with its four input rows and bars.
+        private static Run StartMathPractice(int category) => StartLab(Six + "ChapterSixMathPractice", "category=" + category,
+            "rows=r0,r1,r2,r3", "sliders=sl0,sl1,sl2,sl3", "inputs=i0,i1,i2,i3", "labels=l0,l1,l2,l3",
+            "bars=g0/b0,g1/b1,g2/b2,g3/b3", "barLabels=bl0,bl1,bl2,bl3");
+
+        [Fact]
+        public void MathPracticeMolarityOfFourGramsOfWaterInOneHundredMillilitres()
+        {
+            var run = StartMathPractice(4);
+            run.Input("type answer 5", "click checkButton");
+            Assert.Contains(" = ?</font>", run.Show("resultLabel"));
+
+            run.Input("type answer ২.২২২২", "click checkButton");
+            Assert.Contains(">2<font=\\\"LiberationSans SDF\\\">.</font>222222<", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MathPracticeGasVolumeRefusesALiquidAndTakesAGas()
+        {
+            var run = StartMathPractice(1);
+            Assert.Contains("checkButton [button disabled]", run.Show("checkButton"));
+
+            run.Input("set choiceDropdown 1", "click solutionButton");
+            Assert.Contains(">11<font=\\\"LiberationSans SDF\\\">.</font>2<", run.Show("resultLabel"));
+        }
+
+        [Fact]
+        public void ChapterNineTabsShowOneLabAtATime()
+        {
+            var run = StartLab(Nine + "ChapterNineLab", "modules=m0,m1", "tabs=t0,t1");
+            run.Input("click t1");
+
+            var shown = run.Show("ChapterNineLab");
+            Assert.DoesNotContain("m0", shown);
+            Assert.Contains("m1", shown);
+            Assert.Contains("t1 [button disabled]", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
