@@ -4,6 +4,7 @@ using _TALTANOR.Script.Physic.Chapter2Motion;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using _SSC.Script.Physic.Chapter2Motion;
 
 /// <summary>
 /// Same constant-acceleration driver as BaseCar: subclasses provide the solvers and UI, and this

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems; // UI ড্র্যাগ পাওয়ার জন্য
 using System.Collections;
+using _TALTANOR.Script.Chemistry.Module1;
 
 namespace _SSC.Script.Chemistry.Module1
 {
@@ -170,7 +171,7 @@ namespace _SSC.Script.Chemistry.Module1
             canvasGroup.alpha = 1f;
 
             // ট্যাবলেট যে স্ক্রিন পজিশনে ড্রপ করা হয়েছে, সেখান থেকে 3D Ray পাঠানো
-            if (stomach != null && stomach.currentState == StomachController.StomachState.Initial)
+            if (stomach != null && stomach.currentState == StomachController.State.Acidic)
             {
                 Ray ray = mainCamera.ScreenPointToRay(eventData.position);
                 if (TryGetDropZoneHit(ray, out RaycastHit zoneHit))

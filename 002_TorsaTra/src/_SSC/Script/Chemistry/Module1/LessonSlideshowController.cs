@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TextRenderSystem = Utilities.TextRenderSystem.MultiLangText;
+using _TALTANOR.Script.Chemistry.Module1;
 
 namespace _SSC.Script.Chemistry.Module1
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using _TALTANOR.Script.Chemistry.Module1;
 
 namespace _SSC.Script.Chemistry.Module1
 {

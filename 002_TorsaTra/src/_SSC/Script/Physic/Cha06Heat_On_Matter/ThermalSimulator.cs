@@ -3,6 +3,7 @@ using TexDrawLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using _TALTANOR.Script.Physic.Cha06Heat_On_Matter;
 
 namespace _SSC.Script.Physic.Cha06Heat_On_Matter
 {

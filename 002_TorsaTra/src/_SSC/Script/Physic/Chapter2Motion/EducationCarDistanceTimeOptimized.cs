@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 using PhysicsSim.Perf;
+using _TALTANOR.Script.Physic.Chapter2Motion;
 
 namespace _SSC.Script.Physic.Chapter2Motion
 {

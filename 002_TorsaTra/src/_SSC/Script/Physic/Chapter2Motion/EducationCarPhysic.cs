@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using _SSC.Script.Physic.Chapter2Motion;
+using _TALTANOR.Script.Physic.Chapter2Motion;
 
 namespace _SSC.Script.Physic.Chapter2Motion
 {

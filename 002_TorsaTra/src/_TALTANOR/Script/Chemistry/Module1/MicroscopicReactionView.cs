@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
+using _SSC.Script.Chemistry.Module1;
 
 namespace _TALTANOR.Script.Chemistry.Module1
 {

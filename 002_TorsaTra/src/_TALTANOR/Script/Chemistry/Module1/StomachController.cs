@@ -2,6 +2,7 @@ using System.Collections;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
+using _SSC.Script.Chemistry.Module1;
 
 namespace _TALTANOR.Script.Chemistry.Module1
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using _SSC.Script.Chemistry.Module1;
 
 namespace _TALTANOR.Script.Chemistry.Module1
 {

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
+using _SSC.Script.Chemistry.Module3;
 
 namespace _TALTANOR.Script.Chemistry.Module3
 {

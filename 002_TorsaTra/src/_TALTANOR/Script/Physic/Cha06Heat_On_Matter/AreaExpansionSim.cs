@@ -2,6 +2,7 @@ using TexDrawLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using _SSC.Script.Physic.Cha06Heat_On_Matter;
 
 namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter
 {

@@ -1,4 +1,4 @@
-using _TALTANOR.Script.Utilities;
+using Utilities;
 using UnityEngine;
 
 namespace _TALTANOR.Script.Physic.Chapter12

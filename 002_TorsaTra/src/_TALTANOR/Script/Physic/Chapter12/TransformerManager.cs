@@ -5,6 +5,7 @@ using TexDrawLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using _SSC.Script.Physic.Chapter12;
 
 namespace _TALTANOR.Script.Physic.Chapter12
 {

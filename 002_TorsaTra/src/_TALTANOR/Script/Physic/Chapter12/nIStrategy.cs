@@ -1,3 +1,4 @@
+using _SSC.Script.Physic.Chapter12;
 namespace _TALTANOR.Script.Physic.Chapter12
 {
     /// <summary>

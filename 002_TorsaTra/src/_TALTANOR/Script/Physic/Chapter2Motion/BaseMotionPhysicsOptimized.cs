@@ -5,6 +5,7 @@ using PhysicsSim;
 using TexDrawLib;
 using System;
 using System.Collections.Generic;
+using _SSC.Script.Physic.Chapter2Motion;
 
 namespace _TALTANOR.Script.Physic.Chapter2Motion
 {
@@ -169,7 +170,7 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
                 T = val_t,
                 U = val_u,
                 V = val_v,
-                Segment = Segment.ConstAccel
+                Segment = Segment.OA
             });
             // One constant-acceleration segment from u to v over t.
             velocityGraph.SetSegments(segments, false);

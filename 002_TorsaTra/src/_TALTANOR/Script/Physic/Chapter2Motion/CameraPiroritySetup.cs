@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Unity.Cinemachine;
 using UnityEngine;
+using _SSC.Script.Physic.Chapter2Motion;
 
 namespace _TALTANOR.Script.Physic.Chapter2Motion
 {

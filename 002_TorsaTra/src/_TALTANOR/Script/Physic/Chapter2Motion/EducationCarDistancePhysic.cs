@@ -1,5 +1,5 @@
 using System;
-using _TALTANOR.Script.Chapter;
+using _SSC.Script.Physic.Chapter2Motion;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

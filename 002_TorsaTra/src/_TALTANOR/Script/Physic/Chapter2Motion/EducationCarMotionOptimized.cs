@@ -1,5 +1,5 @@
-using _TALTANOR.Script.Physic.Chapter02.Motion;
-using _TALTANOR.Script.Physic.Utilities.TextRenderSystem;
+using _SSC.Script.Physic.Chapter2Motion;
+using Utilities.TextRenderSystem;
 using DG.Tweening;
 using System.Collections;
 using TMPro;

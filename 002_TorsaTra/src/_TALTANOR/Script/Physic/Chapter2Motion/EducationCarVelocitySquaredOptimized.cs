@@ -1,4 +1,4 @@
-using _TALTANOR.Script.Utilities.TextRenderSystem;
+using Utilities.TextRenderSystem;
 using DG.Tweening;
 using System.Collections;
 using TMPro;

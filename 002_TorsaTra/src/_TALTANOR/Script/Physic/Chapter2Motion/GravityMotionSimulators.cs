@@ -339,7 +339,7 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
             if (T <= 0f || !IsFinite(T)) { velocityGraph.Clear(); return; }
 
             _segments.Clear();
-            _segments.Add(new SegmentResult { Segment = Segment.Accelerate, U = U, V = V, T = T });
+            _segments.Add(new SegmentResult { Segment = Segment.OA, U = U, V = V, T = T });
             velocityGraph.SetSegments(_segments, false);
             velocityGraph.HideMarker();
         }

@@ -1,5 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
+using _SSC.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode;
 
 namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
 {

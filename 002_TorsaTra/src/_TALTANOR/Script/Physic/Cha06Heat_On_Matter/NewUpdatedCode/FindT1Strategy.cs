@@ -1,4 +1,5 @@
 using UnityEngine;
+using _SSC.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode;
 
 namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
 {

@@ -1,6 +1,8 @@
 using TexDrawLib;
 using UnityEngine;
 using UnityEngine.UI;
+using _SSC.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode;
+using _SSC.Script.Physic.Cha06Heat_On_Matter;
 
 namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
 {
