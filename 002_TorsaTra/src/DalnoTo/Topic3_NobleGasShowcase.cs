@@ -199,7 +199,7 @@ namespace DalnoTo
             if (tryBondButton) { tryBondButton.onClick.AddListener(TryBond); }
             // ShowOnce is called on every enable; whether the card appears again is up to the
             // overlay.
-            introOverlay?.ShowOnce(introTitle, introBody);
+            introOverlay?.ShowOnce(introTitle, introBody, null);
             // Every enable restarts at the first gas, and viewed indices persist across enables.
             LoadGas(0);
         }
