@@ -127,6 +127,8 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
+                // A button is drawn by the Image on its own object, as Unity makes one.
+                if (concrete == typeof(Button)) go.AddComponent<Image>();
                 return go.GetComponent(concrete) ?? go.AddComponent(concrete);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
