@@ -81,5 +81,89 @@ namespace Tests
             Assert.Contains("v = 29.4\\\\ \\\\text{ms}", run.Show("vResultTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string CrissCross = "DalnoTo.Topic3_CrissCrossFormulas";
+
+        private static Run StartCrissCross() =>
+            Run.Start("--add", CrissCross, "--field", CrissCross + ".guessAButtons=a1,a2,a3", "--field", CrissCross + ".guessBButtons=b1,b2,b3");
+
+        [Fact]
+        public void CrissCrossOfSodiumAndChlorineWritesSodiumChloride()
+        {
+            var run = StartCrissCross();
+            run.Input("click a1", "click b1", "click crissCrossButton", "frames 80");
+
+            Assert.Contains("NaCl", run.Show("finalFormulaText"));
+            Assert.Contains("✅", run.Show("guessFeedbackText"));
+            Assert.Contains("text=\"\"", run.Show("rawFormulaText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CrissCrossOfMagnesiumAndOxygenStrikesOutMg2O2AndReducesItToMgO()
+        {
+            var run = StartCrissCross();
+            run.Input("click a1", "click b1", "click crissCrossButton", "frames 80", "click nextPairButton", "frames 1",
+                "click a2", "click b2", "click crissCrossButton", "frames 150");
+
+            Assert.Contains("<s><font=\\\"LiberationSans SDF\\\">Mg<sub>2</sub>O<sub>2</sub></s>", run.Show("rawFormulaText"));
+            Assert.Contains("MgO", run.Show("finalFormulaText"));
+        }
+
+        [Fact]
+        public void CrissCrossWithAWrongGuessStillRevealsTheFormulaButNotAsCorrect()
+        {
+            var run = StartCrissCross();
+            run.Input("click a2", "click b3", "click crissCrossButton", "frames 80");
+
+            Assert.Contains("NaCl", run.Show("finalFormulaText"));
+            Assert.DoesNotContain("✅", run.Show("guessFeedbackText"));
+        }
+
+        [Fact]
+        public void CrissCrossWaitsForBothGuessesBeforeItCanRun()
+        {
+            var run = StartCrissCross();
+            run.Input("click a1");
+
+            Assert.Contains("crissCrossButton [button disabled]", run.Show("crissCrossButton"));
+        }
+
+        [Fact]
+        public void AmmoniumRadicalRevealsItsSinglePlusChargeOnceAnswered()
+        {
+            const string Ions = "DalnoTo.Topic2_PolyatomicIons";
+            var run = Run.Start("--add", Ions, "--field", Ions + ".chargeChoiceButtons=c1,c2,c3", "--field", Ions + ".chargeChoiceLabels=l1,l2,l3");
+
+            Assert.Contains("text=\"???\"", run.Show("chargeBadgeText"));
+            run.Input("click c1", "frames 2");
+
+            Assert.Contains("text=\"+\"", run.Show("chargeBadgeText"));
+            Assert.Contains("NH<sub>4</sub>", run.Show("quizFeedbackText"));
+            Assert.Contains("c1 [button disabled]", run.Show("c1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChlorineHasSevenValenceElectronsAndItsValencyStaysHiddenUntilGuessed()
+        {
+            var run = Run.Start("--add", "DalnoTo.Topic1_ValencyVsValenceElectrons");
+            run.Input("click nextElementButton", "frames 2");
+
+            Assert.Contains("(Cl)", run.Show("elementNameText"));
+            Assert.Contains("): 7", run.Show("valenceElectronText"));
+            Assert.Contains(": ???", run.Show("valencyText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NobleGasShowcaseMovesFromHeliumToNeon()
+        {
+            var run = Run.Start("--add", "DalnoTo.Topic3_NobleGasShowcase");
+            run.Input("click nextButton", "frames 2");
+
+            Assert.Contains("(Ne)", run.Show("elementNameText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
