@@ -8,6 +8,7 @@ namespace UnityEngine
 {
     public enum TextAlignment { Left, Center, Right }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public sealed class TextMesh : Component
     {
         public string text { get; set; } = "";
