@@ -165,5 +165,17 @@ namespace Tests
             Assert.Contains("(Ne)", run.Show("elementNameText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void AmmoniaAndHydrogenChlorideMeetFortyOnePercentFromTheHydrogenChlorideEnd()
+        {
+            const string Graham = "DalnoTo.Diffusion3D.GrahamDiffusion3D";
+            var run = Run.Start("--add", Graham, "--field", Graham + ".raceDuration=0.5");
+            run.Input("click startButton", "frames 200");
+
+            Assert.Contains("Ring formed!", run.Show("statusText"));
+            Assert.Contains("Ring is 41% from", run.Show("verdictText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
