@@ -177,5 +177,57 @@ namespace Tests
             Assert.Contains("Ring is 41% from", run.Show("verdictText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string Antacid = "_SSC.Script.Chemistry.StomachModule.AntacidNeutralizerController";
+
+        private static Run StartAntacid() =>
+            Run.Start("--add", Antacid, "--field", Antacid + ".antacidCardButtons=card1,card2,card3", "--field", Antacid + ".antacidNameLabels=name1,name2,name3");
+
+        [Fact]
+        public void CalciumCarbonateNeutralisesStomachAcidToPhFourAndAHalf()
+        {
+            var run = StartAntacid();
+            Assert.Contains("text=\"Calcium Carbonate\"", run.Show("name3"));
+            run.Input("click card3", "frames 150");
+
+            Assert.Contains("text=\"CaCO₃\"", run.Show("equationBaseFormulaText"));
+            Assert.Contains("text=\"CaCl₂\"", run.Show("equationSaltFormulaText"));
+            Assert.Contains("(pH 4.5)", run.Show("currentStateText"));
+            Assert.Contains("text=\"SAFE\"", run.Show("stateBadgeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AntacidResetReturnsTheStomachToItsAcidDanger()
+        {
+            var run = StartAntacid();
+            run.Input("click card1", "frames 150", "click resetButton", "frames 2");
+
+            Assert.Contains("text=\"DANGER\"", run.Show("stateBadgeText"));
+            Assert.Contains("(pH 1.5)", run.Show("currentStateText"));
+        }
+
+        [Fact]
+        public void AntacidCardsPageToTheFourthAntacid()
+        {
+            var run = StartAntacid();
+            run.Input("click nextAntacidPageButton");
+
+            Assert.Contains("text=\"Sodium Bicarbonate\"", run.Show("name1"));
+            Assert.Contains("nextAntacidPageButton [button disabled]", run.Show("nextAntacidPageButton"));
+        }
+
+        [Fact]
+        public void TracerScanNeedsTheFertiliserFirstThenTracesThePhosphorus()
+        {
+            const string Tracer = "DalnoTo.TracerScan";
+            var run = Run.Start("--add", Tracer, "--field", Tracer + ".scanSeconds=0.5");
+            Assert.Contains("scanButton [button disabled]", run.Show("scanButton"));
+
+            run.Input("click applyButton", "click scanButton", "frames 40");
+
+            Assert.Contains("✔", run.Show("messageText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
