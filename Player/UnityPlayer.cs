@@ -129,7 +129,10 @@ namespace Player
                 if (concrete == typeof(GameObject)) return go;
                 // A button is drawn by the Image on its own object, as Unity makes one.
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
-                return go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                // A renderer in a scene is drawn with a material: the blank one gets a blank material.
+                if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                return made;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);

@@ -229,5 +229,50 @@ namespace Tests
             Assert.Contains("✔", run.Show("messageText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void HeatNeededIsMassTimesSpecificHeatTimesTheRiseInTemperature()
+        {
+            var run = Run.Start("--add", Heat + "HeatSimulation");
+            run.Input("type t2Input 60", "type sInput 400", "frames 2");
+
+            Assert.Contains("Q = 1.00 \\\\times 400.00 \\\\times (60.00 - 10.00)", run.Show("mathStepsText"));
+            Assert.Contains("Q = 20000.00", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FiftyMetreRodHeatedByAHundredKelvinGrowsFiftyFiveMillimetres()
+        {
+            var run = Run.Start("--add", Heat + "ThermalSimulator");
+            run.Input("type input_T2 120", "frames 2");
+
+            Assert.Contains("l_2 = 50.0550m", run.Show("totalText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Pressure = "_TALTANOR.Script.Physic.Chapter5Pressure.PressurePhysicsSim";
+
+        [Fact]
+        public void PressureIsForceOverArea()
+        {
+            var run = Run.Start("--add", Pressure);
+            run.Input("type inputForce 500", "frames 1");
+            Assert.Contains("Pressure = 500.0 Pa", run.Show("resultText"));
+
+            run.Input("type inputArea 2", "frames 1");
+            Assert.Contains("Pressure = 250.0 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureTakesAnAreaOfZeroAsTheSmallestArea()
+        {
+            var run = Run.Start("--add", Pressure);
+            run.Input("type inputForce 500", "type inputArea 0", "frames 1");
+
+            Assert.Contains("Pressure = 5000.0 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
