@@ -274,5 +274,27 @@ namespace Tests
             Assert.Contains("Pressure = 5000.0 Pa", run.Show("resultText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string Transformer = "_TALTANOR.Script.Physic.Chapter12.TransformerManager";
+
+        [Fact]
+        public void TransformerSecondaryCurrentFollowsFromTheVoltages()
+        {
+            var run = Run.Start("--add", Transformer);
+            run.Input("type inputIp 8", "frames 1");
+
+            Assert.Contains("text=\"4.00 A\"", run.Show("isValue"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TransformerTurnsGroupSolvesTheSecondaryCurrentFromTheTurns()
+        {
+            var run = Run.Start("--add", Transformer);
+            run.Input("click btnN", "type inputNs 400", "frames 1");
+
+            Assert.Contains("\\\\frac{n_p}{n_s}", run.Show("mathStepsText"));
+            Assert.Contains("text=\"1.25 A\"", run.Show("isValue"));
+        }
     }
 }
