@@ -296,5 +296,32 @@ namespace Tests
             Assert.Contains("\\\\frac{n_p}{n_s}", run.Show("mathStepsText"));
             Assert.Contains("text=\"1.25 A\"", run.Show("isValue"));
         }
+
+        [Fact]
+        public void WaveSpeedIsFrequencyTimesWavelength()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter7.WaveSimulations");
+            run.Input("type inputFrequency 0.5", "type inputWavelength 0.8", "frames 1");
+
+            Assert.Contains("Result (v) = <color=#4ADE80>0.40 ms", run.Show("resultText"));
+            Assert.Contains("[input \"0.40\" disabled]", run.Show("inputVelocity"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SafetyModuleSwitchesFromLearningToTheTestAndBack()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Module4.SafetyModuleMaster");
+            run.Input("click btnStartTest");
+
+            var testing = run.Show();
+            Assert.Contains("phase2Testing", testing);
+            Assert.DoesNotContain("phase1Learning", testing);
+
+            run.Input("click btnBackToLearning");
+            var learning = run.Show();
+            Assert.Contains("phase1Learning", learning);
+            Assert.DoesNotContain("phase2Testing", learning);
+        }
     }
 }
