@@ -88,11 +88,13 @@ namespace Player
             ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name)
             ?? throw new ArgumentException("no type " + name);
 
-        // As a scene file would: the component on its own object, its serialized values set before Awake.
+        // As a scene file would: the component on its own object (TYPE@NAME: beside the components of the object
+        // NAME, as a scene puts several on one object), its serialized values set before Awake.
         private void Add(string typeName, List<string> fields)
         {
-            var type = FindType(typeName);
-            var go = new GameObject(type.Name);
+            int at = typeName.IndexOf('@');
+            var type = FindType(at < 0 ? typeName : typeName.Substring(0, at));
+            var go = at < 0 ? new GameObject(type.Name) : Find(typeName.Substring(at + 1));
             go.SetActive(false);
             var component = go.AddComponent(type);
             Added[typeName] = component;

@@ -323,5 +323,17 @@ namespace Tests
             Assert.Contains("phase1Learning", learning);
             Assert.DoesNotContain("phase2Testing", learning);
         }
+
+        [Fact]
+        public void MotionCarStartsWithItsCameraRigBesideIt()
+        {
+            const string Car = "_TALTANOR.Script.Physic.Chapter2Motion.EducationCarMotionOptimized";
+            var run = Run.Start("--add", Car, "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@EducationCarMotionOptimized",
+                "--field", "CameraPiroritySetup.cameras=cam0,cam1");
+            run.Input("frames 2");
+
+            Assert.Contains("2.00 ms<sup>-1</sup>", run.Show("mathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
