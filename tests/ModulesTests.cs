@@ -335,5 +335,23 @@ namespace Tests
             Assert.Contains("2.00 ms<sup>-1</sup>", run.Show("mathText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void RipeningTheMangoTurnsItsSourAcidsIntoSugars()
+        {
+            const string Mango = "_SSC.Script.Chemistry.Module1.MangoModuleController";
+            var run = Run.Start("--add", Mango, "--field", Mango + ".atomSpawnPoints=s1,s2", "--field", Mango + ".sourAtoms=citric",
+                "--field", Mango + ".sweetAtoms=glucose", "--field", Mango + ".ripenDuration=0.5");
+            Assert.Contains("citric(Clone)", run.Show());
+
+            run.Input("click btnTimeLapse", "frames 60");
+
+            var ripe = run.Show();
+            Assert.Contains("glucose(Clone)", ripe);
+            Assert.DoesNotContain("citric(Clone)", ripe);
+            Assert.Contains("panelSweetSugars", ripe);
+            Assert.DoesNotContain("panelSourAcids", ripe);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

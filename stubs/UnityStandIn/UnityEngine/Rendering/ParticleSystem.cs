@@ -16,6 +16,7 @@ namespace UnityEngine
     public enum ParticleSystemRenderSpace { View, World, Local, Facing, Velocity }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
 
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxCurve
