@@ -353,5 +353,31 @@ namespace Tests
             Assert.DoesNotContain("panelSourAcids", ripe);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string Octet = "DalnoTo.Topic2_OctetDuetPuzzle";
+
+        [Fact]
+        public void SodiumReachesItsOctetByGivingItsOneElectron()
+        {
+            var run = Run.Start("--add", Octet);
+            Assert.Contains("(Na)", run.Show("elementNameText"));
+
+            run.Input("click giveChoiceButton", "frames 60");
+            Assert.Contains("✅", run.Show("feedbackText"));
+
+            run.Input("click nextButton", "frames 2");
+            Assert.Contains("(Mg)", run.Show("elementNameText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SodiumTakingSevenElectronsIsMarkedWrong()
+        {
+            var run = Run.Start("--add", Octet);
+            run.Input("click gainChoiceButton", "frames 2");
+
+            Assert.Contains("❌", run.Show("feedbackText"));
+            Assert.Contains("giveChoiceButton [button disabled]", run.Show("giveChoiceButton"));
+        }
     }
 }
