@@ -72,7 +72,13 @@ namespace Player
                 }
                 i++;
             }
-            if (scene == null && adds.Count == 0) { scene = FirstScene; adds.Add(FirstScreen); }
+            if (scene == null && adds.Count == 0)
+            {
+                // The first screen with the values its scene holds: the sign-in path and the scene it opens.
+                scene = FirstScene; adds.Add(FirstScreen);
+                fields.Insert(0, FirstScreen + ".loginUrl=https://apiservice.example/oauth/token");
+                fields.Insert(1, FirstScreen + ".sceneName=MenuScene");
+            }
 
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
@@ -92,10 +98,15 @@ namespace Player
         // NAME, as a scene puts several on one object), its serialized values set before Awake.
         private void Add(string typeName, List<string> fields)
         {
-            int at = typeName.IndexOf('@');
-            var type = FindType(at < 0 ? typeName : typeName.Substring(0, at));
-            var go = at < 0 ? new GameObject(type.Name) : Find(typeName.Substring(at + 1));
+            // PARENT/TYPE: the component goes on PARENT's child of the type's name (the blank that a field of
+            // PARENT made, or a new one), as a scene nests a panel's parts.
+            int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
+            var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
+            var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
+            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
+            if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             Added[typeName] = component;
             foreach (var f in fields)
@@ -109,13 +120,27 @@ namespace Player
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
-            foreach (var field in Serializer.SerializedFields(type))
+            FillPlaceholders(component, go, 0);
+            go.SetActive(true);
+        }
+
+        // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
+        // component gets its own references filled the same way, a few levels deep.
+        private static void FillPlaceholders(Component component, GameObject go, int depth)
+        {
+            foreach (var field in Serializer.SerializedFields(component.GetType()))
             {
+                // An array of references sized in code gets a placeholder in each empty slot.
+                if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(component) is Array slots)
+                    for (int i = 0; i < slots.Length; i++)
+                        if (!(slots.GetValue(i) as Object)) slots.SetValue(Placeholder(field.Name + i, field.FieldType.GetElementType(), go), i);
                 if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
-                if (blank != null) field.SetValue(component, blank);
+                if (blank == null) continue;
+                field.SetValue(component, blank);
+                if (depth < 3 && blank is Component c && c.GetType().Assembly == Scripts && c.gameObject != go)
+                    FillPlaceholders(c, c.gameObject, depth + 1);
             }
-            go.SetActive(true);
         }
 
         // A blank object named after the field: a GameObject, or one carrying that component, under the new
@@ -129,6 +154,7 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
+                if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 // A button is drawn by the Image on its own object, as Unity makes one.
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
@@ -145,6 +171,10 @@ namespace Player
             asset.name = name;
             return asset;
         }
+
+        // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
+        private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
+            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro");
 
         private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
         {
@@ -181,7 +211,7 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text);
+                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
@@ -248,11 +278,14 @@ namespace Player
             throw new PlayerInputException("no key " + name);
         }
 
-        /// <summary>An active object by name or path, as the person sees it.</summary>
+        /// <summary>An active object by name or path, as the person sees it; NAME#N is the Nth of that name.</summary>
         public static GameObject Find(string name)
         {
             var active = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).ToList();
-            var go = active.FirstOrDefault(g => g.name == name) ?? active.FirstOrDefault(g => Path(g) == name || Path(g).EndsWith("/" + name));
+            // NAME#N: the Nth of several objects that share a name or path, in hierarchy order.
+            int hash = name.LastIndexOf('#'), skip = 0;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0) { skip = nth - 1; name = name.Substring(0, hash); }
+            var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
             return go ?? throw new PlayerInputException("no active object " + name);
         }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;

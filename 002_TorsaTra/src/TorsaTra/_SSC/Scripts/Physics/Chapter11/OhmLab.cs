@@ -2298,7 +2298,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             // Both legs drop to YW so they meet the wires.
             Seg(_batLegA, L(-0.92f, 0.36f, ZB), L(-0.92f, YW, ZB), 0.055f);
             Seg(_batLegB, L(0.8f, 0.36f, ZB), L(0.8f, YW, ZB), 0.055f);
-            ShowLabel("bat", label, L(0f, 0.05f, 2.45f), Ink);
+            ShowLabel("bat", label, L(0f, 0.05f, 2.45f), Ink, 1f);
         }
 
         // coords holds four numbers per wire: x and z of one end, then of the other.
