@@ -153,6 +153,8 @@ namespace Player
                 if (concrete == null) return null;
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
+                // A blank object in a UI object is UI too (a UI prefab or panel), with a RectTransform.
+                if (concrete == typeof(GameObject) && parent.GetComponent<RectTransform>() != null) go.AddComponent<RectTransform>();
                 if (concrete == typeof(GameObject)) return go;
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 // A button is drawn by the Image on its own object, as Unity makes one.

@@ -379,5 +379,17 @@ namespace Tests
             Assert.Contains("❌", run.Show("feedbackText"));
             Assert.Contains("giveChoiceButton [button disabled]", run.Show("giveChoiceButton"));
         }
+
+        [Fact]
+        public void TwoProtonsTwoNeutronsAndOneElectronMakeAHeliumIonOfMassFour()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Ch3.Module1_AtomBuilder");
+            run.Input("click btnAddProton", "click btnAddProton", "click btnAddNeutron", "click btnAddNeutron", "click btnAddElectron", "frames 2");
+
+            Assert.Contains("text=\"He\"", run.Show("txtSymbol"));
+            Assert.Contains("text=\"4\"", run.Show("txtMass"));
+            Assert.Contains("text=\"+1\"", run.Show("txtCharge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
