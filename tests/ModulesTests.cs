@@ -391,5 +391,17 @@ namespace Tests
             Assert.Contains("text=\"+1\"", run.Show("txtCharge"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void CarFromFiveMetresASecondAcceleratingAtTwoForTenSecondsReachesTwentyFive()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Physic.Chapter2Motion.EducationCarPhysic",
+                "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@EducationCarPhysic", "--field", "CameraPiroritySetup.cameras=cam0,cam1");
+            run.Input("type inputU 5", "type inputA 2", "type inputT 10", "click simulateButton", "frames 2");
+
+            Assert.Contains("[input \"25.00\" disabled]", run.Show("inputV"));
+            Assert.Contains("Velocity v: 25.00 m/s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
