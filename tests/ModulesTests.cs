@@ -395,7 +395,11 @@ namespace Tests
         [Fact]
         public void CarFromFiveMetresASecondAcceleratingAtTwoForTenSecondsReachesTwentyFive()
         {
-            var run = Run.Start("--add", "_SSC.Script.Physic.Chapter2Motion.EducationCarPhysic",
+            // The graph's axis labels are clones of a text template, as the scene holds one.
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI",
+                "--add", "_TALTANOR.Script.Physic.Chapter2Motion.VelocityGraphUI",
+                "--field", "VelocityGraphUI.labelTemplateX=TextMeshProUGUI", "--field", "VelocityGraphUI.labelTemplateY=TextMeshProUGUI",
+                "--add", "_SSC.Script.Physic.Chapter2Motion.EducationCarPhysic", "--field", "EducationCarPhysic.velocityGraph=VelocityGraphUI",
                 "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@EducationCarPhysic", "--field", "CameraPiroritySetup.cameras=cam0,cam1");
             run.Input("type inputU 5", "type inputA 2", "type inputT 10", "click simulateButton", "frames 2");
 
