@@ -407,5 +407,18 @@ namespace Tests
             Assert.Contains("Velocity v: 25.00 m/s", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TwoProtonsDroppedOnTheThreeDimensionalAtomMakeAHeliumNucleusWithChargeTwo()
+        {
+            var run = Run.Start("--add", "DalnoTo.AtomBuilderManager3D", "--add", "DalnoTo.ParticleButton3D",
+                "--field", "ParticleButton3D.manager=AtomBuilderManager3D", "--field", "ParticleButton3D.particleType=Proton");
+            run.Input("click ParticleButton3D", "click ParticleButton3D", "frames 2");
+
+            Assert.Contains("text=\"He\"", run.Show("elementSymbolText"));
+            Assert.Contains("+2", run.Show("chargeText"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(run.Show("AtomBuilderManager3D"), @"\bProton pos=").Count);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
