@@ -94,15 +94,16 @@ namespace Player
             ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name)
             ?? throw new ArgumentException("no type " + name);
 
-        // As a scene file would: the component on its own object, its serialized values set before Awake.
+        // As a scene file would: the component on its own object (TYPE@NAME: beside the components of the object
+        // NAME, as a scene puts several on one object), its serialized values set before Awake.
         private void Add(string typeName, List<string> fields)
         {
             // PARENT/TYPE: the component goes on PARENT's child of the type's name (the blank that a field of
             // PARENT made, or a new one), as a scene nests a panel's parts.
-            int slash = typeName.LastIndexOf('/');
-            var type = FindType(typeName.Substring(slash + 1));
-            var parent = slash < 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
+            var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
+            var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
+            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
@@ -155,8 +156,12 @@ namespace Player
                 if (concrete == null) return null;
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
+                // A blank object in a UI object is UI too (a UI prefab or panel), with a RectTransform.
+                if (concrete == typeof(GameObject) && parent.GetComponent<RectTransform>() != null) go.AddComponent<RectTransform>();
                 if (concrete == typeof(GameObject)) return go;
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
+                // A button is drawn by the Image on its own object, as Unity makes one.
+                if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
                 // A renderer in a scene is drawn with a material: the blank one gets a blank material.
                 if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
