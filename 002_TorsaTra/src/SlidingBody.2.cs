@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// A drag-moved body that tells viscosity scripts whether and which way it is moving.
 /// </summary>
-public class SlidingBody : MonoBehaviour
+public partial class SlidingBody : MonoBehaviour
 {
     public float moveSpeed = 5f;
     public Vector3 moveDirection = Vector3.right;
@@ -12,11 +12,6 @@ public class SlidingBody : MonoBehaviour
     public event Action<float> OnMovement;
     public volatile bool isMoving;
     private Rigidbody rb;
-
-    private void OnEnable()
-    {
-        rb = GetComponent<Rigidbody>();
-    }
 
     private void OnMouseDown()
     {

@@ -4,15 +4,15 @@ using UnityEngine;
 /// <summary>
 /// Reports a speed that grows with how far the pointer leads the body in X.
 /// </summary>
-public class SlidingBody : MonoBehaviour
+public partial class SlidingBody : MonoBehaviour
 {
     public float velocity=8.5f;
     Dragger dragger;
 
-    public event Action<float> OnMovement;
 
     private void OnEnable()
     {
+        rb = GetComponent<Rigidbody>();
         dragger=GetComponent<Dragger>();
         dragger.OnDrag += MoveOnDrag;
     }

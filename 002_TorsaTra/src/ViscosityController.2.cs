@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Sends every drag object back to one shared local position.
 /// </summary>
-public class ViscosityController : MonoBehaviour
+public partial class ViscosityController : MonoBehaviour
 {
     public string viscosityDefinition;
     [SerializeField] private GameObject[] viscosityDragObjs;

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds a transform reference only.
 /// </summary>
-public class ViscosityController : MonoBehaviour
+public partial class ViscosityController : MonoBehaviour
 {
     public Transform desportoForm;
    

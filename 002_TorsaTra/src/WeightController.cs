@@ -4,14 +4,14 @@ using UnityEngine;
 /// <summary>
 /// Raises an event and parents itself to the basket when it lands.
 /// </summary>
-public class WeightController : MonoBehaviour
+public partial class WeightController : MonoBehaviour
 {
-    public event Action<bool> OnCollideWithBusket;
     public void OnCollisionEnter(Collision collision)
     {
         // The basket is matched by object name, either of two names.
-        if(collision.gameObject.name == "busket" || collision.gameObject.name == "WeightBMesh.002")
+        if(!isDropped && (collision.gameObject.name == "busket" || collision.gameObject.name == "WeightBMesh.002"))
         {
+            isDropped = true;
             OnCollideWithBusket?.Invoke(true);
             
             gameObject.transform.parent = collision.gameObject.transform;
