@@ -1,5 +1,4 @@
 using Chemistry;
-using IxdeLor;
 using System;
 using UnityEngine;
 using Utilities;

@@ -1,4 +1,3 @@
-using DPhysX.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -170,10 +170,10 @@ public class TextInputWatchdog : MonoBehaviour
         }
 
         var facts = new KeyboardFacts(
-            isDesktop: Application.platform == RuntimePlatform.WindowsPlayer,
-            touchIsDown: TouchOrPenIsDown(),
-            windowsKeyboardVisible: WindowsKeyboard.IsVisible(),
-            hardwareKeyboardPresent: WindowsKeyboard.HasUsableHardwareKeyboard(),
+            windowsPlayer: Application.platform == RuntimePlatform.WindowsPlayer,
+            touchOrPen: TouchOrPenIsDown(),
+            softKeyboardVisible: WindowsKeyboard.IsVisible(),
+            hardwareKeyboard: WindowsKeyboard.HasUsableHardwareKeyboard(),
             recentHardwareKey: Time.realtimeSinceStartupAsDouble - _lastHardwareKey < 300.0,
             mode: KeyboardPolicy.Mode);
         bool open = KeyboardPolicy.ShouldOpen(in facts, out var reason);

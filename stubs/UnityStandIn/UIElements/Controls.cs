@@ -179,6 +179,9 @@ namespace UnityEngine.UIElements
         public RenderTexture targetTexture { get; set; }
     }
 
+    // Sits on the object that hands the event system's input to a panel; no panel is drawn, so it only marks it.
+    public sealed class PanelEventHandler : UnityEngine.EventSystems.UIBehaviour { }
+
     // A document's root is empty unless code builds it (no UXML asset is loaded).
     public sealed class UIDocument : MonoBehaviour
     {
