@@ -17,7 +17,7 @@ public class TutorialSystem : MonoBehaviour
     public Slider progressSlider;
 
     [Header("References")]
-    public UIController uiController;
+    public UIController1 uiController;
     public LensModel lensModel;
     public RayTracer2D rayTracer;
 
