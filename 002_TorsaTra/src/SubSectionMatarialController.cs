@@ -4,8 +4,8 @@ using UnityEngine;
 
 public class SubSectionMatarialController : MonoBehaviour
 {
-    [SerializeField] private List<LineRenderer> m_LineRenderers= new List<LineRenderer>();
-    [SerializeField] private List<Renderer> m_MeshRenders= new List<Renderer>();
+    [SerializeField] protected List<LineRenderer> m_LineRenderers= new List<LineRenderer>();
+    [SerializeField] protected List<Renderer> m_MeshRenders= new List<Renderer>();
     
      [ContextMenu("Get Mesh Renderers")]
     public void GetAllSubSectionsMatarial()
@@ -84,7 +84,7 @@ public class SubSectionMatarialController : MonoBehaviour
     /// the rising alpha shows. When alpha reaches 1 it switches back to opaque, restoring depth
     /// writes and queue 2000.
     /// </summary>
-    private void FadeIn(Material material, float duration)
+    public void FadeIn(Material material, float duration)
     {
         if (material.HasProperty("_Color"))
         {
@@ -105,7 +105,7 @@ public class SubSectionMatarialController : MonoBehaviour
         }
     }
 
-    private void FadeOut(Material material, float duration)
+    public void FadeOut(Material material, float duration)
     {
         if (material.HasProperty("_Color"))
         {
