@@ -1,5 +1,6 @@
 using PhysicsSubject;
 using UnityEngine;
+using Utilities;
 
 /// <summary>
 /// Starts the fall or launch depending on the chosen speed and reports height and speed as the
@@ -28,7 +29,7 @@ public class EscapeVelocitySectionController : MonoBehaviour
     {
         dragController = fallingObjectController.GetComponentInChildren<ObjectDragController>();
 
-        dragController.OnDrag += UpdateHeight;
+        dragController.OnDrag += () => UpdateHeight(dragController.transform.position.y);
         fallingObjectController.OnFallingObjectUpdate += UpdateVelocity;
     }
 

@@ -1,5 +1,6 @@
 using PhysicsSubject;
 using UnityEngine;
+using Utilities;
 
 /// <summary>
 /// Switches the altitude, longitude and rotation panels, and passes height and fall updates from
@@ -44,8 +45,8 @@ public class GravitationalAccelerationSectionController : MonoBehaviour
 
         // Both drag controllers feed UpdateH, so heights from either object are measured from the
         // first object's start y.
-        dragController.OnDrag += UpdateH;
-        dragController2.OnDrag += UpdateH;
+        dragController.OnDrag += () => UpdateH(dragController.transform.position.y);
+        dragController2.OnDrag += () => UpdateH(dragController2.transform.position.y);
 
         // Each falling object feeds its own event, keeping the effect 2 and effect 3 readouts
         // apart.
