@@ -91,6 +91,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
         private Camera _cam;
         private Transform _stage, _view, _sky;
         private int _tab;
+        // The topics in PartObjects order, as _tab and _panes number them.
+        static class Tab { public const int Table = 0, Shells = 1, Order = 2, Except = 3; }
         private bool _paused;
         private float _flashT, _pendingT;
         private int _fitFrames, _pendingZ;

@@ -1,0 +1,272 @@
+using Xunit;
+
+namespace Tests
+{
+    // Part 5 (chem-1-3): the code-built chemistry labs of chapters 1-3, one job a topic (`part`).
+    public class Chem13Tests
+    {
+        private const string Latin = "<font=\\\"LiberationSans SDF\\\">";
+
+        private static Run Lab(string type, int part) =>
+            Run.Start("--add", type, "--field", type + ".part=" + part);
+
+        private static Run Concept(int part) => Lab("TorsaTra._SSC.Chemistry.Ch1.Concept.ConceptLab", part);
+
+        // "a/b" as the labs print it: Bangla text with the Latin slash in its own font.
+        private static string Of(int a, int b) => a + Latin + "/</font>" + b;
+
+        [Fact]
+        public void MangoRipensADayWhenTheDaysRunByThemselves()
+        {
+            var run = Concept(0);
+            run.Input("click \"Mango Panel/Switch Row\"", "frames 160");
+
+            Assert.Contains("1" + Latin + " / </font>8", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnAntacidTabletRaisesTheStomachPh()
+        {
+            var run = Concept(1);
+            Assert.Contains("pH </font>1" + Latin + ".</font>0", run.Show("pH Card"));
+
+            run.Input("click \"Antacid Actions/Button\"", "frames 120");
+
+            Assert.Contains("pH </font>2" + Latin + ".</font>0", run.Show("pH Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheFurnaceHeatsTheChosenMetal()
+        {
+            var run = Concept(2);
+            run.Input("click \"Metal Buttons/Button\"", "set \"Alchemy Panel/Slider\" 1200");
+
+            Assert.Contains("1200" + Latin + "°C · Cu</font>", run.Show("Title Block"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResearchMovesToItsNextStep()
+        {
+            var run = Concept(3);
+            Assert.Contains(Of(1, 6), run.Show("Badge"));
+
+            run.Input("click \"Step Card/Button\"");
+
+            Assert.Contains(Of(2, 6), run.Show("Badge"));
+        }
+
+        [Fact]
+        public void EachSafetyItemWornCountsTowardsReadiness()
+        {
+            var run = Concept(4);
+            run.Input("click \"Safety Panel/Switch Row\"");
+
+            Assert.Contains(Of(1, 5), run.Show("Ready Card"));
+        }
+
+        [Fact]
+        public void TheHazardSignOfABottleIsJudged()
+        {
+            // "হয়নি" (not right) for the explosive sign on petrol, "ঠিক" (right) for the flammable one.
+            var wrong = Concept(5);
+            wrong.Input("click \"Sign 1\"");
+            Assert.Contains("<b>nয়wb|</b>", wrong.Show("Note Card"));
+
+            var right = Concept(5);
+            right.Input("click \"Sign 2\"");
+            Assert.Contains("<b>wVK" + Latin + "!</b>", right.Show("Note Card"));
+            Assert.Contains(Of(1, 9), right.Show("Badge"));
+        }
+            private static Run Atomic(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.AtomicModel.AtomicModelLab", part);
+
+        [Fact]
+        public void TheSolarComparisonRenamesNucleusAndElectron()
+        {
+            var run = Atomic(0);
+            run.Input("click \"Mode Row/Mode Card#2\"");
+
+            // "সূর্য" (sun) and "গ্রহ" (planet).
+            Assert.Contains("text=\"m~h©\"", run.Show("Nucleus Label"));
+            Assert.Contains("text=\"MÖn\"", run.Show("Electron Label"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AReleasedElectronSpiralsInwards()
+        {
+            var run = Atomic(1);
+            Assert.Contains("100" + Latin + "%</font>", run.Show("Info Card"));
+
+            run.Input("click \"Mode Card\"", "frames 90");
+
+            Assert.DoesNotContain("100" + Latin + "%</font>", run.Show("Info Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnAbsorbedPhotonLiftsTheElectronToTheChosenShell()
+        {
+            var run = Atomic(2);
+            run.Input("click \"Buttons/Button#2\"", "frames 130");
+
+            Assert.Contains("n = </font>2" + Latin + " (L) · E = -</font>3" + Latin + ".</font>40", run.Show("Info Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AShellAskedForMidJumpIsIgnored()
+        {
+            var run = Atomic(2);
+            run.Input("click \"Buttons/Button#2\"", "click \"Buttons/Button#3\"", "frames 130");
+
+            Assert.Contains("n = </font>2" + Latin + " (L)", run.Show("Info Card"));
+        }
+
+        [Fact]
+        public void TheMultiElectronViewShowsHelium()
+        {
+            var run = Atomic(3);
+            run.Input("click \"Mode Card#2\"");
+
+            // "হিলিয়াম · ২টি ইলেকট্রন"
+            Assert.Contains("wnwjয়vg" + Latin + " · </font>2wU", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            private static Run Elements(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.ElementSymbols.ElementsLab", part);
+
+        [Fact]
+        public void BreakingWaterJudgesTheCompoundGuessRight()
+        {
+            var run = Elements(0);
+            run.Input("click \"Substances/Button#4\"", "click \"Guess Buttons/Button#2\"", "click \"Actions/Button\"");
+
+            // "উত্তরটি সঠিক হয়েছে!" (the answer is right)
+            Assert.Contains("mwVK" + Latin + " </font>n‡য়‡Q", run.Show("Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BreakingWaterJudgesTheElementGuessWrong()
+        {
+            var run = Elements(0);
+            run.Input("click \"Substances/Button#4\"", "click \"Guess Buttons/Button\"", "click \"Actions/Button\"");
+
+            // "উত্তরটি সঠিক হয়নি।" (the answer is not right)
+            Assert.Contains("mwVK" + Latin + " </font>nয়wb|", run.Show("Note Card"));
+        }
+
+        [Fact]
+        public void JoiningTwoHydrogensAndAnOxygenAsksAboutWater()
+        {
+            var run = Elements(1);
+            run.Input("click \"Pairs/Button#4\"");
+
+            // "দুটি হাইড্রোজেন (H) আর একটি অক্সিজেন (O)"
+            Assert.Contains("`ywU" + Latin + " </font>nvB‡Wªv‡Rb" + Latin + " (H) </font>", run.Show("Join Controls"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PickingAnElementShowsItsName()
+        {
+            var run = Elements(2);
+            run.Input("click \"Elements a/Button\"");
+
+            Assert.Contains(Latin + "Hydrogen</font>", run.Show("English"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PickingAMoleculeReadsItsFormula()
+        {
+            var run = Elements(3);
+            run.Input("click \"Molecules/Button#5\"");
+
+            // The floating formula over the stage.
+            Assert.Contains("Formula text=\"" + Latin + "HCl</font>\" pos=", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AProtonMoreMakesHydrogenHelium()
+        {
+            var run = Elements(4);
+            run.Input("click \"Stepper/Button#2\"");
+
+            Assert.Contains(": H </font><font=\\\"MathFont\\\">→</font>" + Latin + " He</color>", run.Show("Flash"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            private static Run Matter(int part) => Lab("TorsaTra._SSC.Chemistry.Ch2.Matter.MatterLab", part);
+
+        [Fact]
+        public void WarmedWaterIsLiquid()
+        {
+            var run = Matter(0);
+            run.Input("set \"Particles Panel/Slider\" 50");
+
+            // "পানি · তরল · 50°C"
+            Assert.Contains("cvwb" + Latin + " · </font>Zij" + Latin + " · </font>50", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheRingFormsNearTheHydrogenChlorideEnd()
+        {
+            var run = Matter(1);
+            run.Input("click \"Guess Buttons/Button#3\"", "click \"Cotton Actions/Button\"", "frames 240");
+
+            // "অনুমান ঠিক!" (the guess is right)
+            Assert.Contains("<b>Abygvb" + Latin + " </font>wVK" + Latin + "!</b>", run.Show("Cotton Panel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HydrogenMixesThroughTheBoxOnceThePartitionLifts()
+        {
+            var run = Matter(2);
+            Assert.Contains("Value text=\"0" + Latin + "%</font>\"", run.Show("Mix Card"));
+
+            run.Input("click \"Gas Buttons/Button\"", "click \"Spread Actions/Button\"", "frames 150");
+
+            Assert.DoesNotContain("Value text=\"0" + Latin + "%</font>\"", run.Show("Mix Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheLighterGasLeavesItsBalloonFaster()
+        {
+            var run = Matter(2);
+            run.Input("click \"Mode Buttons/Button#2\"", "click \"Spread Actions/Button\"", "frames 100");
+
+            var values = System.Text.RegularExpressions.Regex.Matches(run.Show("Balloon Card"), @"Value text=""(\d+)");
+            Assert.Equal(2, values.Count);
+            // Balloon A holds helium (4), balloon B oxygen (32): helium has less left.
+            Assert.True(int.Parse(values[0].Groups[1].Value) < int.Parse(values[1].Groups[1].Value));
+        }
+
+        [Fact]
+        public void TheBurnerWarmsTheIceToItsMeltingPoint()
+        {
+            var run = Matter(3);
+            run.Input("click \"Latent Panel/Switch Row\"", "frames 60");
+
+            Assert.Contains("· </font>0" + Latin + ".</font>0" + Latin + "°C</font>", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBurnerHeatsTheChosenSolid()
+        {
+            var run = Matter(4);
+            Assert.Contains("Value text=\"0" + Latin + "%</font>\"", run.Show("Sublime Card"));
+
+            run.Input("click \"Sublime Panel/Switch Row\"", "frames 60");
+
+            Assert.DoesNotContain("Value text=\"0" + Latin + "%</font>\"", run.Show("Sublime Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
