@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    // Part 12 (root-d-h): the stand-alone simulations of the root files D* to H*.
+    public class RootDHTests
+    {
+        // The job with its UI references on a separate Canvas, as a scene holds them, so a lab that
+        // clears its own children keeps its controls.
+        private static Run StartOnCanvas(string type, params string[] uiFields)
+        {
+            var args = new List<string> { "--add", "UnityEngine.Canvas", "--add", type };
+            foreach (var f in uiFields) args.AddRange(new[] { "--field", $"{type}.{f}=Canvas/{f}" });
+            return Run.Start(args.ToArray());
+        }
+
+        private static T Added<T>(Run run) where T : Component => (T)run.Player.Added[typeof(T).Name];
+
+        // --- Half-life ---
+
+        [Fact]
+        public void HalfLifeShowsTheRemainingFractionAfterTwoHalfLives()
+        {
+            var run = StartOnCanvas("HalfLifeManager", "timeSlider", "halfLifeSlider", "statsText", "logicText", "timeInputField", "halfLifeInputField");
+            run.Input("type halfLifeInputField 10", "type timeInputField 20");
+
+            Assert.Contains("= <b>2.00</b> (number of half-lives)", run.Show("logicText"));
+            Assert.Contains("<b>0.2500</b> fraction or <b>25.00%</b>", run.Show("logicText"));
+            Assert.Contains("Total atoms (N₀): <b>900</b>", run.Show("statsText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HalfLifeInputsAreClampedOrPutBack()
+        {
+            var run = StartOnCanvas("HalfLifeManager", "timeSlider", "halfLifeSlider", "statsText", "logicText", "timeInputField", "halfLifeInputField");
+            run.Input("type timeInputField 30", "type timeInputField abc", "type halfLifeInputField 5000");
+
+            // Unreadable text puts the slider's value back; a half-life past the maximum is clamped, and
+            // the time axis then covers five half-lives.
+            Assert.Contains("[input \"30.0\"]", run.Show("timeInputField"));
+            Assert.Contains("[input \"2000.0\"]", run.Show("halfLifeInputField"));
+            Assert.Contains("[slider 30 of 0..10000]", run.Show("timeSlider"));
+
+            // A shorter half-life shrinks the time axis to its floor of 20 and pulls the time down with it.
+            run.Input("set halfLifeSlider 2");
+            Assert.Contains("[slider 20 of 0..20]", run.Show("timeSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- De Broglie orbitals ---
+
+        [Fact]
+        public void DeBroglieOrbitGrowsWithTheQuantumNumber()
+        {
+            var run = Run.Start("--add", "DeBroglieSimulation");
+            run.Input("key UpArrow", "key UpArrow", "key Space");
+
+            var sim = Added<DeBroglieSimulation>(run);
+            Assert.Equal(3, sim.quantumNumber);
+            // Unfolded, the orbit of radius 2 × 3² is a line one circumference long.
+            var line = sim.GetComponentsInChildren<LineRenderer>().Single();
+            Assert.Equal("UnfoldedOrbital", line.name);
+            Assert.Equal(-Mathf.PI * 18f, line.GetPosition(0).x, 3);
+            Assert.Contains("UnfoldedOrbital", run.Show());
+
+            run.Input("key UpArrow", "key UpArrow", "key UpArrow", "key DownArrow", "key DownArrow", "key DownArrow", "key DownArrow", "key DownArrow");
+            Assert.Equal(1, sim.quantumNumber);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Thermodynamic relations ---
+
+        [Fact]
+        public void AdiabaticPressureVolumeCurveIsDrawnUpToTheChosenVolume()
+        {
+            const string X = "DifferentRelationsBetweenThermodynamicVariables";
+            var run = Run.Start("--add", X, "--field", X + ".vSlider=vGroup/vSlider", "--field", X + ".pSlider=pGroup/pSlider");
+            GameObject.Find("vSlider").GetComponent<Slider>().maxValue = 10;
+            run.Input("set vSlider 2");
+
+            // p = 10 / V^1.4 from V = 1 in steps of 0.1.
+            var line = Added<DifferentRelationsBetweenThermodynamicVariables>(run).lineRenderer;
+            Assert.InRange(line.positionCount, 10, 11);
+            Assert.Equal(10f, line.GetPosition(0).y, 3);
+            Assert.Equal(10f / Mathf.Pow(1.5f, 1.4f), line.GetPosition(5).y, 3);
+            Assert.Contains("constantText text=\"T = constant\"", run.Show());
+            Assert.DoesNotContain("pGroup", run.Show());
+
+            run.Input("set vSlider 0.5");
+            Assert.Equal(0, line.positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Escape velocity ---
+
+        [Fact]
+        public void EscapeVelocityLaunchPastTheThresholdStopsTheBody()
+        {
+            var run = Run.Start("--add", "EscapeVelocityController");
+            var body = GameObject.Find("m_LaunchObjectRB").GetComponent<Rigidbody>();
+            run.Input("type m_Input fast", "click m_Button", "frames 70");
+            Assert.False(body.isKinematic);
+
+            // From 600 on, the body escapes: after a second it is held where it is.
+            run.Input("type m_Input 700", "click m_Button", "frames 70");
+            Assert.True(body.isKinematic);
+            Assert.Contains("Velocity: 0.00", run.Show("m_VelocityText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FirstEquationOfMotionLogsTheStartingSpeed()
+        {
+            var run = Run.Start("--add", "Equation1OfMotionUIController");
+            Assert.Contains("[Log] 0.5", run.Input("set v0Slider 0.5"));
+        }
+    }
+}
