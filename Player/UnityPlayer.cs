@@ -145,7 +145,8 @@ namespace Player
                 if (concrete == null) return null;
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
-                if (concrete == typeof(GameObject)) return go;
+                // A blank object under a UI object is a UI object too, with a RectTransform.
+                if (concrete == typeof(GameObject)) { if (parent.transform is RectTransform) go.AddComponent<RectTransform>(); return go; }
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 return go.GetComponent(concrete) ?? go.AddComponent(concrete);
             }
@@ -297,6 +298,9 @@ namespace Player
             data.eligibleForClick = true;
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             var clickTarget = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            // A world object with a collider takes the click as Unity's mouse messages.
+            if (clickTarget == null && target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+            { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
         }

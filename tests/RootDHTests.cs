@@ -119,5 +119,73 @@ namespace Tests
             var run = Run.Start("--add", "Equation1OfMotionUIController");
             Assert.Contains("[Log] 0.5", run.Input("set v0Slider 0.5"));
         }
+            // --- Free fall: kinetic and potential energy ---
+
+        private static Run StartFreeFall(string type, params string[] rows)
+        {
+            var args = new List<string> { "--add", type };
+            // Each input sits with its slider in a row that the modes show and hide.
+            foreach (var x in rows) args.AddRange(new[] { "--field", $"{type}.input{x}=group{x}/input{x}", "--field", $"{type}.slider{x}=group{x}/slider{x}" });
+            return Run.Start(args.ToArray());
+        }
+
+        [Fact]
+        public void FreeFallKineticEnergyFollowsTheChosenSpeed()
+        {
+            var run = StartFreeFall("FreeFallingKineticEnergy", "M", "H", "T", "V", "X");
+            run.Input("type inputM 4", "type inputV 10");
+
+            Assert.Contains(@"E_k = 200\\ \\text{J}", run.Show("eq1ResultTxt"));
+            Assert.Contains("v = 10 m/s", run.Show("targetMarkerLabel"));
+
+            run.Input("click playButton", "frames 130");
+            Assert.DoesNotContain("text=\"0 s\"", run.Show("hudTimeLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FreeFallKineticEnergyModesTakeTimeOrClampTheSpeed()
+        {
+            var run = StartFreeFall("FreeFallingKineticEnergy", "M", "H", "T", "V", "X");
+            // A speed past the ground-impact speed √(2gh) = 44.27 m/s is held there.
+            run.Input("type inputM 1", "type inputV 100");
+            Assert.Contains("[slider 44.27189 of 0..44.27189]", run.Show("sliderV"));
+
+            var modes = GameObject.Find("modeDropdown").GetComponent<TMPro.TMP_Dropdown>();
+            modes.AddOptions(new List<string> { "v", "t", "h/2", "x", "ground" });
+            run.Input("set modeDropdown 1");
+            Assert.Contains("groupT", run.Show());
+            Assert.DoesNotContain("groupV", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FreeFallPotentialEnergyIsMassTimesGTimesHeight()
+        {
+            var run = StartFreeFall("FreeFallingPotentialEnergy", "M", "H", "T", "V");
+            run.Input("type inputM 3", "type inputH 50");
+
+            Assert.Contains(@"E_p = 1470\\ \\text{J}", run.Show("eq1ResultTxt"));
+            Assert.Contains("h = 50 m", run.Show("topHeightLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gas particles' graphs ---
+
+        [Fact]
+        public void GasParticleGraphsShowAndHideFromTheirWorldButtons()
+        {
+            var run = Run.Start("--add", "GasParticlesEnergyController");
+            Assert.DoesNotContain("speedGraphGO", run.Show());
+
+            run.Input("click speedGraphShowButton", "click averageSpeedShowButton", "click averageSpeedShowButton");
+            var lab = Added<GasParticlesEnergyController>(run);
+            Assert.True(lab.showSpeedGraph);
+            Assert.False(lab.showAverageSpeed);
+            Assert.Contains("speedGraphGO", run.Show());
+            Assert.DoesNotContain("averageSpeedAreaGO", run.Show());
+            Assert.Same(lab.hideGraphButtonSprite, lab.speedGraphShowButton.iconRenederer.sprite);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
