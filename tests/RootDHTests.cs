@@ -187,5 +187,45 @@ namespace Tests
             Assert.Same(lab.hideGraphButtonSprite, lab.speedGraphShowButton.iconRenederer.sprite);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // --- Density of shapes ---
+
+        [Fact]
+        public void DensityOfABlockIsItsMassOverItsVolume()
+        {
+            var run = Run.Start("--add", "DensityModuleUIManager");
+            run.Input("set massSlider 0.5", "set dim1Slider 0.5", "set dim2Slider 0.5", "set dim3Slider 0.5");
+
+            Assert.Contains("Volume (V) = 0.1250 m³", run.Show("realTimeMathText"));
+            Assert.Contains("Density (ρ) = 4.00 kg/m³", run.Show("realTimeMathText"));
+            Assert.Contains("A ", run.Show("problemText"));
+
+            // A sphere takes its radius alone: the other two sliders are hidden.
+            GameObject.Find("shapeDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Block", "Cylinder", "Sphere" });
+            run.Input("set shapeDropdown 2");
+            Assert.DoesNotContain("dim2Slider", run.Show());
+            Assert.Contains($"Volume (V) = {4f / 3f * Mathf.PI * 0.125f:F4} m³", run.Show("realTimeMathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gravitational acceleration topics ---
+
+        [Fact]
+        public void GravitationalAccelerationTopicsStepOnEachClickAndWrap()
+        {
+            var run = Run.Start("--add", "GravitationalAcceleration11", "--field", "GravitationalAcceleration11.actions=topic0,topic1,topic2");
+            run.Input("click GravitationalAcceleration11");
+            // The second topic keeps the first beside it.
+            Assert.Contains("topic0", run.Show());
+            Assert.Contains("topic1", run.Show());
+
+            run.Input("click GravitationalAcceleration11");
+            Assert.DoesNotContain("topic1", run.Show());
+            Assert.Contains("topic2", run.Show());
+
+            run.Input("click GravitationalAcceleration11");
+            Assert.Contains("topic0", run.Show());
+            Assert.DoesNotContain("topic2", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
