@@ -227,5 +227,23 @@ namespace Tests
             Assert.DoesNotContain("topic2", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // --- DNA replication ---
+
+        [Fact]
+        public void DnaReplicationPairsEachBaseWithItsComplement()
+        {
+            var run = Run.Start("--add", "UnityEngine.MeshRenderer", "--add", "DNAReplication", "--field", "DNAReplication.nucleotidePrefab=MeshRenderer",
+                "--field", "DNAReplication.basePairs=4", "--field", "DNAReplication.buildDelay=0", "--field", "DNAReplication.connectorGrowTime=0.05");
+            run.Input("frames 60");
+
+            var dna = Added<DNAReplication>(run);
+            var bases = dna.GetComponentsInChildren<MeshRenderer>().Select(r => r.sharedMaterial.name).ToList();
+            Assert.Equal(8, bases.Count);
+            // Strand A is laid first, then strand B from the top down, each with the complementary base.
+            var pairs = new Dictionary<string, string> { ["baseA"] = "baseT", ["baseT"] = "baseA", ["baseC"] = "baseG", ["baseG"] = "baseC" };
+            for (int i = 0; i < 4; i++) Assert.Equal(pairs[bases[i]], bases[7 - i]);
+            Assert.Equal(4, dna.transform.Find("StrandB").GetComponent<LineRenderer>().positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
