@@ -245,5 +245,23 @@ namespace Tests
             Assert.Equal(4, dna.transform.Find("StrandB").GetComponent<LineRenderer>().positionCount);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // --- Height of a mountain from a pendulum ---
+
+        [Fact]
+        public void MountainHeightFollowsTheDropInThePendulumsG()
+        {
+            var run = Run.Start("--add", "DeterminationOfHeightOfAMountain");
+            run.Input("frames 2");
+            // At the start g' is the surface g less one band: the pendulum starts one band above the foot.
+            Assert.Contains("(g') = 9.80ms", run.Show("DeterminationOfHeightOfAMountain/gText"));
+
+            // Carried up to the top band, as a drag would: g' = 9.81 - 0.03.
+            GameObject.Find("simplePendulum").transform.position = new Vector3(0, 8, 0);
+            run.Input("frames 2");
+            float g = 9.81f - 0.03f;
+            Assert.Contains($"(g') = {g:F2}ms", run.Show("DeterminationOfHeightOfAMountain/gText"));
+            Assert.Contains($"(h) = {(Mathf.Sqrt(9.81f / g) - 1) * 6.378e+6f:F2}m", run.Show("hText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
