@@ -263,5 +263,45 @@ namespace Tests
             Assert.Contains($"(h) = {(Mathf.Sqrt(9.81f / g) - 1) * 6.378e+6f:F2}m", run.Show("hText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // --- Magnetic dipoles ---
+
+        [Fact]
+        public void DipolesTurnAlongTheFieldAndItsOppositeSetAgainstIt()
+        {
+            var run = Run.Start("--add", "MagneticFieldManager", "--add", "UniformMagneticField",
+                "--add", "MagneticMaterial", "--field", "MagneticMaterial.type=Paramagnetic", "--field", "MagneticMaterial.susceptibility=300",
+                "--add", "DipoleGridVisualizer", "--field", "DipoleGridVisualizer.material=MagneticMaterial", "--field", "DipoleGridVisualizer.dipoles=d0",
+                "--add", "DipolePairGridVisualizer", "--field", "DipolePairGridVisualizer.upDipoles=up0", "--field", "DipolePairGridVisualizer.downDipoles=down0");
+            run.Input("frames 90");
+
+            // A paramagnet at 300 K in a unit field along x: M = (300 / 300) H.
+            Assert.Equal(1f, Added<MagneticMaterial>(run).magnetization.x, 3);
+            Assert.True(Vector3.Dot(GameObject.Find("d0").transform.forward, Vector3.right) > 0.99f);
+            Assert.Equal(1f, Vector3.Dot(GameObject.Find("up0").transform.forward, Vector3.right), 3);
+            Assert.Equal(-1f, Vector3.Dot(GameObject.Find("down0").transform.forward, Vector3.right), 3);
+
+            // Switched off, the field leaves the dipoles as they stand.
+            Added<UniformMagneticField>(run).fieldOn = false;
+            run.Input("frames 5");
+            Assert.Equal(Vector3.zero, Added<MagneticMaterial>(run).magnetization);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DiamagnetArrowsPointAgainstTheBarMagnetsField()
+        {
+            var run = Run.Start("--add", "BarMagnetField",
+                "--add", "MagneticMaterialResponse", "--field", "MagneticMaterialResponse.materialType=Diamagnetic", "--field", "MagneticMaterialResponse.magnet=BarMagnetField",
+                "--add", "DipoleArrowVisualizer", "--field", "DipoleArrowVisualizer.material=MagneticMaterialResponse", "--field", "DipoleArrowVisualizer.arrows=arrow0");
+            // The north pole to the left of the arrows, the south pole far to the right: the field runs along +x.
+            GameObject.Find("northPole").transform.position = new Vector3(-1, 0, 0);
+            GameObject.Find("southPole").transform.position = new Vector3(50, 0, 0);
+            // The material's renderer has its material, as in the scene.
+            GameObject.Find("rend").GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            run.Input("frames 90");
+
+            Assert.True(Vector3.Dot(GameObject.Find("arrow0").transform.forward, Vector3.left) > 0.99f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
