@@ -401,6 +401,174 @@ namespace Tests
             try { run.Show(name); return true; } catch (Exception) { return false; }
         }
 
+        // The books menu reads the purchases sign-in stored: bought books open, an ended plan shows expired, others stay locked.
+        [Fact]
+        public void TheBooksMenuShowsBoughtExpiredAndLockedBooks()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(10));
+            _api.AddPurchase(User, (int)SubjectId.Chemistry_HSC_1stPaper, DateTime.UtcNow.AddDays(-2));
+            var run = SignInScreen("--add", "AllSubjectMenuLoader");
+            var loader = (AllSubjectMenuLoader)run.Player.Added["AllSubjectMenuLoader"];
+            UnityEngine.Object.DontDestroyOnLoad(loader.gameObject); // stands in for the menu scene's own copy
+            SignIn(run, User, Password);
+
+            // The class asset the editor holds: three books.
+            var classData = ScriptableObject.CreateInstance<ClassSO>();
+            foreach (var id in new[] { SubjectId.Physics_HSC_1stPaper, SubjectId.Chemistry_HSC_1stPaper, SubjectId.Biology_HSC_2ndPaper })
+            {
+                var book = ScriptableObject.CreateInstance<BookSO>();
+                book.subjectId = id;
+                book.displayNameEnglish = id.ToString();
+                classData.books.Add(book);
+            }
+            loader.Populate(classData);
+            run.Input("frames 2");
+
+            string physics = run.Show("Physics_HSC_1stPaper"), chemistry = run.Show("Chemistry_HSC_1stPaper"), biology = run.Show("Biology_HSC_2ndPaper");
+            Assert.DoesNotContain("lockedOverlay", physics);
+            Assert.DoesNotContain("expiredOverlay", physics);
+            Assert.Contains("expiredOverlay", chemistry);
+            Assert.Contains("lockedOverlay", biology);
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper)); // the screen locks ended plans
+        }
+
+        // The on-screen keyboard: its keys (as the scene holds them) type into the bound output; shift is one-shot.
+        [Fact]
+        public void TheOnScreenKeyboardTypesShiftsOnceAndErases()
+        {
+            var run = Run.Start();
+            var board = new GameObject("Keyboard");
+            board.SetActive(false);
+            var keyboard = board.AddComponent<OSKey.OSKeyController>();
+            void Key(string name, KeyCode code, char plain, char shifted)
+            {
+                var key = new GameObject(name, typeof(RectTransform)).AddComponent<OSKey.DeckKey>();
+                key.transform.SetParent(board.transform, false);
+                key.gameObject.AddComponent<UnityEngine.UI.Image>();
+                (key.keyCode, key.plainGlyph, key.shiftedGlyph) = (code, plain, shifted);
+            }
+            Key("Key_H", KeyCode.H, 'h', 'H');
+            Key("Key_I", KeyCode.I, 'i', 'I');
+            Key("Key_Shift", KeyCode.LeftShift, '\0', '\0');
+            Key("Key_Backspace", KeyCode.Backspace, '\0', '\0');
+            var output = new GameObject("Output", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            keyboard.BindTextOutputs(richOutput: output);
+            board.SetActive(true);
+
+            run.Input("click Key_Shift", "click Key_H", "click Key_I", "click Key_I", "click Key_Backspace", "click Key_I");
+
+            Assert.Equal("Hii", output.text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CourseSelectionShowsOneListAtATimeAndKeepsItAcrossALoad()
+        {
+            string[] args = { "--add", "Script.MenuSceneLoad.CourseSelectionController",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.sscBtns=ssc",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.hscBtns=hsc",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.exitBtn=exit" };
+            var run = Run.Start(args);
+            run.Input("click ssc");
+            string shown = run.Show("CourseSelectionController");
+            Assert.Contains("sscSubjectListTransform", shown);
+            Assert.DoesNotContain("panel", shown);
+            run.Input("click exit", "click hsc");
+
+            run = Run.Start(args); // the menu scene loaded again
+            shown = run.Show("CourseSelectionController");
+            Assert.Contains("hscSubjectListTransform", shown);
+            Assert.DoesNotContain("sscSubjectListTransform", shown);
+            run.Input("click exit");
+            Assert.Contains("panel", run.Show("CourseSelectionController"));
+        }
+
+        [Fact]
+        public void TheLoadingScreenShowsEveryQuoteOnceBeforeRepeating()
+        {
+            var run = Run.Start("--add", "LoadingQuoteSelector", "--field", "LoadingQuoteSelector.quotes=Atoms,Bonds,Cells",
+                "--field", "LoadingQuoteSelector.changeInterval=0.1");
+            var seen = new System.Collections.Generic.HashSet<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                seen.Add(System.Text.RegularExpressions.Regex.Match(run.Show("quoteText"), "text=\"([^\"]*)\"").Groups[1].Value);
+                run.Input("frames 7");
+            }
+            Assert.Equal(new[] { "Atoms", "Bonds", "Cells" }, seen.OrderBy(x => x));
+        }
+
+        // The session check in the menus: a token the server knows keeps the learner in; one it refuses signs out.
+        [Fact]
+        public void TheSessionCheckKeepsAValidSessionAndSignsOutARefusedOne()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+            var session = new GameObject("Session").AddComponent<SesionManager>();
+            run.Input("frames 30");
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(User, PlayerPrefs.GetString("LoggedInUsername"));
+            UnityEngine.Object.Destroy(session.gameObject);
+            run.Input("frames 1");
+
+            PlayerPrefs.SetString("SavedAuthToken", "a-token-the-server-no-longer-knows");
+            new GameObject("Session").AddComponent<SesionManager>();
+            for (int i = 0; i < 40 && SceneManager.GetActiveScene().name != "LoginScene"; i++) run.Input("frames 3");
+
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            Assert.False(PlayerPrefs.HasKey("SavedAuthToken"));
+            Assert.Equal(1, PlayerPrefs.GetInt("SessionExpired"));
+        }
+
+        // The PDF viewer's path: a book is downloaded from the API stand-in's files into the cache and opened by PDFium.
+        [Fact]
+        public void ABookIsDownloadedCachedAndOpenedWithItsPages()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-pdf-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "books"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "books/ch1.pdf"), TwoPagePdf());
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            var run = Run.Start();
+            string url = "https://files.example/books/ch1.pdf#page=2", path = null, error = null;
+            if (PdfFileCache.IsCached(url)) System.IO.File.Delete(PdfFileCache.LocalPathFor(url));
+
+            ((MonoBehaviour)run.Player.Added[Player.UnityPlayer.FirstScreen]).StartCoroutine(PdfFileCache.Fetch(url, null, (p, e) => { path = p; error = e; }));
+            for (int i = 0; i < 60 && path == null && error == null; i++) run.Input("frames 3");
+            Assert.Null(error);
+            Assert.True(PdfFileCache.IsCached(url));
+
+            using var book = PdfDocuments.Open(path);
+            for (int i = 0; i < 60 && !book.IsOpenFinished; i++) { run.Input("frames 1"); book.PollOpen(); }
+            Assert.Null(book.OpenError);
+            Assert.Equal(2, book.PageCount);
+            Assert.Equal(new Vector2(200, 300), book.GetPageSize(1));
+        }
+
+        private static byte[] TwoPagePdf()
+        {
+            string[] objects =
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R 4 0 R] /Count 2 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 300] >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 300] >>",
+            };
+            var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            var offsets = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+            }
+            int xref = pdf.Length;
+            pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+            foreach (int offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
+            pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+
         private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
         {
             for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
