@@ -138,7 +138,7 @@ public class RadioactiveRay : MonoBehaviour, IPoolable
         switch (rayType)
         {
             case RayType.Alpha:
-                return material == AbsorberMaterial.Air 
+                return material == AbsorberMaterial.Paper 
                        || material == AbsorberMaterial.Aluminum 
                        || material == AbsorberMaterial.Lead;
 

@@ -100,7 +100,7 @@ public class RayTracer2D : MonoBehaviour
             lensCenter + new Vector2(-lensModel.R1, 0f),
             lensModel.R1,
             aperture,
-            isConvex: true, // As viewed from left
+            first: true, // As viewed from left
             lensModel.n_medium,
             lensModel.n
         );
@@ -110,7 +110,7 @@ public class RayTracer2D : MonoBehaviour
             lensCenter + new Vector2(lensModel.d - lensModel.R2, 0f),
             lensModel.R2,
             aperture,
-            isConvex: false,
+            first: false,
             lensModel.n,
             lensModel.n_medium
         );
