@@ -132,7 +132,10 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
-                return go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                // A renderer in a scene is drawn with a material: the blank one gets a blank material.
+                if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                return made;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
@@ -278,6 +281,9 @@ namespace Player
             data.eligibleForClick = true;
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             var clickTarget = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            // A world object with a collider takes the click as Unity's mouse messages.
+            if (clickTarget == null && target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+            { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
         }

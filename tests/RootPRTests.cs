@@ -1,0 +1,130 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // Part 14 (root P-R): the pressure labs, the resonance forks and the root simulations P to R.
+    public class RootPRTests
+    {
+        // The scene's dropdown options, which the scene file held.
+        static void Options(string dropdown, params string[] texts) =>
+            GameObject.Find(dropdown).GetComponent<TMP_Dropdown>().options.AddRange(texts.Select(t => new TMP_Dropdown.OptionData(t)));
+
+        [Fact]
+        public void PressureLabDividesTheWeightByTheSquaresArea()
+        {
+            var run = Run.Start("--add", "PressureSim");
+            // 20 kg weighs 196.2 N; on a 1 m side that is 196.2 Pa, on a 2 m side a quarter of it.
+            run.Input("type inputMass 20");
+            Assert.Contains("Pressure (P) = 196.20 Pa", run.Show("feedbackText"));
+            Assert.Contains("[input \"196.20\"]", run.Show("inputForce"));
+
+            run.Input("set sliderDim1 2", "frames 2");
+            Assert.Contains("Area: 4.00 m²", run.Show("areaTextDisplay"));
+            Assert.Contains("P = F / A = 196.20 / 4.00 = 49.05 Pa", run.Show("formulaText"));
+            Assert.Contains("text=\"49 Pa\"", run.Show("gaugeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureLabSolvesTheAreaAndTheForceAndRefusesAZeroPressure()
+        {
+            var run = Run.Start("--add", "PressureSim");
+            Options("calcModeDropdown", "Find P", "Find F", "Find Area");
+            Options("shapeDropdown", "Square", "Rectangle", "Circle");
+
+            // Find Area: 98.1 N on 50 Pa needs 1.962 m², a square of side √1.962.
+            run.Input("set calcModeDropdown Find Area", "type inputPressure 50");
+            Assert.Contains("Area (A) = 1.96 m²", run.Show("feedbackText"));
+            Assert.Contains("[input \"1.40\"]", run.Show("inputDim1"));
+            // A circle of the same area has radius √(A/π).
+            run.Input("set shapeDropdown Circle", "type inputPressure 50");
+            Assert.Contains("[input \"0.79\"]", run.Show("inputDim1"));
+
+            run.Input("type inputPressure 0");
+            Assert.Contains("Pressure is too small to calculate area.", run.Show("feedbackText"));
+
+            // Find Force: 100 Pa on the circle of radius 0.79 m.
+            run.Input("set calcModeDropdown Find F", "type inputPressure 100");
+            Assert.Matches(@"Force \(F\) = 19\d\.\d\d N", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondPressureLabFollowsTheMassIntoForceAndPressure()
+        {
+            var run = Run.Start("--add", "PressureSim3");
+            run.Input("type inputMass 20");
+            Assert.Contains("Pressure (P) = 196.20 Pa", run.Show("feedbackText"));
+            Assert.Contains("[slider 196.2", run.Show("sliderForce"));
+            // An unparsed entry is ignored until it parses.
+            run.Input("type inputMass -");
+            Assert.Contains("Pressure (P) = 196.20 Pa", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PasswordButtonShowsAndHidesThePassword()
+        {
+            var run = Run.Start("--add", "PasswordShowHide");
+            var password = GameObject.Find("password").GetComponent<TMP_InputField>();
+
+            run.Input("click passwordVisibilityBtn");
+            Assert.Equal(TMP_InputField.ContentType.Standard, password.contentType);
+            run.Input("click passwordVisibilityBtn");
+            Assert.Equal(TMP_InputField.ContentType.Password, password.contentType);
+        }
+
+        [Fact]
+        public void RotationSliderTurnsTheTargetAHundredDegreesAUnit()
+        {
+            var run = Run.Start("--add", "RotateWithSlider");
+            run.Input("set rotationSlider 0.5");
+            var target = GameObject.Find("target").transform;
+            Assert.Equal(50f, Vector3.Angle(Vector3.up, target.localRotation * Vector3.up), 2);
+        }
+
+        [Fact]
+        public void StruckForkSetsAnEqualForkNearbyResonatingAfterTheDelay()
+        {
+            // The detector listens to the two forks that the controller shows, as the scene joins them.
+            var run = Run.Start("--add", "UnityEngine.Animator", "--add", "ResonanceDetector", "--add", "ResonanceController",
+                "--field", "ResonanceController.hitAnimator=Animator", "--field", "ResonanceController.listenAnimator=Animator",
+                "--field", "ResonanceDetector.delayBeforeResonance=0.1",
+                "--field", "ResonanceController.resonanceDetector=ResonanceDetector",
+                "--field", "ResonanceController.hitFork=sourceFork",
+                "--field", "ResonanceController.listeningFork=listeningFork");
+            var controller = (ResonanceController)run.Player.Added["ResonanceController"];
+            controller.HitTuningFork.gameObject.AddComponent<ClickToStrike>();
+            run.Input("frames 1");
+            Assert.Contains("text=\"256 Hz\"", run.Show("hitForkText"));
+
+            run.Input("click sourceFork", "frames 12");
+            Assert.True(controller.HitTuningFork.IsVibrating());
+            Assert.True(controller.ListeningTuningFork.IsVibrating());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ForksOfDifferentFrequenciesDoNotResonate()
+        {
+            var run = Run.Start("--add", "UnityEngine.Animator", "--add", "ResonanceDetector", "--add", "ResonanceController",
+                "--field", "ResonanceController.hitAnimator=Animator", "--field", "ResonanceController.listenAnimator=Animator",
+                "--field", "ResonanceDetector.delayBeforeResonance=0.1",
+                "--field", "ResonanceController.resonanceDetector=ResonanceDetector",
+                "--field", "ResonanceController.hitFork=sourceFork",
+                "--field", "ResonanceController.listeningFork=listeningFork");
+            var controller = (ResonanceController)run.Player.Added["ResonanceController"];
+            controller.HitTuningFork.gameObject.AddComponent<ClickToStrike>();
+            run.Input("frames 1");
+            controller.SetListeningFrequency(512);
+            Assert.Contains("text=\"512Hz\"", run.Show("listeningForkText"));
+
+            run.Input("click sourceFork", "frames 12");
+            Assert.True(controller.HitTuningFork.IsVibrating());
+            Assert.False(controller.ListeningTuningFork.IsVibrating());
+        }
+    }
+}
