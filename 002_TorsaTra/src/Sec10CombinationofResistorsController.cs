@@ -21,7 +21,7 @@ public class Sec10CombinationofResistorsController : MonoBehaviour {
     /// <summary>
     /// With isUniqe false the point is appended even when it is already present.
     /// </summary>
-    public void AddPoints(MultiplePointsLineRenderar capacitor, Transform newPoint, bool isUniqe) {
+    public void AddPoints(MultiplePointsLineRenderar capacitor, Transform newPoint, bool isUniqe = false) {
         var currentList = capacitor.GetCurrentList();
         if (currentList.Contains(newPoint) & isUniqe) {
             return;
