@@ -126,5 +126,43 @@ namespace Tests
             Assert.True(controller.HitTuningFork.IsVibrating());
             Assert.False(controller.ListeningTuningFork.IsVibrating());
         }
+
+        [Fact]
+        public void DecayGraphHalvesTheAmountEachHalfLifeAndDrawsTheCurveOverTime()
+        {
+            // 31 samples over 30 s: one a second, so sample 5 sits at one half-life of 5 s.
+            var run = Run.Start("--add", "RadioactiveDecayGraph", "--field", "RadioactiveDecayGraph.samples=31",
+                "--field", "RadioactiveDecayGraph.animate=false");
+            run.Input("frames 1");
+            var curve = GameObject.Find("DecayCurve").GetComponent<LineRenderer>();
+            Assert.Equal(31, curve.positionCount);
+            Assert.Equal(5f, curve.GetPosition(0).y, 3);
+            Assert.Equal(2.5f, curve.GetPosition(5).y, 3);
+            Assert.Equal(1.25f, curve.GetPosition(10).y, 3);
+            Assert.Contains("text=\"100% \"", run.Show("Label_100% "));
+
+            // Animated, the curve shows the share of the 30 s that has passed, never fewer than two points.
+            run = Run.Start("--add", "RadioactiveDecayGraph", "--field", "RadioactiveDecayGraph.samples=31",
+                "--field", "RadioactiveDecayGraph.animationSpeed=10");
+            run.Input("frames 1");
+            curve = GameObject.Find("DecayCurve").GetComponent<LineRenderer>();
+            Assert.Equal(2, curve.positionCount);
+            run.Input("frames 30");
+            Assert.InRange(curve.positionCount, 4, 6);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OscillationArrowGoesRoundTheCircleOfTheAmplitudeAndTheMarkerFollowsItsHeight()
+        {
+            var run = Run.Start("--add", "PositionOscillation");
+            run.Input("frames 20");
+            var arrow = GameObject.Find("arrow").transform.position;
+            var marker = GameObject.Find("positionGO").transform.position;
+            Assert.Equal(1f, arrow.magnitude, 3);
+            Assert.Equal(arrow.y, marker.y, 4);
+            Assert.True(arrow.x > 0f && arrow.y < 1f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
