@@ -132,6 +132,8 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
+                // A button is drawn by the Image on its own object, as Unity makes one.
+                if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
                 // A renderer in a scene is drawn with a material: the blank one gets a blank material.
                 if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };

@@ -164,5 +164,42 @@ namespace Tests
             Assert.True(arrow.x > 0f && arrow.y < 1f);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static Run PurityLab() => Run.Start("--add", "PurityTest", "--add", "VanishingActModule",
+            "--field", "VanishingActModule.purityScene=PurityTest");
+
+        [Fact]
+        public void PurityLabHeatsBothSamplesOnlyWhileItsTabIsOpen()
+        {
+            var run = PurityLab();
+            run.Input("click btnHeatBoth", "frames 30");
+            Assert.Contains("Sample A:  25°C · solid", run.Show("readoutA"));
+
+            // 9 °C a second: about 4.5 °C in half a second, both samples still solid and no onset yet.
+            run.Input("click tabPurity", "click btnHeatBoth", "frames 30");
+            Assert.Matches(@"Sample A:  (29|30)°C · solid   \(Melting started at —\)", run.Show("readoutA"));
+            Assert.Matches(@"Sample B:  (29|30)°C · solid", run.Show("readoutB"));
+            run.Input("click btnReset");
+            Assert.Contains("Sample A:  25°C", run.Show("readoutA"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PurityReportNeedsThePickAndTheReasonAndPassesOnlyTheImpureSampleWithTheRangeReason()
+        {
+            var run = PurityLab();
+            string correct = VanishingActModule.Strings["en:correct"].Trim('"'), wrong = VanishingActModule.Strings["en:wrong"].Trim('"');
+            run.Input("click tabPurity", "click btnPickA", "click btnCheckReport");
+            Assert.Contains("text=\"\"", run.Show("txtFeedback"));
+
+            string Report(params string[] clicks) { run.Input(clicks); run.Input("click btnCheckReport"); return run.Show("txtFeedback"); }
+            // One sample of the two is the impure one: exactly one pick passes with the range reason.
+            var a = Report("click btnPickA", "click btnWhyRange");
+            var b = Report("click btnPickB", "click btnWhyRange");
+            Assert.True(a.Contains(correct) ^ b.Contains(correct));
+            // The sharp-melting reason fails whichever sample is picked.
+            Assert.Contains(wrong, Report("click btnPickA", "click btnWhySharp"));
+            Assert.Contains(wrong, Report("click btnPickB", "click btnWhySharp"));
+        }
     }
 }
