@@ -72,7 +72,13 @@ namespace Player
                 }
                 i++;
             }
-            if (scene == null && adds.Count == 0) { scene = FirstScene; adds.Add(FirstScreen); }
+            if (scene == null && adds.Count == 0)
+            {
+                // The first screen with the values its scene holds: the sign-in path and the scene it opens.
+                scene = FirstScene; adds.Add(FirstScreen);
+                fields.Insert(0, FirstScreen + ".loginUrl=https://apiservice.example/oauth/token");
+                fields.Insert(1, FirstScreen + ".sceneName=MenuScene");
+            }
 
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
@@ -99,8 +105,10 @@ namespace Player
             var go = parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
+            if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             Added[typeName] = component;
+            var empty = new HashSet<string>();
             foreach (var f in fields)
             {
                 int eq = f.IndexOf('=');
@@ -110,15 +118,31 @@ namespace Player
                 if (owner != typeName && owner != type.Name) continue;
                 var field = Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
+                // "null": the scene's slot is left empty, so no blank fills it.
+                if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { empty.Add(field.Name); continue; }
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
-            foreach (var field in Serializer.SerializedFields(type))
-            {
-                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
-                var blank = Placeholder(field.Name, field.FieldType, go);
-                if (blank != null) field.SetValue(component, blank);
-            }
+            FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);
+        }
+
+        // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
+        // component gets its own references filled the same way, a few levels deep.
+        private static void FillPlaceholders(Component component, GameObject go, int depth, ISet<string> empty = null)
+        {
+            foreach (var field in Serializer.SerializedFields(component.GetType()))
+            {
+                // An array of references sized in code gets a placeholder in each empty slot.
+                if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(component) is Array slots)
+                    for (int i = 0; i < slots.Length; i++)
+                        if (!(slots.GetValue(i) as Object)) slots.SetValue(Placeholder(field.Name + i, field.FieldType.GetElementType(), go), i);
+                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object || empty != null && empty.Contains(field.Name)) continue;
+                var blank = Placeholder(field.Name, field.FieldType, go);
+                if (blank == null) continue;
+                field.SetValue(component, blank);
+                if (depth < 3 && blank is Component c && c.GetType().Assembly == Scripts && c.gameObject != go)
+                    FillPlaceholders(c, c.gameObject, depth + 1);
+            }
         }
 
         // A blank object named after the field: a GameObject, or one carrying that component, under the new
@@ -132,6 +156,7 @@ namespace Player
                 var go = new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (concrete == typeof(GameObject)) return go;
+                if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 // A button is drawn by the Image on its own object, as Unity makes one.
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
@@ -148,6 +173,10 @@ namespace Player
             asset.name = name;
             return asset;
         }
+
+        // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
+        private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
+            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro");
 
         private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
         {

@@ -165,15 +165,15 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        static Run PurityLab() => Run.Start("--add", "PurityTest", "--add", "VanishingActModule",
-            "--field", "VanishingActModule.purityScene=PurityTest");
+        static Run PurityLab() => Run.Start("--add", "VanishingActModule");
 
         [Fact]
         public void PurityLabHeatsBothSamplesOnlyWhileItsTabIsOpen()
         {
             var run = PurityLab();
             run.Input("click btnHeatBoth", "frames 30");
-            Assert.Contains("Sample A:  25°C · solid", run.Show("readoutA"));
+            // The module opens on the sublimation tab: the purity scene is switched off and reads nothing.
+            Assert.Contains("readoutA text=\"\"", run.Show("readoutA"));
 
             // 9 °C a second: about 4.5 °C in half a second, both samples still solid and no onset yet.
             run.Input("click tabPurity", "click btnHeatBoth", "frames 30");

@@ -1,10 +1,46 @@
+using System;
+using System.Linq;
+using ApiServer;
+using Script.LoginFolder;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
 {
     // Part 1 (shell): sign-in and the screens around the labs.
-    public class ShellTests
+    public class ShellTests : IDisposable
     {
+        private const string User = "01712345678", Password = "secret-1";
+        private Api _api;
+
+        // The API stand-in in-process on a free port; the scripts' requests go to it through UNITY_WEB_BASE.
+        private Api StartApi()
+        {
+            _api = Api.Start();
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            return _api;
+        }
+
+        public void Dispose()
+        {
+            SubscriptionState.LockExpired = false;
+            if (_api == null) return;
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
+            _api.Dispose();
+        }
+
+        private static Run SignInScreen(params string[] more) =>
+            Run.Start(new[] { "--scene", "LoginScene", "--add", "Script.LoginFolder.Server",
+                "--field", "Script.LoginFolder.Server.loginUrl=https://apiservice.example/oauth/token",
+                "--field", "Script.LoginFolder.Server.sceneName=MenuScene" }.Concat(more).ToArray());
+
+        private static void SignIn(Run run, string user, string password)
+        {
+            run.Input($"type username {user}", $"type password {password}", "click signInBtn");
+            for (int i = 0; i < 120 && Server.Instance.IsSigningIn; i++) run.Input("frames 5");
+        }
+
         [Fact]
         public void SignInWithoutPasswordShowsTheScreensMessageAndFreesTheButton()
         {
@@ -14,6 +50,529 @@ namespace Tests
             Assert.Contains("text=\"Please enter your password\"", run.Show("errorMessage"));
             Assert.Contains("signInBtn [button]", run.Show("signInBtn"));
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SignInWithAWrongPasswordShowsTheRefusalAndStays()
+        {
+            StartApi().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen();
+
+            SignIn(run, User, "wrong");
+
+            Assert.Contains("text=\"Invalid username or password.\"", run.Show("errorMessage"));
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("", PlayerPrefs.GetString("SavedAuthToken", ""));
+        }
+
+        [Fact]
+        public void SignInSavesTheTokenFetchesProfileAndCoursesQueuesTheGreetingAndLoadsTheScene()
+        {
+            StartApi().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen();
+
+            SignIn(run, "+880 1712-345678", Password);
+
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Matches("^[0-9a-f]{32}$", PlayerPrefs.GetString("SavedAuthToken"));
+            Assert.Equal(User, PlayerPrefs.GetString("LoggedInUsername"));
+            Assert.Equal("", PlayerPrefs.GetString("PurchasedSubjects", "unset"));
+            Assert.Contains("/user/view gave userType 1, name found", run.Output);
+            Assert.Contains("[LoginGreeting] No toast prefab", run.Output); // queued for MenuScene, played on its load
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RememberPasswordFillsTheNextSignInScreenAndForgetsWhenOff()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            // The next sign-in screen, as the login scene holds it, kept until the first one has signed in.
+            var first = run.Player.Added["Script.LoginFolder.Server"].gameObject;
+            first.SetActive(false);
+            var next = UnityEngine.Object.Instantiate(first);
+            UnityEngine.Object.DontDestroyOnLoad(next);
+            first.SetActive(true);
+            run.Input("set rememberPasswordToggle true");
+
+            SignIn(run, User, Password);
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            next.SetActive(true);
+            run.Input("frames 2");
+
+            Assert.Contains($"[input \"{User}\"]", run.Show("username"));
+            Assert.Contains($"[input \"{Password}\"]", run.Show("password"));
+
+            run.Input("set rememberPasswordToggle false");
+            SignIn(run, User, Password);
+            Assert.False(PlayerPrefs.HasKey("SavedPassword"));
+        }
+
+        [Fact]
+        public void ForgotOpensItsPage()
+        {
+            var run = SignInScreen("--field", "Script.LoginFolder.Server.forgotWebsitePage=https://learning-portal.example/forgot");
+
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/forgot", run.Input("click forgotBtn"));
+        }
+
+        [Fact]
+        public void TheDeviceCheckRefusesAnAccountBoundToAnotherDevice()
+        {
+            StartApi().AddAccount(User, Password).DeviceId = "another-device";
+            var run = SignInScreen("--add", "Script.LoginFolder.DeviceRestriction",
+                "--field", "Script.LoginFolder.DeviceRestriction.registerUrl=https://apiservice.example/device/register");
+
+            SignIn(run, User, Password);
+
+            Assert.Contains("text=\"This device could not be verified. Please try again.\"", run.Show("errorMessage"));
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheDeviceCheckBindsTheFirstDeviceAndSignsIn()
+        {
+            var api = StartApi();
+            api.AddAccount(User, Password);
+            var run = SignInScreen("--add", "Script.LoginFolder.DeviceRestriction",
+                "--field", "Script.LoginFolder.DeviceRestriction.registerUrl=https://apiservice.example/device/register");
+
+            SignIn(run, User, Password);
+
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, api.Find(User).DeviceId);
+        }
+
+        [Fact]
+        public void SignUpMakesAnAccountThatThenSignsIn()
+        {
+            var api = StartApi();
+            var run = Run.Start("--add", "SignUpManager");
+            var signUp = (SignUpManager)run.Player.Added["SignUpManager"];
+            signUp.userTypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "Select", "Student", "Teacher" });
+            run.Input("type fullNameInput Rafi Ahmed", "type phoneInput 01812345678", "type emailInput rafi@example.com",
+                "set userTypeDropdown Student", "type passwordInput pw-1", "type confirmPasswordInput pw-2");
+
+            signUp.Register(); // the Register button's onClick
+            Assert.Contains("text=\"Passwords do not match\"", run.Show("messageText"));
+
+            run.Input("type confirmPasswordInput pw-1");
+            signUp.Register();
+            for (int i = 0; i < 40 && !run.Show("messageText").Contains("successful"); i++) run.Input("frames 3");
+            Assert.Contains("text=\"Registration successful!\"", run.Show("messageText"));
+            Assert.Equal("Rafi Ahmed", api.Find("01812345678").NickName);
+
+            signUp.Register(); // the same number again
+            for (int i = 0; i < 40 && !run.Show("messageText").Contains("exist"); i++) run.Input("frames 3");
+            Assert.Contains("text=\"User already exists\"", run.Show("messageText"));
+
+            var signIn = SignInScreen();
+            SignIn(signIn, "01812345678", "pw-1");
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+        }
+
+        // Purchases and expiry: the API stand-in sells nothing; only the test's own call adds a purchase.
+        [Fact]
+        public void WithoutAPurchaseTheSubjectStaysLocked()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+
+            Assert.Equal("", PlayerPrefs.GetString("PurchasedSubjects"));
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
+            var ids = Await(run, PurchaseSync.FetchPurchasedIdsAsync());
+            Assert.Empty(ids);
+        }
+
+        [Fact]
+        public void ATestsPurchaseUnlocksItsSubjectAloneWithItsDaysLeft()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(30).AddMinutes(-5));
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+
+            Assert.True(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper));
+            Assert.True(SubscriptionState.TryGetStatus(SubjectId.Physics_HSC_1stPaper, out var status));
+            Assert.False(status.Expired);
+            Assert.Equal(30, status.DaysLeft);
+            Assert.Equal(new[] { (int)SubjectId.Physics_HSC_1stPaper }, Await(run, PurchaseSync.FetchPurchasedIdsAsync()));
+        }
+
+        [Fact]
+        public void AnExpiredPurchaseStaysLocked()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(-1));
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+            SubscriptionState.LockExpired = true; // the subject menu's default
+
+            Assert.True(SubscriptionState.IsLockedByExpiry(SubjectId.Physics_HSC_1stPaper));
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Physics_HSC_1stPaper));
+        }
+
+        // The version check: the manifest and the installer come from the API stand-in's files.
+        private Api StartApiWithUpdate(string latest, string sha256)
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-files-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "swift/v1/AUTH_PLACEHOLDER/versioncontrol"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "dl"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "swift/v1/AUTH_PLACEHOLDER/versioncontrol/version.json"),
+                "{\"latestVersion\":\"" + latest + "\",\"installerUrl\":\"https://storage.example/dl/Setup.exe\",\"sha256\":\"" + sha256 + "\",\"releaseNotes\":\"Faster labs\"}");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "dl/Setup.exe"), "installer");
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            return _api;
+        }
+
+        [Fact]
+        public void TheVersionCheckOffersANewerVersionAndLaterClosesIt()
+        {
+            StartApiWithUpdate("9.9.9", "");
+            var run = Run.Start("--add", "AutoUpdater");
+            for (int i = 0; i < 40 && !run.Output.Contains("Latest: 9.9.9"); i++) run.Input("frames 3");
+            run.Input("frames 2");
+
+            Assert.Contains("text=\"New Update Available - Version 9.9.9\\n\\nFaster labs\"", run.Show("releaseNotesText"));
+            Assert.Contains("laterButton [button]", run.Show("AutoUpdater"));
+            run.Input("click laterButton");
+            Assert.DoesNotContain("updatePanel", run.Show("AutoUpdater"));
+        }
+
+        [Fact]
+        public void TheVersionCheckRefusesAnInstallerWhoseChecksumDiffers()
+        {
+            StartApiWithUpdate("9.9.9", "00");
+            var run = Run.Start("--add", "AutoUpdater");
+            for (int i = 0; i < 40 && !run.Output.Contains("Latest: 9.9.9"); i++) run.Input("frames 3");
+            run.Input("frames 2", "click downloadButton");
+            for (int i = 0; i < 60 && !run.Output.Contains("verification failed"); i++) run.Input("frames 3");
+
+            Assert.Contains("text=\"File verification failed. The download may be corrupt. Please retry.\"", run.Show("progressText"));
+            Assert.Contains("retryButton [button]", run.Show("AutoUpdater"));
+        }
+
+        [Fact]
+        public void TheVersionCheckStaysQuietWhenUpToDate()
+        {
+            StartApiWithUpdate("1.0", "");
+            var run = Run.Start("--add", "AutoUpdater");
+            for (int i = 0; i < 40 && !run.Output.Contains("up to date"); i++) run.Input("frames 3");
+
+            Assert.Contains("[AutoUpdater] App is up to date.", run.Output);
+            Assert.DoesNotContain("updatePanel", run.Show("AutoUpdater"));
+        }
+
+        [Fact]
+        public void DeleteAccountOpensItsPageSignedIn()
+        {
+            var run = Run.Start("--add", "DeleteAccount", "--field", "DeleteAccount.url=https://learning-portal.example/delete-account");
+            PlayerPrefs.SetString("SavedAuthToken", "abc123");
+
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/delete-account?token=abc123", run.Input("click yesBtn"));
+        }
+
+        // Profiles: the panel reads the signed-in account, checks the form and saves it to the API stand-in.
+        private Run ProfileOpen(string photo = "")
+        {
+            var account = StartApi().AddAccount(User, Password, "Rafi");
+            account.ThanaId = 112;
+            account.Photo = photo;
+            var run = Run.Start("--add", "Profiles.ProfilePanel");
+            PlayerPrefs.SetString("SavedAuthToken", _api.TokenFor(User));
+            var panel = run.Player.Added["Profiles.ProfilePanel"].gameObject;
+            panel.SetActive(false);
+            panel.SetActive(true); // opened again, now signed in
+            for (int i = 0; i < 60 && !run.Show("thanaSelect").Contains("Mirpur"); i++) run.Input("frames 3");
+            return run;
+        }
+
+        [Fact]
+        public void TheProfileShowsTheAccountAndSavesAnEdit()
+        {
+            var run = ProfileOpen();
+            Assert.Contains("[input \"Rafi\"]", run.Show("nameField"));
+            Assert.Contains("Mirpur", run.Show("thanaSelect"));
+            Assert.Contains("saveButton [button disabled]", run.Show("saveButton"));
+
+            run.Input("type nameField/input Rafi Hasan", "type instituteField/input Dhaka College", "click saveButton");
+            for (int i = 0; i < 60 && _api.Find(User).NickName != "Rafi Hasan"; i++) run.Input("frames 3");
+
+            Assert.Equal("Rafi Hasan", _api.Find(User).NickName);
+            Assert.Equal("Dhaka College", _api.Find(User).InstituteName);
+            Assert.Equal(112, _api.Find(User).ThanaId);
+        }
+
+        [Fact]
+        public void TheProfileRefusesABadMobileAndAWrongCurrentPassword()
+        {
+            var run = ProfileOpen();
+            run.Input("type mobileField/input 0123", "click saveButton");
+            Assert.Contains("Fix the highlighted fields", run.Show("statusLabel"));
+            Assert.Equal(User, _api.Find(User).MobileNo);
+
+            run.Input("type mobileField/input " + User, "type currentPasswordField/input not-it", "type newPasswordField/input brand-new-1", "click saveButton");
+            for (int i = 0; i < 60 && !run.Show("statusLabel").Contains("incorrect"); i++) run.Input("frames 3");
+            Assert.Contains("Current password is incorrect", run.Show("statusLabel"));
+            Assert.Equal(Password, _api.Find(User).Password);
+        }
+
+        // A question bank file: two questions of chapter 5 (the second option right), one of chapter 6.
+        private Api StartApiWithBank()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-mcq-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "mcq"));
+            string Row(int id, int chapter, string q) =>
+                "{\"question_bank_id\":" + id + ",\"question_name\":\"" + q + "\",\"option_one\":\"1 N\",\"option_two\":\"2 N\",\"option_three\":\"3 N\",\"option_four\":\"4 N\",\"right_ans\":\"2 N\",\"class_id\":9,\"subject_id\":31,\"chapter_id\":" + chapter + "}";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "mcq/bank-2026-12.json"),
+                "[" + Row(1, 5, "F = ma, m = 1, a = 2") + "," + Row(2, 5, "W = mg, m = 0.2, g = 10") + "," + Row(3, 6, "Other chapter") + "]");
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            string cache = System.IO.Path.Combine(Application.persistentDataPath, "MCQQuiz"); // a first start: nothing saved
+            if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true);
+            return _api;
+
+        }
+
+        private static void Answer(Run run, params int[] options)
+        {
+            for (int i = 0; i < 60 && !Shows(run, "Question 2"); i++) run.Input("frames 3");
+            for (int q = 0; q < options.Length; q++) run.Input($"click \"Question {q + 1}/optionButtons{options[q]}\"");
+            run.Input("click submitButton");
+        }
+
+        // Leaderboards: two board exams make a weekly score, which is submitted and then shown in the ranking.
+        [Fact]
+        public void BoardExamsSubmitTheWeeklyScoreAndTheRankingShowsIt()
+        {
+            StartApiWithBank().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen("--add", "MCQQuiz.QuizManager", "--field", "MCQQuiz.QuizManager.startOnEnable=false",
+                "--field", "MCQQuiz.QuizManager.shuffleOptions=false");
+            var quiz = (MCQQuiz.QuizManager)run.Player.Added["MCQQuiz.QuizManager"];
+            UnityEngine.Object.DontDestroyOnLoad(quiz.gameObject); // the exam screen outlives the sign-in scene
+            quiz.Bank.QuestionBankUrl = "https://bucket.example/mcq/bank-2026-12.json";
+            SignIn(run, User, Password);
+
+            quiz.ConfigureBoard(9, 31, new[] { 5 }, 2);
+            quiz.StartQuiz();
+            Answer(run, 1, 1);                 // 100%: one exam stands no score yet
+            Assert.Empty(_api.Scores);
+            run.Input("click retryButton");
+            Answer(run, 1, 0);                 // 50%: the best two average 75
+            for (int i = 0; i < 60 && _api.Scores.Count == 0; i++) run.Input("frames 3");
+
+            Assert.Equal(new[] { (User, 75) }, _api.Scores);
+            for (int i = 0; i < 60 && Leaderboards.Leaderboard.GetState(Leaderboards.LeaderboardRole.Student).status != Leaderboards.LeaderboardStatus.Ready; i++)
+                run.Input("frames 3");
+            var entry = Leaderboards.Leaderboard.GetState(Leaderboards.LeaderboardRole.Student).board.entries.Single();
+            Assert.Equal(("Rafi", 75, 1, true), (entry.name, entry.points, entry.rank, entry.isMe));
+        }
+
+        // MCQ: the question bank comes from the API stand-in's files; pick, answer, score.
+        [Fact]
+        public void TheQuizLoadsItsBankAndScoresTheAnswers()
+        {
+            StartApiWithBank();
+            var run = Run.Start("--add", "MCQQuiz.QuizManager", "--field", "MCQQuiz.QuizManager.classId=9",
+                "--field", "MCQQuiz.QuizManager.subjectId=31", "--field", "MCQQuiz.QuizManager.chapterId=5",
+                "--field", "MCQQuiz.QuizManager.numberOfQuestions=5", "--field", "MCQQuiz.QuizManager.shuffleOptions=false");
+            run.Input("frames 5");
+            Assert.Contains("[MCQ] No question bank link is set.", run.Output);
+            Assert.Contains("Could not load questions.", run.Show("messageText"));
+
+            var quiz = (MCQQuiz.QuizManager)run.Player.Added["MCQQuiz.QuizManager"];
+            quiz.Bank.QuestionBankUrl = "https://bucket.example/mcq/bank-2026-12.json"; // as the Inspector sets it
+            run.Input("click messageRetryButton");
+            for (int i = 0; i < 60 && !run.Output.Contains("Question 2") && !Shows(run, "Question 2"); i++) run.Input("frames 3");
+
+            Assert.False(Shows(run, "Question 3")); // the other chapter's question is left out
+            run.Input("click \"Question 1/optionButtons1\"", "click \"Question 2/optionButtons0\"");
+            run.Input("click submitButton");
+
+            Assert.Contains("text=\"Score: 1 / 2  (50%)\"", run.Show("statusText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private static bool Shows(Run run, string name)
+        {
+            try { run.Show(name); return true; } catch (Exception) { return false; }
+        }
+
+        // The books menu reads the purchases sign-in stored: bought books open, an ended plan shows expired, others stay locked.
+        [Fact]
+        public void TheBooksMenuShowsBoughtExpiredAndLockedBooks()
+        {
+            StartApi().AddAccount(User, Password);
+            _api.AddPurchase(User, (int)SubjectId.Physics_HSC_1stPaper, DateTime.UtcNow.AddDays(10));
+            _api.AddPurchase(User, (int)SubjectId.Chemistry_HSC_1stPaper, DateTime.UtcNow.AddDays(-2));
+            var run = SignInScreen("--add", "AllSubjectMenuLoader");
+            var loader = (AllSubjectMenuLoader)run.Player.Added["AllSubjectMenuLoader"];
+            UnityEngine.Object.DontDestroyOnLoad(loader.gameObject); // stands in for the menu scene's own copy
+            SignIn(run, User, Password);
+
+            // The class asset the editor holds: three books.
+            var classData = ScriptableObject.CreateInstance<ClassSO>();
+            foreach (var id in new[] { SubjectId.Physics_HSC_1stPaper, SubjectId.Chemistry_HSC_1stPaper, SubjectId.Biology_HSC_2ndPaper })
+            {
+                var book = ScriptableObject.CreateInstance<BookSO>();
+                book.subjectId = id;
+                book.displayNameEnglish = id.ToString();
+                classData.books.Add(book);
+            }
+            loader.Populate(classData);
+            run.Input("frames 2");
+
+            string physics = run.Show("Physics_HSC_1stPaper"), chemistry = run.Show("Chemistry_HSC_1stPaper"), biology = run.Show("Biology_HSC_2ndPaper");
+            Assert.DoesNotContain("lockedOverlay", physics);
+            Assert.DoesNotContain("expiredOverlay", physics);
+            Assert.Contains("expiredOverlay", chemistry);
+            Assert.Contains("lockedOverlay", biology);
+            Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper)); // the screen locks ended plans
+        }
+
+        // The on-screen keyboard: its keys (as the scene holds them) type into the bound output; shift is one-shot.
+        [Fact]
+        public void TheOnScreenKeyboardTypesShiftsOnceAndErases()
+        {
+            var run = Run.Start();
+            var board = new GameObject("Keyboard");
+            board.SetActive(false);
+            var keyboard = board.AddComponent<OSKey.OSKeyController>();
+            void Key(string name, KeyCode code, char plain, char shifted)
+            {
+                var key = new GameObject(name, typeof(RectTransform)).AddComponent<OSKey.DeckKey>();
+                key.transform.SetParent(board.transform, false);
+                key.gameObject.AddComponent<UnityEngine.UI.Image>();
+                (key.keyCode, key.plainGlyph, key.shiftedGlyph) = (code, plain, shifted);
+            }
+            Key("Key_H", KeyCode.H, 'h', 'H');
+            Key("Key_I", KeyCode.I, 'i', 'I');
+            Key("Key_Shift", KeyCode.LeftShift, '\0', '\0');
+            Key("Key_Backspace", KeyCode.Backspace, '\0', '\0');
+            var output = new GameObject("Output", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            keyboard.BindTextOutputs(richOutput: output);
+            board.SetActive(true);
+
+            run.Input("click Key_Shift", "click Key_H", "click Key_I", "click Key_I", "click Key_Backspace", "click Key_I");
+
+            Assert.Equal("Hii", output.text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CourseSelectionShowsOneListAtATimeAndKeepsItAcrossALoad()
+        {
+            string[] args = { "--add", "Script.MenuSceneLoad.CourseSelectionController",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.sscBtns=ssc",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.hscBtns=hsc",
+                "--field", "Script.MenuSceneLoad.CourseSelectionController.exitBtn=exit" };
+            var run = Run.Start(args);
+            run.Input("click ssc");
+            string shown = run.Show("CourseSelectionController");
+            Assert.Contains("sscSubjectListTransform", shown);
+            Assert.DoesNotContain("panel", shown);
+            run.Input("click exit", "click hsc");
+
+            run = Run.Start(args); // the menu scene loaded again
+            shown = run.Show("CourseSelectionController");
+            Assert.Contains("hscSubjectListTransform", shown);
+            Assert.DoesNotContain("sscSubjectListTransform", shown);
+            run.Input("click exit");
+            Assert.Contains("panel", run.Show("CourseSelectionController"));
+        }
+
+        [Fact]
+        public void TheLoadingScreenShowsEveryQuoteOnceBeforeRepeating()
+        {
+            var run = Run.Start("--add", "LoadingQuoteSelector", "--field", "LoadingQuoteSelector.quotes=Atoms,Bonds,Cells",
+                "--field", "LoadingQuoteSelector.changeInterval=0.1");
+            var seen = new System.Collections.Generic.HashSet<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                seen.Add(System.Text.RegularExpressions.Regex.Match(run.Show("quoteText"), "text=\"([^\"]*)\"").Groups[1].Value);
+                run.Input("frames 7");
+            }
+            Assert.Equal(new[] { "Atoms", "Bonds", "Cells" }, seen.OrderBy(x => x));
+        }
+
+        // The session check in the menus: a token the server knows keeps the learner in; one it refuses signs out.
+        [Fact]
+        public void TheSessionCheckKeepsAValidSessionAndSignsOutARefusedOne()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen();
+            SignIn(run, User, Password);
+            var session = new GameObject("Session").AddComponent<SesionManager>();
+            run.Input("frames 30");
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(User, PlayerPrefs.GetString("LoggedInUsername"));
+            UnityEngine.Object.Destroy(session.gameObject);
+            run.Input("frames 1");
+
+            PlayerPrefs.SetString("SavedAuthToken", "a-token-the-server-no-longer-knows");
+            new GameObject("Session").AddComponent<SesionManager>();
+            for (int i = 0; i < 40 && SceneManager.GetActiveScene().name != "LoginScene"; i++) run.Input("frames 3");
+
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            Assert.False(PlayerPrefs.HasKey("SavedAuthToken"));
+            Assert.Equal(1, PlayerPrefs.GetInt("SessionExpired"));
+        }
+
+        // The PDF viewer's path: a book is downloaded from the API stand-in's files into the cache and opened by PDFium.
+        [Fact]
+        public void ABookIsDownloadedCachedAndOpenedWithItsPages()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-pdf-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "books"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "books/ch1.pdf"), TwoPagePdf());
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            var run = Run.Start();
+            string url = "https://files.example/books/ch1.pdf#page=2", path = null, error = null;
+            if (PdfFileCache.IsCached(url)) System.IO.File.Delete(PdfFileCache.LocalPathFor(url));
+
+            ((MonoBehaviour)run.Player.Added[Player.UnityPlayer.FirstScreen]).StartCoroutine(PdfFileCache.Fetch(url, null, (p, e) => { path = p; error = e; }));
+            for (int i = 0; i < 60 && path == null && error == null; i++) run.Input("frames 3");
+            Assert.Null(error);
+            Assert.True(PdfFileCache.IsCached(url));
+
+            using var book = PdfDocuments.Open(path);
+            for (int i = 0; i < 60 && !book.IsOpenFinished; i++) { run.Input("frames 1"); book.PollOpen(); }
+            Assert.Null(book.OpenError);
+            Assert.Equal(2, book.PageCount);
+            Assert.Equal(new Vector2(200, 300), book.GetPageSize(1));
+        }
+
+        private static byte[] TwoPagePdf()
+        {
+            string[] objects =
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R 4 0 R] /Count 2 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 300] >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 300] >>",
+            };
+            var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            var offsets = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+            }
+            int xref = pdf.Length;
+            pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+            foreach (int offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
+            pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+
+        private static T Await<T>(Run run, System.Threading.Tasks.Task<T> task)
+        {
+            for (int i = 0; i < 200 && !task.IsCompleted; i++) run.Input("frames 2");
+            return task.Result;
         }
 
         [Fact]
