@@ -29,6 +29,8 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, parentField)) return;
+            // As Unity, a transform is never put under itself or one of its own children.
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Transform " + go.name + " cannot be a child of its own child " + p.go.name); return; }
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             bool wasActive = go.activeInHierarchy;
             parentField?.children.Remove(this);
