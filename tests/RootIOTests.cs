@@ -1,0 +1,270 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    // Part 13 (root I-O): the stand-alone simulations of the root files I* to O*.
+    public class RootIOTests
+    {
+        static float[] Position(string shown)
+        {
+            var m = Regex.Match(shown, @"pos=\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
+            return new[] { 1, 2, 3 }.Select(i => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        [Fact]
+        public void LogicGatesFollowTheTwoInputs()
+        {
+            var run = Run.Start("--add", "LogicGateVisualizer");
+            run.Input("click inputA");
+            Assert.Contains("text=\"AND  = 0\"", run.Show("andText"));
+            Assert.Contains("text=\"XOR  = 1\"", run.Show("xorText"));
+            Assert.Contains("text=\"NOT A = 0\"", run.Show("notText"));
+
+            run.Input("click inputB");
+            Assert.Contains("text=\"AND  = 1\"", run.Show("andText"));
+            Assert.Contains("text=\"XNOR = 1\"", run.Show("xnorText"));
+            Assert.Contains("text=\"NOR  = 0\"", run.Show("norText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureLabWorksOutPressureAreaAndForce()
+        {
+            var run = Run.Start("--add", "LiquidPressure");
+            run.Input("set sliderLiquidHeight 2");
+            Assert.Contains(@"P = 1000 \\times 9.81 \\times 2", run.Show("texPanelPart2"));
+            Assert.Contains(@"P = 19620 \\text{ Pa}", run.Show("texPanelPart2"));
+
+            // A cylinder 2 m across: A = π r², with the typed density.
+            run.Input("click btnCyl", "set sliderWidth 2", "type inputDensity 1200");
+            Assert.Contains(@"A = 3.1416 \\text{ m}^2", run.Show("texPanelPart1"));
+            Assert.Contains(@"F = 73965.66 \\text{ N}", run.Show("texPanelPart2"));
+            Assert.Contains("text=\"Area (A)\\n3.14 m²\"", run.Show("area3DText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureKeepsTheLiquidInsideTheJarAndIgnoresText()
+        {
+            var run = Run.Start("--add", "LiquidPressure");
+            // 9 m is clamped to the slider's 5 m, then to the 3 m jar.
+            run.Input("type inputLiquidHeight 9");
+            Assert.Contains(@"P = 29430 \\text{ Pa}", run.Show("texPanelPart2"));
+            Assert.Contains("[slider 5 of 0..5]", run.Show("sliderLiquidHeight"));
+
+            run.Input("type inputLiquidHeight abc");
+            Assert.Contains(@"P = 29430 \\text{ Pa}", run.Show("texPanelPart2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureSim1SolvesWhenTheSlidersMove()
+        {
+            var run = Run.Start("--add", "LiquidPressureSim1");
+            run.Input("set sliderDensity 1200", "set sliderLiquidHeight 2");
+            Assert.Contains("text=\"Pressure = 23544 Pa\"", run.Show("resultText"));
+            Assert.Contains("Density: 1200 | Height: 2.00m", run.Show("statsText"));
+
+            // A typed height past the 3 m jar fills it to the brim.
+            run.Input("type inputLiquidHeight 7");
+            Assert.Contains("text=\"Pressure = 35316 Pa\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidPressureSim2SolvesAndFollowsTheJarHeight()
+        {
+            var run = Run.Start("--add", "LiquidPressureSim2");
+            run.Input("set sliderDensity 1200", "set sliderLiquidHeight 2");
+            Assert.Contains("text=\"Pressure = 23544 Pa\"", run.Show("resultText"));
+
+            // Lowering the jar to 1.5 m lowers the liquid slider's limit and the liquid with it.
+            run.Input("set sliderHeight 1.5");
+            Assert.Contains("[slider 1.5 of 0..1.5]", run.Show("sliderLiquidHeight"));
+            Assert.Contains("text=\"Pressure = 17658 Pa\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PascalPressAreasFollowTheTypedRadii()
+        {
+            var run = Run.Start("--add", "InteractivePascalSim");
+            run.Input("type inputR1 0.5", "frames 1");
+            Assert.Contains("Area1: 0.8m²", run.Show("txtInfoLeft"));
+
+            // Past the 2 m maximum the radius is clamped; text that is no number gets the slider's value back.
+            run.Input("type inputR2 9", "frames 1");
+            Assert.Contains("[input \"2.0\"]", run.Show("inputR2"));
+            Assert.Contains("Area2: 12.6m²", run.Show("txtInfoRight"));
+            run.Input("type inputMass1 heavy");
+            Assert.Contains("[input \"100\"]", run.Show("inputMass1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleculeStatesFollowTheTemperature()
+        {
+            var run = Run.Start("--add", "MoleculeStateSim");
+            run.Input("set tempSlider 50");
+            Assert.Contains("text=\"Liquid\"", run.Show("stateText"));
+            Assert.Contains("text=\"50°C\"", run.Show("tempText"));
+
+            // The button glides to the gas temperature over half a second.
+            run.Input("click btnGas", "frames 40");
+            Assert.Contains("text=\"Gas\"", run.Show("stateText"));
+            Assert.Contains("[slider 115 of -25..125]", run.Show("tempSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoleculePhaseChangesAtZeroAndAHundredDegrees()
+        {
+            var run = Run.Start("--add", "MoleculeStateSim");
+            run.Input("set tempSlider -1");
+            Assert.Contains("text=\"Solid\"", run.Show("stateText"));
+            run.Input("set tempSlider 0");
+            Assert.Contains("text=\"Liquid\"", run.Show("stateText"));
+            run.Input("set tempSlider 99");
+            Assert.Contains("text=\"Liquid\"", run.Show("stateText"));
+            run.Input("set tempSlider 100");
+            Assert.Contains("text=\"Gas\"", run.Show("stateText"));
+        }
+
+        [Fact]
+        public void InertiaSpaceStoneKeepsItsLineWhileTheGroundStoneFalls()
+        {
+            var run = Run.Start("--add", "Inertia");
+            run.Input("set speedSlider 300", "set angleSlider 30", "click playButton", "frames 9");
+
+            var space = Position(run.Show("spaceStone"));
+            var ground = Position(run.Show("groundStone"));
+            // Straight along the launch angle, and the same horizontal speed for both.
+            Assert.Equal(System.MathF.Tan(30 * System.MathF.PI / 180), space[1] / space[0], 2);
+            Assert.Equal(space[0], ground[0], 1);
+            Assert.True(ground[1] < space[1]);
+
+            // The ground stone stops 30 units above its 100-unit panel's bottom edge; the space
+            // stone leaves the panel on the right and comes back in on the left, still climbing.
+            run.Input("frames 60");
+            Assert.Equal(-20f, Position(run.Show("groundStone"))[1], 2);
+            space = Position(run.Show("spaceStone"));
+            Assert.True(space[0] < 50f && space[1] > 100f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OxidationTimelineCountsDownWhilePlaying()
+        {
+            var run = Run.Start("--add", "OxidationReductionSimulation");
+            Assert.Contains("text=\"10s\"", run.Show("countdownText"));
+            run.Input("click playButton", "frames 60");
+            Assert.Contains("text=\"9s\"", run.Show("countdownText"));
+            Assert.DoesNotContain("[slider 0 of", run.Show("timelineSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CurvedMirrorFocusIsHalfTheRadius()
+        {
+            var run = Run.Start("--add", "Module3_Curvature");
+            run.Input("set sliderRadius 0.5");
+            Assert.Contains("text=\"Radius (R) = 0.5cm\\nFocus (f) = R / 2 = 0.25cm\"", run.Show("mathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThrownBallKineticEnergyFollowsTheTypedMass()
+        {
+            // Each input and slider sits in its row, which the lab hides with it.
+            var args = new System.Collections.Generic.List<string> { "--add", "KineticEnergyLab" };
+            foreach (var x in "MUVTH")
+                args.AddRange(new[] { "--field", $"KineticEnergyLab.input{x}=row{x}/input{x}", "--field", $"KineticEnergyLab.slider{x}=row{x}/slider{x}" });
+            var run = Run.Start(args.ToArray());
+            Assert.Contains("{1536.64}", run.Show("eq1ResultTxt"));
+
+            run.Input("type inputM 4", "click simulateButton", "frames 160");
+            Assert.Contains("{3073.28}", run.Show("eq1ResultTxt"));
+            Assert.Contains("text=\"E_k = 3073.28 J\"", run.Show("ekLabel"));
+            Assert.Contains("text=\"v = 39.2 m/s\"", run.Show("velocityLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LabelButtonsHideAndShowTheLabelsTogether()
+        {
+            var run = Run.Start("--add", "LabelButtonController", "--field", "LabelButtonController.labels=nameTag,unitTag");
+            Assert.Contains("nameTag", run.Show());
+
+            run.Input("click labelButton");
+            Assert.DoesNotContain("nameTag", run.Show());
+            Assert.DoesNotContain("unitTag", run.Show());
+
+            // The submenu's button shares the toggle.
+            run.Input("click subMenuLabelBtn");
+            Assert.Contains("unitTag", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OpticsLabOpensOnItsFirstTopicAlone()
+        {
+            var run = Run.Start("--add", "OpticsManager", "--field", "OpticsManager.moduleRoots=shadows,reflection,curvature,rays");
+            var shown = run.Show();
+            Assert.Contains("shadows", shown);
+            Assert.DoesNotContain("reflection", shown);
+            Assert.DoesNotContain("rays", shown);
+            Assert.Contains("text=\"Topic 1: Rectilinear Propagation (Shadows)\"", run.Show("welcomeText"));
+        }
+
+        [Fact]
+        public void IsobarsShareTheReferencesMassNumber()
+        {
+            var run = Run.Start("--add", "IsobarDemoController");
+            run.Input("set referenceDropdown 17");
+            Assert.Contains("A = 40", run.Show("fixedALabel"));
+            Assert.Contains("[slider 1 of 0..2]", run.Show("isobarSlider"));
+
+            run.Input("set isobarSlider 0");
+            Assert.Contains("text=\"Isobar: Cl-40   (Z=17, N=23)\"", run.Show("simulationLabel"));
+            run.Input("set isobarSlider 2");
+            Assert.Contains("text=\"Isobar: K-40   (Z=19, N=21)\"", run.Show("simulationLabel"));
+
+            // Hydrogen-1 has no isobar in the band: the slider holds one choice, itself.
+            run.Input("set referenceDropdown 0");
+            Assert.Contains("[slider 0 of 0..0]", run.Show("isobarSlider"));
+            Assert.Contains("Isobar: H-1", run.Show("simulationLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IsotonesShareTheReferencesNeutronCount()
+        {
+            var run = Run.Start("--add", "IsotoneDemoController");
+            run.Input("set referenceDropdown 17");
+            Assert.Contains("N = 22", run.Show("fixedNLabel"));
+
+            run.Input("set isotoneSlider 0");
+            Assert.Contains("text=\"Isotone: S-38   (Z=16, N=22)\"", run.Show("simulationLabel"));
+            run.Input("set isotoneSlider 5");
+            Assert.Contains("text=\"Isotone: Sc-43   (Z=21, N=22)\"", run.Show("simulationLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InclineHoldsTheBlockWhileFrictionCanMatchTheSlope()
+        {
+            var run = Run.Start("--add", "InclineStaticSim");
+            run.Input("type inputMass 10", "type inputAngle 30", "type inputMu 0.5");
+            Assert.Contains("text=\"R = mg cos(30°) = 85.0N\"", run.Show("formulaText"));
+            Assert.Contains("R: 85.0N | Fs(max): 42.5N", run.Show("liveStatsText"));
+            // tan 30° = 0.577 is past μ = 0.5, and short of μ = 0.6.
+            Assert.Contains("Status: SLIPPING!", run.Show("feedbackText"));
+            run.Input("type inputMu 0.6");
+            Assert.Contains("Status: STABLE", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
