@@ -95,9 +95,8 @@ namespace Tests
                 "--field", "ResonanceDetector.delayBeforeResonance=0.1",
                 "--field", "ResonanceController.resonanceDetector=ResonanceDetector",
                 "--field", "ResonanceController.hitFork=sourceFork",
-                "--field", "ResonanceController.listeningFork=listeningFork");
+                "--field", "ResonanceController.listeningFork=listeningFork", "--add", "ClickToStrike@sourceFork");
             var controller = (ResonanceController)run.Player.Added["ResonanceController"];
-            controller.HitTuningFork.gameObject.AddComponent<ClickToStrike>();
             run.Input("frames 1");
             Assert.Contains("text=\"256 Hz\"", run.Show("hitForkText"));
 
@@ -115,9 +114,8 @@ namespace Tests
                 "--field", "ResonanceDetector.delayBeforeResonance=0.1",
                 "--field", "ResonanceController.resonanceDetector=ResonanceDetector",
                 "--field", "ResonanceController.hitFork=sourceFork",
-                "--field", "ResonanceController.listeningFork=listeningFork");
+                "--field", "ResonanceController.listeningFork=listeningFork", "--add", "ClickToStrike@sourceFork");
             var controller = (ResonanceController)run.Player.Added["ResonanceController"];
-            controller.HitTuningFork.gameObject.AddComponent<ClickToStrike>();
             run.Input("frames 1");
             controller.SetListeningFrequency(512);
             Assert.Contains("text=\"512Hz\"", run.Show("listeningForkText"));
