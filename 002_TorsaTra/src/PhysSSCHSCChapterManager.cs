@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Utilities.Rx;
 using TelriRix;
 using TelriRix.UI;
 using Utilities.UI;
