@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Enums;
 using Script.Audio;
 using UnityEngine;
 

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Reflection;
+using BIO_CHA_3;
+using Script.NewInputSystem;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // Part 11 (root-a-c): the chapter framework (navigation bar, chapter data, section sequence).
+    public class RootACTests
+    {
+        static Run Bar(string sections) => Run.Start("--add", "ChapterInfoManager",
+            "--field", "ChapterInfoManager.ChapterName=Heart", "--field", "ChapterInfoManager.m_SectionList=" + sections,
+            "--add", "BottomTabController");
+
+        static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .SetValue(target, value);
+
+        // As a chapter scene holds it: the chapter with one SectionManager a section (each showing
+        // its own model), and a biology sequence that switches them.
+        static Run Chapter()
+        {
+            var run = Run.Start("--add", "BottomTabController");
+            var chapter = new GameObject("Chapter");
+            chapter.SetActive(false);
+            var info = chapter.AddComponent<ChapterInfoManager>();
+            Set(info, "useMigrationMediator", true);
+            Set(info, "ChapterName", "Heart");
+            foreach (var name in new[] { "Intro", "Pump" })
+            {
+                var model = new GameObject(name + " Model");
+                model.AddComponent<CameraPanner>();
+                var section = new GameObject(name).AddComponent<SectionManager>();
+                section.transform.SetParent(chapter.transform, false);
+                section.sectionName = name;
+                section.m_Transforms = new List<Transform> { model.transform };
+            }
+            var sequence = new GameObject("Sequence");
+            sequence.SetActive(false);
+            Set(sequence.AddComponent<BiologySequenceController>(), "chapterInfoManager", info);
+            chapter.SetActive(true);
+            sequence.SetActive(true);
+            run.Input("frames 40");
+            return run;
+        }
+
+        [Fact]
+        public void TheBarShowsTheChapterAndOneButtonASection()
+        {
+            var run = Bar("Intro,Pump,Valves");
+
+            string bar = run.Show("BottomTabController");
+            Assert.Contains("chapterTitleTextField text=\"Heart\"", bar);
+            Assert.Matches("m_Text text=\"Intro\"[\\s\\S]*m_Text text=\"Pump\"[\\s\\S]*m_Text text=\"Valves\"", bar);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnEmptySectionNameKeepsItsSlotButHidesItsButton()
+        {
+            var run = Bar("Intro,,Valves");
+
+            string bar = run.Show("BottomTabController");
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(bar, "m_BottomPanelButtonPrefab\\(Clone\\)").Count);
+            Assert.Contains("m_Text text=\"Valves\"", bar);
+        }
+
+        [Fact]
+        public void TheChapterOpensOnItsFirstSection()
+        {
+            var run = Chapter();
+
+            string all = run.Show();
+            Assert.Contains("Intro Model", all);
+            Assert.DoesNotContain("Pump Model", all);
+            // The names pass through the app's text processing, which wraps them in its font.
+            Assert.Contains(">Pump</font>", run.Show("BottomTabController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ASectionButtonSwitchesTheSectionAndLocksTheBarForTheFade()
+        {
+            var run = Chapter();
+
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#2\"");
+            Assert.Contains("[button disabled]", run.Show("BottomTabController"));
+
+            run.Input("frames 40");
+            string all = run.Show();
+            Assert.Contains("Pump Model", all);
+            Assert.DoesNotContain("Intro Model", all);
+            Assert.DoesNotContain("[button disabled]", run.Show("BottomTabController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheSectionAlreadyShownIgnoresItsButton()
+        {
+            var run = Chapter();
+
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#1\"");
+
+            Assert.DoesNotContain("[button disabled]", run.Show("BottomTabController"));
+            Assert.Contains("Intro Model", run.Show());
+        }
+    }
+}
