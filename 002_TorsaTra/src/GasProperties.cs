@@ -365,7 +365,7 @@ public class GasProperties : MonoBehaviour
         foreach (var g in gas)
         {
             var gasItem = g.GetComponent<GasItem>();
-            if (type == TemperatureController.TemperatureType.HOT)
+            if (type == TemperatureController.TemperatureType.HEAT)
             {
                 gasItem.UpdateSpeed(speed);
                 continue;
@@ -388,7 +388,7 @@ public class GasProperties : MonoBehaviour
         // The percent is truncated to whole kelvins: 0.8 × factor 1 gives 0, so small steps do
         // nothing.
         var updatePercentage = (int) (temperatureMeterUpdateFactor * percent);
-        if (type == TemperatureController.TemperatureType.HOT)
+        if (type == TemperatureController.TemperatureType.HEAT)
         {
             currentTempInKelvin += updatePercentage;
         }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UIElements (UI Toolkit): events and their callbacks.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
@@ -21,6 +22,17 @@ namespace UnityEngine.UIElements
     }
 
     public interface IEventHandler { }
+
+    // Which handler holds each pointer: the one that captured it last, until it releases it.
+    public static class PointerCaptureHelper
+    {
+        private static readonly Dictionary<int, IEventHandler> Captures = new Dictionary<int, IEventHandler>();
+        public static void CapturePointer(this IEventHandler handler, int pointerId) => Captures[pointerId] = handler;
+        public static void ReleasePointer(this IEventHandler handler, int pointerId)
+        {
+            if (Captures.TryGetValue(pointerId, out var holder) && holder == handler) Captures.Remove(pointerId);
+        }
+    }
 
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
     {
