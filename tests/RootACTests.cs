@@ -106,5 +106,34 @@ namespace Tests
             Assert.DoesNotContain("[button disabled]", run.Show("BottomTabController"));
             Assert.Contains("Intro Model", run.Show());
         }
+
+        [Fact]
+        public void TheAtomTimelineShowsOneModelAtATimeAndStopsAtItsEnds()
+        {
+            var run = Run.Start("--add", "Pelsatix.AtomModelSwitcher", "--field", "AtomModelSwitcher.models=Dalton,Bohr,Modern");
+            run.Input("frames 2");
+            Assert.Contains("slider [slider 0 of 0..2]", run.Show("AtomModelSwitcher"));
+
+            run.Input("click nextButton", "click nextButton", "click nextButton", "frames 2");
+
+            string shown = run.Show("AtomModelSwitcher");
+            Assert.Contains("slider [slider 2 of 0..2]", shown);
+            Assert.Contains("  Modern ", shown);
+            Assert.DoesNotContain("  Dalton ", shown);
+            Assert.DoesNotContain("  Bohr ", shown);
+            Assert.Contains("titleText text=\"Bohr: Quantized Orbits\"", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBallRidesTheWaveAtItsSpeed()
+        {
+            var run = Run.Start("--add", "BallFollowWave");
+            run.Input("frames 20");
+
+            // 21 frames of 1/60 s at 2 units a second: x = 0.70, on the wave's crest offset by 0.5.
+            Assert.Contains("BallFollowWave pos=(0.70, 1.37, 0.00)", run.Show("BallFollowWave"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -14,7 +14,7 @@ public class TransverseWaveEdge : MonoBehaviour
     public float speed = 1f;
     [Header("Anchor")] public Transform anchor;
     [Header("Spring Connection Points")] public List<int> springIndices = new List<int> { 0 };
-    public List<Vector3> SpringAttachmentWorldPositions { get; private set; }
+    public List<Vector3> SpringAttachmentWorldPositions { get; private set; } = new List<Vector3>();
 
     private LineRenderer lineRenderer;
     private EdgeCollider2D edgeCollider;
