@@ -20,9 +20,24 @@ namespace Tests
 
         // As a chapter scene holds it: the chapter with one SectionManager a section (each showing
         // its own model), and a biology sequence that switches them.
-        static Run Chapter()
+        // As a chapter scene holds it: the chapter with one SectionManager a section (each showing
+        // its own model; the first with two sub-sections), a biology sequence that switches them
+        // and, with subSectionPanel, the sub-section panel with its row prefab.
+        static Run Chapter(bool subSectionPanel = false)
         {
-            var run = Run.Start("--add", "BottomTabController");
+            var run = subSectionPanel ? Run.Start("--add", "BottomTabController", "--add", "SectionUIInteraction",
+                    "--field", "SectionUIInteraction.definitionScroll=Definition/definitionScroll",
+                    "--field", "SectionUIInteraction.definitionText=Definition/definitionText")
+                : Run.Start("--add", "BottomTabController");
+            if (subSectionPanel)
+            {
+                var row = new GameObject("Row", typeof(RectTransform));
+                row.SetActive(false);
+                row.AddComponent<UnityEngine.UI.Image>();
+                row.AddComponent<UnityEngine.UI.Button>();
+                new GameObject("Label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(row.transform, false);
+                Set(Object.FindFirstObjectByType<SectionUIInteraction>(), "buttonPrefab", row.transform);
+            }
             var chapter = new GameObject("Chapter");
             chapter.SetActive(false);
             var info = chapter.AddComponent<ChapterInfoManager>();
@@ -32,10 +47,20 @@ namespace Tests
             {
                 var model = new GameObject(name + " Model");
                 model.AddComponent<CameraPanner>();
-                var section = new GameObject(name).AddComponent<SectionManager>();
-                section.transform.SetParent(chapter.transform, false);
+                var sectionObject = new GameObject(name);
+                sectionObject.transform.SetParent(chapter.transform, false);
+                var section = sectionObject.AddComponent<SectionManager>();
                 section.sectionName = name;
                 section.m_Transforms = new List<Transform> { model.transform };
+                if (name == "Intro")
+                    foreach (var (part, definition) in new[] { ("Atria", "Upper chambers"), ("Ventricles", "Lower chambers") })
+                    {
+                        var holderObject = new GameObject(part);
+                        holderObject.transform.SetParent(section.transform, false);
+                        var holder = holderObject.AddComponent<SubSectionInfoHolder>();
+                        holder.subSectionName = part;
+                        holder.definition = definition;
+                    }
             }
             var sequence = new GameObject("Sequence");
             sequence.SetActive(false);
@@ -44,6 +69,35 @@ namespace Tests
             sequence.SetActive(true);
             run.Input("frames 40");
             return run;
+        }
+
+        [Fact]
+        public void TheFirstSectionListsItsSubSectionsAndShowsTheFirst()
+        {
+            var run = Chapter(subSectionPanel: true);
+
+            string panel = run.Show("SectionUIInteraction");
+            Assert.Contains(">Intro</font>", panel);
+            Assert.Matches(">Atria</font>[\\s\\S]*>Ventricles</font>", panel);
+            Assert.Contains(">Upper chambers</font>", panel);
+            string chapter = run.Show("Chapter");
+            Assert.Contains("Atria", chapter);
+            Assert.DoesNotContain("Ventricles", chapter);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ASubSectionRowSwitchesTheSubSectionAndItsDefinition()
+        {
+            var run = Chapter(subSectionPanel: true);
+
+            run.Input("click \"Row(Clone)#2\"", "frames 40");
+
+            Assert.Contains(">Lower chambers</font>", run.Show("SectionUIInteraction"));
+            string chapter = run.Show("Chapter");
+            Assert.Contains("Ventricles", chapter);
+            Assert.DoesNotContain("Atria", chapter);
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         [Fact]
