@@ -72,7 +72,13 @@ namespace Player
                 }
                 i++;
             }
-            if (scene == null && adds.Count == 0) { scene = FirstScene; adds.Add(FirstScreen); }
+            if (scene == null && adds.Count == 0)
+            {
+                // The first screen with the values its scene holds: the sign-in path and the scene it opens.
+                scene = FirstScene; adds.Add(FirstScreen);
+                fields.Insert(0, FirstScreen + ".loginUrl=https://apiservice.example/oauth/token");
+                fields.Insert(1, FirstScreen + ".sceneName=MenuScene");
+            }
 
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
@@ -91,11 +97,18 @@ namespace Player
         // As a scene file would: the component on its own object, its serialized values set before Awake.
         private void Add(string typeName, List<string> fields)
         {
-            var type = FindType(typeName);
-            var go = new GameObject(type.Name);
+            // PARENT/TYPE: the component goes on PARENT's child of the type's name (the blank that a field of
+            // PARENT made, or a new one), as a scene nests a panel's parts.
+            int slash = typeName.LastIndexOf('/');
+            var type = FindType(typeName.Substring(slash + 1));
+            var parent = slash < 0 ? null : Find(typeName.Substring(0, slash)).transform;
+            var go = parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
+            if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             Added[typeName] = component;
+            var empty = new HashSet<string>();
             foreach (var f in fields)
             {
                 int eq = f.IndexOf('=');
@@ -105,15 +118,17 @@ namespace Player
                 if (owner != typeName && owner != type.Name) continue;
                 var field = Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
+                // "null": the scene's slot is left empty, so no blank fills it.
+                if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { empty.Add(field.Name); continue; }
                 field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
-            FillPlaceholders(component, go, 0);
+            FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);
         }
 
         // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
         // component gets its own references filled the same way, a few levels deep.
-        private static void FillPlaceholders(Component component, GameObject go, int depth)
+        private static void FillPlaceholders(Component component, GameObject go, int depth, ISet<string> empty = null)
         {
             foreach (var field in Serializer.SerializedFields(component.GetType()))
             {
@@ -121,7 +136,7 @@ namespace Player
                 if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(component) is Array slots)
                     for (int i = 0; i < slots.Length; i++)
                         if (!(slots.GetValue(i) as Object)) slots.SetValue(Placeholder(field.Name + i, field.FieldType.GetElementType(), go), i);
-                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object) continue;
+                if (!typeof(Object).IsAssignableFrom(field.FieldType) || field.GetValue(component) as Object || empty != null && empty.Contains(field.Name)) continue;
                 var blank = Placeholder(field.Name, field.FieldType, go);
                 if (blank == null) continue;
                 field.SetValue(component, blank);
@@ -193,7 +208,7 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text);
+                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.

@@ -5,7 +5,6 @@ using TexDrawLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using TorsaTra._SSC.Scripts.Physics.Chapter16;
 
 namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 {
