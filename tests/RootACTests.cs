@@ -189,5 +189,21 @@ namespace Tests
             Assert.Contains("BallFollowWave pos=(0.70, 1.37, 0.00)", run.Show("BallFollowWave"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheAnimationSliderFollowsTheAnimationUntilPaused()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.AnimationSliderControl");
+            run.Input("frames 30");
+            Assert.Contains("slider [slider 0.50", run.Show("AnimationSliderControl"));
+
+            run.Input("click toggleButton", "frames 30");
+
+            string shown = run.Show("AnimationSliderControl");
+            Assert.Contains("slider [slider 0.50", shown);
+            Assert.Contains("playImage", shown);
+            Assert.DoesNotContain("pauseImage", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
