@@ -1,0 +1,424 @@
+using Xunit;
+
+namespace Tests
+{
+    // Part 10 (modules): the _SSC and _TALTANOR chapter modules and the DalnoTo labs.
+    public class ModulesTests
+    {
+        private const string Heat = "_SSC.Script.Physic.Cha06Heat_On_Matter.";
+
+        [Fact]
+        public void MoleConverterTurnsHalfAMoleOfCarbonDioxideIntoMassVolumeAndParticles()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Ch6.MoleConverterController");
+            run.Input("set sldMoles 0.5");
+
+            Assert.Contains("text=\"22.00 g\"", run.Show("txtScaleReadout"));
+            Assert.Contains("text=\"11.20 L\"", run.Show("txtBalloonVolume"));
+            Assert.Contains("text=\"3.011 x 10²³\"", run.Show("txtParticleCount"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TemperatureLabConvertsBoilingWaterToFahrenheitAndKelvin()
+        {
+            var run = Run.Start("--add", Heat + "TemperatureLab");
+            run.Input("type inputC 100", "frames 2");
+
+            Assert.Contains("[input \"212.00\"]", run.Show("inputF"));
+            Assert.Contains("[input \"373.15\"]", run.Show("inputK"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TemperatureLabKeepsTheLastWorkingWhenTheInputIsNoNumber()
+        {
+            var run = Run.Start("--add", Heat + "TemperatureLab");
+            run.Input("type inputC abc", "frames 2");
+
+            Assert.Contains("= 9/5(30.00) + 32 = 86.00°F", run.Show("mathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TemperatureChangeOfTenCelsiusIsEighteenFahrenheitAndTenKelvin()
+        {
+            var run = Run.Start("--add", Heat + "DeltaSimulation");
+            run.Input("type inputDeltaC 10", "frames 2");
+
+            Assert.Contains("ΔC=10.0, ΔF=18.0, ΔK=10.0", run.Show("explanationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LinearExpansionOfSeventeenPerMillionKelvinIsCopper()
+        {
+            var run = Run.Start("--add", Heat + "LinearExpansionLab");
+            run.Input("set l2Slider 100.051", "frames 2");
+
+            Assert.Contains("=17.0 × 10<sup>-6</sup>", run.Show("alphaText"));
+            Assert.Contains("(Copper)", run.Show("materialText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LinearExpansionOutsideEveryMetalsBandNamesNoMetal()
+        {
+            var run = Run.Start("--add", Heat + "LinearExpansionLab");
+            run.Input("type l1Input 200", "type t2Input 136.89", "set l2Slider 200.046", "frames 2");
+
+            Assert.Contains("=2.3 × 10<sup>-6</sup>", run.Show("alphaText"));
+            Assert.Contains("text=\"\"", run.Show("materialText"));
+        }
+
+        [Fact]
+        public void FreeFallFromFortyFourMetresTakesThreeSecondsAndEndsAtTwentyNineMetresASecond()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter2Motion.GravityMotionSimulators");
+            run.Input("type inputH 44.1", "frames 2");
+
+            Assert.Contains("t = 3.00\\\\ \\\\text{s}", run.Show("sResultTxt"));
+            Assert.Contains("v = 29.4\\\\ \\\\text{ms}", run.Show("vResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string CrissCross = "DalnoTo.Topic3_CrissCrossFormulas";
+
+        private static Run StartCrissCross() =>
+            Run.Start("--add", CrissCross, "--field", CrissCross + ".guessAButtons=a1,a2,a3", "--field", CrissCross + ".guessBButtons=b1,b2,b3");
+
+        [Fact]
+        public void CrissCrossOfSodiumAndChlorineWritesSodiumChloride()
+        {
+            var run = StartCrissCross();
+            run.Input("click a1", "click b1", "click crissCrossButton", "frames 80");
+
+            Assert.Contains("NaCl", run.Show("finalFormulaText"));
+            Assert.Contains("✅", run.Show("guessFeedbackText"));
+            Assert.Contains("text=\"\"", run.Show("rawFormulaText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CrissCrossOfMagnesiumAndOxygenStrikesOutMg2O2AndReducesItToMgO()
+        {
+            var run = StartCrissCross();
+            run.Input("click a1", "click b1", "click crissCrossButton", "frames 80", "click nextPairButton", "frames 1",
+                "click a2", "click b2", "click crissCrossButton", "frames 150");
+
+            Assert.Contains("<s><font=\\\"LiberationSans SDF\\\">Mg<sub>2</sub>O<sub>2</sub></s>", run.Show("rawFormulaText"));
+            Assert.Contains("MgO", run.Show("finalFormulaText"));
+        }
+
+        [Fact]
+        public void CrissCrossWithAWrongGuessStillRevealsTheFormulaButNotAsCorrect()
+        {
+            var run = StartCrissCross();
+            run.Input("click a2", "click b3", "click crissCrossButton", "frames 80");
+
+            Assert.Contains("NaCl", run.Show("finalFormulaText"));
+            Assert.DoesNotContain("✅", run.Show("guessFeedbackText"));
+        }
+
+        [Fact]
+        public void CrissCrossWaitsForBothGuessesBeforeItCanRun()
+        {
+            var run = StartCrissCross();
+            run.Input("click a1");
+
+            Assert.Contains("crissCrossButton [button disabled]", run.Show("crissCrossButton"));
+        }
+
+        [Fact]
+        public void AmmoniumRadicalRevealsItsSinglePlusChargeOnceAnswered()
+        {
+            const string Ions = "DalnoTo.Topic2_PolyatomicIons";
+            var run = Run.Start("--add", Ions, "--field", Ions + ".chargeChoiceButtons=c1,c2,c3", "--field", Ions + ".chargeChoiceLabels=l1,l2,l3");
+
+            Assert.Contains("text=\"???\"", run.Show("chargeBadgeText"));
+            run.Input("click c1", "frames 2");
+
+            Assert.Contains("text=\"+\"", run.Show("chargeBadgeText"));
+            Assert.Contains("NH<sub>4</sub>", run.Show("quizFeedbackText"));
+            Assert.Contains("c1 [button disabled]", run.Show("c1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChlorineHasSevenValenceElectronsAndItsValencyStaysHiddenUntilGuessed()
+        {
+            var run = Run.Start("--add", "DalnoTo.Topic1_ValencyVsValenceElectrons");
+            run.Input("click nextElementButton", "frames 2");
+
+            Assert.Contains("(Cl)", run.Show("elementNameText"));
+            Assert.Contains("): 7", run.Show("valenceElectronText"));
+            Assert.Contains(": ???", run.Show("valencyText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NobleGasShowcaseMovesFromHeliumToNeon()
+        {
+            var run = Run.Start("--add", "DalnoTo.Topic3_NobleGasShowcase");
+            run.Input("click nextButton", "frames 2");
+
+            Assert.Contains("(Ne)", run.Show("elementNameText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AmmoniaAndHydrogenChlorideMeetFortyOnePercentFromTheHydrogenChlorideEnd()
+        {
+            const string Graham = "DalnoTo.Diffusion3D.GrahamDiffusion3D";
+            var run = Run.Start("--add", Graham, "--field", Graham + ".raceDuration=0.5");
+            run.Input("click startButton", "frames 200");
+
+            Assert.Contains("Ring formed!", run.Show("statusText"));
+            Assert.Contains("Ring is 41% from", run.Show("verdictText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Antacid = "_SSC.Script.Chemistry.StomachModule.AntacidNeutralizerController";
+
+        private static Run StartAntacid() =>
+            Run.Start("--add", Antacid, "--field", Antacid + ".antacidCardButtons=card1,card2,card3", "--field", Antacid + ".antacidNameLabels=name1,name2,name3");
+
+        [Fact]
+        public void CalciumCarbonateNeutralisesStomachAcidToPhFourAndAHalf()
+        {
+            var run = StartAntacid();
+            Assert.Contains("text=\"Calcium Carbonate\"", run.Show("name3"));
+            run.Input("click card3", "frames 150");
+
+            Assert.Contains("text=\"CaCO₃\"", run.Show("equationBaseFormulaText"));
+            Assert.Contains("text=\"CaCl₂\"", run.Show("equationSaltFormulaText"));
+            Assert.Contains("(pH 4.5)", run.Show("currentStateText"));
+            Assert.Contains("text=\"SAFE\"", run.Show("stateBadgeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AntacidResetReturnsTheStomachToItsAcidDanger()
+        {
+            var run = StartAntacid();
+            run.Input("click card1", "frames 150", "click resetButton", "frames 2");
+
+            Assert.Contains("text=\"DANGER\"", run.Show("stateBadgeText"));
+            Assert.Contains("(pH 1.5)", run.Show("currentStateText"));
+        }
+
+        [Fact]
+        public void AntacidCardsPageToTheFourthAntacid()
+        {
+            var run = StartAntacid();
+            run.Input("click nextAntacidPageButton");
+
+            Assert.Contains("text=\"Sodium Bicarbonate\"", run.Show("name1"));
+            Assert.Contains("nextAntacidPageButton [button disabled]", run.Show("nextAntacidPageButton"));
+        }
+
+        [Fact]
+        public void TracerScanNeedsTheFertiliserFirstThenTracesThePhosphorus()
+        {
+            const string Tracer = "DalnoTo.TracerScan";
+            var run = Run.Start("--add", Tracer, "--field", Tracer + ".scanSeconds=0.5");
+            Assert.Contains("scanButton [button disabled]", run.Show("scanButton"));
+
+            run.Input("click applyButton", "click scanButton", "frames 40");
+
+            Assert.Contains("✔", run.Show("messageText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeatNeededIsMassTimesSpecificHeatTimesTheRiseInTemperature()
+        {
+            var run = Run.Start("--add", Heat + "HeatSimulation");
+            run.Input("type t2Input 60", "type sInput 400", "frames 2");
+
+            Assert.Contains("Q = 1.00 \\\\times 400.00 \\\\times (60.00 - 10.00)", run.Show("mathStepsText"));
+            Assert.Contains("Q = 20000.00", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FiftyMetreRodHeatedByAHundredKelvinGrowsFiftyFiveMillimetres()
+        {
+            var run = Run.Start("--add", Heat + "ThermalSimulator");
+            run.Input("type input_T2 120", "frames 2");
+
+            Assert.Contains("l_2 = 50.0550m", run.Show("totalText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Pressure = "_TALTANOR.Script.Physic.Chapter5Pressure.PressurePhysicsSim";
+
+        [Fact]
+        public void PressureIsForceOverArea()
+        {
+            var run = Run.Start("--add", Pressure);
+            run.Input("type inputForce 500", "frames 1");
+            Assert.Contains("Pressure = 500.0 Pa", run.Show("resultText"));
+
+            run.Input("type inputArea 2", "frames 1");
+            Assert.Contains("Pressure = 250.0 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureTakesAnAreaOfZeroAsTheSmallestArea()
+        {
+            var run = Run.Start("--add", Pressure);
+            run.Input("type inputForce 500", "type inputArea 0", "frames 1");
+
+            Assert.Contains("Pressure = 5000.0 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Transformer = "_TALTANOR.Script.Physic.Chapter12.TransformerManager";
+
+        [Fact]
+        public void TransformerSecondaryCurrentFollowsFromTheVoltages()
+        {
+            var run = Run.Start("--add", Transformer);
+            run.Input("type inputIp 8", "frames 1");
+
+            Assert.Contains("text=\"4.00 A\"", run.Show("isValue"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TransformerTurnsGroupSolvesTheSecondaryCurrentFromTheTurns()
+        {
+            var run = Run.Start("--add", Transformer);
+            run.Input("click btnN", "type inputNs 400", "frames 1");
+
+            Assert.Contains("\\\\frac{n_p}{n_s}", run.Show("mathStepsText"));
+            Assert.Contains("text=\"1.25 A\"", run.Show("isValue"));
+        }
+
+        [Fact]
+        public void WaveSpeedIsFrequencyTimesWavelength()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter7.WaveSimulations");
+            run.Input("type inputFrequency 0.5", "type inputWavelength 0.8", "frames 1");
+
+            Assert.Contains("Result (v) = <color=#4ADE80>0.40 ms", run.Show("resultText"));
+            Assert.Contains("[input \"0.40\" disabled]", run.Show("inputVelocity"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SafetyModuleSwitchesFromLearningToTheTestAndBack()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Module4.SafetyModuleMaster");
+            run.Input("click btnStartTest");
+
+            var testing = run.Show();
+            Assert.Contains("phase2Testing", testing);
+            Assert.DoesNotContain("phase1Learning", testing);
+
+            run.Input("click btnBackToLearning");
+            var learning = run.Show();
+            Assert.Contains("phase1Learning", learning);
+            Assert.DoesNotContain("phase2Testing", learning);
+        }
+
+        [Fact]
+        public void MotionCarStartsWithItsCameraRigBesideIt()
+        {
+            const string Car = "_TALTANOR.Script.Physic.Chapter2Motion.EducationCarMotionOptimized";
+            var run = Run.Start("--add", Car, "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@EducationCarMotionOptimized",
+                "--field", "CameraPiroritySetup.cameras=cam0,cam1");
+            run.Input("frames 2");
+
+            Assert.Contains("2.00 ms<sup>-1</sup>", run.Show("mathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RipeningTheMangoTurnsItsSourAcidsIntoSugars()
+        {
+            const string Mango = "_SSC.Script.Chemistry.Module1.MangoModuleController";
+            var run = Run.Start("--add", Mango, "--field", Mango + ".atomSpawnPoints=s1,s2", "--field", Mango + ".sourAtoms=citric",
+                "--field", Mango + ".sweetAtoms=glucose", "--field", Mango + ".ripenDuration=0.5");
+            Assert.Contains("citric(Clone)", run.Show());
+
+            run.Input("click btnTimeLapse", "frames 60");
+
+            var ripe = run.Show();
+            Assert.Contains("glucose(Clone)", ripe);
+            Assert.DoesNotContain("citric(Clone)", ripe);
+            Assert.Contains("panelSweetSugars", ripe);
+            Assert.DoesNotContain("panelSourAcids", ripe);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Octet = "DalnoTo.Topic2_OctetDuetPuzzle";
+
+        [Fact]
+        public void SodiumReachesItsOctetByGivingItsOneElectron()
+        {
+            var run = Run.Start("--add", Octet);
+            Assert.Contains("(Na)", run.Show("elementNameText"));
+
+            run.Input("click giveChoiceButton", "frames 60");
+            Assert.Contains("✅", run.Show("feedbackText"));
+
+            run.Input("click nextButton", "frames 2");
+            Assert.Contains("(Mg)", run.Show("elementNameText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SodiumTakingSevenElectronsIsMarkedWrong()
+        {
+            var run = Run.Start("--add", Octet);
+            run.Input("click gainChoiceButton", "frames 2");
+
+            Assert.Contains("❌", run.Show("feedbackText"));
+            Assert.Contains("giveChoiceButton [button disabled]", run.Show("giveChoiceButton"));
+        }
+
+        [Fact]
+        public void TwoProtonsTwoNeutronsAndOneElectronMakeAHeliumIonOfMassFour()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Ch3.Module1_AtomBuilder");
+            run.Input("click btnAddProton", "click btnAddProton", "click btnAddNeutron", "click btnAddNeutron", "click btnAddElectron", "frames 2");
+
+            Assert.Contains("text=\"He\"", run.Show("txtSymbol"));
+            Assert.Contains("text=\"4\"", run.Show("txtMass"));
+            Assert.Contains("text=\"+1\"", run.Show("txtCharge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CarFromFiveMetresASecondAcceleratingAtTwoForTenSecondsReachesTwentyFive()
+        {
+            // The graph's axis labels are clones of a text template, as the scene holds one.
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI",
+                "--add", "_TALTANOR.Script.Physic.Chapter2Motion.VelocityGraphUI",
+                "--field", "VelocityGraphUI.labelTemplateX=TextMeshProUGUI", "--field", "VelocityGraphUI.labelTemplateY=TextMeshProUGUI",
+                "--add", "_SSC.Script.Physic.Chapter2Motion.EducationCarPhysic", "--field", "EducationCarPhysic.velocityGraph=VelocityGraphUI",
+                "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@EducationCarPhysic", "--field", "CameraPiroritySetup.cameras=cam0,cam1");
+            run.Input("type inputU 5", "type inputA 2", "type inputT 10", "click simulateButton", "frames 2");
+
+            Assert.Contains("[input \"25.00\" disabled]", run.Show("inputV"));
+            Assert.Contains("Velocity v: 25.00 m/s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TwoProtonsDroppedOnTheThreeDimensionalAtomMakeAHeliumNucleusWithChargeTwo()
+        {
+            var run = Run.Start("--add", "DalnoTo.AtomBuilderManager3D", "--add", "DalnoTo.ParticleButton3D",
+                "--field", "ParticleButton3D.manager=AtomBuilderManager3D", "--field", "ParticleButton3D.particleType=Proton");
+            run.Input("click ParticleButton3D", "click ParticleButton3D", "frames 2");
+
+            Assert.Contains("text=\"He\"", run.Show("elementSymbolText"));
+            Assert.Contains("+2", run.Show("chargeText"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(run.Show("AtomBuilderManager3D"), @"\bProton pos=").Count);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
