@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using _TALTANOR.Script.Physic.Chapter2Motion;
-using _SSC.Script.Physic.Chapter2Motion;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
