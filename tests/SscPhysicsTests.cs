@@ -333,5 +333,29 @@ namespace Tests
             Assert.Contains(">1 V<", run.Show("resultLabel"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ResistivityLabComparesTheConductivityOfTwoWires()
+        {
+            var run = Run.Start("--add", Ns + "Chapter11.ResistivityLab");
+            run.Input("set modeDropdown 3", "click playButton", "frames 250");
+
+            // ρ = RA/L: AB 20 × 10⁻⁹ / 2 = 10⁻⁸ Ω m, CD 40 × 5 × 10⁻⁹ / 1 = 2 × 10⁻⁷ Ω m.
+            Assert.Contains(@"\\boxed{\\sigma_{AB} > \\sigma_{CD}}", run.Show("eq1ResultTxt"));
+            Assert.Contains("1 × 10<sup>8</sup>", run.Show("resultLabel"));
+            Assert.Contains("5 × 10<sup>6</sup>", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResistivityLabStretchedWireScalesByLengthOverArea()
+        {
+            var run = Run.Start("--add", Ns + "Chapter11.ResistivityLab");
+            run.Input("set modeDropdown 2", "frames 2");
+
+            // Twice the length on half the area: R₂ = 2 × 2 × 4 Ω.
+            Assert.Contains(@"\\boxed{R_{2} = 16\\ \\Omega}", run.Show("eq1ResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

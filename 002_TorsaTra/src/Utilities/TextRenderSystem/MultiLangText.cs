@@ -50,6 +50,9 @@ namespace Utilities.TextRenderSystem
         const int CacheLimit = 512;
         static readonly Dictionary<string, string> _cache = new Dictionary<string, string>(CacheLimit);
 
+        // A western digit as its Bangla digit; any other character as it is.
+        public static char BanglaDigit(char c) => c >= '0' && c <= '9' ? (char)('\u09E6' + (c - '0')) : c;
+
         public static string Process(this string input)
         {
             if (string.IsNullOrEmpty(input)) return input;

@@ -4,6 +4,60 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
     using System; using System.Collections.Generic; using System.Globalization; using System.Linq; using System.Text; using TMPro; using UnityEngine; using UnityEngine.SceneManagement; using UnityEngine.UI;
     public partial class ResistivityLab : MonoBehaviour
     {
+        // The static fields declare no values: the palette is the chapter 11 labs' one, the
+        // materials are the book's resistivity table, and the tabs, presets and unknown wires are
+        // the problems the lab's texts ask.
+        static ResistivityLab()
+        {
+            Inv = CultureInfo.InvariantCulture;
+            Ink = new Color32(220, 232, 247, 255);
+            Muted = new Color32(143, 163, 194, 255);
+            Field = new Color32(63, 214, 196, 255);
+            Pos = new Color32(255, 94, 120, 255);
+            Gold = new Color32(212, 175, 55, 255);
+            Bad = new Color32(255, 59, 59, 255);
+            MeterInk = new Color32(242, 245, 250, 255);
+            LabelBack = new Color(0.031f, 0.071f, 0.122f, 0.72f);
+            ElectronGlow = new Color32(0, 229, 255, 255);
+            // rho in Ω·m at 20 °C, al the temperature coefficient per °C.
+            Mats = new[]
+            {
+                new Mat { k = "silver", nm = "রুপা", g = "রুপার", rho = 1.6e-8, al = 0.0038, c = new Color32(222, 226, 232, 255) },
+                new Mat { k = "copper", nm = "তামা", g = "তামার", rho = 1.7e-8, al = 0.0039, c = new Color32(214, 124, 72, 255) },
+                new Mat { k = "aluminium", nm = "অ্যালুমিনিয়াম", g = "অ্যালুমিনিয়ামের", rho = 2.8e-8, al = 0.0039, c = new Color32(190, 198, 208, 255) },
+                new Mat { k = "tungsten", nm = "টাংস্টেন", g = "টাংস্টেনের", rho = 5.5e-8, al = 0.0045, c = new Color32(140, 146, 158, 255) },
+                new Mat { k = "iron", nm = "লোহা", g = "লোহার", rho = 1.0e-7, al = 0.005, c = new Color32(110, 112, 118, 255) },
+                new Mat { k = "nichrome", nm = "নাইক্রোম", g = "নাইক্রোমের", rho = 1.0e-6, al = 0.0004, alloy = true, c = new Color32(168, 150, 120, 255) },
+            };
+            // An unknown wire: material, true diameter (mm), zero error of the gauge (mm).
+            Secrets = new[]
+            {
+                new object[] { "nichrome", 0.5, 0.02 },
+                new object[] { "iron", 0.8, -0.01 },
+                new object[] { "aluminium", 0.6, 0.0 },
+            };
+            // A preset: title, L (m), d (mm), material, I (A), T (°C).
+            Presets = new[]
+            {
+                new object[] { "বাড়ির তামার তার", 10.0, 1.5, "copper", 10.0, 20.0 },
+                new object[] { "হিটারের নাইক্রোম কুণ্ডলী", 5.0, 0.5, "nichrome", 4.0, 800.0 },
+                new object[] { "বাল্বের টাংস্টেন ফিলামেন্ট", 0.5, 0.05, "tungsten", 0.3, 1500.0 },
+            };
+            Tabs = new[]
+            {
+                new Tab { id = "prac", mode = "prac", title = "পরীক্ষা: অজানা তারের আপেক্ষিক রোধ", src = "পাঠ্যবই", dur = 3f, defMat = "nichrome",
+                    def = new Dictionary<string, double> { { "L", 50 }, { "I", 0.2 }, { "d", 0.5 }, { "e0", 0.02 }, { "gap", 1.0 }, { "inw", 0 } } },
+                new Tab { id = "findL", mode = "findL", title = "রোধ থেকে তারের দৈর্ঘ্য", src = "পাঠ্যবই", dur = 4f, defMat = "nichrome",
+                    def = new Dictionary<string, double> { { "R", 100 }, { "rmm", 0.2 } } },
+                new Tab { id = "stretch", mode = "stretch", title = "তার টেনে লম্বা করলে রোধ", src = "পাঠ্যবই", dur = 4f, defMat = "copper",
+                    def = new Dictionary<string, double> { { "R1", 4 }, { "k", 2 }, { "af", 0.5 }, { "vol", 0 } } },
+                new Tab { id = "compare", mode = "compare", title = "দুই তারের পরিবাহকত্ব তুলনা", src = "পাঠ্যবই", dur = 4f, defMat = "copper",
+                    def = new Dictionary<string, double> { { "R1", 20 }, { "L1", 2 }, { "A1", 10 }, { "R2", 40 }, { "L2", 1 }, { "A2", 5 } } },
+                new Tab { id = "explore", mode = "explore", title = "উপাদান, দৈর্ঘ্য, ব্যাস ও তাপমাত্রা", src = "পাঠ্যবই", dur = 4f, defMat = "copper",
+                    def = new Dictionary<string, double> { { "L", 10 }, { "dmm", 1 }, { "I", 5 }, { "T", 20 } } },
+            };
+        }
+
         // ===== Inspector tweaks – visual =====
         [Header("Labels"), Range(10f, 48f)]
         public float labelFontPx = 22f;
@@ -231,7 +285,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         // ===== data =====
         readonly List<Ctrl> _ctrls = new List<Ctrl>();
         readonly List<Row> _rows = new List<Row>();
-        void kjy(string k, string label, float min, float max, float step, string unit)
+        void Add(string k, string label, float min, float max, float step, string unit)
         { _ctrls.Add(new Ctrl { key = k, label = label, min = min, max = max, step = step, unit = unit }); }
     }
 }

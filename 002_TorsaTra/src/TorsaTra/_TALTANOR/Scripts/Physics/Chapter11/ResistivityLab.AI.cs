@@ -7,21 +7,6 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     public partial class ResistivityLab : MonoBehaviour
     {
-        private Canvas _labelCanvas;                      //標籤用的Canvas
-        private struct StageLabel                         //一個世界標籤
-        {
-            public RectTransform root;                    //標籤根（底掛Image與Text）
-            public Image box, edge;                       //填色與突邊
-            public TextMeshProUGUI text;                  //字
-            public string raw;                            //上次的原始字串
-            public bool used;                             //本幀有無人給它
-        }
-        private struct LabelLook                          //各類標籤的配色與字勢
-        {
-            public Color back, border, sub, light;        //底、框、引注、主體內的輔助色
-            public float size, subSize;                   //倍率
-            public Vector2 pad;                           //外擴
-        }
         private static LabelLook LookFor(string key)      //依類別定配色
         {
             Color errorBack = new Color(0.27450982f, 0.047058824f, 0.07058824f, 0.85f);  //錯誤/警示底
@@ -178,8 +163,6 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             // Doubling the array keeps appends amortised O(1); this assumes _labels starts with a
             // non-zero length, since doubling 0 stays 0.
             if (_labelCount >= _labels.Length) System.Array.Resize(ref _labels, _labels.Length * 2);
-            // StageLabel is a struct, so the copy stored here and the one returned are separate; a
-            // change to raw or used on the returned copy does not reach the pool entry.
             _labels[_labelCount] = sl; _labelIndex[key] = _labelCount++;
             return sl;
         }
