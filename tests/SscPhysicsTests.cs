@@ -357,5 +357,48 @@ namespace Tests
             Assert.Contains(@"\\boxed{R_{2} = 16\\ \\Omega}", run.Show("eq1ResultTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void EnergyLabSeriesBulbsDrawTheCurrentOfTheirJoinedResistance()
+        {
+            var run = Run.Start("--add", Ns + "Chapter11.EnergyLab");
+            run.Input("set modeDropdown 0", "click playButton", "frames 250");
+
+            // Each 100 W bulb at 220 V is 484 Ω; two in series take 220 / 968 A.
+            Assert.Contains(@"\\boxed{I = 0.227\\ \\text{A}}", run.Show("eq1ResultTxt"));
+            Assert.Contains("0.227 A", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyLabComparesTheMonthsEnergyOfFansAndBulbs()
+        {
+            var run = Run.Start("--add", Ns + "Chapter11.EnergyLab");
+            run.Input("set modeDropdown 6", "frames 2");
+
+            // 3 × 100 W × 8 h × 30 days = 72 kWh; 4 × 60 W × 6 h × 30 days = 43.2 kWh.
+            Assert.Contains(@"W_{1} = 72,\\ W_{2} = 43.2", run.Show("eq1ResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The lab's control rows, as its scene holds them: one slider row in a layout group, cloned per control.
+        private static Run EnergyLabWithRows() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup",
+            "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "TMPro.TMP_InputField@Slider",
+            "--add", Ns + "Chapter11.EnergyLab@VerticalLayoutGroup");
+
+        [Fact]
+        public void EnergyLabWarnsWhenTheDevicesDrawMoreThanTheFuse()
+        {
+            var run = EnergyLabWithRows();
+            run.Input("set modeDropdown 3", "frames 2");
+            // The rows keep the problem's own values, not the clamp of the slider's range.
+            Assert.Contains("[slider 80 of 25..150]", run.Show("Slider"));
+            Assert.Contains(@"I_{total} = 2\\ \\text{A}\\ < 5", run.Show("eq1ExplanationTxt"));
+
+            // Fan 80 W + bulb 60 W + fridge 300 W at 220 V draw 2 A, over a 1 A fuse.
+            run.Input("type Slider_1_2_3_4 1", "frames 2");
+            Assert.Contains(@"I_{total} = 2\\ \\text{A}\\ > 1", run.Show("eq1ExplanationTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -66,6 +66,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             SetButtonText(resetButton, "Reset");
             playButton?.onClick.AddListener(StartPlay);
             resetButton?.onClick.AddListener(LoadTab);
+            // The problem titles fill the dropdown, in the table's order, as SelectTab reads its index.
+            if (modeDropdown) { modeDropdown.ClearOptions(); modeDropdown.AddOptions(Tabs.Select(t => Utilities.TextRenderSystem.MultiLangText.Process(t.title)).ToList()); }
             modeDropdown?.onValueChanged.AddListener(SelectTab);
             for (int i = 0; i < _rows.Count; i++) SetupRow(i);
             _started = true;
@@ -335,8 +337,11 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 if (row.label) row.label.text = Utilities.TextRenderSystem.MultiLangText.Process(c.label + " [" + c.unit + "]");
                 if (row.unit && row.unit.gameObject.activeSelf) row.unit.gameObject.SetActive(false);
                 row.slider.wholeNumbers = false;
+                double keep = Val(c.key);
                 row.slider.minValue = c.min;
                 row.slider.maxValue = c.max;
+                // A range that clamps the slider fires onValueChanged: the problem's own value stands.
+                _v[c.key] = keep;
                 row.slider.SetValueWithoutNotify((float)Val(c.key));
                 SetInput(row.input, Val(c.key));
             }

@@ -8,6 +8,32 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
 {
     public partial class EnergyLab : MonoBehaviour
     {
+        // The problem table and the switchable devices declare no values: each tab is one of the
+        // questions the lab words (by id), with the values those questions name.
+        static EnergyLab()
+        {
+            DevKeys = new[] { "fan", "bulb", "fridge", "iron" };
+            DevNames = new[] { "ফ্যান", "বাল্ব", "ফ্রিজ", "ইস্ত্রি" };
+            Tabs = new[]
+            {
+                new Tab { id = "113", mode = "series", title = "শ্রেণিতে যুক্ত বাল্বে প্রবাহ", src = "পাঠ্যবই", dur = 4f,
+                    def = new Dictionary<string, double> { { "P", 100 }, { "V", 220 }, { "N", 2 } } },
+                new Tab { id = "114", mode = "res", title = "অফিসের বাতির রোধ", src = "পাঠ্যবই", dur = 4f, fanN = 3, fanP = 100, bulbN = 4,
+                    def = new Dictionary<string, double> { { "P", 60 }, { "V", 220 } } },
+                new Tab { id = "115", mode = "res", title = "তমালের বাসার বাতির রোধ", src = "পাঠ্যবই", dur = 4f, fanN = 3, fanP = 70, bulbN = 5,
+                    def = new Dictionary<string, double> { { "P", 60 }, { "V", 220 } } },
+                new Tab { id = "116", mode = "cur", title = "ফ্যানের প্রবাহ ও ফিউজ", src = "পাঠ্যবই", dur = 4f,
+                    def = new Dictionary<string, double> { { "fan", 80 }, { "bulb", 60 }, { "fridge", 300 }, { "iron", 1000 }, { "F", 5 }, { "V", 220 },
+                        { "on_fan", 1 }, { "on_bulb", 1 }, { "on_fridge", 1 }, { "on_iron", 0 } } },
+                new Tab { id = "117", mode = "energy", title = "বাতিতে ব্যয়িত বিদ্যুৎ শক্তি", src = "পাঠ্যবই", dur = 4f, single = true,
+                    def = new Dictionary<string, double> { { "bN", 5 }, { "bP", 60 }, { "bH", 10 }, { "rate", 5 } } },
+                new Tab { id = "118", mode = "energy", title = "এক মাসের বিদ্যুৎ খরচ", src = "পাঠ্যবই", dur = 4f,
+                    def = new Dictionary<string, double> { { "fN", 3 }, { "fP", 70 }, { "fH", 8 }, { "bN", 5 }, { "bP", 60 }, { "bH", 6 }, { "D", 30 }, { "rate", 5 } } },
+                new Tab { id = "119", mode = "energy", title = "ফ্যান না বাতি: কোনটিতে বেশি শক্তি", src = "পাঠ্যবই", dur = 4f, compare = true,
+                    def = new Dictionary<string, double> { { "fN", 3 }, { "fP", 100 }, { "fH", 8 }, { "bN", 4 }, { "bP", 60 }, { "bH", 6 }, { "D", 30 }, { "rate", 5 } } },
+            };
+        }
+
         // ========== data ==========
 
         class Part { public GameObject go; public bool used; }

@@ -713,8 +713,11 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 // wholeNumbers is off because snapping to step is done in the slider listener,
                 // which allows steps such as 0.5.
                 row.slider.wholeNumbers = false;
+                double keep = _v[c.key];
                 row.slider.minValue = c.min;
                 row.slider.maxValue = c.max;
+                // A range that clamps the slider fires onValueChanged: the problem's own value stands.
+                _v[c.key] = keep;
                 // Both set without notify, so loading values does not re-enter OnValueEdited.
                 row.slider.SetValueWithoutNotify((float)_v[c.key]);
                 SetInput(row.input, _v[c.key]);

@@ -360,8 +360,11 @@ public partial class ResistivityLab : MonoBehaviour {
             if (r.label) r.label.text = MultiLangText.Process(c.label + " [" + c.unit + "]");
             if (r.unit && r.unit.gameObject.activeSelf) r.unit.gameObject.SetActive(false);
             r.slider.wholeNumbers = false;
+            double keep = Val(c.key);
             r.slider.minValue = c.min;
             r.slider.maxValue = c.max;
+            // A range that clamps the slider fires onValueChanged: the problem's own value stands.
+            _v[c.key] = keep;
             r.slider.SetValueWithoutNotify((float)Val(c.key));
             SetInput(r.input, Val(c.key));
         }

@@ -442,7 +442,10 @@ public partial class ResistorLab : MonoBehaviour
             // wholeNumbers is turned off because steps such as 0.5 A are snapped in the listener
             // instead.
             row.slider.wholeNumbers = false;
+            double keep = Val(c.key);
             row.slider.minValue = c.min; row.slider.maxValue = c.max;
+            // A range that clamps the slider fires onValueChanged: the problem's own value stands.
+            _v[c.key] = keep;
             // Values are set without notify so filling the rows does not trigger Changed for every
             // control.
             row.slider.SetValueWithoutNotify((float)Val(c.key));

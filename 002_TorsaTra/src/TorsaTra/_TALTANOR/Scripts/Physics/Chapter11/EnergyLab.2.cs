@@ -58,7 +58,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             tex.Apply();
             // The 10 px slice borders match the corner radius, so corners stay round however far
             // the label stretches.
-            return Sprite.Create(tex, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 100f,
+            return UnityEngine.Sprite.Create(tex, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 100f,
                 0, SpriteMeshType.FullRect, new Vector4(10, 10, 10, 10));
         }
 
