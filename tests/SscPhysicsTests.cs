@@ -382,14 +382,14 @@ namespace Tests
         }
 
         // The lab's control rows, as its scene holds them: one slider row in a layout group, cloned per control.
-        private static Run EnergyLabWithRows() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup",
+        private static Run Chapter11LabWithRows(string lab) => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup",
             "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "TMPro.TMP_InputField@Slider",
-            "--add", Ns + "Chapter11.EnergyLab@VerticalLayoutGroup");
+            "--add", Ns + "Chapter11." + lab + "@VerticalLayoutGroup");
 
         [Fact]
         public void EnergyLabWarnsWhenTheDevicesDrawMoreThanTheFuse()
         {
-            var run = EnergyLabWithRows();
+            var run = Chapter11LabWithRows("EnergyLab");
             run.Input("set modeDropdown 3", "frames 2");
             // The rows keep the problem's own values, not the clamp of the slider's range.
             Assert.Contains("[slider 80 of 25..150]", run.Show("Slider"));
@@ -398,6 +398,31 @@ namespace Tests
             // Fan 80 W + bulb 60 W + fridge 300 W at 220 V draw 2 A, over a 1 A fuse.
             run.Input("type Slider_1_2_3_4 1", "frames 2");
             Assert.Contains(@"I_{total} = 2\\ \\text{A}\\ > 1", run.Show("eq1ExplanationTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResistivityLabClampsATypedDiameterToTheRowsRange()
+        {
+            var run = Chapter11LabWithRows("ResistivityLab");
+            run.Input("set modeDropdown 4", "frames 2");
+            // 10 m of 1 mm copper: R = 1.7 × 10⁻⁸ × 10 / (π × 10⁻⁶ / 4).
+            Assert.Contains(@"\\boxed{R = 0.2165\\ \\Omega", run.Show("eq1ResultTxt"));
+
+            run.Input("type Slider_1 9", "frames 2");
+            Assert.Contains("[slider 3 of 0.05..3]", run.Show("Slider_1"));
+            Assert.Contains(@"\\boxed{R = 0.02405\\ \\Omega", run.Show("eq1ResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResistivityLabHotWireResistanceGrowsWithTheTemperatureCoefficient()
+        {
+            var run = Chapter11LabWithRows("ResistivityLab");
+            run.Input("set modeDropdown 4", "set Slider_1_2_3 520", "frames 2");
+
+            // R(1 + αΔT) = 0.2165 × (1 + 0.0039 × 500).
+            Assert.Contains(@"R_{T} = R(1 + \\alpha \\Delta T) = 0.6385", run.Show("eq1ExplanationTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
