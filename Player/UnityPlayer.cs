@@ -315,6 +315,9 @@ namespace Player
             data.eligibleForClick = true;
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             var clickTarget = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            // A world object with a collider takes the click as Unity's mouse messages.
+            if (clickTarget == null && target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+            { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
         }

@@ -1,0 +1,307 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    // Part 12 (root-d-h): the stand-alone simulations of the root files D* to H*.
+    public class RootDHTests
+    {
+        // The job with its UI references on a separate Canvas, as a scene holds them, so a lab that
+        // clears its own children keeps its controls.
+        private static Run StartOnCanvas(string type, params string[] uiFields)
+        {
+            var args = new List<string> { "--add", "UnityEngine.Canvas", "--add", type };
+            foreach (var f in uiFields) args.AddRange(new[] { "--field", $"{type}.{f}=Canvas/{f}" });
+            return Run.Start(args.ToArray());
+        }
+
+        private static T Added<T>(Run run) where T : Component => (T)run.Player.Added[typeof(T).Name];
+
+        // --- Half-life ---
+
+        [Fact]
+        public void HalfLifeShowsTheRemainingFractionAfterTwoHalfLives()
+        {
+            var run = StartOnCanvas("HalfLifeManager", "timeSlider", "halfLifeSlider", "statsText", "logicText", "timeInputField", "halfLifeInputField");
+            run.Input("type halfLifeInputField 10", "type timeInputField 20");
+
+            Assert.Contains("= <b>2.00</b> (number of half-lives)", run.Show("logicText"));
+            Assert.Contains("<b>0.2500</b> fraction or <b>25.00%</b>", run.Show("logicText"));
+            Assert.Contains("Total atoms (N₀): <b>900</b>", run.Show("statsText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HalfLifeInputsAreClampedOrPutBack()
+        {
+            var run = StartOnCanvas("HalfLifeManager", "timeSlider", "halfLifeSlider", "statsText", "logicText", "timeInputField", "halfLifeInputField");
+            run.Input("type timeInputField 30", "type timeInputField abc", "type halfLifeInputField 5000");
+
+            // Unreadable text puts the slider's value back; a half-life past the maximum is clamped, and
+            // the time axis then covers five half-lives.
+            Assert.Contains("[input \"30.0\"]", run.Show("timeInputField"));
+            Assert.Contains("[input \"2000.0\"]", run.Show("halfLifeInputField"));
+            Assert.Contains("[slider 30 of 0..10000]", run.Show("timeSlider"));
+
+            // A shorter half-life shrinks the time axis to its floor of 20 and pulls the time down with it.
+            run.Input("set halfLifeSlider 2");
+            Assert.Contains("[slider 20 of 0..20]", run.Show("timeSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- De Broglie orbitals ---
+
+        [Fact]
+        public void DeBroglieOrbitGrowsWithTheQuantumNumber()
+        {
+            var run = Run.Start("--add", "DeBroglieSimulation");
+            run.Input("key UpArrow", "key UpArrow", "key Space");
+
+            var sim = Added<DeBroglieSimulation>(run);
+            Assert.Equal(3, sim.quantumNumber);
+            // Unfolded, the orbit of radius 2 × 3² is a line one circumference long.
+            var line = sim.GetComponentsInChildren<LineRenderer>().Single();
+            Assert.Equal("UnfoldedOrbital", line.name);
+            Assert.Equal(-Mathf.PI * 18f, line.GetPosition(0).x, 3);
+            Assert.Contains("UnfoldedOrbital", run.Show());
+
+            run.Input("key UpArrow", "key UpArrow", "key UpArrow", "key DownArrow", "key DownArrow", "key DownArrow", "key DownArrow", "key DownArrow");
+            Assert.Equal(1, sim.quantumNumber);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Thermodynamic relations ---
+
+        [Fact]
+        public void AdiabaticPressureVolumeCurveIsDrawnUpToTheChosenVolume()
+        {
+            const string X = "DifferentRelationsBetweenThermodynamicVariables";
+            var run = Run.Start("--add", X, "--field", X + ".vSlider=vGroup/vSlider", "--field", X + ".pSlider=pGroup/pSlider");
+            GameObject.Find("vSlider").GetComponent<Slider>().maxValue = 10;
+            run.Input("set vSlider 2");
+
+            // p = 10 / V^1.4 from V = 1 in steps of 0.1.
+            var line = Added<DifferentRelationsBetweenThermodynamicVariables>(run).lineRenderer;
+            Assert.InRange(line.positionCount, 10, 11);
+            Assert.Equal(10f, line.GetPosition(0).y, 3);
+            Assert.Equal(10f / Mathf.Pow(1.5f, 1.4f), line.GetPosition(5).y, 3);
+            Assert.Contains("constantText text=\"T = constant\"", run.Show());
+            Assert.DoesNotContain("pGroup", run.Show());
+
+            run.Input("set vSlider 0.5");
+            Assert.Equal(0, line.positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Escape velocity ---
+
+        [Fact]
+        public void EscapeVelocityLaunchPastTheThresholdStopsTheBody()
+        {
+            var run = Run.Start("--add", "EscapeVelocityController");
+            var body = GameObject.Find("m_LaunchObjectRB").GetComponent<Rigidbody>();
+            run.Input("type m_Input fast", "click m_Button", "frames 70");
+            Assert.False(body.isKinematic);
+
+            // From 600 on, the body escapes: after a second it is held where it is.
+            run.Input("type m_Input 700", "click m_Button", "frames 70");
+            Assert.True(body.isKinematic);
+            Assert.Contains("Velocity: 0.00", run.Show("m_VelocityText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FirstEquationOfMotionLogsTheStartingSpeed()
+        {
+            var run = Run.Start("--add", "Equation1OfMotionUIController");
+            Assert.Contains("[Log] 0.5", run.Input("set v0Slider 0.5"));
+        }
+            // --- Free fall: kinetic and potential energy ---
+
+        private static Run StartFreeFall(string type, params string[] rows)
+        {
+            var args = new List<string> { "--add", type };
+            // Each input sits with its slider in a row that the modes show and hide.
+            foreach (var x in rows) args.AddRange(new[] { "--field", $"{type}.input{x}=group{x}/input{x}", "--field", $"{type}.slider{x}=group{x}/slider{x}" });
+            return Run.Start(args.ToArray());
+        }
+
+        [Fact]
+        public void FreeFallKineticEnergyFollowsTheChosenSpeed()
+        {
+            var run = StartFreeFall("FreeFallingKineticEnergy", "M", "H", "T", "V", "X");
+            run.Input("type inputM 4", "type inputV 10");
+
+            Assert.Contains(@"E_k = 200\\ \\text{J}", run.Show("eq1ResultTxt"));
+            Assert.Contains("v = 10 m/s", run.Show("targetMarkerLabel"));
+
+            run.Input("click playButton", "frames 130");
+            Assert.DoesNotContain("text=\"0 s\"", run.Show("hudTimeLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FreeFallKineticEnergyModesTakeTimeOrClampTheSpeed()
+        {
+            var run = StartFreeFall("FreeFallingKineticEnergy", "M", "H", "T", "V", "X");
+            // A speed past the ground-impact speed √(2gh) = 44.27 m/s is held there.
+            run.Input("type inputM 1", "type inputV 100");
+            Assert.Contains("[slider 44.27189 of 0..44.27189]", run.Show("sliderV"));
+
+            var modes = GameObject.Find("modeDropdown").GetComponent<TMPro.TMP_Dropdown>();
+            modes.AddOptions(new List<string> { "v", "t", "h/2", "x", "ground" });
+            run.Input("set modeDropdown 1");
+            Assert.Contains("groupT", run.Show());
+            Assert.DoesNotContain("groupV", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FreeFallPotentialEnergyIsMassTimesGTimesHeight()
+        {
+            var run = StartFreeFall("FreeFallingPotentialEnergy", "M", "H", "T", "V");
+            run.Input("type inputM 3", "type inputH 50");
+
+            Assert.Contains(@"E_p = 1470\\ \\text{J}", run.Show("eq1ResultTxt"));
+            Assert.Contains("h = 50 m", run.Show("topHeightLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gas particles' graphs ---
+
+        [Fact]
+        public void GasParticleGraphsShowAndHideFromTheirWorldButtons()
+        {
+            var run = Run.Start("--add", "GasParticlesEnergyController");
+            Assert.DoesNotContain("speedGraphGO", run.Show());
+
+            run.Input("click speedGraphShowButton", "click averageSpeedShowButton", "click averageSpeedShowButton");
+            var lab = Added<GasParticlesEnergyController>(run);
+            Assert.True(lab.showSpeedGraph);
+            Assert.False(lab.showAverageSpeed);
+            Assert.Contains("speedGraphGO", run.Show());
+            Assert.DoesNotContain("averageSpeedAreaGO", run.Show());
+            Assert.Same(lab.hideGraphButtonSprite, lab.speedGraphShowButton.iconRenederer.sprite);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            // --- Density of shapes ---
+
+        [Fact]
+        public void DensityOfABlockIsItsMassOverItsVolume()
+        {
+            var run = Run.Start("--add", "DensityModuleUIManager");
+            run.Input("set massSlider 0.5", "set dim1Slider 0.5", "set dim2Slider 0.5", "set dim3Slider 0.5");
+
+            Assert.Contains("Volume (V) = 0.1250 m³", run.Show("realTimeMathText"));
+            Assert.Contains("Density (ρ) = 4.00 kg/m³", run.Show("realTimeMathText"));
+            Assert.Contains("A ", run.Show("problemText"));
+
+            // A sphere takes its radius alone: the other two sliders are hidden.
+            GameObject.Find("shapeDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Block", "Cylinder", "Sphere" });
+            run.Input("set shapeDropdown 2");
+            Assert.DoesNotContain("dim2Slider", run.Show());
+            Assert.Contains($"Volume (V) = {4f / 3f * Mathf.PI * 0.125f:F4} m³", run.Show("realTimeMathText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gravitational acceleration topics ---
+
+        [Fact]
+        public void GravitationalAccelerationTopicsStepOnEachClickAndWrap()
+        {
+            var run = Run.Start("--add", "GravitationalAcceleration11", "--field", "GravitationalAcceleration11.actions=topic0,topic1,topic2");
+            run.Input("click GravitationalAcceleration11");
+            // The second topic keeps the first beside it.
+            Assert.Contains("topic0", run.Show());
+            Assert.Contains("topic1", run.Show());
+
+            run.Input("click GravitationalAcceleration11");
+            Assert.DoesNotContain("topic1", run.Show());
+            Assert.Contains("topic2", run.Show());
+
+            run.Input("click GravitationalAcceleration11");
+            Assert.Contains("topic0", run.Show());
+            Assert.DoesNotContain("topic2", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            // --- DNA replication ---
+
+        [Fact]
+        public void DnaReplicationPairsEachBaseWithItsComplement()
+        {
+            var run = Run.Start("--add", "UnityEngine.MeshRenderer", "--add", "DNAReplication", "--field", "DNAReplication.nucleotidePrefab=MeshRenderer",
+                "--field", "DNAReplication.basePairs=4", "--field", "DNAReplication.buildDelay=0", "--field", "DNAReplication.connectorGrowTime=0.05");
+            run.Input("frames 60");
+
+            var dna = Added<DNAReplication>(run);
+            var bases = dna.GetComponentsInChildren<MeshRenderer>().Select(r => r.sharedMaterial.name).ToList();
+            Assert.Equal(8, bases.Count);
+            // Strand A is laid first, then strand B from the top down, each with the complementary base.
+            var pairs = new Dictionary<string, string> { ["baseA"] = "baseT", ["baseT"] = "baseA", ["baseC"] = "baseG", ["baseG"] = "baseC" };
+            for (int i = 0; i < 4; i++) Assert.Equal(pairs[bases[i]], bases[7 - i]);
+            Assert.Equal(4, dna.transform.Find("StrandB").GetComponent<LineRenderer>().positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            // --- Height of a mountain from a pendulum ---
+
+        [Fact]
+        public void MountainHeightFollowsTheDropInThePendulumsG()
+        {
+            var run = Run.Start("--add", "DeterminationOfHeightOfAMountain");
+            run.Input("frames 2");
+            // At the start g' is the surface g less one band: the pendulum starts one band above the foot.
+            Assert.Contains("(g') = 9.80ms", run.Show("DeterminationOfHeightOfAMountain/gText"));
+
+            // Carried up to the top band, as a drag would: g' = 9.81 - 0.03.
+            GameObject.Find("simplePendulum").transform.position = new Vector3(0, 8, 0);
+            run.Input("frames 2");
+            float g = 9.81f - 0.03f;
+            Assert.Contains($"(g') = {g:F2}ms", run.Show("DeterminationOfHeightOfAMountain/gText"));
+            Assert.Contains($"(h) = {(Mathf.Sqrt(9.81f / g) - 1) * 6.378e+6f:F2}m", run.Show("hText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            // --- Magnetic dipoles ---
+
+        [Fact]
+        public void DipolesTurnAlongTheFieldAndItsOppositeSetAgainstIt()
+        {
+            var run = Run.Start("--add", "MagneticFieldManager", "--add", "UniformMagneticField",
+                "--add", "MagneticMaterial", "--field", "MagneticMaterial.type=Paramagnetic", "--field", "MagneticMaterial.susceptibility=300",
+                "--add", "DipoleGridVisualizer", "--field", "DipoleGridVisualizer.material=MagneticMaterial", "--field", "DipoleGridVisualizer.dipoles=d0",
+                "--add", "DipolePairGridVisualizer", "--field", "DipolePairGridVisualizer.upDipoles=up0", "--field", "DipolePairGridVisualizer.downDipoles=down0");
+            run.Input("frames 90");
+
+            // A paramagnet at 300 K in a unit field along x: M = (300 / 300) H.
+            Assert.Equal(1f, Added<MagneticMaterial>(run).magnetization.x, 3);
+            Assert.True(Vector3.Dot(GameObject.Find("d0").transform.forward, Vector3.right) > 0.99f);
+            Assert.Equal(1f, Vector3.Dot(GameObject.Find("up0").transform.forward, Vector3.right), 3);
+            Assert.Equal(-1f, Vector3.Dot(GameObject.Find("down0").transform.forward, Vector3.right), 3);
+
+            // Switched off, the field leaves the dipoles as they stand.
+            Added<UniformMagneticField>(run).fieldOn = false;
+            run.Input("frames 5");
+            Assert.Equal(Vector3.zero, Added<MagneticMaterial>(run).magnetization);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DiamagnetArrowsPointAgainstTheBarMagnetsField()
+        {
+            var run = Run.Start("--add", "BarMagnetField",
+                "--add", "MagneticMaterialResponse", "--field", "MagneticMaterialResponse.materialType=Diamagnetic", "--field", "MagneticMaterialResponse.magnet=BarMagnetField",
+                "--add", "DipoleArrowVisualizer", "--field", "DipoleArrowVisualizer.material=MagneticMaterialResponse", "--field", "DipoleArrowVisualizer.arrows=arrow0");
+            // The north pole to the left of the arrows, the south pole far to the right: the field runs along +x.
+            GameObject.Find("northPole").transform.position = new Vector3(-1, 0, 0);
+            GameObject.Find("southPole").transform.position = new Vector3(50, 0, 0);
+            // The material's renderer has its material, as in the scene.
+            GameObject.Find("rend").GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            run.Input("frames 90");
+
+            Assert.True(Vector3.Dot(GameObject.Find("arrow0").transform.forward, Vector3.left) > 0.99f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
+}
