@@ -211,5 +211,93 @@ namespace Tests
             Assert.Contains("(15 / 20) × 100 = 75%", Plain(run.Show("Result")));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The chapter 5 ions lab: formulas, octet, noble gases, bonding and ions (part 0 to 4).
+        static Run Ions(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch5.Ions.IonsLab",
+            "--field", "IonsLab.part=" + part);
+
+        [Fact]
+        public void CountingThreeCarbonsAndEightHydrogensUnlocksPropanesFormulas()
+        {
+            var run = Ions(0);
+            var input = new System.Collections.Generic.List<string> { "frames 2" };
+            for (int i = 0; i < 2; i++) input.Add("click \"Stepper/Button#2\"");
+            for (int i = 0; i < 7; i++) input.Add("click \"Stepper/Button#4\"");
+            input.Add("click \"Action Bar/Button#2\"");
+            input.Add("frames 1");
+            run.Input(input.ToArray());
+
+            string f = run.Show("Two Formulas");
+            Assert.Contains("C<sub>3</sub>H<sub>8</sub>", f);
+            Assert.Contains("H - C - C - C - H", f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AWrongCountLeavesTheFormulasHidden()
+        {
+            var run = Ions(0);
+            run.Input("frames 2", "click \"Stepper/Button#2\"", "click \"Action Bar/Button#2\"", "frames 1");
+
+            Assert.DoesNotContain("<sub>", run.Show("Two Formulas"));
+        }
+
+        [Fact]
+        public void JoiningMethaneGivesCarbonEightAndEachHydrogenTwo()
+        {
+            var run = Ions(1);
+            run.Input("frames 2", "click \"Answer Buttons/Button#4\"", "click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Matches("CH<sub>4</sub></font>\"\\s+Cell text=\"8\"\\s+Cell text=\"2\"", run.Show("Octet Table"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BerylliumChlorideEndsWithFourAroundBeryllium()
+        {
+            var run = Ions(1);
+            run.Input("frames 2", "click \"Molecule Buttons/Button#5\"", "click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Matches("BeCl<sub>2</sub></font>\"\\s+Cell text=\"4\"\\s+Cell text=\"8\"", run.Show("Octet Table"));
+        }
+
+        [Fact]
+        public void PickingHeliumNeonAndArgonAsStableIsRight()
+        {
+            var run = Ions(2);
+            run.Input("frames 2", "click \"Choice Buttons/Button#1\"", "click \"Choice Buttons/Button#3\"",
+                "click \"Choice Buttons/Button#5\"", "click \"Ask Card/Button\"", "frames 1");
+            string right = run.Show("Noble Panel/Note Card");
+
+            var wrong = Ions(2);
+            wrong.Input("frames 2", "click \"Choice Buttons/Button#2\"", "click \"Ask Card/Button\"", "frames 1");
+
+            Assert.Contains("<b>wVK", right);
+            Assert.DoesNotContain("<b>wVK", wrong.Show("Noble Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReleasedHydrogenAtomsMoveInFromTheFarEnd()
+        {
+            var run = Ions(3);
+            run.Input("frames 2", "click \"Answer Buttons/Button#2\"", "click \"Action Bar/Button\"", "frames 30");
+
+            var slider = System.Text.RegularExpressions.Regex.Match(run.Show("Distance Card/Slider"), "slider (\\d+) of");
+            Assert.True(int.Parse(slider.Groups[1].Value) < 734);
+            Assert.Contains("<b>wVK", run.Show("Bond Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SodiumGivingOneElectronBecomesTheSodiumCation()
+        {
+            var run = Ions(4);
+            run.Input("frames 2", "click \"Answer Buttons/Button#1\"", "click \"Action Bar/Button#1\"", "frames 90");
+
+            Assert.Contains("Value text=\"10\"", run.Show("Count Card"));
+            Assert.Contains("Na<sup>+</sup>", run.Show("Made Ions"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

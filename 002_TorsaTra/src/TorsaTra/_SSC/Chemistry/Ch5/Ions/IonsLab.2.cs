@@ -387,7 +387,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
         }
 
         // tone: 0 neutral · 1 good · 2 fault.
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool on = !string.IsNullOrEmpty(s);

@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using TorsaTra._SSC.Chemistry.Ch3.AtomicModel;
-using TorsaTra._SSC.Chemistry.Ch5.PeriodicTable;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -311,7 +310,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             bev.SetSiblingIndex(0);
         }
 
-        private RectTransform Card(Transform parent, string objName, Color color, float radius, RectOffset pad, float spacing)
+        private RectTransform Card(Transform parent, string objName, Color color, float radius, RectOffset pad, float spacing = 8f)
         {
             RectTransform card = UiRect(objName, parent);
             bool fresh = _fresh;

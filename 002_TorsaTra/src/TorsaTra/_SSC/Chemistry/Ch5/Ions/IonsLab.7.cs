@@ -113,7 +113,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
         }
 
         // A small section label with an optional right-hand note.
-        void SectionHeader(Transform parent, string title, string right)
+        void SectionHeader(Transform parent, string title, string right = null)
         {
             var row = HBox(parent, 8, TextAnchor.MiddleLeft, "Section Header");
             var t = Txt(row, title, 16, CAccent, FontStyles.Bold, TextAlignmentOptions.Left, "Title");
@@ -191,7 +191,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
 
         // --- Layout / image primitives ---------------------------------------
 
-        void Rule(Transform parent, Color c, float height)
+        void Rule(Transform parent, Color c, float height = 1f)
         {
             var rt = UiRect("Rule", parent);
             var le = Get<LayoutElement>(rt.gameObject);
@@ -339,7 +339,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
         }
 
         // Rounded-rect texture with an optional ring band `stroke` pixels wide.
-        static Texture2D RoundTexture(int r, float stroke)
+        static Texture2D RoundTexture(int r, float stroke = 0f)
         {
             // There is a 2px margin on each side, so the antialiased edge never touches the
             // texture border. For example, r = 32 gives 68×68 with cen = 34.

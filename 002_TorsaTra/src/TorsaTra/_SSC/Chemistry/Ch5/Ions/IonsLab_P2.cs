@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using TeachingCore;
-using TeachingCore.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
