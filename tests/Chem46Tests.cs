@@ -299,5 +299,92 @@ namespace Tests
             Assert.Contains("Na<sup>+</sup>", run.Show("Made Ions"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The chapter 5 bonding lab: ionic, covalent, properties, metallic, virtual lab (part 0 to 4).
+        static Run Bonding(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch5.Bonding.BondingLab",
+            "--field", "BondingLab.part=" + part);
+
+        [Fact]
+        public void SodiumSendsItsElectronToChlorineAndTheEquationIsWritten()
+        {
+            var run = Bonding(0);
+            run.Input("frames 2", "click \"Answer Buttons/Button#2\"", "click \"Action Bar/Button#1\"", "frames 70");
+
+            Assert.Contains("Na<sup>+</sup>", run.Show("Equations"));
+            Assert.Contains("<b>NaCl ", Plain(run.Show("Ionic Panel/Note Card")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NitrogenIsFullOnlyWithThreeSharedPairs()
+        {
+            var run = Bonding(1);
+            run.Input("frames 2", "click \"Molecule Buttons/Button#5\"", "click \"Action Bar/Button#2\"", "frames 70");
+            Assert.DoesNotContain("N≡N", Plain(run.Show("Bond Table")));
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 70");
+
+            Assert.Matches("Cell text=\"3\"", run.Show("Bond Table/Row#5"));
+            Assert.Contains("N≡N", Plain(run.Show("Bond Table/Row#5")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HydrogenCannotShareTwoPairs()
+        {
+            var run = Bonding(1);
+            run.Input("frames 2", "click \"Action Bar/Button#2\"", "frames 70");
+
+            Assert.DoesNotContain("Count", run.Show("Covalent Model"));
+            Assert.Contains("2", Plain(run.Show("Covalent Panel/Note Card")));
+        }
+
+        [Fact]
+        public void NaphthaleneMeltsAtEightyAndSaltAtEightHundredOne()
+        {
+            var run = Bonding(2);
+            run.Input("frames 2", "set \"Temperature Card/Slider\" 500", "frames 1");
+            string half = Plain(run.Show("Results/Row#1"));
+
+            run.Input("set \"Temperature Card/Slider\" 850", "frames 1");
+
+            Assert.Contains("80°C", half);
+            Assert.DoesNotContain("801", half);
+            Assert.Contains("801°C", Plain(run.Show("Results/Row#1")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SolidSaltLeavesTheBulbDark()
+        {
+            var run = Bonding(2);
+            run.Input("frames 2", "click \"Mode Card#3\"", "click \"Action Bar/Button#1\"", "frames 90");
+
+            Assert.Contains("KwVb", run.Show("Results/Row#3"));
+        }
+
+        [Fact]
+        public void BatteryCurrentIsMarkedAfterTheElectronsRun()
+        {
+            var run = Bonding(3);
+            run.Input("frames 2", "click \"Answer Buttons/Button#2\"", "click \"Action Bar/Button#1\"", "frames 100");
+
+            Assert.DoesNotContain("evwK", run.Show("Check Card/Info Row#1"));
+            Assert.Contains("evwK", run.Show("Check Card/Info Row#2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DissolvedSaltLightsTheBulbAndIsJudgedIonic()
+        {
+            var run = Bonding(4);
+            run.Input("frames 2", "click \"Action Bar/Button#1\"", "frames 300", "click \"Action Bar/Button#2\"", "frames 150",
+                "click \"Action Bar/Button#3\"", "frames 1");
+
+            string row = run.Show("Lab Notebook/Row#1");
+            Assert.Contains("<color=#FFD43B>", row);
+            Assert.Contains("<color=#8CE99A>", row);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -95,7 +95,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             return t;
         }
 
-        private void SectionHeader(Transform parent, string title, string right)
+        private void SectionHeader(Transform parent, string title, string right = null)
         {
             var row = HBox(parent, 8f, TextAnchor.MiddleLeft, "Section Header");
             var t = Txt(row, title, 16f, CAccent, FontStyles.Bold, TextAlignmentOptions.Left, "Title");
@@ -170,7 +170,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             return img;
         }
 
-        private void Rule(Transform parent, UnityEngine.Color c, float height)
+        private void Rule(Transform parent, UnityEngine.Color c, float height = 1f)
         {
             var go = UiRect("Rule", parent);
             var le = Get<LayoutElement>(go.gameObject);
@@ -243,7 +243,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             rt.offsetMax = new Vector2(-r, -t);
         }
 
-        private static void Flex(GameObject go, float w)
+        private static void Flex(GameObject go, float w = 1f)
         {
             var le = Get<LayoutElement>(go);
             // preferredWidth 0 makes the width come entirely from the flexible share of leftover

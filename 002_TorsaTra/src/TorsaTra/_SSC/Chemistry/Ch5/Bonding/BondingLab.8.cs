@@ -386,8 +386,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             if (Application.isPlaying)
             {
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_resultBox, _mid);
-                Ch3Layout.KeepInFree(_titleBlock, _mid);
+                Ch3Layout.KeepInFree(_resultBox, _mid, 20f);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f);
             }
             MirrorTitle();
             // The sky follows the stage position every frame after movement has been applied.

@@ -361,7 +361,7 @@ public partial class BondingLab : MonoBehaviour
     /// Give an element a light-falls-top / darkens-bottom sheen plus a
     /// drop-shadow under it, and (except for kind 2) a bevel child drawn
     /// behind its other children.
-    void Depth(Image img, int kind)
+    void Depth(Image img, int kind = 1)
     {
         if (!img) return;
         var ag = Get<AtomicGradient>(img.gameObject);

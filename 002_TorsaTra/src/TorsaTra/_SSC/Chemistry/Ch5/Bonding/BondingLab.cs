@@ -33,7 +33,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             }
         }
 
-        private void Note(TextMeshProUGUI t, string s, int tone)
+        private void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (t == null)
             {
@@ -120,7 +120,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                 Flex(lane.gameObject, 1f);
             }
 
-            RectTransform fr = UiRect("Fill", lane.transform, stretch: true);
+            RectTransform fr = UiRect("Fill", lane.transform, keep: true);
             // _fresh is copied before Get is called, probably because Get can change it; the same
             // pattern is used for fc and fr in BuildGuideCard.
             bool fresh = _fresh;
@@ -249,7 +249,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                 Flex(_gTitle.gameObject, 1f);
             }
 
-            RectTransform close = UiRect("Close", head, stretch: true);
+            RectTransform close = UiRect("Close", head, keep: true);
             bool fc = _fresh;
             Image cimg = Get<Image>(close.gameObject);
             if (fc)
@@ -261,7 +261,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                 cimg.color = new Color(1f, 1f, 1f, 0.10f);
                 for (var k = 0; k < 2; k++) // a ×
                 {
-                    RectTransform bar = UiRect(k == 0 ? "Bar A" : "Bar B", close, stretch: true);
+                    RectTransform bar = UiRect(k == 0 ? "Bar A" : "Bar B", close, keep: true);
                     Image bi = Get<Image>(bar.gameObject);
                     bar.anchorMin = bar.anchorMax = new Vector2(0.5f, 0.5f);
                     bar.pivot = new Vector2(0.5f, 0.5f);
@@ -290,7 +290,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
 
             for (int i = 0; i < 5; i++)
             {
-                RectTransform row = UiRect("Step", card, stretch: true);
+                RectTransform row = UiRect("Step", card, keep: true);
                 bool fr = _fresh;
                 Image rowBg = Get<Image>(row.gameObject);
                 if (fr)
@@ -334,7 +334,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
 
             // ── instruction tag hung under the lit target, outside the card
             //    (siblings of the card's VerticalLayoutGroup would be laid out and reflowed away) ──
-            _gTag = UiRect("Guide Tag", _uiRoot, stretch: false);
+            _gTag = UiRect("Guide Tag", _uiRoot, keep: false);
             Image gImg = Get<Image>(_gTag.gameObject);
             gImg.sprite = Round;
             gImg.type = Image.Type.Sliced;
@@ -446,7 +446,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
         }
 
         // ── lights the given dock pills and/or panel rects; clears the previous ones first ──
-        private void PointAll(Pill[] dock, RectTransform[] panel)
+        private void PointAll(Pill[] dock = null, RectTransform[] panel = null)
         {
             // The previous targets are undone first, so lit state, scale and sorting never pile up
             // from one call to the next.
@@ -557,7 +557,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             // calls.
             if (!_gHalos.TryGetValue(t, out Image halo) || halo == null)
             {
-                RectTransform hr = UiRect("Guide Halo", t, stretch: false);
+                RectTransform hr = UiRect("Guide Halo", t, keep: false);
                 halo = Get<Image>(hr.gameObject);
                 hr.anchorMin = Vector2.zero;
                 hr.anchorMax = Vector2.one;
