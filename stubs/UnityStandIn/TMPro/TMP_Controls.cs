@@ -50,6 +50,7 @@ namespace TMPro
         public bool isFocused => _focused;
         public char asteriskChar { get; set; } = '*';
         public Color caretColor { get; set; } = new Color32(50, 50, 50, 255);
+        public Color selectionColor { get; set; } = new Color32(168, 206, 255, 192);
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();

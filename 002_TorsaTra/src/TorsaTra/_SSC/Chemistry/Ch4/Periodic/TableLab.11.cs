@@ -17,10 +17,10 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         {
             RectTransform row = this.HBox(this._px, 12f, TextAnchor.MiddleLeft, nm + " Row");
             bool fresh = this._fresh;
-            Image bg = this.Get<Image>(row.gameObject);
+            Image bg = Get<Image>(row.gameObject);
             if (fresh)
             {
-                this.PxAt(row, 0f, 1f, 1f, 1f, 14f, -112f, -14f, -62f);
+                PxAt(row, 0f, 1f, 1f, 1f, 14f, -112f, -14f, -62f);
                 HorizontalLayoutGroup layout = row.GetComponent<HorizontalLayoutGroup>();
                 layout.padding = new RectOffset(14, 10, 4, 4);
                 layout.childControlHeight = true;
@@ -29,14 +29,14 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 bg.sprite = this.Round;
                 bg.type = Image.Type.Sliced;
                 bg.pixelsPerUnitMultiplier = 3.2f;
-                bg.color = this.PxPinkSoft;
+                bg.color = PxPinkSoft;
                 bg.raycastTarget = true;
             }
-            this.PxText(row, label, 17f, this.PxLight, FontStyles.Normal, TextAlignmentOptions.Left, "Label", false);
-            s = this.MakeSlider(row, "Slider", min, max, this.PxPink, change);
-            this.Flex(s.gameObject, 1f);
-            value = this.PxText(row, "", 19f, this.PxLight, FontStyles.Bold, TextAlignmentOptions.Left, "Value", false);
-            LayoutElement width = this.Get<LayoutElement>(value.gameObject);
+            this.PxText(row, label, 17f, PxLight, FontStyles.Normal, TextAlignmentOptions.Left, "Label", false);
+            s = this.MakeSlider(row, "Slider", min, max, PxPink, change);
+            Flex(s.gameObject, 1f);
+            value = this.PxText(row, "", 19f, PxLight, FontStyles.Bold, TextAlignmentOptions.Left, "Value", false);
+            LayoutElement width = Get<LayoutElement>(value.gameObject);
             // A fixed 110 width keeps the slider length steady as the value text changes.
             width.minWidth = (width.preferredWidth = 110f);
             for (int i = 0; i < quick.Length; i++)
@@ -65,13 +65,13 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             bool fresh = this._fresh;
             if (fresh)
             {
-                this.PxPlace(tile.rt, row, col, 1, 1);
+                PxPlace(tile.rt, row, col, 1, 1);
             }
-            Image host = this.Get<Image>(tile.rt.gameObject);
+            Image host = Get<Image>(tile.rt.gameObject);
             if (fresh)
             {
                 host.sprite = null;
-                host.color = this.PxClear;
+                host.color = PxClear;
                 host.raycastTarget = true;
             }
             tile.cg = Get<CanvasGroup>(tile.rt.gameObject);
@@ -111,20 +111,20 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             if (isAction)
             {
                 // The range label on these cells is written with Bengali digits.
-                tile.sym = PxText(tile.face, (z == -1) ? "\u09eb\u09ed\u2013\u09ed\u09e7" : "\u09ee\u09ef\u2013\u09e7\u09e6\u09e9", 18f, this.PxInk, FontStyles.Bold, TextAlignmentOptions.Center, "Range", false);
+                tile.sym = PxText(tile.face, (z == -1) ? "\u09eb\u09ed\u2013\u09ed\u09e7" : "\u09ee\u09ef\u2013\u09e7\u09e6\u09e9", 18f, PxInk, FontStyles.Bold, TextAlignmentOptions.Center, "Range", false);
                 if (fresh) PxAt(tile.sym.rectTransform, 0f, 0.42f, 1f, 1f, 2f, 0f, -2f, -2f);
-                tile.name = PxText(tile.face, TableContent.CatName[(z == -1) ? 8 : 9], 14f, this.PxInk, FontStyles.Normal, TextAlignmentOptions.Center, "Name", false);
+                tile.name = PxText(tile.face, TableContent.CatName[(z == -1) ? 8 : 9], 14f, PxInk, FontStyles.Normal, TextAlignmentOptions.Center, "Name", false);
                 if (fresh) PxAt(tile.name.rectTransform, 0f, 0f, 1f, 0.45f, 2f, 2f, -2f, 0f);
             }
             else
             {
-                tile.num = PxText(tile.face, TableContent.Bn(z), 15f, this.PxInk, FontStyles.Bold, TextAlignmentOptions.TopLeft, "Number", false);
+                tile.num = PxText(tile.face, TableContent.Bn(z), 15f, PxInk, FontStyles.Bold, TextAlignmentOptions.TopLeft, "Number", false);
                 if (fresh) PxAt(tile.num.rectTransform, 0f, 0.6f, 1f, 1f, 5f, 0f, -2f, -2f);
-                tile.sym = PxText(tile.face, TableContent.Sym[z - 1], 31f, this.PxInk, FontStyles.Bold, TextAlignmentOptions.Center, "Symbol", false);
+                tile.sym = PxText(tile.face, TableContent.Sym[z - 1], 31f, PxInk, FontStyles.Bold, TextAlignmentOptions.Center, "Symbol", false);
                 if (fresh) PxAt(tile.sym.rectTransform, 0f, 0.4f, 1f, 0.88f, 0f, 0f, 0f, 0f);
-                tile.name = PxText(tile.face, TableContent.Name[z - 1], 14f, this.PxInk, FontStyles.Normal, TextAlignmentOptions.Center, "Name", false);
+                tile.name = PxText(tile.face, TableContent.Name[z - 1], 14f, PxInk, FontStyles.Normal, TextAlignmentOptions.Center, "Name", false);
                 if (fresh) PxAt(tile.name.rectTransform, 0f, 0.2f, 1f, 0.42f, 2f, 0f, -2f, 0f);
-                tile.val = PxText(tile.face, "", 14f, this.PxInk, FontStyles.Bold, TextAlignmentOptions.Center, "Value", false);
+                tile.val = PxText(tile.face, "", 14f, PxInk, FontStyles.Bold, TextAlignmentOptions.Center, "Value", false);
                 if (fresh) PxAt(tile.val.rectTransform, 0f, 0f, 1f, 0.22f, 2f, 2f, -2f, 0f);
             }
             // For the two range cells num and val are never set, so these calls run on whatever
@@ -151,7 +151,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 this._pxCat = ((this._pxCat == key) ? null : key);
                 this.PxPaint();
             });
-            EventTrigger hover = this.Get<EventTrigger>(tile.rt.gameObject);
+            EventTrigger hover = Get<EventTrigger>(tile.rt.gameObject);
             // Triggers are cleared first because Get reuses an existing EventTrigger, so a rebuild
             // does not stack duplicate hover handlers.
             hover.triggers.Clear();

@@ -144,7 +144,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 
         #region Generic UI building blocks
 
-        void SectionHeader(Transform parent, string title, string right)
+        void SectionHeader(Transform parent, string title, string right = null)
         {
             var row = HBox(parent, 8f, TextAnchor.MiddleLeft, "Section Header");
             var t = Txt(row, title, 16f, CAccent, FontStyles.Bold, TextAlignmentOptions.MidlineLeft, "Title");
@@ -291,7 +291,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             rt.offsetMin = new Vector2(l, b); rt.offsetMax = new Vector2(-r, -t);
         }
 
-        static void Flex(GameObject go, float w)
+        static void Flex(GameObject go, float w = 1f)
         {
             var le = Get<LayoutElement>(go);
             // Preferred width 0 lets the flexible share alone decide the width, so long text wraps
@@ -332,7 +332,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             return rt;
         }
 
-        Image Plain(Transform parent, string objName, Color c, float w, float h, float radius)
+        Image Plain(Transform parent, string objName, Color c, float w, float h, float radius = 7f)
         {
             var rt = UiRect(objName, parent);
             var img = Get<Image>(rt.gameObject);

@@ -259,15 +259,6 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         /// A guess-the-element puzzle: z is the atomic number of the answer and clues are shown in
         /// order.
         /// </summary>
-        class Puzzle
-        {
-            public int z;
-
-            public string ex;
-
-            public string[] clues;
-        }
-
         class Spark
         {
             public Transform t;
@@ -439,18 +430,6 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             public int slots;
             public float r;
             public Vector3 home;
-        }
-
-        class Halo2
-        {
-            public string k;
-            public string n;
-            public string st;
-            public string v;
-            public string acid;
-            public string salt;
-            public string col;
-            public int ph;
         }
 
         class GuideRow
@@ -757,14 +736,6 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             public float tr = 0.3f;
         }
 
-        class PpChallenge
-        {
-            public int prop;
-            public int ans;
-            public int[] z;
-            public string q;
-            public string ex;
-        }
         class Pill
         {
             public Button button;

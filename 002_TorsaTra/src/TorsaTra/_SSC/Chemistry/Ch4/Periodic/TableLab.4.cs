@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Game.UI;
 using Newtonsoft.Json;
 using TMPro;
 using Unity.Collections;
@@ -183,7 +182,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             if (stroke) stroke.GetComponent<Image>().color = tone == 2 ? Fade(CBad, 0.7f) : tone == 1 ? Fade(CGood, 0.7f) : CRim;
         }
         // Sets an explanation card: hidden while empty, toned, and a toned one also goes to the 3D line and the result popup
-        private void Note(TextMeshProUGUI t, string s, int tone)
+        private void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool has = !string.IsNullOrEmpty(s);

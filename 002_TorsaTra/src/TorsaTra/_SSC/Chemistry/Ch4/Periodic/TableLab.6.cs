@@ -332,7 +332,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             _gTag.gameObject.SetActive(false);
         }
 
-        private void Guide(string[] steps, int cur)
+        private void Guide(string[] steps, int cur = 0)
         {
             // A null steps argument becomes an empty array, which leaves every row hidden and the
             // guide muted.
@@ -411,7 +411,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             PointAll(null, panel);
         }
 
-        private void PointAll(Pill[] dock, RectTransform[] panel)
+        private void PointAll(Pill[] dock = null, params RectTransform[] panel)
         {
             // Setting scale, active state or sorting while a canvas layout or graphics rebuild is
             // running would change the very elements being rebuilt, so the request is kept in

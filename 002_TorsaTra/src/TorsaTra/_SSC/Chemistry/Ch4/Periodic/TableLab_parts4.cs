@@ -311,7 +311,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             TileLook(t, c, false);
             return t;
         }
-        private void TileLook(Tile t, Color c, bool dim)
+        private void TileLook(Tile t, Color c, bool dim = false)
         {
             if (t == null || !t.body) return;
             t.col = c; t.dim = dim;

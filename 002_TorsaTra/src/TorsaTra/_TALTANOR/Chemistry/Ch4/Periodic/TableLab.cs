@@ -204,7 +204,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             return st;
         }
 
-        void Clamp(Transform stand, float y, float reach)
+        void Clamp(Transform stand, float y, float reach = 1f)
         {
             Box(stand, "Boss Head", IronStand, new Vector3(-0.5f, y, 0.25f), new Vector3(0.2f, 0.2f, 0.2f));
             Cyl(stand, "Clamp Arm", Chrome, new Vector3(-0.5f + reach * 0.5f, y, 0.25f), new Vector3(0.06f, reach, 0.06f), Quaternion.Euler(0f, 0f, 90f));

@@ -221,7 +221,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             TintColor(s.r, new Color(c.r, c.g, c.b, Mathf.Clamp01(glowStrength)));
         }
 
-        void Burst(Vector3 local, Color c, int n, float speed, float size, float life)
+        void Burst(Vector3 local, Color c, int n, float speed, float size = 0.25f, float life = 0.8f)
         {
             for (int i = 0; i < n; i++)
                 Spawn(local, Random.onUnitSphere * (speed * Random.Range(0.4f, 1f)), c, size, life * Random.Range(0.6f, 1f));
