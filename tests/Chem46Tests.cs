@@ -386,5 +386,133 @@ namespace Tests
             Assert.Contains("<color=#8CE99A>", row);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The chapter 4 periodic-table lab: history, table, configuration, trends, groups, CO2 lab,
+        // flame test, formulae, detective (part 0 to 8).
+        static Run Table(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch4.Periodic.TableLab",
+            "--field", "TableLab.part=" + part);
+
+        [Fact]
+        public void DobereinerTriadsAreLaidOutWithTheMiddleMassToFind()
+        {
+            var run = Table(0);
+            run.Input("frames 2", "click \"History Panel/Choices/Choice Buttons/Button#2\"", "frames 2");
+
+            string model = run.Show("History Model");
+            Assert.Contains("Triad Br", model);
+            Assert.Contains("Mass text=\"?\"", Plain(model));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SearchingIronShowsItsDataInTheDetail()
+        {
+            var run = Table(1);
+            run.Input("frames 2", "type Search Fe", "frames 2");
+
+            string detail = Plain(run.Show("Detail"));
+            Assert.Contains("English text=\"Iron\"", detail);
+            Assert.Contains("1538 °C", detail);
+            Assert.Contains("126 pm", detail);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChlorineIsPeriodThreeGroupSeventeen()
+        {
+            var run = Table(2);
+            run.Input("frames 2", "set \"Configuration Panel/Slider\" 17", "click \"Periods/Button#3\"", "click \"Groups/Button#17\"",
+                "click \"Action Bar/Button#4\"", "frames 1");
+
+            Assert.Contains("<b>wVK", run.Show("Configuration Panel/Note Card"));
+            Assert.Contains("3p<sup>5</sup>", Plain(run.Show("Configuration Info/Configuration")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AWrongPeriodIsNotAccepted()
+        {
+            var run = Table(2);
+            run.Input("frames 2", "click \"Periods/Button#2\"", "click \"Groups/Button#1\"", "click \"Action Bar/Button#4\"", "frames 1");
+
+            Assert.DoesNotContain("<b>wVK", run.Show("Configuration Panel/Note Card"));
+        }
+
+        [Fact]
+        public void IonisationEnergyIsShownInKilojoulesPerMole()
+        {
+            var run = Table(3);
+            run.Input("frames 2");
+            Assert.Contains(" pm", Plain(run.Show("Trends Info/Caption")));
+
+            run.Input("click \"Trends Panel/Choices/Choice Buttons/Button#2\"", "frames 1");
+
+            Assert.Contains("kJ/mol", Plain(run.Show("Trends Info/Caption")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PotassiumDroppedInWaterIsNoted()
+        {
+            var run = Table(4);
+            run.Input("frames 2");
+            string before = run.Show("Groups Panel/Note Card");
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 120");
+
+            string after = Plain(run.Show("Groups Panel/Note Card"));
+            Assert.NotEqual(Plain(before), after);
+            Assert.Contains("K-", after);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCarbonDioxideSetupMovesToStepTwo()
+        {
+            var run = Table(5);
+            run.Input("frames 2");
+            Assert.Contains("1: CaCO<sub>3</sub>", Plain(run.Show("Action Bar/Button#1")));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 30");
+
+            string next = Plain(run.Show("Action Bar/Button#1"));
+            Assert.DoesNotContain("CaCO<sub>3</sub>", next);
+            Assert.Contains("2: ", next);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheChosenSaltIsNamedInTheFlameCaption()
+        {
+            var run = Table(6);
+            run.Input("frames 2", "click \"Flame Panel/Choices/Choice Buttons/Button#6\"", "frames 1");
+
+            Assert.Contains("<b>BaCl<sub>2</sub></b>", Plain(run.Show("Flame Info/Caption")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MagnesiumAndChlorineMakeMagnesiumChloride()
+        {
+            var run = Table(7);
+            run.Input("frames 2", "click \"Formula Ask/Options/Button#2\"", "click \"Action Bar/Button#1\"", "frames 400");
+
+            Assert.Contains("MgCl<sub>2</sub>", Plain(run.Show("Made")));
+            Assert.Contains("<b>wVK", run.Show("Formula Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AskingForAnotherClueRevealsTheSecond()
+        {
+            var run = Table(8);
+            run.Input("frames 2");
+            Assert.DoesNotContain("#FFD43B>2", run.Show("Detective Panel/Clues/Clues"));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 1");
+
+            Assert.Contains("#FFD43B>2", run.Show("Detective Panel/Clues/Clues"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
