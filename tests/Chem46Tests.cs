@@ -482,12 +482,16 @@ namespace Tests
         }
 
         [Fact]
-        public void TheChosenSaltIsNamedInTheFlameCaption()
+        public void SodiumChlorideBurnsGoldenYellowInTheNotebook()
         {
             var run = Table(6);
-            run.Input("frames 2", "click \"Flame Panel/Choices/Choice Buttons/Button#6\"", "frames 1");
+            run.Input("frames 2", "click \"Flame Panel/Choices/Choice Buttons/Button#2\"", "frames 1");
+            Assert.Contains("<b>NaCl</b>", Plain(run.Show("Flame Info/Caption")));
 
-            Assert.Contains("<b>BaCl<sub>2</sub></b>", Plain(run.Show("Flame Info/Caption")));
+            run.Input("click \"Action Bar/Button#2\"", "frames 150", "click \"Action Bar/Button#3\"", "frames 150");
+
+            Assert.Contains("<color=#ffb000>", run.Show("Notebook/Row#2"));
+            Assert.DoesNotContain("<color=#", run.Show("Notebook/Row#1"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
