@@ -405,6 +405,19 @@ namespace Tests
         }
 
         [Fact]
+        public void NewlandsGuessIsCheckedOnlyOnceTheOctavesPlay()
+        {
+            var run = Table(0);
+            run.Input("frames 2", "click \"History Panel/Choices/Choice Buttons/Button#3\"", "click \"History Ask/Options/Button#1\"", "frames 5");
+            Assert.DoesNotContain("<b>wVK", run.Show("History Panel/Note Card"));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 200");
+
+            Assert.Contains("<b>wVK", run.Show("History Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SearchingIronShowsItsDataInTheDetail()
         {
             var run = Table(1);

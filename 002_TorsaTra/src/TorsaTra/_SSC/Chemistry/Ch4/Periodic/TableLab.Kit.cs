@@ -827,6 +827,57 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             _hsBody = InfoText(b, TableContent.HsBody[0], 17, CInk, "Body");
             Memo(c);
             _panes[0] = c.gameObject;
+
+            // One guess a scientist, checked on that scientist's board (as the groups part does).
+            string allDone = "এই ধাপের প্রশ্ন শেষ! বাঁয়ে পরের বিজ্ঞানী বেছে নিন।";
+            _hsQ[0] = NewFlow(_hsAsk, _hsMsg, allDone, HsUI, new Qs
+            {
+                q = "ল্যাভয়সিয়ে মৌলগুলোকে কোন দুই ভাগে ভাগ করেছিলেন?",
+                o = new[] { "ধাতু ও অধাতু", "কঠিন ও তরল", "ভারী ও হালকা" },
+                c = 0,
+                how = "টাইলগুলো দুই ঝুড়িতে সাজিয়ে \"মিলিয়ে দেখুন\" চাপুন।",
+                chk = () => _hsLavOk,
+                dock = () => new[] { _hsCheck },
+                ex = "ধাতু আর অধাতু: এই প্রথম মৌলগুলোকে ধর্ম দেখে ভাগ করা হলো।"
+            });
+            _hsQ[1] = NewFlow(_hsAsk, _hsMsg, allDone, HsUI, new Qs
+            {
+                q = "ত্রয়ীর মাঝের মৌলের ভর দুই পাশের দুটি ভরের গড়ের তুলনায় কেমন?",
+                o = new[] { "প্রায় সমান", "প্রায় দ্বিগুণ", "প্রায় অর্ধেক" },
+                c = 0,
+                how = "একটি সারির মাঝের টাইলে চাপ দিন।",
+                chk = () => _hsTriEq[0] && _hsTriEq[0].text.Length > 0 || _hsTriEq[1] && _hsTriEq[1].text.Length > 0 || _hsTriEq[2] && _hsTriEq[2].text.Length > 0,
+                ex = "প্রতিটি ত্রয়ীতে মাঝের মৌলের ভর দুই পাশের ভরের গড়ের প্রায় সমান।"
+            });
+            _hsQ[2] = NewFlow(_hsAsk, _hsMsg, allDone, HsUI, new Qs
+            {
+                q = "ভর অনুযায়ী সাজালে Li-এর মতো ধর্ম কোন মৌলের?",
+                o = new[] { "অষ্টম মৌল Na", "পরের মৌল Be", "দশম মৌল Mg" },
+                c = 0,
+                how = "\"পরপর বাজান\" চাপুন।",
+                chk = () => _hsPlayed,
+                dock = () => new[] { _hsPlayBtn },
+                ex = "সুর ঘুরে ফিরে আসে: Li-এর অষ্টম Na, Na-এর অষ্টম K।"
+            });
+            _hsQ[3] = NewFlow(_hsAsk, _hsMsg, allDone, HsUI, new Qs
+            {
+                q = "মেন্ডেলিফ সারণিতে ফাঁকা ঘর রেখেছিলেন কেন?",
+                o = new[] { "তখনো অনাবিষ্কৃত মৌলের জন্য", "ভুল করে", "নিষ্ক্রিয় গ্যাসের জন্য" },
+                c = 0,
+                how = "ফাঁকা ঘরে চাপ দিন।",
+                chk = () => _hsMen.Count > 4 && (_hsMen[1].pop > 0f || _hsMen[4].pop > 0f),
+                ex = "ফাঁকা ঘরের মৌলগুলো পরে আবিষ্কৃত হয়ে তাঁর অনুমানের সাথে মিলে যায়।"
+            });
+            _hsQ[4] = NewFlow(_hsAsk, _hsMsg, allDone, HsUI, new Qs
+            {
+                q = "মোসলে মৌলগুলো কী অনুযায়ী সাজালেন?",
+                o = new[] { "পারমাণবিক সংখ্যা", "পারমাণবিক ভর", "আবিষ্কারের সাল" },
+                c = 0,
+                how = "\"পারমাণবিক সংখ্যা অনুযায়ী সাজান\" চাপুন।",
+                chk = () => _hsMosOrder > 0 && !_hsMassOrder,
+                dock = () => new[] { _hsByZ },
+                ex = "ভর অনুযায়ী সাজালে দুটি মৌল ভুল গ্রুপে পড়ে; পারমাণবিক সংখ্যা অনুযায়ী সাজালে সব ঠিক জায়গায় বসে।"
+            });
         }
 
         // A wooden bench with a tiled top at 'at', w wide and d deep.
