@@ -17,7 +17,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
         [SerializeField] TMP_FontAsset banglaFont;
         [SerializeField, HideInInspector] int buildVersion;
 
-        public static readonly string[] PartObjects = { "Ionic Bond", "Covalent Bond", "Properties Lab", "Metal Bond", "Bond Work" };
+        public static readonly string[] PartObjects = { "Ionic Bond", "Covalent Bond", "Ionic vs Covalent", "Metallic Bond", "Virtual Lab" };
 
         const string StageName = "Bonding Stage";
         const string UiName = "Bonding UI";
