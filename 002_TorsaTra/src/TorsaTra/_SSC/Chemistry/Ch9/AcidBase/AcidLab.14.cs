@@ -50,7 +50,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             if (_fresh) tl.lineSpacing = 18f;
         }
 
-        private void PointCards(Transform parent, string[] items)
+        private void PointCards(Transform parent, params string[] items)
         {
             for (int i = 0; i < items.Length; i++)
             {
@@ -355,7 +355,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         private RectTransform UiRect(string objName, Transform parent, bool keep = true)
             => (RectTransform)Make(objName, parent, true, keep).transform;
 
-        private static void Stretch(RectTransform rt, float l, float b, float r, float t)
+        private static void Stretch(RectTransform rt, float l = 0f, float b = 0f, float r = 0f, float t = 0f)
         {
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.one;

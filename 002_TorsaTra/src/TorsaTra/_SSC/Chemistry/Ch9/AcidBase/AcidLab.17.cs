@@ -24,6 +24,13 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 public double c;
                 public double k;
                 public Color col;
+
+                // sign: 1 acid, 0 neutral, -1 base; weak picks the weak acid or base of PhOf's kinds.
+                public PhSample(string n, Color col, double c, double k, int sign, bool weak)
+                {
+                    this.n = n; this.col = col; this.c = c; this.k = k;
+                    kind = sign > 0 ? (weak ? 1 : 0) : sign < 0 ? (weak ? 3 : 4) : 2;
+                }
             }
 
             class FxLight
@@ -227,25 +234,6 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 public Image track;
                 public RectTransform knob;
                 public TextMeshProUGUI state;
-            }
-
-            class Stepper
-            {
-                public TextMeshProUGUI value;
-                public Pill minus;
-                public Pill plus;
-            }
-
-            class Notation
-            {
-                public TextMeshProUGUI a;
-                public TextMeshProUGUI z;
-                public TextMeshProUGUI sym;
-            }
-
-            class Fact
-            {
-                public TextMeshProUGUI value;
             }
 
             struct LA

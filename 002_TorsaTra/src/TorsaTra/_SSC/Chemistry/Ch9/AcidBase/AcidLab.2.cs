@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using TorsaTra._SSC.Chemistry;
-using TorsaTra.RuntimeData;
-using TorsaTra.UI;
-using TorsaTra.UI.Labs;
-using TorsaTra.Param;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -113,7 +109,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         }
 
         // Swept tube along a polyline — radius lerps from r0 to r1 along the hose.
-        static Mesh TubeAlong(IList<Vector3> pts, float r0, float r1, int seg, int sides, bool closed = false)
+        static Mesh TubeAlong(IList<Vector3> pts, float r0, float r1, int seg, int sides = 8, bool closed = false)
         {
             var v = new List<Vector3>(); var nrm = new List<Vector3>(); var tri = new List<int>();
             Vector3 prevN = Vector3.up;
@@ -256,7 +252,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
         // Shows a message on the sticky note; a verdict is also echoed as a 3D
         // result line and a result toast.
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool on = !string.IsNullOrEmpty(s);

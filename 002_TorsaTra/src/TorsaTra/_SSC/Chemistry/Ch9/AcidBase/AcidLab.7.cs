@@ -209,7 +209,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         static Color Hex(string h, float a = 1) { ColorUtility.TryParseHtmlString("#" + h, out var c); c.a = a; return c; }
         static Color Fade(Color c, float a) { c.a *= a; return c; }
         static string Key(Color c) => ColorUtility.ToHtmlStringRGBA(c);
-        static string P(string s) => TorsaTra.Utilities.TextRenderSystem.MultiLangText.Process(s);
+        static string P(string s) => global::Utilities.TextRenderSystem.MultiLangText.Process(s);
 
         // shared asset factory -- one instance for every identical user, torn down by us
         T Persist<T>(string key, System.Func<T> make) where T : Object
@@ -339,7 +339,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             return m;
         }
 
-        Material Lit(string key, Color c, float smooth, float metal, Color emission)
+        Material Lit(string key, Color c, float smooth, float metal = 0f, Color emission = default)
         {
             metal = metal > 0.5f ? Mathf.Min(metal, 0.85f) : metal * 0.5f;
             smooth = Matte(smooth, metal);

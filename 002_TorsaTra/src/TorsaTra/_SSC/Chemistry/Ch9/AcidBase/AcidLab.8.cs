@@ -20,7 +20,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         // ==================================================================
 
         /// Glass: transparent body with emission and a smoothness-driven sheen.
-        Material Glass(string key, Color c, float smooth, Color emission)
+        Material Glass(string key, Color c, float smooth = 0.95f, Color emission = default)
             => Smooth(Persist("mat_" + key, () =>
             {
                 var m = LitBase(); m.name = key;
@@ -33,7 +33,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 return m;
             }), GlassSmooth(smooth));
 
-        Material Unlit(string key, Color c, bool additive, Texture tex, bool transparent = true)
+        Material Unlit(string key, Color c, bool additive, Texture tex = null, bool transparent = true)
             => Persist("mat_" + key, () =>
             {
                 var m = new Material(LabShaders.Find("Universal Render Pipeline/Unlit")) { name = key };
@@ -576,7 +576,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         // ==================================================================
 
         /// UV sphere of diameter 1 (or inside-out dome with inward normals) with analytic UVs.
-        static Mesh BuildSphere(int lon, int lat, bool inside)
+        static Mesh BuildSphere(int lon, int lat, bool inside = false)
         {
             var v = new Vector3[(lat + 1) * (lon + 1)];
             var n = new Vector3[v.Length];

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using TorsaTra.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

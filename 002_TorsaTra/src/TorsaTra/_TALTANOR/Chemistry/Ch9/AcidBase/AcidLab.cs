@@ -275,7 +275,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         }
 
         /// <summary>A dripping-out teat: droplets that free-fall through the air.</summary>
-        Drops MakeDrops(Transform parent, int n, float size)
+        Drops MakeDrops(Transform parent, int n, float size = 0.045f)
         {
             var d = new Drops();
             for (int i = 0; i < n; i++)
