@@ -10,12 +10,18 @@ namespace Tests
         private const string Life = "TorsaTra._SSC.Chemistry.Ch12.Life.LifeLab";
         private const string Mineral = "TorsaTra._SSC.Chemistry.Ch10.Minerals.MineralLab";
         private const string Fossil = "TorsaTra._SSC.Chemistry.Ch11.Fossils.FossilLab";
+        private const string Acid = "TorsaTra._SSC.Chemistry.Ch9.AcidBase.AcidLab";
 
         private static Run Lab(string type, int part) =>
             Run.Start("--add", type, "--field", type.Split('.').Last() + ".part=" + part);
 
         // A text as shown, less its rich-text tags.
         private static string Plain(string shown) => Regex.Replace(shown, "<[^>]*>", "");
+
+        // The texts of a table's cells, headers first, in the order shown; font tags dropped.
+        private static string[] Cells(string shown) =>
+            shown.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Cell text="))
+                .Select(l => Regex.Replace(l, "</?font[^>]*>", "")).ToArray();
 
         private static int Count(string shown, string name) =>
             shown.Split('\n').Count(l => l.TrimStart().StartsWith(name + " "));
@@ -256,6 +262,115 @@ namespace Tests
             var note = Plain(run.Show("Polymer Panel/Note Card/Note"));
             Assert.Contains("1000 atm", note);
             Assert.Contains("200°C", note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // Acid lab (part 9): indicators, pH, titration, gases, hard water, safe water.
+
+        [Fact]
+        public void BlueLitmusTurnsRedInLemonJuiceAndMarksItAnAcid()
+        {
+            var run = Lab(Acid, 0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 200");
+
+            Assert.Contains("#FF8787", Cells(run.Show("Notebook"))[3 + 2]);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IndicatorVerdictsFollowTheColourChanges()
+        {
+            var run = Lab(Acid, 0);
+
+            // Soap water with phenolphthalein turns pink: a base.
+            run.Input("click \"Choice Buttons/Button#4\"", "click \"Choice Buttons/Button#8\"",
+                "click \"Action Bar/Button\"", "frames 200");
+            Assert.Contains("#74C0FC", Cells(run.Show("Notebook"))[3 + 3 * 3 + 2]);
+
+            // Pure water: red litmus alone proves nothing; both litmus papers unchanged make it neutral.
+            run.Input("click \"Choice Buttons/Button#3\"", "click \"Choice Buttons/Button#7\"",
+                "click \"Action Bar/Button\"", "frames 200");
+            Assert.Equal("Cell text=\"?\"", Cells(run.Show("Notebook"))[3 + 3 * 2 + 2]);
+            run.Input("click \"Choice Buttons/Button#6\"", "click \"Action Bar/Button\"", "frames 200");
+            Assert.Contains("#8CE99A", Cells(run.Show("Notebook"))[3 + 3 * 2 + 2]);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PhMeterReadsTheStrongAcidAndTheStrongBase()
+        {
+            var run = Lab(Acid, 1);
+
+            run.Input("click \"Action Bar/Button\"", "frames 140");
+            Assert.StartsWith("Reading text=\"1.00\"", Plain(run.Show("Reading")));
+            Assert.Equal("Cell text=\"1.00\"", Cells(run.Show("Readings"))[4 + 2]);
+
+            run.Input("click \"Choice Buttons/Button#3\"", "frames 5", "click \"Action Bar/Button\"", "frames 140");
+            Assert.StartsWith("Reading text=\"13.00\"", Plain(run.Show("Reading")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OneMillilitreOfBaseNeutralisesATenthOfTheAcid()
+        {
+            var run = Lab(Acid, 2);
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 150");
+
+            string meters = Plain(run.Show("Meter")) + Plain(run.Show("Meter#2"));
+            Assert.Contains("Value text=\"1.90 mmol\"", meters);
+            Assert.Contains("Value text=\"1.04\"", meters);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MetalsGiveHydrogenCarbonatesCarbonDioxideAndCopperNoGas()
+        {
+            var run = Lab(Acid, 3);
+
+            run.Input("click \"Action Bar/Button\"", "frames 20");
+            Assert.Equal("Cell text=\"H<sub>2</sub>\"", Cells(run.Show("Tests"))[4 + 1]);
+
+            run.Input("click \"Action Bar/Button#4\"", "click \"Choice Buttons/Button#4\"", "click \"Action Bar/Button\"", "frames 20");
+            Assert.Equal("Cell text=\"CO<sub>2</sub>\"", Cells(run.Show("Tests"))[4 + 4 * 3 + 1]);
+
+            run.Input("click \"Action Bar/Button#4\"", "click \"Choice Buttons/Button#3\"", "click \"Action Bar/Button\"", "frames 20");
+            string copper = Cells(run.Show("Tests"))[4 + 4 * 2 + 1];
+            Assert.DoesNotContain("<sub>2</sub>", copper);
+            Assert.NotEqual("Cell text=\"–\"", copper);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SoapLathersInSoftWaterAndMakesScumInHardWater()
+        {
+            var run = Lab(Acid, 4);
+
+            // Shaking before any soap is refused: nothing is recorded.
+            run.Input("click \"Action Bar/Button#2\"", "frames 5");
+            Assert.DoesNotContain(Cells(run.Show("Results")), c => c.Contains("color="));
+
+            run.Input("click \"Action Bar/Button\"", "frames 40", "click \"Action Bar/Button#2\"", "frames 90");
+            Assert.Contains("#ADB5BD", Cells(run.Show("Results"))[4 + 4 + 1]);
+
+            run.Input("click \"Choice Buttons/Button\"", "click \"Action Bar/Button\"", "frames 40",
+                "click \"Action Bar/Button#2\"", "frames 90");
+            Assert.Contains("#8CE99A", Cells(run.Show("Results"))[4 + 1]);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TubeWellWaterReadsItsPhAndTdsAndBoilingKeepsTheArsenic()
+        {
+            var run = Lab(Acid, 5);
+
+            run.Input("click \"Choice Buttons/Button\"", "click \"Action Bar/Button#4\"", "frames 150",
+                "click \"Action Bar/Button#2\"", "frames 220");
+            Assert.Equal("Cell text=\"<color=#FF8787>0.21</color>\"", Cells(run.Show("Results"))[5 + 2]);
+
+            run.Input("click \"Action Bar/Button\"", "frames 150");
+            Assert.Equal("Cell text=\"7.2 / 420\"", Cells(run.Show("Results"))[5 + 1]);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
