@@ -298,6 +298,19 @@ namespace Tests
         }
 
         [Fact]
+        public void StrongAcidLightsTheBulbMoreThanTheWeakAcid()
+        {
+            var run = Lab(Acid, 0);
+
+            run.Input("click \"Mode Card#2\"", "frames 10", "click \"Action Bar/Button\"", "frames 120");
+
+            string info = Plain(run.Show("Information Panel"));
+            Assert.Contains("Value text=\"100%\"", info);
+            Assert.Contains("Value text=\"16%\"", info);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void PhMeterReadsTheStrongAcidAndTheStrongBase()
         {
             var run = Lab(Acid, 1);
