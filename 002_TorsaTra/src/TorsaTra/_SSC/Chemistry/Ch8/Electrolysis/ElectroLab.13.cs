@@ -30,9 +30,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                     Cyl(r, "Stand Leg", Wood, new Vector3(sx * 1.7f, -0.8f, sz * 1f), new Vector3(0.12f, 1.4f, 0.12f), Quaternion.identity);
 
             // The electrolytic cell with two Q-tube gas tubes.
-            _waC = MakeCell(r, "Water Cell", withMembrane: false, withGasTubes: true,
-                sink: 1.6f, height: 2.2f, x0: 0.75f,
-                plateCol: Hex("d0ebff", 0.22f), electrode: Platinum);
+            _waC = MakeCell(r, "Water Cell", crucible: false, low: true,
+                R: 1.6f, liqH: 2.2f, ex: 0.75f,
+                liq: Hex("d0ebff", 0.22f), elMat: Platinum);
             _waC.pull = 1.4f;
             // The tube columns reach higher than the rest of the cell. Within 0.34 of either
             // electrode's x position (±0.75), ions can rise to 3.2 instead of the normal 2.2.
@@ -274,7 +274,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                 else
                 {
                     Guide(steps, 3);
-                    PointAll(null, _seInBox);
+                    PointAll(null, new[] { _seInBox });
                 }
             }
             UpdateBadge();

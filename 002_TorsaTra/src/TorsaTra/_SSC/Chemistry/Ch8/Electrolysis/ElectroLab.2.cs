@@ -65,7 +65,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             SetPillOn(_cdZoomBtn, _cdZoom);
             ShowActions(_cdTest, _cdZoomBtn);
             var o = new[] { "বাঁয়ে একটি পদার্থ বেছে নিন", "প্রশ্নে অনুমান করুন", "\"পরীক্ষা করুন\" চেপে বাতি দেখুন" };
-            if (_cdDone.Contains(s.k)) { Guide(o, 3); PointAll(null, _cdSubBox); }
+            if (_cdDone.Contains(s.k)) { Guide(o, 3); PointAll(null, new[] { _cdSubBox }); }
             else if (!_cdPick.ContainsKey(s.k)) { Guide(o, 1); PointPanel(AskTargets(_cdAsk, 3)); }
             else { Guide(o, 2); Point(_cdTest); }
             UpdateBadge();
@@ -476,10 +476,10 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                     c.t.localPosition += c.v * dt;
                     c.v *= Mathf.Exp(-dt * 4f);
                     // Clamped because life can go below zero on the final frame.
-                    float f = Mathf.Clamp01(c.life / c.max);
-                    c.t.localScale = c.size * (0.3f + 0.7f * f);
+                    float fr = Mathf.Clamp01(c.life / c.max);
+                    c.t.localScale = c.size * (0.3f + 0.7f * fr);
                     // Squaring the fraction makes the glint fade fast near the end.
-                    TintColor(c.r, new Color(c.c.r, c.c.g, c.c.b, f * f * glowStrength));
+                    TintColor(c.r, new Color(c.c.r, c.c.g, c.c.b, fr * fr * glowStrength));
                     if (c.life <= 0f) c.t.gameObject.SetActive(false);
                     continue;
                 }

@@ -478,8 +478,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                 var b = new Vector3(Mathf.Cos(ang) * 1.65f, -1.2f, Mathf.Sin(ang) * 1.65f);
                 Rods(ma, "Tripod Leg", Steel, 0.07f, new[] { a, b });
             }
-            _moC = MakeCell(ma, "Molten Cell", vertical: true, divider: false, R: 1.5f,
-                fluid: 0f, maxH: 0.78f, Color.white, Graphite);
+            _moC = MakeCell(ma, "Molten Cell", crucible: true, low: false, R: 1.5f,
+                liqH: 0f, ex: 0.78f, Color.white, Graphite);
             _moC.pull = 1.3f;
             _moC.dis = MoDis;
             // Thirty drops are pooled up front and reused in a ring, and MoDis shows the oldest
@@ -502,8 +502,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             _brRoot = Node("Brine Model", _view).transform;
             _brRoot.localPosition = BrOff;
             Box(_brRoot, "Bench", Bench, new Vector3(0, -0.12f, 0), new Vector3(6.4f, 0.22f, 3.2f));
-            _brC = MakeCell(_brRoot, "Brine Cell", vertical: false, divider: false, R: 1.6f,
-                fluid: 2f, maxH: 0.85f, Hex("d0ebff", 0.25f), Platinum);
+            _brC = MakeCell(_brRoot, "Brine Cell", crucible: false, low: false, R: 1.6f,
+                liqH: 2f, ex: 0.85f, Hex("d0ebff", 0.25f), Platinum);
             _brC.pull = 1.8f;
             _brC.dis = BrDis;
             _brPink = Glow(_brC.g, Hex("f783ac"), 2.6f, "Pink");

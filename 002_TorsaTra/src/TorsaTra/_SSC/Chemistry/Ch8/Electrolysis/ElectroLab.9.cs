@@ -355,7 +355,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
         Pill ActionButton(string text, UnityAction onClick)
         {   // small verb button inside the bar; ShowActions picks the ones to show
             var p = MakePill(_actionBar, text, 1, onClick, 21f);
-            SizeButton(p, width: -1f, height: 58f);
+            SizeButton(p, -1f, 58f);
             SetPillOn(p, false);
             // Created hidden; only ShowActions makes a button visible.
             if (p.button) p.button.gameObject.SetActive(false);
