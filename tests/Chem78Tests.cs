@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Utilities.TextRenderSystem;
 using Xunit;
@@ -10,6 +11,14 @@ namespace Tests
     {
         private const string Equilibrium = "TorsaTra._SSC.Chemistry.Ch7.Equilibrium.EquilibriumLab";
         private const string EnergyUse = "TorsaTra._SSC.Chemistry.Ch8.EnergyUse.EnergyUseLab";
+
+        private const string Electro = "TorsaTra._SSC.Chemistry.Ch8.Electrolysis.ElectroLab";
+
+        private static Run ElectroPart(int part) => Run.Start("--add", Electro, "--field", Electro + ".part=" + part);
+
+        // The whole numbers that a block's meters show, in order.
+        private static int[] Meters(string block) =>
+            Regex.Matches(block, "Value text=\"(\\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
 
         private static Run EnergyUsePart(int part) => Run.Start("--add", EnergyUse, "--field", EnergyUse + ".part=" + part);
 
@@ -176,6 +185,97 @@ namespace Tests
 
             Assert.True(Temperature(run.Show("Tip")) > before);
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabCopperWireLightsTheBulbBrightAndFillsTheJournal()
+        {
+            var run = ElectroPart(0);
+
+            run.Input("click \"Ask Card/Options/Button\"", "frames 2", "click \"Action Bar/Button\"", "frames 110");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note Card"));
+            string journal = run.Show("Journal");
+            Assert.Contains(Shown("উজ্জ্বল"), journal);
+            Assert.Contains(Shown("ইলেকট্রনীয়"), journal);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabWrongConductivityGuessIsNotPraised()
+        {
+            var run = ElectroPart(0);
+
+            run.Input("click \"Ask Card/Options/Button#3\"", "frames 2", "click \"Action Bar/Button\"", "frames 110");
+
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("মেলেনি"), note);
+            Assert.DoesNotContain(Shown("ঠিক"), note);
+        }
+
+        [Fact]
+        public void ElectroLabMoltenSaltGivesTwoSodiumAtomsForEachChlorineMolecule()
+        {
+            var run = ElectroPart(1);
+
+            run.Input("click \"Action Bar/Button\"", "frames 200");
+
+            int[] m = Meters(run.Show("Molten Blocks"));
+            int cl2 = m[0], na = m[1], electrons = m[2];
+            Assert.True(na > 0 && cl2 > 0);
+            Assert.InRange(na, 2 * cl2 - 3, 2 * cl2 + 3);
+            Assert.True(electrons >= na);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabPureWaterBarelyConductsAndMakesNoGas()
+        {
+            var run = ElectroPart(2);
+
+            run.Input("click \"Action Bar/Button\"", "frames 150");
+
+            int[] m = Meters(run.Show("Water Blocks/Gas"));
+            Assert.Equal(0, m[0]);
+            Assert.Equal(0, m[1]);
+        }
+
+        [Fact]
+        public void ElectroLabAcidifiedWaterGivesMoreHydrogenThanOxygen()
+        {
+            var run = ElectroPart(2);
+
+            run.Input("set \"Water Inputs/Slider\" 10", "click \"Action Bar/Button\"", "frames 400");
+
+            int[] m = Meters(run.Show("Water Blocks/Gas"));
+            int o2 = m[0], h2 = m[1];
+            Assert.True(o2 > 0);
+            Assert.True(h2 > o2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabSpoonAsCathodeIsPlatedFromTheSilverPlate()
+        {
+            var run = ElectroPart(3);
+
+            run.Input("click \"Action Bar/Button#2\"", "click \"Action Bar/Button\"", "frames 200");
+
+            int[] m = Meters(run.Show("Plating Meters"));
+            Assert.True(m[0] < 100);
+            Assert.True(m[1] > 0);
+            Assert.Equal(100, m[2]);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabSpoonOnThePlusTerminalIsNotPlated()
+        {
+            var run = ElectroPart(3);
+
+            run.Input("click \"Choice Buttons/Button#2\"", "click \"Action Bar/Button#2\"", "click \"Action Bar/Button\"", "frames 200");
+
+            Assert.Equal(0, Meters(run.Show("Plating Meters"))[1]);
         }
 
         // The mean temperature that the greenhouse tip prints after its word for temperature.
