@@ -19,7 +19,6 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         // ------------------------------------------------------------------
         // Small widgets + notation.
         // ------------------------------------------------------------------
-        private class Notation { public TextMeshProUGUI a, z, sym; }
 
         private Notation MakeNotation(Transform parent, float size)
         {
@@ -43,7 +42,6 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             if (n.sym) n.sym.text = P(sym);
         }
 
-        private class Fact { public TextMeshProUGUI value; }
 
         private Fact MakeFact(Transform parent, string label, Color c, float size = 25f)
         {
@@ -482,8 +480,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             if (Application.isPlaying)
             {
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_resultBox, _mid);
-                Ch3Layout.KeepInFree(_titleBlock, _mid);
+                Ch3Layout.KeepInFree(_resultBox, _mid, 20f);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f);
             }
 
             MirrorTitle();

@@ -340,7 +340,6 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         /// <summary>
         /// Handles to an electron's root, its lit body and its additive glow quad.
         /// </summary>
-        class Ball3 { public Transform root, glow; public MeshRenderer body, glowR; public float size; }
 
         Ball3 Electron(Transform parent, string objName, float radius, Color c,
             bool keep = true)

@@ -195,7 +195,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             PointAll(null, panel);
         }
 
-        void PointAll(Pill[] dock, RectTransform[] panel)
+        void PointAll(Pill[] dock, params RectTransform[] panel)
         {
             // Never change sorting or scale inside a canvas rebuild — defer to StepGuide.
             if (UnityEngine.UI.CanvasUpdateRegistry.IsRebuildingLayout() || UnityEngine.UI.CanvasUpdateRegistry.IsRebuildingGraphics())
