@@ -20,6 +20,10 @@ namespace Tests
         private static int[] Meters(string block) =>
             Regex.Matches(block, "Value text=\"(\\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
 
+        private const string Power = "TorsaTra._SSC.Chemistry.Ch8.ChemNuclear.PowerLab";
+
+        private static Run PowerPart(int part) => Run.Start("--add", Power, "--field", Power + ".part=" + part);
+
         private static Run EnergyUsePart(int part) => Run.Start("--add", EnergyUse, "--field", EnergyUse + ".part=" + part);
 
         // A meter's value as the lab prints it: digits with the decimal point in its own font tag.
@@ -276,6 +280,69 @@ namespace Tests
             run.Input("click \"Choice Buttons/Button#2\"", "click \"Action Bar/Button#2\"", "click \"Action Bar/Button\"", "frames 200");
 
             Assert.Equal(0, Meters(run.Show("Plating Meters"))[1]);
+        }
+
+        [Fact]
+        public void PowerLabZincCopperCellGivesOnePointOneVoltAndMovesCopper()
+        {
+            var run = PowerPart(0);
+
+            run.Input("click \"Anode Ask/Options/Button\"", "frames 2", "click \"Action Bar/Button\"", "frames 120");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            string info = run.Show("Galvanic Info");
+            Assert.Equal(1.1f, Value(info, 0), 2);
+            Assert.True(Value(info, 1) < 100f);
+            Assert.True(Value(info, 2) > 100f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabGalvanicCellGivesNoVoltageBeforeTheAnodeIsGuessed()
+        {
+            var run = PowerPart(0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 60");
+
+            Assert.DoesNotMatch("Value text=\"\\d", run.Show("Galvanic Info").Split("Meter")[1]);
+        }
+
+        [Fact]
+        public void PowerLabDryCellSwitchedOnSpendsZincAndManganeseDioxide()
+        {
+            var run = PowerPart(1);
+
+            run.Input("click \"Action Bar/Button\"", "frames 120");
+
+            string meters = run.Show("Meters");
+            Assert.Equal(1.5f, Value(meters, 0), 2);
+            Assert.True(Value(meters, 1) < 100f);
+            Assert.True(Value(meters, 2) < 100f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabFuelCellStopsWhenTheAirIsShut()
+        {
+            var run = PowerPart(2);
+            run.Input("frames 60");
+            Assert.True(Percent(run.Show("Fuel Meters")) > 0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Equal(0, Percent(run.Show("Fuel Meters")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabSlowNeutronMakesUraniumUnstable()
+        {
+            var run = PowerPart(3);
+
+            run.Input("click \"Action Bar/Button\"", "frames 150");
+
+            Assert.Contains("U-236", run.Show("Fission"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         // The mean temperature that the greenhouse tip prints after its word for temperature.
