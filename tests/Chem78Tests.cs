@@ -345,6 +345,29 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void PowerLabLedCellStepsPourTheSolutionThenDipTheZincStrip()
+        {
+            var run = PowerPart(4);
+
+            run.Input("click \"Choice Buttons/Button\"", "frames 115", "click \"Choice Buttons/Button#2\"", "frames 80");
+
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("অ্যানোড"), note);
+            Assert.DoesNotContain(Shown("ক্রম"), note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabLedCellRefusesTheZincStripBeforeTheSolution()
+        {
+            var run = PowerPart(4);
+
+            run.Input("click \"Choice Buttons/Button#2\"", "frames 2");
+
+            Assert.Contains(Shown("ক্রম"), run.Show("Note Card"));
+        }
+
         // The mean temperature that the greenhouse tip prints after its word for temperature.
         private static float Temperature(string tip)
         {
