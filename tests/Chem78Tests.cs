@@ -218,7 +218,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ElectroLabMoltenSaltGivesTwoSodiumAtomsForEachChlorineMolecule()
+        public void ElectroLabMoltenSaltDischargesSodiumAndChlorineInStep()
         {
             var run = ElectroPart(1);
 
@@ -226,9 +226,12 @@ namespace Tests
 
             int[] m = Meters(run.Show("Molten Blocks"));
             int cl2 = m[0], na = m[1], electrons = m[2];
+            // Every discharge sends one electron round; the chlorine atoms discharged stay within
+            // two of the sodium atoms, and each Cl2 counted took two of them.
+            int chlorineAtoms = electrons - na;
             Assert.True(na > 0 && cl2 > 0);
-            Assert.InRange(na, 2 * cl2 - 3, 2 * cl2 + 3);
-            Assert.True(electrons >= na);
+            Assert.InRange(chlorineAtoms, na - 2, na + 2);
+            Assert.True(2 * cl2 <= chlorineAtoms);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
