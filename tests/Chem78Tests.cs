@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Utilities.TextRenderSystem;
 using Xunit;
@@ -10,6 +11,18 @@ namespace Tests
     {
         private const string Equilibrium = "TorsaTra._SSC.Chemistry.Ch7.Equilibrium.EquilibriumLab";
         private const string EnergyUse = "TorsaTra._SSC.Chemistry.Ch8.EnergyUse.EnergyUseLab";
+
+        private const string Electro = "TorsaTra._SSC.Chemistry.Ch8.Electrolysis.ElectroLab";
+
+        private static Run ElectroPart(int part) => Run.Start("--add", Electro, "--field", Electro + ".part=" + part);
+
+        // The whole numbers that a block's meters show, in order.
+        private static int[] Meters(string block) =>
+            Regex.Matches(block, "Value text=\"(\\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+
+        private const string Power = "TorsaTra._SSC.Chemistry.Ch8.ChemNuclear.PowerLab";
+
+        private static Run PowerPart(int part) => Run.Start("--add", Power, "--field", Power + ".part=" + part);
 
         private static Run EnergyUsePart(int part) => Run.Start("--add", EnergyUse, "--field", EnergyUse + ".part=" + part);
 
@@ -176,6 +189,186 @@ namespace Tests
 
             Assert.True(Temperature(run.Show("Tip")) > before);
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabCopperWireLightsTheBulbBrightAndFillsTheJournal()
+        {
+            var run = ElectroPart(0);
+
+            run.Input("click \"Ask Card/Options/Button\"", "frames 2", "click \"Action Bar/Button\"", "frames 110");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note Card"));
+            string journal = run.Show("Journal");
+            Assert.Contains(Shown("উজ্জ্বল"), journal);
+            Assert.Contains(Shown("ইলেকট্রনীয়"), journal);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabWrongConductivityGuessIsNotPraised()
+        {
+            var run = ElectroPart(0);
+
+            run.Input("click \"Ask Card/Options/Button#3\"", "frames 2", "click \"Action Bar/Button\"", "frames 110");
+
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("মেলেনি"), note);
+            Assert.DoesNotContain(Shown("ঠিক"), note);
+        }
+
+        [Fact]
+        public void ElectroLabMoltenSaltDischargesSodiumAndChlorineInStep()
+        {
+            var run = ElectroPart(1);
+
+            run.Input("click \"Action Bar/Button\"", "frames 200");
+
+            int[] m = Meters(run.Show("Molten Blocks"));
+            int cl2 = m[0], na = m[1], electrons = m[2];
+            // Every discharge sends one electron round; the chlorine atoms discharged stay within
+            // two of the sodium atoms, and each Cl2 counted took two of them.
+            int chlorineAtoms = electrons - na;
+            Assert.True(na > 0 && cl2 > 0);
+            Assert.InRange(chlorineAtoms, na - 2, na + 2);
+            Assert.True(2 * cl2 <= chlorineAtoms);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabPureWaterBarelyConductsAndMakesNoGas()
+        {
+            var run = ElectroPart(2);
+
+            run.Input("click \"Action Bar/Button\"", "frames 150");
+
+            int[] m = Meters(run.Show("Water Blocks/Gas"));
+            Assert.Equal(0, m[0]);
+            Assert.Equal(0, m[1]);
+        }
+
+        [Fact]
+        public void ElectroLabAcidifiedWaterGivesMoreHydrogenThanOxygen()
+        {
+            var run = ElectroPart(2);
+
+            run.Input("set \"Water Inputs/Slider\" 10", "click \"Action Bar/Button\"", "frames 400");
+
+            int[] m = Meters(run.Show("Water Blocks/Gas"));
+            int o2 = m[0], h2 = m[1];
+            Assert.True(o2 > 0);
+            Assert.True(h2 > o2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabSpoonAsCathodeIsPlatedFromTheSilverPlate()
+        {
+            var run = ElectroPart(3);
+
+            run.Input("click \"Action Bar/Button#2\"", "click \"Action Bar/Button\"", "frames 200");
+
+            int[] m = Meters(run.Show("Plating Meters"));
+            Assert.True(m[0] < 100);
+            Assert.True(m[1] > 0);
+            Assert.Equal(100, m[2]);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectroLabSpoonOnThePlusTerminalIsNotPlated()
+        {
+            var run = ElectroPart(3);
+
+            run.Input("click \"Choice Buttons/Button#2\"", "click \"Action Bar/Button#2\"", "click \"Action Bar/Button\"", "frames 200");
+
+            Assert.Equal(0, Meters(run.Show("Plating Meters"))[1]);
+        }
+
+        [Fact]
+        public void PowerLabZincCopperCellGivesOnePointOneVoltAndMovesCopper()
+        {
+            var run = PowerPart(0);
+
+            run.Input("click \"Anode Ask/Options/Button\"", "frames 2", "click \"Action Bar/Button\"", "frames 120");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            string info = run.Show("Galvanic Info");
+            Assert.Equal(1.1f, Value(info, 0), 2);
+            Assert.True(Value(info, 1) < 100f);
+            Assert.True(Value(info, 2) > 100f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabGalvanicCellGivesNoVoltageBeforeTheAnodeIsGuessed()
+        {
+            var run = PowerPart(0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 60");
+
+            Assert.DoesNotMatch("Value text=\"\\d", run.Show("Galvanic Info").Split("Meter")[1]);
+        }
+
+        [Fact]
+        public void PowerLabDryCellSwitchedOnSpendsZincAndManganeseDioxide()
+        {
+            var run = PowerPart(1);
+
+            run.Input("click \"Action Bar/Button\"", "frames 120");
+
+            string meters = run.Show("Meters");
+            Assert.Equal(1.5f, Value(meters, 0), 2);
+            Assert.True(Value(meters, 1) < 100f);
+            Assert.True(Value(meters, 2) < 100f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabFuelCellStopsWhenTheAirIsShut()
+        {
+            var run = PowerPart(2);
+            run.Input("frames 60");
+            Assert.True(Percent(run.Show("Fuel Meters")) > 0);
+
+            run.Input("click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Equal(0, Percent(run.Show("Fuel Meters")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabSlowNeutronMakesUraniumUnstable()
+        {
+            var run = PowerPart(3);
+
+            run.Input("click \"Action Bar/Button\"", "frames 150");
+
+            Assert.Contains("U-236", run.Show("Fission"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabLedCellStepsPourTheSolutionThenDipTheZincStrip()
+        {
+            var run = PowerPart(4);
+
+            run.Input("click \"Choice Buttons/Button\"", "frames 115", "click \"Choice Buttons/Button#2\"", "frames 80");
+
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("অ্যানোড"), note);
+            Assert.DoesNotContain(Shown("ক্রম"), note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerLabLedCellRefusesTheZincStripBeforeTheSolution()
+        {
+            var run = PowerPart(4);
+
+            run.Input("click \"Choice Buttons/Button#2\"", "frames 2");
+
+            Assert.Contains(Shown("ক্রম"), run.Show("Note Card"));
         }
 
         // The mean temperature that the greenhouse tip prints after its word for temperature.
