@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
-using TorsaTra._SSC.Shared;
 
 namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {

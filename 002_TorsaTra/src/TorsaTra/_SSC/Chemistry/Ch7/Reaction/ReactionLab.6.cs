@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using AudioSettings = TorsaTra.OurComponets.AudioSettings;
 
 namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
@@ -380,22 +379,6 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             public Image track;
             public RectTransform knob;
             public TextMeshProUGUI state;
-        }
-
-        private class Stepper
-        {
-            public TextMeshProUGUI value;
-            public Pill minus, plus;
-        }
-
-        private class Notation
-        {
-            public TextMeshProUGUI a, z, sym;
-        }
-
-        private class Fact
-        {
-            public TextMeshProUGUI value;
         }
     }
 }

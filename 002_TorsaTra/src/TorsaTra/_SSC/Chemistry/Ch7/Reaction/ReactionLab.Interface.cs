@@ -1,6 +1,5 @@
 using TorsaTra._SSC.Chemistry.Ch3;
 using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
-using TorsaTra._SSC.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

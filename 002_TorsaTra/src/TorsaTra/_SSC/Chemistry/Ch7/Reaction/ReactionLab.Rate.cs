@@ -319,7 +319,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             _lfEqBox = Block(box, "Equation", "বিক্রিয়া");
             _lfEq = Big(_lfEqBox, "2Fe + 1.5O<sub>2</sub> + 3H<sub>2</sub>O → 2Fe(OH)<sub>3</sub> → Fe<sub>2</sub>O<sub>3</sub>·nH<sub>2</sub>O", 19f, Color.white, "Equation");
             var p1 = Block(box, "Protect", "মরিচা ঠেকানোর উপায়");
-            PointCards(p1, "রং করা: বাতাস আর পানি আটকায়", "তেল বা গ্রিজ মাখানো: সুচ, যন্ত্রাংশ", "গ্যালভানাইজিং: জিংকের প্রলেপ, টিনের চাল", "Al, Cu: নিজের অক্সাইড স্তরই রক্ষা করে");
+            PointCards(p1, new[] { "রং করা: বাতাস আর পানি আটকায়", "তেল বা গ্রিজ মাখানো: সুচ, যন্ত্রাংশ", "গ্যালভানাইজিং: জিংকের প্রলেপ, টিনের চাল", "Al, Cu: নিজের অক্সাইড স্তরই রক্ষা করে" });
             var p2 = Block(box, "Next Question", "পরের প্রশ্ন");
             InfoText(p2, "মরিচা পড়তে লাগে অনেক দিন, অথচ আতশবাজি ঘটে নিমেষে। বিক্রিয়ার গতি কীসে বাড়ে? \"বিক্রিয়ার হার\" অংশে দেখুন।", 17f, CMuted, "Body");
             _panes[4] = box.gameObject;

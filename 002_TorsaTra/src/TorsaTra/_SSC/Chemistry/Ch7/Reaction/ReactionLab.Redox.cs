@@ -176,6 +176,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 // Species table is built once on first access and cached in _spec.
                 if (_spec != null) return _spec;
                 var C = new Dictionary<string, Sp>();
+                void Mo(string k, Nd t, bool bent = false, bool pyr = false) => C[k] = new Sp { t = t, bent = bent, pyr = pyr };
                 Mo("H2", N("H", N("H")));
                 Mo("O2", N("O", N("O")));
                 Mo("N2", N("N", N("N")));

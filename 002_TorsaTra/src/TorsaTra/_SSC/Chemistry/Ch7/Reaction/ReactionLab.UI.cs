@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using TorsaTra._SSC.Chemistry.Ch3;
 using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
-using TorsaTra._SSC.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

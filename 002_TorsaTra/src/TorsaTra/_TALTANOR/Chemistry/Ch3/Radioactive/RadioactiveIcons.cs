@@ -14,6 +14,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
     // ---------------------------------------------------------------------
     internal static class RadioactiveIcons
     {
+        // Icon ids that callers name: the twin bars (pause) and the arrowhead (play).
+        internal static class Ico { internal const int Pause = 10, Play = 11; }
+
         // ------------------------------------------------------------------
         // Helpers
         // ------------------------------------------------------------------
