@@ -378,5 +378,127 @@ namespace Tests
             var m = Regex.Match(tip.Substring(at), "(\\d+)<font=\\\\\"LiberationSans SDF\\\\\">\\.</font>(\\d)");
             return float.Parse(m.Groups[1].Value + "." + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
+
+        // The reaction lab's six parts: change, direction and heat, redox, types, life, rate.
+        private const string Reaction = "TorsaTra._SSC.Chemistry.Ch7.Reaction.ReactionLab";
+        private static Run ReactionPart(int part) => Run.Start("--add", Reaction, "--field", Reaction + ".part=" + part);
+
+        // The count at the end of a shown text, such as a legend item's or a tube's gas label.
+        private static int Count(string shown, string name)
+        {
+            var line = shown.Split('\n').First(l => l.Contains(name));
+            return int.Parse(Regex.Match(line, "(\\d+)(<font=\\\\\"LiberationSans SDF\\\\\">%</font>)?\"").Groups[1].Value);
+        }
+
+        [Fact]
+        public void ReactionLabHeatedIceBecomesSteamAsAPhysicalChange()
+        {
+            var run = ReactionPart(0);
+
+            run.Input("click \"Ask Card/Options/Button\"", "frames 2", "set \"Temperature/Slider\" 110", "frames 5");
+
+            Assert.Contains(Shown("বাষ্প"), run.Show("Title Block"));
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("ভৌত"), note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabBurningMethaneMakesNewSubstancesWithTheSameAtoms()
+        {
+            var run = ReactionPart(0);
+
+            run.Input("click \"Mode Row/Mode Card#2\"", "frames 2", "click \"Ask Card/Options/Button\"", "click \"Action Bar/Button\"", "frames 200");
+
+            Assert.Contains(Shown("নতুন"), run.Show("Note Card"));
+            // The last cell is the oxygen atoms after the burn: four, as before it.
+            string lastCell = run.Show("Atom Count").Split('\n').Last(l => l.Contains("Cell text"));
+            Assert.Equal(4, Count(lastCell, "Cell"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabWrongChangeGuessIsNotPraised()
+        {
+            var run = ReactionPart(0);
+
+            run.Input("click \"Ask Card/Options/Button#2\"", "frames 2");
+
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("দেখা"), note);
+            Assert.DoesNotContain(Shown("ঠিক"), note);
+        }
+
+        [Fact]
+        public void ReactionLabClosedBoxKeepsAllThreeGasesOfAReversibleReaction()
+        {
+            var run = ReactionPart(1);
+
+            run.Input("click \"Ask Card/Options/Button#2\"", "frames 120");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note Card"));
+            string legend = run.Show("Legend");
+            Assert.InRange(Count(legend, "HI"), 1, 19);
+            Assert.InRange(Count(legend, "H<sub>2</sub>"), 1, 19);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabSodiumGivesItsElectronToChlorine()
+        {
+            var run = ReactionPart(2);
+
+            run.Input("click \"Ask Card/Options/Button\"", "click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Contains(Shown("সম্পূর্ণ"), run.Show("Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabRightProductOfTheSynthesisIsPraised()
+        {
+            var run = ReactionPart(3);
+
+            run.Input("click \"Ask Card/Options/Button\"", "frames 2");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabBareIronRustsAfterTwentyDays()
+        {
+            var run = ReactionPart(4);
+
+            run.Input("click \"Action Bar/Button\"", "click \"Action Bar/Button\"", "click \"Action Bar/Button\"", "click \"Action Bar/Button\"", "frames 2");
+
+            Assert.Contains("20", run.Show("Title Block"));
+            Assert.Contains(Shown("মরিচা"), run.Show("Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabVinegarInHotWaterMakesGasFaster()
+        {
+            var run = ReactionPart(5);
+
+            run.Input("click \"Action Bar/Button\"", "click \"Action Bar/Button#2\"", "frames 60");
+
+            int cold = Count(run.Show("Tube 2"), "Gas text"), hot = Count(run.Show("Tube 4"), "Gas text");
+            Assert.InRange(cold, 1, 99);
+            Assert.True(hot > 2 * cold, $"hot {hot}% against cold {cold}%");
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReactionLabHotParticlesCollide()
+        {
+            var run = ReactionPart(5);
+
+            run.Input("click \"Mode Row/Mode Card#2\"", "frames 2", "set \"Temperature/Slider\" 95", "frames 90");
+
+            Assert.True(Count(run.Show("Meter"), "Value") > 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
