@@ -116,12 +116,18 @@ namespace Player
                 int dot = eq < 0 ? -1 : f.LastIndexOf('.', eq);
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
-                if (owner != typeName && owner != type.Name) continue;
-                var field = Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
+                object target = component;
+                if (owner != typeName && owner != type.Name)
+                {
+                    // TYPE.row.field: a field of a [Serializable] row that the component holds, as the Inspector draws it.
+                    var row = Serializer.SerializedFields(type).FirstOrDefault(x => owner == typeName + "." + x.Name || owner == type.Name + "." + x.Name);
+                    if (row == null || (target = row.GetValue(component)) == null || target is Object) continue;
+                }
+                var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 // "null": the scene's slot is left empty, so no blank fills it.
-                if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { empty.Add(field.Name); continue; }
-                field.SetValue(component, Parse(f.Substring(eq + 1), field.FieldType, go));
+                if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
+                field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
             FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);
