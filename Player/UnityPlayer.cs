@@ -119,9 +119,25 @@ namespace Player
                 object target = component;
                 if (owner != typeName && owner != type.Name)
                 {
-                    // TYPE.row.field: a field of a [Serializable] row that the component holds, as the Inspector draws it.
-                    var row = Serializer.SerializedFields(type).FirstOrDefault(x => owner == typeName + "." + x.Name || owner == type.Name + "." + x.Name);
-                    if (row == null || (target = row.GetValue(component)) == null || target is Object) continue;
+                    // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
+                    // array of rows grows to hold row N), as the Inspector draws it.
+                    string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
+                    int bracket = path == null ? -1 : path.IndexOf('[');
+                    var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
+                    if (row == null || (target = row.GetValue(component)) == null) continue;
+                    if (bracket >= 0 && target is Array rows)
+                    {
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        if (n >= rows.Length)
+                        {
+                            var grown = Array.CreateInstance(rows.GetType().GetElementType(), n + 1);
+                            rows.CopyTo(grown, 0);
+                            for (int i = rows.Length; i <= n; i++) grown.SetValue(Activator.CreateInstance(grown.GetType().GetElementType()), i);
+                            row.SetValue(component, rows = grown);
+                        }
+                        target = rows.GetValue(n);
+                    }
+                    if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
                             ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
