@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using Player;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -156,6 +158,211 @@ namespace Tests
 
             run.Input("set inputSlider 1");
             Assert.Contains("text=\"Output Volume 1.00\"", run.Show("outputVolumeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The labs' parameter rows are [Serializable] rows of the component: the scene gives each its id and controls.
+        static string[] Rows(string type, params string[] rows) =>
+            rows.SelectMany(r => new[] { "--field", $"{type}.{r}" }).ToArray();
+
+        // A slider's range is the scene's: set as the scene holds it.
+        static void Range(string slider, float min, float max)
+        {
+            var s = UnityPlayer.Find(slider).GetComponent<Slider>();
+            s.minValue = min; s.maxValue = max;
+        }
+
+        const string Friction = "FrictionLab.FrictionLab";
+
+        [Fact]
+        public void FrictionLabSolvesEachPresetAndSlidesTheBox()
+        {
+            var run = Run.Start("--add", Friction);
+            run.Input("set presetDropdown 1", "frames 6");
+            Assert.Contains("\\\\therefore F = \\\\mathbf{499.8\\\\ N}", run.Show("formulaText"));
+            Assert.Contains("F = 499.8 N", run.Show("answerText"));
+
+            run.Input("click playButton", "frames 30");
+            Assert.DoesNotContain(">  0.0<", run.Show("readV"));
+            Assert.Contains("2.24", run.Show("readA"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FrictionLabHoldsTheBoxWhileTheForceStaysWithinTheFrictionLimit()
+        {
+            var run = Run.Start(new[] { "--add", Friction }.Concat(Rows(Friction, "rowF.id=F", "rowF.slider=forceSlider")).ToArray());
+            // 60 kg at μ = 0.5: the limit is 294 N; 200 N does not move the box, and static friction matches it.
+            run.Input("set forceSlider 200", "frames 6");
+            Assert.Contains("mg,  a = 0  (", run.Show("answerText"));
+            Assert.Contains(">200<", run.Show("readFr"));
+            Assert.Contains("\\\\Rightarrow 200 \\\\le 294", run.Show("formulaText"));
+        }
+
+        const string Momentum = "MomentumLab.MomentumLab";
+
+        [Fact]
+        public void MomentumLabWorksOutTheFinalVelocityAndMomentumAndSolvesForTheMass()
+        {
+            var run = Run.Start(new[] { "--add", Momentum }.Concat(Rows(Momentum, "rowA.id=a", "rowA.slider=accelSlider")).ToArray());
+            run.Input("set accelSlider 4", "frames 6");
+            Assert.Contains("\\\\therefore v = 50\\\\ \\\\text{ms}^{-1}", run.Show("formulaText"));
+            Assert.Contains("\\\\therefore P = 250\\\\ \\\\text{kg ms}^{-1}", run.Show("formulaPText"));
+
+            run.Input("click modeButtonM", "frames 6");
+            Assert.Contains("m = \\\\frac{250}{50}", run.Show("formulaPText"));
+
+            run.Input("click playButton", "frames 30");
+            Assert.DoesNotContain(">10.0<", run.Show("readV"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        const string Gun = "PhysicsLab.GunRecoilLab";
+
+        [Fact]
+        public void GunRecoilLabDerivesTheRecoilAndFiresOnTheAnimationsEvent()
+        {
+            var run = Run.Start(new[] { "--add", Gun }
+                .Concat(Rows(Gun, "mBullet.slider=bulletMass", "MGun.slider=gunMass", "vBullet.slider=bulletSpeed", "vBullet.inputField=speedInput"))
+                .Concat(new[] { "--add", "PhysicsLab.GunFireEventRelay@anim", "--field", "PhysicsLab.GunFireEventRelay@anim.lab=GunRecoilLab" }).ToArray());
+            run.Input("set bulletMass 0.1", "frames 6");
+            Assert.Contains("\\\\therefore V= -5\\\\ \\\\text{ms}^{-1}", run.Show("derivationText"));
+
+            // Fire plays the gun's animation; its event reaches the lab through the relay.
+            run.Input("click fireButton");
+            ((PhysicsLab.GunFireEventRelay)run.Player.Added["PhysicsLab.GunFireEventRelay@anim"]).FireNow();
+            run.Input("frames 30");
+            Assert.DoesNotContain(" 0.00<", run.Show("velocityText"));
+            Assert.DoesNotContain("bullet pos=(2.90", run.Show("bullet"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GunRecoilLabClampsATypedSpeedToItsRange()
+        {
+            var run = Run.Start(new[] { "--add", Gun }
+                .Concat(Rows(Gun, "mBullet.slider=bulletMass", "MGun.slider=gunMass", "vBullet.slider=bulletSpeed", "vBullet.inputField=speedInput")).ToArray());
+            run.Input("type speedInput 900", "frames 6");
+            Assert.Contains("[input \"500\"]", run.Show("speedInput"));
+            Assert.Contains("\\\\frac{-(0.05 \\\\times 500)}{4}", run.Show("derivationText"));
+        }
+
+        const string Collision = "PhysicsLab.MomentumCollisionLab";
+        static string[] CollisionLab() => new[] { "--add", Collision }
+            .Concat(Rows(Collision, "m1.slider=m1", "v01.slider=v01", "m2.slider=m2", "v02.slider=v02", "e.slider=e")).ToArray();
+
+        [Fact]
+        public void CollisionLabConservesMomentumThroughAnElasticHit()
+        {
+            var run = Run.Start(CollisionLab());
+            run.Input("set v02 8", "click playButton", "frames 70");
+            Assert.Contains("= 2 \\\\times 9.2 + 3 \\\\times 3.2 = 28", run.Show("derivationText"));
+            Assert.Contains("Before: <b>28</b> = After: <b>28</b>", run.Show("compareText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CollisionLabSaysTheBallsNeverMeetWhenTheRearOneIsNotFaster()
+        {
+            var run = Run.Start(CollisionLab());
+            run.Input("set v02 1");
+            Assert.Contains("banglaText", run.Show("MomentumCollisionLab"));
+            Assert.DoesNotContain("compareText", run.Show("MomentumCollisionLab"));
+        }
+
+        const string Pulley = "PhysicsLab.Pulley.PulleyLabUI";
+        static string[] PulleyLab() => new[] { "--add", Pulley }
+            .Concat(Rows(Pulley, "rows[0].id=m1", "rows[0].slider=m1Slider", "rows[1].id=mu", "rows[1].input=muInput")).ToArray();
+
+        [Fact]
+        public void PulleyLabSolvesTheAccelerationAndTensions()
+        {
+            var run = Run.Start(PulleyLab());
+            run.Input("set m1Slider 10", "frames 6");
+            Assert.Contains("F = (m_2 - m_1) \\\\times g = 294 N", run.Show("workingText"));
+            Assert.Contains("Moving: m2 falls, m1 rises", run.Show("stateText"));
+            Assert.Contains("text=\"10 kg\"", run.Show("massM1Text"));
+
+            run.Input("click playButton", "frames 20");
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PulleyLabHoldsStillWhenFrictionOutweighsTheDrive()
+        {
+            var run = Run.Start(PulleyLab());
+            run.Input("set m1Slider 40", "type muInput 1.5", "frames 6");
+            Assert.Contains("Static: friction holds the block", run.Show("stateText"));
+            Assert.Contains("|F| \\\\le f_{max}, a = 0", run.Show("workingText"));
+        }
+
+        [Fact]
+        public void ForceLabWorksOutTheForceFromTheChangeOfVelocity()
+        {
+            const string type = "ForceLab.ForceLab";
+            var run = Run.Start(new[] { "--add", type }.Concat(Rows(type, "rowM.id=m", "rowM.slider=massSlider")).ToArray());
+            run.Input("set massSlider 50", "frames 6");
+            Assert.Contains("F = 50 \\\\times \\\\frac{45 - 15}{5}", run.Show("formulaSecondText"));
+            Assert.Contains(" F = 300 N", run.Show("answerText"));
+
+            run.Input("set presetDropdown 1", "frames 6");
+            Assert.Contains(" F = 900 N", run.Show("answerText"));
+            run.Input("click playButton", "frames 30");
+            Assert.DoesNotContain(">  0.0<", run.Show("readT"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        const string ForceSim = "PhysicsSim.ForceSimController";
+        static string[] ForceSimLab() => new[] { "--add", ForceSim }.Concat(Rows(ForceSim, "rowMass.id=m", "rowMass.slider=massSlider",
+            "rowTime.id=t", "rowTime.input=timeInput", "rowFinalVelocity.id=v", "rowInitialVelocity.id=u", "rowDistance.id=s")).ToArray();
+
+        [Fact]
+        public void ForceSimulatorSolvesTheForceAndDrivesTheCar()
+        {
+            var run = Run.Start(ForceSimLab());
+            run.Input("set massSlider 20", "type timeInput 10", "frames 6");
+            Assert.Contains("text=\"F = 60 N\"", run.Show("resultText"));
+            Assert.Contains("F = \\\\frac{20 \\\\times (30 - 0)}{10}", run.Show("solutionText"));
+
+            run.Input("click playButton", "frames 30");
+            Assert.DoesNotContain(">0.0<", run.Show("liveVelocity"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ForceSimulatorClampsATypedTimeToItsRange()
+        {
+            var run = Run.Start(ForceSimLab());
+            run.Input("type timeInput 99", "frames 6");
+            Assert.Contains("F = \\\\frac{10 \\\\times (30 - 0)}{20}", run.Show("solutionText"));
+        }
+
+        [Fact]
+        public void TwoBodyLabAppliesTheInverseSquareLawToEachPreset()
+        {
+            var run = Run.Start("--add", "PhysicsSim.TwoBodyForceLab");
+            Range("m1Slider", 1, 1000); Range("m2Slider", 1, 1000); Range("dSlider", 1, 100);
+            run.Input("set presetDropdown 1", "frames 6");
+            Assert.Contains("\\\\times 50 \\\\times 100}{12^2}", run.Show("workText"));
+            Assert.Contains("F = \\\\mathbf{2.317", run.Show("bigValue"));
+
+            run.Input("type dInput abc", "frames 6");
+            Assert.Contains("[input \"12\"]", run.Show("dInput"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GravityLabWeakensGravityWithHeight()
+        {
+            var run = Run.Start("--add", "PhysicsSim.GravityAccelLab");
+            Range("MSlider", 0, 100); Range("RSlider", 0, 100);
+            run.Input("set presetDropdown 1", "frames 6");
+            Assert.Contains("text=\"6.26 m/s²\"", run.Show("bigValue"));
+
+            run.Input("set hSlider 6400", "frames 6");
+            Assert.Contains("text=\"2.44 m/s²\"", run.Show("bigValue"));
+            run.Input("type hInput abc");
+            Assert.Contains("[input \"6400\"]", run.Show("hInput"));
             Assert.Equal(0, run.ScriptExceptions);
         }
     }

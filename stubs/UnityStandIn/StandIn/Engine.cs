@@ -44,7 +44,8 @@ namespace UnityStandIn
         /// <summary>Ends every object and scene, clears PlayerPrefs, Time and input: a fresh player.</summary>
         public static void Reset()
         {
-            foreach (var g in GameObjects.ToArray()) g.destroyed = true;
+            // A destroyed object's components equal null too, as Destroy makes them.
+            foreach (var g in GameObjects.ToArray()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             GameObjects.Clear(); Assets.Clear(); Behaviours.Clear();
             Coroutines.Clear(); Invokes.Clear(); DestroyQueue.Clear(); Timers.Clear(); FrameEndActions.Clear();
             Exceptions.Clear();
