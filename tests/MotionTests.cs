@@ -283,7 +283,10 @@ namespace Tests
             Assert.Contains("Moving: m2 falls, m1 rises", run.Show("stateText"));
             Assert.Contains("text=\"10 kg\"", run.Show("massM1Text"));
 
-            run.Input("click playButton", "frames 20");
+            // m2 falls and m1 rises as the table block slides.
+            run.Input("click playButton", "frames 30");
+            Assert.Contains("blockM2 pos=(0.00, -0.", run.Show("lab"));
+            Assert.Contains("blockM1 pos=(0.00, 0.1", run.Show("lab"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
