@@ -663,7 +663,7 @@ public class PhysHscPart1Ch5UIDocManager : ChapterUIDocManagerParent
         {
             // Only the FALLING and INCLINED states have start actions. The two controllers are
             // driven differently: one by a method call, the other by a flag.
-            if (gravitationalForceAndWork.workDoneByGravitationalForceSubsection.currentState == WorkDoneByGravitationalForceSubsection.State.FALLING)
+            if (gravitationalForceAndWork.workDoneByGravitationalForceSubsection.currentState == WorkDoneByGravitationalForceSubsection.State.FALL_DOWN)
             {
                 gravitationalForceAndWork.workDoneByGravitationalForceSubsection.fallingObjectController.StartSimulation();
             }
@@ -676,7 +676,7 @@ public class PhysHscPart1Ch5UIDocManager : ChapterUIDocManagerParent
         resetButton.clicked += () =>
         {
             // Reset follows the same state split as start.
-            if (gravitationalForceAndWork.workDoneByGravitationalForceSubsection.currentState == WorkDoneByGravitationalForceSubsection.State.FALLING)
+            if (gravitationalForceAndWork.workDoneByGravitationalForceSubsection.currentState == WorkDoneByGravitationalForceSubsection.State.FALL_DOWN)
             {
                 gravitationalForceAndWork.workDoneByGravitationalForceSubsection.fallingObjectController.ResetSimulation();
             }
