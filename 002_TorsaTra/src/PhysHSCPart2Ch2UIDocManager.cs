@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Utilities;
-using static UIManager;
+using static UI.UIManager;
 
 public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
 {

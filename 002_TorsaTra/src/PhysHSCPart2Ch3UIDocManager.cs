@@ -1525,7 +1525,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
         {
             resistanceP = GetSliderValue(resistorPSlider);
             resistorPSlider.SetSliderTexts(resistanceText, $"  {resistanceP} Ω(P)");
-            sec12WheatstoneBridgeController.SetResistorValues(resistanceP: resistanceP);
+            sec12WheatstoneBridgeController.SetResistorValues(p: resistanceP);
             CalculateAndUpdateVisuals();
         });
 
@@ -1533,7 +1533,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
         {
             resistanceQ = GetSliderValue(resistorQSlider);
             resistorQSlider.SetSliderTexts(resistanceText, $"   {resistanceQ} Ω(Q)");
-            sec12WheatstoneBridgeController.SetResistorValues(resistanceQ: resistanceQ);
+            sec12WheatstoneBridgeController.SetResistorValues(q: resistanceQ);
             CalculateAndUpdateVisuals();
         });
 
@@ -1541,7 +1541,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
         {
             resistanceR = GetSliderValue(resistorRSlider);
             resistorRSlider.SetSliderTexts(resistanceText, $"   {resistanceR} Ω(R)");
-            sec12WheatstoneBridgeController.SetResistorValues(resistanceR: resistanceR);
+            sec12WheatstoneBridgeController.SetResistorValues(r: resistanceR);
             CalculateAndUpdateVisuals();
         });
 
@@ -1549,7 +1549,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
         {
             resistanceS = GetSliderValue(resistorSSlider);
             resistorSSlider.SetSliderTexts(resistanceText, $"   {resistanceS} Ω(S)");
-            sec12WheatstoneBridgeController.SetResistorValues(resistanceS: resistanceS);
+            sec12WheatstoneBridgeController.SetResistorValues(s: resistanceS);
             CalculateAndUpdateVisuals();
         });
 

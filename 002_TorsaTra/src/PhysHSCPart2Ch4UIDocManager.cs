@@ -244,25 +244,25 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         // left to whatever SetValues does with parameters that are not given.
         chargeSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec2MagneticFieldController.LorentzParticle.SetValues(charge: GetSliderValue(chargeSlider));
+            sec2MagneticFieldController.LorentzParticle.SetValues(chargeVal: GetSliderValue(chargeSlider));
             chargeSlider.SetSliderTexts(chargeText, $"{GetSliderValue(chargeSlider):0.0} I(A)");
         });
 
         velocitySlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec2MagneticFieldController.LorentzParticle.SetValues(velocity : GetSliderValue(velocitySlider));
+            sec2MagneticFieldController.LorentzParticle.SetValues(velocityVal: GetSliderValue(velocitySlider));
             velocitySlider.SetSliderTexts(velocityText, $"{GetSliderValue(velocitySlider):0.0} r(m) ");
         });
 
         magneticFieldSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec2MagneticFieldController.LorentzParticle.SetValues(magneticField: GetSliderValue(magneticFieldSlider));
+            sec2MagneticFieldController.LorentzParticle.SetValues(magneticFieldVal: GetSliderValue(magneticFieldSlider));
             magneticFieldSlider.SetSliderTexts(magneticFieldText, $"{GetSliderValue(magneticFieldSlider):0.0} I(A)");
         });
 
         angleSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec2MagneticFieldController.LorentzParticle.SetValues(angle: GetSliderValue(angleSlider));
+            sec2MagneticFieldController.LorentzParticle.SetValues(thetaVal: GetSliderValue(angleSlider));
             angleSlider.SetSliderTexts(angleText, $"{GetSliderValue(angleSlider):0.0} r(m) ");
         });
 
@@ -501,25 +501,25 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
 
         chargeSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec7LorentzForceController.LorentzParticle.SetValues(charge: GetSliderValue(chargeSlider));
+            sec7LorentzForceController.LorentzParticle.SetValues(chargeVal: GetSliderValue(chargeSlider));
             chargeSlider.SetSliderTexts(chargeText, $"{GetSliderValue(chargeSlider):0.0} I(A)");
         });
 
         velocitySlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec7LorentzForceController.LorentzParticle.SetValues(velocity: GetSliderValue(velocitySlider));
+            sec7LorentzForceController.LorentzParticle.SetValues(velocityVal: GetSliderValue(velocitySlider));
             velocitySlider.SetSliderTexts(velocityText, $"{GetSliderValue(velocitySlider):0.0} r(m) ");
         });
 
         magneticFieldSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec7LorentzForceController.LorentzParticle.SetValues(magneticField: GetSliderValue(magneticFieldSlider));
+            sec7LorentzForceController.LorentzParticle.SetValues(magneticFieldVal: GetSliderValue(magneticFieldSlider));
             magneticFieldSlider.SetSliderTexts(magneticFieldText, $"{GetSliderValue(magneticFieldSlider):0.0} I(A)");
         });
 
         angleSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
-            sec7LorentzForceController.LorentzParticle.SetValues(angle: GetSliderValue(angleSlider));
+            sec7LorentzForceController.LorentzParticle.SetValues(thetaVal: GetSliderValue(angleSlider));
             angleSlider.SetSliderTexts(angleText, $"{GetSliderValue(angleSlider):0.0} r(m) ");
         });
 
@@ -834,14 +834,14 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         // Computes an initial result so that results has a value and type before any callback
         // runs. The result text is still only written when a slider moves.
         var results = sec16ElementsOfEarthsMagneticFieldController.EarthMagneticFieldOnSphere
-            .SetSliderValues(latitude: GetSliderValue(latitdeSlider));
+            .SetSliderValues(latitudeVal: GetSliderValue(latitdeSlider));
 
         // Each slider passes only its own named argument, so SetSliderValues must keep the other
         // values from earlier calls for the result to reflect all five sliders.
         latitdeSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
             results = sec16ElementsOfEarthsMagneticFieldController.EarthMagneticFieldOnSphere
-            .SetSliderValues(latitude: GetSliderValue(latitdeSlider));
+            .SetSliderValues(latitudeVal: GetSliderValue(latitdeSlider));
             latitdeSlider.SetSliderTexts(latitudeText, $"{GetSliderValue(latitdeSlider):0.0} I(A)");
             UpdateResultsValue();
         });
@@ -849,7 +849,7 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         longitudeSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
             results = sec16ElementsOfEarthsMagneticFieldController.EarthMagneticFieldOnSphere
-           .SetSliderValues(longitude: GetSliderValue(longitudeSlider));
+           .SetSliderValues(longitudeVal: GetSliderValue(longitudeSlider));
             longitudeSlider.SetSliderTexts(longitudeText, $"{GetSliderValue(longitudeSlider):0.0} r(m) ");
             UpdateResultsValue();
         });
@@ -857,7 +857,7 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         declinationSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
             results = sec16ElementsOfEarthsMagneticFieldController.EarthMagneticFieldOnSphere
-           .SetSliderValues(declination: GetSliderValue(declinationSlider));
+           .SetSliderValues(declinationVal: GetSliderValue(declinationSlider));
             declinationSlider.SetSliderTexts(declinationText, $"{GetSliderValue(declinationSlider):0.0}°");
             UpdateResultsValue();
         });
@@ -865,7 +865,7 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         inclinationSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
             results = sec16ElementsOfEarthsMagneticFieldController.EarthMagneticFieldOnSphere
-           .SetSliderValues(inclination: GetSliderValue(inclinationSlider));
+           .SetSliderValues(inclinationVal: GetSliderValue(inclinationSlider));
             inclinationSlider.SetSliderTexts(inclinationText, $"{GetSliderValue(inclinationSlider):0.0}°");
             UpdateResultsValue();
         });
@@ -873,7 +873,7 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         mfSlider.GetSlider().onValueChanged.AddListener((a) =>
         {
             results = sec16ElementsOfEarthsMagneticFieldController.EarthMagneticFieldOnSphere
-           .SetSliderValues(magneticFieldStrength: GetSliderValue(mfSlider));
+           .SetSliderValues(mfVal: GetSliderValue(mfSlider));
             mfSlider.SetSliderTexts(magneticFieldText, $"{GetSliderValue(mfSlider):0.0} μT");
             UpdateResultsValue();
         });
@@ -882,7 +882,7 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         // this.
         void UpdateResultsValue()
         {
-            resultTextField.SetTexts($"H = {results.H:F3} µT\r\nZ = {results.Z:F3} µT\r\nB = {results.B:F3} µT");
+            resultTextField.SetTexts($"H = {results.H_uT:F3} µT\r\nZ = {results.Z_uT:F3} µT\r\nB = {results.B:F3} µT");
         }
 
         //Heading Text

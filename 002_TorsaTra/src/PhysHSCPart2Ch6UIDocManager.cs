@@ -300,7 +300,7 @@ public class PhysHSCPart2Ch6UIDocManager : ChapterUIDocManagerParent
         {
             // Turning the toggle on also shows the slider that moves the second point; turning it
             // off hides that slider again.
-            this.sec2MirrorController.StraightMirror.SetSecondPoint(val: bVal.newValue);
+            this.sec2MirrorController.StraightMirror.SetSecondPoint(newValue: bVal.newValue);
             variableSliderR2.style.visibility = bVal.newValue ? Visibility.Visible : Visibility.Hidden;
         });
 
@@ -808,7 +808,7 @@ public class PhysHSCPart2Ch6UIDocManager : ChapterUIDocManagerParent
         {
             // Switches the lens maker's formula scene between an object at infinity and one at a
             // finite distance.
-            sec14LensMakersFormulaController.SetObjAtInfinity(val: bVal.newValue);
+            sec14LensMakersFormulaController.SetObjAtInfinity(isAtInfinity: bVal.newValue);
         });
 
     }
@@ -831,22 +831,22 @@ public class PhysHSCPart2Ch6UIDocManager : ChapterUIDocManagerParent
         Button variable3DefButton = root.Q<Button>("variable3DefButton");
         defButton.clicked += () => {
             Definition(definitionLabel, sec15RayDiagramofLensController.definition);
-            sec15RayDiagramofLensController.SetRayDiagram(actionID: 0);
+            sec15RayDiagramofLensController.SetRayDiagram(rayID: 0);
         };
         variable1DefButton.clicked += () =>
         {
             Definition(definitionLabel, sec15RayDiagramofLensController.centralDef);
-            sec15RayDiagramofLensController.SetRayDiagram(actionID: 1);
+            sec15RayDiagramofLensController.SetRayDiagram(rayID: 1);
         };
         variable2DefButton.clicked += () =>
         {
             Definition(definitionLabel, sec15RayDiagramofLensController.mainAxisDef);
-            sec15RayDiagramofLensController.SetRayDiagram(actionID: 2);
+            sec15RayDiagramofLensController.SetRayDiagram(rayID: 2);
         };
         variable3DefButton.clicked += () =>
         {
             Definition(definitionLabel, sec15RayDiagramofLensController.focalPointDef);
-            sec15RayDiagramofLensController.SetRayDiagram(actionID: 3);
+            sec15RayDiagramofLensController.SetRayDiagram(rayID: 3);
         };
     }
 
@@ -893,10 +893,10 @@ public class PhysHSCPart2Ch6UIDocManager : ChapterUIDocManagerParent
             sec16ImageFormedbyLensController.SetCurrentLensType(LensType.Concave);
             // defID 0 is used for both lens types and is sent after the lens type is set, so the
             // controller shows the base diagram for the lens just picked.
-            sec16ImageFormedbyLensController.SetRayDiagram(defID:0);
+            sec16ImageFormedbyLensController.SetRayDiagram(rayID:0);
         };
-        variable5DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(defID:1);
-        variable6DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(defID:2);
+        variable5DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(rayID:1);
+        variable6DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(rayID:2);
         variable3DefButton.clicked += () => {
             Definition(definitionLabel, sec16ImageFormedbyLensController.convexDef);
             DisplayStyle whichDefButtonToSee = definitionLabel.style.visibility == Visibility.Visible ? DisplayStyle.Flex : DisplayStyle.None;
@@ -904,14 +904,14 @@ public class PhysHSCPart2Ch6UIDocManager : ChapterUIDocManagerParent
             // ones.
             RuleBaseExecute(DisplayStyle.None, whichDefButtonToSee);
             sec16ImageFormedbyLensController.SetCurrentLensType(LensType.Convex);
-            sec16ImageFormedbyLensController.SetRayDiagram(defID: 0);
+            sec16ImageFormedbyLensController.SetRayDiagram(rayID: 0);
         };
-        variable4DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(defID: 3);
-        variable7DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(defID: 4);
-        variable8DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(defID: 5);
-        variable9DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(defID: 6);
-        variable10DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(defID: 7);
-        variable11DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(defID: 8);
+        variable4DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(rayID: 3);
+        variable7DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(rayID: 4);
+        variable8DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(rayID: 5);
+        variable9DefButton.clicked += () =>  sec16ImageFormedbyLensController.SetRayDiagram(rayID: 6);
+        variable10DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(rayID: 7);
+        variable11DefButton.clicked += () => sec16ImageFormedbyLensController.SetRayDiagram(rayID: 8);
 
 
         // The first argument sets display for the concave diagram buttons (variable5 and

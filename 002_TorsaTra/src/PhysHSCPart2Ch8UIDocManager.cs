@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using System.Threading.Tasks;
 using Unity.Mathematics;
-using static GlobalData;
 
 /// <summary>
 /// Drives one chapter of sixteen sections: it loads each section's scene, wires its UI Toolkit

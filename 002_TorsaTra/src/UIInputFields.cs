@@ -7,6 +7,9 @@ using UnityEngine;
 public class UIInputFields : MonoBehaviour
 {
     [SerializeField] private TMP_Text titleText;
+    [SerializeField] private TMP_InputField inputField;
+
+    public TMP_InputField GetInputField() => inputField;
 
     public void SetTitle(string title)
     {
