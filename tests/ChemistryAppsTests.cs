@@ -410,5 +410,39 @@ namespace Tests
             Assert.Contains("t1 [button disabled]", shown);
             Assert.Equal(0, run.ScriptExceptions);
         }
-    }
+    
+
+        // --- Chapter nine guided lesson: each dilution is tenfold, so pH 2 climbs one a step ---
+
+        [Fact]
+        public void GuidedDilutionRaisesThePhOneAStep()
+        {
+            var run = Run.Start("--add", "GuidedChemistryLesson", "--field", "GuidedChemistryLesson.lesson=1",
+                "--field", "GuidedChemistryLesson.primary=null", "--field", "GuidedChemistryLesson.tools=tool0,tool1,tool2",
+                "--field", "GuidedChemistryLesson.toolTexts=toolText0,toolText1,toolText2", "--field", "GuidedChemistryLesson.answers=answer0,answer1,answer2",
+                "--field", "GuidedChemistryLesson.answerTexts=answerText0,answerText1,answerText2",
+                "--field", "GuidedChemistryLesson.steps=step0,step1,step2,step3", "--field", "GuidedChemistryLesson.stepTexts=stepText0,stepText1,stepText2,stepText3");
+            // The vessels and the main button, as the lesson's scene holds them; enabling the lesson again binds it.
+            var lesson = UnityEngine.Object.FindObjectOfType<WellaLio.Chemistry.ChapterNine.Guided.GuidedChemistryLesson>();
+            lesson.vessels = new WellaLio.Chemistry.ChapterNine.Guided.VesselView[3];
+            for (int i = 0; i < 3; i++)
+            {
+                var root = new UnityEngine.GameObject("vessel" + i, typeof(UnityEngine.RectTransform));
+                UnityEngine.UI.Image Image(string name) => new UnityEngine.GameObject(name + i, typeof(UnityEngine.RectTransform)).AddComponent<UnityEngine.UI.Image>();
+                TMPro.TMP_Text Text(string name) { var t = new UnityEngine.GameObject(name + i).AddComponent<TMPro.TextMeshProUGUI>(); t.transform.SetParent(root.transform); return t; }
+                lesson.vessels[i] = new WellaLio.Chemistry.ChapterNine.Guided.VesselView
+                    { root = (UnityEngine.RectTransform)root.transform, liquid = Image("liquid"), strip = Image("strip"), foam = Image("foam"), name = Text("name"), reading = Text("reading") };
+            }
+            lesson.primary = new UnityEngine.GameObject("primary").AddComponent<UnityEngine.UI.Button>();
+            lesson.gameObject.SetActive(false);
+            lesson.gameObject.SetActive(true);
+
+            run.Input("click primary", "click tool0", "click tool0", "click tool0", "frames 2");
+            Assert.Contains("pH 5.00", run.Show("vessel1"));
+            // A fourth dilution is refused: the tool is off once three are done.
+            run.Input("click tool0");
+            Assert.Contains("pH 5.00", run.Show("vessel1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+}
 }

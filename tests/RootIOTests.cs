@@ -266,5 +266,36 @@ namespace Tests
             Assert.Contains("Status: STABLE", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
-    }
+    
+
+        // --- Neuron: the submenu shows one subsection at a time and replays the timeline ---
+
+        [Fact]
+        public void NeuronSubmenuShowsOneSubsectionAtATime()
+        {
+            var run = Run.Start("--add", "Submenu", "--field", "Submenu.m_Buttons=b1,b2",
+                "--add", "UnityEngine.Playables.PlayableDirector", "--add", "NuronSubSections@PlayableDirector",
+                "--field", "NuronSubSections.m_Submenu=Submenu", "--field", "NuronSubSections.m_SubsectionsTransforms=n1,n2");
+            run.Input("click b2");
+            Assert.DoesNotContain("n1", run.Show("PlayableDirector"));
+            run.Input("click b1");
+            Assert.Contains("n1", run.Show("PlayableDirector"));
+            Assert.DoesNotContain("n2", run.Show("PlayableDirector"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Motion item: a click swaps its two objects and turns the camera to perspective ---
+
+        [Fact]
+        public void MotionItemClickSwapsItsObjectsAndLeavesOrthographic()
+        {
+            var run = Run.Start("--add", "MotionItem", "--field", "MotionItem.uiManager=null");
+            var camera = new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>();
+            camera.orthographic = true;
+            run.Input("click MotionItem");
+            Assert.False(camera.orthographic);
+            Assert.Contains("itemToActivate", run.Show("MotionItem"));
+            Assert.DoesNotContain("itemToDeactivate", run.Show("MotionItem"));
+        }
+}
 }

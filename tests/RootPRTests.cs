@@ -199,5 +199,33 @@ namespace Tests
             Assert.Contains(wrong, Report("click btnPickA", "click btnWhySharp"));
             Assert.Contains(wrong, Report("click btnPickB", "click btnWhySharp"));
         }
-    }
+    
+
+        // --- Quantum section: a submenu click pops that transform out and sets the others back ---
+
+        [Fact]
+        public void QuantumSubmenuPopsTheClickedTransform()
+        {
+            var run = Run.Start("--add", "Submenu", "--field", "Submenu.m_Buttons=b1,b2",
+                "--add", "SectionScaleController", "--field", "SectionScaleController.m_Transforms=t1,t2",
+                "--add", "QuantumSubsectionController@SectionScaleController", "--field", "QuantumSubsectionController.m_Submenu=Submenu");
+            run.Input("click b2");
+            Assert.Equal(1.2f, GameObject.Find("t2").transform.localScale.x, 3);
+            run.Input("click b1");
+            Assert.Equal(1.2f, GameObject.Find("t1").transform.localScale.x, 3);
+            Assert.Equal(1f, GameObject.Find("t2").transform.localScale.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RespiratorySubmenuTogglesTheClickedSubsection()
+        {
+            var run = Run.Start("--add", "Submenu", "--field", "Submenu.m_Buttons=b1,b2", "--add", "ResporetorySubMenu",
+                "--field", "ResporetorySubMenu.m_Submenu=Submenu", "--field", "ResporetorySubMenu.m_SubsectionsTransforms=r1,r2");
+            run.Input("click b1");
+            Assert.DoesNotContain("r1", run.Show("ResporetorySubMenu"));
+            Assert.Contains("r2", run.Show("ResporetorySubMenu"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+}
 }
