@@ -227,5 +227,39 @@ namespace Tests
             Assert.Contains("r2", run.Show("ResporetorySubMenu"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Physics sequence: a section button shows that section's objects, hides the last and names its camera ---
+
+        [Fact]
+        public void PhysicsSequenceSwitchesToTheChosenSection()
+        {
+            var run = Run.Start("--add", "ChapterInfoManager", "--field", "ChapterInfoManager.ChapterName=Waves",
+                "--field", "ChapterInfoManager.m_SectionList=Intro,Sound", "--add", "BottomTabController");
+            // The sequence with its two sections, as the chapter scene holds it.
+            var intro = new GameObject("Intro Model");
+            var sound = new GameObject("Sound Model");
+            var sequenceObject = new GameObject("Sequence");
+            sequenceObject.SetActive(false);
+            var sequence = sequenceObject.AddComponent<PhysicsSequenceController>();
+            var sections = (System.Collections.Generic.List<PhysicsSectionData>)typeof(PhysicsSequenceController)
+                .GetField("m_SectionData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sequence);
+            sections.Add(new PhysicsSectionData { m_CameraIndex = 0, m_Transforms = new() { intro.transform } });
+            sections.Add(new PhysicsSectionData { m_CameraIndex = 3, m_Transforms = new() { sound.transform } });
+            int camera = -1;
+            System.Action<int> changed = index => camera = index;
+            SequenceController.OnSectionChanged += changed;
+            try
+            {
+                sequenceObject.SetActive(true);
+                run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#2\"");
+                Assert.Equal(3, camera);
+                run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#1\"", "frames 2");
+                Assert.Equal(0, camera);
+                Assert.True(intro.activeSelf);
+                Assert.False(sound.activeSelf);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally { SequenceController.OnSectionChanged -= changed; }
+        }
 }
 }
