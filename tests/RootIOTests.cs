@@ -297,5 +297,20 @@ namespace Tests
             Assert.Contains("itemToActivate", run.Show("MotionItem"));
             Assert.DoesNotContain("itemToDeactivate", run.Show("MotionItem"));
         }
+
+        // --- Label toggles: the handler registered at start hides and shows a label with its arrows ---
+
+        [Fact]
+        public void LabelToggleRequestsHideAndShowTheLabel()
+        {
+            var run = Run.Start("--add", "LabelArrowIndicator");
+            var label = UnityEngine.GameObject.Find("LabelArrowIndicator");
+            LabelToggleEvents.RequestToggle(label, false);
+            Assert.False(label.activeSelf);
+            LabelToggleEvents.RequestToggle(label, true);
+            run.Input("frames 2");
+            Assert.True(label.activeSelf);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
