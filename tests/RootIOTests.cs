@@ -312,5 +312,28 @@ namespace Tests
             Assert.True(label.activeSelf);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Material transparency: the section's renderers fade out over a second and back in to opaque ---
+
+        [Fact]
+        public void MaterialTransparencyFadesTheRenderersOutAndBackIn()
+        {
+            var run = Run.Start("--add", "MatarialTransparentController", "--field", "MatarialTransparentController.m_MeshRenders=body");
+            var fader = UnityEngine.Object.FindObjectOfType<MatarialTransparentController>();
+            var material = UnityEngine.GameObject.Find("body").GetComponent<UnityEngine.Renderer>().materials[0];
+            material.color = UnityEngine.Color.white;   // the model's material has a colour
+
+            // As the section's buttons call it.
+            fader.DeactivatedMeshRenderer();
+            run.Input("frames 70");
+            Assert.Equal(0f, material.color.a, 3);
+            Assert.Equal(3000, material.renderQueue);
+
+            fader.ActivatedMeshRenderer();
+            run.Input("frames 70");
+            Assert.Equal(1f, material.color.a, 3);
+            Assert.Equal(2000, material.renderQueue);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
