@@ -251,7 +251,7 @@ namespace Tests
             try
             {
                 sequenceObject.SetActive(true);
-                run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#2\"");
+                run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#2\"", "frames 40");
                 Assert.Equal(3, camera);
                 run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#1\"", "frames 2");
                 Assert.Equal(0, camera);
