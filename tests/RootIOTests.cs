@@ -266,5 +266,74 @@ namespace Tests
             Assert.Contains("Status: STABLE", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
-    }
+    
+
+        // --- Neuron: the submenu shows one subsection at a time and replays the timeline ---
+
+        [Fact]
+        public void NeuronSubmenuShowsOneSubsectionAtATime()
+        {
+            var run = Run.Start("--add", "Submenu", "--field", "Submenu.m_Buttons=b1,b2",
+                "--add", "UnityEngine.Playables.PlayableDirector", "--add", "NuronSubSections@PlayableDirector",
+                "--field", "NuronSubSections.m_Submenu=Submenu", "--field", "NuronSubSections.m_SubsectionsTransforms=n1,n2");
+            run.Input("click b2");
+            Assert.DoesNotContain("n1", run.Show("PlayableDirector"));
+            run.Input("click b1");
+            Assert.Contains("n1", run.Show("PlayableDirector"));
+            Assert.DoesNotContain("n2", run.Show("PlayableDirector"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Motion item: a click swaps its two objects and turns the camera to perspective ---
+
+        [Fact]
+        public void MotionItemClickSwapsItsObjectsAndLeavesOrthographic()
+        {
+            var run = Run.Start("--add", "MotionItem", "--field", "MotionItem.uiManager=null");
+            var camera = new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>();
+            camera.orthographic = true;
+            run.Input("click MotionItem");
+            Assert.False(camera.orthographic);
+            Assert.Contains("itemToActivate", run.Show("MotionItem"));
+            Assert.DoesNotContain("itemToDeactivate", run.Show("MotionItem"));
+        }
+
+        // --- Label toggles: the handler registered at start hides and shows a label with its arrows ---
+
+        [Fact]
+        public void LabelToggleRequestsHideAndShowTheLabel()
+        {
+            var run = Run.Start("--add", "LabelArrowIndicator");
+            var label = UnityEngine.GameObject.Find("LabelArrowIndicator");
+            LabelToggleEvents.RequestToggle(label, false);
+            Assert.False(label.activeSelf);
+            LabelToggleEvents.RequestToggle(label, true);
+            run.Input("frames 2");
+            Assert.True(label.activeSelf);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Material transparency: the section's renderers fade out over a second and back in to opaque ---
+
+        [Fact]
+        public void MaterialTransparencyFadesTheRenderersOutAndBackIn()
+        {
+            var run = Run.Start("--add", "MatarialTransparentController", "--field", "MatarialTransparentController.m_MeshRenders=body");
+            var fader = UnityEngine.Object.FindObjectOfType<MatarialTransparentController>();
+            var material = UnityEngine.GameObject.Find("body").GetComponent<UnityEngine.Renderer>().materials[0];
+            material.color = UnityEngine.Color.white;   // the model's material has a colour
+
+            // As the section's buttons call it.
+            fader.DeactivatedMeshRenderer();
+            run.Input("frames 70");
+            Assert.Equal(0f, material.color.a, 3);
+            Assert.Equal(3000, material.renderQueue);
+
+            fader.ActivatedMeshRenderer();
+            run.Input("frames 70");
+            Assert.Equal(1f, material.color.a, 3);
+            Assert.Equal(2000, material.renderQueue);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+}
 }
