@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using TorsaTra._SSC.Chemistry.Ch3;
 using TorsaTra._SSC.Chemistry.Ch3.Radioactive;
-using TorsaTra._SSC.Level;
-using TorsaTra.Selectable_Scale;
 using Script.NewInputSystem;
 using TMPro;
 using UnityEngine;

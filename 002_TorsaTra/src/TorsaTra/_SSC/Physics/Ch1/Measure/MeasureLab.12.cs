@@ -99,16 +99,16 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             return content;
         }
 
-        private RectTransform UiRect(string objName, Transform parent, bool keep = true)
+        private RectTransform UiRect(string objName, Transform parent, bool keep = true, bool transient = false)
         {
-            return (RectTransform)Make(objName, parent, true, keep).transform;
+            return (RectTransform)Make(objName, parent, true, keep && !transient).transform;
         }
 
         /// <summary>
         /// Offsets are insets from each edge. A positive r or t is negated because offsetMax is
         /// measured from the top-right corner.
         /// </summary>
-        private static void Stretch(RectTransform rt, float l, float b, float r, float t)
+        private static void Stretch(RectTransform rt, float l = 0f, float b = 0f, float r = 0f, float t = 0f)
         {
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.one;
@@ -121,7 +121,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         /// With preferredWidth at 0, the width comes only from this element's share of the flexible
         /// space.
         /// </summary>
-        static void Flex(GameObject go, float w)
+        static void Flex(GameObject go, float w = 1f)
         {
             LayoutElement le = Get<LayoutElement>(go);
             le.flexibleWidth = w;

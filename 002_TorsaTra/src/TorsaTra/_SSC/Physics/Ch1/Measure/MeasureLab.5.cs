@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SSCP.Ch2;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

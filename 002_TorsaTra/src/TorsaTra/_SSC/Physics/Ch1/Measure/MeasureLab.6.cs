@@ -162,7 +162,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         // the targets outside scroll views and scrolls the scroll-hosted ones into view.
         void Point(params Pill[] dock) => PointAll(dock, null);
         void PointPanel(params RectTransform[] panel) => PointAll(null, panel);
-        void PointAll(Pill[] dock, RectTransform[] panel)
+        void PointAll(Pill[] dock = null, RectTransform[] panel = null)
         {
             // Never reposition while the canvas is rebuilding; apply on the next guide step instead.
             if (CanvasUpdateRegistry.IsRebuildingLayout() || CanvasUpdateRegistry.IsRebuildingGraphics())
@@ -379,7 +379,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             return made;
         }
 
-        Sprite PersistSprite(string key, System.Func<Texture2D> makeTex, float border)
+        Sprite PersistSprite(string key, System.Func<Texture2D> makeTex, float border = 0f)
         {
             if (_assets.TryGetValue(key, out var cached) && cached is Sprite hit && hit) return hit;
             var tex = makeTex();

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using PROJECT_SSC;
-using PROJECT_SSC.Authoring;
 using TMPro;
 using UnityEngine;
 
@@ -8,7 +6,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
     public partial class MeasureLab : MonoBehaviour
     {
-        static void MakeTransparent(Material mat, bool additive)
+        static void MakeTransparent(Material mat, bool additive = false)
         {
             if (mat.HasProperty("_Surface")) mat.SetFloat("_Surface", 1f);
             if (mat.HasProperty("_Blend")) mat.SetFloat("_Blend", additive ? 2f : 0f);
@@ -25,7 +23,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             mat.renderQueue = 3000;
         }
 
-        static float Matte(float smooth, float metal)
+        static float Matte(float smooth, float metal = 0f)
         {
             // Metallic surfaces keep up to 0.52 smoothness, others are halved and capped at 0.38,
             // keeping highlights soft.
@@ -47,7 +45,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             return m;
         }
 
-        Material Lit(string key, Color c, float smooth, float metal, Color emission)
+        Material Lit(string key, Color c, float smooth, float metal = 0f, Color emission = default)
         {
             metal = metal > 0.5f ? Mathf.Min(metal, 0.85f) : metal * 0.5f;
             smooth = Matte(smooth, metal);
@@ -76,7 +74,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             return m;
         }
 
-        Material Glass(string key, Color c, float smooth, Color emission)
+        Material Glass(string key, Color c, float smooth, Color emission = default)
         {
             return Smooth(Persist("mat_" + key, () =>
             {
@@ -92,7 +90,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             }), GlassSmooth(smooth));
         }
 
-        Material Unlit(string key, Color c, bool additive, Texture tex, bool transparent = true)
+        Material Unlit(string key, Color c, bool additive = false, Texture tex = null, bool transparent = true)
         {
             return Persist("mat_" + key, () =>
             {

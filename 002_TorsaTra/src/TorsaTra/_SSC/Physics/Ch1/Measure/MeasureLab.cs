@@ -458,6 +458,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
 
         #region Torus
 
+        MeshRenderer Torus(Transform p, string nm, float r, float thick, Material mat, Vector3 pos) => Torus(p, nm, r, thick, mat, pos, Quaternion.identity);
         MeshRenderer Torus(Transform p, string nm, float r, float thick, Material mat, Vector3 pos, Quaternion rot)
         {
             // The cache key rounds the radius to thousandths and the thickness to ten-thousandths;

@@ -14,6 +14,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
     // ---------------------------------------------------------------------
     internal static class RadioactiveIcons
     {
+        // Ids of the light bulb, pause and play icons (cases 9, 10 and 11 of Build).
+        internal const int Bulb = 9, Pause = 10, Play = 11;
+
         // ------------------------------------------------------------------
         // Helpers
         // ------------------------------------------------------------------

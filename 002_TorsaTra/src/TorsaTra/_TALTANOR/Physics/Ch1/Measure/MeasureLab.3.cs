@@ -218,7 +218,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // --- the viewer's eye and the line of sight from it to the rod's end ---
             _ruEye = Node("Eye", R).transform;
             Ball(_ruEye, "Eyeball", 0.16f, () => Lit("eye_white", Hex("f8f9fa"), 0.7f, 0), false);
-            Ball(_ruEye, "Iris", 0.075f, () => Lit("eye_iris", Hex("1971c2"), 0.8f, 0, Hex("1971c2") * 0.2f), false).localPosition = new Vector3(0, -0.07f, -0.11f);
+            Ball(_ruEye, "Iris", 0.075f, () => Lit("eye_iris", Hex("1971c2"), 0.8f, 0, Hex("1971c2") * 0.2f), false).transform.localPosition = new Vector3(0, -0.07f, -0.11f);
             _ruSight = Box(R, "Line Of Sight", Unlit("sight_line", Hex("ffd43b", 0.85f), false), new Vector3(0, 0, 0), Vector3.one).transform; // sized every tick
 
             Realize(R);

@@ -79,6 +79,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure {
                 // The table is built once and cached; _spec is never reset here.
                 if (_spec != null) return _spec;
                 var s = new Dictionary<string, Sp>();
+                void kts(string key, Nd tree, bool bent = false, bool pyr = false) => s[key] = new Sp { t = tree, bent = bent, pyr = pyr };
 
                 // 單質
                 kts("H2",   N("H", N("H")));

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using DG.Tweening;
 using TorsaTra._SSC.Chemistry.Ch3;
-using TorsaTra._SSC.Common;
-using PhysicsSim.Runtime;
 using Script.NewInputSystem;
 using TMPro;
 using Unity.Cinemachine;
@@ -177,7 +175,6 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         // Phones and tablets cannot afford the laboratory's full lighting rig: shadows are
         // switched off and the extra stage lamps are disabled in play mode.
         // Scene authoring is a no-op; its lights stay so the designer's scene never changes.
-        bool _lite;
         void MobileLite()
         {
             // This runs at most once per play session, and never in edit mode.
@@ -320,12 +317,10 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
 
         // ------------------------------------------------- input (New Input System) ----
         // Where a touch started, so a drag is not taken for a tap.
-        bool _down, _dragging;
-        Vector2 _downPos;
 
         void HandlePointer()
         {
-            var p = Pointer.current;
+            var p = UnityEngine.InputSystem.Pointer.current;
             if (p == null) return;
             // An active drag cancels any pending tap.
             if (DragPointer(p)) { _down = false; return; }

@@ -136,6 +136,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 return m;
             }), GlassSmooth(smooth));
         }
+        MeshRenderer Solid(Transform parent, string objName, Mesh mesh, Material mat, Vector3 pos, Vector3 scale) => Solid(parent, objName, mesh, mat, pos, scale, Quaternion.identity);
         MeshRenderer Solid(Transform parent, string objName, Mesh mesh, Material mat,
             Vector3 pos, Vector3 scale, Quaternion rot, bool keep = true)
         {
@@ -168,7 +169,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             var stroke = t.transform.parent ? t.transform.parent.Find("Stroke") : null;
             if (stroke) stroke.GetComponent<Image>().color = tone == 2 ? Fade(CBad, 0.7f) : tone == 1 ? Fade(CGood, 0.7f) : CRim;
         }
-        void Note(TextMeshProUGUI t, string s, int tone)
+        void Note(TextMeshProUGUI t, string s, int tone = 0)
         {
             if (!t) return;
             bool has = !string.IsNullOrEmpty(s);
@@ -262,10 +263,10 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             if (!string.IsNullOrEmpty(title)) SectionHeader(b, title, "");
             return b;
         }
-        void ButtonState(Pill p, bool on, bool disabled)
+        void ButtonState(Pill p, bool hot = false, bool dim = false)
         {
-            SetPillOn(p, on);
-            SetPillDisabled(p, disabled);
+            SetPillOn(p, hot);
+            SetPillDisabled(p, dim);
         }
         QFlow NewFlow(Ask ask, TextMeshProUGUI msg, string fin, Action changed, params Qs[] list)
         {
@@ -436,6 +437,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         {
             return Solid(parent, objName, BoxMesh, mat, pos, scale, Quaternion.identity, false);
         }
+        MeshRenderer Cyl(Transform parent, string objName, Material mat, Vector3 pos, Vector3 scale) => Cyl(parent, objName, mat, pos, scale, Quaternion.identity);
         MeshRenderer Cyl(Transform parent, string objName, Material mat, Vector3 pos, Vector3 scale, Quaternion rot)
         {
             return Solid(parent, objName, CylMesh, mat, pos, scale, rot, false);
