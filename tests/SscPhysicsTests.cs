@@ -425,5 +425,90 @@ namespace Tests
             Assert.Contains(@"R_{T} = R(1 + \\alpha \\Delta T) = 0.6385", run.Show("eq1ExplanationTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Chapter 1: measurement (MeasureLab; part picks the instrument or topic) ---
+
+        private const string Measure = "TorsaTra._SSC.Physics.Ch1.Measure.MeasureLab";
+
+        private static Run MeasureLab(int part) => Run.Start("--add", Measure, "--field", "MeasureLab.part=" + part);
+
+        // The lab's texts carry font tags around their Latin runs; the tags are taken off to read them.
+        private static string Plain(string shown) => System.Text.RegularExpressions.Regex.Replace(shown, "</?font[^>]*>", "");
+
+        [Fact]
+        public void MeasureLabCalipersJawsStopAtTheObjectAndAReadingIsCheckedBeforeItIsRecorded()
+        {
+            var run = MeasureLab(0);
+            // The jaws open 12-18 mm wider than the object; twenty 1 mm closes reach it and stop there.
+            for (int i = 0; i < 20; i++) run.Input("click \"Action Bar/Button\"");
+            string bar = Plain(run.Show("Action Bar"));
+            Assert.Matches(@"\[button disabled\]\s+Stroke\s+Text text=""−1 mm""", bar);
+            Assert.Matches(@"\[button\]\s+Stroke\s+Text text=""\+1 mm""", bar);
+
+            // Record before any check is refused, and the notebook stays without a row.
+            run.Input("click \"Action Bar/Button#6\"", "frames 2");
+            Assert.DoesNotContain("text=\"\"", run.Show("Result Popup/Text"));
+            Assert.DoesNotContain("Cell text=\"1\"", Plain(run.Show("Notebook")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeasureLabCalipersCheckOfAnUnsetReadingFaultsTheMainScale()
+        {
+            var run = MeasureLab(0);
+            run.Input("click \"Action Bar/Button#5\"", "frames 2");
+            // M = 0 against an open jaw: the note names M, not V, as the part that is off.
+            string note = Plain(run.Show("Note Card/Note"));
+            Assert.Contains(" M ", note);
+            Assert.DoesNotContain(" V ", note);
+            Assert.Contains("= 0 + 0 × 0.1 = <b>0.0 mm</b>", Plain(run.Show("Formula/Formula")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeasureLabScrewGaugeCheckOfAnUnsetReadingFaultsTheLinearScale()
+        {
+            var run = MeasureLab(1);
+            run.Input("click \"Action Bar/Button#5\"", "frames 2");
+            Assert.Contains(" L ", Plain(run.Show("Note Card/Note")));
+            Assert.Contains("= L + C × LC = 0 + 0 × 0.01 = <b>0.00 mm</b>", Plain(run.Show("Formula/Formula")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeasureLabRulerRefusesACheckBeforeTheUncertaintyIsChosen()
+        {
+            var run = MeasureLab(2);
+            Assert.Contains(": cm ", Plain(run.Show("Badge/Text")));
+            run.Input("click \"Action Bar/Button#4\"", "frames 2");
+            Assert.DoesNotContain("text=\"\"", run.Show("Result Popup/Text"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeasureLabPrefixesConvertBetweenAnyTwoPrefixes()
+        {
+            var run = MeasureLab(3);
+            run.Input("click \"Mode Card#2\"", "frames 2");
+            // The start is 5 km into mm: 5 × 10³ m = 5 × 10⁶ mm.
+            Assert.Contains("5 km = 5 × 10<sup>3</sup> m = <b>5,000,000 mm</b>", Plain(run.Show("Conversion/Result")));
+
+            // One more, and centi (the 9th of the 14 "to" prefixes, after 3 units and 14 "from"): 6 km = 600,000 cm.
+            run.Input("click \"Prefix Mode/Reading/Row/Button#3\"", "click \"Prefix Mode/Choices/Choice Buttons/Button#26\"", "frames 2");
+            Assert.Contains("6 km = 6 × 10<sup>3</sup> m = <b>600,000 cm</b>", Plain(run.Show("Conversion/Result")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeasureLabTimelineStepsThroughItsEventsAndStopsAtTheLast()
+        {
+            var run = MeasureLab(4);
+            Assert.Contains(": 2019 ", Plain(run.Show("Badge/Text")));
+            run.Input("click \"Action Bar/Button\"", "frames 2");
+            Assert.Contains(": 2013 ", Plain(run.Show("Badge/Text")));
+            run.Input("click \"Action Bar/Button#2\"", "click \"Action Bar/Button#2\"", "frames 2");
+            Assert.Contains(": 2019 ", Plain(run.Show("Badge/Text")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
