@@ -510,5 +510,17 @@ namespace Tests
             Assert.Contains(": 2019 ", Plain(run.Show("Badge/Text")));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void MeasureLabGuessTakesOnePickAndRevealsTheAnswer()
+        {
+            var run = Run.Start("--add", Measure, "--field", "MeasureLab.showPredictions=true");
+            // A wrong guess (10 divisions) locks the options and the reveal explains the vernier constant.
+            run.Input("click \"Calipers Ask/Options/Button#2\"", "frames 2");
+            Assert.DoesNotMatch(@"\[button\]", run.Show("Calipers Ask/Options"));
+            Assert.Contains("VC = 1 − 0.9 = <b>0.1 mm</b>", Plain(run.Show("Note Card/Note")));
+            Assert.Contains(" · 1/3", Plain(run.Show("Calipers Ask/Eyebrow")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
