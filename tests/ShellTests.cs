@@ -546,6 +546,92 @@ namespace Tests
             Assert.Equal(new Vector2(200, 300), book.GetPageSize(1));
         }
 
+        // The reader over a chapter panel: a book from the API stand-in's files opens on its pages, the zoom keys
+        // step the zoom, Back closes the reader; a book the server doesn't have shows the failure with Retry.
+        [Fact]
+        public void TheReaderOpensABookZoomsAndClosesAndReportsAMissingOne()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-reader-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "books"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "books/reader.pdf"), TwoPagePdf());
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            var run = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=https://files.example/books/reader.pdf",
+                "--field", "PdfViewerHub.manager=null", "--field", "PdfViewerHub.DisableObject=null");
+            for (int i = 0; i < 60 && !run.Show().Contains("Page 2"); i++) run.Input("frames 3");
+
+            Assert.Contains("Page 2", run.Show("Pages"));
+            Assert.Contains("text=\"1 / 2\"", run.Show("PageNumber"));
+            Assert.Contains("text=\"70%\"", run.Show("ZoomReset"));
+            run.Input("click ZoomIn", "frames 20");
+            Assert.Contains("text=\"88%\"", run.Show("ZoomReset"));
+            run.Input("click Back", "frames 2");
+            Assert.DoesNotContain("PdfViewerHub", run.Show());
+
+            var missing = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=https://files.example/books/none.pdf",
+                "--field", "PdfViewerHub.manager=null");
+            for (int i = 0; i < 60 && !missing.Show().Contains("Retry"); i++) missing.Input("frames 3");
+            Assert.Contains("Retry [button]", missing.Show("Message"));
+            Assert.DoesNotContain("Pages", missing.Show("PdfViewer"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // An address the reader can't open closes the panel on the next frame, so it never hides the chapter.
+        [Fact]
+        public void TheReaderClosesAtOnceOnAnAddressItCannotOpen()
+        {
+            var run = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=chapter-one",
+                "--field", "PdfViewerHub.manager=null", "--field", "PdfViewerHub.DisableObject=null");
+
+            run.Input("frames 2");
+
+            Assert.DoesNotContain("PdfViewerHub", run.Show());
+            Assert.Contains("is not an address that can be opened", run.Output);
+        }
+
+        private static Run HeaderTools(string handnoteUrl, bool video) =>
+            Run.Start("--add", "UnityEngine.Canvas", "--add", "Canvas/ChapterDownloader",
+                "--field", "Canvas/ChapterDownloader.chapterUrl=" + handnoteUrl,
+                "--add", "ChapterDownloader/HudToolButton", "--field", "ChapterDownloader/HudToolButton.tool=Handnote",
+                "--add", "Canvas/VideoManager", "--field", "Canvas/VideoManager.IsAvailable=" + video,
+                "--add", "VideoManager/HudToolButton", "--field", "VideoManager/HudToolButton.tool=Video",
+                "--add", "HudToolsController@Canvas", "--field", "HudToolsController.chapterDownloader=ChapterDownloader",
+                "--field", "HudToolsController.videoManager=VideoManager", "--field", "HudToolsController.textbookViewer=null");
+
+        // The header shows a tool only while its thing is there: Handnote for an address the reader opens, Video for a
+        // chapter with a video.
+        [Fact]
+        public void TheHeaderShowsEachToolOnlyWhileItsThingIsThere()
+        {
+            var withNotes = HeaderTools("https://files.example/notes/ch1.pdf", false);
+            withNotes.Input("frames 2");
+            Assert.Contains("HudToolButton", withNotes.Show("ChapterDownloader"));
+            Assert.DoesNotContain("HudToolButton", withNotes.Show("VideoManager"));
+
+            var withVideo = HeaderTools("no-notes", true);
+            withVideo.Input("frames 2");
+            Assert.DoesNotContain("HudToolButton", withVideo.Show("ChapterDownloader"));
+            Assert.Contains("HudToolButton", withVideo.Show("VideoManager"));
+        }
+
+        // The sound panel reads the audio manager: the slider's percent, and the sfx key mutes and greys the sfx row.
+        [Fact]
+        public void TheSoundPanelShowsTheSfxPercentAndMutesItsRow()
+        {
+            var run = Run.Start("--add", "Script.Audio.AudioManager", "--add", "HudSkinSoundPanel",
+                "--field", "HudSkinSoundPanel.allOffText=All off", "--field", "HudSkinSoundPanel.allOnText=All on");
+            var panel = (HudSkinSoundPanel)run.Player.Added["HudSkinSoundPanel"];
+            run.Input("frames 2");
+            bool wasAudible = Script.Audio.AudioManager.Instance.IsSfxAudible;
+
+            run.Input("set sfxSlider 0.4", "click sfxButton", "frames 1");
+
+            Assert.Contains("text=\"40%\"", run.Show("sfxValue"));
+            Assert.NotEqual(wasAudible, Script.Audio.AudioManager.Instance.IsSfxAudible);
+            Assert.Equal(wasAudible ? panel.valueOff : panel.valueOn, panel.sfxValue.color);
+            Assert.Contains("text=\"All off\"", run.Show("allText"));
+        }
+
         private static byte[] TwoPagePdf()
         {
             string[] objects =
