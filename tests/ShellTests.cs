@@ -25,6 +25,7 @@ namespace Tests
         public void Dispose()
         {
             SubscriptionState.LockExpired = false;
+            ChapterMenuSelection.Set(null);
             if (_api == null) return;
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
             _api.Dispose();
@@ -630,6 +631,35 @@ namespace Tests
             Assert.NotEqual(wasAudible, Script.Audio.AudioManager.Instance.IsSfxAudible);
             Assert.Equal(wasAudible ? panel.valueOff : panel.valueOn, panel.sfxValue.color);
             Assert.Contains("text=\"All off\"", run.Show("allText"));
+        }
+
+        // The chapter menu's purchase gate: with the subject unbought a locked chapter wears its banner and sends the
+        // student to the subject's purchase page; the demo chapter opens its scene through Addressables.
+        [Fact]
+        public void TheChapterMenuKeepsAnUnboughtSubjectsChaptersBehindThePurchasePageAndOpensTheDemo()
+        {
+            var subject = ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>();
+            subject.subjectId = SubjectId.Physics_HSC_1stPaper;
+            subject.subjectName = "Physics";
+            foreach (var title in new[] { "Chapter1", "Chapter2" })
+                subject.chapters.Add(new MenuSceneChapterInfo { chapterTitle = title, chapterName = title, chapterId = new ChapterId(title == "Chapter1" ? 41 : 42),
+                    sceneReference = new UnityEngine.AddressableAssets.AssetReference(title) });
+            ChapterMenuSelection.Set(subject);
+            var run = Run.Start("--add", "ChapterCardController", "--add", "UnityEngine.UI.Button@ChapterCardController",
+                "--add", "MenuSceneChapterLoader", "--field", "MenuSceneChapterLoader.chapterCardPrefab=ChapterCardController",
+                "--field", "MenuSceneChapterLoader.useSubjectPurchaseGate=true", "--field", "MenuSceneChapterLoader.refreshPurchaseOnLoad=false");
+            run.Input("frames 2");
+
+            Assert.DoesNotContain("purchaseLockedBanner", run.Show("Chapter1"));
+            Assert.Contains("purchaseLockedBanner", run.Show("Chapter2"));
+            var printed = run.Input("click Chapter2", "frames 2");
+            Assert.Contains("[Application.OpenURL] https://courses.example/all-courses/24/subject-overview/" + (int)SubjectId.Physics_HSC_1stPaper, printed);
+
+            run.Input("click Chapter1");
+            for (int i = 0; i < 20 && SceneManager.GetActiveScene().name != "Chapter1"; i++) run.Input("frames 5");
+            Assert.Equal("Chapter1", SceneManager.GetActiveScene().name);
+            Assert.Equal(41, UserPreferences.GetChapterId());
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         private static byte[] TwoPagePdf()
