@@ -662,6 +662,53 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The censor tab in the language picked on the HUD's language panel: its words come from a localisation table;
+        // a tap while the bands cover does nothing, holding the tab uncovers, and a tap covers again.
+        [Fact]
+        public void TheCensorTabHoldsToUncoverTapsToCoverAndSpeaksThePickedLanguage()
+        {
+            var table = ScriptableObject.CreateInstance<Utilities.Localization.LocalizationTable>();
+            var entries = (System.Collections.Generic.List<Utilities.Localization.LocalizationTable.Entry>)typeof(Utilities.Localization.LocalizationTable)
+                .GetField("entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(table);
+            foreach (var (key, english) in new[] { (Censor.CensorToggleTab.OnKey, "Covered"), (Censor.CensorToggleTab.OffKey, "Uncovered"),
+                         (Censor.CensorToggleTab.HintOnKey, "Hold to uncover"), (Censor.CensorToggleTab.HintHoldKey, "Keep holding"), (Censor.CensorToggleTab.HintOffKey, "Tap to cover") })
+                entries.Add(new Utilities.Localization.LocalizationTable.Entry { key = key, texts = { new Utilities.Localization.LocalizationTable.LanguageText { language = "en", text = english } } });
+            Utilities.Localization.LocalizationTableRegistry.Acquire(table);
+            try
+            {
+                var run = Run.Start("--add", "Utilities.Localization.LanguageSwitcherController", "--field", "LanguageSwitcherController.languageKey=null",
+                    "--add", "LanguageSwitcherController/HudLanguagePanel", "--add", "Censor.CensorBand", "--add", "Censor.CensorToggleTab");
+                var band = run.Player.Added["Censor.CensorBand"].GetComponent<MeshRenderer>();
+
+                Assert.Contains("LanguageOption_bn", run.Show("HudLanguagePanel"));
+                Assert.Contains("text=\"\"", run.Show("title")); // no Bangla line in the table
+                run.Input("click LanguageOption_en");
+                Assert.Equal("en", Loc.CurrentLanguage);
+                Assert.Contains(">Covered<", run.Show("title"));
+
+                run.Input("click CensorToggleTab", "frames 2");
+                Assert.True(Censor.CensorSystem.IsOn);
+                ((Censor.CensorToggleTab)run.Player.Added["Censor.CensorToggleTab"]).OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+                run.Input("frames 20");
+                Assert.Contains(">Keep holding<", run.Show("hint"));
+                run.Input("frames 50");
+                Assert.False(Censor.CensorSystem.IsOn);
+                Assert.False(band.enabled);
+                Assert.Contains(">Uncovered<", run.Show("title"));
+
+                run.Input("click CensorToggleTab");
+                Assert.True(Censor.CensorSystem.IsOn);
+                Assert.True(band.enabled);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally
+            {
+                Utilities.Localization.LocalizationTableRegistry.Release(table);
+                Censor.CensorSystem.SetOn(true);
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+            }
+        }
+
         private static byte[] TwoPagePdf()
         {
             string[] objects =
