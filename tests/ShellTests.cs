@@ -662,18 +662,58 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // A chapter's localisation table, as its asset holds it (English lines only), in use while the test runs.
+        private static Utilities.Localization.LocalizationTable EnglishTable(params (string key, string english)[] lines)
+        {
+            var table = ScriptableObject.CreateInstance<Utilities.Localization.LocalizationTable>();
+            var entries = (System.Collections.Generic.List<Utilities.Localization.LocalizationTable.Entry>)typeof(Utilities.Localization.LocalizationTable)
+                .GetField("entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(table);
+            foreach (var (key, english) in lines)
+                entries.Add(new Utilities.Localization.LocalizationTable.Entry { key = key, texts = { new Utilities.Localization.LocalizationTable.LanguageText { language = "en", text = english } } });
+            Utilities.Localization.LocalizationTableRegistry.Acquire(table);
+            return table;
+        }
+
+        // The greeting after sign-in, in English: the student's line with the name in its slot (angle brackets taken
+        // out), then the banner plays out and is gone.
+        [Fact]
+        public void TheGreetingPutsTheNameInTheStudentsLineAndPlaysOut()
+        {
+            var table = EnglishTable((Greetings.GreetingToast.StudentTitleKey, "Welcome, {0}!"), (Greetings.GreetingToast.StudentSubtitleKey, "Ready to learn?"),
+                (Greetings.GreetingToast.TeacherTitleKey, "Welcome, teacher {0}"));
+            try
+            {
+                Utilities.Localization.LanguageSwitcherController.Choose("en");
+                var run = Run.Start("--add", "Greetings.GreetingToast", "--field", "GreetingToast.startDelay=0", "--field", "GreetingToast.enterDuration=0.1",
+                    "--field", "GreetingToast.expandDelay=0", "--field", "GreetingToast.expandDuration=0.1", "--field", "GreetingToast.holdDuration=0.1",
+                    "--field", "GreetingToast.exitDuration=0.1");
+                bool done = false;
+
+                ((Greetings.GreetingToast)run.Player.Added["Greetings.GreetingToast"]).Play("<Rahim>", false, () => done = true);
+                run.Input("frames 2");
+
+                string title = run.Show("titleLabel");
+                Assert.Contains(">Welcome, <", title);
+                Assert.Contains(">Rahim<", title);
+                Assert.Contains("Ready to learn?", run.Show("subtitleLabel"));
+                run.Input("frames 40");
+                Assert.DoesNotContain("GreetingToast", run.Show());
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally
+            {
+                Utilities.Localization.LocalizationTableRegistry.Release(table);
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+            }
+        }
+
         // The censor tab in the language picked on the HUD's language panel: its words come from a localisation table;
         // a tap while the bands cover does nothing, holding the tab uncovers, and a tap covers again.
         [Fact]
         public void TheCensorTabHoldsToUncoverTapsToCoverAndSpeaksThePickedLanguage()
         {
-            var table = ScriptableObject.CreateInstance<Utilities.Localization.LocalizationTable>();
-            var entries = (System.Collections.Generic.List<Utilities.Localization.LocalizationTable.Entry>)typeof(Utilities.Localization.LocalizationTable)
-                .GetField("entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(table);
-            foreach (var (key, english) in new[] { (Censor.CensorToggleTab.OnKey, "Covered"), (Censor.CensorToggleTab.OffKey, "Uncovered"),
-                         (Censor.CensorToggleTab.HintOnKey, "Hold to uncover"), (Censor.CensorToggleTab.HintHoldKey, "Keep holding"), (Censor.CensorToggleTab.HintOffKey, "Tap to cover") })
-                entries.Add(new Utilities.Localization.LocalizationTable.Entry { key = key, texts = { new Utilities.Localization.LocalizationTable.LanguageText { language = "en", text = english } } });
-            Utilities.Localization.LocalizationTableRegistry.Acquire(table);
+            var table = EnglishTable((Censor.CensorToggleTab.OnKey, "Covered"), (Censor.CensorToggleTab.OffKey, "Uncovered"),
+                (Censor.CensorToggleTab.HintOnKey, "Hold to uncover"), (Censor.CensorToggleTab.HintHoldKey, "Keep holding"), (Censor.CensorToggleTab.HintOffKey, "Tap to cover"));
             try
             {
                 var run = Run.Start("--add", "Utilities.Localization.LanguageSwitcherController", "--field", "LanguageSwitcherController.languageKey=null",
