@@ -559,13 +559,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
             var run = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=https://files.example/books/reader.pdf",
                 "--field", "PdfViewerHub.manager=null", "--field", "PdfViewerHub.DisableObject=null");
-            for (int i = 0; i < 60 && !run.Show().Contains("Page 2"); i++) run.Input("frames 3");
+            for (int i = 0; i < 60 && !run.Show().Contains("1 / 2"); i++) run.Input("frames 3");
 
             Assert.Contains("Page 2", run.Show("Pages"));
-            Assert.Contains("text=\"1 / 2\"", run.Show("PageNumber"));
-            Assert.Contains("text=\"70%\"", run.Show("ZoomReset"));
+            Assert.Contains("1 / 2", run.Show("PageNumber"));
+            Assert.Contains("70%", run.Show("ZoomReset"));
             run.Input("click ZoomIn", "frames 20");
-            Assert.Contains("text=\"88%\"", run.Show("ZoomReset"));
+            Assert.Contains("88%", run.Show("ZoomReset"));
             run.Input("click Back", "frames 2");
             Assert.DoesNotContain("PdfViewerHub", run.Show());
 
