@@ -25,6 +25,7 @@ namespace Tests
         public void Dispose()
         {
             SubscriptionState.LockExpired = false;
+            ChapterMenuSelection.Set(null);
             if (_api == null) return;
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
             _api.Dispose();
@@ -544,6 +545,208 @@ namespace Tests
             Assert.Null(book.OpenError);
             Assert.Equal(2, book.PageCount);
             Assert.Equal(new Vector2(200, 300), book.GetPageSize(1));
+        }
+
+        // The reader over a chapter panel: a book from the API stand-in's files opens on its pages, the zoom keys
+        // step the zoom, Back closes the reader; a book the server doesn't have shows the failure with Retry.
+        [Fact]
+        public void TheReaderOpensABookZoomsAndClosesAndReportsAMissingOne()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-reader-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "books"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "books/reader.pdf"), TwoPagePdf());
+            _api = Api.Start(0, dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            var run = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=https://files.example/books/reader.pdf",
+                "--field", "PdfViewerHub.manager=null", "--field", "PdfViewerHub.DisableObject=null");
+            for (int i = 0; i < 60 && !run.Show().Contains("1 / 2"); i++) run.Input("frames 3");
+
+            Assert.Contains("Page 2", run.Show("Pages"));
+            Assert.Contains("1 / 2", run.Show("PageNumber"));
+            Assert.Contains("70%", run.Show("ZoomReset"));
+            run.Input("click ZoomIn", "frames 20");
+            Assert.Contains("88%", run.Show("ZoomReset"));
+            run.Input("click Back", "frames 2");
+            Assert.DoesNotContain("PdfViewerHub", run.Show());
+
+            var missing = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=https://files.example/books/none.pdf",
+                "--field", "PdfViewerHub.manager=null");
+            for (int i = 0; i < 60 && !missing.Show().Contains("Retry"); i++) missing.Input("frames 3");
+            Assert.Contains("Retry [button]", missing.Show("Message"));
+            Assert.DoesNotContain("Pages", missing.Show("PdfViewer"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // An address the reader can't open closes the panel on the next frame, so it never hides the chapter.
+        [Fact]
+        public void TheReaderClosesAtOnceOnAnAddressItCannotOpen()
+        {
+            var run = Run.Start("--add", "PdfViewerHub", "--field", "PdfViewerHub.initialUrl=chapter-one",
+                "--field", "PdfViewerHub.manager=null", "--field", "PdfViewerHub.DisableObject=null");
+
+            run.Input("frames 2");
+
+            Assert.DoesNotContain("PdfViewerHub", run.Show());
+            Assert.Contains("is not an address that can be opened", run.Output);
+        }
+
+        private static Run HeaderTools(string handnoteUrl, bool video) =>
+            Run.Start("--add", "UnityEngine.Canvas", "--add", "Canvas/ChapterDownloader",
+                "--field", "Canvas/ChapterDownloader.chapterUrl=" + handnoteUrl,
+                "--add", "ChapterDownloader/HudToolButton", "--field", "ChapterDownloader/HudToolButton.tool=Handnote",
+                "--add", "Canvas/VideoManager", "--field", "Canvas/VideoManager.IsAvailable=" + video,
+                "--add", "VideoManager/HudToolButton", "--field", "VideoManager/HudToolButton.tool=Video",
+                "--add", "HudToolsController@Canvas", "--field", "HudToolsController.chapterDownloader=ChapterDownloader",
+                "--field", "HudToolsController.videoManager=VideoManager", "--field", "HudToolsController.textbookViewer=null");
+
+        // The header shows a tool only while its thing is there: Handnote for an address the reader opens, Video for a
+        // chapter with a video.
+        [Fact]
+        public void TheHeaderShowsEachToolOnlyWhileItsThingIsThere()
+        {
+            var withNotes = HeaderTools("https://files.example/notes/ch1.pdf", false);
+            withNotes.Input("frames 2");
+            Assert.Contains("HudToolButton", withNotes.Show("ChapterDownloader"));
+            Assert.DoesNotContain("HudToolButton", withNotes.Show("VideoManager"));
+
+            var withVideo = HeaderTools("no-notes", true);
+            withVideo.Input("frames 2");
+            Assert.DoesNotContain("HudToolButton", withVideo.Show("ChapterDownloader"));
+            Assert.Contains("HudToolButton", withVideo.Show("VideoManager"));
+        }
+
+        // The sound panel reads the audio manager: the slider's percent, and the sfx key mutes and greys the sfx row.
+        [Fact]
+        public void TheSoundPanelShowsTheSfxPercentAndMutesItsRow()
+        {
+            var run = Run.Start("--add", "Script.Audio.AudioManager", "--add", "HudSkinSoundPanel",
+                "--field", "HudSkinSoundPanel.allOffText=All off", "--field", "HudSkinSoundPanel.allOnText=All on");
+            var panel = (HudSkinSoundPanel)run.Player.Added["HudSkinSoundPanel"];
+            run.Input("frames 2");
+            bool wasAudible = Script.Audio.AudioManager.Instance.IsSfxAudible;
+
+            run.Input("set sfxSlider 0.4", "click sfxButton", "frames 1");
+
+            Assert.Contains("text=\"40%\"", run.Show("sfxValue"));
+            Assert.NotEqual(wasAudible, Script.Audio.AudioManager.Instance.IsSfxAudible);
+            Assert.Equal(wasAudible ? panel.valueOff : panel.valueOn, panel.sfxValue.color);
+            Assert.Contains("text=\"All off\"", run.Show("allText"));
+        }
+
+        // The chapter menu's purchase gate: with the subject unbought a locked chapter wears its banner and sends the
+        // student to the subject's purchase page; the demo chapter opens its scene through Addressables.
+        [Fact]
+        public void TheChapterMenuKeepsAnUnboughtSubjectsChaptersBehindThePurchasePageAndOpensTheDemo()
+        {
+            var subject = ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>();
+            subject.subjectId = SubjectId.Physics_HSC_1stPaper;
+            subject.subjectName = "Physics";
+            foreach (var title in new[] { "Chapter1", "Chapter2" })
+                subject.chapters.Add(new MenuSceneChapterInfo { chapterTitle = title, chapterName = title, chapterId = new ChapterId(title == "Chapter1" ? 41 : 42),
+                    sceneReference = new UnityEngine.AddressableAssets.AssetReference(title) });
+            ChapterMenuSelection.Set(subject);
+            var run = Run.Start("--add", "ChapterCardController", "--add", "UnityEngine.UI.Button@ChapterCardController",
+                "--add", "MenuSceneChapterLoader", "--field", "MenuSceneChapterLoader.chapterCardPrefab=ChapterCardController",
+                "--field", "MenuSceneChapterLoader.useSubjectPurchaseGate=true", "--field", "MenuSceneChapterLoader.refreshPurchaseOnLoad=false");
+            run.Input("frames 2");
+
+            Assert.DoesNotContain("purchaseLockedBanner", run.Show("Chapter1"));
+            Assert.Contains("purchaseLockedBanner", run.Show("Chapter2"));
+            var printed = run.Input("click Chapter2", "frames 2");
+            Assert.Contains("[Application.OpenURL] https://courses.example/all-courses/24/subject-overview/" + (int)SubjectId.Physics_HSC_1stPaper, printed);
+
+            run.Input("click Chapter1");
+            for (int i = 0; i < 20 && SceneManager.GetActiveScene().name != "Chapter1"; i++) run.Input("frames 5");
+            Assert.Equal("Chapter1", SceneManager.GetActiveScene().name);
+            Assert.Equal(41, UserPreferences.GetChapterId());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A chapter's localisation table, as its asset holds it (English lines only), in use while the test runs.
+        private static Utilities.Localization.LocalizationTable EnglishTable(params (string key, string english)[] lines)
+        {
+            var table = ScriptableObject.CreateInstance<Utilities.Localization.LocalizationTable>();
+            var entries = (System.Collections.Generic.List<Utilities.Localization.LocalizationTable.Entry>)typeof(Utilities.Localization.LocalizationTable)
+                .GetField("entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(table);
+            foreach (var (key, english) in lines)
+                entries.Add(new Utilities.Localization.LocalizationTable.Entry { key = key, texts = { new Utilities.Localization.LocalizationTable.LanguageText { language = "en", text = english } } });
+            Utilities.Localization.LocalizationTableRegistry.Acquire(table);
+            return table;
+        }
+
+        // The greeting after sign-in, in English: the student's line with the name in its slot (angle brackets taken
+        // out), then the banner plays out and is gone.
+        [Fact]
+        public void TheGreetingPutsTheNameInTheStudentsLineAndPlaysOut()
+        {
+            var table = EnglishTable((Greetings.GreetingToast.StudentTitleKey, "Welcome, {0}!"), (Greetings.GreetingToast.StudentSubtitleKey, "Ready to learn?"),
+                (Greetings.GreetingToast.TeacherTitleKey, "Welcome, teacher {0}"));
+            try
+            {
+                Utilities.Localization.LanguageSwitcherController.Choose("en");
+                var run = Run.Start("--add", "Greetings.GreetingToast", "--field", "GreetingToast.startDelay=0", "--field", "GreetingToast.enterDuration=0.1",
+                    "--field", "GreetingToast.expandDelay=0", "--field", "GreetingToast.expandDuration=0.1", "--field", "GreetingToast.holdDuration=0.1",
+                    "--field", "GreetingToast.exitDuration=0.1");
+                bool done = false;
+
+                ((Greetings.GreetingToast)run.Player.Added["Greetings.GreetingToast"]).Play("<Rahim>", false, () => done = true);
+                run.Input("frames 2");
+
+                string title = run.Show("titleLabel");
+                Assert.Contains(">Welcome, <", title);
+                Assert.Contains(">Rahim<", title);
+                Assert.Contains("Ready to learn?", run.Show("subtitleLabel"));
+                run.Input("frames 40");
+                Assert.DoesNotContain("GreetingToast", run.Show());
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally
+            {
+                Utilities.Localization.LocalizationTableRegistry.Release(table);
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+            }
+        }
+
+        // The censor tab in the language picked on the HUD's language panel: its words come from a localisation table;
+        // a tap while the bands cover does nothing, holding the tab uncovers, and a tap covers again.
+        [Fact]
+        public void TheCensorTabHoldsToUncoverTapsToCoverAndSpeaksThePickedLanguage()
+        {
+            var table = EnglishTable((Censor.CensorToggleTab.OnKey, "Covered"), (Censor.CensorToggleTab.OffKey, "Uncovered"),
+                (Censor.CensorToggleTab.HintOnKey, "Hold to uncover"), (Censor.CensorToggleTab.HintHoldKey, "Keep holding"), (Censor.CensorToggleTab.HintOffKey, "Tap to cover"));
+            try
+            {
+                var run = Run.Start("--add", "Utilities.Localization.LanguageSwitcherController", "--field", "LanguageSwitcherController.languageKey=null",
+                    "--add", "LanguageSwitcherController/HudLanguagePanel", "--add", "Censor.CensorBand", "--add", "Censor.CensorToggleTab");
+                var band = run.Player.Added["Censor.CensorBand"].GetComponent<MeshRenderer>();
+
+                Assert.Contains("LanguageOption_bn", run.Show("HudLanguagePanel"));
+                Assert.Contains("text=\"\"", run.Show("title")); // no Bangla line in the table
+                run.Input("click LanguageOption_en");
+                Assert.Equal("en", Loc.CurrentLanguage);
+                Assert.Contains(">Covered<", run.Show("title"));
+
+                run.Input("click CensorToggleTab", "frames 2");
+                Assert.True(Censor.CensorSystem.IsOn);
+                ((Censor.CensorToggleTab)run.Player.Added["Censor.CensorToggleTab"]).OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+                run.Input("frames 20");
+                Assert.Contains(">Keep holding<", run.Show("hint"));
+                run.Input("frames 50");
+                Assert.False(Censor.CensorSystem.IsOn);
+                Assert.False(band.enabled);
+                Assert.Contains(">Uncovered<", run.Show("title"));
+
+                run.Input("click CensorToggleTab");
+                Assert.True(Censor.CensorSystem.IsOn);
+                Assert.True(band.enabled);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally
+            {
+                Utilities.Localization.LocalizationTableRegistry.Release(table);
+                Censor.CensorSystem.SetOn(true);
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+            }
         }
 
         private static byte[] TwoPagePdf()
