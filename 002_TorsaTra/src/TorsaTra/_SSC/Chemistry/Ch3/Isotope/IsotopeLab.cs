@@ -122,7 +122,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
 
             var tray = MeshObj(_avgRoot, "Glass Tray", BoxMesh,
                 Glass("tray", Hex("7fa6ff", 0.1f), 0.95f, Hex("4dabf7", 1f) * 0.04f),
-                new Vector3(6.1f, 6.1f, 0.7f), persist: true);
+                new Vector3(6.1f, 6.1f, 0.7f), keep: true);
             if (_fresh || _upgrade)
             {
                 tray.transform.localScale = new Vector3(6.1f, 6.1f, 0.7f);
@@ -134,14 +134,14 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             // pct, so one dot stands for one percent.
             for (int i = 0; i < 100; i++)
             {
-                var b = Electron(atoms, "Atom " + (i + 1).ToString("000"), 0.24f, CIsoA, persist: true);
+                var b = Electron(atoms, "Atom " + (i + 1).ToString("000"), 0.24f, CIsoA, keep: true);
                 // Position and glow are set only on a fresh build, so an upgrade keeps any scene
                 // edits to the persisted atoms.
                 if (_fresh) { b.root.localPosition = DotPos(i); b.glow.localScale = Vector3.one * 0.85f; }
                 _dots.Add(b); _dotPulse.Add(0f); _dotIsA.Add(true);
             }
 
-            var line = Line(_avgRoot, "Number Line", new Color(0.79f, 0.84f, 1f, 0.75f), 0.05f, persist: true);
+            var line = Line(_avgRoot, "Number Line", new Color(0.79f, 0.84f, 1f, 0.75f), 0.05f, keep: true);
             line.positionCount = 2;
             line.SetPosition(0, new Vector3(-LineHalf - 0.30f, LineY, 0));
             line.SetPosition(1, new Vector3(LineHalf + 0.30f, LineY, 0));
@@ -149,31 +149,31 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             var ticks = Node("Ticks", _avgRoot, true).transform;
             for (int i = 0; i < TickPool; i++)
             {
-                var l = Line(ticks, "Tick " + (i + 1), new Color(0.79f, 0.84f, 1f, 0.6f), 0.035f, persist: true);
+                var l = Line(ticks, "Tick " + (i + 1), new Color(0.79f, 0.84f, 1f, 0.6f), 0.035f, keep: true);
                 l.positionCount = 2;
                 _ticks.Add(l);
-                _tickLabels.Add(Label(ticks, "", Hex("a7b4d6", 1f), 3.4f, "Tick Label " + (i + 1), persist: true));
+                _tickLabels.Add(Label(ticks, "", Hex("a7b4d6", 1f), 3.4f, "Tick Label " + (i + 1), keep: true));
             }
 
             _mkA = Ball(_avgRoot, "Marker A", 0.2f,
-                () => Lit("marker_a", CIsoA, 0.9f, 0.1f, CIsoA * 0.6f), persist: true).transform;
+                () => Lit("marker_a", CIsoA, 0.9f, 0.1f, CIsoA * 0.6f), keep: true).transform;
             _mkB = Ball(_avgRoot, "Marker B", 0.2f,
-                () => Lit("marker_b", CIsoB, 0.9f, 0.1f, CIsoB * 0.6f), persist: true).transform;
-            _mkALabel = Label(_avgRoot, "", Hex("8cc8ff", 1f), 3.8f, "Marker A Label", persist: true);
-            _mkBLabel = Label(_avgRoot, "", Hex("ffc078", 1f), 3.8f, "Marker B Label", persist: true);
+                () => Lit("marker_b", CIsoB, 0.9f, 0.1f, CIsoB * 0.6f), keep: true).transform;
+            _mkALabel = Label(_avgRoot, "", Hex("8cc8ff", 1f), 3.8f, "Marker A Label", keep: true);
+            _mkBLabel = Label(_avgRoot, "", Hex("ffc078", 1f), 3.8f, "Marker B Label", keep: true);
 
             _avgPtr = Node("Average Pointer", _avgRoot, true).transform;
             var head = MeshObj(_avgPtr, "Cone", ConeMesh,
                 Lit("avg_pointer", CAccent, 0.85f, 0.1f, CAccent * 0.6f),
-                new Vector3(0.42f, DotGap, 0.42f), persist: true);
+                new Vector3(0.42f, DotGap, 0.42f), keep: true);
             if (_fresh)
             {
                 head.transform.localRotation = Quaternion.Euler(180f, 0, 0);
                 head.transform.localPosition = new Vector3(0f, 0.75f, 0f);
             }
-            var glow = Glow(_avgPtr, Fade(CAccent, 0.5f), 1.4f, "Glow", persist: true);
+            var glow = Glow(_avgPtr, Fade(CAccent, 0.5f), 1.4f, "Glow", keep: true);
             glow.localPosition = new Vector3(0f, 0.5f, 0f);
-            _ptrLabel = Label(_avgPtr, "", Hex("f8a5c8", 1f), LineHalf, "Label", persist: true);
+            _ptrLabel = Label(_avgPtr, "", Hex("f8a5c8", 1f), LineHalf, "Label", keep: true);
             if (_fresh) _ptrLabel.transform.localPosition = new Vector3(0f, 1.25f, 0f);
         }
 

@@ -357,8 +357,6 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             public Image bg, stroke, glow, tagBg;
             public TextMeshProUGUI title, tag, sub, chevron;
         }
-        class PauseButton { public Image icon; public TextMeshProUGUI label; }
-        class SwitchRow { public Image track; public RectTransform knob; public TextMeshProUGUI state; }
         class Stepper { public TextMeshProUGUI value; public Pill minus, plus; }
         class Notation { public TextMeshProUGUI a, z, sym; }
         class Fact { public TextMeshProUGUI value; }

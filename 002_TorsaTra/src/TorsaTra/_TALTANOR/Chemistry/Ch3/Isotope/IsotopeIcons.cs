@@ -9,6 +9,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
     /// </summary>
     static class IsotopeIcons
     {
+        internal const int Pause = 10, Play = 11;
         static Color H(string hex, float a = 1f)
         {
             // The requested alpha always replaces any alpha given in the hex text.

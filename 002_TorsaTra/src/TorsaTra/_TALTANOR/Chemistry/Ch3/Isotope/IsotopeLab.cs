@@ -1,10 +1,7 @@
-using Utilities.TTS;
 using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using Utilities.DialogueSystem;
-using Utilities.DynamicCanvas;
 using Utilities.TextRenderSystem;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
