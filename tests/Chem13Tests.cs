@@ -268,5 +268,115 @@ namespace Tests
             Assert.DoesNotContain("Value text=\"0" + Latin + "%</font>\"", run.Show("Sublime Card"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+            private static Run Isotope(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.Isotope.IsotopeLab", part);
+
+        [Fact]
+        public void ANeutronMoreMakesCarbonThirteen()
+        {
+            var run = Isotope(0);
+            run.Input("click \"Element Buttons/Button#6\"", "click \"Stepper/Button#2\"");
+
+            // "কার্বন-১৩ · প্রোটন ৬, নিউট্রন ৭"
+            Assert.Contains("Kve©b" + Latin + "-</font>13" + Latin + " · </font>", run.Show("Badge"));
+            Assert.Contains("</font>wbDUªb" + Latin + " </font>7", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CarbonFourteenIsOnlyARadioactiveTraceInNature()
+        {
+            var run = Isotope(0);
+            run.Input("click \"Element Buttons/Button#6\"", "click \"Natural Isotopes/Button#3\"");
+
+            Assert.Contains("Mass Number text=\"" + Latin + "14</font>\"", run.Show("Notation"));
+            // "(তেজস্ক্রিয়)" (radioactive), not an abundance in percent.
+            Assert.Contains("(</font>‡ZRw¯Œয়" + Latin + ")</font>", run.Show("Status"));
+        }
+
+        [Fact]
+        public void TheNeutronStepperStopsAtHydrogensLightestIsotope()
+        {
+            var run = Isotope(0);
+            run.Input("click \"Stepper/Button\"");
+
+            Assert.Contains("Button [button disabled]", run.Show("Stepper"));
+            Assert.Contains("</font>wbDUªb" + Latin + " </font>0", run.Show("Badge"));
+        }
+
+        [Fact]
+        public void ChlorinesIsotopesStandSideBySide()
+        {
+            var run = Isotope(0);
+            run.Input("click \"Mode Row/Mode Card#2\"", "click \"Compare Controls/Button#3\"");
+
+            var compare = run.Show("Compare");
+            Assert.Contains("p </font>17" + Latin + " · n </font>18", compare);
+            Assert.Contains("p </font>17" + Latin + " · n </font>20", compare);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AluminiumBalancesTwentySevenUnitWeights()
+        {
+            var run = Isotope(1);
+            const string guessFive = "click \"Predict Card/Mode Row/Button#2\"", fiveWeights = "click \"Balance Panel/Mode Row/Button#3\"";
+            run.Input(guessFive, guessFive, guessFive, guessFive, guessFive, "click \"Predict Card/Button\"",
+                fiveWeights, fiveWeights, fiveWeights, fiveWeights, fiveWeights,
+                "click \"Balance Panel/Mode Row/Button#2\"", "click \"Balance Panel/Mode Row/Button#2\"");
+
+            // "ভারসাম্য" (balanced) at 27 weights.
+            Assert.Contains("Value text=\"fvimvg¨\"", run.Show("Info Card"));
+            Assert.Contains("27wU", run.Show("Badge"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WeightsWaitForAGuessAndTooManyTipTheBeam()
+        {
+            var run = Isotope(1);
+            run.Input("click \"Atom Buttons/Button\"", "click \"Balance Panel/Mode Row/Button#3\"");
+            Assert.Contains("0wU", run.Show("Badge"));
+
+            // Hydrogen is about one unit: five weights are too many, "ডান দিক ভারী" (the right is heavier).
+            run.Input("click \"Predict Card/Button\"", "click \"Balance Panel/Mode Row/Button#3\"");
+            Assert.Contains("Value text=\"Wvb" + Latin + " </font>w`K" + Latin + " </font>fvix\"", run.Show("Info Card"));
+        }
+
+        [Fact]
+        public void BoronsAverageMassComesFromItsTwoIsotopes()
+        {
+            var run = Isotope(2);
+            Assert.Contains(Latin + "35.5</font>", run.Show("Info Card"));
+
+            run.Input("click \"Average Panel/Element Buttons/Button#2\"");
+            Assert.Contains(Latin + "10.8</font>", run.Show("Info Card"));
+
+            run.Input("set \"Percent Slider\" 50");
+            Assert.Contains(Latin + "10.5</font>", run.Show("Info Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CarbonAndTwoOxygensWeighFortyFourAndMeetTheChallenge()
+        {
+            var run = Isotope(3);
+            run.Input("click \"Molecule Panel/Button\"", "click \"Atom C\"", "click \"Atom O\"", "click \"Atom O\"");
+
+            Assert.Contains(Latin + " = 44</font>", run.Show("Badge"));
+            // "পেরেছেন ১টি" (one solved)
+            Assert.Contains("‡c‡i‡Qb" + Latin + " </font>1wU", run.Show("Challenge Card/Score"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThreeHydrogensAreNoMolecule()
+        {
+            var run = Isotope(3);
+            run.Input("click \"Molecule Panel/Button\"", "click \"Atom H\"", "click \"Atom H\"", "click \"Atom H\"");
+
+            // "অণু নয়" (not a molecule): the valences don't pair up.
+            Assert.Contains("  ·  3  ·  </font>AYy" + Latin + " </font>bয়", run.Show("Molecule Model/Formula"));
+        }
     }
 }

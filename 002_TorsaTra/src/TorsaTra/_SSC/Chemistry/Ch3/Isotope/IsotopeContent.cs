@@ -144,15 +144,16 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             new Preset{ label = "H₂SO₄", sym = new[]{ "H", "S", "O" }, count = new[]{ 2, 1, 4 }, real = "সালফিউরিক এসিড, গাড়ির ব্যাটারিতে থাকে।" }
         };
 
+        /// <summary>The first target is not the water the molecule tab opens with.</summary>
         internal class Challenge { public float m; public string answer, clue; }
         internal static readonly Challenge[] Challenges =
         {
-            new Challenge{ m = 18f, answer = "H₂O (পানি)", clue = "দুটি হালকা পরমাণু আর একটি অক্সিজেন।" },
             new Challenge{ m = 44f, answer = "CO₂ (কার্বন ডাইঅক্সাইড)", clue = "একটি কার্বন আর দুটি অক্সিজেন।" },
             new Challenge{ m = 17f, answer = "NH₃ (অ্যামোনিয়া)", clue = "একটি নাইট্রোজেন আর কয়েকটি হাইড্রোজেন।" },
             new Challenge{ m = 16f, answer = "CH₄ (মিথেন)", clue = "একটি কার্বন আর চারটি হাইড্রোজেন।" },
             new Challenge{ m = 58.5f, answer = "NaCl (খাবার লবণ)", clue = "ক্লোরিনের ভর ৩৫.৫, বাকিটা একটি ধাতু।" },
-            new Challenge{ m = 98f, answer = "H₂SO₄ (সালফিউরিক এসিড)", clue = "একটি সালফার, চারটি অক্সিজেন আর দুটি হাইড্রোজেন।" }
+            new Challenge{ m = 98f, answer = "H₂SO₄ (সালফিউরিক এসিড)", clue = "একটি সালফার, চারটি অক্সিজেন আর দুটি হাইড্রোজেন।" },
+            new Challenge{ m = 18f, answer = "H₂O (পানি)", clue = "দুটি হালকা পরমাণু আর একটি অক্সিজেন।" }
         };
 
         // ---- Texts of the info panes ----
