@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TorsaTra._SSC.Edu;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
