@@ -378,5 +378,128 @@ namespace Tests
             // "অণু নয়" (not a molecule): the valences don't pair up.
             Assert.Contains("  ·  3  ·  </font>AYy" + Latin + " </font>bয়", run.Show("Molecule Model/Formula"));
         }
+
+            private static Run ElectronConfig(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.ElectronConfig.ElectronConfigLab", part);
+
+        [Fact]
+        public void SodiumsLastElectronGoesToThreeS()
+        {
+            var run = ElectronConfig(0);
+            run.Input("click \"Tile Na\"");
+
+            var config = run.Show("Configuration");
+            Assert.Contains("Na(11)", config);
+            Assert.Contains(" 1s² 2s² 2p</font>", config);
+            Assert.Contains(" 3s¹</font>", config);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheNShellHoldsThirtyTwoElectrons()
+        {
+            var run = ElectronConfig(1);
+            run.Input("click \"Mode Row/Mode Card#4\"");
+
+            var card = run.Show("Subshell Panel/Info Card");
+            Assert.Contains("Value text=\"16wU\"", card);
+            Assert.Contains("Value text=\"32wU\"", card);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FourSFillsBeforeFourFByNPlusL()
+        {
+            var run = ElectronConfig(2);
+            run.Input("click \"Stepper/Button#2\"");
+
+            var result = run.Show("Result");
+            Assert.Contains("4f: n + l = 4 + 3 = 7", result);
+            Assert.Contains("<color=#F06AA8><b>4s</b></color>", result);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChromiumMovesAFourSElectronToHalfFillThreeD()
+        {
+            var run = ElectronConfig(3);
+            run.Input("click \"Exception Panel/Button\"", "frames 75");
+
+            var card = run.Show("Exception Panel/Info Card");
+            Assert.Contains("Value text=\"5wU\"", card);
+            Assert.Contains("Value text=\"1wU\"", card);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            private static Run Radioactive(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.Radioactive.RadioactiveLab", part);
+
+        [Fact]
+        public void PaperStopsAlphaAsGuessed()
+        {
+            var run = Radioactive(0);
+            run.Input("click \"Ray Buttons/Button\"", "click \"Wall Buttons/Button\"", "click \"Guess Buttons/Button\"", "frames 120");
+
+            // "সঠিক অনুমান!" (the guess is right)
+            Assert.Contains("<b>wVK" + Latin + " </font>Abygvb", run.Show("Info Card/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IodineGoesToTheThyroid()
+        {
+            var run = Radioactive(1);
+            run.Input("click \"Tab Card#2\"", "click \"Zone Buttons/Button#2\"");
+
+            Assert.Contains("<b>wVK" + Latin + " </font>Abygvb", run.Show("Medical Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AWrongOrganIsCorrected()
+        {
+            var run = Radioactive(1);
+            run.Input("click \"Tab Card#2\"", "click \"Zone Buttons/Button\"");
+
+            // "হয়নি, সঠিক উত্তর: থাইরয়েড (গলা)"
+            Assert.Contains("<b>nয়wb" + Latin + ", </font>mwVK", run.Show("Medical Panel/Note Card"));
+        }
+
+        [Fact]
+        public void TaggedPhosphorusReachesTheLeaf()
+        {
+            const string leaf = "click \"Probe Buttons/Button#3\"";
+            var untagged = Radioactive(2);
+            untagged.Input(leaf, "frames 20");
+            Assert.Contains("Reading text=\"" + Latin + "12</font>\"", untagged.Show("Counter Display"));
+
+            var run = Radioactive(2);
+            run.Input("click \"Agriculture Panel/Button\"", "click \"Time Row/Button\"", "frames 60", leaf, "frames 20");
+
+            var reading = System.Text.RegularExpressions.Regex.Match(run.Show("Counter Display"), @"Reading text="".*?>(\d+)<");
+            Assert.True(int.Parse(reading.Groups[1].Value) > 30);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ANeutronEntersTheUraniumNucleus()
+        {
+            var run = Radioactive(3);
+            run.Input("click \"Fission Controls/Button\"", "frames 90");
+
+            // "নিউট্রন ঢুকে পড়ল" (the neutron got in)
+            Assert.Contains("wbDUªb" + Latin + " </font>Xy‡K", run.Show("Tip"));
+            Assert.Contains("Button [button disabled]", run.Show("Fission Controls"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistanceAndLeadCutTheDose()
+        {
+            var run = Radioactive(4);
+            run.Input("set \"Info Card/Slider\" 4");
+            Assert.Contains("Value text=\"25" + Latin + "%</font>\"", run.Show("Meter"));
+
+            run.Input("click \"Info Card/Switch Row\"");
+            Assert.Contains("Value text=\"2" + Latin + "%</font>\"", run.Show("Meter"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
