@@ -211,5 +211,325 @@ namespace Tests
             Assert.Contains("(15 / 20) × 100 = 75%", Plain(run.Show("Result")));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The chapter 5 ions lab: formulas, octet, noble gases, bonding and ions (part 0 to 4).
+        static Run Ions(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch5.Ions.IonsLab",
+            "--field", "IonsLab.part=" + part);
+
+        [Fact]
+        public void CountingThreeCarbonsAndEightHydrogensUnlocksPropanesFormulas()
+        {
+            var run = Ions(0);
+            var input = new System.Collections.Generic.List<string> { "frames 2" };
+            for (int i = 0; i < 2; i++) input.Add("click \"Stepper/Button#2\"");
+            for (int i = 0; i < 7; i++) input.Add("click \"Stepper/Button#4\"");
+            input.Add("click \"Action Bar/Button#2\"");
+            input.Add("frames 1");
+            run.Input(input.ToArray());
+
+            string f = run.Show("Two Formulas");
+            Assert.Contains("C<sub>3</sub>H<sub>8</sub>", f);
+            Assert.Contains("H - C - C - C - H", f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AWrongCountLeavesTheFormulasHidden()
+        {
+            var run = Ions(0);
+            run.Input("frames 2", "click \"Stepper/Button#2\"", "click \"Action Bar/Button#2\"", "frames 1");
+
+            Assert.DoesNotContain("<sub>", run.Show("Two Formulas"));
+        }
+
+        [Fact]
+        public void JoiningMethaneGivesCarbonEightAndEachHydrogenTwo()
+        {
+            var run = Ions(1);
+            run.Input("frames 2", "click \"Answer Buttons/Button#4\"", "click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Matches("CH<sub>4</sub></font>\"\\s+Cell text=\"8\"\\s+Cell text=\"2\"", run.Show("Octet Table"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BerylliumChlorideEndsWithFourAroundBeryllium()
+        {
+            var run = Ions(1);
+            run.Input("frames 2", "click \"Molecule Buttons/Button#5\"", "click \"Action Bar/Button\"", "frames 90");
+
+            Assert.Matches("BeCl<sub>2</sub></font>\"\\s+Cell text=\"4\"\\s+Cell text=\"8\"", run.Show("Octet Table"));
+        }
+
+        [Fact]
+        public void PickingHeliumNeonAndArgonAsStableIsRight()
+        {
+            var run = Ions(2);
+            run.Input("frames 2", "click \"Choice Buttons/Button#1\"", "click \"Choice Buttons/Button#3\"",
+                "click \"Choice Buttons/Button#5\"", "click \"Ask Card/Button\"", "frames 1");
+            string right = run.Show("Noble Panel/Note Card");
+
+            var wrong = Ions(2);
+            wrong.Input("frames 2", "click \"Choice Buttons/Button#2\"", "click \"Ask Card/Button\"", "frames 1");
+
+            Assert.Contains("<b>wVK", right);
+            Assert.DoesNotContain("<b>wVK", wrong.Show("Noble Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReleasedHydrogenAtomsMoveInFromTheFarEnd()
+        {
+            var run = Ions(3);
+            run.Input("frames 2", "click \"Answer Buttons/Button#2\"", "click \"Action Bar/Button\"", "frames 30");
+
+            var slider = System.Text.RegularExpressions.Regex.Match(run.Show("Distance Card/Slider"), "slider (\\d+) of");
+            Assert.True(int.Parse(slider.Groups[1].Value) < 734);
+            Assert.Contains("<b>wVK", run.Show("Bond Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SodiumGivingOneElectronBecomesTheSodiumCation()
+        {
+            var run = Ions(4);
+            run.Input("frames 2", "click \"Answer Buttons/Button#1\"", "click \"Action Bar/Button#1\"", "frames 90");
+
+            Assert.Contains("Value text=\"10\"", run.Show("Count Card"));
+            Assert.Contains("Na<sup>+</sup>", run.Show("Made Ions"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The chapter 5 bonding lab: ionic, covalent, properties, metallic, virtual lab (part 0 to 4).
+        static Run Bonding(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch5.Bonding.BondingLab",
+            "--field", "BondingLab.part=" + part);
+
+        [Fact]
+        public void SodiumSendsItsElectronToChlorineAndTheEquationIsWritten()
+        {
+            var run = Bonding(0);
+            run.Input("frames 2", "click \"Answer Buttons/Button#2\"", "click \"Action Bar/Button#1\"", "frames 70");
+
+            Assert.Contains("Na<sup>+</sup>", run.Show("Equations"));
+            Assert.Contains("<b>NaCl ", Plain(run.Show("Ionic Panel/Note Card")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NitrogenIsFullOnlyWithThreeSharedPairs()
+        {
+            var run = Bonding(1);
+            run.Input("frames 2", "click \"Molecule Buttons/Button#5\"", "click \"Action Bar/Button#2\"", "frames 70");
+            Assert.DoesNotContain("N≡N", Plain(run.Show("Bond Table")));
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 70");
+
+            Assert.Matches("Cell text=\"3\"", run.Show("Bond Table/Row#5"));
+            Assert.Contains("N≡N", Plain(run.Show("Bond Table/Row#5")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HydrogenCannotShareTwoPairs()
+        {
+            var run = Bonding(1);
+            run.Input("frames 2", "click \"Action Bar/Button#2\"", "frames 70");
+
+            Assert.DoesNotContain("Count", run.Show("Covalent Model"));
+            Assert.Contains("2", Plain(run.Show("Covalent Panel/Note Card")));
+        }
+
+        [Fact]
+        public void NaphthaleneMeltsAtEightyAndSaltAtEightHundredOne()
+        {
+            var run = Bonding(2);
+            run.Input("frames 2", "set \"Temperature Card/Slider\" 500", "frames 1");
+            string half = Plain(run.Show("Results/Row#1"));
+
+            run.Input("set \"Temperature Card/Slider\" 850", "frames 1");
+
+            Assert.Contains("80°C", half);
+            Assert.DoesNotContain("801", half);
+            Assert.Contains("801°C", Plain(run.Show("Results/Row#1")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SolidSaltLeavesTheBulbDark()
+        {
+            var run = Bonding(2);
+            run.Input("frames 2", "click \"Mode Card#3\"", "click \"Action Bar/Button#1\"", "frames 90");
+
+            Assert.Contains("KwVb", run.Show("Results/Row#3"));
+        }
+
+        [Fact]
+        public void BatteryCurrentIsMarkedAfterTheElectronsRun()
+        {
+            var run = Bonding(3);
+            run.Input("frames 2", "click \"Answer Buttons/Button#2\"", "click \"Action Bar/Button#1\"", "frames 100");
+
+            Assert.DoesNotContain("evwK", run.Show("Check Card/Info Row#1"));
+            Assert.Contains("evwK", run.Show("Check Card/Info Row#2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DissolvedSaltLightsTheBulbAndIsJudgedIonic()
+        {
+            var run = Bonding(4);
+            run.Input("frames 2", "click \"Action Bar/Button#1\"", "frames 300", "click \"Action Bar/Button#2\"", "frames 150",
+                "click \"Action Bar/Button#3\"", "frames 1");
+
+            string row = run.Show("Lab Notebook/Row#1");
+            Assert.Contains("<color=#FFD43B>", row);
+            Assert.Contains("<color=#8CE99A>", row);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The chapter 4 periodic-table lab: history, table, configuration, trends, groups, CO2 lab,
+        // flame test, formulae, detective (part 0 to 8).
+        static Run Table(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch4.Periodic.TableLab",
+            "--field", "TableLab.part=" + part);
+
+        [Fact]
+        public void DobereinerTriadsAreLaidOutWithTheMiddleMassToFind()
+        {
+            var run = Table(0);
+            run.Input("frames 2", "click \"History Panel/Choices/Choice Buttons/Button#2\"", "frames 2");
+
+            string model = run.Show("History Model");
+            Assert.Contains("Triad Br", model);
+            Assert.Contains("Mass text=\"?\"", Plain(model));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NewlandsGuessIsCheckedOnlyOnceTheOctavesPlay()
+        {
+            var run = Table(0);
+            run.Input("frames 2", "click \"History Panel/Choices/Choice Buttons/Button#3\"", "click \"History Ask/Options/Button#1\"", "frames 5");
+            Assert.DoesNotContain("<b>wVK", run.Show("History Panel/Note Card"));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 200");
+
+            Assert.Contains("<b>wVK", run.Show("History Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SearchingIronShowsItsDataInTheDetail()
+        {
+            var run = Table(1);
+            run.Input("frames 2", "type Search Fe", "frames 2");
+
+            string detail = Plain(run.Show("Detail"));
+            Assert.Contains("English text=\"Iron\"", detail);
+            Assert.Contains("1538 °C", detail);
+            Assert.Contains("126 pm", detail);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChlorineIsPeriodThreeGroupSeventeen()
+        {
+            var run = Table(2);
+            run.Input("frames 2", "set \"Configuration Panel/Slider\" 17", "click \"Periods/Button#3\"", "click \"Groups/Button#17\"",
+                "click \"Action Bar/Button#4\"", "frames 1");
+
+            Assert.Contains("<b>wVK", run.Show("Configuration Panel/Note Card"));
+            Assert.Contains("3p<sup>5</sup>", Plain(run.Show("Configuration Info/Configuration")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AWrongPeriodIsNotAccepted()
+        {
+            var run = Table(2);
+            run.Input("frames 2", "click \"Periods/Button#2\"", "click \"Groups/Button#1\"", "click \"Action Bar/Button#4\"", "frames 1");
+
+            Assert.DoesNotContain("<b>wVK", run.Show("Configuration Panel/Note Card"));
+        }
+
+        [Fact]
+        public void IonisationEnergyIsShownInKilojoulesPerMole()
+        {
+            var run = Table(3);
+            run.Input("frames 2");
+            Assert.Contains(" pm", Plain(run.Show("Trends Info/Caption")));
+
+            run.Input("click \"Trends Panel/Choices/Choice Buttons/Button#2\"", "frames 1");
+
+            Assert.Contains("kJ/mol", Plain(run.Show("Trends Info/Caption")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PotassiumDroppedInWaterIsNoted()
+        {
+            var run = Table(4);
+            run.Input("frames 2");
+            string before = run.Show("Groups Panel/Note Card");
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 120");
+
+            string after = Plain(run.Show("Groups Panel/Note Card"));
+            Assert.NotEqual(Plain(before), after);
+            Assert.Contains("K-", after);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCarbonDioxideSetupMovesToStepTwo()
+        {
+            var run = Table(5);
+            run.Input("frames 2");
+            Assert.Contains("1: CaCO<sub>3</sub>", Plain(run.Show("Action Bar/Button#1")));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 30");
+
+            string next = Plain(run.Show("Action Bar/Button#1"));
+            Assert.DoesNotContain("CaCO<sub>3</sub>", next);
+            Assert.Contains("2: ", next);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SodiumChlorideBurnsGoldenYellowInTheNotebook()
+        {
+            var run = Table(6);
+            run.Input("frames 2", "click \"Flame Panel/Choices/Choice Buttons/Button#2\"", "frames 1");
+            Assert.Contains("<b>NaCl</b>", Plain(run.Show("Flame Info/Caption")));
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 150", "click \"Action Bar/Button#3\"", "frames 150");
+
+            Assert.Contains("<color=#ffb000>", run.Show("Notebook/Row#2"));
+            Assert.DoesNotContain("<color=#", run.Show("Notebook/Row#1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MagnesiumAndChlorineMakeMagnesiumChloride()
+        {
+            var run = Table(7);
+            run.Input("frames 2", "click \"Formula Ask/Options/Button#2\"", "click \"Action Bar/Button#1\"", "frames 400");
+
+            Assert.Contains("MgCl<sub>2</sub>", Plain(run.Show("Made")));
+            Assert.Contains("<b>wVK", run.Show("Formula Panel/Note Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AskingForAnotherClueRevealsTheSecond()
+        {
+            var run = Table(8);
+            run.Input("frames 2");
+            Assert.DoesNotContain("#FFD43B>2", run.Show("Detective Panel/Clues/Clues"));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 1");
+
+            Assert.Contains("#FFD43B>2", run.Show("Detective Panel/Clues/Clues"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
