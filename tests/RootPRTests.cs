@@ -199,5 +199,67 @@ namespace Tests
             Assert.Contains(wrong, Report("click btnPickA", "click btnWhySharp"));
             Assert.Contains(wrong, Report("click btnPickB", "click btnWhySharp"));
         }
-    }
+    
+
+        // --- Quantum section: a submenu click pops that transform out and sets the others back ---
+
+        [Fact]
+        public void QuantumSubmenuPopsTheClickedTransform()
+        {
+            var run = Run.Start("--add", "Submenu", "--field", "Submenu.m_Buttons=b1,b2",
+                "--add", "SectionScaleController", "--field", "SectionScaleController.m_Transforms=t1,t2",
+                "--add", "QuantumSubsectionController@SectionScaleController", "--field", "QuantumSubsectionController.m_Submenu=Submenu");
+            run.Input("click b2");
+            Assert.Equal(1.2f, GameObject.Find("t2").transform.localScale.x, 3);
+            run.Input("click b1");
+            Assert.Equal(1.2f, GameObject.Find("t1").transform.localScale.x, 3);
+            Assert.Equal(1f, GameObject.Find("t2").transform.localScale.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RespiratorySubmenuTogglesTheClickedSubsection()
+        {
+            var run = Run.Start("--add", "Submenu", "--field", "Submenu.m_Buttons=b1,b2", "--add", "ResporetorySubMenu",
+                "--field", "ResporetorySubMenu.m_Submenu=Submenu", "--field", "ResporetorySubMenu.m_SubsectionsTransforms=r1,r2");
+            run.Input("click b1");
+            Assert.DoesNotContain("r1", run.Show("ResporetorySubMenu"));
+            Assert.Contains("r2", run.Show("ResporetorySubMenu"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Physics sequence: a section button shows that section's objects, hides the last and names its camera ---
+
+        [Fact]
+        public void PhysicsSequenceSwitchesToTheChosenSection()
+        {
+            var run = Run.Start("--add", "ChapterInfoManager", "--field", "ChapterInfoManager.ChapterName=Waves",
+                "--field", "ChapterInfoManager.m_SectionList=Intro,Sound", "--add", "BottomTabController");
+            // The sequence with its two sections, as the chapter scene holds it.
+            var intro = new GameObject("Intro Model");
+            var sound = new GameObject("Sound Model");
+            var sequenceObject = new GameObject("Sequence");
+            sequenceObject.SetActive(false);
+            var sequence = sequenceObject.AddComponent<PhysicsSequenceController>();
+            var sections = (System.Collections.Generic.List<PhysicsSectionData>)typeof(PhysicsSequenceController)
+                .GetField("m_SectionData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sequence);
+            sections.Add(new PhysicsSectionData { m_CameraIndex = 0, m_Transforms = new() { intro.transform } });
+            sections.Add(new PhysicsSectionData { m_CameraIndex = 3, m_Transforms = new() { sound.transform } });
+            int camera = -1;
+            System.Action<int> changed = index => camera = index;
+            SequenceController.OnSectionChanged += changed;
+            try
+            {
+                sequenceObject.SetActive(true);
+                run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#2\"", "frames 40");
+                Assert.Equal(3, camera);
+                run.Input("click \"m_BottomPanelButtonPrefab(Clone)/m_Button#1\"", "frames 2");
+                Assert.Equal(0, camera);
+                Assert.True(intro.activeSelf);
+                Assert.False(sound.activeSelf);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally { SequenceController.OnSectionChanged -= changed; }
+        }
+}
 }

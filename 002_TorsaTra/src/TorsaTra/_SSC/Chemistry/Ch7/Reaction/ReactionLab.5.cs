@@ -88,9 +88,9 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             // Sprites are cached under a fixed key, so repeated toggles reuse one painted texture
             // instead of painting a new one each time.
             Sprite pauseSprite = PersistSprite("sprite_icon_pause",
-                delegate { return RadioactiveIcons.Paint(RadioactiveIcons.Ico.Pause, Color.white, 96); }, 0f);
+                delegate { return RadioactiveIcons.Paint(RadioactiveIcons.Pause, Color.white, 96); }, 0f);
             Sprite playSprite = PersistSprite("sprite_icon_play",
-                delegate { return RadioactiveIcons.Paint(RadioactiveIcons.Ico.Play, Color.white, 96); }, 0f);
+                delegate { return RadioactiveIcons.Paint(RadioactiveIcons.Play, Color.white, 96); }, 0f);
 
             foreach (var b in _pauseBtns)
             {

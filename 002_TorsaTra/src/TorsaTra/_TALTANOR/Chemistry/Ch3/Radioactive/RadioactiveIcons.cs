@@ -14,8 +14,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
     // ---------------------------------------------------------------------
     internal static class RadioactiveIcons
     {
-        // Icon ids that callers name: the twin bars (pause) and the arrowhead (play).
-        internal static class Ico { internal const int Pause = 10, Play = 11; }
+        // Ids of the light bulb, pause and play icons (cases 9, 10 and 11 of Build).
+        internal const int Bulb = 9, Pause = 10, Play = 11;
 
         // ------------------------------------------------------------------
         // Helpers
