@@ -44,6 +44,13 @@ namespace UnityStandIn
         /// <summary>Ends every object and scene, clears PlayerPrefs, Time and input: a fresh player.</summary>
         public static void Reset()
         {
+            // The old player quits first: its objects get OnDisable and OnDestroy, as at the end of a run,
+            // so scripts let go of the static events they joined.
+            var (output, reported) = (Output, ExceptionReported);
+            (Output, ExceptionReported) = (null, null);
+            foreach (var root in GameObjects.Where(g => g.transform.parentField == null && !g.destroyed).ToArray())
+                Guard(() => DestroyNow(root));
+            (Output, ExceptionReported) = (output, reported);
             // A destroyed object's components equal null too, as Destroy makes them.
             foreach (var g in GameObjects.ToArray()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             GameObjects.Clear(); Assets.Clear(); Behaviours.Clear();

@@ -272,7 +272,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         bool _upgrade;
 
         // --- built state ---
-        public static readonly string[] PartObjects;
+        public static readonly string[] PartObjects = { "Vernier calipers", "Screw gauge", "Metre scale", "SI units", "Timeline of physics" };
         [NonSerialized] bool _built;
         Camera _cam;
         Transform _stage, _view, _sky;
