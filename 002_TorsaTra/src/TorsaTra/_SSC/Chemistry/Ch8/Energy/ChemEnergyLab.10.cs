@@ -73,7 +73,6 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 
         class GuideRow { public GameObject go; public Image bg, badge; public TextMeshProUGUI num, text; }
 
-        class Ball3 { public Transform root; public MeshRenderer body; public Transform glow; public MeshRenderer glowR; public float size; }
 
         class Mol
         {

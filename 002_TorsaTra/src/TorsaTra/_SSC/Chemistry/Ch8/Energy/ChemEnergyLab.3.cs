@@ -531,8 +531,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             _assets[key] = Own(s);
             return s;
         }
-        Mesh SphereMesh => Persist("mesh_sphere", () => BuildSphere(64, 40));
-        Mesh AtomMesh => Persist("mesh_atom", () => BuildSphere(32, 20));
+        Mesh SphereMesh => Persist("mesh_sphere", () => BuildSphere(64, 40, false));
+        Mesh AtomMesh => Persist("mesh_atom", () => BuildSphere(32, 20, false));
         Mesh DomeMesh => Persist("mesh_dome", () => BuildSphere(48, 24, true));
         Mesh QuadMesh => Persist("mesh_quad", BuildQuad);
         Mesh ConeMesh => Persist("mesh_cone", BuildCone);

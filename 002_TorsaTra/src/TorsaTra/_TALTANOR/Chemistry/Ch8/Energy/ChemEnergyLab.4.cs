@@ -266,8 +266,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             {
                 // screen space-aware captions / result card / model label clear the panels
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_resultBox, _mid);
-                Ch3Layout.KeepInFree(_titleBlock, _mid); // dock clear of the control panels
+                Ch3Layout.KeepInFree(_resultBox, _mid, 20f);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f); // dock clear of the control panels
             }
             MirrorTitle();
             if (_sky && _stage) _sky.position = _stage.position;
