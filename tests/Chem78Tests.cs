@@ -379,4 +379,112 @@ namespace Tests
             return float.Parse(m.Groups[1].Value + "." + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
+
+    // Part 7 (chem-7-8): the chemical-energy lab's four parts (bond and state energy, energy
+    // conversion and units, exo/endothermic reactions, the bond-energy calculation), driven as a
+    // person would.
+    public class ChemEnergyLabTests
+    {
+        private const string Energy = "TorsaTra._SSC.Chemistry.Ch8.Energy.ChemEnergyLab";
+
+        private static Run EnergyPart(int part) => Run.Start("--add", Energy, "--field", Energy + ".part=" + part);
+
+        private static string Shown(string word) => MultiLangText.Process(word);
+
+        // A number as the lab prints it between font tags.
+        private static string Num(string digits) => "</font>" + digits + "<font";
+
+        private const string NextBond = "click \"Action Bar/Button\"";
+
+        [Fact]
+        public void ChemEnergyLabHydrogenAndChlorineBondsGiveMinus185()
+        {
+            var run = EnergyPart(3);
+
+            // H2 + Cl2 -> 2HCl: H-H is the second option, Cl-Cl and H-Cl the first; the second
+            // H-Cl is already known and forms at once.
+            run.Input("click \"Choice Buttons/Button#1\"", NextBond, "click \"Options/Button#2\"", NextBond, "click \"Options/Button#1\"",
+                NextBond, "click \"Options/Button#1\"", NextBond, "click \"Options/Button#1\"");
+
+            string badge = run.Show("Badge");
+            Assert.Contains(Num("679"), badge);
+            Assert.Contains("</font>864\"", badge);
+            string note = run.Show("Note Card");
+            Assert.Contains(Shown("ঠিক"), note);
+            Assert.Contains("</font>185<font=\\\"LiberationSans SDF\\\"> kJ/mol", note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChemEnergyLabBothCountingMethodsGiveTheSameDeltaH()
+        {
+            var run = EnergyPart(3);
+
+            // CH4 + Cl2 -> CH3Cl + HCl keeps three C-H bonds: the first method breaks one C-H and
+            // Cl-Cl and forms C-Cl and H-Cl; the second breaks and forms every bond.
+            run.Input("click \"Choice Buttons/Button#3\"", NextBond, "click \"Options/Button#2\"", NextBond, "click \"Options/Button#1\"",
+                NextBond, "click \"Options/Button#2\"", NextBond, "click \"Options/Button#1\"", "click \"Options/Button#1\"");
+            string first = run.Show("Badge");
+            Assert.Contains(Num("657"), first);
+            Assert.Contains("</font>771\"", first);
+
+            run.Input("click \"Mode Card#2\"", NextBond, NextBond, NextBond, NextBond, NextBond,
+                NextBond, NextBond, NextBond, NextBond, NextBond, "click \"Options/Button#1\"");
+            string second = run.Show("Badge");
+            Assert.Contains(Num("1899"), second);
+            Assert.Contains("</font>2013\"", second);
+            Assert.Contains("</font>114<font=\\\"LiberationSans SDF\\\"> kJ/mol", run.Show("Note Card"));
+        }
+
+        [Fact]
+        public void ChemEnergyLabWrongBondEnergyIsRefusedAndNotCounted()
+        {
+            var run = EnergyPart(3);
+
+            // C-H (414) of methane is the second option; the first (151) is wrong.
+            run.Input(NextBond, "click \"Options/Button#1\"");
+
+            Assert.Contains(Shown("হয়নি"), run.Show("Note Card"));
+            Assert.Contains("B<sub>1</sub> " + Num("0"), run.Show("Badge"));
+        }
+
+        [Fact]
+        public void ChemEnergyLabTripleBondBreaksOnlyAt946()
+        {
+            var run = EnergyPart(0);
+
+            run.Input("click \"Options/Button#6\"", "set \"Energy Input/Slider\" 900", "frames 2");
+            Assert.DoesNotContain(Num("946"), run.Show("Bond Log"));
+
+            run.Input("set \"Energy Input/Slider\" 1000", "frames 2");
+            Assert.Contains(Num("946"), run.Show("Note Card"));
+            Assert.Contains("946", run.Show("Bond Log"));
+        }
+
+        [Fact]
+        public void ChemEnergyLabCalorieAndJoulesWarmTheWater()
+        {
+            var run = EnergyPart(1);
+
+            // One calorie and ten joules on one gram of water at 20 °C: 14.18 J, 3.39 cal, 23.39 °C.
+            run.Input("click \"Mode Card#2\"", "click \"Options/Button#2\"", "click \"Action Bar/Button#1\"", "click \"Action Bar/Button#3\"", "frames 2");
+
+            string readout = run.Show("Readout");
+            Assert.Contains("14<font=\\\"LiberationSans SDF\\\">.</font>18", readout);
+            Assert.Contains("23<font=\\\"LiberationSans SDF\\\">.</font>39", readout);
+        }
+
+        [Fact]
+        public void ChemEnergyLabEightMolesOfNitricOxideTakeIn1440Kj()
+        {
+            var run = EnergyPart(2);
+
+            run.Input("click \"Choice Buttons/Button#3\"", "click \"Choice Buttons/Button#9\"", "click \"Options/Button#2\"",
+                "click \"Action Bar/Button\"", "frames 240");
+
+            Assert.Contains("+</font>1440", run.Show("Total"));
+            Assert.Contains("Reading text=\"1<font", run.Show("Thermometer"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
 }

@@ -29,7 +29,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy {
 				for (var i = 0; i < s.parts.Length; i++) {
 					var start = list.Count;
 					var sub = new List<LA>();
-					LayoutTree(s.parts[i], new Sp(), s.offs[i], sub);
+					LayoutTree(s.parts[i], new Sp(), s.offs != null ? s.offs[i] : Vector3.zero, sub);
 					foreach (var a in sub) {
 						// Parent indices are local to each part. They are shifted by the part's
 						// start offset so they still point at the right atom in the combined list;
