@@ -462,6 +462,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ChemEnergyLabAt40DegreesOxygenIsGasWaterLiquidIodineAndSaltSolid()
+        {
+            var run = EnergyPart(0);
+
+            run.Input("click \"Mode Card#2\"", "click \"Options/Button#1\"", "set \"Temperature Input/Slider\" 420", "frames 2");
+
+            Assert.Contains("State 0 text=\"" + Shown("গ্যাস") + "\"", run.Show("State 0"));
+            Assert.Contains("State 1 text=\"" + Shown("তরল") + "\"", run.Show("State 1"));
+            Assert.Contains("State 2 text=\"" + Shown("কঠিন") + "\"", run.Show("State 2"));
+            Assert.Contains("State 3 text=\"" + Shown("কঠিন") + "\"", run.Show("State 3"));
+        }
+
+        [Fact]
         public void ChemEnergyLabCalorieAndJoulesWarmTheWater()
         {
             var run = EnergyPart(1);
