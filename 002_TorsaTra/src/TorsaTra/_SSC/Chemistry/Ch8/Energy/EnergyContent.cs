@@ -30,8 +30,6 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 
         internal static string Bn(int v) { return Bn(v.ToString(CultureInfo.InvariantCulture)); }
 
-        internal static string Bn(float v) { return Bn(v, "0.##"); }
-
         internal static string Bn(float v, string fmt) { return Bn(v.ToString(fmt, CultureInfo.InvariantCulture)); }
 
         // Latin digits to Bengali digits, hyphen to a true minus sign.
