@@ -91,7 +91,7 @@ namespace Player
 
         private static Type FindType(string name) =>
             Scripts.GetType(name) ?? typeof(Engine).Assembly.GetType(name)
-            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name)
+            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name) ?? typeof(Engine).Assembly.GetType("UnityEngine." + name)
             ?? throw new ArgumentException("no type " + name);
 
         // As a scene file would: the component on its own object (TYPE@NAME: beside the components of the object
@@ -139,8 +139,12 @@ namespace Player
                     }
                     if (target == null || target is Object) continue;
                 }
-                var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1))
-                            ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
+                var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
+                // TYPE.tag=TAG and TYPE.position=(X,Y,Z): the object's tag and place, as the scene gives a camera
+                // "MainCamera" and sets it back from what it sees.
+                if (field == null && target == component && f.Substring(dot + 1, eq - dot - 1) == "tag") { go.tag = f.Substring(eq + 1); continue; }
+                if (field == null && target == component && f.Substring(dot + 1, eq - dot - 1) == "position") { go.transform.position = (Vector3)Parse(f.Substring(eq + 1), typeof(Vector3), go); continue; }
+                field = field ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
@@ -338,7 +342,7 @@ namespace Player
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             var clickTarget = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             // A world object with a collider takes the click as Unity's mouse messages.
-            if (clickTarget == null && target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+            if (clickTarget == null && HasMessage(target, "OnMouseDown"))
             { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
@@ -348,6 +352,7 @@ namespace Player
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
+            if (dragTarget == null && HasMessage(target, "OnMouseDrag")) { MouseDrag(target, dx, dy); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;
@@ -361,6 +366,31 @@ namespace Player
             ExecuteEvents.Execute(dragTarget, data, ExecuteEvents.endDragHandler);
             data.dragging = false;
             if (data.pointerPress != null) ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        private static bool HasMessage(GameObject target, string message) =>
+            target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+
+        // A world object with a collider is dragged as Unity's mouse messages: pressed where the camera sees it,
+        // then moved over a few frames with the button held, then released.
+        private static void MouseDrag(GameObject target, float dx, float dy)
+        {
+            const int steps = 5;
+            var camera = Camera.main;
+            var start = camera != null ? camera.WorldToScreenPoint(target.transform.position) : target.transform.position;
+            InputState.PointerPosition = start;
+            Engine.PressKey(KeyCode.Mouse0);
+            InputState.Hold(KeyCode.Mouse0);
+            target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+            Engine.Step();
+            for (int i = 1; i <= steps; i++)
+            {
+                InputState.PointerPosition = start + new Vector3(dx, dy, 0f) * i / steps;
+                target.SendMessage("OnMouseDrag", SendMessageOptions.DontRequireReceiver);
+                Engine.Step();
+            }
+            InputState.Release(KeyCode.Mouse0);
+            target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
         }
 
         // Typed into the field, then submitted, as Enter would.

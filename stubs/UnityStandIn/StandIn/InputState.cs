@@ -13,7 +13,12 @@ namespace UnityStandIn
         /// <summary>The pointer's position in screen pixels.</summary>
         public static Vector3 PointerPosition;
 
-        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); PointerPosition = Vector3.zero; }
+        /// <summary>Keys (a mouse button in a drag) that stay held from frame to frame until released.</summary>
+        private static readonly HashSet<KeyCode> Holding = new HashSet<KeyCode>(), Released = new HashSet<KeyCode>();
+        public static void Hold(KeyCode key) => Holding.Add(key);
+        public static void Release(KeyCode key) { if (Holding.Remove(key)) Released.Add(key); }
+
+        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); Holding.Clear(); Released.Clear(); PointerPosition = Vector3.zero; }
         internal static void Press(KeyCode key) => Queued.Add(key);
 
         // A key given by the Player is down for one frame and up the frame after.
@@ -22,11 +27,15 @@ namespace UnityStandIn
             Down.Clear();
             foreach (var k in Queued) { Down.Add(k); Held.Add(k); }
             Queued.Clear();
+            Held.UnionWith(Holding);
+            Up.UnionWith(Released);
+            Released.Clear();
         }
         internal static void EndFrame()
         {
             Up.Clear();
             Up.UnionWith(Held);
+            Up.ExceptWith(Holding);
             Held.Clear();
         }
     }
