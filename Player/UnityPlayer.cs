@@ -12,6 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityStandIn;
 using Object = UnityEngine.Object;
+using UIE = UnityEngine.UIElements;
 
 namespace Player
 {
@@ -91,7 +92,8 @@ namespace Player
 
         private static Type FindType(string name) =>
             Scripts.GetType(name) ?? typeof(Engine).Assembly.GetType(name)
-            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name) ?? typeof(Engine).Assembly.GetType("UnityEngine." + name)
+            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name) 
+            ?? typeof(Engine).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t))
             ?? throw new ArgumentException("no type " + name);
 
         // As a scene file would: the component on its own object (TYPE@NAME: beside the components of the object
@@ -193,6 +195,8 @@ namespace Player
                 if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
             }
+            // An asset that ships (a view in a Resources folder) is the one the scene names.
+            if (Resources.Load(name, type) is Object shipped) return shipped;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
             if (type.IsAbstract) return null;
@@ -245,6 +249,7 @@ namespace Player
                 var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
+                if (Resources.Load(text, type) is Object shipped) return shipped;
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
                 int slash = text.LastIndexOf('/');
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
@@ -262,10 +267,10 @@ namespace Player
             {
                 switch (words[0])
                 {
-                    case "click": Click(Find(words[1])); break;
+                    case "click": if (ViewElement(words[1]) is UIE.VisualElement element) ClickElement(element); else Click(Find(words[1])); break;
                     case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3])); break;
                     case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
-                    case "set": Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
+                    case "set": if (ViewElement(words[1]) is UIE.VisualElement control) SetElement(control, string.Join(" ", words.Skip(2))); else Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "key": Engine.PressKey(Key(words[1])); break;
                     case "frames": Engine.Step(int.Parse(words[1], CultureInfo.InvariantCulture)); return;
                     case "show": _out.Write(Show(words.Count > 1 ? words[1] : null)); return;
@@ -413,6 +418,37 @@ namespace Player
             else if (target.GetComponent<Scrollbar>() is Scrollbar bar) bar.value = Float(value);
             else throw new PlayerInputException(target.name + " has no value to set");
         }
+        // An element of an active UI document's view (UI Toolkit) by name, where no object has that name.
+        private static UIE.VisualElement ViewElement(string name)
+        {
+            try { Find(name); return null; }
+            catch (PlayerInputException)
+            {
+                return Object.FindObjectsOfType<UIE.UIDocument>().Where(d => d.isActiveAndEnabled)
+                    .Select(d => UIE.UQueryExtensions.Q(d.rootVisualElement, name)).FirstOrDefault(e => e != null);
+            }
+        }
+
+        private static void ClickElement(UIE.VisualElement element)
+        {
+            using (var down = UIE.PointerDownEvent.GetPooled()) element.SendEvent(down);
+            using (var up = UIE.PointerUpEvent.GetPooled()) element.SendEvent(up);
+            using (var click = UIE.ClickEvent.GetPooled()) element.SendEvent(click);
+        }
+
+        private static void SetElement(UIE.VisualElement element, string value)
+        {
+            switch (element)
+            {
+                case UIE.Slider s: s.value = Float(value); break;
+                case UIE.SliderInt s: s.value = int.Parse(value, CultureInfo.InvariantCulture); break;
+                case UIE.FloatField f: f.value = Float(value); break;
+                case UIE.Toggle t: t.value = bool.Parse(value); break;
+                case UIE.DropdownField d: d.index = Option(value, d.choices); break;
+                default: throw new PlayerInputException(element.name + " has no value to set");
+            }
+        }
+
         private static int Option(string value, List<string> options)
         {
             int i = options.IndexOf(value);
@@ -436,7 +472,28 @@ namespace Player
             if (go.GetComponentInParent<Canvas>() == null)
                 sb.Append(" pos=").Append(go.transform.position.ToString());
             sb.AppendLine();
+            if (go.GetComponent<UIE.UIDocument>() is UIE.UIDocument document && document.isActiveAndEnabled)
+                foreach (var e in document.rootVisualElement.Children()) DescribeElement(e, depth + 1, sb);
             foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
+        }
+
+        // A UI document's shown elements: each with its name (or type), text and value.
+        private static void DescribeElement(UIE.VisualElement e, int depth, StringBuilder sb)
+        {
+            if (e.style.display.value == UIE.DisplayStyle.None) return;
+            sb.Append(' ', depth * 2).Append(string.IsNullOrEmpty(e.name) ? "(" + e.GetType().Name + ")" : e.name);
+            switch (e)
+            {
+                case UIE.Button b: sb.Append(" [button").Append(b.enabledInHierarchy ? "" : " disabled").Append("] text=").Append(Quote(b.text)); break;
+                case UIE.TextElement t: sb.Append(" text=").Append(Quote(t.text)); break;
+                case UIE.Slider s: sb.Append($" [slider {s.value.ToString(CultureInfo.InvariantCulture)} of {s.lowValue.ToString(CultureInfo.InvariantCulture)}..{s.highValue.ToString(CultureInfo.InvariantCulture)}]"); break;
+                case UIE.SliderInt s: sb.Append($" [slider {s.value} of {s.lowValue}..{s.highValue}]"); break;
+                case UIE.Toggle t: sb.Append(t.value ? " [toggle on]" : " [toggle off]"); break;
+                case UIE.FloatField f: sb.Append(" [field ").Append(f.value.ToString(CultureInfo.InvariantCulture)).Append(']'); break;
+                case UIE.DropdownField d: sb.Append(" [dropdown ").Append(Quote(d.value)).Append(']'); break;
+            }
+            sb.AppendLine();
+            foreach (var child in e.Children()) DescribeElement(child, depth + 1, sb);
         }
 
         private static string Quote(string s) => "\"" + (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace UnityEngine.UIElements
 {
@@ -166,12 +167,39 @@ namespace UnityEngine.UIElements
 
     public class TemplateContainer : VisualElement { }
 
+    // A view: the elements of its UXML text (a .uxml file that ships in a Resources folder), built anew on each clone.
     public class VisualTreeAsset : ScriptableObject
     {
-        // No UXML is loaded here, so a cloned tree is an empty container.
-        public TemplateContainer CloneTree() => new TemplateContainer();
+        internal string uxml;
+        public TemplateContainer CloneTree() { var container = new TemplateContainer(); CloneTree(container); return container; }
         public TemplateContainer Instantiate() => CloneTree();
-        public void CloneTree(VisualElement target) { }
+        public void CloneTree(VisualElement target)
+        {
+            if (string.IsNullOrEmpty(uxml)) return;
+            foreach (var x in XElement.Parse(uxml).Elements()) if (Build(x) is VisualElement e) target.Add(e);
+        }
+
+        // An element of the type its tag names (a plain VisualElement for one this stand-in lacks), its attributes
+        // set on the properties of their names (low-value: lowValue), then its children; styles and templates are skipped.
+        private static VisualElement Build(XElement x)
+        {
+            if (x.Name.LocalName == "Style" || x.Name.LocalName == "Template") return null;
+            var type = typeof(VisualElement).Assembly.GetType("UnityEngine.UIElements." + x.Name.LocalName);
+            var e = (VisualElement)Activator.CreateInstance(type != null && typeof(VisualElement).IsAssignableFrom(type) && !type.IsAbstract ? type : typeof(VisualElement));
+            foreach (var a in x.Attributes().OrderBy(a => a.Name.LocalName == "value"))
+            {
+                if (a.Name.LocalName == "class") { foreach (var c in a.Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)) e.AddToClassList(c); continue; }
+                var words = a.Name.LocalName.Split('-');
+                var property = e.GetType().GetProperty(words[0] + string.Concat(words.Skip(1).Select(w => char.ToUpperInvariant(w[0]) + w.Substring(1))));
+                if (property == null || !property.CanWrite) continue;
+                var t = property.PropertyType;
+                if (t == typeof(List<string>)) property.SetValue(e, a.Value.Split(',').Select(v => v.Trim()).ToList());
+                else if (t.IsEnum) property.SetValue(e, Enum.Parse(t, a.Value, true));
+                else if (t == typeof(string) || t.IsPrimitive) property.SetValue(e, Convert.ChangeType(a.Value, t, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            foreach (var child in x.Elements()) if (Build(child) is VisualElement c) e.Add(c);
+            return e;
+        }
     }
 
     public class PanelSettings : ScriptableObject
@@ -182,13 +210,27 @@ namespace UnityEngine.UIElements
     // Sits on the object that hands the event system's input to a panel; no panel is drawn, so it only marks it.
     public sealed class PanelEventHandler : UnityEngine.EventSystems.UIBehaviour { }
 
-    // A document's root is empty unless code builds it (no UXML asset is loaded).
+    // A document's root holds the elements of its view (visualTreeAsset, as the scene sets it); code may add more.
     public sealed class UIDocument : MonoBehaviour
     {
+        [SerializeField] private VisualTreeAsset sourceAsset;
         private VisualElement _root;
-        public VisualTreeAsset visualTreeAsset { get; set; }
+        public VisualTreeAsset visualTreeAsset
+        {
+            get => sourceAsset;
+            set { sourceAsset = value; if (_root != null) { _root.Clear(); value?.CloneTree(_root); } }
+        }
         public PanelSettings panelSettings { get; set; }
         public float sortingOrder { get; set; }
-        public VisualElement rootVisualElement => _root ??= new TemplateContainer { name = gameObject.name + "-container" };
+        public VisualElement rootVisualElement
+        {
+            get
+            {
+                if (_root != null) return _root;
+                _root = new TemplateContainer { name = gameObject.name + "-container" };
+                if (sourceAsset != null) sourceAsset.CloneTree(_root);
+                return _root;
+            }
+        }
     }
 }

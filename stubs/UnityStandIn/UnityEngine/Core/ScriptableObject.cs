@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine (core module): ScriptableObject and Resources. There are no asset files:
-// Resources finds nothing that was not created at run time.
+// Stand-in for UnityEngine (core module): ScriptableObject and Resources. The only asset files are the views
+// (.uxml) that the scripts' assembly carries from its Resources folders; Resources finds nothing else.
 using System;
 using System.Linq;
 using UnityStandIn;
@@ -26,9 +26,23 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (!systemTypeInstance.IsAssignableFrom(typeof(UIElements.VisualTreeAsset))) return null;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+                using (var stream = assembly.GetManifestResourceStream("Resources/" + path + ".uxml"))
+                    if (stream != null)
+                        using (var reader = new System.IO.StreamReader(stream))
+                        {
+                            var view = ScriptableObject.CreateInstance<UIElements.VisualTreeAsset>();
+                            view.name = System.IO.Path.GetFileName(path);
+                            view.uxml = reader.ReadToEnd();
+                            return view;
+                        }
+            return null;
+        }
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
         public static Object[] LoadAll(string path) => new Object[0];
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest();
