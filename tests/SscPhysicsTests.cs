@@ -465,6 +465,65 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // Clicks the same control n times.
+        private static void Clicks(Run run, string name, int n)
+        {
+            for (int i = 0; i < n; i++) run.Input("click \"" + name + "\"");
+        }
+
+        [Fact]
+        public void MeasureLabCalipersAcceptTheReadingAtTheJawsAndTakeTheZeroErrorOffIt()
+        {
+            var run = Run.Start("--add", Measure, "--field", "MeasureLab.part=0",
+                "--field", "MeasureLab.showExtraSwitches=true", "--field", "MeasureLab.caliperZeroErrors=0.3");
+            // Open to the 150 mm end of the scale, then close 3 mm and 0.4 mm: the jaws stand 146.6 mm apart.
+            Clicks(run, "Action Bar/Button#4", 100);
+            Clicks(run, "Action Bar/Button", 3);
+            Clicks(run, "Action Bar/Button#2", 4);
+            // M = 146 (+10 fifteen times, −1 four times), V = 6.
+            Clicks(run, "Calipers Panel/Reading/Row/Button#4", 15);
+            Clicks(run, "Calipers Panel/Reading/Row/Button#2", 4);
+            Clicks(run, "Calipers Panel/Reading/Row/Button#6", 6);
+            run.Input("click \"Action Bar/Button#5\"", "frames 2");
+            Assert.Contains("= 146 + 6 × 0.1 = <b>146.6 mm</b>", Plain(run.Show("Note Card/Note")));
+
+            // A +0.3 mm zero error moves the scales to 146.9 mm; that reading is accepted and the error taken off it.
+            run.Input("click \"Calipers Panel/Switch Row#2\"");
+            Clicks(run, "Calipers Panel/Reading/Row/Button#6", 3);
+            run.Input("click \"Action Bar/Button#5\"", "frames 2");
+            string note = Plain(run.Show("Note Card/Note"));
+            Assert.Contains("= 146 + 9 × 0.1 = <b>146.9 mm</b>", note);
+            Assert.Contains("= 146.9 − (+0.3) = <b>146.6 mm</b>", note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeasureLabScrewGaugeAcceptsTheReadingAtTheSpindleAndTakesANegativeZeroErrorOffIt()
+        {
+            var run = Run.Start("--add", Measure, "--field", "MeasureLab.part=1",
+                "--field", "MeasureLab.showExtraSwitches=true", "--field", "MeasureLab.screwZeroErrors=-0.02");
+            // Open by whole turns to the 22 mm stop, then close 3 divisions: the gap is 21.97 mm.
+            Clicks(run, "Action Bar/Button#4", 20);
+            Clicks(run, "Action Bar/Button#2", 3);
+            // L = 21 (+5 four times, +1 once), C = 97 (+10 ten times stops at 99, then −1 twice).
+            Clicks(run, "Screw Gauge Panel/Reading/Row/Button#4", 4);
+            Clicks(run, "Screw Gauge Panel/Reading/Row/Button#3", 1);
+            Clicks(run, "Screw Gauge Panel/Reading/Row/Button#8", 10);
+            Clicks(run, "Screw Gauge Panel/Reading/Row/Button#6", 2);
+            run.Input("click \"Action Bar/Button#5\"", "frames 2");
+            Assert.Contains("= 21 + 97 × 0.01 = <b>21.97 mm</b>", Plain(run.Show("Note Card/Note")));
+
+            // A −0.02 mm zero error reads 21.95 mm on the scales; the true value is 21.97 mm again.
+            run.Input("click \"Screw Gauge Panel/Switch Row#2\"");
+            Clicks(run, "Screw Gauge Panel/Reading/Row/Button#6", 2);
+            run.Input("click \"Action Bar/Button#5\"", "frames 2");
+            string note = Plain(run.Show("Note Card/Note"));
+            Assert.Contains("= 21 + 95 × 0.01 = <b>21.95 mm</b>", note);
+            Assert.Contains("−0.02 mm", note);
+            Assert.Contains("<b>21.97 mm</b>", note);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void MeasureLabScrewGaugeCheckOfAnUnsetReadingFaultsTheLinearScale()
         {
