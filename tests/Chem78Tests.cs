@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Part 7 (chem-7-8): the equilibrium lab (Le Chatelier) and the energy-use lab's four parts,
-    // driven as a person would.
+    // Part 7 (chem-7-8): the equilibrium, reaction, power, electrolysis, chemical-energy and
+    // energy-use labs, each part driven as a person would.
     public class Chem78Tests
     {
         private const string Equilibrium = "TorsaTra._SSC.Chemistry.Ch7.Equilibrium.EquilibriumLab";
@@ -115,6 +115,81 @@ namespace Tests
 
             Assert.Contains("520", run.Show("Badge"));
             Assert.Contains("Value text=\"520", run.Show("Free Controls"));
+        }
+
+        // The lab's inspector values a scene sets: start reaction, free mode, simulation speed.
+        private static Run EquilibriumWith(params string[] fields) =>
+            Run.Start(new[] { "--add", Equilibrium }.Concat(fields.SelectMany(f => new[] { "--field", "EquilibriumLab." + f })).ToArray());
+
+        [Fact]
+        public void EquilibriumLabPressureDoesNotShiftHydrogenIodideAndNormalPressureCannotBeReleased()
+        {
+            var run = EquilibriumWith("startReaction=1", "simulationSpeed=3");
+            run.Input("click \"Options/Button#2\"", "frames 240");
+
+            run.Input("click \"Action Bar/Button#4\"", "frames 1");
+            Assert.Contains(Shown("স্বাভাবিক"), run.Show("Note"));
+
+            // raise the pressure, predict "no shift": two moles of gas stand on each side
+            run.Input("click \"Action Bar/Button#3\"", "frames 1", "click \"Options/Button#3\"", "frames 240");
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            Assert.Contains("Cell text=\"" + Shown("সরেনি") + "\"", run.Show("Lab Notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquilibriumLabCatalystLeavesTheAmmoniaShareUnchanged()
+        {
+            var run = EquilibriumWith("startInFreeMode=true", "simulationSpeed=3");
+            run.Input("click \"Options/Button#2\"", "frames 200");
+            Assert.Contains(Shown("ঠিক"), run.Show("Note"));
+            int before = Percent(run.Show("Meter"));
+
+            run.Input("click \"Switch Row\"", "frames 150");
+
+            Assert.Contains(Shown("চালু"), run.Show("Switch Row"));
+            Assert.InRange(Percent(run.Show("Meter")), before - 1, before + 1);
+            // at 450 °C the share stays under the Haber challenge's 50 %, which is still to do
+            Assert.Contains(Shown("বাকি"), run.Show("Challenge Card"));
+        }
+
+        [Fact]
+        public void EquilibriumLabColdHighPressureWithCatalystWinsTheHaberChallenge()
+        {
+            var run = EquilibriumWith("startInFreeMode=true");
+            run.Input("click \"Options/Button#2\"", "click \"Switch Row\"");
+
+            run.Input("set \"চাপ (পিস্টন)\" 100", "set তাপমাত্রা 350", "frames 300");
+
+            Assert.Contains(Shown("জিতলেন"), run.Show("Title"));
+            Assert.DoesNotContain(Shown("বাকি"), run.Show("Challenge Card"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquilibriumLabFreeModeRefusesReactantPastTheVesselAndResetRestoresIt()
+        {
+            var run = EquilibriumWith("startInFreeMode=true");
+            run.Input("click \"Options/Button#2\"");
+
+            run.Input(Enumerable.Repeat("click \"Action Bar/Button\"", 8).Append("frames 1").ToArray());
+            Assert.Contains(Shown("জায়গা"), run.Show("Note"));
+            Assert.DoesNotContain(">200<", run.Show("Badge"));
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 1");
+            Assert.Contains(">200<", run.Show("Badge"));
+        }
+
+        [Fact]
+        public void EquilibriumLabPauseHoldsTheReaction()
+        {
+            var run = Run.Start("--add", Equilibrium);
+            run.Input("click \"Pause Button\"", "click \"Options/Button#2\"", "frames 60");
+            Assert.Equal(0, Percent(run.Show("Meter")));
+
+            run.Input("click \"Pause Button\"", "frames 60");
+
+            Assert.InRange(Percent(run.Show("Meter")), 1, 99);
         }
     
         [Fact]
@@ -500,18 +575,12 @@ namespace Tests
             Assert.True(Count(run.Show("Meter"), "Value") > 0);
             Assert.Equal(0, run.ScriptExceptions);
         }
-    }
 
-    // Part 7 (chem-7-8): the chemical-energy lab's four parts (bond and state energy, energy
-    // conversion and units, exo/endothermic reactions, the bond-energy calculation), driven as a
-    // person would.
-    public class ChemEnergyLabTests
-    {
+        // The chemical-energy lab's four parts (bond and state energy, energy conversion and
+        // units, exo/endothermic reactions, the bond-energy calculation).
         private const string Energy = "TorsaTra._SSC.Chemistry.Ch8.Energy.ChemEnergyLab";
 
         private static Run EnergyPart(int part) => Run.Start("--add", Energy, "--field", Energy + ".part=" + part);
-
-        private static string Shown(string word) => MultiLangText.Process(word);
 
         // A number as the lab prints it between font tags.
         private static string Num(string digits) => "</font>" + digits + "<font";
