@@ -112,6 +112,7 @@ namespace Player
             var component = go.AddComponent(type);
             Added[typeName] = component;
             var empty = new HashSet<string>();
+            var settings = new List<(FieldInfo row, string member, string value)>();
             foreach (var f in fields)
             {
                 int eq = f.IndexOf('=');
@@ -126,6 +127,7 @@ namespace Player
                     string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
                     int bracket = path == null ? -1 : path.IndexOf('[');
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
+                    if (row != null && bracket < 0 && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
                     if (row == null || (target = row.GetValue(component)) == null) continue;
                     if (bracket >= 0 && target is Array rows)
                     {
@@ -152,6 +154,17 @@ namespace Player
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
             }
             FillPlaceholders(component, go, 0, empty);
+            // TYPE.ref.member=VALUE: a setting of the object that a reference points at (a line's point count, a
+            // slider's range), as the scene holds it; set once the placeholders stand, before Awake.
+            foreach (var (row, member, value) in settings)
+            {
+                if (!(row.GetValue(component) is Object target)) continue;
+                var property = target.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public);
+                var field = target.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (property != null && property.CanWrite) property.SetValue(target, Parse(value, property.PropertyType, go));
+                else if (field != null) field.SetValue(target, Parse(value, field.FieldType, go));
+                else throw new ArgumentException($"no {member} on {row.Name}");
+            }
             go.SetActive(true);
         }
 
@@ -255,6 +268,8 @@ namespace Player
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
+            // A value made from its text (a dropdown's option).
+            if (type.GetConstructor(new[] { typeof(string) }) is ConstructorInfo fromText) return fromText.Invoke(new object[] { text });
             throw new ArgumentException($"can't set a {type.Name} from the command line");
         }
 

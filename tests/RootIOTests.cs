@@ -335,5 +335,48 @@ namespace Tests
             Assert.Equal(2000, material.renderQueue);
             Assert.Equal(0, run.ScriptExceptions);
         }
-}
+
+        // The optics modules: the scene gives each ray line its three points.
+        [Fact]
+        public void ShadowOfTheObstacleGrowsOnTheWallAsTheRaysFromTheTorchSay()
+        {
+            var run = Run.Start("--add", "Module1_Shadows", "--field", "Module1_Shadows.rayTop.positionCount=3", "--field", "Module1_Shadows.rayBottom.positionCount=3",
+                "--field", "Module1_Shadows.lightSource.position=-5,0,0", "--field", "Module1_Shadows.obstacle.position=0,1,0",
+                "--field", "Module1_Shadows.obstacle.localScale=1,2,1", "--field", "Module1_Shadows.screenWall.position=5,0,0");
+            run.Input("frames 1");
+            // Rays from (-5,0) past (0,0) and (0,2) reach the wall at y 0 and 4: the shadow sits at 2, 4 high.
+            Assert.Equal(new[] { 4.95f, 2f, 0f }, Position(run.Show("shadowSprite")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReflectionShowsEqualAnglesForTheSliderAngle()
+        {
+            var run = Run.Start("--add", "Module2_Reflection", "--field", "Module2_Reflection.laserLine.positionCount=3", "--field", "Module2_Reflection.angleSlider.maxValue=80");
+            run.Input("set angleSlider 35");
+            Assert.Contains("Angle i = 35.0°\\nAngle r = 35.0°", run.Show("angleText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RayDiagramSolvesTheMirrorEquationForConcaveAndConvexMirrors()
+        {
+            var run = Run.Start("--add", "Module4_RayDiagram", "--field", "Module4_RayDiagram.rayParallel.positionCount=3", "--field", "Module4_RayDiagram.rayFocus.positionCount=3",
+                "--field", "Module4_RayDiagram.rayCenter.positionCount=3", "--field", "Module4_RayDiagram.mirrorType.options=Concave,Convex");
+            run.Input("set sliderFocalLen 2", "set sliderObjectDist 6");
+            Assert.Contains("v = -3.00 cm", run.Show("formulaDisplay"));
+            Assert.Contains("Real & Inverted, Diminished", run.Show("propertiesText"));
+            Assert.Equal(new[] { -3f, -0.5f, 0f }, Position(run.Show("imageArrow")));
+
+            // Inside the focus of a concave mirror: a virtual, magnified image behind it.
+            run.Input("set sliderObjectDist 1.5");
+            Assert.Contains("v = 6.00 cm", run.Show("formulaDisplay"));
+            Assert.Contains("Virtual & Erect, Magnified", run.Show("propertiesText"));
+
+            run.Input("set mirrorType Convex", "set sliderObjectDist 6");
+            Assert.Contains("v = 1.50 cm", run.Show("formulaDisplay"));
+            Assert.Contains("Virtual & Erect, Diminished", run.Show("propertiesText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
 }
