@@ -378,5 +378,36 @@ namespace Tests
             Assert.Contains("Virtual & Erect, Diminished", run.Show("propertiesText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void MercuryThermometerCarriesADraggedCelsiusReadingToTheOtherScales()
+        {
+            var run = Run.Start("--add", "MercuryThermometerController");
+            var celsius = UnityEngine.Object.FindObjectOfType<CelsiusScale>();
+            // The column's unit height reads 373 / 2 - 273 = -86.5 °C; 100 pixels up add 10 degrees.
+            run.Input("drag celsiusScale 0 100");
+            Assert.Equal(-76.5f, celsius.temperature, 3);
+            Assert.Equal(196.5f, UnityEngine.Object.FindObjectOfType<KelvinScale>().temperature, 3);
+            Assert.Equal(-105.7f, UnityEngine.Object.FindObjectOfType<FahrenheitScale>().temperature, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LorentzForceBendsPositiveAndNegativeChargesOppositeWays()
+        {
+            foreach (var (charge, sign) in new[] { ("Positive", -1), ("Negative", 1) })
+            {
+                var run = Run.Start("--add", "LorentzForceSimulator", "--field", "LorentzForceSimulator.chargeType=" + charge);
+                run.Input("frames 20");
+                var simulator = UnityEngine.Object.FindObjectOfType<LorentzForceSimulator>();
+                // v = 4 along x in B = 2 along z, q = 2: a force of 16 across the path, a circle of radius m v / (q B) = 1.
+                Assert.Equal(16f, simulator.forceMagnitude, 2);
+                Assert.Equal(1f, simulator.currentLarmorRadius, 3);
+                var p = Position(run.Show("particle"));
+                Assert.Equal(sign, System.Math.Sign(p[1]));
+                Assert.Equal(1f, (float)System.Math.Sqrt(p[0] * p[0] + (p[1] + sign * -1f) * (p[1] + sign * -1f)), 1);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+        }
     }
 }
