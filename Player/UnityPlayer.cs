@@ -372,7 +372,7 @@ namespace Player
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            if (dragTarget == null && HasMessage(target, "OnMouseDrag")) { MouseDrag(target, dx, dy); return; }
+            if (dragTarget == null && !(target.transform is RectTransform)) { MouseDrag(target, dx, dy); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;
@@ -391,8 +391,8 @@ namespace Player
         private static bool HasMessage(GameObject target, string message) =>
             target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
 
-        // A world object with a collider is dragged as Unity's mouse messages: pressed where the camera sees it,
-        // then moved over a few frames with the button held, then released.
+        // A world object is dragged with the mouse: pressed where the camera sees it (Unity's mouse messages for
+        // its collider, the button for scripts that read it), then moved over a few frames with the button held, then released.
         private static void MouseDrag(GameObject target, float dx, float dy)
         {
             const int steps = 5;

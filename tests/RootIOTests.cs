@@ -409,5 +409,20 @@ namespace Tests
                 Assert.Equal(0, run.ScriptExceptions);
             }
         }
+
+        [Fact]
+        public void ScrewTurnsAndRisesWithTheMouseAndStopsAtItsLowestHeight()
+        {
+            var run = Run.Start("--add", "MouseScrewController");
+            var screw = UnityEngine.Object.FindObjectOfType<MouseScrewController>().transform;
+            // Five frames of 20 pixels: 60° a frame at 180°/unit, a pitch of 0.01 a turn.
+            run.Input("drag MouseScrewController 100 0");
+            Assert.Equal(300f, screw.localEulerAngles.y, 1);
+            Assert.Equal(0.05f / 6f, screw.localPosition.y, 4);
+            // Turned back further than it rose, it stays at the bottom of its thread.
+            run.Input("drag MouseScrewController -300 0");
+            Assert.Equal(0f, screw.localPosition.y, 4);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
