@@ -368,5 +368,104 @@ namespace Tests
             Assert.Contains("[input \"6400\"]", run.Show("hInput"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SimulatorDrivesTheProceduralCarAlongItsTrack()
+        {
+            // The car's object holds the car builder with the controller it requires; the simulator points at it.
+            var run = Run.Start("--add", "PhysicsSim.ProceduralCar", "--add", Simulator, "--field", Simulator + ".car=ProceduralCar");
+            var car = run.Show("ProceduralCar");
+            Assert.Contains("Body pos=(0.00, 0.65, 0.00)", car);
+            Assert.Equal(4, Regex.Matches(car, "Wheel_").Count);
+            Assert.Equal(4, UnityPlayer.Find("ProceduralCar").GetComponent<PhysicsSim.CarController>().wheels.Length);
+
+            run.Input("click buttonApply", "click buttonApply", "click buttonApply", "click buttonPlay", "frames 60");
+            // With no track ends the car runs 10 m along +x: 5.3 m of the 150 m journey puts it 0.36 m along.
+            Assert.Contains("text=\"Distance = 5.3 m\"", run.Show("teleDist"));
+            Assert.StartsWith("ProceduralCar pos=(0.36, 0.00, 0.00)", run.Show("ProceduralCar"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        static string[] BulletLabWithGunEvent() => new[] { "--add", "BulletLab.BulletLab", "--add", "BulletLab.GunEvent@anim",
+            "--field", "BulletLab.GunEvent@anim.lab=BulletLab", "--field", "BulletLab.GunEvent@anim.gun=gunModel" };
+
+        [Fact]
+        public void BulletLabFiresWhenTheGunAnimationsEventArrives()
+        {
+            var run = Run.Start(BulletLabWithGunEvent());
+            var gunEvent = (BulletLab.GunEvent)run.Player.Added["BulletLab.GunEvent@anim"];
+            run.Input("set presetDropdown 1", "click playButton", "frames 20");
+            // The gun's fire animation plays; the bullet waits for its event.
+            Assert.Contains("t = 0.00 s", run.Show("readT"));
+
+            gunEvent.FireNow();
+            run.Input("frames 20");
+            Assert.DoesNotContain("t = 0.00 s", run.Show("readT"));
+            Assert.DoesNotContain("text=\"0.00 cm\"", run.Show("readDepth"));
+
+            gunEvent.DeactiveGameObject();
+            Assert.DoesNotContain("gunModel", run.Show("anim"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BulletLabIgnoresAGunEventThatNoFirePressArmed()
+        {
+            var run = Run.Start(BulletLabWithGunEvent());
+            ((BulletLab.GunEvent)run.Player.Added["BulletLab.GunEvent@anim"]).FireNow();
+            run.Input("frames 20");
+            Assert.Contains("t = 0.00 s", run.Show("readT"));
+        }
+
+        [Fact]
+        public void MirrorControllerSetsTheMirrorAndObjectForTheBindingsReadouts()
+        {
+            // The controller sits beside the bindings and points at the same model and modes; the scene's
+            // controls call its setters.
+            const string c = "MirrorSim.MirrorUIController@MirrorUIBindings";
+            var run = Run.Start("--add", "MirrorSim.MirrorUIBindings", "--add", c, "--field", c + ".model=model",
+                "--field", c + ".renderer=mirrorRenderer", "--field", c + ".rayMode=rayMode", "--field", c + ".objectMode=objectMode");
+            var controller = (MirrorSim.MirrorUIController)run.Player.Added[c];
+            controller.SetObjectDistance(0.5f);
+            run.Input("frames 10");
+            Assert.Contains("u = 0.5 m   |   v = -1 m   |   m = 2x   |   Virtual Image, Upright, Enlarged", run.Show("objectReadoutText"));
+
+            // A distance below its floor is held at 0.05 m.
+            controller.SetObjectDistance(-3f);
+            run.Input("frames 10");
+            Assert.Contains("u = 0.05 m", run.Show("objectReadoutText"));
+
+            controller.SetRadius(4f);
+            run.Input("frames 10");
+            Assert.Contains("R = 4 m   |   f = 2 m", run.Show("mirrorReadoutText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BinaryCalculatorAddsAndSubtractsBitByBit()
+        {
+            const string type = "Phys.HSC_Part2.CH10.BinaryAdditionVisualizer";
+            var run = Run.Start("--add", type, "--add", "TMPro.TextMeshProUGUI@BitCellPrefab");
+            var calculator = (Phys.HSC_Part2.CH10.BinaryAdditionVisualizer)run.Player.Added[type];
+            // Typing keeps only the binary digits.
+            run.Input("type InputA 1a01x1", "type InputB 111");
+            Assert.Contains("[input \"1011\"]", run.Show("InputA"));
+
+            calculator.OnAddPressed();
+            Assert.Contains("text=\"10010\"", run.Show("BinaryResult"));
+            Assert.Contains("text=\"18  (11 + 7)\"", run.Show("DecimalResult"));
+            Assert.Equal(5, UnityPlayer.Find("CarryRow").transform.childCount);
+
+            calculator.OnSubtractPressed();
+            run.Input("frames 1");
+            Assert.Contains("text=\"100\"", run.Show("BinaryResult"));
+            Assert.Equal(4, UnityPlayer.Find("ResultRow").transform.childCount);
+
+            run.Input("type InputB 1111");
+            calculator.OnSubtractPressed();
+            Assert.Contains("text=\"-100\"", run.Show("BinaryResult"));
+            Assert.Contains("text=\"-4  (11 - 15)\"", run.Show("DecimalResult"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
