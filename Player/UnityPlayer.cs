@@ -198,8 +198,8 @@ namespace Player
                 // A button is drawn by the Image on its own object, as Unity makes one.
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
-                // A renderer in a scene is drawn with a material: the blank one gets a blank material.
-                if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                // A renderer in a scene is drawn with a material: the blank one (or the one the blank requires) gets a blank material.
+                if (go.GetComponent<Renderer>() is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
             }
             // An asset that ships (a view in a Resources folder) is the one the scene names.

@@ -467,5 +467,178 @@ namespace Tests
             Assert.Contains("text=\"-4  (11 - 15)\"", run.Show("DecimalResult"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void LabModeSwitchDimsTheOtherModesRowsAndSwitchesTheGravityLab()
+        {
+            const string type = "PhysicsSim.LabModeUIController";
+            var run = Run.Start(new[] { "--add", "GravityLabManager", "--field", "GravityLabManager.orbitView=null", "--field", "GravityLabManager.appleView=null",
+                    "--add", type, "--field", type + ".lab=GravityLabManager", "--field", type + ".forceSceneObjects=twoBodies", "--field", type + ".gravitySceneObjects=planet" }
+                .Concat(Rows(type, "rows[0].id=m1", "rows[0].root=m1Row", "rows[0].slider=m1Row/m1RowSlider", "rows[1].id=h", "rows[1].root=hRow",
+                    "readoutLabels[0].text=unitLabel", "readoutLabels[0].textForce=N", "readoutLabels[0].textGravity=m/s²")).ToArray());
+            Assert.Contains("twoBodies", run.Show("LabModeUIController"));
+            Assert.Contains("text=\"N\"", run.Show("unitLabel"));
+            Assert.Equal(0.25f, UnityPlayer.Find("hRow").GetComponent<UnityEngine.CanvasGroup>().alpha);
+
+            run.Input("click gravityModeBtn");
+            var view = run.Show("LabModeUIController");
+            Assert.DoesNotContain("twoBodies", view);
+            Assert.Contains("planet", view);
+            Assert.Contains("text=\"m/s²\"", run.Show("unitLabel"));
+            Assert.False(UnityPlayer.Find("m1RowSlider").GetComponent<Slider>().interactable);
+            Assert.Equal(1f, UnityPlayer.Find("hRow").GetComponent<UnityEngine.CanvasGroup>().alpha);
+            Assert.Contains("text=\"অভিকর্ষজ ত্বরণ g\"", run.Show("bigLabel"));
+
+            run.Input("click forceModeBtn");
+            Assert.True(UnityPlayer.Find("m1RowSlider").GetComponent<Slider>().interactable);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The preset dropdown's options are the scene's: a placeholder and the five cases.
+        static string[] PulleyWithPresets() => new[] { "--add", "TMPro.TMP_Dropdown" }
+            .Concat(Rows("TMPro.TMP_Dropdown", "m_Options[0].m_Text=Custom", "m_Options[1].m_Text=1", "m_Options[2].m_Text=2",
+                "m_Options[3].m_Text=3", "m_Options[4].m_Text=4", "m_Options[5].m_Text=5"))
+            .Concat(new[] { "--add", Pulley, "--field", Pulley + ".presetDropdown=TMP_Dropdown" }).ToArray();
+
+        [Fact]
+        public void PulleyLabFillsInEachPresetFromItsDropdown()
+        {
+            var run = Run.Start(PulleyWithPresets());
+            // The first case is applied on start; its working lands once the heavy-text throttle lets it.
+            Assert.Contains("[dropdown 1 \"1\"]", run.Show("TMP_Dropdown"));
+            run.Input("frames 6");
+            Assert.Contains("text=\"3.181 m/s²\"", run.Show("accelerationText"));
+            Assert.Contains("T_1 = 259.62 N, T_2 = 264.76 N", run.Show("workingText"));
+
+            run.Input("set TMP_Dropdown 4", "frames 6");
+            Assert.Contains("a = (|F| - f_{max}) / (m_0 + m_1 + m_2) = 9.513 m/s^2", run.Show("workingText"));
+            Assert.Contains("T_1 = 0 N, T_2 = 11.47 N", run.Show("workingText"));
+            // With no mass on the left, the left block is hidden.
+            Assert.DoesNotContain("blockM1", run.Show("lab"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeavyTextWaitsOutItsThrottleThenLandsTheLatestValue()
+        {
+            // The working is written on enable and again by the start preset inside one throttle window.
+            var run = Run.Start(PulleyWithPresets());
+            Assert.Contains("T_1 = 0 N, T_2 = 0 N", run.Show("workingText"));
+            run.Input("frames 6");
+            Assert.Contains("T_1 = 259.62 N", run.Show("workingText"));
+        }
+
+        [Fact]
+        public void RopeRunsBetweenItsBlocksAndHidesWithAnEmptyBlock()
+        {
+            const string rope = "PhysicsLab.Pulley.RopeLine";
+            var run = Run.Start(PulleyWithPresets().Concat(new[] { "--add", rope, "--field", rope + ".startPoint=blockM1",
+                "--field", rope + ".endPoint=blockM2", "--field", rope + ".endOffset=(0,1,0)", "--field", rope + ".sag=0.2" }).ToArray());
+            var line = UnityPlayer.Find("RopeLine").GetComponent<UnityEngine.LineRenderer>();
+            Assert.True(line.enabled);
+            // A sagging rope takes its twelve points and dips in the middle.
+            Assert.Equal(12, line.positionCount);
+            Assert.True(line.GetPosition(6).y < 0.5f - 0.15f);
+
+            run.Input("set TMP_Dropdown 4", "frames 2");
+            Assert.False(line.enabled);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PerformanceBoosterJoinsTheForceChapterSceneAndTrimsItsLabels()
+        {
+            var run = Run.Start("--scene", "SSC_PHY_CHA_03", "--add", "Camera",
+                "--add", "UnityEngine.Rendering.Universal.UniversalAdditionalCameraData@Camera", "--add", "PhysicsSim.PowerConceptController");
+            Assert.Contains("[Sim Performance Booster]", run.Show());
+            Assert.False(UnityPlayer.Find("derivationText").GetComponent<TMPro.TMP_Text>().raycastTarget);
+            var camera = UnityPlayer.Find("Camera").GetComponent<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>();
+            Assert.Equal(UnityEngine.Rendering.Universal.CameraOverrideOption.Off, camera.requiresColorOption);
+
+            var other = Run.Start("--scene", "SSC_PHY_CHA_02", "--add", "PhysicsSim.PowerConceptController");
+            Assert.DoesNotContain("[Sim Performance Booster]", other.Show());
+            Assert.True(UnityPlayer.Find("derivationText").GetComponent<TMPro.TMP_Text>().raycastTarget);
+        }
+
+        const string CH10 = "Phys.HSC_Part2.CH10.";
+
+        [Fact]
+        public void PTypeCrystalDopesItsShareOfAtomsWithHoles()
+        {
+            // The scene's atom prefab is a renderer with a child renderer; the ring prefab a plain mesh.
+            const string type = CH10 + "PTypeSimeconductor";
+            var run = Run.Start("--add", "UnityEngine.MeshRenderer", "--add", "MeshRenderer/UnityEngine.MeshRenderer", "--add", "UnityEngine.MeshFilter",
+                "--add", type, "--field", type + ".atomPrefab=MeshRenderer", "--field", type + ".ringPrefab=MeshFilter",
+                "--field", type + ".cellsX=1", "--field", type + ".cellsY=1", "--field", type + ".cellsZ=1", "--field", type + ".dopingPercentage=25");
+            var crystal = run.Show("PTypeSimeconductor");
+            // One diamond cell: 8 atoms, 7 nearest-neighbour bonds, a quarter of the atoms doped with a hole each.
+            Assert.Equal(8, Regex.Matches(crystal, "MeshRenderer\\(Clone\\)").Count);
+            Assert.Equal(7, Regex.Matches(crystal, "bondPrefab\\(Clone\\)").Count);
+            Assert.Equal(2, Regex.Matches(crystal, "MeshFilter\\(Clone\\)").Count);
+            Assert.Contains("MeshRenderer(Clone) pos=(0.40, 0.40, 0.40)", crystal);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SiliconCrystalBuildsTheDiamondLatticeAtItsLatticeConstant()
+        {
+            const string type = CH10 + "SiliconCrystalGenerator";
+            var run = Run.Start("--add", type, "--field", type + ".cellsX=2", "--field", type + ".cellsY=1", "--field", type + ".cellsZ=1",
+                "--field", type + ".latticeConstant=2");
+            var crystal = run.Show("SiliconCrystalGenerator");
+            Assert.Equal(16, Regex.Matches(crystal, "Si_\\d+ ").Count);
+            Assert.Contains("Si_9 pos=(2.50, 0.50, 0.50)", crystal);
+            // Each cell's 7 bonds, and two across the shared face.
+            Assert.Equal(16, Regex.Matches(crystal, "bondPrefab\\(Clone\\)").Count);
+        }
+
+        [Fact]
+        public void FullWaveRectifierDrivesOneScrollerGroupEachHalfWave()
+        {
+            const string type = CH10 + "FullWaveScrollControler";
+            var run = Run.Start("--add", type, "--field", type + ".clockScroller=cw1,cw2", "--field", type + ".aniClockScroller=acw",
+                "--field", type + ".halfWaveTime=0.5");
+            TextureScrollSpeed(out var cw, out var acw);
+            run.Input("frames 15");
+            Assert.True(cw() > 0.3f && acw() == 0f);
+            var controller = (Phys.HSC_Part2.CH10.FullWaveScrollControler)run.Player.Added[type];
+            Assert.Equal(controller.activeColor, controller.clockMaterial.GetColor("_BaseColor"));
+            // The output wave is the input's magnitude, shifted down.
+            var ac = UnityPlayer.Find("acWave").GetComponent<UnityEngine.LineRenderer>();
+            var dc = UnityPlayer.Find("dcWave").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(100, dc.positionCount);
+            Assert.Equal(System.Math.Abs(ac.GetPosition(40).y) - 2f, dc.GetPosition(40).y, 4);
+
+            run.Input("frames 30");
+            Assert.True(cw() == 0f && acw() > 0.3f);
+            Assert.Equal(controller.activeColor, controller.aniClockMaterial.GetColor("_BaseColor"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        static void TextureScrollSpeed(out System.Func<float> cw, out System.Func<float> acw)
+        {
+            var a = UnityPlayer.Find("cw1").GetComponent<Phys.HSC_Part2.CH10.TextureScrolling>();
+            var b = UnityPlayer.Find("acw").GetComponent<Phys.HSC_Part2.CH10.TextureScrolling>();
+            cw = () => a.scrollSpeedY; acw = () => b.scrollSpeedY;
+        }
+
+        [Fact]
+        public void HalfWaveRectifierTurnsTheCurrentAndPassesOnlyThePositiveHalf()
+        {
+            const string type = CH10 + "ScrollDirectionController";
+            var run = Run.Start("--add", type, "--field", type + ".scroller=electrons", "--field", type + ".clockwiseTime=1", "--field", type + ".anticlockTime=1");
+            var electrons = UnityPlayer.Find("electrons").GetComponent<Phys.HSC_Part2.CH10.TextureScrolling>();
+            var ac = UnityPlayer.Find("acLine").GetComponent<UnityEngine.LineRenderer>();
+            var dc = UnityPlayer.Find("dcLine").GetComponent<UnityEngine.LineRenderer>();
+            run.Input("frames 70");
+            Assert.Equal(-0.3f, electrons.scrollSpeedY);
+            run.Input("frames 30");
+            // In the reverse half the input goes negative and the output stays at zero.
+            int last = ac.positionCount - 1;
+            Assert.True(ac.GetPosition(last).y < 0f);
+            Assert.Equal(0f, dc.GetPosition(last).y);
+            Assert.Contains(Enumerable.Range(0, last), i => dc.GetPosition(i).y > 0.1f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
