@@ -640,5 +640,108 @@ namespace Tests
             Assert.Contains(Enumerable.Range(0, last), i => dc.GetPosition(i).y > 0.1f);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void GravityBetweenTwoMassesFollowsTheTypedMassesAndTheirDistance()
+        {
+            const string type = "PhysicsSubject.GravityMassController";
+            var run = Run.Start("--add", type, "--add", "UnityEngine.MeshRenderer@mObject2", "--field", "UnityEngine.MeshRenderer@mObject2.position=(0,4,0)");
+            run.Input("type mObject1MassInputField 2", "type mObject2MassInputField 3", "frames 1");
+            // 6.6743e-11 × 2000 × 3000 / 4².
+            Assert.Contains("text=\"r = 4.00\"", run.Show("mRvalue"));
+            Assert.Contains("text=\"Gravitational Force = 2.5028625E-05\"", run.Show("mGravitationalConstant"));
+            Assert.Equal(new UnityEngine.Vector3(0, 4, 0), UnityPlayer.Find("mLineRenderer").GetComponent<UnityEngine.LineRenderer>().GetPosition(1));
+            Assert.Equal(0, run.ScriptExceptions);
+
+            // A mass that is not a number is refused by its parse and the force stays.
+            run.Input("type mObject1MassInputField abc", "frames 1");
+            Assert.Contains("text=\"Gravitational Force = 2.5028625E-05\"", run.Show("mGravitationalConstant"));
+        }
+
+        [Fact]
+        public void GravitationalFieldMeasuresTheDistanceBetweenTheBodies()
+        {
+            const string type = "PhysicsSubject.GravitationalFieldController";
+            var run = Run.Start("--add", type, "--add", "UnityEngine.MeshRenderer@mSmallObject", "--field", "UnityEngine.MeshRenderer@mSmallObject.position=(3,4,0)");
+            run.Input("type mBigObjectMassInputField 2", "type mSmallObjectMassInputField 1", "frames 1");
+            Assert.Contains("text=\"r = 5\"", run.Show("mRValueText"));
+            // 6.674e-11 × 2 × 5e6 / 5², and the small body's pull on the big one half of it.
+            Assert.Contains("Gravitational Field at Object 2 due to Object 1: 2.6696001E-05", run.Output);
+            Assert.Contains("Gravitational Field at Object 1 due to Object 2: 1.3348001E-05", run.Output);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        static string[] FallingLab(params string[] fields)
+        {
+            const string c = "PhysicsSubject.FallingObjectController", o = "PhysicsSubject.FallingObject@mfallingObject";
+            return new[] { "--add", c }.Concat(fields.SelectMany(f => new[] { "--field", c + "." + f }))
+                .Concat(new[] { "--add", "UnityEngine.Rigidbody@mfallingObject", "--field", "UnityEngine.Rigidbody@mfallingObject.position=(0,5,0)",
+                    "--add", o, "--field", o + ".controller=FallingObjectController", "--field", o + ".mRigidbody=null" }).ToArray();
+        }
+
+        [Fact]
+        public void FallingObjectCountsTimeFromSpaceUntilItLands()
+        {
+            var run = Run.Start(FallingLab("mIsVariableGravity=true", "mCanIncreaseGravity=true", "mMinMaxGravity=(-9.8,-2)", "mMaxHeight=10"));
+            var controller = (PhysicsSubject.FallingObjectController)run.Player.Added["PhysicsSubject.FallingObjectController"];
+            float time = 0, gravity = 0, height = 0;
+            controller.OnFallingObjectUpdate += (t, g, v, h) => { time = t; gravity = g; height = h; };
+            var body = UnityPlayer.Find("mfallingObject").GetComponent<UnityEngine.Rigidbody>();
+            Assert.True(body.isKinematic);
+
+            run.Input("key Space", "frames 30");
+            Assert.False(body.isKinematic);
+            Assert.Equal(0.5f, time, 1);
+            // Halfway up the lab the gravity is halfway between its two ends.
+            Assert.Equal(-5.9f, gravity, 3);
+            Assert.Equal(-5.9f, UnityEngine.Physics.gravity.y, 3);
+            Assert.Equal(5f, height);
+
+            // Landing stops the clock.
+            UnityPlayer.Find("mfallingObject").SendMessage("OnCollisionEnter", null);
+            run.Input("frames 30");
+            Assert.Equal(0.5f, time, 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FallingObjectLaunchedUpwardKeepsTheGravityItHad()
+        {
+            var run = Run.Start(FallingLab("mIsVariableGravity=true", "mCanDecreaseGravity=true", "mMinMaxGravity=(-9.8,-2)", "mMaxHeight=40"));
+            var controller = (PhysicsSubject.FallingObjectController)run.Player.Added["PhysicsSubject.FallingObjectController"];
+            run.Input("frames 2");
+            Assert.Equal(-3.95f, UnityEngine.Physics.gravity.y, 3);
+            controller.ApplyVelocity(10f);
+            UnityPlayer.Find("mfallingObject").transform.position = new UnityEngine.Vector3(0, 8, 0);
+            run.Input("frames 2");
+            Assert.Equal(-3.95f, UnityEngine.Physics.gravity.y, 3);
+            Assert.Equal(10f, UnityPlayer.Find("mfallingObject").GetComponent<UnityEngine.Rigidbody>().linearVelocity.y, 3);
+
+            controller.ResetSimulation();
+            Assert.Equal(-9.81f, UnityEngine.Physics.gravity.y, 3);
+        }
+
+        [Fact]
+        public void PoleViewsShowOneSetOfObjectsAndZoomTheCamera()
+        {
+            const string type = "PhysicsSubject.NorthSouthPoleController";
+            var run = Run.Start(new[] { "--add", type }.Concat(Rows(type, "mData[0].mObjects=northPole,fieldLinesN", "mData[0].mCameraVirtualCameraFOV=35",
+                "mData[1].mObjects=southPole", "mData[1].mCameraVirtualCameraFOV=50")).ToArray());
+            var camera = UnityPlayer.Find("mVirtualCamera").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>();
+            Assert.DoesNotContain("northPole", run.Show("NorthSouthPoleController"));
+
+            // A second after it opens, the first view plays.
+            run.Input("frames 90");
+            Assert.Contains("fieldLinesN", run.Show("NorthSouthPoleController"));
+            Assert.Equal(35f, camera.m_Lens.FieldOfView, 2);
+
+            ((PhysicsSubject.NorthSouthPoleController)run.Player.Added[type]).PlaySequence(1);
+            run.Input("frames 30");
+            var view = run.Show("NorthSouthPoleController");
+            Assert.Contains("southPole", view);
+            Assert.DoesNotContain("northPole", view);
+            Assert.Equal(50f, camera.m_Lens.FieldOfView, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
