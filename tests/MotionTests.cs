@@ -743,5 +743,36 @@ namespace Tests
             Assert.Equal(50f, camera.m_Lens.FieldOfView, 2);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ForceSimulatorLoadsAProblemFromItsLibrary()
+        {
+            var run = Run.Start(ForceSimLab());
+            // The fifth problem stops a 10 kg body moving at 30 m/s within 75 m.
+            run.Input("set problemDropdown 4", "frames 6");
+            Assert.Contains("F = \\\\frac{10 \\\\times (0^2 - 30^2)}{2 \\\\times 75}", run.Show("solutionText"));
+            Assert.Contains("\\\\therefore F = -60.00", run.Show("solutionText"));
+            // The result shows the braking force's size.
+            Assert.Contains("text=\"F = 60 N\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyLabLoadsANotebookExampleAndRaisesTheBallToItsHeight()
+        {
+            var run = Run.Start("--add", "PhysicsLab.Energy.EnergySimulationController",
+                "--add", "UnityEngine.MeshRenderer@topPoint", "--field", "UnityEngine.MeshRenderer@topPoint.position=(0,10,0)");
+            // The third example: from 40 m, where is the kinetic energy four times the potential?
+            run.Input("set examplesDropdown 2");
+            Assert.Contains("text=\"Ek = 4 × Ep\"", run.Show("conditionText"));
+            Assert.Contains("text=\"x = 8 m\"", run.Show("targetHeightText"));
+            Assert.Contains("x = h / (4 + 1)", run.Show("proofText"));
+
+            run.Input("click playButton", "frames 300");
+            // The ball stops at 8 m of the 40 m, a fifth of the way up the 10-unit track.
+            Assert.StartsWith("ball pos=(0.00, 2.00, 0.00)", run.Show("ball"));
+            Assert.Contains("Complete: Ball x = 8m", run.Show("statusText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
