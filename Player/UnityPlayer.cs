@@ -253,7 +253,8 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
+                // The object's own name: a reference to a component beside it, as Reset fills one in the editor.
+                var found = owner.name == text ? owner.transform : owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 if (Resources.Load(text, type) is Object shipped) return shipped;

@@ -417,14 +417,42 @@ namespace Tests
             Assert.Contains("t = 0.00 s", run.Show("readT"));
         }
 
+        // The mirror lab as its scene holds it: the model, renderer, both modes, the bindings and the controller on one
+        // object, each pointing at the others beside it.
+        static string[] MirrorLab()
+        {
+            var args = new System.Collections.Generic.List<string> { "--add", "MirrorSim.MirrorModel" };
+            foreach (var (type, refs) in new[] { ("MirrorRenderer", "model"), ("RayModeController", "model,renderer"), ("ObjectModeController", "model,renderer"),
+                ("MirrorUIBindings", "model,mirrorRenderer,rayMode,objectMode"), ("MirrorUIController", "model,renderer,rayMode,objectMode") })
+            {
+                args.AddRange(new[] { "--add", $"MirrorSim.{type}@MirrorModel" });
+                foreach (var r in refs.Split(',')) args.AddRange(new[] { "--field", $"MirrorSim.{type}@MirrorModel.{r}=MirrorModel" });
+            }
+            return args.ToArray();
+        }
+
+        [Fact]
+        public void MirrorLabDrawsItsFocusCentreAndRaysFromTheModel()
+        {
+            var run = Run.Start(MirrorLab());
+            run.Input("frames 5");
+            Assert.Contains("Label_1 text=\"F\" pos=(-1.00, 0.00, 0.00)", run.Show("MirrorModel"));
+            int eleven = Regex.Matches(run.Show("MirrorModel"), "Line_Solid").Count;
+
+            run.Input("type radiusInput 4", "set rayCountSlider 1", "frames 5");
+            var view = run.Show("MirrorModel");
+            Assert.Contains("Label_1 text=\"F\" pos=(-2.00, 0.00, 0.00)", view);
+            Assert.Contains("Label_2 text=\"C\" pos=(-4.00, 0.00, 0.00)", view);
+            Assert.True(Regex.Matches(view, "Line_Solid").Count < eleven);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void MirrorControllerSetsTheMirrorAndObjectForTheBindingsReadouts()
         {
-            // The controller sits beside the bindings and points at the same model and modes; the scene's
-            // controls call its setters.
-            const string c = "MirrorSim.MirrorUIController@MirrorUIBindings";
-            var run = Run.Start("--add", "MirrorSim.MirrorUIBindings", "--add", c, "--field", c + ".model=model",
-                "--field", c + ".renderer=mirrorRenderer", "--field", c + ".rayMode=rayMode", "--field", c + ".objectMode=objectMode");
+            // The scene's controls call the controller's setters.
+            const string c = "MirrorSim.MirrorUIController@MirrorModel";
+            var run = Run.Start(MirrorLab());
             var controller = (MirrorSim.MirrorUIController)run.Player.Added[c];
             controller.SetObjectDistance(0.5f);
             run.Input("frames 10");
