@@ -183,7 +183,7 @@ namespace Tests
             Assert.Contains("F = 499.8 N", run.Show("answerText"));
 
             run.Input("click playButton", "frames 30");
-            Assert.DoesNotContain(">  0.0<", run.Show("readV"));
+            Assert.DoesNotContain(">\u00a0\u00a00.0<", run.Show("readV"));
             Assert.Contains("2.24", run.Show("readA"));
             Assert.Equal(0, run.ScriptExceptions);
         }
@@ -228,11 +228,16 @@ namespace Tests
             run.Input("set bulletMass 0.1", "frames 6");
             Assert.Contains("\\\\therefore V= -5\\\\ \\\\text{ms}^{-1}", run.Show("derivationText"));
 
-            // Fire plays the gun's animation; its event reaches the lab through the relay.
-            run.Input("click fireButton");
+            // Fire plays the gun's animation and waits; the animation's event reaches the lab through the relay.
+            var animator = UnityPlayer.Find("anim").GetComponent<UnityEngine.Animator>();
+            int idle = animator.GetCurrentAnimatorStateInfo(0).fullPathHash;
+            run.Input("click fireButton", "frames 30");
+            Assert.NotEqual(idle, animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
+            // The readout pads its number with a figure space.
+            Assert.Contains(">\u20070.00<", run.Show("velocityText"));
             ((PhysicsLab.GunFireEventRelay)run.Player.Added["PhysicsLab.GunFireEventRelay@anim"]).FireNow();
             run.Input("frames 30");
-            Assert.DoesNotContain(" 0.00<", run.Show("velocityText"));
+            Assert.DoesNotContain(">\u20070.00<", run.Show("velocityText"));
             Assert.DoesNotContain("bullet pos=(2.90", run.Show("bullet"));
             Assert.Equal(0, run.ScriptExceptions);
         }
@@ -311,7 +316,7 @@ namespace Tests
             run.Input("set presetDropdown 1", "frames 6");
             Assert.Contains(" F = 900 N", run.Show("answerText"));
             run.Input("click playButton", "frames 30");
-            Assert.DoesNotContain(">  0.0<", run.Show("readT"));
+            Assert.DoesNotContain(">\u00a0\u00a00.0<", run.Show("readT"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
