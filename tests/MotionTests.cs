@@ -65,6 +65,24 @@ namespace Tests
         }
 
         [Fact]
+        public void SimulatorShowsTheOpenSegmentsFormulaAsTheSlidersMoveAndResetsTheJourney()
+        {
+            var run = Run.Start("--add", Simulator);
+            Range("sliderU", 0, 30); Range("sliderV", 0, 30); Range("sliderT", 0, 20);
+            run.Input("set sliderV 12", "set sliderT 4");
+            Assert.Contains("text=\"a = \\\\frac{12 - 0}{4}\"", run.Show("OAaFormulaDisplay"));
+            Assert.Contains("[input \"12\"]", run.Show("inputV"));
+
+            run.Input("click buttonApply");
+            Assert.Contains("a = 3 ms<sup>-2</sup>   |   s = 24 m", run.Show("resultOA"));
+            run.Input("type inputU 12", "click buttonApply", "click buttonApply");
+            run.Input("click buttonReset");
+            Assert.Contains("Awaiting input...", run.Show("resultOA"));
+            Assert.Contains("text=\"— m\"", run.Show("totalDistText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void PressureLabWorksOutForceAreaAndPressureForEachShape()
         {
             var run = Run.Start("--add", "PhysicsSim.PressureSim");
