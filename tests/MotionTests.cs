@@ -102,7 +102,27 @@ namespace Tests
             Assert.Contains("text=\"P = 392 W\"", run.Show("motor2PowerText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
-            [Fact]
+
+        [Fact]
+        public void PowerConceptFollowsTheMassSnapsATypedTimeToItsStepAndPlays()
+        {
+            const string type = "PhysicsSim.PowerConceptController";
+            var run = Run.Start(new[] { "--add", type }.Concat(Rows(type, "mass.slider=massSlider", "time2.input=time2Input")).ToArray());
+            run.Input("set massSlider 20", "type time2Input 3.3");
+            Assert.Contains("W = mgh = 196 × 8 = <b>1568 J</b>", run.Show("derivationText"));
+            // 3.3 s snaps to the 0.5 s grid from 1 s: 3.5 s, so P = 1568 / 3.5.
+            Assert.Contains("[input \"3.5\"]", run.Show("time2Input"));
+            Assert.Contains("text=\"P = 448 W\"", run.Show("motor2PowerText"));
+            run.Input("type time2Input abc");
+            Assert.Contains("[input \"3.5\"]", run.Show("time2Input"));
+
+            var marker = run.Show("markerDot1");
+            run.Input("click playButton", "frames 60");
+            Assert.NotEqual(marker, run.Show("markerDot1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void EnergyLabFindsTheHeightWhereOneEnergyIsNTimesTheOther()
         {
             var run = Run.Start("--add", "PhysicsLab.Energy.EnergySimulationController");
