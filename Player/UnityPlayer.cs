@@ -139,7 +139,7 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                     }
-                    else if (bracket >= 0 && target is IList list)
+                    else if (bracket >= 0 && target is IList list && !typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
                     {
                         // A list of rows grows the same way.
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
