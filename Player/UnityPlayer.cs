@@ -141,6 +141,13 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                     }
+                    else if (bracket >= 0 && target is IList list && !typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
+                    {
+                        // A list of rows grows the same way.
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
+                        target = list[n];
+                    }
                     if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
@@ -204,8 +211,8 @@ namespace Player
                 // A button is drawn by the Image on its own object, as Unity makes one.
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
-                // A renderer in a scene is drawn with a material: the blank one gets a blank material.
-                if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                // A renderer in a scene is drawn with a material: the blank one (or the one the blank requires) gets a blank material.
+                if (go.GetComponent<Renderer>() is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
             }
             // An asset that ships (a view in a Resources folder) is the one the scene names.
@@ -259,7 +266,8 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
+                // The object's own name: a reference to a component beside it, as Reset fills one in the editor.
+                var found = owner.name == text ? owner.transform : owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 if (Resources.Load(text, type) is Object shipped) return shipped;
