@@ -105,7 +105,8 @@ namespace Player
             int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
             var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
             var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            // NAME may be an inactive object too (a template that the scene keeps hidden).
+            var go = at >= 0 ? Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(g => g.name == typeName.Substring(at + 1) && g.activeInHierarchy) ?? Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(g => g.name == typeName.Substring(at + 1)) ?? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();

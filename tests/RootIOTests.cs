@@ -424,5 +424,38 @@ namespace Tests
             Assert.Equal(0f, screw.localPosition.y, 4);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The friction labs draw their velocity graph from label templates that carry a text, as the scene's do.
+        static readonly string[] GraphLabels = { "--add", "TMPro.TextMeshProUGUI@labelTemplateY", "--add", "TMPro.TextMeshProUGUI@labelTemplateX" };
+
+        [Fact]
+        public void KineticFrictionLabSolvesForAccelerationAndForTheCoefficient()
+        {
+            var run = Run.Start(new[] { "--add", "KineticFrictionSim", "--field", "KineticFrictionSim.problemMode.options=a,F,m,mu,fk" }.Concat(GraphLabels).ToArray());
+            // a = (F - μk m g) / m = (100 - 0.5 × 10 × 9.81) / 10.
+            run.Input("set sliderMass 10", "set sliderForce 100", "set sliderMuK 0.5", "click simulateButton", "frames 30");
+            Assert.Contains("text=\"Calculated a: 5.09 m/s²\"", run.Show("feedbackText"));
+            Assert.Contains("Kinetic Friction (fk): 49.05 N", run.Show("frictionStatsText"));
+            Assert.Contains("labelTemplateY(Clone) text=\"31\"", run.Show("graphContainer"));
+
+            // Back from that acceleration the coefficient is 0.5 again; a steep, strong pull lifts the block off the floor.
+            run.Input("set problemMode 3", "set sliderAccel 5.095");
+            Assert.Contains("text=\"Calc μk: 0.500\"", run.Show("feedbackText"));
+            run.Input("set sliderAngle 60", "set sliderForce 200");
+            Assert.Contains("text=\"Flying / No Normal Force\"", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NewtonLabHoldsTheBlockUntilThePullBeatsStaticFriction()
+        {
+            var run = Run.Start(new[] { "--add", "NewtonianMechanicsSim" }.Concat(GraphLabels).ToArray());
+            // μs m g = 0.5 × 10 × 9.81 = 49.05 N: 40 N leaves it at rest, 100 N gives (100 - 49.05) / 10.
+            run.Input("set sliderMass 10", "set sliderMu 0.5", "set sliderForce 40");
+            Assert.Contains("text=\"0.00 m/s²\"", run.Show("feedbackValueEN"));
+            run.Input("set sliderForce -100");
+            Assert.Contains("text=\"5.09 m/s²\"", run.Show("feedbackValueEN"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
