@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -455,6 +456,27 @@ namespace Tests
             Assert.Contains("text=\"0.00 m/s²\"", run.Show("feedbackValueEN"));
             run.Input("set sliderForce -100");
             Assert.Contains("text=\"5.09 m/s²\"", run.Show("feedbackValueEN"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MomentumLabSolvesForMomentumAndRefusesWhatHasNoSolution()
+        {
+            var args = new List<string> { "--add", "MomentumSim", "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@MomentumSim",
+                "--field", "CameraPiroritySetup.cameras=cam0,cam1", "--field", "MomentumSim.problemMode.options=p,m,s,t" };
+            args.AddRange(GraphLabels);
+            // Each quantity's row holds a slider and a field, as the scene's panel does.
+            foreach (var q in "MUASTP")
+                args.AddRange(new[] { "--field", $"MomentumSim.prop{q}.slider=slider{q}", "--field", $"MomentumSim.prop{q}.input=input{q}" });
+            var run = Run.Start(args.ToArray());
+            // p = m (u + a t) = 4 × (0 + 3 × 5).
+            run.Input("set sliderM 4", "set sliderA 3");
+            Assert.Contains("text=\"Momentum p: 60.00 kg·m/s\"", run.Show("feedbackText"));
+            // Mass from momentum needs a speed; time from distance needs a real root.
+            run.Input("set problemMode 1", "set sliderA 0");
+            Assert.Contains("text=\"No solution: v = 0\"", run.Show("feedbackText"));
+            run.Input("set problemMode 3", "set sliderA -2", "set sliderS 500");
+            Assert.Contains("text=\"No real time solution\"", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
