@@ -479,5 +479,26 @@ namespace Tests
             Assert.Contains("text=\"No real time solution\"", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void NumberLineLabelsEachStepOfItsRange()
+        {
+            var run = Run.Start("--add", "NumberLineController", "--add", "RectTransform@textmeshProPrefab", "--add", "TMPro.TextMeshProUGUI@textmeshProPrefab",
+                "--field", "NumberLineController.numberLineLimit=4", "--field", "NumberLineController.step=2");
+            var labels = Regex.Matches(run.Show("canvas"), "textmeshProPrefab\\(Clone\\) text=\"(-?\\d+)\"").Select(m => m.Groups[1].Value);
+            Assert.Equal(new[] { "-4", "-2", "0", "2", "4" }, labels);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OrbitingBodyIsKickedAcrossTheLineToItsCentre()
+        {
+            var run = Run.Start("--add", "OrbitWithInitialForce", "--add", "Rigidbody@OrbitWithInitialForce", "--field", "OrbitWithInitialForce.position=0,0,5", "--field", "OrbitWithInitialForce.centerPoint.position=0,0,0");
+            run.Input("frames 1");
+            var body = UnityEngine.Object.FindObjectOfType<UnityEngine.Rigidbody>();
+            Assert.Equal(-10f, body.linearVelocity.x, 3);
+            Assert.Equal(0f, body.linearVelocity.z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
