@@ -500,5 +500,20 @@ namespace Tests
             Assert.Equal(0f, body.linearVelocity.z, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void GridZoomScalesTheCameraWithinItsLimits()
+        {
+            var run = Run.Start("--add", "CinemachineCamera", "--add", "InfiniteZoomGrids");
+            var camera = UnityEngine.Object.FindObjectOfType<Unity.Cinemachine.CinemachineCamera>();
+            // The lens starts at 10: zoom 1.2 shows 10 / 1.2, and zoom stops at 2.
+            run.Input("click zoomInButton", "click zoomInButton");
+            Assert.Equal(10f / 1.2f, camera.Lens.OrthographicSize, 3);
+            for (int i = 0; i < 12; i++) run.Input("click zoomInButton");
+            Assert.Equal(5f, camera.Lens.OrthographicSize, 3);
+            run.Input("click resetButton");
+            Assert.Equal(10f, camera.Lens.OrthographicSize, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
