@@ -93,5 +93,97 @@ namespace Tests
             Assert.Contains("forceInput [input \"100\"]", run.Show("forceInput"));
             Assert.Contains("[slider 100 of 100..2000]", run.Show("forceSlider"));
         }
+
+        // The chemistry labs are partial classes whose other pieces live under _SSC; these tests go through the
+        // paths that this part's own files compute.
+        private const string Chem = "TorsaTra._SSC.Chemistry.";
+
+        private static Run Lab(string type, int part) => Run.Start("--add", Chem + type, "--field", type.Substring(type.LastIndexOf('.') + 1) + ".part=" + part);
+
+        // A shown text without its font tags.
+        private static string Plain(string shown) => System.Text.RegularExpressions.Regex.Replace(shown, "<font=[^>]*>|</font>", "");
+
+        [Fact]
+        public void MolecularFormulaMultiplierIsCheckedAgainstTheMolarMass()
+        {
+            var run = Lab("Ch6.Mole.MoleLab", 3);
+            run.Input("frames 2", "click \"Mode Buttons/Button#3\"", "click \"Multiplier Row/Button\"", "frames 1");
+            // Glucose: CH2O weighs 30, the compound 180, so n = 1 is refused with both masses.
+            Assert.Contains("fi 30, wKš‘ jvM‡e 180", Plain(run.Show("Composition Panel/Note Card")));
+
+            for (int i = 0; i < 5; i++) run.Input("click \"Stepper/Button#2\"");
+            run.Input("click \"Multiplier Row/Button\"", "frames 1");
+
+            Assert.Contains("(CH<sub>2</sub>O)<sub>6</sub> = <b>C<sub>6</sub>H<sub>12</sub>O<sub>6</sub></b>", Plain(run.Show("Composition Panel/Note Card")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DetectiveSkipMovesOnAndANewGameStartsFromTheFirstMystery()
+        {
+            var run = Lab("Ch4.Periodic.TableLab", 8);
+            run.Input("frames 2", "click \"Action Bar/Button#2\"", "frames 1");
+            Assert.Contains("inm¨ 2/14", Plain(run.Show("Detective Panel/Clues/Head")));
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 1");
+
+            Assert.Contains("inm¨ 1/14", Plain(run.Show("Detective Panel/Clues/Head")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SulfurInSulfuricAcidBalancesAtPlusSix()
+        {
+            var run = Lab("Ch7.Reaction.ReactionLab", 2);
+            run.Input("frames 2", "click \"Mode Row/Mode Card#2\"", "click \"Action Bar/Button#3\"");
+            // H: +1 × 2 on the left pan, O: 2 × 4 on the right, so x must rise.
+            Assert.Contains("ev‡g 2, Wv‡b 8| Wvb w`K fvix", Plain(run.Show("Redox Panel/Note Card")));
+
+            for (int i = 0; i < 6; i++) run.Input("click \"Action Bar/Button#2\"");
+            run.Input("click \"Action Bar/Button#3\"", "frames 1");
+
+            Assert.Contains("S = x = +6", Plain(run.Show("Title Block/Title")));
+            Assert.Contains("<b>wVK!</b>", Plain(run.Show("Redox Panel/Note Card")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeatingStopsFiveDegreesPastEachMeltingAndBoilingPoint()
+        {
+            var run = Lab("Ch8.Energy.ChemEnergyLab", 0);
+            run.Input("click \"Mode Card#2\"", "click \"Options/Button#1\"", "click \"Action Bar/Button#1\"", "frames 1");
+            // From −273 °C the first boundary is oxygen's melting point, −218 °C, then its boiling point, −183 °C.
+            Assert.Contains("−213°C", Plain(run.Show("Temperature Input/Slider Head/Value")));
+
+            run.Input("click \"Action Bar/Button#1\"", "frames 1");
+            Assert.Contains("−178°C", Plain(run.Show("Temperature Input/Slider Head/Value")));
+
+            run.Input("click \"Action Bar/Button#2\"", "frames 1");
+            Assert.Contains("−273°C", Plain(run.Show("Temperature Input/Slider Head/Value")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RulerReadFromEitherSideNamesTheParallaxError()
+        {
+            var run = Run.Start("--add", "TorsaTra._SSC.Physics.Ch1.Measure.MeasureLab", "--field", "MeasureLab.part=2");
+            // The eye starts over the mark; from the right the end seems to sit on a left mark (less), from the left on a right one (more).
+            run.Input("click \"Action Bar/Button#3\"", "frames 1");
+            Assert.Contains("cvV Kg Av‡m", Plain(run.Show("Scale Panel/Note Card")));
+
+            run.Input("click \"Action Bar/Button#3\"", "frames 1");
+            Assert.Contains("cvV ‡ewk Av‡m", Plain(run.Show("Scale Panel/Note Card")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElementsLabPartPastTheLastOpensTheParticleLesson()
+        {
+            var run = Lab("Ch3.ElementSymbols.ElementsLab", 9);
+            run.Input("frames 2");
+
+            Assert.DoesNotContain("no active object", run.Show("Particle Panel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
