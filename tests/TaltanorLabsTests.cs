@@ -185,5 +185,53 @@ namespace Tests
             Assert.DoesNotContain("no active object", run.Show("Particle Panel"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void PowerLabGuideMovesFromTheGuessToTheWireOnceTheAnodeIsGuessed()
+        {
+            var run = Lab("Ch8.ChemNuclear.PowerLab", 0);
+            run.Input("frames 2");
+            Assert.Contains("Guide Halo", run.Show("Anode Ask"));
+            Assert.DoesNotContain("Guide Halo", run.Show("Action Bar"));
+
+            run.Input("click \"Anode Ask/Options/Button\"", "frames 2");
+
+            Assert.DoesNotContain("Guide Halo", run.Show("Anode Ask"));
+            Assert.Contains("Guide Halo", run.Show("Action Bar/Button#1"));
+            Assert.DoesNotContain("no active object", run.Show("Guide Tag"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A chapter 11 lab's control rows, as its scene holds them: one slider row in a layout group, cloned per control.
+        private static Run Chapter11LabWithRows(string lab) => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup",
+            "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "TMPro.TMP_InputField@Slider",
+            "--add", "TorsaTra._SSC.Scripts.Physics.Chapter11." + lab + "@VerticalLayoutGroup");
+
+        [Fact]
+        public void ResistorRowsScrollAndATypedResistanceSetsTheDrop()
+        {
+            var run = Chapter11LabWithRows("ResistorLab");
+            run.Input("frames 2");
+            Assert.DoesNotContain("no active object", run.Show("RowsViewport/RowsContent/Slider"));
+
+            run.Input("type Slider 4", "frames 2");
+
+            // 6 V over 4 + 4 + 6 Ω: 0.4286 A, so AB drops 1.714 V.
+            Assert.Contains(@"V_{AB} = IR_{AB} = 0.4286 \\times 4 = 1.714", run.Show("eq1ExplanationTxt"));
+            Assert.Contains("[slider 4 of 1..50] [input \"4\"]", run.Show("Slider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WireLengthFollowsFromItsResistanceAndResistivity()
+        {
+            var run = Run.Start("--add", "TorsaTra._SSC.Scripts.Physics.Chapter11.ResistivityLab");
+            run.Input("set modeDropdown 1", "click playButton", "frames 300");
+
+            // L = AR/ρ = π (2 × 10⁻⁴)² × 100 / 10⁻⁶.
+            Assert.Contains(@"\\boxed{L = 12.57\\ \\text{m}}", run.Show("eq1ResultTxt"));
+            Assert.Contains("12.57 m", run.Show("resultLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
