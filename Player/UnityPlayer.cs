@@ -250,7 +250,9 @@ namespace Player
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
-            throw new ArgumentException($"can't set a {type.Name} from the command line");
+            // A row the Inspector lists by its text, as a dropdown's options.
+            return type.GetConstructor(new[] { typeof(string) })?.Invoke(new object[] { text })
+                ?? throw new ArgumentException($"can't set a {type.Name} from the command line");
         }
 
         /// <summary>Carries out one input command.</summary>

@@ -72,6 +72,57 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The scene's mode dropdown with its options, which the lab's own dropdown field points at.
+        private static string[] Chapter4Lab(string lab, int modes, params string[] rows)
+        {
+            var args = new System.Collections.Generic.List<string> { "--add", "TMPro.TMP_Dropdown",
+                "--field", "TMP_Dropdown.m_Options=" + string.Join(",", System.Linq.Enumerable.Range(0, modes)),
+                "--add", Physics + "Chapter4." + lab, "--field", lab + ".modeDropdown=TMP_Dropdown" };
+            foreach (var r in rows)
+                args.AddRange(new[] { "--field", $"{lab}.input{r}=row{r}/input{r}", "--field", $"{lab}.slider{r}=row{r}/slider{r}" });
+            return args.ToArray();
+        }
+
+        [Fact]
+        public void BallThatHasFallenFortyOfSixtyMetresKeepsAThirdAsPotentialEnergy()
+        {
+            var run = Run.Start(Chapter4Lab("EnergyConservationFalling", 6, "M", "H", "X"));
+            run.Input("set TMP_Dropdown 3", "click playButton", "frames 140");
+
+            Assert.Contains("E_p = 196.00", run.Show("eq1ResultTxt"));
+            Assert.Contains("E = 588.00 J", run.Show("resultLabel"));
+
+            // A fall longer than the height ends on the ground.
+            run.Input("type inputX 100", "frames 1");
+            Assert.Contains("E_p = 0.00", run.Show("eq1ResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiftAtSteadySpeedWorksAgainstTheWeight()
+        {
+            var run = Run.Start(Chapter4Lab("WorkEnergyPower", 4, "M", "U", "V", "S", "T", "Vconst"));
+            run.Input("set TMP_Dropdown 3", "type inputM 2", "type inputVconst 1", "type inputT 5", "click simulateButton", "frames 60");
+
+            // F = mg = 19.6 N over S = Vt = 5 m.
+            Assert.Contains("boxed{W = 98.0", run.Show("eq2ResultTxt"));
+            Assert.Contains("F = 19.6 N", run.Show("forceLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WorkHasNoSolutionWithoutMassOrWithoutAGainInSpeed()
+        {
+            var run = Run.Start(Chapter4Lab("WorkEnergyPower", 4, "M", "U", "V", "S", "T", "Vconst"));
+            run.Input("type inputM 0", "click simulateButton", "frames 30");
+            Assert.Contains("মান ঠিক করো", run.Show("eq1ExplanationTxt"));
+            Assert.Contains("resultLabel text=\"\"", run.Show("resultLabel"));
+
+            run.Input("type inputM 2", "set TMP_Dropdown 1", "type inputU 10", "type inputV 5", "frames 2");
+            Assert.Contains("মান ঠিক করো", run.Show("eq1ExplanationTxt"));
+            Assert.Contains("forceLabel text=\"\"", run.Show("forceLabel"));
+        }
+
         [Fact]
         public void PressureIsForceOverTheChosenShapesArea()
         {
