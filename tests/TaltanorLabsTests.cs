@@ -42,6 +42,22 @@ namespace Tests
         }
 
         [Fact]
+        public void CarCruisesInTheMiddlePhaseAndStopsAtTheEnd()
+        {
+            var run = Run.Start("--add", Physics + "Chapter2.ThreePhaseMotion");
+            run.Input("type p1InputA 2", "type p1InputT 1", "type p2InputT 1", "type p3InputT 1", "click simulateButton", "frames 90");
+            Assert.Contains("v = 2.0 ms", run.Show("velocityLabel"));
+
+            run.Input("frames 100");
+
+            // 1 + 2 + 1 m in 3 s, and at rest.
+            Assert.Contains("S = 4 m", run.Show("phaseLabel"));
+            Assert.Contains("t = 3.0 s", run.Show("timeLabel"));
+            Assert.Contains("v = 0.0 ms", run.Show("velocityLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void FallingBallKeepsItsTotalEnergy()
         {
             const string E = "EnergyConservationFalling";
@@ -95,6 +111,14 @@ namespace Tests
             // A fall longer than the height ends on the ground.
             run.Input("type inputX 100", "frames 1");
             Assert.Contains("E_p = 0.00", run.Show("eq1ResultTxt"));
+
+            // The other modes' heights: after 1 s (60 − 4.9 m), at 19.6 m/s (60 − 19.6 m), 10 m up.
+            run.Input("set TMP_Dropdown 1", "frames 1");
+            Assert.Contains("E_p = 539.98", run.Show("eq1ResultTxt"));
+            run.Input("set TMP_Dropdown 2", "frames 1");
+            Assert.Contains("E_p = 395.92", run.Show("eq1ResultTxt"));
+            run.Input("set TMP_Dropdown 4", "frames 1");
+            Assert.Contains("E_p = 98.00", run.Show("eq1ResultTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -132,6 +156,19 @@ namespace Tests
             var info = run.Show("infoText");
             Assert.Contains("A = 20 * 5 = <b>100</b>", info);
             Assert.Contains("P = 2.0 Pa", info);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OneForceOnAllThreeShapesGivesThreePressures()
+        {
+            var run = Run.Start("--add", Physics + "Chapter5.New_Code.PressureSimulator");
+            run.Input("type forceInput 200", "click allButton", "frames 3");
+
+            var info = Plain(run.Show("infoText"));
+            Assert.Contains("P = 200 / 100 = <b>2.0 Pa", info);
+            Assert.Contains("P = 200 / 25 = <b>8.0 Pa", info);
+            Assert.Contains("P = 200 / 12.56 = <b>15.9 Pa", info);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
