@@ -103,7 +103,7 @@ namespace Player
             int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
             var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
             var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            var go = at >= 0 ? FindOrMake(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
@@ -320,6 +320,18 @@ namespace Player
             if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth) && nth > 0) { skip = nth - 1; name = name.Substring(0, hash); }
             var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
             return go ?? throw new PlayerInputException("no active object " + name);
+        }
+        // TYPE@PATH where no object has that path: the object the scene names, under its named parents.
+        private static GameObject FindOrMake(string path)
+        {
+            try { return Find(path); }
+            catch (PlayerInputException)
+            {
+                int slash = path.LastIndexOf('/');
+                var go = new GameObject(path.Substring(slash + 1));
+                if (slash > 0) go.transform.SetParent(FindOrMake(path.Substring(0, slash)).transform, false);
+                return go;
+            }
         }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 

@@ -275,6 +275,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ElementsLabAttachesItselfToALessonObjectWithATarget()
+        {
+            // The scene's lesson object, named as the lab's parts are, with the Target its stage hangs under.
+            var run = Run.Start("--add", "UnityEngine.MeshFilter@Symbol of an element/Target");
+            run.Input("frames 2");
+
+            var stage = run.Show("Symbol of an element/Target");
+            Assert.Contains("Elements Stage", stage);
+            Assert.Contains("Symbol Model", stage);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void PowerLabGuideMovesFromTheGuessToTheWireOnceTheAnodeIsGuessed()
         {
             var run = Lab("Ch8.ChemNuclear.PowerLab", 0);
