@@ -358,8 +358,18 @@ namespace Player
             // A world object with a collider takes the click as Unity's mouse messages.
             if (clickTarget == null && HasMessage(target, "OnMouseDown"))
             { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
+            if (clickTarget == null && !(target.transform is RectTransform) && Camera.main != null) { WorldPress(target); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // A world object that a script finds itself (mouse button 0 polled at the pointer) is pressed where the
+        // camera sees it: down one frame, up the next.
+        private static void WorldPress(GameObject target)
+        {
+            InputState.PointerPosition = Camera.main.WorldToScreenPoint(target.transform.position);
+            Engine.PressKey(KeyCode.Mouse0);
+            Engine.Step(2);
         }
 
         private static void Drag(GameObject target, float dx, float dy)

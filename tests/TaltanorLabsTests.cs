@@ -220,6 +220,21 @@ namespace Tests
         }
 
         [Fact]
+        public void DetectiveWrongTileIsDescribedAndTheRightOneOnTheFirstClueEarnsThreeStars()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,3,-10)",
+                "--add", Chem + "Ch4.Periodic.TableLab", "--field", "TableLab.part=8");
+            // The first mystery is sodium; potassium is in period 4.
+            run.Input("frames 3", "click \"Tile K\"", "frames 1");
+            Assert.Contains("(K)</b>: ch©vয় 4, MÖæc 1", Plain(run.Show("Detective Panel/Note Card")));
+
+            run.Input("click \"Tile Na\"", "frames 1");
+            Assert.Contains("(Na), +3 Zviv", Plain(run.Show("Detective Panel/Note Card")));
+            Assert.Contains("‡gvU Zviv 3", Plain(run.Show("Detective Panel/Clues/Head")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SulfurInSulfuricAcidBalancesAtPlusSix()
         {
             var run = Lab("Ch7.Reaction.ReactionLab", 2);
@@ -320,6 +335,53 @@ namespace Tests
             // 6 V over 4 + 4 + 6 Ω: 0.4286 A, so AB drops 1.714 V.
             Assert.Contains(@"V_{AB} = IR_{AB} = 0.4286 \\times 4 = 1.714", run.Show("eq1ExplanationTxt"));
             Assert.Contains("[slider 4 of 1..50] [input \"4\"]", run.Show("Slider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BatteryPressedOnTheBenchTakesATypedAndASteppedVoltage()
+        {
+            // The scene's camera and the canvas the lab's controls sit on, where its value popup opens.
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,3,-10)",
+                "--add", "UnityEngine.Canvas", "--add", "Canvas/TorsaTra._SSC.Scripts.Physics.Chapter11.ResistorLab");
+            run.Input("frames 3", "click BatteryBody", "type \"LabValuePopup/Row/Value\" 12", "frames 2");
+            // 12 V over 2 + 4 + 6 Ω: 1 A, so AB drops 2 V.
+            Assert.Contains(@"\\boxed{V_{AB} = 2\\ \\text{V}}", run.Show("eq1ResultTxt"));
+
+            run.Input("click \"LabValuePopup/Row/Plus\"", "frames 2");
+            Assert.Contains("Value [input \"13\"]", run.Show("LabValuePopup/Row"));
+            Assert.Contains("V_{AB} = 2.167", run.Show("eq1ResultTxt"));
+
+            run.Input("click \"LabValuePopup/Close\"");
+            Assert.ThrowsAny<System.Exception>(() => run.Show("LabValuePopup"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void JockeyPressedOnTheWireTakesAVoltageCurrentReading()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,3,-10)",
+                "--add", "TorsaTra._SSC.Scripts.Physics.Chapter11.ResistivityLab");
+            run.Input("frames 3", "click JockeyTip", "frames 2");
+
+            // At 50 cm the meters read 0.52 V and 0.2 A.
+            Assert.Contains(@"L = 50\\ \\text{cm}: R = \\frac{0.52}{0.2} = 2.6", run.Show("eq1ExplanationTxt"));
+            Assert.Contains("V–I cvV = 1 wU", Plain(run.Show("panelInfoTxt")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SupplyVoltageTypedAtTheBoardIsKeptInItsRange()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,3,-10)",
+                "--add", "UnityEngine.Canvas", "--add", "Canvas/TorsaTra._SSC.Scripts.Physics.Chapter11.EnergyLab");
+            run.Input("frames 3", "click Board", "type \"LabValuePopup/Row/Value\" 120", "frames 2");
+            // A 60 W bulb on 120 V: R = 120² / 60.
+            Assert.Contains(@"\\boxed{R = 240\\ \\Omega}", run.Show("eq1ResultTxt"));
+
+            run.Input("type \"LabValuePopup/Row/Value\" 100", "frames 2");
+            Assert.Contains("Value [input \"110\"]", run.Show("LabValuePopup/Row/Value"));
+            Assert.Contains(@"\\boxed{R = 201.67\\ \\Omega}", run.Show("eq1ResultTxt"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
