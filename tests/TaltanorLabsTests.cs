@@ -251,6 +251,18 @@ namespace Tests
         }
 
         [Fact]
+        public void NoElectronIsSentBeforeThePredictionOrAfterTheLastOne()
+        {
+            var run = Lab("Ch7.Reaction.ReactionLab", 2);
+            run.Input("frames 2", "click \"Action Bar/Button\"", "frames 1");
+            Assert.Contains("Av‡M evg c¨v‡b‡ji cÖ‡kœi DËi w`b", Plain(run.Show("Redox Panel/Note Card")));
+
+            // Sodium has one electron to give.
+            run.Input("click \"Ask Card/Options/Button\"", "click \"Action Bar/Button\"", "frames 90", "click \"Action Bar/Button\"", "frames 1");
+            Assert.Contains("Na-Gi ‡`Iয়vi g‡Zv Avi B‡jKUªb ‡bB", Plain(run.Show("Redox Panel/Note Card")));
+        }
+
+        [Fact]
         public void HeatingStopsFiveDegreesPastEachMeltingAndBoilingPoint()
         {
             var run = Lab("Ch8.Energy.ChemEnergyLab", 0);
