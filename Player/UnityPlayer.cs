@@ -105,7 +105,7 @@ namespace Player
             int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
             var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
             var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            var go = at >= 0 ? FindOrMake(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
@@ -263,7 +263,9 @@ namespace Player
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
-            throw new ArgumentException($"can't set a {type.Name} from the command line");
+            // A row the Inspector lists by its text, as a dropdown's options.
+            return type.GetConstructor(new[] { typeof(string) })?.Invoke(new object[] { text })
+                ?? throw new ArgumentException($"can't set a {type.Name} from the command line");
         }
 
         /// <summary>Carries out one input command.</summary>
@@ -332,6 +334,18 @@ namespace Player
             var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
             return go ?? throw new PlayerInputException("no active object " + name);
         }
+        // TYPE@PATH where no object has that path: the object the scene names, under its named parents.
+        private static GameObject FindOrMake(string path)
+        {
+            try { return Find(path); }
+            catch (PlayerInputException)
+            {
+                int slash = path.LastIndexOf('/');
+                var go = new GameObject(path.Substring(slash + 1));
+                if (slash > 0) go.transform.SetParent(FindOrMake(path.Substring(0, slash)).transform, false);
+                return go;
+            }
+        }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 
         private static PointerEventData Pointer(GameObject target)
@@ -357,8 +371,18 @@ namespace Player
             // A world object with a collider takes the click as Unity's mouse messages.
             if (clickTarget == null && HasMessage(target, "OnMouseDown"))
             { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
+            if (clickTarget == null && !(target.transform is RectTransform) && Camera.main != null) { WorldPress(target); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // A world object that a script finds itself (mouse button 0 polled at the pointer) is pressed where the
+        // camera sees it: down one frame, up the next.
+        private static void WorldPress(GameObject target)
+        {
+            InputState.PointerPosition = Camera.main.WorldToScreenPoint(target.transform.position);
+            Engine.PressKey(KeyCode.Mouse0);
+            Engine.Step(2);
         }
 
         private static void Drag(GameObject target, float dx, float dy)
