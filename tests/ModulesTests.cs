@@ -420,5 +420,259 @@ namespace Tests
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(run.Show("AtomBuilderManager3D"), @"\bProton pos=").Count);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string Motion = "_TALTANOR.Script.Physic.Chapter2Motion.";
+
+        // A car of the optimised series: its camera rig beside it, each quantity a slider with its typed field.
+        private static Run StartOptimizedCar(string type, params string[] quantities)
+        {
+            string name = type.Substring(type.LastIndexOf('.') + 1);
+            var args = new System.Collections.Generic.List<string> { "--add", type, "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1" };
+            foreach (var q in quantities)
+                args.AddRange(new[] { "--field", $"{name}.prop{q}.input=input{q}", "--field", $"{name}.prop{q}.slider=slider{q}" });
+            return Run.Start(args.ToArray());
+        }
+
+        // A car of the first series: its velocity graph (axis labels cloned from a text template), its camera rig
+        // and, where the car holds them as rows, its quantities' sliders with their typed fields.
+        private static Run StartGraphedCar(string type, string graph = Motion + "VelocityGraphUI", bool camera = true, params string[] quantities)
+        {
+            string name = type.Substring(type.LastIndexOf('.') + 1), graphName = graph.Substring(graph.LastIndexOf('.') + 1);
+            var args = new System.Collections.Generic.List<string> { "--add", "TMPro.TextMeshProUGUI", "--add", graph,
+                "--field", graphName + ".labelTemplateX=TextMeshProUGUI", "--field", graphName + ".labelTemplateY=TextMeshProUGUI",
+                "--add", type, "--field", name + ".velocityGraph=" + graphName };
+            if (camera) args.AddRange(new[] { "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1" });
+            foreach (var q in quantities)
+                args.AddRange(new[] { "--field", $"{name}.prop{q}.input=input{q}", "--field", $"{name}.prop{q}.slider=slider{q}" });
+            return Run.Start(args.ToArray());
+        }
+
+        [Fact]
+        public void CarAveragingTenAndTwentyMetresASecondForTwentySecondsCoversThreeHundredMetres()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarDistanceOptimized", "U", "V", "S", "T");
+            run.Input("type inputT 20", "frames 8");
+
+            Assert.Contains("Rightarrow s = 15.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"300.00\" disabled]", run.Show("inputS"));
+            Assert.Contains("text=\"s = 300 m\"", run.Show("resultShowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CarFromTwentyAcceleratingOneAndAHalfOverAHundredMetresEndsAtTheRootOfSevenHundred()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarVelocitySquaredOptimized", "U", "V", "A", "S");
+            run.Input("type inputS 100", "frames 8");
+
+            Assert.Contains("sqrt{700.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"26.46\" disabled]", run.Show("inputV"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CarFromFiveAcceleratingAtTenForFourSecondsCoversAHundredMetres()
+        {
+            var run = StartOptimizedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarDistanceTimeOptimized", "S", "U", "A", "T");
+            run.Input("type inputT 4", "frames 8");
+
+            Assert.Contains("s = 20.00 + 80.00", run.Show("feedbackText"));
+            Assert.Contains("text=\"s = 100 m\"", run.Show("resultShowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OptimizedCarKeepsItsLastAnswerWhenTheTypedValueIsNoNumber()
+        {
+            var run = StartOptimizedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarDistanceTimeOptimized", "S", "U", "A", "T");
+            run.Input("type inputT 4", "frames 8", "type inputA abc", "frames 8");
+
+            Assert.Contains("[input \"100.00\" disabled]", run.Show("inputS"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedCarFromTwentyAcceleratingOneAndAHalfOverAHundredMetresReachesTwentySixAndAHalf()
+        {
+            var run = StartGraphedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarVelocitySquaredPhysic");
+            run.Input("type inputS 100", "click simulateButton", "frames 2");
+
+            Assert.Contains("[input \"26.46\" disabled]", run.Show("inputV"));
+            Assert.Contains("Final Vel v: 26.46 m/s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedCarAveragingFifteenMetresASecondForTwentySecondsCoversThreeHundred()
+        {
+            var run = StartGraphedCar(Motion + "EducationCarDistancePhysic");
+            run.Input("type inputT 20", "click simulateButton", "frames 2");
+
+            Assert.Contains("Distance s: 300.00 m", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedCarFromFiveAcceleratingAtTenForFourSecondsCoversAHundredMetres()
+        {
+            var run = StartGraphedCar(Motion + "EducationCarDistanceTimePhysic");
+            run.Input("type inputT 4", "click simulateButton", "frames 2");
+
+            Assert.Contains("[input \"100.00\" disabled]", run.Show("inputS"));
+            Assert.Contains("Distance s: 100.00 m", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondLawGivesTwentyKilogramsDeceleratingAtTwoAForceOfMinusForty()
+        {
+            var run = StartGraphedCar(Motion + "SecondLawSim", quantities: new[] { "M", "U", "V", "A", "S", "T", "F" });
+            run.Input("type inputM 20", "frames 2");
+
+            Assert.Contains("Applied Force F: -40.00 N", run.Show("feedbackText"));
+            Assert.Contains("[input \"-40.00\" disabled]", run.Show("inputF"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void StoneDroppedForThreeSecondsFallsAtTwentyNineMetresASecond()
+        {
+            var run = StartGraphedCar(Motion + "GravityMotionSimulator", camera: false);
+            run.Input("type inputT 3", "click simulateButton", "frames 2");
+
+            Assert.Contains("Result v: 29.40 m/s", run.Show("feedbackText"));
+            Assert.Contains("[input \"29.40\" disabled]", run.Show("inputV"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BlockOnAThirtyDegreeInclineFeelsFrictionInProportionToItsMassAndSlidesAtTheSameRate()
+        {
+            var run = StartGraphedCar("_TALTANOR.Script.Physic.Chapter4Incline.SlidingDownInclineSim", "VelocityGraphUI2", camera: false);
+            Assert.Contains("Fk = 17.0N", run.Show("feedbackText"));
+
+            run.Input("type inputMass 20", "frames 2");
+            Assert.Contains("Fk = 34.0N", run.Show("feedbackText"));
+            Assert.Contains("[input \"-3.21\" disabled]", run.Show("inputAccel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistanceTimeCarFromFourAcceleratingAtTwoCoversTwoAndAQuarterMetresInHalfASecond()
+        {
+            const string Graph = Motion + "DistanceAndTime.GraphVisualizer";
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", Graph,
+                "--field", "GraphVisualizer.labelTemplateX=TextMeshProUGUI", "--field", "GraphVisualizer.labelTemplateY=TextMeshProUGUI",
+                "--add", Motion + "DistanceAndTime.MotionPhysicsController", "--field", "MotionPhysicsController.graphVisualizer=GraphVisualizer",
+                "--field", "MotionPhysicsController.maxSimulationTime=0.5", "--add", "MotionPhysicsController/btnStart/TMPro.TextMeshProUGUI");
+            run.Input("type inputU 4", "type inputA 2", "click btnStart", "frames 40");
+
+            Assert.Contains("t: 0.50s | s: 2.25m | v: 5.00m/s", run.Show("txtInfo"));
+            Assert.Contains("text=\"Restart\"", run.Show("btnStart"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WorkbenchRodOfAHundredMetresHeatedThirtyDegreesGrowsThirtyThreeMillimetres()
+        {
+            // Each slider in its own panel, with the range the scene gives it.
+            var run = Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+                "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
+                "--add", Heat + "PhysicsWorkbench", "--field", "PhysicsWorkbench.tempSlider=VerticalLayoutGroup/Slider",
+                "--field", "PhysicsWorkbench.lengthSlider=HorizontalLayoutGroup/Slider",
+                "--add", "MeshRenderer@rodReference", "--add", "MeshRenderer@rodExperiment", "--add", "MeshRenderer@zoomReference", "--add", "MeshRenderer@zoomExperiment");
+            run.Input("set VerticalLayoutGroup/Slider 30", "set HorizontalLayoutGroup/Slider 100", "frames 1");
+
+            Assert.Contains("text=\"0.0330 m\"", run.Show("deltaText"));
+            Assert.Contains("text=\"100.0330 m\"", run.Show("l2Text"));
+            Assert.Equal(166f, UnityEngine.GameObject.Find("zoomExperiment").transform.localScale.x, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Expansion = "_TALTANOR.Script.Physic.Cha06Heat_On_Matter.";
+
+        [Fact]
+        public void PlateGrowingFromTwentyFourToTwentyFourPointTwoOverEightyDegreesHasAreaCoefficientOnePointZeroFour()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", Expansion + "AreaExpansionSim", "--field", "AreaExpansionSim.areaObject=MeshRenderer");
+            run.Input("type a2Input 24.2", "frames 1");
+
+            Assert.Contains("frac{24.20 - 24.0}{24.0(90.0 - 10.0)}", run.Show("formulaValueText"));
+            Assert.Contains("text=\"= 1.042 × 10<sup>-4</sup> K<sup>-1</sup>\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AreaExpansionRefusesEqualTemperatures()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", Expansion + "AreaExpansionSim", "--field", "AreaExpansionSim.areaObject=MeshRenderer");
+            run.Input("type t2Input 10", "frames 1");
+
+            Assert.Contains("Error: Invalid Input", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void VolumeGrowingFromTenToTenPointTwoOverEightyDegreesHasCoefficientTwoAndAHalf()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", Expansion + "VolumeExpansion", "--field", "VolumeExpansion.areaObject=MeshRenderer");
+            run.Input("type a2Input 10.2", "frames 1");
+
+            Assert.Contains("text=\"= 2.500 × 10<sup>-4</sup> K<sup>-1</sup>\"", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void VolumeExpansionClampsATypedVolumeToItsSlidersRange()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", Expansion + "VolumeExpansion", "--field", "VolumeExpansion.areaObject=MeshRenderer");
+            run.Input("type a2Input 1001", "frames 1");
+
+            Assert.Contains("[slider 100 of 0..100]", run.Show("a2Slider"));
+            Assert.Contains("= 1125.000 × 10", run.Show("resultText"));
+        }
+
+        private const string Thermal = Expansion + "NewUpdatedCode.";
+
+        // The simulator with its formula view and, on the view's object, the shape that the view scales.
+        private static Run StartThermal(string visualizer) => Run.Start("--add", Thermal + visualizer, "--add", Thermal + "ThermalVisualizer@" + visualizer,
+            "--add", Thermal + "ThermalSimulatorController", "--field", "ThermalSimulatorController.visualizer=" + visualizer);
+
+        [Fact]
+        public void ThermalRodOfFiftyMetresHeatedAHundredDegreesReachesFiftyOnePointThree()
+        {
+            var run = StartThermal("LengthVisualizer");
+            Assert.Contains("text=\" = 50.3906m\"", run.Show("totalText"));
+
+            run.Input("type input_L1 100", "type input_T2 120", "frames 2");
+            Assert.Contains("=100.00+(100.00×0.0002604×(120.00-20.00))", run.Show("mathText"));
+            Assert.Contains("text=\" = 102.6040m\"", run.Show("totalText"));
+            Assert.Contains("[input \"102.6040\" disabled]", run.Show("input_L2"));
+            Assert.Equal(5f, UnityEngine.GameObject.Find("rodPivot").transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThermalPlateScalesToItsOldAndNewSides()
+        {
+            var run = StartThermal("AreaVisualizer");
+            run.Input("type input_T2 120", "frames 30");
+
+            var scale = UnityEngine.GameObject.Find("areaObject").transform.localScale;
+            Assert.Equal(1.5f, scale.x, 3);
+            Assert.Equal(51.302f * 0.03f, scale.z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThermalCubeGrowsByTheCubeRootOfItsExaggeratedRatio()
+        {
+            var run = StartThermal("VolumeVisualizer");
+            run.Input("type input_T2 120", "frames 2");
+
+            // 51.302 / 50 = 1.02604, exaggerated three times: 1.07812, whose cube root is 1.02537.
+            Assert.Equal(1.02537f, UnityEngine.GameObject.Find("cubePivot").transform.localScale.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
