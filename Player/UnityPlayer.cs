@@ -139,6 +139,13 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                     }
+                    else if (bracket >= 0 && target is IList list)
+                    {
+                        // A List of rows grows the same way.
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
+                        target = list[n];
+                    }
                     if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));

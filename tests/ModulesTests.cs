@@ -674,5 +674,131 @@ namespace Tests
             Assert.Equal(1.02537f, UnityEngine.GameObject.Find("cubePivot").transform.localScale.x, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SpringWithEightKilogramsOscillatesAtTwoAndAHalfRadiansASecond()
+        {
+            // The play button's label and icon are its children, as the scene holds them.
+            const string Shm = "_TALTANOR.Script.Physic.chapter09SoundAndWave.SHMSimulation";
+            var run = Run.Start("--add", Shm, "--add", "SHMSimulation/toggleButton/TMPro.TextMeshProUGUI", "--add", "SHMSimulation/toggleButton/UnityEngine.UI.Image");
+            Assert.Contains("{5.00} rad/s", run.Show("omegaResultText"));
+
+            run.Input("type massInput 8", "frames 1");
+            Assert.Contains("{2.50} rad/s", run.Show("omegaResultText"));
+            Assert.Contains("{2.51} sec", run.Show("tResultText"));
+
+            run.Input("click toggleButton");
+            Assert.Contains("text=\"play\"", run.Show("toggleButton"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Waves = "_TALTANOR.Script.Physic.Chapter7.";
+
+        // The two waves each draw on their own line, in their own panel.
+        private static Run StartWaveComparison() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+            "--add", "VerticalLayoutGroup/LineRenderer", "--add", "HorizontalLayoutGroup/LineRenderer",
+            "--add", Waves + "WaveAnimation@VerticalLayoutGroup/LineRenderer", "--add", Waves + "WaveAnimation@HorizontalLayoutGroup/LineRenderer",
+            "--add", Waves + "PhysicsController", "--field", "PhysicsController.waveP=VerticalLayoutGroup/LineRenderer",
+            "--field", "PhysicsController.waveQ=HorizontalLayoutGroup/LineRenderer");
+
+        [Fact]
+        public void SoundAtThreeFortyAndThreeThirtyMetresASecondAndTwoFiftyHertzDiffersByFortyMillimetresOfWavelength()
+        {
+            var run = StartWaveComparison();
+            run.Input("type in_Vp 340", "type in_Vq 330", "type in_F 250", "frames 2");
+
+            Assert.Contains("λp = 340.00/250.00 = 1.36 m", run.Show("mathOutput"));
+            Assert.Contains("Δλ = |1.32 - 1.36| = 0.040 m", run.Show("mathOutput"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WaveComparisonRefusesAFrequencyOfZero()
+        {
+            var run = StartWaveComparison();
+            run.Input("type in_F 0", "frames 1");
+
+            Assert.Contains("Frequency (f) cannot be zero.", run.Show("mathOutput"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WireframeCubeHidesItsSolidMesh()
+        {
+            var run = Run.Start("--add", "MeshFilter", "--add", "MeshRenderer@MeshFilter", "--add", Expansion + "CubeWireframe@MeshFilter");
+            run.Input("frames 1");
+
+            Assert.False(((UnityEngine.Renderer)run.Player.Added["MeshRenderer@MeshFilter"]).enabled);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A module of topic tabs: each row a tab button with its panel, as the scene lists them.
+        private static Run StartTabs(string type, string rows, int count)
+        {
+            string name = type.Substring(type.LastIndexOf('.') + 1);
+            var args = new System.Collections.Generic.List<string> { "--add", type };
+            for (int i = 0; i < count; i++)
+                args.AddRange(new[] { "--field", $"{name}.{rows}[{i}].tabButton=tab{i}", "--field", $"{name}.{rows}[{i}].panel=panel{i}" });
+            return Run.Start(args.ToArray());
+        }
+
+        [Theory]
+        [InlineData("DalnoTo.ChemLanguageModuleManager", "topics")]
+        [InlineData("DalnoTo.CosmicChillModuleManager", "topics")]
+        [InlineData("DalnoTo.IsotopeStationManager", "stations")]
+        public void ModuleTabShowsItsOwnPanelAlone(string module, string rows)
+        {
+            var run = StartTabs(module, rows, 3);
+            Assert.Contains("panel0", run.Show());
+            Assert.DoesNotContain("panel1", run.Show());
+
+            run.Input("click tab1", "frames 1");
+            var shown = run.Show();
+            Assert.Contains("panel1", shown);
+            Assert.DoesNotContain("panel0", shown);
+            Assert.DoesNotContain("panel2", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CarbonWithTwoNeutronsIsTheUnstableIsotopeCarbonEight()
+        {
+            const string Build = "Station1_BuildIsotope";
+            var run = Run.Start("--add", "DalnoTo." + Build, "--field", Build + ".elements[0].symbol=C", "--field", Build + ".elements[0].protons=6");
+            run.Input("click plusNeutronButton", "click plusNeutronButton", "frames 1");
+
+            Assert.Contains("text=\"8\"", run.Show("massNumberText"));
+            Assert.Contains("text=\"C\"", run.Show("symbolText"));
+            Assert.Contains("C-8 · ", run.Show("isotopeNameText"));
+            Assert.Equal(8, System.Text.RegularExpressions.Regex.Matches(run.Show("nucleusContainer"), @"Prefab\(Clone\)").Count);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChlorineAtSeventyFivePercentChlorineThirtyFiveAveragesThirtyFiveAndAHalf()
+        {
+            // The abundance slider runs in percent, as the scene sets it.
+            var run = Run.Start("--add", "UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
+                "--add", "DalnoTo.Station2_AverageMass", "--field", "Station2_AverageMass.abundanceSlider=Slider");
+            run.Input("set Slider 75", "frames 1");
+
+            Assert.Contains("text=\"26.25 + 9.25\"", run.Show("totalExpressionText"));
+            Assert.Contains("text=\"35.50\"", run.Show("averageText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TwoHalfLivesOfCarbonFourteenLeaveAQuarterAfterElevenThousandYearsAndSolveTheChallenge()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=5",
+                "--add", "DalnoTo.Station3_HalfLife", "--field", "Station3_HalfLife.halfLifeSlider=Slider");
+            Assert.Contains("text=\"\"", run.Show("feedbackText"));
+
+            run.Input("set Slider 2", "frames 1");
+            Assert.Contains("text=\"11,460 Years\"", run.Show("yearsText"));
+            Assert.Contains("text=\"25.0%\"", run.Show("remainingPercentText"));
+            Assert.Contains("✔", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
