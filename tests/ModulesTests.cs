@@ -800,5 +800,197 @@ namespace Tests
             Assert.Contains("✔", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string Ch3 = "_SSC.Script.Chemistry.Ch3.";
+
+        [Fact]
+        public void HalfAndHalfChlorineAveragesThirtySixAndOneCarbonHalfLifeLeavesHalf()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
+                "--add", Ch3 + "Module2_IsotopeLab", "--field", "Module2_IsotopeLab.sldCl35=Slider");
+            run.Input("set Slider 50", "set sldTimeC14 1", "frames 1");
+
+            Assert.Contains("text=\"36.00\"", run.Show("txtAvgMass"));
+            Assert.Contains("text=\"50.0%\"", run.Show("txtRemainPct"));
+            Assert.Contains("5,730", run.Show("txtYears"));
+
+            run.Input("click btnNatureRatio");
+            Assert.Contains("text=\"35.50\"", run.Show("txtAvgMass"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BohrElectronJumpsUpOnAbsorptionAndBackOnEmission()
+        {
+            var run = Run.Start("--add", Ch3 + "Module3_QuantumJump");
+            run.Input("click btnBohrLaser", "frames 60");
+            Assert.Contains("text=\"2\"", run.Show("txtLevel"));
+
+            run.Input("click btnBohrEmit", "frames 60");
+            Assert.Contains("text=\"1\"", run.Show("txtLevel"));
+
+            run.Input("click btnRutherfordPlay", "frames 200");
+            Assert.Contains("💥", run.Show("txtMsg"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private static Run StartOrbitalRuler()
+        {
+            const string Ruler = "Module4_OrbitalRuler";
+            var args = new System.Collections.Generic.List<string> { "--add", Ch3 + Ruler };
+            string[] boxes = { "1s:2", "2s:2", "2p:6" };
+            for (int i = 0; i < boxes.Length; i++)
+                args.AddRange(new[] { "--field", $"{Ruler}.orbitalBoxes[{i}].name={boxes[i].Split(':')[0]}", "--field", $"{Ruler}.orbitalBoxes[{i}].capacity={boxes[i].Split(':')[1]}",
+                    "--field", $"{Ruler}.orbitalBoxes[{i}].btnClick=box{i}", "--field", $"{Ruler}.orbitalBoxes[{i}].txtCount=count{i}", "--field", $"{Ruler}.orbitalBoxes[{i}].imgFillBar=fill{i}" });
+            return Run.Start(args.ToArray());
+        }
+
+        [Fact]
+        public void PotassiumElectronsFillOneSBeforeTwoS()
+        {
+            var run = StartOrbitalRuler();
+            run.Input("click box0", "click box0", "click box1", "frames 1");
+
+            Assert.Contains("text=\"1s<sup>2</sup>  2s<sup>1</sup>  \"", run.Show("txtNotation"));
+            Assert.Contains("text=\"16\"", run.Show("txtRemainingE"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OrbitalRulerRefusesAHigherOrbitalWhileALowerOneIsEmpty()
+        {
+            var run = StartOrbitalRuler();
+            run.Input("click box1", "frames 1");
+
+            Assert.Contains("Aufbau", run.Show("txtMsg"));
+            Assert.Contains("text=\"0\"", run.Show("count1"));
+            Assert.Contains("text=\"19\"", run.Show("txtRemainingE"));
+        }
+
+        [Fact]
+        public void ChlorineShowsSeventeenElectronsSevenOfThemInItsOuterShell()
+        {
+            var run = Run.Start("--add", "DalnoTo.Topic1_ValenceShellExplorer");
+            run.Input("click nextElementButton", "frames 2");
+
+            Assert.Contains("(Cl) - ", run.Show("elementNameText"));
+            Assert.Contains(" 17<", run.Show("elementNameText"));
+            Assert.Contains(" 7<", run.Show("valenceCountText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Bonds = "_SSC.Script.Chemistry.Ch5_BondProperties.";
+
+        [Fact]
+        public void AtAHundredDegreesTheWaxHasMeltedButTheSaltWaitsForEightHundredAndOne()
+        {
+            var run = Run.Start("--add", Bonds + "Station1_MeltingTest");
+            run.Input("set heatSlider 100", "frames 30");
+            Assert.Contains(": 100 °C", run.Show("txtTemperature"));
+            Assert.Contains("! (", run.Show("txtWaxStatus"));
+            Assert.Contains(" (</font>801", run.Show("txtSaltStatus"));
+
+            run.Input("set heatSlider 850", "frames 30");
+            Assert.Contains("! (</font>801", run.Show("txtSaltStatus"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SaltDissolvesIntoItsIonsWhileOilFloats()
+        {
+            var run = Run.Start("--add", Bonds + "Station2_SolubilityTest");
+            run.Input("click btnAddSalt", "frames 70");
+            Assert.Contains("$Na^+$", run.Show("txtMicroExplanation"));
+            Assert.Contains("dissolvedWaterTint", run.Show());
+
+            run.Input("click btnAddOil", "frames 2");
+            var shown = run.Show();
+            Assert.Contains("oilFloatingLayer", shown);
+            Assert.DoesNotContain("dissolvedWaterTint", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SaltSolutionLightsTheBulbAndDistilledWaterDoesNot()
+        {
+            var run = Run.Start("--add", Bonds + "Station3_ConductivityTest");
+            var bulb = UnityEngine.GameObject.Find("bulbLight").GetComponent<UnityEngine.Light>();
+            run.Input("click btnTestSaltSolution", "frames 60");
+            Assert.True(bulb.enabled);
+            Assert.Contains("($NaCl$)", run.Show("txtNotebookTitle"));
+
+            run.Input("click btnTestDistilledWater", "frames 60");
+            Assert.False(bulb.enabled);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MangoSlideshowPagesForwardAndUnlocksGoingBack()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Module1.LessonSlideshowController");
+            Assert.Contains("prevButton [button disabled]", run.Show("prevButton"));
+
+            run.Input("click nextButton", "click nextButton", "frames 2");
+            Assert.Contains("text=\"3 / 9\"", run.Show("pageIndicatorText"));
+            Assert.Contains("prevButton [button]", run.Show("prevButton"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OneSpoonOfPowderCoolsTheBeakerByFiveDegrees()
+        {
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Module3.FreezingBeakerControllerX");
+            run.Input("click btnAddPowder", "frames 500");
+            Assert.Contains("text=\"5 Gram\"", run.Show("txtGramCount"));
+            Assert.Contains("text=\"20 °C\"", run.Show("txtTemperature"));
+
+            run.Input("click btnReset", "frames 1");
+            Assert.Contains("text=\"25 °C\"", run.Show("txtTemperature"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Theory]
+        [InlineData("_SSC.Script.Chemistry.Module1.MangoLessonManager")]
+        [InlineData("_SSC.Script.Chemistry.StomachModule.StomachLessonManager")]
+        public void LessonOpensOnItsFirstFlashcardWithTheSimulationHidden(string lesson)
+        {
+            string name = lesson.Substring(lesson.LastIndexOf('.') + 1);
+            var run = Run.Start("--add", "_SSC.Script.UI.FlashcardManager", "--field", "FlashcardManager.deck[0].titleText=HCl",
+                "--field", "FlashcardManager.deck[0].answerText=Stomach acid", "--add", lesson, "--field", name + ".flashcardManager=FlashcardManager");
+
+            var shown = run.Show();
+            Assert.Contains("text=\"HCl\"", run.Show("titleLabel"));
+            Assert.Contains("flashcardPanel", shown);
+            Assert.DoesNotContain("simulationPanel", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HazardSymbolShowsItsNameAndDetailsWhenTapped()
+        {
+            const string Hazard = "HazardInfoButton";
+            var run = Run.Start("--add", "UnityEngine.UI.Image", "--add", "UnityEngine.UI.Button@Image", "--add", "_SSC.Script.Chemistry.Module4." + Hazard + "@Image",
+                "--field", Hazard + ".hazardName=Flammable", "--field", Hazard + ".hazardDetails=Keep away from flames");
+            Assert.DoesNotContain("Flammable", run.Show("txtTitleDisplay"));
+
+            run.Input("click Image");
+            Assert.Contains("text=\"Flammable\"", run.Show("txtTitleDisplay"));
+            Assert.Contains("text=\"Keep away from flames\"", run.Show("txtDetailsDisplay"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GlowyLiquidTintsItsOwnMaterialFromItsBaseColour()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", "_SSC.Script.Chemistry.Module3.GlowyLiquidTint@MeshRenderer",
+                "--field", "GlowyLiquidTint.baseColor=(0.1,0.35,0.95,0.92)");
+            run.Input("frames 1");
+
+            var material = ((UnityEngine.Renderer)run.Player.Added["MeshRenderer"]).sharedMaterial;
+            var liquid = material.GetColor("_LiquidColor");
+            Assert.Equal(0.35f, liquid.g, 2);
+            Assert.NotEqual(liquid, material.GetColor("_BottomColor"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
