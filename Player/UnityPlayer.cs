@@ -119,6 +119,7 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
+                FieldInfo held = null;
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -127,6 +128,7 @@ namespace Player
                     int bracket = path == null ? -1 : path.IndexOf('[');
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
                     if (row == null || (target = row.GetValue(component)) == null) continue;
+                    held = row;
                     if (bracket >= 0 && target is Array rows)
                     {
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
@@ -157,6 +159,8 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
+                // A row that is a struct is held by value: the changed copy goes back into the component.
+                if (held != null && held.FieldType.IsValueType) held.SetValue(component, target);
             }
             FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -990,6 +991,97 @@ namespace Tests
             var liquid = material.GetColor("_LiquidColor");
             Assert.Equal(0.35f, liquid.g, 2);
             Assert.NotEqual(liquid, material.GetColor("_BottomColor"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Work = "_SSC.Script.Physic.Chapter4Work_Energy_Power.";
+
+        [Fact]
+        public void BallThrownUpAtTenMetresASecondRisesFiveMetresTenAndComesBack()
+        {
+            // The launch speed slider runs to 30 m/s, as the scene sets it.
+            var run = Run.Start("--add", "UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=30",
+                "--add", Work + "EnergyConservation", "--field", "EnergyConservation.velocitySlider=Slider");
+            run.Input("type velocityInputField 10", "frames 2");
+            Assert.Contains("5.10 m", run.Show("maxHeightInfoText"));
+
+            run.Input("click throwButton", "frames 61");
+            Assert.Contains("<b>5.10 m</b>", run.Show("heightText"));
+            Assert.Contains("50 + 0 => ", run.Show("totalText"));
+
+            run.Input("frames 80");
+            Assert.Contains("<b>0.00 m</b>", run.Show("heightText"));
+            Assert.Contains("text=\" Play\"", run.Show("playBtnText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BallHalfwayDownTheTrackIsAtHalfItsHeight()
+        {
+            var run = Run.Start("--add", Work + "MechanicalEnergyController");
+            run.Input("set simulationSlider 50", "frames 2");
+
+            Assert.Contains("text=\"Height: 50%\"", run.Show("heightLabel"));
+            Assert.Contains("text=\"B(x)\"", run.Show("ballText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WorkDoneByTheForceMatchesTheGainInKineticEnergy()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=10",
+                "--add", Work + "WorkEnergyDerivation", "--field", "WorkEnergyDerivation.sliderForce=Slider");
+            run.Input("type lblForce 4", "frames 1");
+            Assert.Contains("a = 4.00 m/s²", run.Show("eqNewton"));
+
+            run.Input("click btnRun", "frames 60");
+            var final = run.Show("eqFinal");
+            var work = System.Text.RegularExpressions.Regex.Match(final, @"Calc Work: <b>([\d.]+) J").Groups[1].Value;
+            var kinetic = System.Text.RegularExpressions.Regex.Match(final, @"Kinetic Energy: <b>([\d.]+) J").Groups[1].Value;
+            Assert.Equal(double.Parse(work, System.Globalization.CultureInfo.InvariantCulture), double.Parse(kinetic, System.Globalization.CultureInfo.InvariantCulture), 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TappingAnObjectGlidesTheCamerasTargetOntoIt()
+        {
+            var run = Run.Start("--add", "Unity.Cinemachine.CinemachineCamera", "--field", "CinemachineCamera.Target.TrackingTarget=Focus",
+                "--add", Work + "ChangeTarget", "--field", "ChangeTarget.cam=CinemachineCamera", "--field", "ChangeTarget.position=(3,1,0)");
+            run.Input("click ChangeTarget", "frames 120");
+
+            Assert.Contains("Focus pos=(3.00, 1.00, 0.00)", run.Show("Focus"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // Two objects placed apart, for a line to join.
+        private static readonly string[] TwoPlaces = { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--field", "VerticalLayoutGroup.position=(1,2,0)",
+            "--add", "UnityEngine.UI.HorizontalLayoutGroup", "--field", "HorizontalLayoutGroup.position=(5,2,0)", "--add", "LineRenderer" };
+
+        [Fact]
+        public void LineJoinsItsTwoPoints()
+        {
+            var run = Run.Start(TwoPlaces.Concat(new[] { "--add", Work + "LineBetweenPoints@LineRenderer",
+                "--field", "LineBetweenPoints.startPoint=VerticalLayoutGroup", "--field", "LineBetweenPoints.endPoint=HorizontalLayoutGroup" }).ToArray());
+            run.Input("frames 1");
+
+            var line = (UnityEngine.LineRenderer)run.Player.Added["LineRenderer"];
+            Assert.Equal(new UnityEngine.Vector3(1, 2, 0), line.GetPosition(0));
+            Assert.Equal(new UnityEngine.Vector3(5, 2, 0), line.GetPosition(1));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnergyArrowCurvesFromItsStartToItsEnd()
+        {
+            var run = Run.Start(TwoPlaces.Concat(new[] { "--add", "_SSC.Script.Chemistry.Module3.EnergyFlowArrowBuilder@LineRenderer",
+                "--field", "EnergyFlowArrowBuilder.startPoint=VerticalLayoutGroup", "--field", "EnergyFlowArrowBuilder.endPoint=HorizontalLayoutGroup",
+                "--field", "EnergyFlowArrowBuilder.bendPoint=null" }).ToArray());
+
+            var line = (UnityEngine.LineRenderer)run.Player.Added["LineRenderer"];
+            Assert.Equal(21, line.positionCount);
+            Assert.Equal(new UnityEngine.Vector3(1, 2, 0), line.GetPosition(0));
+            Assert.Equal(new UnityEngine.Vector3(5, 2, 0), line.GetPosition(20));
+            Assert.NotEqual(0f, line.GetPosition(10).z, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
