@@ -1078,10 +1078,100 @@ namespace Tests
                 "--field", "EnergyFlowArrowBuilder.bendPoint=null" }).ToArray());
 
             var line = (UnityEngine.LineRenderer)run.Player.Added["LineRenderer"];
-            Assert.Equal(21, line.positionCount);
+            Assert.Equal(20, line.positionCount);
             Assert.Equal(new UnityEngine.Vector3(1, 2, 0), line.GetPosition(0));
-            Assert.Equal(new UnityEngine.Vector3(5, 2, 0), line.GetPosition(20));
+            Assert.Equal(new UnityEngine.Vector3(5, 2, 0), line.GetPosition(19));
             Assert.NotEqual(0f, line.GetPosition(10).z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Optics = "_SSC.Script.Physic.Chapter9.";
+
+        // The angle and the two indices each on a slider of its own panel, with the scene's range.
+        private static Run StartRefraction() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+            "--add", "UnityEngine.UI.GridLayoutGroup", "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider",
+            "--add", "GridLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=90", "--add", Optics + "OpticsSimulation",
+            "--field", "OpticsSimulation.angleIncidence=VerticalLayoutGroup/Slider", "--field", "OpticsSimulation.n1Slider=HorizontalLayoutGroup/Slider",
+            "--field", "OpticsSimulation.n2Slider=GridLayoutGroup/Slider");
+
+        [Fact]
+        public void LightEnteringGlassAtSixtyDegreesBendsToThirtyFiveDegreesTwentySix()
+        {
+            var run = StartRefraction();
+            Assert.Contains("text=\"19.47°\"", run.Show("refractionAngle"));
+
+            run.Input("type angleIncidenceInput 60", "frames 1");
+            Assert.Contains("text=\"35.26°\"", run.Show("refractionAngle"));
+            Assert.Contains("#2ecc71", run.Show("statusText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RareToDenseRefractionWarnsWhenTheSecondMediumIsTheRarer()
+        {
+            var run = StartRefraction();
+            run.Input("type n2Input 0.8", "frames 1");
+
+            Assert.Contains("#e74c3c", run.Show("statusText"));
+        }
+
+        [Fact]
+        public void ConvexLensImageIsRealBeyondTheFocusAndVirtualInsideIt()
+        {
+            var run = Run.Start("--add", Optics + "RealLandInvertedConvex");
+            run.Input("type objectDistanceInput 10", "frames 1");
+            Assert.Contains("text=\"v = 10.00\"", run.Show("vText"));
+            Assert.Contains("text=\"Real & Inverted\"", run.Show("natureText"));
+
+            run.Input("type objectDistanceInput 4", "frames 1");
+            Assert.Contains("text=\"v = -20.00\"", run.Show("vText"));
+            Assert.Contains("text=\"Virtual & Erect\"", run.Show("natureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RaySliderSpawnsThatManyRays()
+        {
+            var run = Run.Start("--add", Optics + "RaySpawner");
+            run.Input("set raySlider 5", "frames 1");
+
+            Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(run.Show("RaySpawner"), @"rayPrefab\(Clone\)").Count);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FocalSliderMovesTheFocusAndStretchesTheLens()
+        {
+            var run = Run.Start("--add", Optics + "FocalPointController");
+            run.Input("set focalSlider 0.75", "frames 1");
+
+            Assert.Contains("positionObject pos=(2.50, 0.00, 0.00)", run.Show("positionObject"));
+            Assert.Equal(4f, UnityEngine.GameObject.Find("scaleObject").transform.localScale.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LaserThatMeetsNoMirrorRunsStraightForItsLength()
+        {
+            var run = Run.Start("--add", Optics + "ReflectionsControllers", "--field", "ReflectionsControllers.currentLength=12", "--field", "ReflectionsControllers.position=(0,1,0)");
+            run.Input("frames 1");
+
+            var line = UnityEngine.GameObject.Find("lineRenderer").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(2, line.positionCount);
+            Assert.Equal(new UnityEngine.Vector3(0, 1, 12), line.GetPosition(1));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RayThatMeetsNoLensDrawsNoRefractedRay()
+        {
+            var run = Run.Start("--add", Optics + "ConcaveRefractionControllers");
+            var input = UnityEngine.GameObject.Find("inputLineRenderer").GetComponent<UnityEngine.LineRenderer>();
+            input.positionCount = 2;
+            input.SetPosition(1, new UnityEngine.Vector3(5, 0, 0));
+            run.Input("frames 1");
+
+            Assert.Equal(0, UnityEngine.GameObject.Find("refractedLineRenderer").GetComponent<UnityEngine.LineRenderer>().positionCount);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
