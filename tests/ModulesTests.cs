@@ -1174,5 +1174,309 @@ namespace Tests
             Assert.Equal(0, UnityEngine.GameObject.Find("refractedLineRenderer").GetComponent<UnityEngine.LineRenderer>().positionCount);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        private const string TalChem = "_TALTANOR.Script.Chemistry.";
+
+        [Fact]
+        public void AtomFloatsAroundItsPlaceAndSpins()
+        {
+            var run = Run.Start("--add", TalChem + "Module1.AtomBehaviour", "--field", "AtomBehaviour.position=(2,3,0)");
+            run.Input("frames 30");
+
+            var atom = UnityEngine.GameObject.Find("AtomBehaviour").transform;
+            Assert.Equal(2f, atom.position.x, 3);
+            Assert.InRange(atom.position.y, 2.95f, 3.05f);
+            Assert.NotEqual(UnityEngine.Quaternion.identity, atom.rotation);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LensFollowsTheFingerThatDragsIt()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "BoxCollider", "--add", TalChem + "Module1.LensDrag3D@BoxCollider", "--field", "LensDrag3D.mainCamera=null");
+            run.Input("drag BoxCollider 100 0");
+
+            var lens = UnityEngine.GameObject.Find("BoxCollider").transform.position;
+            Assert.True(lens.x > 0.5f, "the lens moved right with the finger: " + lens);
+            Assert.Equal(0f, lens.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AntacidDroppedBesideTheStomachSlidesBackAndTheStomachStaysAcid()
+        {
+            var run = Run.Start("--add", TalChem + "Module1.StomachModuleMaster", "--field", "StomachModuleMaster.antacidTablet1=null", "--field", "StomachModuleMaster.antacidTablet2=null");
+            run.Input("drag antacidTablet 300 0");
+            Assert.Contains("antacidTablet pos=(250.00", run.Show("antacidTablet"));
+
+            run.Input("frames 90", "click btnReset");
+            Assert.Contains("antacidTablet pos=(0.00, 0.00, 0.00)", run.Show("antacidTablet"));
+            Assert.Contains("text=\"DANGER\"", run.Show("StomachModuleMaster/stomachController/stateBadgeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The beaker with its reagent shelf: two reagent buttons, each in its own panel.
+        private static Run StartReagentBeaker()
+        {
+            const string M = TalChem + "Module3.";
+            return Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+                "--add", "VerticalLayoutGroup/" + M + "ReagentButtonUI", "--add", "HorizontalLayoutGroup/" + M + "ReagentButtonUI",
+                "--add", M + "ReagentGridUI", "--field", "ReagentGridUI.buttons=VerticalLayoutGroup/ReagentButtonUI,HorizontalLayoutGroup/ReagentButtonUI",
+                "--add", M + "FreezingBeakerController", "--field", "FreezingBeakerController.reagentGrid=ReagentGridUI");
+        }
+
+        [Fact]
+        public void SpoonOfAmmoniumChlorideCoolsTheBeakerFiveDegreesAndSaltOnlyHalfADegree()
+        {
+            var run = StartReagentBeaker();
+            Assert.Contains("text=\"NH4Cl\"", run.Show("VerticalLayoutGroup/ReagentButtonUI/formulaText"));
+            Assert.Contains("text=\"26.3 °C\"", run.Show("txtTemperature"));
+            run.Input("click btnAddPowder", "frames 400");
+            Assert.Contains("text=\"21.3 °C\"", run.Show("txtTemperature"));
+
+            run.Input("click btnReset", "frames 2", "click HorizontalLayoutGroup/ReagentButtonUI/button", "frames 2", "click btnAddPowder", "frames 400");
+            Assert.Contains("text=\"25.8 °C\"", run.Show("txtTemperature"));
+            Assert.Contains("text=\"5 Gram\"", run.Show("txtGramCount"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PanelUnderTheFingerLightsItsCursorGlow()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Image", "--add", "UnityEngine.UI.Button@Image", "--add", TalChem + "Module3.ReactiveGlassPanel@Image");
+            var image = (UnityEngine.UI.Image)run.Player.Added["UnityEngine.UI.Image"];
+            Assert.EndsWith("(Reactive Instance)", image.material.name);
+            Assert.Equal(0f, image.material.GetFloat("_CursorOpacity"));
+
+            run.Input("click Image", "frames 30");
+            Assert.Equal(1f, image.material.GetFloat("_CursorOpacity"), 3);
+            Assert.Equal(140f, image.material.GetFloat("_CursorRadius"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PanelHandsItsSizeToItsOwnMaterial()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Image", "--add", TalChem + "Module3.UISizeSync@Image");
+            var image = (UnityEngine.UI.Image)run.Player.Added["UnityEngine.UI.Image"];
+            var rect = image.rectTransform.rect;
+
+            Assert.EndsWith("(Size Instance)", image.material.name);
+            Assert.Equal(new UnityEngine.Vector4(rect.width, rect.height, 0, 0), image.material.GetVector("_Size"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Ch12 = "_TALTANOR.Script.Physic.Chapter12.";
+
+        // Two scrolling current lines, each on its own renderer in its own panel, at a base speed of 1.
+        private static readonly string[] FlowLines = { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+            "--add", "VerticalLayoutGroup/MeshRenderer", "--add", "HorizontalLayoutGroup/MeshRenderer",
+            "--add", "Utilities.TextureScroller@VerticalLayoutGroup/MeshRenderer", "--add", "Utilities.TextureScroller@HorizontalLayoutGroup/MeshRenderer",
+            "--field", "TextureScroller.scrollSpeedY=1" };
+
+        private static Run StartFlow(string manager, string flow) => Run.Start(FlowLines.Concat(new[] { "--add", Ch12 + manager, "--add", Ch12 + flow,
+            "--field", flow + ".transformerManager=" + manager, "--field", flow + ".primaryElectricityLines=VerticalLayoutGroup/MeshRenderer",
+            "--field", flow + ".secondaryElectricityLines=HorizontalLayoutGroup/MeshRenderer" }).ToArray());
+
+        private static float ScrollSpeed(string panel) => UnityEngine.GameObject.Find(panel + "/MeshRenderer").GetComponent<Utilities.TextureScroller>().scrollSpeedY;
+
+        [Fact]
+        public void CurrentFlowsFasterInTheCoilThatCarriesMoreCurrent()
+        {
+            var run = StartFlow("TransformerManager", "TransformerCurrentFlow");
+            run.Input("type inputIp 8", "frames 1");
+
+            Assert.Contains("text=\"4.00 A\"", run.Show("isValue"));
+            Assert.Equal(System.MathF.Sqrt(8), ScrollSpeed("VerticalLayoutGroup"), 3);
+            Assert.Equal(2f, ScrollSpeed("HorizontalLayoutGroup"), 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerTransformerCurrentLinesFollowTheTypedCurrents()
+        {
+            var run = StartFlow("TransformerPowerManager", "TransformerPowerCurrentFlow");
+            run.Input("type inputIp 4", "type inputIs 9", "frames 1");
+
+            Assert.Equal(2f, ScrollSpeed("VerticalLayoutGroup"), 3);
+            Assert.Equal(3f, ScrollSpeed("HorizontalLayoutGroup"), 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TransformerPowerIsVoltageTimesCurrentAndEqualPowersMakeItIdeal()
+        {
+            var run = Run.Start("--add", Ch12 + "TransformerPowerManager");
+            run.Input("type inputVp 200", "type inputIp 2", "type inputVs 100", "frames 1");
+            Assert.Contains("P_p = 400.00 W", run.Show("mathStepsText"));
+            Assert.Contains("P_s = 100.00 W", run.Show("mathStepsText"));
+            Assert.Contains("Real Transformer", run.Show("mathStepsText"));
+
+            run.Input("type inputIs 4", "frames 1");
+            Assert.Contains("Ideal Transformer", run.Show("mathStepsText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TransformerCoilsWindOneLoopPerTenTurnsAndTheTurnsModeHidesTheWaves()
+        {
+            var run = Run.Start("--add", Ch12 + "TransformerManager", "--add", Ch12 + "TransformerVisualizer", "--field", "TransformerVisualizer.manager=TransformerManager");
+            var secondary = UnityEngine.GameObject.Find("secondaryCoil").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Contains("primaryWave", run.Show("TransformerVisualizer"));
+
+            run.Input("click btnN", "type inputNs 250", "frames 2");
+            Assert.Equal(25 * 15, secondary.positionCount);
+            Assert.DoesNotContain("primaryWave", run.Show("TransformerVisualizer"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerTransformerWaveRisesWithItsVoltage()
+        {
+            var run = Run.Start("--add", Ch12 + "TransformerPowerManager", "--add", Ch12 + "TransformerPowerVisualizer",
+                "--field", "TransformerPowerVisualizer.manager=TransformerPowerManager");
+            run.Input("type inputVp 150", "frames 2");
+
+            var wave = UnityEngine.GameObject.Find("primaryWave").GetComponent<UnityEngine.LineRenderer>();
+            var peak = Enumerable.Range(0, wave.positionCount).Max(i => System.Math.Abs(wave.GetPosition(i).y));
+            Assert.InRange(peak, 1.4f, 1.5f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RoadPiecesLeapAheadOfTheCarThatPassedThem()
+        {
+            var run = Run.Start("--add", "BoxCollider", "--field", "BoxCollider.position=(25,0,0)",
+                "--add", Motion + "InfiniteRoadController", "--field", "InfiniteRoadController.car=BoxCollider",
+                "--field", "InfiniteRoadController.roadSegments=road0,road1,road2");
+            run.Input("frames 1");
+
+            // Three 10 m pieces left 25 m behind jump one whole road (30 m) ahead.
+            Assert.Contains("road0 pos=(30.00, 0.00, 0.00)", run.Show("road0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void VelocityGrapherStartsWithAnEmptyLine()
+        {
+            var run = Run.Start("--add", "LineRenderer", "--add", Motion + "SimpleGrapher@LineRenderer");
+            var line = (UnityEngine.LineRenderer)run.Player.Added["LineRenderer"];
+
+            Assert.Equal(0, line.positionCount);
+            Assert.Equal(0.2f, line.startWidth);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private const string Fluid = "_TALTANOR.Script.Physic.Chapter7Fluid.LiquidPressureSim";
+
+        [Fact]
+        public void TwoMetresOfWaterPressOnTheBaseWithNineteenThousandSixHundredPascals()
+        {
+            var run = Run.Start("--add", Fluid);
+            run.Input("set sliderLiquidHeight 2", "frames 2");
+            Assert.Contains("Pressure = 19620 Pa", run.Show("resultText"));
+            Assert.Contains("Height: 2.00m", run.Show("statsText"));
+
+            run.Input("set sliderDensity 1500", "frames 2");
+            Assert.Contains("Pressure = 29430 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LiquidCannotRiseAboveItsJar()
+        {
+            var run = Run.Start("--add", Fluid);
+            run.Input("type inputLiquidHeight 4", "frames 2");
+
+            Assert.Contains("Width: 1.0m | Jar H: 3.0m", run.Show("dimValueText"));
+            Assert.Contains("Height: 3.00m", run.Show("statsText"));
+            Assert.Contains("Pressure = 29430 Pa", run.Show("resultText"));
+        }
+
+        [Fact]
+        public void TwoProtonsClickedOntoTheFlatAtomMakeAHeliumIonOfChargeTwo()
+        {
+            var run = Run.Start("--add", "DalnoTo.AtomBuilderManager", "--add", "DalnoTo.ParticleButton",
+                "--field", "ParticleButton.manager=AtomBuilderManager", "--field", "ParticleButton.particleType=Proton");
+            run.Input("click ParticleButton", "click ParticleButton", "frames 2");
+
+            Assert.Contains("text=\"He\"", run.Show("elementSymbolText"));
+            Assert.Contains("+2", run.Show("chargeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectronLetGoOverNoOrbitalStaysToBeDraggedAgain()
+        {
+            var run = Run.Start("--add", "UnityEngine.EventSystems.EventSystem", "--add", "UnityEngine.Canvas", "--add", "DalnoTo.OrbitalConfigManager",
+                "--add", "DalnoTo.ElectronDragSource", "--field", "ElectronDragSource.manager=OrbitalConfigManager", "--field", "ElectronDragSource.rootCanvas=Canvas");
+            run.Input("drag ElectronDragSource 50 0", "frames 1");
+
+            Assert.DoesNotContain("(Clone)", run.Show("Canvas"));
+            Assert.True(UnityEngine.Object.FindObjectOfType<DalnoTo.OrbitalConfigManager>().HasElectronsLeft);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RutherfordElectronSpiralsIntoTheNucleusAndResetLetsItPlayAgain()
+        {
+            var run = Run.Start("--add", "DalnoTo.RutherfordModel3D");
+            run.Input("click playButton", "frames 300");
+            Assert.Contains("💥", run.Show("messageHeadlineText"));
+            Assert.Contains("playButton [button disabled]", run.Show("playButton"));
+
+            run.Input("click resetButton", "frames 1");
+            Assert.Contains("playButton [button]", run.Show("playButton"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RadioactiveIodineTreatmentEndsWithTheThyroidCancerControlled()
+        {
+            var run = Run.Start("--add", "DalnoTo.RadiationTreatment");
+            run.Input("click injectButton", "frames 400");
+            Assert.Contains("✔", run.Show("messageText"));
+
+            run.Input("click resetButton", "frames 1");
+            Assert.Contains("injectButton [button]", run.Show("injectButton"));
+            Assert.DoesNotContain("✔", run.Show("messageText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LightHydrogenEscapesThePiercedBalloonFasterThanHeavyCarbonDioxide()
+        {
+            var run = Run.Start("--add", "DalnoTo.Diffusion3D.ParticleRaceModule3D");
+            Assert.Contains("text=\"90 / 90\"", run.Show("effLeftTxt"));
+
+            run.Input("click btnPierceBoth", "frames 200");
+            var left = System.Text.RegularExpressions.Regex.Match(run.Show("effLeftTxt"), @"text=""(\d+) / (\d+)""");
+            Assert.True(int.Parse(left.Groups[1].Value) < int.Parse(left.Groups[2].Value), left.Value);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DiffusionAndEffusionTableLaysOutItsHeaderAndRows()
+        {
+            var run = Run.Start("--add", "DalnoTo.Diffusion3D.ComparisonTableUI");
+            var table = run.Show("ComparisonTableUI");
+
+            Assert.Contains("(Diffusion)", table);
+            Assert.Contains("(Effusion)", table);
+            Assert.Contains("Row1_Effusion", table);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BohrAtomStartsWithItsElectronOnTheFirstOfFourLevels()
+        {
+            var run = Run.Start("--add", "DalnoTo.BohrModel3D");
+            var atom = run.Show("BohrModel3D");
+
+            Assert.Contains("text=\"n = 1\"", atom);
+            Assert.Contains("text=\"n = 4\"", atom);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

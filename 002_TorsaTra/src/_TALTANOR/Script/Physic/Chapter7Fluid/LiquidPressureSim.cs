@@ -448,7 +448,6 @@ namespace _TALTANOR.Script.Physic.Chapter7Fluid
         private void Solve()
         {
             // Pressure = Density * g * Height
-            if (_isUpdatingUI) return;
             
             // Calculate Pressure fully
             if (calcModeDropdown.value == 0) // Find P (Height & Rho known)
