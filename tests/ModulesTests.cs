@@ -1418,12 +1418,14 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        [Fact]
-        public void RutherfordElectronSpiralsIntoTheNucleusAndResetLetsItPlayAgain()
+        [Theory]
+        [InlineData("DalnoTo.RutherfordModel3D")]
+        [InlineData("DalnoTo.RutherfordModel")]
+        public void RutherfordElectronSpiralsIntoTheNucleusAndResetLetsItPlayAgain(string model)
         {
-            var run = Run.Start("--add", "DalnoTo.RutherfordModel3D");
+            var run = Run.Start("--add", model);
             run.Input("click playButton", "frames 300");
-            Assert.Contains("💥", run.Show("messageHeadlineText"));
+            Assert.Contains("💥", run.Show("messageText"));
             Assert.Contains("playButton [button disabled]", run.Show("playButton"));
 
             run.Input("click resetButton", "frames 1");
@@ -1469,6 +1471,15 @@ namespace Tests
         }
 
         [Fact]
+        public void FlatBohrAtomStartsOnItsFirstOrbit()
+        {
+            var run = Run.Start("--add", "DalnoTo.BohrModel");
+
+            Assert.Contains(": 1</font>", run.Show("levelText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void BohrAtomStartsWithItsElectronOnTheFirstOfFourLevels()
         {
             var run = Run.Start("--add", "DalnoTo.BohrModel3D");
@@ -1476,6 +1487,74 @@ namespace Tests
 
             Assert.Contains("text=\"n = 1\"", atom);
             Assert.Contains("text=\"n = 4\"", atom);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PushingAtSixtyDegreesWithTenNewtonsOverFiveMetresDoesTwentyFiveJoules()
+        {
+            const string W = "WorkSimulationControl";
+            var run = Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup", "--add", "UnityEngine.UI.GridLayoutGroup",
+                "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider", "--add", "GridLayoutGroup/UnityEngine.UI.Slider",
+                "--field", "Slider.m_MaxValue=100", "--add", "_TALTANOR.Script.Physic.Chapter4Work_Energy_Power." + W,
+                "--field", W + ".sliderForce=VerticalLayoutGroup/Slider", "--field", W + ".sliderDist=HorizontalLayoutGroup/Slider", "--field", W + ".sliderAngle=GridLayoutGroup/Slider");
+            run.Input("type forceInputField 10", "type distanceInputField 5", "type angleInputField 60", "frames 2");
+            Assert.Contains("10.00 N * 5.00 m * cos(60°)", run.Show("calculationTextVal"));
+            Assert.Contains("Work (W) = 25.00 J", run.Show("txtResult"));
+
+            run.Input("click btnStart", "frames 120");
+            Assert.True(UnityEngine.GameObject.Find("carParent").transform.position.x > 1f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The forge with two metal tiles, each an image with its canvas group in its own panel.
+        private static Run StartForge(string first, string second)
+        {
+            const string M = "_SSC.Script.Chemistry.Module2.";
+            return Run.Start("--add", M + "AlchemistUIController", "--field", "AlchemistUIController.unknownMetalSlot=null",
+                "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+                "--add", "VerticalLayoutGroup/UnityEngine.UI.Image", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Image",
+                "--add", "CanvasGroup@VerticalLayoutGroup/Image", "--add", "CanvasGroup@HorizontalLayoutGroup/Image",
+                "--add", M + "DraggableMetalUI@VerticalLayoutGroup/Image", "--add", M + "DraggableMetalUI@HorizontalLayoutGroup/Image",
+                "--field", M + "DraggableMetalUI@VerticalLayoutGroup/Image.metalName=" + first, "--field", M + "DraggableMetalUI@HorizontalLayoutGroup/Image.metalName=" + second,
+                "--field", "DraggableMetalUI.forgeController=AlchemistUIController");
+        }
+
+        [Fact]
+        public void CopperAndTinForgeIntoBronze()
+        {
+            var run = StartForge("Copper", "Tin");
+            run.Input("click VerticalLayoutGroup/Image", "click HorizontalLayoutGroup/Image", "frames 90");
+
+            var forge = run.Show("AlchemistUIController");
+            Assert.Contains("successPanel", forge);
+            Assert.DoesNotContain("failurePanel", forge);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CopperAndIronMakeNoAlloy()
+        {
+            var run = StartForge("Copper", "Iron");
+            run.Input("click VerticalLayoutGroup/Image", "click HorizontalLayoutGroup/Image", "frames 90");
+
+            var forge = run.Show("AlchemistUIController");
+            Assert.Contains("failurePanel", forge);
+            Assert.DoesNotContain("successPanel", forge);
+        }
+
+        [Theory]
+        [InlineData("_SSC.Script.Chemistry.Ch3.MatterMaster", "tabM2", "panelM2", "panelM1")]
+        [InlineData("_SSC.Script.Chemistry.Ch5_BondProperties.BondPropertiesMaster", "btnStation2", "station2Solubility", "station1Melting")]
+        public void StationTabOpensItsOwnPanelAlone(string master, string tab, string opened, string closed)
+        {
+            var run = Run.Start("--add", master);
+            Assert.Contains(closed, run.Show());
+
+            run.Input("click " + tab, "frames 1");
+            var shown = run.Show();
+            Assert.Contains(opened, shown);
+            Assert.DoesNotContain(closed, shown);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
