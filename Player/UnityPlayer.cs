@@ -110,6 +110,8 @@ namespace Player
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
+            // A renderer that a scene holds is drawn with a material, as a placeholder renderer is.
+            if (component is Renderer drawn && drawn.sharedMaterial == null) drawn.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
             Added[typeName] = component;
             var empty = new HashSet<string>();
             var settings = new List<(FieldInfo row, string member, string value)>();
@@ -120,6 +122,7 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
+                FieldInfo held = null;
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -129,6 +132,7 @@ namespace Player
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
                     if (row != null && bracket < 0 && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
                     if (row == null || (target = row.GetValue(component)) == null) continue;
+                    held = row;
                     if (bracket >= 0 && target is Array rows)
                     {
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
@@ -159,6 +163,8 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
+                // A row that is a struct is held by value: the changed copy goes back into the component.
+                if (held != null && held.FieldType.IsValueType) held.SetValue(component, target);
             }
             FillPlaceholders(component, go, 0, empty);
             // TYPE.ref.member=VALUE: a setting of the object that a reference points at (a line's point count, a
