@@ -218,7 +218,12 @@ namespace Player
             // An asset that ships (a view in a Resources folder) is the one the scene names.
             if (Resources.Load(name, type) is Object shipped) return shipped;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
-                return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
+            {
+                if (type.IsAbstract) return null;
+                var made = ScriptableObject.CreateInstance(type);
+                made.name = name;
+                return made;
+            }
             if (type.IsAbstract) return null;
             var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).FirstOrDefault();
             if (ctor == null) return null;
@@ -271,6 +276,9 @@ namespace Player
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 if (Resources.Load(text, type) is Object shipped) return shipped;
+                // An asset that another component already holds under that name is the same asset (a shared channel).
+                if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)
+                    && Resources.FindObjectsOfTypeAll(type).FirstOrDefault(o => o.name == text) is Object held) return held;
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
                 int slash = text.LastIndexOf('/');
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));

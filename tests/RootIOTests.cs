@@ -515,5 +515,25 @@ namespace Tests
             Assert.Equal(10f, camera.Lens.OrthographicSize, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void LabelsHideAndShowFromTheKeyTheButtonAndTheMenuButtonThroughOneChannel()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera",
+                "--add", "LabelArrowIndicator@Group/Heart/Arrow", "--add", "LabelArrowIndicator@Group/Lung/Arrow",
+                "--add", "SectionLabelGroup@Group", "--field", "SectionLabelGroup@Group.channel=Labels",
+                "--add", "LabelVisibilityKeyTrigger", "--field", "LabelVisibilityKeyTrigger.channel=Labels",
+                "--add", "LabelToggleButton", "--field", "LabelToggleButton.channel=Labels",
+                "--add", "LegacyLabelButtonBridge", "--field", "LegacyLabelButtonBridge.channel=Labels");
+            Assert.Contains("Lung", run.Show("Group"));
+            run.Input("key L", "frames 2");
+            Assert.DoesNotContain("Heart", run.Show("Group"));
+            Assert.DoesNotContain("Lung", run.Show("Group"));
+            run.Input("click button", "frames 40");
+            Assert.Contains("Heart", run.Show("Group"));
+            run.Input("click labelButton", "frames 2");
+            Assert.DoesNotContain("Heart", run.Show("Group"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
