@@ -535,5 +535,33 @@ namespace Tests
             Assert.DoesNotContain("Heart", run.Show("Group"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static readonly string[] MainCamera = { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void TorchFollowsTheMouseInItsPlaneAndStaysOnTheStage()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "MovableTorch", "--field", "MovableTorch.position=0,0,2" }).ToArray());
+            run.Input("drag MovableTorch 100 0");
+            var p = Position(run.Show("MovableTorch"));
+            Assert.True(p[0] > 0.5f);
+            Assert.Equal(new[] { 0f, 2f }, new[] { p[1], p[2] });
+            run.Input("drag MovableTorch 5000 5000");
+            Assert.Equal(new[] { 10f, 5f, 2f }, Position(run.Show("MovableTorch")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ZoomSliderSetsTheOrthographicSizeBetweenItsLimits()
+        {
+            var run = Run.Start("--add", "OrthoCameraZoom");
+            run.Input("set zoomSlider 0.5");
+            var camera = UnityEngine.Object.FindObjectOfType<UnityEngine.Camera>();
+            Assert.True(camera.orthographic);
+            Assert.Equal(12.5f, camera.orthographicSize, 3);
+            run.Input("set zoomSlider 1");
+            Assert.Equal(20f, camera.orthographicSize, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
