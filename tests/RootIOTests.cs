@@ -563,5 +563,24 @@ namespace Tests
             Assert.Equal(20f, camera.orthographicSize, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void IronNearTheMagnetSnapsToItsEndAndTakesTheOppositePoleWhileFarIronStays()
+        {
+            var args = new List<string> { "--add", "MagneticInduction@Magnet", "--field", "MagneticInduction@Magnet.magneticType=Magnet",
+                "--field", "MagneticInduction@Magnet.endA.localPosition=-0.5,0,0", "--field", "MagneticInduction@Magnet.endB.localPosition=0.5,0,0" };
+            foreach (var (iron, x) in new[] { ("Nail", "0.8"), ("Far", "-1.2") })
+                args.AddRange(new[] { "--add", "MagneticInduction@" + iron, "--field", $"MagneticInduction@{iron}.position={x},0,0",
+                    "--field", $"MagneticInduction@{iron}.endA.localPosition=-0.1,0,0", "--field", $"MagneticInduction@{iron}.endB.localPosition=0.1,0,0" });
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 5");
+            // The nail's end 0.2 from the magnet's south end is pulled onto it and becomes a north pole.
+            Assert.Equal(new[] { 0.5f, 0f, 0f }, Position(run.Show("Nail/endA")));
+            var nail = (MagneticInduction)run.Player.Added["MagneticInduction@Nail"];
+            Assert.Equal(MagneticInduction.Pole.North, nail.GetPoleA());
+            Assert.Equal(MagneticInduction.Pole.South, nail.GetPoleB());
+            Assert.Equal(new[] { -1.2f, 0f, 0f }, Position(run.Show("Far")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
