@@ -582,5 +582,20 @@ namespace Tests
             Assert.Equal(new[] { -1.2f, 0f, 0f }, Position(run.Show("Far")));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void IronInsideTheMagnetsReachIsMagnetisedByTheInverseSquareAndIronOutsideIsNot()
+        {
+            var run = Run.Start("--add", "MagneticEntity@Magnet", "--field", "MagneticEntity@Magnet.isPermanentMagnet=true",
+                "--add", "MagneticEntity@Near", "--field", "MagneticEntity@Near.position=2,0,0",
+                "--add", "MagneticEntity@Away", "--field", "MagneticEntity@Away.position=8,0,0");
+            run.Input("frames 2");
+            // Half of 50 / 2²; the field points back at the magnet.
+            var near = (MagneticEntity)run.Player.Added["MagneticEntity@Near"];
+            Assert.Equal(6.25f, near.GetCurrentStrength(), 3);
+            Assert.Equal(-1f, near.currentFieldDirection.x, 3);
+            Assert.Equal(0f, ((MagneticEntity)run.Player.Added["MagneticEntity@Away"]).GetCurrentStrength());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
