@@ -117,6 +117,8 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
+                // A struct row is a copy: what is set in it is written back into its array or field.
+                Action writeBack = null;
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -136,7 +138,10 @@ namespace Player
                             row.SetValue(component, rows = grown);
                         }
                         target = rows.GetValue(n);
+                        var boxed = target; var array = rows;
+                        writeBack = () => array.SetValue(boxed, n);
                     }
+                    else { var boxed = target; writeBack = () => row.SetValue(component, boxed); }
                     if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
@@ -148,6 +153,7 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
+                if (target.GetType().IsValueType) writeBack?.Invoke();
             }
             FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);
