@@ -192,9 +192,11 @@ namespace Player
                 if (concrete == typeof(GameObject) && parent.GetComponent<RectTransform>() != null) go.AddComponent<RectTransform>();
                 if (concrete == typeof(GameObject)) return go;
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
-                // A button is drawn by the Image on its own object, as Unity makes one.
+                // A button is drawn by the Image on its own object, as Unity makes one,
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                // ... and that Image is its target graphic (button.image), as Unity sets it.
+                if (made is Button madeButton) madeButton.targetGraphic = go.GetComponent<Image>();
                 // A renderer in a scene is drawn with a material: the blank one gets a blank material.
                 if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
