@@ -379,7 +379,15 @@ namespace Player
         }
 
         private static bool HasMessage(GameObject target, string message) =>
-            target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+            target.GetComponents<MonoBehaviour>().Any(m => DeclaresMessage(m.GetType(), message));
+
+        // A private message of a base class counts too, as Unity calls it.
+        private static bool DeclaresMessage(Type type, string message)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                if (type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null) return true;
+            return false;
+        }
 
         // A world object with a collider is dragged as Unity's mouse messages: pressed where the camera sees it,
         // then moved over a few frames with the button held, then released.
