@@ -122,7 +122,8 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
-                FieldInfo held = null;
+                // A struct row is a copy: what is set in it is written back into its array, list or field.
+                Action writeBack = null;
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -132,7 +133,6 @@ namespace Player
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
                     if (row != null && bracket < 0 && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
                     if (row == null || (target = row.GetValue(component)) == null) continue;
-                    held = row;
                     if (bracket >= 0 && target is Array rows)
                     {
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
@@ -144,6 +144,8 @@ namespace Player
                             row.SetValue(component, rows = grown);
                         }
                         target = rows.GetValue(n);
+                        var boxed = target; var array = rows;
+                        writeBack = () => array.SetValue(boxed, n);
                     }
                     else if (bracket >= 0 && target is IList list && !typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
                     {
@@ -151,7 +153,10 @@ namespace Player
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
                         while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
                         target = list[n];
+                        var boxed = target;
+                        writeBack = () => list[n] = boxed;
                     }
+                    else { var boxed = target; writeBack = () => row.SetValue(component, boxed); }
                     if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
@@ -163,8 +168,7 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
-                // A row that is a struct is held by value: the changed copy goes back into the component.
-                if (held != null && held.FieldType.IsValueType) held.SetValue(component, target);
+                if (target.GetType().IsValueType) writeBack?.Invoke();
             }
             FillPlaceholders(component, go, 0, empty);
             // TYPE.ref.member=VALUE: a setting of the object that a reference points at (a line's point count, a
@@ -214,9 +218,11 @@ namespace Player
                 if (concrete == typeof(GameObject) && parent.GetComponent<RectTransform>() != null) go.AddComponent<RectTransform>();
                 if (concrete == typeof(GameObject)) return go;
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
-                // A button is drawn by the Image on its own object, as Unity makes one.
+                // A button is drawn by the Image on its own object, as Unity makes one,
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                // ... and that Image is its target graphic (button.image), as Unity sets it.
+                if (made is Button madeButton) madeButton.targetGraphic = go.GetComponent<Image>();
                 // A renderer in a scene is drawn with a material: the blank one (or the one the blank requires) gets a blank material.
                 if (go.GetComponent<Renderer>() is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
@@ -436,7 +442,15 @@ namespace Player
         }
 
         private static bool HasMessage(GameObject target, string message) =>
-            target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+            target.GetComponents<MonoBehaviour>().Any(m => DeclaresMessage(m.GetType(), message));
+
+        // A private message of a base class counts too, as Unity calls it.
+        private static bool DeclaresMessage(Type type, string message)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                if (type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null) return true;
+            return false;
+        }
 
         // A world object is dragged with the mouse: pressed where the camera sees it (Unity's mouse messages for
         // its collider, the button for scripts that read it), then moved over a few frames with the button held, then released.
