@@ -261,5 +261,38 @@ namespace Tests
             }
             finally { SequenceController.OnSectionChanged -= changed; }
         }
+
+        // --- Chapter screens (UI Toolkit): the chapter's document, its section list and bottom tab, as its scene holds them ---
+
+        // A chapter screen of COUNT sections s0.. (named S0..), with the section controllers and fields that MORE adds.
+        static Run Chapter(string manager, int count, params string[] more)
+        {
+            string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), names = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
+            var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "Script.Audio.AudioManager", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysChapter",
+                "--add", "PhysSSCHSCChapterManager@UIDocument", "--field", "PhysSSCHSCChapterManager.m_SectionList=" + names,
+                "--field", "PhysSSCHSCChapterManager.contentSections=" + sections, "--add", manager + "@UIDocument",
+                "--field", manager + ".sectionNames=" + names, "--field", manager + ".contentSections=" + sections,
+                "--field", manager + ".PhysSSCHSCChapterManager=null" }.Concat(more).Concat(new[] { "--add", "BottomTabController" }).ToArray());
+            run.Input("frames 2");
+            return run;
+        }
+
+        // The bottom tab's button of section N (from 1), which loads that section's contents view.
+        static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
+
+        [Fact]
+        public void NuclearChapterShowsTheChosenReactionAndItsDefinition()
+        {
+            var run = Chapter("PhysHSCPart2Ch9UIDocManager", 13, "--add", "NuclearReactionController@s10",
+                "--field", "NuclearReactionController.fissionDef=Fission", "--field", "NuclearReactionController.fusionDef=Fusion");
+            run.Input(Tab(11), "click bindingEnergyDef");
+            Assert.Contains("definitionLabel text=\"Fusion\"", run.Show("UIDocument"));
+            Assert.Contains("fusionTransform", run.Show("s10"));
+            run.Input("click massDefectDef");
+            Assert.Contains("definitionLabel text=\"Fission\"", run.Show("UIDocument"));
+            Assert.DoesNotContain("fusionTransform", run.Show("s10"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
