@@ -294,5 +294,19 @@ namespace Tests
             Assert.DoesNotContain("fusionTransform", run.Show("s10"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ThermodynamicsChapterStartsPausesAndResetsTheRefrigerator()
+        {
+            var run = Chapter("PhysHSCPart2Ch1UIDocManager", 14, "--add", "RefrigeratorController@s12");
+            run.Input(Tab(13), "click startButton");
+            Assert.Contains("startButton [button] text=\"Pause\"", run.Show("UIDocument"));
+            Assert.Contains("renderImageGO", run.Show("s12"));
+            run.Input("click startButton");
+            Assert.Contains("startButton [button] text=\"Resume\"", run.Show("UIDocument"));
+            run.Input("click resetButton");
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
