@@ -308,5 +308,19 @@ namespace Tests
             Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void OpticsChapterTurnsSnellsLawArcWithinTheSlidersReversedRange()
+        {
+            var run = Chapter("PhysHSCPart2Ch6UIDocManager", 19, "--add", "Sec6SnellOrIbnSahlIsLawController@s5");
+            run.Input(Tab(6));
+            Assert.Contains("variableSliderR [slider 110 of 110..80]", run.Show("UIDocument"));
+            run.Input("set variableSliderR 100");
+            Assert.Equal(260f, GameObject.Find("arcTransform").transform.localEulerAngles.y, 2);
+            // Past the range's end the slider stays at 80.
+            run.Input("set variableSliderR 30");
+            Assert.InRange(GameObject.Find("arcTransform").transform.localEulerAngles.y, 279f, 281f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
