@@ -269,7 +269,9 @@ namespace Tests
         {
             string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), names = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
             var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
-                "--add", "Script.Audio.AudioManager", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysChapter",
+                // The chapter's PDF has not arrived: its API manager holds no PDF setup yet.
+                "--add", "ChapterAPIManager", "--field", "ChapterAPIManager.pdfDynamicSetup=null", "--field", "BottomTabController.chapterAPIManager=ChapterAPIManager",
+                "--field", manager + ".chapterAPIManager=ChapterAPIManager", "--add", "Script.Audio.AudioManager", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysChapter",
                 "--add", "PhysSSCHSCChapterManager@UIDocument", "--field", "PhysSSCHSCChapterManager.m_SectionList=" + names,
                 "--field", "PhysSSCHSCChapterManager.contentSections=" + sections, "--add", manager + "@UIDocument",
                 "--field", manager + ".sectionNames=" + names, "--field", manager + ".contentSections=" + sections,
@@ -320,6 +322,20 @@ namespace Tests
             // Past the range's end the slider stays at 80.
             run.Input("set variableSliderR 30");
             Assert.InRange(GameObject.Find("arcTransform").transform.localEulerAngles.y, 279f, 281f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LightWavesChapterOpensOnTheWaveAndTogglesItsFields()
+        {
+            var run = Chapter("PhysHSCPart2Ch7UIDocManager", 12, "--add", "Sec1ElectromagneticWaveController@s0",
+                "--field", "Sec1ElectromagneticWaveController.EMWaveObjs=emWave,electricField,magneticField,arrows");
+            // The wave runs as the section opens, so its button offers to stop it.
+            Assert.Contains("startButton [button] text=\"Stop\"", run.Show("UIDocument"));
+            run.Input("set variableToggle2 true", "set variableToggle2 false", "click startButton");
+            Assert.DoesNotContain("electricField", run.Show("s0"));
+            Assert.Contains("magneticField", run.Show("s0"));
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 }
