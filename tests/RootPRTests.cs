@@ -338,5 +338,23 @@ namespace Tests
             Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void RelativityChapterShowsTheTrainsSpeedInEachFrameOfReference()
+        {
+            var run = Chapter("PhysHSCPart2Ch8UIDocManager", 16, "--add", "Rigidbody", "--add", "TrainController@Rigidbody",
+                "--add", "Sec1InertialandNonInertialFramesController@s0", "--field", "Sec1InertialandNonInertialFramesController.trainController=Rigidbody");
+            // The inertial frame runs at its constant 5 units a second.
+            run.Input("click variable1DefButton", "frames 5");
+            var view = run.Show("UIDocument");
+            Assert.Contains("speedValue text=\"05.00\"", view);
+            Assert.Contains("breakingValue text=\"Const Speed\"", view);
+            // The non-inertial train speeds up at 2 units a second².
+            run.Input("click variable2DefButton", "frames 5");
+            view = run.Show("UIDocument");
+            Assert.Contains("accValue text=\"2\"", view);
+            Assert.Contains("breakingValue text=\"Speeding\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
