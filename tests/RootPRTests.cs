@@ -356,5 +356,20 @@ namespace Tests
             Assert.Contains("breakingValue text=\"Speeding\"", view);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void GasChapterWorksOutTheGasConstantFromTheFields()
+        {
+            var run = Chapter("PhysHscPart1Ch10UIDocManager", 15, "--add", "MagnitudeOfGasConstant@s3");
+            // At the view's starting values (a mole at STP) R = pV / nT = 8.3138.
+            run.Input(Tab(4));
+            Assert.Contains("resultLabel text=\" = 8.3138\"", run.Show("UIDocument"));
+            run.Input("set nFloatField 2");
+            Assert.Contains("resultLabel text=\" = 4.1569\"", run.Show("UIDocument"));
+            // A temperature of zero is not checked: R comes out infinite.
+            run.Input("set tFloatField 0");
+            Assert.Contains("resultLabel text=\" = Infinity\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
