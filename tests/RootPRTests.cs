@@ -371,5 +371,21 @@ namespace Tests
             Assert.Contains("resultLabel text=\" = Infinity\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void VectorChapterTiltsTheUmbrellaAgainstTheRainRelativeToTheWalker()
+        {
+            var run = Chapter("PhysHscPart1Ch2UIDocManager", 16, "--add", "CircleRotation", "--add", "RainController",
+                "--add", "PhysCh2RainEquationController@s6", "--field", "PhysCh2RainEquationController.rainGO=RainController");
+            // Rain 30 m/s and wind 10 m/s on a walker standing still: tan φ = 10 / 30.
+            run.Input(Tab(7));
+            Assert.Contains("alphaAngleValue text=\"18.43°\"", run.Show("UIDocument"));
+            // Walking at 5 m/s with the wind leaves 5 m/s across: tan φ = 5 / 30, the rain at √(5² + 30²).
+            run.Input("set personSpeedSlider 5");
+            var view = run.Show("UIDocument");
+            Assert.Contains("alphaAngleValue text=\"9.46°\"", view);
+            Assert.Contains("rainSpeedValue text=\"30.41 m/s\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
