@@ -280,6 +280,10 @@ namespace Tests
             return run;
         }
 
+        // An element of the chapter's view.
+        static UnityEngine.UIElements.VisualElement Element(string name) =>
+            Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>().Select(d => UnityEngine.UIElements.UQueryExtensions.Q(d.rootVisualElement, name)).First(e => e != null);
+
         // The bottom tab's button of section N (from 1), which loads that section's contents view.
         static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
 
@@ -385,6 +389,21 @@ namespace Tests
             var view = run.Show("UIDocument");
             Assert.Contains("alphaAngleValue text=\"9.46°\"", view);
             Assert.Contains("rainSpeedValue text=\"30.41 m/s\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MotionChapterOpensOnDistanceAndDisplacementAndShowsOrHidesEachDefinition()
+        {
+            var run = Chapter("PhysHscPart1Ch3UIDocManager", 11, "--add", "Section1Controller@s0",
+                "--field", "Section1Controller.displacementDefinition=Shortest", "--field", "Section1Controller.distanceDefinition=Path");
+            Assert.Contains("displacementDefLabel text=\"Shortest\"", run.Show("UIDocument"));
+            Assert.Contains("distanceDefLabel text=\"Path\"", run.Show("UIDocument"));
+            run.Input("click displacementButton");
+            Assert.Equal(UnityEngine.UIElements.Visibility.Hidden, Element("displacementDefLabel").style.visibility.value);
+            Assert.Equal(UnityEngine.UIElements.Visibility.Visible, Element("distanceDefLabel").style.visibility.value);
+            run.Input("click displacementButton");
+            Assert.Equal(UnityEngine.UIElements.Visibility.Visible, Element("displacementDefLabel").style.visibility.value);
             Assert.Equal(0, run.ScriptExceptions);
         }
 }
