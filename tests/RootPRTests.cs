@@ -406,5 +406,24 @@ namespace Tests
             Assert.Equal(UnityEngine.UIElements.Visibility.Visible, Element("displacementDefLabel").style.visibility.value);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void RotationChapterKeepsTheAngularMomentumAsThePersonMovesOnTheTurntable()
+        {
+            var run = Chapter("PhysHscPart1Ch4UIDocManager", 10, "--add", "AngularMomentumController@s5");
+            // L = 2500 over I = ½·100·5² + 50·5² = 2500: ω = 1, F = mrω² = 250.
+            run.Input(Tab(6));
+            Assert.Contains("wValue text=\"1.00\"", run.Show("UIDocument"));
+            Assert.Contains("fValue text=\"250.00\"", run.Show("UIDocument"));
+            // A 200 kg person: I = 6250, ω = 0.4, F = 200·5·0.16.
+            run.Input("set massOfPersonSlider 200");
+            Assert.Contains("wValue text=\"0.40\"", run.Show("UIDocument"));
+            Assert.Contains("fValue text=\"160.00\"", run.Show("UIDocument"));
+            // At the axis only the cylinder turns: ω = 2 and no force is needed.
+            run.Input("set radiusOfPersonSlider 0");
+            Assert.Contains("wValue text=\"2.00\"", run.Show("UIDocument"));
+            Assert.Contains("fValue text=\"0.00\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
