@@ -425,5 +425,22 @@ namespace Tests
             Assert.Contains("fValue text=\"0.00\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void WorkChapterWorksOutTheEfficiencyFromItsFields()
+        {
+            // The first section's work scene is not built here (its box, person and inputs), so only what follows is counted.
+            var run = Chapter("PhysHscPart1Ch5UIDocManager", 11, "--add", "WorkController@s0", "--add", "EfficiencyController@s9");
+            int before = run.ScriptExceptions;
+            // 40 W useful out of 50 W put in.
+            run.Input(Tab(10));
+            Assert.Contains("efficiencyResult text=\"80.00%\"", run.Show("UIDocument"));
+            run.Input("set totalPowerInputField 80");
+            Assert.Contains("efficiencyResult text=\"50.00%\"", run.Show("UIDocument"));
+            // No input power is not checked: the efficiency comes out infinite.
+            run.Input("set totalPowerInputField 0");
+            Assert.Contains("efficiencyResult text=\"Infinity%\"", run.Show("UIDocument"));
+            Assert.Equal(before, run.ScriptExceptions);
+        }
 }
 }
