@@ -442,5 +442,21 @@ namespace Tests
             Assert.Contains("efficiencyResult text=\"Infinity%\"", run.Show("UIDocument"));
             Assert.Equal(before, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void GravitationChapterWorksOutNewtonsForceFromTheMassesAndDistance()
+        {
+            var run = Chapter("PhysHscPart1Ch6UIDocManager", 7, "--add", "LineRenderer@s1", "--add", "M2Controller",
+                "--add", "GravitationSectionController@s1", "--field", "GravitationSectionController.m2GO=M2Controller");
+            // F = G·m1·m2 / r² with the view's starting values (G = 6.67, unit masses a unit apart).
+            run.Input(Tab(2));
+            Assert.Contains("FValue [field 6.67]", run.Show("UIDocument"));
+            run.Input("set m1Value 3");
+            Assert.Contains("FValue [field 20.01]", run.Show("UIDocument"));
+            // A zero distance is not checked: the force comes out infinite.
+            run.Input("set rValue 0");
+            Assert.Contains("FValue [field Infinity]", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
