@@ -458,5 +458,22 @@ namespace Tests
             Assert.Contains("FValue [field Infinity]", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void FluidsChapterNamesTheFlowFromTheReynoldsNumber()
+        {
+            var run = Chapter("PhysHscPart1Ch7UIDocManager", 14, "--add", "FlowOfFluidsController@s7",
+                "--field", "FlowOfFluidsController.flowTypeText=Laminar,Transitional,Turbulent");
+            run.Input(Tab(8));
+            Assert.Contains("flowLabel text=\"Laminar\"", run.Show("s7"));
+            run.Input("set xSlider 3000");
+            Assert.Contains("reValue text=\"3000.00\"", run.Show("UIDocument"));
+            Assert.Contains("flowLabel text=\"Transitional\"", run.Show("s7"));
+            // Past the slider's end the number stays at 6000: turbulent.
+            run.Input("set xSlider 9000");
+            Assert.Contains("reValue text=\"6000.00\"", run.Show("UIDocument"));
+            Assert.Contains("flowLabel text=\"Turbulent\"", run.Show("s7"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
