@@ -475,5 +475,19 @@ namespace Tests
             Assert.Contains("flowLabel text=\"Turbulent\"", run.Show("s7"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void OscillationChapterStretchesTheVerticalSpringByMgOverK()
+        {
+            var run = Chapter("PhysHscPart1Ch8UIDocManager", 14, "--add", "OscillationOfVerticalSpring@s7");
+            // The lowest point hangs m·g/k below the spring's rest: 5·9.81/50 = 0.98.
+            run.Input(Tab(8), "set gSlider 50", "frames 1");
+            Assert.Contains("lowPoint pos=(0.00, -0.98, 0.00)", run.Show("s7"));
+            Assert.Contains("kText text=\"k = 50\"", run.Show("s7"));
+            run.Input("set ySlider 15", "frames 1");
+            Assert.Contains("lowPoint pos=(0.00, -2.94, 0.00)", run.Show("s7"));
+            Assert.Contains("systemEquilibrium pos=(0.00, -1.47, 0.00)", run.Show("s7"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
