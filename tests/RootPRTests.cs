@@ -489,5 +489,23 @@ namespace Tests
             Assert.Contains("systemEquilibrium pos=(0.00, -1.47, 0.00)", run.Show("s7"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SoundChapterSoundsTheTunedForkAndItsOctave()
+        {
+            var run = Chapter("PhysHscPart1Ch9UIDocManager", 16, "--add", "HarmonicsandMusicalScaleController@s14");
+            // The tuned fork sounds 256 Hz on both sides.
+            run.Input(Tab(15));
+            var view = run.Show("UIDocument");
+            Assert.Contains("frequencyFieldL [field 256]", view);
+            Assert.Contains("bfValue text=\"256\"", view);
+            Assert.Contains("rfValue text=\"0\"", view);
+            // Its octave joins at 512 Hz; the untuned fork at 300 Hz.
+            run.Input("click eighthButton");
+            Assert.Contains("rfValue text=\"512\"", run.Show("UIDocument"));
+            run.Input("click untunedButton");
+            Assert.Contains("rfValue text=\"300\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
