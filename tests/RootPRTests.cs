@@ -507,5 +507,15 @@ namespace Tests
             Assert.Contains("rfValue text=\"300\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void PhysicsMenuButtonGoesBackToTheMenuScene()
+        {
+            var run = Run.Start("--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysicMenu",
+                "--add", "PhysicMenuManager@UIDocument", "--field", "PhysicMenuManager.menuScene=MenuScene");
+            run.Input("click MenuBtn", "frames 2");
+            Assert.Equal("MenuScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
