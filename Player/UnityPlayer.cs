@@ -122,7 +122,7 @@ namespace Player
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
-                    // array of rows grows to hold row N), as the Inspector draws it.
+                    // array or list of rows grows to hold row N), as the Inspector draws it.
                     string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
                     int bracket = path == null ? -1 : path.IndexOf('[');
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
@@ -138,6 +138,12 @@ namespace Player
                             row.SetValue(component, rows = grown);
                         }
                         target = rows.GetValue(n);
+                    }
+                    else if (bracket >= 0 && target is IList list)
+                    {
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        while (list.Count <= n) list.Add(Activator.CreateInstance(row.FieldType.GetGenericArguments()[0]));
+                        target = list[n];
                     }
                     if (target == null || target is Object) continue;
                 }

@@ -280,6 +280,27 @@ namespace Tests
             return run;
         }
 
+        // A uGUI chapter (the chapter's own section manager) of COUNT sections s0.., whose first section's subsection
+        // buttons (Button(Clone)#N) are NAMES and its panels PANELS, with the section controllers and fields that MORE adds.
+        static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
+        {
+            string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), titles = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
+            var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "ChapterAPIManager", "--field", "ChapterAPIManager.pdfDynamicSetup=null", "--field", "BottomTabController.chapterAPIManager=ChapterAPIManager",
+                "--add", "Script.Audio.AudioManager", "--add", "UIInteractions.UIInteractionController",
+                "--field", "UIInteractionController.definitionTextField=definitionPanel/definitionText", "--add", "FormulaSelectorInfoController",
+                "--add", manager, "--field", manager + ".m_SectionList=" + titles, "--field", manager + ".contentSections=" + sections,
+                "--field", manager + ".sectionUIInteraction=null", "--field", manager + ".uiManagerSubSectionHandler=null",
+                // The subsection bar builds its buttons from the scene's button prefab.
+                "--add", "Button", "--add", "Utilities.UIManagerSubSectionHandler", "--field", "UIManagerSubSectionHandler.UseUIManagerSubSections=true",
+                "--field", "UIManagerSubSectionHandler.sectionButtonListSource=null", "--field", "UIManagerSubSectionHandler.sectionListSource=null",
+                "--field", "UIManagerSubSectionHandler.subSectionButton=Button", "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionNames=" + names,
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionPanels=" + panels }
+                .Concat(more).Concat(new[] { "--add", "BottomTabController" }).ToArray());
+            run.Input("frames 3");
+            return run;
+        }
+
         // An element of the chapter's view.
         static UnityEngine.UIElements.VisualElement Element(string name) =>
             Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>().Select(d => UnityEngine.UIElements.UQueryExtensions.Q(d.rootVisualElement, name)).First(e => e != null);
@@ -515,6 +536,23 @@ namespace Tests
                 "--add", "PhysicMenuManager@UIDocument", "--field", "PhysicMenuManager.menuScene=MenuScene");
             run.Input("click MenuBtn", "frames 2");
             Assert.Equal("MenuScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectrostaticsChapterShowsEachSubsectionsDefinitionAndPanel()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "Sec1PointChargeController.pointChargeDefinition=PointCharge", "--field", "Sec1PointChargeController.positiveDef=Positive");
+            // The section opens with no definition shown.
+            Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
+            run.Input("click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"PointCharge\"", run.Show("definitionPanel"));
+            // The positive charge's subsection shows its own panel alone.
+            run.Input("click \"Button(Clone)#3\"");
+            Assert.Contains("definitionText text=\"Positive\"", run.Show("definitionPanel"));
+            Assert.Contains("p1", run.Show("UIManagerSubSectionHandler"));
+            Assert.DoesNotContain("p2", run.Show("UIManagerSubSectionHandler"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 }
