@@ -555,5 +555,20 @@ namespace Tests
             Assert.DoesNotContain("p2", run.Show("UIManagerSubSectionHandler"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void CurrentChapterWorksOutTheWiresResistanceFromItsSliders()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller");
+            // R = ρL/A: 5 Ωcm over 0.5 cm of a 0.2 cm² wire.
+            run.Input("set uiSliders_Pooled_0/slider 5", "set uiSliders_Pooled_1/slider 0.5");
+            Assert.Contains("tmpText text=\"R = 5.00 (0.50/0.20)\"", run.Show("uiTMPGUIs_Pooled_1"));
+            Assert.Contains("tmpText text=\"R= 12.50 Ω(ohms)\"", run.Show("uiTMPGUIs_Pooled_2"));
+            // The area slider stops at its 1 cm² end.
+            run.Input("set uiSliders_Pooled_2/slider 4");
+            Assert.Contains("tmpText text=\"R= 2.50 Ω(ohms)\"", run.Show("uiTMPGUIs_Pooled_2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
