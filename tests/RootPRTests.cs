@@ -570,5 +570,25 @@ namespace Tests
             Assert.Contains("tmpText text=\"R= 2.50 Ω(ohms)\"", run.Show("uiTMPGUIs_Pooled_2"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void MagnetismChapterCyclesOerstedsCurrentOffLeftRight()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch4UIDocManager", 21, "a", "", "--add", "ForceFieldSpawner", "--field", "ForceFieldSpawner.isPositiveCharge=true,false",
+                "--add", "ForceFieldArrow", "--field", "ForceFieldArrow.chargePolarity=true,false", "--add", "Sec1OerstedExperimentController@s0",
+                "--field", "Sec1OerstedExperimentController.chargeTransformsLocla=c1,c2", "--field", "Sec1OerstedExperimentController.forceFieldSpawner=ForceFieldSpawner",
+                "--field", "Sec1OerstedExperimentController.forceFieldArrow=ForceFieldArrow", "--field", "Sec1OerstedExperimentController.definition=Oersted");
+            Assert.Contains("buttonText text=\"Switch On\"", run.Show("uiButtons_Pooled_0"));
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Switch Direction\"", run.Show("uiButtons_Pooled_0"));
+            Assert.True(GameObject.Find("ForceFieldArrow").GetComponent<ForceFieldArrow>().chargePolarity[0]);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Switch Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.False(GameObject.Find("ForceFieldArrow").GetComponent<ForceFieldArrow>().chargePolarity[0]);
+            run.Input("click uiButtons_Pooled_0/button", "click \"Button(Clone)\"");
+            Assert.Contains("buttonText text=\"Switch On\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("definitionText text=\"Oersted\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
