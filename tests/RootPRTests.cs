@@ -590,5 +590,16 @@ namespace Tests
             Assert.Contains("definitionText text=\"Oersted\"", run.Show("definitionPanel"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void InductionChapterOpensOnItsDefinitionButton()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--add", "Sec1ElectromagneticInductionController@s0",
+                "--field", "Sec1ElectromagneticInductionController.definition=Induction");
+            Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
+            run.Input("click \"Button(Clone)\"");
+            Assert.Contains("definitionText text=\"Induction\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
