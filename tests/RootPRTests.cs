@@ -594,8 +594,11 @@ namespace Tests
         [Fact]
         public void InductionChapterOpensOnItsDefinitionButton()
         {
-            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--add", "Sec1ElectromagneticInductionController@s0",
-                "--field", "Sec1ElectromagneticInductionController.definition=Induction");
+            // The magnet and the coil, each dragged by the hand.
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--add", "Utilities.ObjectDragController", "--add", "Utilities.TextureScroller",
+                "--add", "Utilities.ObjectDragController@TextureScroller", "--add", "Sec1ElectromagneticInductionController@s0",
+                "--field", "Sec1ElectromagneticInductionController.coil=TextureScroller", "--field", "Sec1ElectromagneticInductionController.magnet=ObjectDragController",
+                "--field", "Sec1ElectromagneticInductionController.textureScrollerCoil=TextureScroller", "--field", "Sec1ElectromagneticInductionController.definition=Induction");
             Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
             run.Input("click \"Button(Clone)\"");
             Assert.Contains("definitionText text=\"Induction\"", run.Show("definitionPanel"));
