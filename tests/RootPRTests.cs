@@ -604,5 +604,18 @@ namespace Tests
             Assert.Contains("definitionText text=\"Induction\"", run.Show("definitionPanel"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "Sec1PointChargeController.negativeDef=Negative");
+            // The subsection buttons are wired a tenth of a second after they appear.
+            run.Input("frames 10", "click \"Button(Clone)#4\"");
+            Assert.Contains("definitionText text=\"Negative\"", run.Show("definitionPanel"));
+            Assert.Contains("p2", run.Show("UIManagerSubSectionHandler"));
+            Assert.DoesNotContain("p1", run.Show("UIManagerSubSectionHandler"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
