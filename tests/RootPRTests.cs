@@ -617,5 +617,17 @@ namespace Tests
             Assert.DoesNotContain("p1", run.Show("UIManagerSubSectionHandler"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SecondaryCurrentChapterShowsTheResistanceDefinitionWithTheHeatOff()
+        {
+            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "Sec1EffectofTemperatureonResistanceController.resistanceDef=Resistance");
+            run.Input("frames 10", "click \"Button(Clone)#1\"");
+            Assert.Contains("definitionText text=\"Resistance\"", run.Show("definitionPanel"));
+            Assert.DoesNotContain("heatSource", run.Show("s0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
