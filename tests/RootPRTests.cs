@@ -629,5 +629,39 @@ namespace Tests
             Assert.DoesNotContain("heatSource", run.Show("s0"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Scene pieces that move by themselves or follow the hand ---
+
+        [Fact]
+        public void PulledObjectFollowsThePointer()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10", "--add", "PullControl");
+            run.Input("drag PullControl 100 0");
+            Assert.Contains("PullControl pos=(1.07, 0.00, 0.00)", run.Show("PullControl"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RiverTextureScrollsAndWrapsBackPastItsLeftEdge()
+        {
+            // 6 units a second from x = -8: past -10 after a third of a second, it starts again at 10.
+            var run = Run.Start("--add", "RiverTextureScrolls", "--field", "RiverTextureScrolls.riverSpeed=-6", "--field", "RiverTextureScrolls.position=-8,0,0");
+            run.Input("frames 60");
+            Assert.Contains("RiverTextureScrolls pos=(5.90, 0.00, 0.00)", run.Show("RiverTextureScrolls"));
+        }
+
+        [Fact]
+        public void SatelliteCirclesTheTurningEarth()
+        {
+            var run = Run.Start("--add", "RotateEarth", "--add", "RotateSatellite", "--field", "RotateSatellite.targetObject=RotateEarth",
+                "--field", "RotateSatellite.rotationSpeed=90", "--field", "RotateSatellite.position=5,0,0");
+            // A quarter turn in a second (the start's frame and 59 more), facing the earth; the earth turns 10° a second.
+            run.Input("frames 59");
+            var satellite = GameObject.Find("RotateSatellite").transform.position;
+            Assert.Equal(0f, satellite.x, 2);
+            Assert.Equal(-5f, satellite.z, 2);
+            Assert.Equal(1f, GameObject.Find("RotateSatellite").transform.forward.z, 2);
+            Assert.Equal(350f, GameObject.Find("RotateEarth").transform.eulerAngles.z, 0);
+        }
 }
 }
