@@ -663,5 +663,27 @@ namespace Tests
             Assert.Equal(1f, GameObject.Find("RotateSatellite").transform.forward.z, 2);
             Assert.Equal(350f, GameObject.Find("RotateEarth").transform.eulerAngles.z, 0);
         }
+
+        [Fact]
+        public void DecayControlsSetTheAtomScaleAndTheDecayProbability()
+        {
+            var run = Run.Start("--add", "TextMeshPro", "--add", "Slider", "--field", "Slider.m_MaxValue=10000", "--field", "Slider.m_WholeNumbers=true",
+                "--add", "RadioactiveDecayGraph2", "--field", "RadioactiveDecayGraph2.gridLabelPrefab=TextMeshPro",
+                "--field", "RadioactiveDecayGraph2.atomRangeTexts=" + string.Join(",", Enumerable.Range(0, 11).Select(i => "range" + i)),
+                "--add", "RadioactiveDecayUIController@RadioactiveDecayGraph2", "--field", "RadioactiveDecayUIController.initialAtomsSlider=Slider");
+            // 5000 atoms: the scale climbs in steps of 500 up to 5000.
+            run.Input("set Slider 5000");
+            var graph = run.Show("RadioactiveDecayGraph2");
+            Assert.Contains("initialAtomsSliderValue text=\"5000\"", graph);
+            Assert.Contains("range1 text=\"500\"", graph);
+            Assert.Contains("range10 text=\"5000\"", graph);
+            // Under 500 atoms the step rounds down to nothing.
+            run.Input("set Slider 400");
+            Assert.Contains("range10 text=\"0\"", run.Show("RadioactiveDecayGraph2"));
+            run.Input("set decayProbabilitySlider 0.25");
+            Assert.Contains("decayProbabilitySliderValue text=\"0.250\"", run.Show("RadioactiveDecayGraph2"));
+            Assert.Equal(0.25f, GameObject.Find("RadioactiveDecayGraph2").GetComponent<RadioactiveDecayGraph2>().radioactiveDecay.decayProbability, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
