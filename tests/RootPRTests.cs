@@ -685,5 +685,19 @@ namespace Tests
             Assert.Equal(0.25f, GameObject.Find("RadioactiveDecayGraph2").GetComponent<RadioactiveDecayGraph2>().radioactiveDecay.decayProbability, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void DraggingTheHandTurnsTheTargetsAboutTheVertical()
+        {
+            var run = Run.Start("--add", "EventSystem", "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "PullControl", "--add", "RotateOnDrag", "--field", "RotateOnDrag.m_TargetObjects=cube",
+                "--add", "RotateOnDrags", "--field", "RotateOnDrags.m_TargetObjects=cube2");
+            // The hand moves 100 px right while held, at 10° a pixel a second: 100 · 10 / 60 = 16.67° for each target.
+            run.Input("drag PullControl 100 0", "frames 1");
+            float turned = GameObject.Find("cube").transform.eulerAngles.y;
+            Assert.Equal(16.67f, turned, 1);
+            Assert.Equal(turned, GameObject.Find("cube2").transform.eulerAngles.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
