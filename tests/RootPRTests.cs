@@ -713,5 +713,18 @@ namespace Tests
             Assert.Contains("teText text=\"-9.810\"", readout);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void PhotonSpawnerFiresPhotonsAtItsRateAndSpeed()
+        {
+            var run = Run.Start("--add", "PhotonController", "--add", "PhotonSpawner", "--field", "PhotonSpawner.photonPrefab=PhotonController");
+            // Two a second at 5 units a second: after a second the first has flown half a second, the second just left.
+            run.Input("frames 59");
+            var photons = Object.FindObjectsOfType<PhotonController>().Where(p => p.name == "PhotonController(Clone)").OrderByDescending(p => p.transform.position.z).ToList();
+            Assert.Equal(2, photons.Count);
+            Assert.Equal(2.5f, photons[0].transform.position.z, 1);
+            Assert.Equal(5f, photons[1].speed);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
