@@ -726,5 +726,16 @@ namespace Tests
             Assert.Equal(5f, photons[1].speed);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TimelinePlaysWhileItsObjectIsShown()
+        {
+            var run = Run.Start("--add", "PlayableDirector", "--add", "PlayTimeline", "--field", "PlayTimeline.director=PlayableDirector");
+            var director = GameObject.Find("PlayableDirector").GetComponent<UnityEngine.Playables.PlayableDirector>();
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            GameObject.Find("PlayTimeline").SetActive(false);
+            Assert.NotEqual(UnityEngine.Playables.PlayState.Playing, director.state);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
