@@ -737,5 +737,19 @@ namespace Tests
             Assert.NotEqual(UnityEngine.Playables.PlayState.Playing, director.state);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void PseudoForceArrowPointsOutwardFromTheRotatingFrame()
+        {
+            // A 1 kg body 2 m from the axis of a frame turning 90° a second: centrifugal m·ω²·r = 4.93 N outward, drawn at 1/100.
+            var run = Run.Start("--add", "RotatingFrame", "--field", "RotatingFrame.rotationSpeed=90", "--add", "LineRenderer", "--add", "Rigidbody",
+                "--add", "PseudoForceVisualizer@Rigidbody", "--field", "PseudoForceVisualizer.position=2,0,0",
+                "--field", "PseudoForceVisualizer.rotatingFrame=RotatingFrame", "--field", "PseudoForceVisualizer.centrifugalArrow=LineRenderer");
+            run.Input("frames 2");
+            var arrow = GameObject.Find("LineRenderer").GetComponent<LineRenderer>();
+            Assert.Equal(2f, arrow.GetPosition(0).x, 3);
+            Assert.Equal(2f + 0.0493f, arrow.GetPosition(1).x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
