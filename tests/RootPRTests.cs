@@ -751,5 +751,45 @@ namespace Tests
             Assert.Equal(2f + 0.0493f, arrow.GetPosition(1).x, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void RotatorsAndTheBreathingSpineRunByThemselves()
+        {
+            // Rotated turns 50° a second about x; the pressure lab's spine stretches towards 1.2 over 2 s and back.
+            var run = Run.Start("--add", "Rotated", "--add", "PressureController");
+            run.Input("frames 59");
+            Assert.Equal(50f, GameObject.Find("Rotated").transform.eulerAngles.x, 0);
+            Assert.Equal(1.1f, GameObject.Find("spine").transform.localScale.z, 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InertialAndRotatingCamerasSplitTheScreenAndTheSecondFollowsTheFrame()
+        {
+            var run = Run.Start("--add", "Camera", "--add", "Phy2Ch8CameraManager", "--field", "Phy2Ch8CameraManager.inertialCam=Camera",
+                "--field", "Phy2Ch8CameraManager.position=3,0,0");
+            run.Input("frames 1");
+            Assert.Equal(new Rect(0f, 0f, 0.5f, 1f), GameObject.Find("Camera").GetComponent<Camera>().rect);
+            var second = GameObject.Find("nonInertialCam").GetComponent<Camera>();
+            Assert.Equal(new Rect(0.5f, 0f, 0.5f, 1f), second.rect);
+            // 8 above and 8 behind the rotating frame, looking at it.
+            Assert.Equal(GameObject.Find("rotatingFrame").transform.position + new Vector3(0, 8, -8), second.transform.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ShaderDrivenLabsHandTheirSettingsToTheirMaterials()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", "PolarizationSimulator@MeshRenderer", "--field", "PolarizationSimulator.polarizer2Angle=45",
+                "--add", "RodHeatController_Legacy_Shader", "--field", "RodHeatController_Legacy_Shader.heatAmount=0.7");
+            run.Input("frames 1");
+            var polarizer = GameObject.Find("MeshRenderer").GetComponent<PolarizationSimulator>().material;
+            Assert.Equal(45f, polarizer.GetFloat("_Polarizer2Angle"));
+            Assert.Equal(3, polarizer.GetInt("_NumPolarizers"));
+            var rod = GameObject.Find("rod").GetComponent<Renderer>().material;
+            Assert.Equal(0.7f, rod.GetFloat("_HeatAmount"));
+            Assert.Equal(new Vector4(1, 0, 0, 0), rod.GetVector("_HeatDirection"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
