@@ -791,5 +791,19 @@ namespace Tests
             Assert.Equal(new Vector4(1, 0, 0, 0), rod.GetVector("_HeatDirection"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void RepellingParticleHeadsOffEveryTwoSecondsAtItsSpeed()
+        {
+            // It waits out its first 2 s without moving, then runs off at 5 units a second, turning as it goes, in the plane.
+            var run = Run.Start("--add", "RepulsionMovement");
+            run.Input("frames 110");
+            Assert.Equal(Vector3.zero, GameObject.Find("RepulsionMovement").transform.position);
+            run.Input("frames 69");
+            var place = GameObject.Find("RepulsionMovement").transform.position;
+            Assert.InRange(place.magnitude, 1f, 5.01f);
+            Assert.Equal(0f, place.z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
