@@ -805,5 +805,21 @@ namespace Tests
             Assert.Equal(0f, place.z, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void FluidsChapterReadsTheViscosityFromTheDraggedLayer()
+        {
+            var run = Chapter("PhysHscPart1Ch7UIDocManager", 14, "--add", "Dragger", "--add", "SlidingBody@Dragger",
+                "--add", "CoefficientOfViscosityController@s10", "--field", "CoefficientOfViscosityController.slidingBody=Dragger");
+            // Dragged 12 px a frame: 0.2 units a second; the coefficient is v / 3.2.
+            run.Input(Tab(11), "drag Dragger 60 0");
+            var view = run.Show("UIDocument");
+            Assert.Contains("dvValue text=\"0.20\"", view);
+            Assert.Contains("cValue text=\"0.06\"", view);
+            Assert.NotEqual(0f, GameObject.Find("Dragger").transform.localPosition.x);
+            run.Input("click resetButton");
+            Assert.Equal(Vector3.zero, GameObject.Find("Dragger").transform.localPosition);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
