@@ -821,5 +821,20 @@ namespace Tests
             Assert.Equal(Vector3.zero, GameObject.Find("Dragger").transform.localPosition);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ChapterKeepsTheShownSectionWhenItsTabIsChosenAgain()
+        {
+            var run = Chapter("PhysHSCPart2Ch9UIDocManager", 13, "--add", "NuclearReactionController@s10", "--field", "NuclearReactionController.fusionDef=Fusion");
+            run.Input(Tab(11), "click bindingEnergyDef");
+            // The same tab again reloads nothing: the definition stays.
+            run.Input(Tab(11));
+            Assert.Contains("definitionLabel text=\"Fusion\"", run.Show("UIDocument"));
+            // Another tab loads its own contents in place of these.
+            run.Input(Tab(12));
+            Assert.Contains("chainReactionDef [button]", run.Show("UIDocument"));
+            Assert.DoesNotContain("bindingEnergyDef", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
