@@ -836,5 +836,19 @@ namespace Tests
             Assert.DoesNotContain("bindingEnergyDef", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ChapterWithoutTheBottomTabBuildsItsOwnNavigationAndOpensTheFirstSection()
+        {
+            var run = Chapter("PhysHSCPart2Ch7UIDocManager", 12, "--field", "PhysHSCPart2Ch7UIDocManager.useUGUI=false",
+                "--field", "PhysHSCPart2Ch7UIDocManager.ChapterName=Light", "--add", "Sec1ElectromagneticWaveController@s0",
+                "--field", "Sec1ElectromagneticWaveController.EMWaveObjs=emWave,electricField,magneticField,arrows");
+            var view = run.Show("UIDocument");
+            Assert.Contains("chapterName text=\"Light\"", view);
+            Assert.Equal(12, ((UnityEngine.UIElements.ScrollView)Element("navScrollView")).contentContainer.Children().Count());
+            Assert.Contains("(Button) [button] text=\"S11\"", view);
+            Assert.Contains("startButton [button] text=\"Stop\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }
