@@ -103,7 +103,7 @@ namespace Player
             int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
             var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
             var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            var go = at >= 0 ? FindOrMake(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
@@ -137,7 +137,8 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                     }
-                    if (target == null || target is Object) continue;
+                    // A component that a reference holds (a slider of the panel) takes its values as the Inspector shows them.
+                    if (target == null || target is Object && !(target is Component)) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
                 // TYPE.tag=TAG and TYPE.position=(X,Y,Z): the object's tag and place, as the scene gives a camera
@@ -151,6 +152,19 @@ namespace Player
             }
             FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);
+        }
+
+        // TYPE@NAME where no object NAME is yet: a new one of that name (PARENT/NAME: under PARENT), as a scene names a label.
+        private static GameObject FindOrMake(string path)
+        {
+            try { return Find(path); }
+            catch (PlayerInputException)
+            {
+                int slash = path.LastIndexOf('/');
+                var go = new GameObject(path.Substring(slash + 1));
+                if (slash > 0) go.transform.SetParent(FindOrMake(path.Substring(0, slash)).transform, false);
+                return go;
+            }
         }
 
         // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
@@ -187,7 +201,7 @@ namespace Player
                 if (concrete == typeof(GameObject)) return go;
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
                 // A button is drawn by the Image on its own object, as Unity makes one.
-                if (concrete == typeof(Button)) go.AddComponent<Image>();
+                if (concrete == typeof(Button)) go.AddComponent<Button>().targetGraphic = go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
                 // A renderer in a scene is drawn with a material: the blank one gets a blank material.
                 if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
@@ -250,6 +264,8 @@ namespace Player
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
+            // A row that is made from its text (a dropdown's option), as the Inspector lists it.
+            if (type.GetConstructor(new[] { typeof(string) }) is ConstructorInfo fromText) return fromText.Invoke(new object[] { text });
             throw new ArgumentException($"can't set a {type.Name} from the command line");
         }
 

@@ -444,5 +444,112 @@ namespace Tests
             Assert.Contains("pH 5.00", run.Show("vessel1"));
             Assert.Equal(0, run.ScriptExceptions);
         }
-}
+        // --- Chapter six labs whose panels hold sliders with their ranges, dropdown options and loose labels ---
+
+        private static Run StartYieldLab() => StartLab(Six + "YieldConceptLab", "values=v0,v1,v2", "values[0].m_MaxValue=50",
+            "values[1].m_MaxValue=100", "values[2].m_MaxValue=100", "inputs=i0,i1,i2", "labels=l0,l1,l2", "barLabels=b0,b1,b2", "fills=f0,f1,f2");
+
+        [Fact]
+        public void YieldOfTwoGramsOfMagnesiumIsThreeAndAThirdGramsOfOxideInTheory()
+        {
+            var run = StartYieldLab();
+            run.Input("click reset");
+            Assert.Contains(@"\\eta=\\frac{3.25}{3.333333}\\times100=97.5\\%", run.Show("formula"));
+
+            run.Input("type actualInput 1.625");
+            Assert.Contains(@"\\times100=48.75\\%", run.Show("formula"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void YieldRefusesAnActualYieldAboveTheTheoreticalOne()
+        {
+            var run = StartYieldLab();
+            run.Input("click reset", "type actualInput 99");
+
+            Assert.Contains("[input \"৩.২৫\"]", run.Show("actualInput"));
+            Assert.DoesNotContain("feedback text=\"\"", run.Show("feedback"));
+            Assert.Contains(@"=97.5\\%", run.Show("formula"));
+        }
+
+        private static Run StartCompositionLab() => StartLab(Six + "CompositionConceptLab", "sample=sample",
+            "sample.m_Options=water,glucose,benzene", "mass=mass", "mass.m_MinValue=1", "mass.m_MaxValue=500", "mass.m_Value=100", "multiple=multiple",
+            "multiple.m_MinValue=1", "multiple.m_MaxValue=6", "multiple.m_Value=1", "multiple.m_WholeNumbers=true", "modes=m0,m1,m2", "rowLabels=r0,r1,r2",
+            "bars=g0/b0,g1/b1,g2/b2");
+
+        [Fact]
+        public void CompositionWaterIsEightyNinePercentOxygenByMassAndGlucoseIsSixTimesItsEmpiricalFormula()
+        {
+            var run = StartCompositionLab();
+            run.Input("type massInput 36");
+            Assert.Contains("O: </font>88<font=\\\"LiberationSans SDF\\\">.</font>888889", run.Show("r1"));
+            Assert.Contains("32<font", run.Show("r1"));
+
+            run.Input("set sample 1", "click m2", "set multiple 6");
+            Assert.Contains(" = C6H12O6</font>", run.Show("steps"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CompositionChecksTheMultipleAndKeepsTheMassInItsRange()
+        {
+            var run = StartCompositionLab();
+            run.Input("type massInput 900");
+            Assert.Contains("[slider 100 of 1..500]", run.Show("mass"));
+
+            run.Input("set sample 1", "click m2", "set multiple 5", "click check");
+            string wrong = run.Show("feedback");
+            run.Input("set multiple 6", "click check");
+            Assert.NotEqual(wrong, run.Show("feedback"));
+        }
+
+        [Fact]
+        public void MathModuleShowsOneSubmoduleAndItsNumberOfEleven()
+        {
+            const string M = "ChapterSixMathModule";
+            var run = Run.Start("--add", Six + M, "--field", M + ".submodules=panel/s0,panel/s1,panel/s2",
+                "--field", M + ".categoryButtons=c0,c1,c2", "--add", "TMPro.TextMeshProUGUI@panel/Progress");
+            run.Input("click c2");
+
+            var panel = run.Show("panel");
+            Assert.DoesNotContain("s0", panel);
+            Assert.Contains("s2", panel);
+            Assert.Contains("3<font=\\\"LiberationSans SDF\\\"> / </font>11", run.Show("Progress"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MolarityTwoPinchesOfSodiumHydroxideTippedInAreAThousandthOfAMole()
+        {
+            var run = StartLab(Six + "MolarityLab");
+            run.Input("click pinchButton", "click pinchButton", "frames 5");
+            Assert.Contains("0<font=\\\"LiberationSans SDF\\\">.</font>05", run.Show("scaleText"));
+
+            string before = run.Show("feedback");
+            run.Input("drag boat 0 0", "frames 90", "click sealButton");
+            Assert.Contains(" n = </font>0<font=\\\"LiberationSans SDF\\\">.</font>001<", run.Show("nText"));
+            // Sealed below the mark: the lab asks for more water.
+            Assert.NotEqual(before, run.Show("feedback"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MetallicBondHeatReachesTheFarEndOnlyWhileHeatingAndReversingSwapsTheTerminals()
+        {
+            const string T = "MetallicBondLabController";
+            var run = StartLab("WellaLio.Chemistry." + T, "stationButtons=s0,s1,s2", "answerButtons=a0,a1", "ions=i0,i1,i2,i3,i4",
+                "heatProgress=heatBar/heatProgress");
+            var lab = (WellaLio.Chemistry.MetallicBondLabController)run.Player.Added["WellaLio.Chemistry." + T];
+            run.Input("click s2", "frames 60");
+            Assert.Equal(0f, lab.HeatAtFarEnd);
+
+            run.Input("click actionButton", "frames 120");
+            Assert.True(lab.HeatAtFarEnd > 0f);
+
+            run.Input("click s1", "click actionButton", "click reverseButton");
+            Assert.Contains("text=\"<font=\\\"LiberationSans SDF\\\">+</font>\"", run.Show("leftTerminal"));
+            Assert.Contains("<font=\\\"MathFont\\\">←</font>", run.Show("flowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
 }
