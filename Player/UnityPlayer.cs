@@ -108,6 +108,8 @@ namespace Player
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
+            // A renderer that a scene holds is drawn with a material, as a placeholder renderer is.
+            if (component is Renderer drawn && drawn.sharedMaterial == null) drawn.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
             Added[typeName] = component;
             var empty = new HashSet<string>();
             foreach (var f in fields)

@@ -551,5 +551,341 @@ namespace Tests
             Assert.Contains("<font=\\\"MathFont\\\">←</font>", run.Show("flowText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // --- Chemistry/ scene pieces: each sits on the object whose components it reads, as its scene puts them ---
+
+        private static T Added<T>(Run run, string key) where T : UnityEngine.Component => (T)run.Player.Added[key];
+        private static string Frames(int n) => "frames " + n;
+
+        [Fact]
+        public void ColorLerpTurnsTheTopTowardItsEndAboveHalfFillAndBackBelow()
+        {
+            var run = Run.Start("--add", "Chemistry.LiquidFillController_3", "--field", "LiquidFillController_3.fillLevel=0.8",
+                "--add", "Chemistry.ColorLerp@LiquidFillController_3", "--field", "ColorLerp.endColor=#FF0000");
+            var fill = Added<Chemistry.LiquidFillController_3>(run, "Chemistry.LiquidFillController_3");
+            var start = new UnityEngine.Color(0f, 1f, 0f, 0.4f);
+            run.Input(Frames(30));
+            Assert.True(fill.topColor.r > start.r && fill.topColor.r < 1f);
+
+            fill.fillLevel = 0.2f;
+            run.Input(Frames(1));
+            Assert.Equal(start, fill.topColor);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BottomMiddleColorSnapsAtOrBelowItsThresholdAndResetRestoresTheStart()
+        {
+            var run = Run.Start("--add", "Chemistry.LiquidFillController_3", "--field", "LiquidFillController_3.fillLevel=0.5",
+                "--add", "Chemistry.Bottom_Middle_Color@LiquidFillController_3", "--field", "Bottom_Middle_Color.MIddle_endColor=#FF0000",
+                "--field", "Bottom_Middle_Color.Bottom_endColor=#00FF00");
+            var fill = Added<Chemistry.LiquidFillController_3>(run, "Chemistry.LiquidFillController_3");
+            var startMiddle = fill.middleColor;
+            run.Input(Frames(2));
+            Assert.Equal(UnityEngine.Color.red, fill.middleColor);
+            Assert.Equal(UnityEngine.Color.green, fill.bottomColor);
+
+            Added<Chemistry.Bottom_Middle_Color>(run, "Chemistry.Bottom_Middle_Color@LiquidFillController_3").Reset();
+            fill.fillLevel = 0.9f;
+            run.Input(Frames(2));
+            Assert.NotEqual(UnityEngine.Color.red, fill.middleColor);
+            Assert.NotEqual(startMiddle, fill.middleColor);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PaperChromatographyMovesTheMiddleOnlyOnceTheBottomIsNearItsEnd()
+        {
+            Chemistry.LiquidFillController_3 Fill(string bottomEnd, out Run run)
+            {
+                run = Run.Start("--add", "Chemistry.LiquidFillController_3", "--add", "Chemistry.paperChromatography@LiquidFillController_3",
+                    "--field", "paperChromatography.BottomEndColor=" + bottomEnd, "--field", "paperChromatography.MiddleEndColor=#FF0000");
+                return Added<Chemistry.LiquidFillController_3>(run, "Chemistry.LiquidFillController_3");
+            }
+            var far = Fill("#FF0000", out var r1);
+            var middle = far.middleColor;
+            r1.Input(Frames(20));
+            Assert.Equal(middle, far.middleColor);
+
+            var near = Fill("(0,0,0.95,1)", out var r2);
+            r2.Input(Frames(20));
+            Assert.True(near.middleColor.r > 0f);
+            Assert.Equal(0, r2.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ButtonColorResetMarksTheFirstImageSelectedAndTheRestInteractable()
+        {
+            var run = Run.Start("--add", "Chemistry.ButtonColorResetOnStart", "--field", "ButtonColorResetOnStart.SelectedColor=#FF0000",
+                "--field", "ButtonColorResetOnStart.InteractableColor=#0000FF",
+                "--add", "UnityEngine.UI.Image@ButtonColorResetOnStart/b0", "--add", "UnityEngine.UI.Image@ButtonColorResetOnStart/b1",
+                "--add", "UnityEngine.UI.Image@ButtonColorResetOnStart/b2");
+            var images = UnityEngine.GameObject.Find("ButtonColorResetOnStart").GetComponentsInChildren<UnityEngine.UI.Image>();
+            Assert.Equal(UnityEngine.Color.red, images[0].color);
+            Assert.Equal(UnityEngine.Color.blue, images[2].color);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ButtonColorUpdateClickResetsTheOthersAndSelectsItself()
+        {
+            var run = Run.Start("--add", "Chemistry.buttonColorUpdate", "--field", "buttonColorUpdate.allImage=i0,i1",
+                "--field", "buttonColorUpdate.regularColor=#0000FF", "--field", "buttonColorUpdate.selectedColor=#FF0000",
+                "--add", "UnityEngine.UI.Image@buttonColorUpdate", "--add", "UnityEngine.UI.Button@buttonColorUpdate");
+            run.Input("click buttonColorUpdate");
+
+            var go = UnityEngine.GameObject.Find("buttonColorUpdate");
+            Assert.Equal(UnityEngine.Color.red, go.GetComponent<UnityEngine.UI.Image>().color);
+            Assert.Equal(UnityEngine.Color.blue, go.transform.Find("i1").GetComponent<UnityEngine.UI.Image>().color);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeartBitKicksTheRotationToMinusTenThenEasesTowardMinusThirty()
+        {
+            var run = Run.Start("--add", "Chemistry.RotateAxisSpeed", "--add", "Chemistry.HeartBit@RotateAxisSpeed");
+            var rotate = Added<Chemistry.RotateAxisSpeed>(run, "Chemistry.RotateAxisSpeed");
+            run.Input(Frames(1));
+            Assert.Equal(-10f, rotate.speed, 3);
+
+            run.Input(Frames(60));
+            Assert.True(rotate.speed < -25f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PingPongOutlineWidthStaysBetweenItsMinimumAndMaximum()
+        {
+            var run = Run.Start("--add", "QuickOutline.Outline", "--add", "Chemistry.PingPongOutlineWidth@Outline",
+                "--field", "PingPongOutlineWidth.min=2", "--field", "PingPongOutlineWidth.max=4", "--field", "PingPongOutlineWidth.speed=1");
+            var outline = Added<QuickOutline.Outline>(run, "QuickOutline.Outline");
+            run.Input(Frames(150));
+            float width = outline.OutlineWidth;
+            Assert.InRange(width, 2f, 4f);
+            run.Input(Frames(10));
+            Assert.NotEqual(width, outline.OutlineWidth);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GetMangoReachesBackAndHoldsTheMangoInTheHand()
+        {
+            var run = Run.Start("--add", "Chemistry.IKHandler", "--add", "Chemistry.getMango@IKHandler");
+            var ik = Added<Chemistry.IKHandler>(run, "Chemistry.IKHandler");
+            run.Input(Frames(30));
+
+            Assert.True(ik.weight < 1f);
+            Assert.Contains("MangoOnHand", run.Show("IKHandler"));
+            Assert.DoesNotContain("MangoOnTree", run.Show("IKHandler"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ClickOnEmptySpaceResetsThePeriodicTableFilter()
+        {
+            var run = Run.Start("--add", "Chemistry.Filter", "--field", "Filter.solid=true", "--field", "Filter.gas=true",
+                "--add", "Chemistry.ClickEmptySpaceDetector@Filter");
+            var filter = Added<Chemistry.Filter>(run, "Chemistry.Filter");
+            Assert.False(filter.solid);
+            Assert.False(filter.gas);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DestroyCloneFadesItsSpritesOutWhileTheCompoundIsHidden()
+        {
+            var run = Run.Start("--add", "SpriteRenderer@Compound", "--add", "SpriteRenderer@Clone", "--add", "SpriteRenderer@Clone/a",
+                "--add", "SpriteRenderer@Clone/b", "--add", "Chemistry.DestroyClone@Clone");
+            var sprite = Added<UnityEngine.SpriteRenderer>(run, "SpriteRenderer@Clone/a");
+            run.Input(Frames(1));
+            Assert.Equal(1f, sprite.color.a);
+
+            UnityEngine.GameObject.Find("Compound").SetActive(false);
+            run.Input(Frames(1));
+            Assert.Equal(0f, sprite.color.a);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RandomFishGenReleasesAFishEverySecond()
+        {
+            var run = Run.Start("--add", "Chemistry.FishController", "--field", "FishController.speed=0", "--add", "Animator@FishController/fish",
+                "--add", "Chemistry.RandomFishGen", "--field", "RandomFishGen.fish=FishController", "--field", "RandomFishGen.GetCloseTo=0.3");
+            run.Input(Frames(70));
+
+            var fish = UnityEngine.GameObject.Find("RandomFishGen").GetComponentsInChildren<Chemistry.FishController>();
+            Assert.Equal(2, fish.Length);
+            Assert.Equal(0.3f, fish[1].getCloseTo);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EnableMaskHidesTheMaskWhileThePanIsEmpty()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Image@mask", "--add", "Chemistry.enableMask", "--field", "enableMask.mask=mask");
+            var mask = Added<UnityEngine.UI.Image>(run, "UnityEngine.UI.Image@mask");
+            run.Input(Frames(1));
+            Assert.False(mask.enabled);
+
+            UnityEngine.GameObject.Find("emptyPan").SetActive(false);
+            run.Input(Frames(1));
+            Assert.True(mask.enabled);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The electron prefab follows a route of three points under the route object.
+        private static string[] CellArgs(string type) => new[] { "--add", "Transform@route/r1", "--add", "Transform@route/r2", "--add", "Transform@route/r3",
+            "--add", "Chemistry.DanielCellElectronControl", "--field", "DanielCellElectronControl.ElectronRoute=route",
+            "--add", "Chemistry." + type, "--field", type + ".Electron=DanielCellElectronControl", "--field", type + ".ElectronRoute=route" };
+
+        [Fact]
+        public void DanielCellSendsTwoElectronsAndAZincAndAChlorideIonInItsFirstSecond()
+        {
+            var run = Run.Start(CellArgs("DanielCellIonGen"));
+            run.Input(Frames(70));
+
+            var cell = UnityEngine.GameObject.Find("DanielCellIonGen").transform;
+            Assert.Equal(2, cell.Find("Electron_Gen_Point").childCount);
+            Assert.Equal(1, cell.Find("Zn_Ion_Gen_Point").childCount);
+            Assert.Equal(1, cell.Find("Cl_Ion_Gen_Point").childCount);
+            Assert.Equal(0, cell.Find("Cu_Ion_Gen_Point").childCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ZincElectrodeSendsTwoElectronsAndAZincIonInItsFirstSecond()
+        {
+            var run = Run.Start(CellArgs("ZnElectrodeIonGen"));
+            run.Input(Frames(70));
+
+            var cell = UnityEngine.GameObject.Find("ZnElectrodeIonGen").transform;
+            Assert.Equal(2, cell.Find("Electron_Gen_Point").childCount);
+            Assert.Equal(1, cell.Find("Zn_Ion_Gen_Point").childCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LithiumIonElectronsMoveRightWhileDischargingAndLeftWhileCharging()
+        {
+            var run = Run.Start("--add", "MeshRenderer@pos", "--add", "MeshRenderer@neg", "--add", "Chemistry.TextureScroller@pos",
+                "--add", "Chemistry.TextureScroller@neg", "--add", "Chemistry.LithiumIonBatteryChargingControl",
+                "--field", "LithiumIonBatteryChargingControl.TextureScrollerPos=pos", "--field", "LithiumIonBatteryChargingControl.TextureScrollerNeg=neg",
+                "--field", "LithiumIonBatteryChargingControl.speed=0.1", "--field", "LithiumIonBatteryChargingControl.scale=2",
+                "--add", "Chemistry.LithiumIonBatteryElectrons", "--field", "LithiumIonBatteryElectrons.LithiumIonBatteryChargingControl=LithiumIonBatteryChargingControl");
+            var electrons = Added<Chemistry.LithiumIonBatteryElectrons>(run, "Chemistry.LithiumIonBatteryElectrons").transform;
+            run.Input(Frames(30));
+            float x = electrons.localPosition.x;
+            Assert.True(x > 0f);
+            Assert.Equal(2f, electrons.localScale.x);
+
+            Added<Chemistry.LithiumIonBatteryChargingControl>(run, "Chemistry.LithiumIonBatteryChargingControl").Charging = true;
+            run.Input(Frames(10));
+            Assert.True(electrons.localPosition.x < x);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HubShowsOnlyTheObjectOfTheAgentsStop()
+        {
+            var run = Run.Start("--add", "Chemistry.MoveAgent", "--field", "MoveAgent.pos=p0,p1,p2", "--add", "Chemistry.ManageHubObjects",
+                "--field", "ManageHubObjects.hub=h0,h1,h2", "--field", "ManageHubObjects.MoveAgent=MoveAgent");
+            Assert.Contains("h0", run.Show("ManageHubObjects"));
+
+            // The scene's next button calls the agent on.
+            Added<Chemistry.MoveAgent>(run, "Chemistry.MoveAgent").MoveToNextPosition();
+            run.Input(Frames(1));
+            var hub = run.Show("ManageHubObjects");
+            Assert.DoesNotContain("h0", hub);
+            Assert.Contains("h1", hub);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ContentButtonSendsTheAgentToTheStopAfterItsOwnPlace()
+        {
+            var run = Run.Start("--add", "Chemistry.MoveAgent", "--field", "MoveAgent.pos=p0,p1,p2", "--add", "Chemistry.ContentManager",
+                "--field", "ContentManager.MoveAgent=MoveAgent", "--add", "ContentManager/Chemistry.myButtons", "--field", "myButtons.ContentManager=null");
+            // The button's click in its scene.
+            Added<Chemistry.myButtons>(run, "ContentManager/Chemistry.myButtons").ButtonPress();
+            run.Input(Frames(1));
+
+            Assert.Equal(1, Added<Chemistry.MoveAgent>(run, "Chemistry.MoveAgent").currentPosIndex);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private static Run StartElementTile() => Run.Start("--add", "Element", "--field", "Element.group=Halogen", "--add", "SpriteRenderer@Element",
+            "--add", "SpriteHobar@Element", "--add", "Chemistry.ElementProperties@Element", "--add", "SpriteRenderer@Element/H",
+            "--add", "SpriteRenderer@Element/H (1)", "--add", "Chemistry.clickElement@Element", "--field", "clickElement.H=null", "--field", "clickElement.H1=null");
+
+        [Fact]
+        public void ClickingAnElementOpensItsWindowWithItsProperties()
+        {
+            var run = StartElementTile();
+            var tile = Added<Chemistry.clickElement>(run, "Chemistry.clickElement@Element");
+            foreach (var w in new[] { tile.subWindow, tile.subWindow_2, tile.subWindow_3, tile.subWindow_4, tile.subWindow_5, tile.subWindow_6 }) w.SetActive(false);
+            run.Input("click Element");
+
+            Assert.True(tile.subWindow.activeSelf);
+            Assert.False(tile.AtomicElement.activeSelf);
+            Assert.Same(tile.GetComponent<Chemistry.ElementProperties>(), tile.DataPreviewer.properties);
+            Assert.Contains("Group text=\"Halogen\"", run.Show("Element"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ClickingAnElementWhileAWindowIsOpenOnlyStopsTheHover()
+        {
+            var run = StartElementTile();
+            var tile = Added<Chemistry.clickElement>(run, "Chemistry.clickElement@Element");
+            run.Input("click Element");
+
+            Assert.False(tile.GetComponent<SpriteHobar>().enabled);
+            Assert.True(tile.AtomicElement.activeSelf);
+        }
+
+        [Fact]
+        public void CamPosRotPutsTheCameraAtItsReferenceUntilFireOne()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--add", "Unity.Cinemachine.CinemachineBrain@Camera",
+                "--add", "CameraOrbitController", "--add", "Chemistry.CamPosRotWhenStart@CameraOrbitController", "--field", "CamPosRotWhenStart.myRef=ref");
+            var orbit = Added<CameraOrbitController>(run, "CameraOrbitController");
+            var brain = Added<Unity.Cinemachine.CinemachineBrain>(run, "Unity.Cinemachine.CinemachineBrain@Camera");
+            Assert.False(orbit.enabled);
+            Assert.False(brain.enabled);
+
+            run.Input("key Mouse0");
+            Assert.True(orbit.enabled);
+            Assert.True(brain.enabled);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChapterEightViewportDragTurnsTheModel()
+        {
+            const string L = "ChapterEightLab";
+            var run = Run.Start("--add", "WellaLio.Chemistry.ChapterEight." + L, "--field", L + ".choices=c0,c1,c2", "--field", L + ".choiceTexts=ct0,ct1,ct2",
+                "--field", L + ".palette=p0,p1,p2,p3,p4,p5,p6,p7,p8,p9", "--add", "WellaLio.Chemistry.ChapterEight.ChapterEightViewport",
+                "--field", "ChapterEightViewport.lab=" + L);
+            var stage = Added<WellaLio.Chemistry.ChapterEight.ChapterEightLab>(run, "WellaLio.Chemistry.ChapterEight." + L).stage;
+            run.Input("drag ChapterEightViewport 100 0");
+
+            Assert.Equal(30f, stage.localEulerAngles.y, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SliderGenMakesOnePeriodicEntryAValueHalfASecondAfterTheButton()
+        {
+            var run = Run.Start("--add", "Chemistry.ElementProperties@prefab", "--add", "Chemistry.periodicData@prefab", "--field", "periodicData.properties=null",
+                "--add", "Chemistry.SliderGen", "--field", "SliderGen.periodicDataPrefab=prefab", "--add", "Chemistry.setValuesForSliderGen",
+                "--field", "setValuesForSliderGen.SliderGen=SliderGen", "--field", "setValuesForSliderGen.values=8,16");
+            // The section button of its scene.
+            Added<Chemistry.setValuesForSliderGen>(run, "Chemistry.setValuesForSliderGen").setValues();
+            run.Input(Frames(40));
+
+            var made = UnityEngine.GameObject.Find("SliderGen").GetComponentsInChildren<Chemistry.ElementProperties>();
+            Assert.Equal(new[] { 8, 16 }, System.Linq.Enumerable.Select(made, p => p.AtomicNumber));
+            Assert.DoesNotContain("othe_Pan", run.Show("setValuesForSliderGen"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -185,6 +185,17 @@ namespace UnityStandIn
         internal static void Register(GameObject go) => GameObjects.Add(go);
         internal static int RootIndex(Transform t) => GameObjects.Where(g => g.transform.parent == null && g.scene == t.gameObject.scene).ToList().IndexOf(t.gameObject);
 
+        // A script with only constructors that take values is still made, as the engine makes it: its own
+        // constructors don't run, the engine's base ones do.
+        private static Component Uninitialized(Type type)
+        {
+            var c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            var t = type.BaseType;
+            while (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) t = t.BaseType;
+            t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c, null);
+            return c;
+        }
+
         internal static Component AddComponent(GameObject go, Type type, bool messages)
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
@@ -205,7 +216,8 @@ namespace UnityStandIn
                 return go.transform;
             }
             if (UsesRectTransform(type)) EnsureRectTransform(go);
-            var c = (Component)Activator.CreateInstance(type, true);
+            var c = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? (Component)Activator.CreateInstance(type, true) : Uninitialized(type);
             c.go = go;
             go.components.Add(c);
             Serializer.ApplyDefaults(c);

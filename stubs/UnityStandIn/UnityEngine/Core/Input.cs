@@ -41,7 +41,8 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => 0f;
-        public static bool GetButton(string buttonName) => false;
+        // The default input manager's virtual buttons: "Fire1" is the left control key or the left mouse button.
+        public static bool GetButton(string buttonName) => buttonName == "Fire1" && (GetKey(KeyCode.LeftControl) || GetKey(KeyCode.Mouse0));
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
         public static int touchCount => 0;
