@@ -139,6 +139,13 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                     }
+                    // A list of rows grows the same way.
+                    else if (bracket >= 0 && target is IList list && target.GetType().IsGenericType)
+                    {
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        while (list.Count <= n) list.Add(Activator.CreateInstance(target.GetType().GetGenericArguments()[0]));
+                        target = list[n];
+                    }
                     // A component that a reference holds (a slider of the panel) takes its values as the Inspector shows them.
                     if (target == null || target is Object && !(target is Component)) continue;
                 }

@@ -887,5 +887,195 @@ namespace Tests
             Assert.DoesNotContain("othe_Pan", run.Show("setValuesForSliderGen"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // A ButtonManager row that binds a scene button to a public method of an object, as the scenes wire them.
+        private static string[] Bind(int row, string button, string target, string method) => new[] {
+            "--field", $"ButtonManager.assignments[{row}].button={button}", "--field", $"ButtonManager.assignments[{row}].targetGameObject={target}",
+            "--field", $"ButtonManager.assignments[{row}].methodName={method}" };
+        private static string[] With(params string[][] parts) => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.SelectMany(parts, p => p));
+
+        [Fact]
+        public void ButtonManagerBindsTheEnableAndDisableButtons()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.EnableDisable", "--field", "EnableDisable.allEnable=a,b", "--field", "EnableDisable.allDisable=a",
+                "--add", "Chemistry.ButtonManager" }, Bind(0, "onBtn", "EnableDisable", "Enable"), Bind(1, "offBtn", "EnableDisable", "Disable")));
+            run.Input("click offBtn");
+            Assert.DoesNotContain(" a pos", run.Show("EnableDisable"));
+
+            run.Input("click onBtn");
+            Assert.Contains(" a pos", run.Show("EnableDisable"));
+            Assert.Contains(" b pos", run.Show("EnableDisable"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ButtonManagerSkipsARowWithoutAMethodAndAMethodThatTakesValues()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.EnableDisable", "--field", "EnableDisable.allDisable=a", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "offBtn", "EnableDisable", ""), Bind(1, "setBtn", "EnableDisable", "SendMessage")));
+            run.Input("click offBtn", "click setBtn");
+            Assert.Contains(" a pos", run.Show("EnableDisable"));
+            Assert.DoesNotContain("Bound", run.Output);
+        }
+
+        [Fact]
+        public void LoopElementsShowsOneMoreEachIntervalThenHidesThemAll()
+        {
+            var run = Run.Start("--add", "Chemistry.LoopElements", "--field", "LoopElements.elements=e0,e1", "--field", "LoopElements.interval=0.105");
+            Assert.DoesNotContain("e0", run.Show("LoopElements"));
+            run.Input(Frames(7));
+            Assert.Contains("e0", run.Show("LoopElements"));
+            Assert.DoesNotContain("e1", run.Show("LoopElements"));
+
+            run.Input(Frames(12));
+            Assert.Contains("e1", run.Show("LoopElements"));
+            run.Input(Frames(10));
+            Assert.DoesNotContain("e0", run.Show("LoopElements"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RoomStaysOnWhileAnyTopicIsOn()
+        {
+            var run = Run.Start("--add", "Chemistry.RoomEnable", "--field", "RoomEnable.topics=t0,t1");
+            var t = UnityEngine.GameObject.Find("RoomEnable").transform;
+            t.Find("t0").gameObject.SetActive(false);
+            run.Input(Frames(1));
+            Assert.Contains("room", run.Show("RoomEnable"));
+
+            t.Find("t1").gameObject.SetActive(false);
+            run.Input(Frames(1));
+            Assert.DoesNotContain("room", run.Show("RoomEnable"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ScaleLooperGrowsBetweenItsSizes()
+        {
+            var run = Run.Start("--add", "Chemistry.ScaleLooper", "--field", "ScaleLooper.speed=1", "--field", "ScaleLooper.maxScale=(3,3,3)");
+            var t = Added<Chemistry.ScaleLooper>(run, "Chemistry.ScaleLooper").transform;
+            run.Input(Frames(30));
+            Assert.InRange(t.localScale.x, 1.5f, 2.5f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IonTextShowsTheColourNoteAtItsColourAndTheReactionPastAThirdFull()
+        {
+            var run = Run.Start("--add", "Chemistry.LiquidFillController_3", "--field", "LiquidFillController_3.fillLevel=0.3",
+                "--add", "Chemistry.ion_Text_Enable", "--field", "ion_Text_Enable.LiquidFillController_3=LiquidFillController_3",
+                "--field", "ion_Text_Enable.myColor=(0,1,0,1)");
+            run.Input(Frames(1));
+            Assert.Contains("ColorIndicatorText", run.Show("ion_Text_Enable"));
+            Assert.DoesNotContain("Reaction", run.Show("ion_Text_Enable"));
+
+            Added<Chemistry.LiquidFillController_3>(run, "Chemistry.LiquidFillController_3").fillLevel = 0.4f;
+            run.Input(Frames(1));
+            Assert.Contains("Reaction", run.Show("ion_Text_Enable"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RutherfordButtonPutsTheCameraAtItsPlace()
+        {
+            var run = Run.Start(With(new[] { "--add", "Camera", "--add", "Chemistry.rutherfordCameraPosition", "--field", "rutherfordCameraPosition.myCamera=Camera",
+                "--field", "rutherfordCameraPosition.position=(1,2,3)", "--add", "Chemistry.ButtonManager" }, Bind(0, "view", "rutherfordCameraPosition", "SetPos")));
+            run.Input("click view");
+            Assert.Contains("Camera pos=(1.00, 2.00, 3.00)", run.Show("Camera"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MoveBetweenTwoPointsGoesToBAndTurnsBack()
+        {
+            var run = Run.Start("--add", "Transform@A", "--add", "Transform@B", "--field", "Transform@B.position=(0,0.5,0)", "--add", "Chemistry.MoveBetweenTwoPoints",
+                "--field", "MoveBetweenTwoPoints.pointA=A", "--field", "MoveBetweenTwoPoints.pointB=B", "--field", "MoveBetweenTwoPoints.speed=1");
+            var t = Added<Chemistry.MoveBetweenTwoPoints>(run, "Chemistry.MoveBetweenTwoPoints").transform;
+            run.Input(Frames(15));
+            Assert.Equal(16f / 60f, t.position.y, 2);
+            // At B after half a second, then ten frames back toward A.
+            run.Input(Frames(24));
+            Assert.Equal(0.5f - 10f / 60f, t.position.y, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TorchButtonReachesOutAndSwitchesTheLightWithItsLabel()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.IKHandler", "--add", "Chemistry.TorchButtonTouch", "--field", "TorchButtonTouch.IKHandler=IKHandler",
+                "--field", "TorchButtonTouch.buttonOn=Light on", "--field", "TorchButtonTouch.buttonOff=Light off", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "press", "TorchButtonTouch", "ButtonPress")));
+            run.Input("click press", Frames(150));
+            Assert.DoesNotContain("myLight", run.Show("TorchButtonTouch"));
+            Assert.Contains("text=\"Light on\"", run.Show("buttonText"));
+
+            run.Input("click press", Frames(150));
+            Assert.Contains("myLight", run.Show("TorchButtonTouch"));
+            Assert.Contains("text=\"Light off\"", run.Show("buttonText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AddTrailRendererGivesItsObjectATrailOfItsSettings()
+        {
+            var run = Run.Start("--add", "Chemistry.AddTrailRenderer", "--field", "AddTrailRenderer.trailTime=2", "--field", "AddTrailRenderer.trailMaterial=null");
+            var trail = UnityEngine.GameObject.Find("AddTrailRenderer").GetComponent<UnityEngine.TrailRenderer>();
+            Assert.Equal(2f, trail.time);
+            Assert.Equal(0.05f, trail.widthCurve.Evaluate(1f), 3);
+            Assert.NotNull(trail.material);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BackgroundColourFollowsTheActiveRoom()
+        {
+            var run = Run.Start("--add", "Camera", "--add", "Chemistry.BackgroundColorManager", "--field", "BackgroundColorManager.myCam=Camera", "--field", "BackgroundColorManager.myCurrent=null",
+                "--field", "BackgroundColorManager.colors=#FF0000,#00FF00", "--add", "Transform@BackgroundColorManager/room0", "--add", "Transform@BackgroundColorManager/room1");
+            var cam = Added<UnityEngine.Camera>(run, "Camera");
+            var rooms = UnityEngine.GameObject.Find("BackgroundColorManager").transform;
+            rooms.Find("room1").gameObject.SetActive(false);
+            run.Input(Frames(1));
+            Assert.Equal(UnityEngine.Color.red, cam.backgroundColor);
+
+            rooms.Find("room1").gameObject.SetActive(true);
+            rooms.Find("room0").gameObject.SetActive(false);
+            run.Input(Frames(1));
+            Assert.Equal(UnityEngine.Color.green, cam.backgroundColor);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ButtonControllerCompoundViewShowsTheCompoundModelsAndItsMarker()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.ButtonController", "--field", "ButtonController.buttons=k0,k1,k2",
+                "--field", "ButtonController.modelObject=m0,m1,m2,m3", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "compound", "ButtonController", "CompoundButton"), Bind(1, "property", "ButtonController", "PropertyButton")));
+            run.Input("click compound");
+            var shown = run.Show("ButtonController");
+            Assert.Contains("m2", shown); Assert.Contains("k2", shown);
+            Assert.DoesNotContain("m0", shown); Assert.DoesNotContain("k0", shown);
+
+            run.Input("click property");
+            shown = run.Show("ButtonController");
+            Assert.Contains("m0", shown); Assert.DoesNotContain("m3", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SnapTriggerFillsTheVesselOnlyWhileAnObjectIsHeldInIt()
+        {
+            var run = Run.Start("--add", "Chemistry.LiquidFillController_3", "--field", "LiquidFillController_3.fillLevel=0.5",
+                "--add", "Chemistry.SnapTrigger", "--field", "SnapTrigger.LiquidFillController=LiquidFillController_3");
+            var fill = Added<Chemistry.LiquidFillController_3>(run, "Chemistry.LiquidFillController_3");
+            run.Input(Frames(10));
+            Assert.Equal(0.5f, fill.fillLevel);
+            try
+            {
+                Chemistry.GrabbableObject.MoveStop = true;
+                run.Input(Frames(10));
+                Assert.True(fill.fillLevel > 0.5f);
+            }
+            finally { Chemistry.GrabbableObject.MoveStop = false; }
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -43,7 +43,7 @@ namespace UnityEngine
         public static float GetAxisRaw(string axisName) => 0f;
         // The default input manager's virtual buttons: "Fire1" is the left control key or the left mouse button.
         public static bool GetButton(string buttonName) => buttonName == "Fire1" && (GetKey(KeyCode.LeftControl) || GetKey(KeyCode.Mouse0));
-        public static bool GetButtonDown(string buttonName) => false;
+        public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" && (GetKeyDown(KeyCode.LeftControl) || GetKeyDown(KeyCode.Mouse0));
         public static bool GetButtonUp(string buttonName) => false;
         public static int touchCount => 0;
         public static bool touchSupported => false;
