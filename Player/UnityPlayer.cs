@@ -263,6 +263,8 @@ namespace Player
                 foreach (var item in items) list.Add(item);
                 return list;
             }
+            // A text asset of the project: the file of that name, its text as the scene's asset holds it.
+            if (type == typeof(TextAsset) && File.Exists(text)) return new TextAsset(File.ReadAllText(text)) { name = System.IO.Path.GetFileNameWithoutExtension(text) };
             if (typeof(Object).IsAssignableFrom(type))
             {
                 var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;

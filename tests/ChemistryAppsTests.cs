@@ -1077,5 +1077,521 @@ namespace Tests
             finally { Chemistry.GrabbableObject.MoveStop = false; }
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void CameraToRawImageShowsTheCameraOnTheImage()
+        {
+            var run = Run.Start("--add", "Chemistry.CameraToRawImage");
+            var view = Added<Chemistry.CameraToRawImage>(run, "Chemistry.CameraToRawImage");
+            Assert.Same(view.targetCamera.targetTexture, view.rawImage.texture);
+            Assert.Equal(512, view.targetCamera.targetTexture.width);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CameraToRawImageWithoutItsCameraReportsIt()
+        {
+            var run = Run.Start("--add", "Chemistry.CameraToRawImage", "--field", "CameraToRawImage.targetCamera=null");
+            Assert.Contains("Camera or RawImage not assigned!", run.Output);
+            Assert.Null(Added<Chemistry.CameraToRawImage>(run, "Chemistry.CameraToRawImage").rawImage.texture);
+        }
+
+        [Fact]
+        public void CamControllerButtonFollowsItsTargetAtItsDistance()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.CamController", "--field", "CamController.CameraDistance=7", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "view", "CamController", "ChangeCamView")));
+            var cam = Added<Chemistry.CamController>(run, "Chemistry.CamController");
+            run.Input("click view");
+            Assert.Same(cam.Target, cam.CinemachineCamera.Follow);
+            Assert.Same(cam.Target, cam.CameraPanner.target);
+            Assert.Equal(7f, cam.CinemachinePositionComposer.CameraDistance);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CandleControllerLightsANewCandleEveryFiveSeconds()
+        {
+            var run = Run.Start("--add", "Chemistry.CandleController");
+            var t = UnityEngine.GameObject.Find("CandleController").transform;
+            Assert.Equal(2, t.childCount);
+            run.Input(Frames(301));
+            Assert.Equal(3, t.childCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ComponentMoverMovesAlongItsChosenAxes()
+        {
+            var run = Run.Start("--add", "Chemistry.ComponentMover", "--field", "ComponentMover.speed=2", "--field", "ComponentMover.y=true");
+            run.Input(Frames(29));
+            Assert.Contains("ComponentMover pos=(0.00, 1.00, 0.00)", run.Show("ComponentMover"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DeathZoneKillsOnlyAFishClone()
+        {
+            var run = Run.Start("--add", "Chemistry.FishController", "--add", "Animator@FishController/fish", "--add", "Chemistry.DeathZone");
+            var fish = Added<Chemistry.FishController>(run, "Chemistry.FishController");
+            var zone = UnityEngine.GameObject.Find("DeathZone");
+            var animator = fish.GetComponentInChildren<UnityEngine.Animator>();
+            zone.SendMessage("OnTriggerEnter", fish.GetComponent<UnityEngine.Collider>() ?? fish.gameObject.AddComponent<UnityEngine.BoxCollider>());
+            Assert.False(animator.GetBool("Dead"));
+
+            fish.name = "Fish(Clone)";
+            zone.SendMessage("OnTriggerEnter", fish.GetComponent<UnityEngine.Collider>());
+            Assert.True(animator.GetBool("Dead"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DestroyInSecondsRemovesItsObjectAfterItsTime()
+        {
+            var run = Run.Start("--add", "Chemistry.DestroyInSeconds", "--field", "DestroyInSeconds.timer=0.5");
+            run.Input(Frames(20));
+            Assert.Contains("DestroyInSeconds", run.Show());
+            run.Input(Frames(15));
+            Assert.DoesNotContain("DestroyInSeconds", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricKettleRunsAndItsChamberButtonDoesNothingYet()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.ElectricKettle", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "remove", "ElectricKettle", "removeUpperChamber")));
+            string before = run.Show("ElectricKettle");
+            run.Input("click remove", Frames(5));
+            Assert.Equal(before, run.Show("ElectricKettle"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectronInTheCableFlowsLeftAndStartsOverPastItsEnd()
+        {
+            var run = Run.Start("--add", "Chemistry.ElectronFlowInCable", "--field", "ElectronFlowInCable.speed=1", "--field", "ElectronFlowInCable.endX=-0.6");
+            var t = Added<Chemistry.ElectronFlowInCable>(run, "Chemistry.ElectronFlowInCable").transform;
+            run.Input(Frames(29));
+            Assert.Equal(-0.5f, t.localPosition.x, 2);
+            run.Input(Frames(7));
+            Assert.True(t.localPosition.x > -0.05f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EmissionIntensityScalesTheColourByPowersOfTwo()
+        {
+            var run = Run.Start("--add", "Chemistry.EmissionIntensity", "--field", "EmissionIntensity.intensity=1.4169");
+            var mat = Added<Chemistry.EmissionIntensity>(run, "Chemistry.EmissionIntensity").mat;
+            mat.SetColor("_Color", new UnityEngine.Color(0.25f, 0.5f, 0f, 1f));
+            run.Input(Frames(1));
+            var e = mat.GetColor("_EmissionColor");
+            Assert.Equal(0.5f, e.r, 3);
+            Assert.Equal(1f, e.g, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FpsCounterReadsSixtyAtTheFixedFrameTime()
+        {
+            var run = Run.Start("--add", "Chemistry.FPS");
+            run.Input(Frames(120));
+            // The smoothed frame time nears 1/60 s from below, so the rounded-up rate reads 61.
+            Assert.Contains("text=\"FPS: 61\"", run.Show("myFPS"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FlameClickDragsACopyOfTheElementThatGoesAwayOnRelease()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "Chemistry.ElementProperties@Flame", "--add", "Chemistry.FlameClick@Flame");
+            run.Input("drag Flame 40 0", Frames(1));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<Chemistry.FlameClick>());
+            Assert.Contains("Flame pos=(0.00, 0.00, 0.00)", run.Show("Flame"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FollowPosKeepsItsOffsetFromTheTarget()
+        {
+            var run = Run.Start("--add", "Transform@target", "--field", "Transform@target.position=(2,0,0)", "--add", "Chemistry.FollowPos",
+                "--field", "FollowPos.Target=target", "--field", "FollowPos.offset=(0,-1,0)", "--field", "FollowPos.noLerp=true");
+            Assert.Contains("FollowPos pos=(2.00, 1.00, 0.00)", run.Show("FollowPos"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FrameShowsWhileAnyOfItsObjectsIs()
+        {
+            var run = Run.Start("--add", "Chemistry.FrameActivator", "--field", "FrameActivator.myObjs=o0,o1");
+            var t = UnityEngine.GameObject.Find("FrameActivator").transform;
+            t.Find("o0").gameObject.SetActive(false);
+            run.Input(Frames(1));
+            Assert.Contains("myFrame", run.Show("FrameActivator"));
+            t.Find("o1").gameObject.SetActive(false);
+            run.Input(Frames(1));
+            Assert.DoesNotContain("myFrame", run.Show("FrameActivator"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeightOscillatorSetsTheMaterialsHeightBetweenItsLimits()
+        {
+            var run = Run.Start("--add", "Chemistry.HeightOscillator", "--field", "HeightOscillator.minHeight=1", "--field", "HeightOscillator.maxHeight=2");
+            var osc = Added<Chemistry.HeightOscillator>(run, "Chemistry.HeightOscillator");
+            Assert.Contains("does not have a property called '_Height'", run.Output);
+            osc.targetMaterial.SetFloat("_Height", 0f);
+            run.Input(Frames(30));
+            Assert.Equal(osc.currentHeight, osc.targetMaterial.GetFloat("_Height"));
+            Assert.InRange(osc.currentHeight, 1f, 2f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ImageAlphaRisesOverTheFirstHalfOfTheSliderThenStaysFull()
+        {
+            var run = Run.Start("--add", "Chemistry.ImageAlphaController", "--field", "ImageAlphaController.alphaSlider=alpha",
+                "--field", "ImageAlphaController.alphaSlider.m_MaxValue=10");
+            var image = Added<Chemistry.ImageAlphaController>(run, "Chemistry.ImageAlphaController").targetImage;
+            run.Input("set alpha 2.5");
+            Assert.Equal(0.5f, image.color.a, 3);
+            run.Input("set alpha 8");
+            Assert.Equal(1f, image.color.a);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ImageFaderFadesInHoldsAndFadesOut()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.ImageFader", "--field", "ImageFader.fadeDuration=0.5", "--field", "ImageFader.displayTime=0.5",
+                "--add", "Chemistry.ButtonManager" }, Bind(0, "show", "ImageFader", "OnButtonClick")));
+            var image = Added<Chemistry.ImageFader>(run, "Chemistry.ImageFader").targetImage;
+            run.Input("click show", Frames(45));
+            Assert.Equal(1f, image.color.a);
+            run.Input(Frames(50));
+            Assert.Equal(0f, image.color.a);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LastChildButtonOpensTheNoteAndTheOthersCloseIt()
+        {
+            var run = Run.Start("--add", "Chemistry.LastChildButtonBinder", "--field", "LastChildButtonBinder.lastButton=null",
+                "--add", "UnityEngine.UI.Button@LastChildButtonBinder/first", "--add", "UnityEngine.UI.Button@LastChildButtonBinder/last");
+            run.Input(Frames(61), "click first");
+            Assert.DoesNotContain("Internal", run.Show("LastChildButtonBinder"));
+            run.Input("click last");
+            Assert.Contains("Internal", run.Show("LastChildButtonBinder"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LookAroundKeepsFacingTheLabGuy()
+        {
+            var run = Run.Start("--add", "Transform@guy", "--field", "Transform@guy.position=(5,0,0)", "--add", "Chemistry.LookAround",
+                "--field", "LookAround.labGuy=guy");
+            run.Input("key Mouse0");
+            var t = Added<Chemistry.LookAround>(run, "Chemistry.LookAround").transform;
+            Assert.Equal(1f, t.forward.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PerformanceOptimizerAppliesItsSettingsAndRestoresThemWhenOff()
+        {
+            float fixedStep = UnityEngine.Time.fixedDeltaTime;
+            var run = Run.Start("--add", "Chemistry.PerformanceOptimizer", "--field", "PerformanceOptimizer.targetFrameRate=30");
+            Assert.Equal(30, UnityEngine.Application.targetFrameRate);
+            Assert.Equal(0.033f, UnityEngine.Time.fixedDeltaTime);
+
+            UnityEngine.GameObject.Find("PerformanceOptimizer").SetActive(false);
+            Assert.Equal(fixedStep, UnityEngine.Time.fixedDeltaTime);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RotatableSphereEasesBackToItsRestingTurn()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--add", "Chemistry.RotatableSphere");
+            var t = Added<Chemistry.RotatableSphere>(run, "Chemistry.RotatableSphere").transform;
+            t.localRotation = UnityEngine.Quaternion.Euler(0, 90, 0);
+            run.Input(Frames(30));
+            float angle = UnityEngine.Quaternion.Angle(t.localRotation, UnityEngine.Quaternion.identity);
+            Assert.InRange(angle, 1f, 89f);
+            run.Input(Frames(30));
+            Assert.True(UnityEngine.Quaternion.Angle(t.localRotation, UnityEngine.Quaternion.identity) < angle);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SciFiConnectorDrawsAnElbowedLineBetweenItsPoints()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "Transform@a", "--add", "Transform@b", "--field", "Transform@b.position=(2,1,0)", "--add", "Chemistry.SciFiConnector",
+                "--field", "SciFiConnector.startPoint=a", "--field", "SciFiConnector.endPoint=b", "--field", "SciFiConnector.changeWithZoomObject=null");
+            var line = UnityEngine.GameObject.Find("SciFiConnector").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(4, line.positionCount);
+            Assert.Equal(new UnityEngine.Vector3(2, 1.3f, 0), line.GetPosition(2));
+            Assert.Equal(new UnityEngine.Vector3(2, 1, 0), line.GetPosition(3));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SkyboxSetterPutsItsSkyAndTurnsIt()
+        {
+            var run = Run.Start("--add", "Chemistry.SkyboxSetter", "--field", "SkyboxSetter.rotationSpeed=60");
+            var sky = Added<Chemistry.SkyboxSetter>(run, "Chemistry.SkyboxSetter").skyboxMaterial;
+            Assert.Same(sky, UnityEngine.RenderSettings.skybox);
+            sky.SetFloat("_Rotation", 0f);
+            run.Input(Frames(30));
+            Assert.Equal(30f, sky.GetFloat("_Rotation"), 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SpriteColourPaintsEverySpriteButTheOneItIgnores()
+        {
+            var run = Run.Start("--add", "SpriteRenderer@Sprites/atom", "--add", "SpriteRenderer@Sprites/Background",
+                "--add", "Chemistry.SpriteColorController@Sprites", "--field", "SpriteColorController.spriteColor=#FF0000",
+                "--field", "SpriteColorController.backgroundColor=#0000FF", "--field", "SpriteColorController.ignoreName=Background");
+            Assert.Equal(UnityEngine.Color.red, Added<UnityEngine.SpriteRenderer>(run, "SpriteRenderer@Sprites/atom").color);
+            Assert.Equal(UnityEngine.Color.blue, Added<UnityEngine.SpriteRenderer>(run, "SpriteRenderer@Sprites/Background").color);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void UnCoverCableLiftsTheCoverAndDimsTheLightThenCloses()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.UnCoverCable", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "open", "UnCoverCable", "openUp"), Bind(1, "close", "UnCoverCable", "closeDown")));
+            var cable = Added<Chemistry.UnCoverCable>(run, "Chemistry.UnCoverCable");
+            run.Input("click open", Frames(60));
+            Assert.True(cable.Cover.localPosition.y > 0.002f);
+            Assert.Equal(0.001f, cable.Light.intensity, 4);
+
+            run.Input("click close", Frames(240));
+            Assert.True(cable.Cover.localPosition.y < 0.001f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChalcogenViewerOpensOnItsButtonAndClosesOnFireOne()
+        {
+            var run = Run.Start(With(new[] { "--add", "Chemistry.chalcogenElementViewer", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "chalcogens", "chalcogenElementViewer", "buttonOn")));
+            run.Input("key Mouse0");
+            Assert.DoesNotContain("Chalcogen ", run.Show("chalcogenElementViewer"));
+            run.Input("click chalcogens");
+            Assert.Contains("Chalcogen ", run.Show("chalcogenElementViewer"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CovalentBondDrawsTheHydrogensTogetherAndShowsTheBond()
+        {
+            var run = Run.Start(With(new[] { "--add", "Transform@bondedRight", "--field", "Transform@bondedRight.position=(1,0,0)",
+                "--add", "Chemistry.covalentBond", "--field", "covalentBond.bonded_Right=bondedRight", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "bond", "covalentBond", "bond"), Bind(1, "reset", "covalentBond", "Reset")));
+            Assert.DoesNotContain("bondText", run.Show("covalentBond"));
+            run.Input("click bond", Frames(60));
+            Assert.Contains("bondText", run.Show("covalentBond"));
+            Assert.True(Added<Chemistry.covalentBond>(run, "Chemistry.covalentBond").Hydrogen_Right.transform.position.x > 0.5f);
+
+            run.Input("click reset");
+            Assert.Contains("Hydrogen_Right pos=(0.00, 0.00, 0.00)", run.Show("covalentBond"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectronControlShrinksItsElectron()
+        {
+            var run = Run.Start("--add", "Chemistry.electronControl");
+            Assert.Equal(0.6f, Added<Chemistry.electronControl>(run, "Chemistry.electronControl").transform.localScale.x);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquilibriumRatesMeetAtHalfTheMaximum()
+        {
+            var run = Run.Start("--add", "Chemistry.EquilibriumController", "--field", "EquilibriumController.maxRate=40");
+            var eq = Added<Chemistry.EquilibriumController>(run, "Chemistry.EquilibriumController");
+            run.Input(Frames(120));
+            Assert.Equal(20f, eq.reactantParticles.emission.rateOverTime.constant, 1);
+            Assert.Equal(20f, eq.productParticles.emission.rateOverTime.constant, 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        private static string ElementsCsv()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chem-apps-files");
+            System.IO.Directory.CreateDirectory(dir);
+            string path = System.IO.Path.Combine(dir, "elements.csv");
+            System.IO.File.WriteAllText(path, "Name,Z,A,e,p,n,Group,Block,Melt,Boil,Level,EN,EA,IE,Radius,State,Specific\n" +
+                "Oxygen,8,16,8,8,8,16,p,-218.8,-183,2,3.44,141,1314,60,gas,Chalcogen\n" +
+                "Broken,x,16,8,8,8,16,p,0,0,2,0,0,0,0,gas,None\nShort,1\n" +
+                "Sulfur,16,32,16,16,16,16,p,115.2,444.6,3,2.58,200,1000,100,solid,Chalcogen\n");
+            return path;
+        }
+
+        [Fact]
+        public void ElementDataFromTheSavedFileReadsEachWholeRowAndSkipsTheBrokenOnes()
+        {
+            var run = Run.Start("--add", "Chemistry.ElementDataFromSavedFile", "--field", "ElementDataFromSavedFile.csvFile=" + ElementsCsv());
+            var rows = Added<Chemistry.ElementDataFromSavedFile>(run, "Chemistry.ElementDataFromSavedFile").elements;
+            Assert.Equal(new[] { "Oxygen", "Sulfur" }, System.Linq.Enumerable.Select(rows, r => r.Name));
+            Assert.Equal(444.6f, rows[1].boilingPointCelsius);
+            Assert.Equal("Chalcogen", rows[0].SpecificGroup);
+            Assert.Contains("Error parsing line 3", run.Output);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElementDataFromTheWebLoadsTheSameRows()
+        {
+            string csv = ElementsCsv();
+            var api = ApiServer.Api.Start(0, System.IO.Path.GetDirectoryName(csv));
+            System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", api.Url);
+            try
+            {
+                var run = Run.Start("--add", "Chemistry.ElementDataLoaderFromGoogleDrive",
+                    "--field", "ElementDataLoaderFromGoogleDrive.csvUrl=https://drive.example/" + System.IO.Path.GetFileName(csv));
+                for (int i = 0; i < 100 && !run.Output.Contains("Loaded "); i++) { System.Threading.Thread.Sleep(20); run.Input(Frames(1)); }
+                Assert.Contains("Loaded 2 elements from CSV.", run.Output);
+
+                var missing = Run.Start("--add", "Chemistry.ElementDataLoaderFromGoogleDrive", "--field", "ElementDataLoaderFromGoogleDrive.csvUrl=https://drive.example/none.csv");
+                for (int i = 0; i < 100 && !missing.Output.Contains("Failed to download"); i++) { System.Threading.Thread.Sleep(20); missing.Input(Frames(1)); }
+                Assert.Contains("Failed to download CSV", missing.Output);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
+                // Stopped off the player loop's thread, whose context its continuations would wait for.
+                System.Threading.Tasks.Task.Run(api.Dispose).Wait();
+            }
+        }
+
+        [Fact]
+        public void LeadAcidBatteryButtonsSlideItsSetupsInAndOut()
+        {
+            var run = Run.Start(With(new[] { "--add", "Transform@coverOpen", "--field", "Transform@coverOpen.position=(0,2,0)",
+                "--add", "Transform@genOn", "--field", "Transform@genOn.position=(3,0,0)", "--add", "Chemistry.LeadAcidBattery",
+                "--field", "LeadAcidBattery.coverOpenPos=coverOpen", "--field", "LeadAcidBattery.genSetupOn=genOn", "--add", "Chemistry.ButtonManager" },
+                Bind(0, "charge", "LeadAcidBattery", "CellChargingOn"), Bind(1, "close", "LeadAcidBattery", "coverClose")));
+            var battery = Added<Chemistry.LeadAcidBattery>(run, "Chemistry.LeadAcidBattery");
+            run.Input("click charge", Frames(60));
+            Assert.True(battery.cover.transform.position.y > 1f);
+            Assert.True(battery.genSetup.transform.position.x > 1.5f);
+            Assert.True(battery.genSetOn);
+
+            run.Input("click close", Frames(60));
+            Assert.False(battery.genSetOn);
+            Assert.True(battery.cover.transform.position.y < 1f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LeadAcidCellMovesItsIonsInStepsAndStartsOver()
+        {
+            var run = Run.Start("--add", "Transform@h1", "--field", "Transform@h1.position=(1,0,0)", "--add", "Chemistry.LeadAcidBatterySingleCell",
+                "--field", "LeadAcidBatterySingleCell.H_1_Transform=h1", "--field", "LeadAcidBatterySingleCell.myDelay=0.5");
+            var h1 = Added<Chemistry.LeadAcidBatterySingleCell>(run, "Chemistry.LeadAcidBatterySingleCell").H_1.transform;
+            run.Input(Frames(20));
+            Assert.Equal(0f, h1.localPosition.x);
+            run.Input(Frames(60));
+            Assert.True(h1.localPosition.x > 0.2f);
+            // Six delays on, the cycle puts every ion back where it began.
+            run.Input(Frames(130));
+            Assert.Equal(0f, h1.localPosition.x);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GloveUiShowsWhileTheGlovesDo()
+        {
+            var run = Run.Start("--add", "Chemistry.enableGO");
+            run.Input(Frames(1));
+            Assert.Contains("FiveGlovesUI", run.Show("enableGO"));
+            UnityEngine.GameObject.Find("FiveGloves").SetActive(false);
+            run.Input(Frames(1));
+            Assert.DoesNotContain("FiveGlovesUI", run.Show("enableGO"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GloveChoiceShowsOnlyThatGloveAndItsText()
+        {
+            var run = Run.Start("--add", "Chemistry.enableGloves", "--field", "enableGloves.GlovesText=t0,t1,t2", "--field", "enableGloves.GloveModels=g0,g1,g2");
+            var gloves = Added<Chemistry.enableGloves>(run, "Chemistry.enableGloves");
+            // The glove buttons of its scene pass their index.
+            gloves.updateIndex(2);
+            var shown = run.Show("enableGloves");
+            Assert.Contains("g2", shown); Assert.Contains("t2", shown);
+            Assert.DoesNotContain("g0", shown); Assert.DoesNotContain("t1", shown);
+
+            gloves.updateIndex(5);
+            Assert.Contains("g2", run.Show("enableGloves"));
+            Assert.Contains("Index out of bounds!", run.Output);
+        }
+
+        [Fact]
+        public void IonicReactionCarriesTheElectronOverAndFormsTheBond()
+        {
+            var run = Run.Start(With(new[] { "--add", "Transform@blue", "--field", "Transform@blue.position=(0.1,0,0)", "--add", "Chemistry.ionicReaction",
+                "--field", "ionicReaction.Electron_Blue=blue", "--add", "Chemistry.ButtonManager" }, Bind(0, "give", "ionicReaction", "StartToGive")));
+            Assert.DoesNotContain("bond", run.Show("ionicReaction"));
+            run.Input("click give", Frames(300));
+            Assert.Contains("bond", run.Show("ionicReaction"));
+            Assert.False(Added<Chemistry.ionicReaction>(run, "Chemistry.ionicReaction").Electron_Give);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BanglaTextShowsItsKeysEntryWithItsUnitsAndFollowsTheTable()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI@label", "--add", "Ixlatia.ChemSpeedrun.Localization.BanglaText@label",
+                "--field", "BanglaText.key=test.mass", "--field", "BanglaText.suffix= g");
+            Ixlatia.ChemSpeedrun.Localization.ChemLoc.Set("test.mass", "ভর");
+            Assert.Contains("text=\"ভর g\"", run.Show("label"));
+
+            Added<Ixlatia.ChemSpeedrun.Localization.BanglaText>(run, "Ixlatia.ChemSpeedrun.Localization.BanglaText@label").SetLiteral("১২");
+            Assert.Contains("text=\"১২ g\"", run.Show("label"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LabViewportClickAdvancesTheLabAndDragMovesItsControl()
+        {
+            var run = Run.Start("--add", Nine + "NeutralisationLab", "--field", "NeutralisationLab.samples=s0,s1", "--field", "NeutralisationLab.sampleLabels=sl0,sl1",
+                "--field", "NeutralisationLab.answers=a0,a1,a2", "--field", "NeutralisationLab.answerLabels=al0,al1,al2",
+                "--add", Nine + "LabViewport", "--field", "LabViewport.lab=NeutralisationLab");
+            run.Input("click LabViewport");
+            Assert.Contains("control [slider 1 of 0.1..5]", run.Show("control"));
+            run.Input("drag LabViewport 140 0");
+            Assert.Contains("[slider 1.98 of 0.1..5]", run.Show("control"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DropZoneAddsTheDroppedCardsMaterial()
+        {
+            var run = Run.Start("--add", "WellaLio.Chemistry.ExperimentController", "--field", "ExperimentController.stepUI=stepUI",
+                "--field", "ExperimentController.stepUI.stepCircles=c0,c1,c2", "--add", "WellaLio.Chemistry.MaterialCardUI",
+                "--field", "MaterialCardUI.materialId=Mg", "--field", "MaterialCardUI.controller=ExperimentController",
+                "--add", "WellaLio.Chemistry.DropZoneUI", "--field", "DropZoneUI.controller=ExperimentController");
+            var zone = Added<WellaLio.Chemistry.DropZoneUI>(run, "WellaLio.Chemistry.DropZoneUI");
+            var steps = ((WellaLio.Chemistry.ExperimentController)run.Player.Added["WellaLio.Chemistry.ExperimentController"]).stepUI;
+            // The card is let go over the zone: the event system hands the zone the dragged card.
+            var drop = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+                { pointerDrag = UnityEngine.GameObject.Find("MaterialCardUI") };
+            UnityEngine.EventSystems.ExecuteEvents.Execute(zone.gameObject, drop, UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+            Assert.True(zone.highlight.enabled);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(zone.gameObject, drop, UnityEngine.EventSystems.ExecuteEvents.dropHandler);
+
+            Assert.False(zone.highlight.enabled);
+            Assert.Equal(steps.activeColor, steps.stepCircles[1].color);
+            Assert.NotEqual(steps.activeColor, steps.stepCircles[2].color);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
