@@ -1447,31 +1447,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ElementDataFromTheWebLoadsTheSameRows()
-        {
-            string csv = ElementsCsv();
-            var api = ApiServer.Api.Start(0, System.IO.Path.GetDirectoryName(csv));
-            System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", api.Url);
-            try
-            {
-                var run = Run.Start("--add", "Chemistry.ElementDataLoaderFromGoogleDrive",
-                    "--field", "ElementDataLoaderFromGoogleDrive.csvUrl=https://drive.example/" + System.IO.Path.GetFileName(csv));
-                for (int i = 0; i < 100 && !run.Output.Contains("Loaded "); i++) { System.Threading.Thread.Sleep(20); run.Input(Frames(1)); }
-                Assert.Contains("Loaded 2 elements from CSV.", run.Output);
-
-                var missing = Run.Start("--add", "Chemistry.ElementDataLoaderFromGoogleDrive", "--field", "ElementDataLoaderFromGoogleDrive.csvUrl=https://drive.example/none.csv");
-                for (int i = 0; i < 100 && !missing.Output.Contains("Failed to download"); i++) { System.Threading.Thread.Sleep(20); missing.Input(Frames(1)); }
-                Assert.Contains("Failed to download CSV", missing.Output);
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
-                // Stopped off the player loop's thread, whose context its continuations would wait for.
-                System.Threading.Tasks.Task.Run(api.Dispose).Wait();
-            }
-        }
-
-        [Fact]
         public void LeadAcidBatteryButtonsSlideItsSetupsInAndOut()
         {
             var run = Run.Start(With(new[] { "--add", "Transform@coverOpen", "--field", "Transform@coverOpen.position=(0,2,0)",

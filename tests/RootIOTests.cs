@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -335,5 +336,266 @@ namespace Tests
             Assert.Equal(2000, material.renderQueue);
             Assert.Equal(0, run.ScriptExceptions);
         }
-}
+
+        // The optics modules: the scene gives each ray line its three points.
+        [Fact]
+        public void ShadowOfTheObstacleGrowsOnTheWallAsTheRaysFromTheTorchSay()
+        {
+            var run = Run.Start("--add", "Module1_Shadows", "--field", "Module1_Shadows.rayTop.positionCount=3", "--field", "Module1_Shadows.rayBottom.positionCount=3",
+                "--field", "Module1_Shadows.lightSource.position=-5,0,0", "--field", "Module1_Shadows.obstacle.position=0,1,0",
+                "--field", "Module1_Shadows.obstacle.localScale=1,2,1", "--field", "Module1_Shadows.screenWall.position=5,0,0");
+            run.Input("frames 1");
+            // Rays from (-5,0) past (0,0) and (0,2) reach the wall at y 0 and 4: the shadow sits at 2, 4 high.
+            Assert.Equal(new[] { 4.95f, 2f, 0f }, Position(run.Show("shadowSprite")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ReflectionShowsEqualAnglesForTheSliderAngle()
+        {
+            var run = Run.Start("--add", "Module2_Reflection", "--field", "Module2_Reflection.laserLine.positionCount=3", "--field", "Module2_Reflection.angleSlider.maxValue=80");
+            run.Input("set angleSlider 35");
+            Assert.Contains("Angle i = 35.0°\\nAngle r = 35.0°", run.Show("angleText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RayDiagramSolvesTheMirrorEquationForConcaveAndConvexMirrors()
+        {
+            var run = Run.Start("--add", "Module4_RayDiagram", "--field", "Module4_RayDiagram.rayParallel.positionCount=3", "--field", "Module4_RayDiagram.rayFocus.positionCount=3",
+                "--field", "Module4_RayDiagram.rayCenter.positionCount=3", "--field", "Module4_RayDiagram.mirrorType.options=Concave,Convex");
+            run.Input("set sliderFocalLen 2", "set sliderObjectDist 6");
+            Assert.Contains("v = -3.00 cm", run.Show("formulaDisplay"));
+            Assert.Contains("Real & Inverted, Diminished", run.Show("propertiesText"));
+            Assert.Equal(new[] { -3f, -0.5f, 0f }, Position(run.Show("imageArrow")));
+
+            // Inside the focus of a concave mirror: a virtual, magnified image behind it.
+            run.Input("set sliderObjectDist 1.5");
+            Assert.Contains("v = 6.00 cm", run.Show("formulaDisplay"));
+            Assert.Contains("Virtual & Erect, Magnified", run.Show("propertiesText"));
+
+            run.Input("set mirrorType Convex", "set sliderObjectDist 6");
+            Assert.Contains("v = 1.50 cm", run.Show("formulaDisplay"));
+            Assert.Contains("Virtual & Erect, Diminished", run.Show("propertiesText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MercuryThermometerCarriesADraggedCelsiusReadingToTheOtherScales()
+        {
+            var run = Run.Start("--add", "MercuryThermometerController");
+            var celsius = UnityEngine.Object.FindObjectOfType<CelsiusScale>();
+            // The column's unit height reads 373 / 2 - 273 = -86.5 °C; 100 pixels up add 10 degrees.
+            run.Input("drag celsiusScale 0 100");
+            Assert.Equal(-76.5f, celsius.temperature, 3);
+            Assert.Equal(196.5f, UnityEngine.Object.FindObjectOfType<KelvinScale>().temperature, 3);
+            Assert.Equal(-105.7f, UnityEngine.Object.FindObjectOfType<FahrenheitScale>().temperature, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LorentzForceBendsPositiveAndNegativeChargesOppositeWays()
+        {
+            foreach (var (charge, sign) in new[] { ("Positive", -1), ("Negative", 1) })
+            {
+                var run = Run.Start("--add", "LorentzForceSimulator", "--field", "LorentzForceSimulator.chargeType=" + charge);
+                run.Input("frames 20");
+                var simulator = UnityEngine.Object.FindObjectOfType<LorentzForceSimulator>();
+                // v = 4 along x in B = 2 along z, q = 2: a force of 16 across the path, a circle of radius m v / (q B) = 1.
+                Assert.Equal(16f, simulator.forceMagnitude, 2);
+                Assert.Equal(1f, simulator.currentLarmorRadius, 3);
+                var p = Position(run.Show("particle"));
+                Assert.Equal(sign, System.Math.Sign(p[1]));
+                Assert.Equal(1f, (float)System.Math.Sqrt(p[0] * p[0] + (p[1] + sign * -1f) * (p[1] + sign * -1f)), 1);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+        }
+
+        [Fact]
+        public void ScrewTurnsAndRisesWithTheMouseAndStopsAtItsLowestHeight()
+        {
+            var run = Run.Start("--add", "MouseScrewController");
+            var screw = UnityEngine.Object.FindObjectOfType<MouseScrewController>().transform;
+            // Five frames of 20 pixels: 60° a frame at 180°/unit, a pitch of 0.01 a turn.
+            run.Input("drag MouseScrewController 100 0");
+            Assert.Equal(300f, screw.localEulerAngles.y, 1);
+            Assert.Equal(0.05f / 6f, screw.localPosition.y, 4);
+            // Turned back further than it rose, it stays at the bottom of its thread.
+            run.Input("drag MouseScrewController -300 0");
+            Assert.Equal(0f, screw.localPosition.y, 4);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The friction labs draw their velocity graph from label templates that carry a text, as the scene's do.
+        static readonly string[] GraphLabels = { "--add", "TMPro.TextMeshProUGUI@labelTemplateY", "--add", "TMPro.TextMeshProUGUI@labelTemplateX" };
+
+        [Fact]
+        public void KineticFrictionLabSolvesForAccelerationAndForTheCoefficient()
+        {
+            var run = Run.Start(new[] { "--add", "KineticFrictionSim", "--field", "KineticFrictionSim.problemMode.options=a,F,m,mu,fk" }.Concat(GraphLabels).ToArray());
+            // a = (F - μk m g) / m = (100 - 0.5 × 10 × 9.81) / 10.
+            run.Input("set sliderMass 10", "set sliderForce 100", "set sliderMuK 0.5", "click simulateButton", "frames 30");
+            Assert.Contains("text=\"Calculated a: 5.09 m/s²\"", run.Show("feedbackText"));
+            Assert.Contains("Kinetic Friction (fk): 49.05 N", run.Show("frictionStatsText"));
+            Assert.Contains("labelTemplateY(Clone) text=\"31\"", run.Show("graphContainer"));
+
+            // Back from that acceleration the coefficient is 0.5 again; a steep, strong pull lifts the block off the floor.
+            run.Input("set problemMode 3", "set sliderAccel 5.095");
+            Assert.Contains("text=\"Calc μk: 0.500\"", run.Show("feedbackText"));
+            run.Input("set sliderAngle 60", "set sliderForce 200");
+            Assert.Contains("text=\"Flying / No Normal Force\"", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NewtonLabHoldsTheBlockUntilThePullBeatsStaticFriction()
+        {
+            var run = Run.Start(new[] { "--add", "NewtonianMechanicsSim" }.Concat(GraphLabels).ToArray());
+            // μs m g = 0.5 × 10 × 9.81 = 49.05 N: 40 N leaves it at rest, 100 N gives (100 - 49.05) / 10.
+            run.Input("set sliderMass 10", "set sliderMu 0.5", "set sliderForce 40");
+            Assert.Contains("text=\"0.00 m/s²\"", run.Show("feedbackValueEN"));
+            run.Input("set sliderForce -100");
+            Assert.Contains("text=\"5.09 m/s²\"", run.Show("feedbackValueEN"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MomentumLabSolvesForMomentumAndRefusesWhatHasNoSolution()
+        {
+            var args = new List<string> { "--add", "MomentumSim", "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@MomentumSim",
+                "--field", "CameraPiroritySetup.cameras=cam0,cam1", "--field", "MomentumSim.problemMode.options=p,m,s,t" };
+            args.AddRange(GraphLabels);
+            // Each quantity's row holds a slider and a field, as the scene's panel does.
+            foreach (var q in "MUASTP")
+                args.AddRange(new[] { "--field", $"MomentumSim.prop{q}.slider=slider{q}", "--field", $"MomentumSim.prop{q}.input=input{q}" });
+            var run = Run.Start(args.ToArray());
+            // p = m (u + a t) = 4 × (0 + 3 × 5).
+            run.Input("set sliderM 4", "set sliderA 3");
+            Assert.Contains("text=\"Momentum p: 60.00 kg·m/s\"", run.Show("feedbackText"));
+            // Mass from momentum needs a speed; time from distance needs a real root.
+            run.Input("set problemMode 1", "set sliderA 0");
+            Assert.Contains("text=\"No solution: v = 0\"", run.Show("feedbackText"));
+            run.Input("set problemMode 3", "set sliderA -2", "set sliderS 500");
+            Assert.Contains("text=\"No real time solution\"", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NumberLineLabelsEachStepOfItsRange()
+        {
+            var run = Run.Start("--add", "NumberLineController", "--add", "RectTransform@textmeshProPrefab", "--add", "TMPro.TextMeshProUGUI@textmeshProPrefab",
+                "--field", "NumberLineController.numberLineLimit=4", "--field", "NumberLineController.step=2");
+            var labels = Regex.Matches(run.Show("canvas"), "textmeshProPrefab\\(Clone\\) text=\"(-?\\d+)\"").Select(m => m.Groups[1].Value);
+            Assert.Equal(new[] { "-4", "-2", "0", "2", "4" }, labels);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OrbitingBodyIsKickedAcrossTheLineToItsCentre()
+        {
+            var run = Run.Start("--add", "OrbitWithInitialForce", "--add", "Rigidbody@OrbitWithInitialForce", "--field", "OrbitWithInitialForce.position=0,0,5", "--field", "OrbitWithInitialForce.centerPoint.position=0,0,0");
+            run.Input("frames 1");
+            var body = UnityEngine.Object.FindObjectOfType<UnityEngine.Rigidbody>();
+            Assert.Equal(-10f, body.linearVelocity.x, 3);
+            Assert.Equal(0f, body.linearVelocity.z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GridZoomScalesTheCameraWithinItsLimits()
+        {
+            var run = Run.Start("--add", "CinemachineCamera", "--add", "InfiniteZoomGrids");
+            var camera = UnityEngine.Object.FindObjectOfType<Unity.Cinemachine.CinemachineCamera>();
+            // The lens starts at 10: zoom 1.2 shows 10 / 1.2, and zoom stops at 2.
+            run.Input("click zoomInButton", "click zoomInButton");
+            Assert.Equal(10f / 1.2f, camera.Lens.OrthographicSize, 3);
+            for (int i = 0; i < 12; i++) run.Input("click zoomInButton");
+            Assert.Equal(5f, camera.Lens.OrthographicSize, 3);
+            run.Input("click resetButton");
+            Assert.Equal(10f, camera.Lens.OrthographicSize, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LabelsHideAndShowFromTheKeyTheButtonAndTheMenuButtonThroughOneChannel()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera",
+                "--add", "LabelArrowIndicator@Group/Heart/Arrow", "--add", "LabelArrowIndicator@Group/Lung/Arrow",
+                "--add", "SectionLabelGroup@Group", "--field", "SectionLabelGroup@Group.channel=Labels",
+                "--add", "LabelVisibilityKeyTrigger", "--field", "LabelVisibilityKeyTrigger.channel=Labels",
+                "--add", "LabelToggleButton", "--field", "LabelToggleButton.channel=Labels",
+                "--add", "LegacyLabelButtonBridge", "--field", "LegacyLabelButtonBridge.channel=Labels");
+            Assert.Contains("Lung", run.Show("Group"));
+            run.Input("key L", "frames 2");
+            Assert.DoesNotContain("Heart", run.Show("Group"));
+            Assert.DoesNotContain("Lung", run.Show("Group"));
+            run.Input("click button", "frames 40");
+            Assert.Contains("Heart", run.Show("Group"));
+            run.Input("click labelButton", "frames 2");
+            Assert.DoesNotContain("Heart", run.Show("Group"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        static readonly string[] MainCamera = { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void TorchFollowsTheMouseInItsPlaneAndStaysOnTheStage()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "MovableTorch", "--field", "MovableTorch.position=0,0,2" }).ToArray());
+            run.Input("drag MovableTorch 100 0");
+            var p = Position(run.Show("MovableTorch"));
+            Assert.True(p[0] > 0.5f);
+            Assert.Equal(new[] { 0f, 2f }, new[] { p[1], p[2] });
+            run.Input("drag MovableTorch 5000 5000");
+            Assert.Equal(new[] { 10f, 5f, 2f }, Position(run.Show("MovableTorch")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ZoomSliderSetsTheOrthographicSizeBetweenItsLimits()
+        {
+            var run = Run.Start("--add", "OrthoCameraZoom");
+            run.Input("set zoomSlider 0.5");
+            var camera = UnityEngine.Object.FindObjectOfType<UnityEngine.Camera>();
+            Assert.True(camera.orthographic);
+            Assert.Equal(12.5f, camera.orthographicSize, 3);
+            run.Input("set zoomSlider 1");
+            Assert.Equal(20f, camera.orthographicSize, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IronNearTheMagnetSnapsToItsEndAndTakesTheOppositePoleWhileFarIronStays()
+        {
+            var args = new List<string> { "--add", "MagneticInduction@Magnet", "--field", "MagneticInduction@Magnet.magneticType=Magnet",
+                "--field", "MagneticInduction@Magnet.endA.localPosition=-0.5,0,0", "--field", "MagneticInduction@Magnet.endB.localPosition=0.5,0,0" };
+            foreach (var (iron, x) in new[] { ("Nail", "0.8"), ("Far", "-1.2") })
+                args.AddRange(new[] { "--add", "MagneticInduction@" + iron, "--field", $"MagneticInduction@{iron}.position={x},0,0",
+                    "--field", $"MagneticInduction@{iron}.endA.localPosition=-0.1,0,0", "--field", $"MagneticInduction@{iron}.endB.localPosition=0.1,0,0" });
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 5");
+            // The nail's end 0.2 from the magnet's south end is pulled onto it and becomes a north pole.
+            Assert.Equal(new[] { 0.5f, 0f, 0f }, Position(run.Show("Nail/endA")));
+            var nail = (MagneticInduction)run.Player.Added["MagneticInduction@Nail"];
+            Assert.Equal(MagneticInduction.Pole.North, nail.GetPoleA());
+            Assert.Equal(MagneticInduction.Pole.South, nail.GetPoleB());
+            Assert.Equal(new[] { -1.2f, 0f, 0f }, Position(run.Show("Far")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IronInsideTheMagnetsReachIsMagnetisedByTheInverseSquareAndIronOutsideIsNot()
+        {
+            var run = Run.Start("--add", "MagneticEntity@Magnet", "--field", "MagneticEntity@Magnet.isPermanentMagnet=true",
+                "--add", "MagneticEntity@Near", "--field", "MagneticEntity@Near.position=2,0,0",
+                "--add", "MagneticEntity@Away", "--field", "MagneticEntity@Away.position=8,0,0");
+            run.Input("frames 2");
+            // Half of 50 / 2²; the field points back at the magnet.
+            var near = (MagneticEntity)run.Player.Added["MagneticEntity@Near"];
+            Assert.Equal(6.25f, near.GetCurrentStrength(), 3);
+            Assert.Equal(-1f, near.currentFieldDirection.x, 3);
+            Assert.Equal(0f, ((MagneticEntity)run.Player.Added["MagneticEntity@Away"]).GetCurrentStrength());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+    }
 }
