@@ -157,7 +157,8 @@ namespace Player
                         writeBack = () => list[n] = boxed;
                     }
                     else { var boxed = target; writeBack = () => row.SetValue(component, boxed); }
-                    if (target == null || target is Object) continue;
+                    // A component in a row of references (a slider of the panel) takes its values as the Inspector shows them.
+                    if (target == null || target is Object && !(target is Component)) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
                 // TYPE.tag=TAG and TYPE.position=(X,Y,Z): the object's tag and place, as the scene gives a camera
@@ -281,6 +282,8 @@ namespace Player
                 foreach (var item in items) list.Add(item);
                 return list;
             }
+            // A text asset of the project: the file of that name, its text as the scene's asset holds it.
+            if (type == typeof(TextAsset) && File.Exists(text)) return new TextAsset(File.ReadAllText(text)) { name = System.IO.Path.GetFileNameWithoutExtension(text) };
             if (typeof(Object).IsAssignableFrom(type))
             {
                 // The object's own name: a reference to a component beside it, as Reset fills one in the editor.
