@@ -428,7 +428,7 @@ namespace Player
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            if (dragTarget == null && !(target.transform is RectTransform)) { MouseDrag(target, dx, dy); return; }
+            if (dragTarget == null && (HasMessage(target, "OnMouseDrag") || !(target.transform is RectTransform))) { MouseDrag(target, dx, dy); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;
