@@ -597,5 +597,21 @@ namespace Tests
             Assert.Equal(0f, ((MagneticEntity)run.Player.Added["MagneticEntity@Away"]).GetCurrentStrength());
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ElectronPathJoinsTheOrbitalsInMadelungOrder()
+        {
+            var args = new List<string>();
+            // Orbitals placed out of order, one named in capitals; a child that is no orbital is left out.
+            foreach (var (orbital, x) in new[] { ("3d", 3), ("4s", 4), ("2P", 2), ("1s", 1), ("Nucleus", 9) })
+                args.AddRange(new[] { "--add", $"TextMesh@Atom/{orbital}", "--field", $"TextMesh@Atom/{orbital}.position={x},0,0" });
+            args.AddRange(new[] { "--add", "MadelungElectronPath@Atom", "--field", "MadelungElectronPath@Atom.drawSpeed=0.02" });
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 12");
+            var line = UnityEngine.Object.FindObjectOfType<UnityEngine.LineRenderer>();
+            Assert.Equal(4, line.positionCount);
+            Assert.Equal(new[] { 1f, 2f, 4f, 3f }, Enumerable.Range(0, 4).Select(i => line.GetPosition(i).x));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
