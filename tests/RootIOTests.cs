@@ -613,5 +613,16 @@ namespace Tests
             Assert.Equal(new[] { 1f, 2f, 4f, 3f }, Enumerable.Range(0, 4).Select(i => line.GetPosition(i).x));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void MagnifierFollowsTheDragAndStaysOnTheScreen()
+        {
+            var run = Run.Start("--add", "RectTransform@Lens", "--add", "MagnifierUI@Lens");
+            run.Input("drag Lens 100 50");
+            Assert.Equal(new[] { 100f, 50f, 0f }, Position(run.Show("Lens")));
+            run.Input("drag Lens -5000 99999");
+            Assert.Equal(new[] { 0f, 1080f, 0f }, Position(run.Show("Lens")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
