@@ -424,11 +424,15 @@ namespace Tests
 
         private const string Motion = "_TALTANOR.Script.Physic.Chapter2Motion.";
 
+        // The problem-mode dropdown's options, as the scene gives them: one a mode, in the solvers' order.
+        private const string ModeOptions = "mode0,mode1,mode2,mode3";
+
         // A car of the optimised series: its camera rig beside it, each quantity a slider with its typed field.
         private static Run StartOptimizedCar(string type, params string[] quantities)
         {
             string name = type.Substring(type.LastIndexOf('.') + 1);
-            var args = new System.Collections.Generic.List<string> { "--add", type, "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1" };
+            var args = new System.Collections.Generic.List<string> { "--add", type, "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1",
+                "--field", name + ".problemMode.options=" + ModeOptions };
             foreach (var q in quantities)
                 args.AddRange(new[] { "--field", $"{name}.prop{q}.input=input{q}", "--field", $"{name}.prop{q}.slider=slider{q}" });
             return Run.Start(args.ToArray());
@@ -441,7 +445,7 @@ namespace Tests
             string name = type.Substring(type.LastIndexOf('.') + 1), graphName = graph.Substring(graph.LastIndexOf('.') + 1);
             var args = new System.Collections.Generic.List<string> { "--add", "TMPro.TextMeshProUGUI", "--add", graph,
                 "--field", graphName + ".labelTemplateX=TextMeshProUGUI", "--field", graphName + ".labelTemplateY=TextMeshProUGUI",
-                "--add", type, "--field", name + ".velocityGraph=" + graphName };
+                "--add", type, "--field", name + ".velocityGraph=" + graphName, "--field", name + ".problemMode.options=" + ModeOptions };
             if (camera) args.AddRange(new[] { "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1" });
             foreach (var q in quantities)
                 args.AddRange(new[] { "--field", $"{name}.prop{q}.input=input{q}", "--field", $"{name}.prop{q}.slider=slider{q}" });
@@ -559,6 +563,209 @@ namespace Tests
         }
 
         [Fact]
+        public void MotionCarSolvesForAccelerationTimeAndStartingVelocityInItsOtherModes()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarMotionOptimized", "U", "V", "A", "T");
+            run.Input("set problemMode 1", "type inputV 22", "frames 8");
+            Assert.Contains("frac{22.00 - 2.00}{10.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"2.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 2", "type inputA 4", "frames 8");
+            Assert.Contains("mathbf{5.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"5.00\" disabled]", run.Show("inputT"));
+
+            run.Input("set problemMode 3", "type inputT 4", "frames 8");
+            Assert.Contains("u = 22.00 - 16.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"6.00\" disabled]", run.Show("inputU"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistanceCarSolvesForEitherVelocityAndTheTimeInItsOtherModes()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarDistanceOptimized", "U", "V", "S", "T");
+            run.Input("set problemMode 1", "type inputS 200", "frames 8");
+            Assert.Contains("[input \"20.00\" disabled]", run.Show("inputU"));
+
+            run.Input("set problemMode 2", "type inputT 16", "frames 8");
+            Assert.Contains("v = 25.00 - 20.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"5.00\" disabled]", run.Show("inputV"));
+
+            run.Input("set problemMode 3", "type inputS 300", "frames 8");
+            Assert.Contains("frac{600.00}{25.00}", run.Show("feedbackText"));
+            Assert.Contains("text=\"t = 24 s\"", run.Show("resultShowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void VelocitySquaredCarSolvesTheOtherUnknownsAndRefusesWhatHasNoAnswer()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarVelocitySquaredOptimized", "U", "V", "A", "S");
+            run.Input("set problemMode 1", "type inputV 30", "frames 8");
+            Assert.Contains("sqrt{675.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"25.98\" disabled]", run.Show("inputU"));
+
+            run.Input("type inputS 400", "frames 8");
+            Assert.Contains("Error: no real solution", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputS 100", "frames 8");
+            Assert.Contains("frac{225.00}{200.00}", run.Show("feedbackText"));
+
+            run.Input("set problemMode 3", "type inputA 0", "frames 8");
+            Assert.Contains("Error: a cannot be 0", run.Show("feedbackText"));
+            run.Input("type inputA 2", "frames 8");
+            Assert.Contains("[input \"56.25\" disabled]", run.Show("inputS"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistanceTimeCarSolvesItsOtherUnknownsAndRefusesATimeOfZero()
+        {
+            var run = StartOptimizedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarDistanceTimeOptimized", "S", "U", "A", "T");
+            run.Input("set problemMode 1", "type inputS 200", "frames 8");
+            Assert.Contains("[input \"15.00\" disabled]", run.Show("inputU"));
+
+            run.Input("set problemMode 2", "type inputS 250", "frames 8");
+            Assert.Contains("frac{350.00}{25.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"14.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 3", "type inputS 100", "frames 8");
+            Assert.Contains("frac{-15.00 + 55.00}{14.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"2.86\" disabled]", run.Show("inputT"));
+
+            run.Input("set problemMode 1", "type inputT 0", "frames 8");
+            Assert.Contains("Error: t cannot be 0", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedCarSolvesForAccelerationTimeAndStartingVelocityAndRefusesZeroDivisors()
+        {
+            var run = StartGraphedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarPhysic");
+            run.Input("set problemMode 1", "type inputV 25", "type inputT 0", "click simulateButton", "frames 2");
+            Assert.Contains("Time must be > 0", run.Show("feedbackText"));
+            run.Input("type inputT 10", "click simulateButton", "frames 2");
+            Assert.Contains("Acceleration a: 2.50 m/s²", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputA 0", "click simulateButton", "frames 2");
+            Assert.Contains("Accel is 0, cannot solve for t", run.Show("feedbackText"));
+            run.Input("type inputA 4", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"6.25\" disabled]", run.Show("inputT"));
+
+            run.Input("set problemMode 3", "type inputT 5", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Velocity u: 5.00 m/s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedVelocitySquaredCarSolvesTheOtherUnknownsAndRefusesWhatHasNoAnswer()
+        {
+            var run = StartGraphedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarVelocitySquaredPhysic");
+            run.Input("set problemMode 1", "type inputV 30", "type inputS 400", "click simulateButton", "frames 2");
+            Assert.Contains("Error: u² < 0", run.Show("feedbackText"));
+            run.Input("type inputS 75", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 25.98 m/s", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputS 0", "click simulateButton", "frames 2");
+            Assert.Contains("Distance is 0", run.Show("feedbackText"));
+            run.Input("type inputU 20", "type inputS 125", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"2.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 3", "type inputA 0", "click simulateButton", "frames 2");
+            Assert.Contains("Accel is 0 (use v=u)", run.Show("feedbackText"));
+            run.Input("type inputA 5", "click simulateButton", "frames 2");
+            Assert.Contains("Distance s: 50.00 m", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedDistanceCarSolvesEitherVelocityAndTheTimeAndRefusesZeroDivisors()
+        {
+            var run = StartGraphedCar(Motion + "EducationCarDistancePhysic");
+            run.Input("set problemMode 1", "type inputS 200", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 20.00 m/s", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputT 0", "click simulateButton", "frames 2");
+            Assert.Contains("Time must be > 0", run.Show("feedbackText"));
+            run.Input("type inputT 8", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"30.00\" disabled]", run.Show("inputV"));
+
+            run.Input("set problemMode 3", "type inputU 0", "type inputV 0", "click simulateButton", "frames 2");
+            Assert.Contains("Sum of velocities is 0", run.Show("feedbackText"));
+            run.Input("type inputV 40", "click simulateButton", "frames 2");
+            Assert.Contains("Time t: 10.00 s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedDistanceTimeCarSolvesItsOtherUnknownsAndTheTimeWithAndWithoutAcceleration()
+        {
+            var run = StartGraphedCar(Motion + "EducationCarDistanceTimePhysic");
+            run.Input("set problemMode 1", "type inputS 200", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 15.00 m/s", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputS 250", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"14.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 3", "type inputA 0", "type inputU 0", "click simulateButton", "frames 2");
+            Assert.Contains("u=0 & a=0, cannot move", run.Show("feedbackText"));
+            run.Input("type inputU 10", "click simulateButton", "frames 2");
+            Assert.Contains("Time t: 25.00 s", run.Show("feedbackText"));
+            run.Input("type inputA 2", "type inputS 200", "click simulateButton", "frames 2");
+            Assert.Contains("Time t: 10.00 s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThrownStoneSolvesItsStartingVelocityAndTheTimeOfAFall()
+        {
+            var run = StartGraphedCar(Motion + "GravityMotionSimulator", camera: false);
+            run.Input("set problemMode 1", "type inputV 49", "type inputT 3", "click simulateButton", "frames 2");
+            Assert.Contains("Result u: 19.60 m/s", run.Show("feedbackText"));
+
+            // Falling to -49 m/s from rest: the negative time is taken by its size.
+            run.Input("set problemMode 2", "type inputU 0", "type inputV -49", "click simulateButton", "frames 2");
+            Assert.Contains("Result t: 5.00 s", run.Show("feedbackText"));
+            Assert.Contains("[input \"5.00\" disabled]", run.Show("inputT"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondLawFindsTheForceAndTheTimeToStopOnlyWhenTheyOpposeTheMotion()
+        {
+            var run = StartGraphedCar(Motion + "SecondLawSim", quantities: new[] { "M", "U", "V", "A", "S", "T", "F" });
+            run.Input("set problemMode 1", "frames 2");
+            Assert.Contains("Stopping Force F: -20.00 N", run.Show("feedbackText"));
+            Assert.Contains("[input \"0.00\" disabled]", run.Show("inputV"));
+            run.Input("type inputA 3", "frames 2");
+            Assert.Contains("To stop, use negative a", run.Show("feedbackText"));
+
+            // With no acceleration the stop takes it from the force: -40 N on 10 kg stops 10 m/s in 2.5 s.
+            run.Input("set problemMode 2", "type inputA 0", "type inputF -40", "frames 2");
+            Assert.Contains("[input \"2.50\" disabled]", run.Show("inputT"));
+            run.Input("type inputF 40", "frames 2");
+            Assert.Contains("No stop: a (or F) must oppose motion", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InclineFindsTheForceTheAccelerationAndAFrictionCoefficientThatIsNeverNegative()
+        {
+            var run = StartGraphedCar("_TALTANOR.Script.Physic.Chapter4Incline.SlidingDownInclineSim", "VelocityGraphUI2", camera: false);
+            run.Input("set problemMode 1", "type inputAccel 1", "frames 2");
+            Assert.Contains("Required F: 42.1N", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputForce 80", "frames 2");
+            Assert.Contains("[input \"4.79\" disabled]", run.Show("inputAccel"));
+
+            run.Input("set problemMode 3", "type inputForce 0", "type inputAccel -2", "frames 2");
+            Assert.Contains("Calc μk: 0.342", run.Show("feedbackText"));
+            run.Input("type inputAccel -6", "frames 2");
+            Assert.Contains("Calc μk: 0.000", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void DistanceTimeCarFromFourAcceleratingAtTwoCoversTwoAndAQuarterMetresInHalfASecond()
         {
             const string Graph = Motion + "DistanceAndTime.GraphVisualizer";
@@ -636,8 +843,11 @@ namespace Tests
         private const string Thermal = Expansion + "NewUpdatedCode.";
 
         // The simulator with its formula view and, on the view's object, the shape that the view scales.
+        // Its inputs' panel carries the mode dropdown with the scene's six unknowns.
         private static Run StartThermal(string visualizer) => Run.Start("--add", Thermal + visualizer, "--add", Thermal + "ThermalVisualizer@" + visualizer,
-            "--add", Thermal + "ThermalSimulatorController", "--field", "ThermalSimulatorController.visualizer=" + visualizer);
+            "--add", Thermal + "ThermalUIManager", "--field", "ThermalUIManager.modeDropdown.options=L2,dL,L1,T2,T1,dT",
+            "--add", Thermal + "ThermalSimulatorController", "--field", "ThermalSimulatorController.visualizer=" + visualizer,
+            "--field", "ThermalSimulatorController.uiManager=ThermalUIManager");
 
         [Fact]
         public void ThermalRodOfFiftyMetresHeatedAHundredDegreesReachesFiftyOnePointThree()
@@ -650,6 +860,26 @@ namespace Tests
             Assert.Contains("text=\" = 102.6040m\"", run.Show("totalText"));
             Assert.Contains("[input \"102.6040\" disabled]", run.Show("input_L2"));
             Assert.Equal(5f, UnityEngine.GameObject.Find("rodPivot").transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThermalRodSolvesTheGrowthTheLengthsAndTheTemperaturesInItsOtherModes()
+        {
+            var run = StartThermal("LengthVisualizer");
+            run.Input("set modeDropdown 1", "type input_L1 100", "type input_T2 120", "frames 2");
+            Assert.Contains("text=\"= 2.6040m\"", run.Show("totalText"));
+
+            run.Input("set modeDropdown 2", "type input_L2 102.604", "frames 2");
+            Assert.Contains("text=\"= 100.0000m\"", run.Show("totalText"));
+
+            run.Input("set modeDropdown 3", "frames 2");
+            Assert.Contains("= 120.00^", run.Show("totalText"));
+            run.Input("set modeDropdown 4", "frames 2");
+            Assert.Contains("= 20.000", run.Show("totalText"));
+            run.Input("set modeDropdown 5", "frames 2");
+            Assert.Contains("(102.6040 - 100.0000)", run.Show("mathText"));
+            Assert.Contains("= 99.9999^", run.Show("totalText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -991,6 +1221,18 @@ namespace Tests
             var liquid = material.GetColor("_LiquidColor");
             Assert.Equal(0.35f, liquid.g, 2);
             Assert.NotEqual(liquid, material.GetColor("_BottomColor"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void StencilFixDrawsItsTextOnlyInsideTheMask()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", "_SSC.Script.Chemistry.Module1.TMPStencilFix@TextMeshProUGUI");
+            run.Input("frames 1");
+
+            var material = ((TMPro.TMP_Text)run.Player.Added["TMPro.TextMeshProUGUI"]).fontMaterial;
+            Assert.Equal(3f, material.GetFloat("_StencilComp"));
+            Assert.Equal(1f, material.GetFloat("_Stencil"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1380,6 +1622,23 @@ namespace Tests
 
             run.Input("set sliderDensity 1500", "frames 2");
             Assert.Contains("Pressure = 29430 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureGivesTheLiquidsHeightOrItsDensityWithinTheJarAndTheDensityRange()
+        {
+            var run = Run.Start("--add", Fluid, "--field", "LiquidPressureSim.calcModeDropdown.options=P,h,rho");
+            run.Input("set calcModeDropdown 1", "type inputPressure 9810", "frames 2");
+            Assert.Contains("Height = 1.00 m", run.Show("resultText"));
+            Assert.Contains("Force on Base: 9810N", run.Show("statsText"));
+            run.Input("type inputPressure 90000", "frames 2");
+            Assert.Contains("Height = 3.00 m", run.Show("resultText"));
+
+            run.Input("set calcModeDropdown 2", "type inputPressure 44145", "frames 2");
+            Assert.Contains("Density = 1500 kg/m³", run.Show("resultText"));
+            run.Input("type inputPressure 100", "frames 2");
+            Assert.Contains("[input \"500\" disabled]", run.Show("inputDensity"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -92,7 +92,14 @@ namespace TMPro
 
         public TMP_FontAsset font { get; set; }
         public Material fontSharedMaterial { get; set; }
-        public Material fontMaterial { get; set; }
+        // As in TMP, reading fontMaterial gives the text its own instance of its shared material (or its
+        // font's); a text with no font asset (TMP Settings holds no default one here) gets a blank one.
+        private Material _fontMaterial;
+        public Material fontMaterial
+        {
+            get => _fontMaterial ??= (fontSharedMaterial ?? font?.material) is Material shared ? new Material(shared) : new Material(Shader.Find("TextMeshPro/Distance Field"));
+            set => _fontMaterial = value;
+        }
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
