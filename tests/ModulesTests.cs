@@ -83,6 +83,23 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void FreeFallFromItsTimeOrItsLandingSpeedGivesTheHeightAndRefusesASpeedOfZero()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter2Motion.GravityMotionSimulators",
+                "--field", "GravityMotionSimulators.problemMode.options=h,t,v");
+            run.Input("set problemMode 1", "type inputT 5", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"122.50\" disabled]", run.Show("inputH"));
+            Assert.Contains("[input \"49.00\" disabled]", run.Show("inputV"));
+
+            run.Input("set problemMode 2", "type inputV 19.6", "click simulateButton", "frames 2");
+            Assert.Contains("t = 2 s\\nh = 19.6 m", run.Show("resultShowText"));
+
+            run.Input("type inputV 0", "click simulateButton", "frames 2");
+            Assert.Contains("⚠ Velocity must be > 0!", run.Show("resultShowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         private const string CrissCross = "DalnoTo.Topic3_CrissCrossFormulas";
 
         private static Run StartCrissCross() =>
@@ -252,6 +269,42 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void HeatLabSolvesTheMassTheSpecificHeatAndEitherTemperatureFromTheHeat()
+        {
+            var run = Run.Start("--add", Heat + "HeatSimulation", "--field", "HeatSimulation.targetDropdown.options=Q,m,s,t1,t2");
+            run.Input("set targetDropdown 1", "type qInput 40000", "frames 2");
+            Assert.Contains("m = 1.667", run.Show("resultText"));
+
+            run.Input("set targetDropdown 2", "type mInput 2", "frames 2");
+            Assert.Contains("s = 666.7", run.Show("resultText"));
+
+            run.Input("set targetDropdown 3", "type t2Input 30", "frames 2");
+            Assert.Contains("theta_1 = 0.00", run.Show("resultText"));
+            run.Input("set targetDropdown 4", "type t1Input 5", "frames 2");
+            Assert.Contains("theta_2 = 35.00", run.Show("resultText"));
+            Assert.Contains("text=\"35.0°C\"", run.Show("tempDisplay3D"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ExpansionLabSolvesTheGrowthTheFirstLengthAndTheTemperaturesInItsOtherModes()
+        {
+            var run = Run.Start("--add", Heat + "ThermalSimulator", "--field", "ThermalSimulator.modeDropdown.options=L2,dL,L1,T2,T1,dT");
+            run.Input("set modeDropdown 1", "type input_L1 100", "frames 2");
+            Assert.Contains("l  = 0.0880m", run.Show("totalText"));
+            run.Input("set modeDropdown 2", "type input_L2 100.044", "frames 2");
+            Assert.Contains("l_1 = 99.9560m", run.Show("totalText"));
+
+            run.Input("set modeDropdown 3", "type input_L1 100", "frames 2");
+            Assert.Contains("theta_2 = 60.00^", run.Show("totalText"));
+            run.Input("set modeDropdown 4", "type input_T2 50", "frames 2");
+            Assert.Contains("theta_1 = 10.00^", run.Show("totalText"));
+            run.Input("set modeDropdown 5", "frames 2");
+            Assert.Contains("Δθ = 39.99", run.Show("totalText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         private const string Pressure = "_TALTANOR.Script.Physic.Chapter5Pressure.PressurePhysicsSim";
 
         [Fact]
@@ -263,6 +316,26 @@ namespace Tests
 
             run.Input("type inputArea 2", "frames 1");
             Assert.Contains("Pressure = 250.0 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureLabSolvesTheForceTheMassAndTheAreaWithTheSideOrRadiusThatGivesIt()
+        {
+            var run = Run.Start("--add", Pressure, "--field", "PressurePhysicsSim.calcModeDropdown.options=P,F,m,A",
+                "--field", "PressurePhysicsSim.shapeDropdown.options=Square,Rect,Circle");
+            run.Input("set calcModeDropdown 1", "type inputPressure 300", "frames 1");
+            Assert.Contains("Force = 300.0 N", run.Show("resultText"));
+            Assert.Contains("[input \"30.58\"]", run.Show("inputMass"));
+
+            run.Input("set calcModeDropdown 2", "type inputArea 2", "frames 1");
+            Assert.Contains("Mass = 61.16 kg", run.Show("resultText"));
+
+            run.Input("set calcModeDropdown 3", "type inputForce 900", "frames 1");
+            Assert.Contains("Area = 3.00 m²", run.Show("resultText"));
+            Assert.Contains("[input \"1.73\"]", run.Show("inputDim1"));
+            run.Input("set shapeDropdown 2", "type inputForce 942.48", "frames 1");
+            Assert.Contains("[input \"1.00\"]", run.Show("inputDim1"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -306,6 +379,22 @@ namespace Tests
 
             Assert.Contains("Result (v) = <color=#4ADE80>0.40 ms", run.Show("resultText"));
             Assert.Contains("[input \"0.40\" disabled]", run.Show("inputVelocity"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WaveLabSolvesTheFrequencyAndTheWavelengthFromTheSpeed()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter7.WaveSimulations",
+                "--field", "WaveSimulations.calculationModeDropdown.options=v,f,λ");
+            run.Input("set calculationModeDropdown 1", "type inputVelocity 2", "type inputWavelength 0.8", "frames 1");
+            Assert.Contains("Result (f) = <color=#DE3F87>2.50 Hz", run.Show("resultText"));
+            Assert.Contains("[input \"2.50\" disabled]", run.Show("inputFrequency"));
+            run.Input("type inputWavelength 0", "frames 1");
+            Assert.Contains("0.00 Hz", run.Show("resultText"));
+
+            run.Input("set calculationModeDropdown 2", "type inputFrequency 4", "frames 1");
+            Assert.Contains("Result (λ) = <color=#F3AE2B>0.50 m", run.Show("resultText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
