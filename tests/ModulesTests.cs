@@ -21,6 +21,25 @@ namespace Tests
         }
 
         [Fact]
+        public void MoleConverterWeighsAMoleOfEachSubstanceAndGivesOnlyTheGasesAVolume()
+        {
+            // The scene's dropdown stands on carbon dioxide, the substance the converter starts with.
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Ch6.MoleConverterController",
+                "--field", "MoleConverterController.dropdownElement.options=C,H2O,CO2,H2", "--field", "MoleConverterController.dropdownElement.value=2");
+            run.Input("set dropdownElement 0", "frames 1");
+            Assert.Contains("text=\"12.00 g\"", run.Show("txtScaleReadout"));
+
+            run.Input("set dropdownElement 1", "set sldMoles 0.5", "frames 1");
+            Assert.Contains("text=\"9.00 g\"", run.Show("txtScaleReadout"));
+            Assert.Contains("(Not a Gas)", run.Show("txtBalloonVolume"));
+
+            run.Input("set dropdownElement 3", "set sldMoles 0.5", "frames 1");
+            Assert.Contains("text=\"1.00 g\"", run.Show("txtScaleReadout"));
+            Assert.Contains("text=\"11.20 L\"", run.Show("txtBalloonVolume"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TemperatureLabConvertsBoilingWaterToFahrenheitAndKelvin()
         {
             var run = Run.Start("--add", Heat + "TemperatureLab");
@@ -854,14 +873,29 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The distance-time car with its graph (axis labels cloned from a text template) and its start button's label.
+        private static Run StartDistanceTime(params string[] more) => Run.Start(new[] { "--add", "TMPro.TextMeshProUGUI",
+            "--add", Motion + "DistanceAndTime.GraphVisualizer",
+            "--field", "GraphVisualizer.labelTemplateX=TextMeshProUGUI", "--field", "GraphVisualizer.labelTemplateY=TextMeshProUGUI",
+            "--add", Motion + "DistanceAndTime.MotionPhysicsController", "--field", "MotionPhysicsController.graphVisualizer=GraphVisualizer",
+            "--field", "MotionPhysicsController.maxSimulationTime=0.5", "--add", "MotionPhysicsController/btnStart/TMPro.TextMeshProUGUI" }.Concat(more).ToArray());
+
+        [Fact]
+        public void DistanceTimeScenariosBrakeFromTwentyAndBackAwayFromAHundredMetres()
+        {
+            var run = StartDistanceTime("--field", "MotionPhysicsController.scenarioDropdown.options=rest,uniform,accelerating,braking,reverse");
+            run.Input("set scenarioDropdown 3", "click btnStart", "frames 40");
+            Assert.Contains("t: 0.50s | s: 9.75m | v: 19.00m/s", run.Show("txtInfo"));
+
+            run.Input("set scenarioDropdown 4", "click btnStart", "frames 40");
+            Assert.Contains("t: 0.50s | s: 95.00m | v: -10.00m/s", run.Show("txtInfo"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void DistanceTimeCarFromFourAcceleratingAtTwoCoversTwoAndAQuarterMetresInHalfASecond()
         {
-            const string Graph = Motion + "DistanceAndTime.GraphVisualizer";
-            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", Graph,
-                "--field", "GraphVisualizer.labelTemplateX=TextMeshProUGUI", "--field", "GraphVisualizer.labelTemplateY=TextMeshProUGUI",
-                "--add", Motion + "DistanceAndTime.MotionPhysicsController", "--field", "MotionPhysicsController.graphVisualizer=GraphVisualizer",
-                "--field", "MotionPhysicsController.maxSimulationTime=0.5", "--add", "MotionPhysicsController/btnStart/TMPro.TextMeshProUGUI");
+            var run = StartDistanceTime();
             run.Input("type inputU 4", "type inputA 2", "click btnStart", "frames 40");
 
             Assert.Contains("t: 0.50s | s: 2.25m | v: 5.00m/s", run.Show("txtInfo"));
@@ -869,15 +903,29 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // Each slider in its own panel, with the range the scene gives it; the rods and their zooms each a renderer.
+        private static Run StartWorkbench(params string[] more) => Run.Start(new[] { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+            "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
+            "--add", Heat + "PhysicsWorkbench", "--field", "PhysicsWorkbench.tempSlider=VerticalLayoutGroup/Slider",
+            "--field", "PhysicsWorkbench.lengthSlider=HorizontalLayoutGroup/Slider",
+            "--add", "MeshRenderer@rodReference", "--add", "MeshRenderer@rodExperiment", "--add", "MeshRenderer@zoomReference", "--add", "MeshRenderer@zoomExperiment" }.Concat(more).ToArray());
+
+        [Fact]
+        public void WorkbenchRodsOfOtherMaterialsGrowByTheirOwnCoefficients()
+        {
+            var run = StartWorkbench("--field", "PhysicsWorkbench.materialDropdown.options=Steel,Copper,Aluminium,Glass");
+            run.Input("set VerticalLayoutGroup/Slider 30", "set HorizontalLayoutGroup/Slider 100", "set materialDropdown 2", "frames 1");
+            Assert.Contains("text=\"0.0690 m\"", run.Show("deltaText"));
+
+            run.Input("set materialDropdown 3", "frames 1");
+            Assert.Contains("text=\"0.0270 m\"", run.Show("deltaText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void WorkbenchRodOfAHundredMetresHeatedThirtyDegreesGrowsThirtyThreeMillimetres()
         {
-            // Each slider in its own panel, with the range the scene gives it.
-            var run = Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
-                "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
-                "--add", Heat + "PhysicsWorkbench", "--field", "PhysicsWorkbench.tempSlider=VerticalLayoutGroup/Slider",
-                "--field", "PhysicsWorkbench.lengthSlider=HorizontalLayoutGroup/Slider",
-                "--add", "MeshRenderer@rodReference", "--add", "MeshRenderer@rodExperiment", "--add", "MeshRenderer@zoomReference", "--add", "MeshRenderer@zoomExperiment");
+            var run = StartWorkbench();
             run.Input("set VerticalLayoutGroup/Slider 30", "set HorizontalLayoutGroup/Slider 100", "frames 1");
 
             Assert.Contains("text=\"0.0330 m\"", run.Show("deltaText"));
@@ -1015,11 +1063,29 @@ namespace Tests
         private const string Waves = "_TALTANOR.Script.Physic.Chapter7.";
 
         // The two waves each draw on their own line, in their own panel.
-        private static Run StartWaveComparison() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+        private static Run StartWaveComparison(params string[] more) => Run.Start(new[] { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
             "--add", "VerticalLayoutGroup/LineRenderer", "--add", "HorizontalLayoutGroup/LineRenderer",
             "--add", Waves + "WaveAnimation@VerticalLayoutGroup/LineRenderer", "--add", Waves + "WaveAnimation@HorizontalLayoutGroup/LineRenderer",
             "--add", Waves + "PhysicsController", "--field", "PhysicsController.waveP=VerticalLayoutGroup/LineRenderer",
-            "--field", "PhysicsController.waveQ=HorizontalLayoutGroup/LineRenderer");
+            "--field", "PhysicsController.waveQ=HorizontalLayoutGroup/LineRenderer" }.Concat(more).ToArray());
+
+        [Fact]
+        public void WaveComparisonSolvesTheFrequencyAndEitherSpeedAndWarnsOfANegativeSpeed()
+        {
+            var run = StartWaveComparison("--field", "PhysicsController.modeDropdown.options=λ,f,Vp,Vq");
+            run.Input("type in_Vp 340", "type in_Vq 330", "type in_F 250", "set modeDropdown 1", "type in_Delta 0", "frames 2");
+            Assert.Contains("Δλ cannot be zero.", run.Show("mathOutput"));
+            run.Input("type in_Delta 0.04", "frames 2");
+            Assert.Contains("f = 250.00 Hz", run.Show("mathOutput"));
+
+            run.Input("set modeDropdown 2", "type in_Delta 2", "frames 2");
+            Assert.Contains("Warning: Vp is negative.", run.Show("mathOutput"));
+            Assert.Contains("Vp = -170.00 m/s", run.Show("mathOutput"));
+
+            run.Input("set modeDropdown 3", "type in_Vp 100", "frames 2");
+            Assert.Contains("Vq = 600.00 m/s", run.Show("mathOutput"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 
         [Fact]
         public void SoundAtThreeFortyAndThreeThirtyMetresASecondAndTwoFiftyHertzDiffersByFortyMillimetresOfWavelength()
@@ -1419,11 +1485,11 @@ namespace Tests
         private const string Optics = "_SSC.Script.Physic.Chapter9.";
 
         // The angle and the two indices each on a slider of its own panel, with the scene's range.
-        private static Run StartRefraction() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+        private static Run StartRefraction(params string[] more) => Run.Start(new[] { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
             "--add", "UnityEngine.UI.GridLayoutGroup", "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider",
             "--add", "GridLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=90", "--add", Optics + "OpticsSimulation",
             "--field", "OpticsSimulation.angleIncidence=VerticalLayoutGroup/Slider", "--field", "OpticsSimulation.n1Slider=HorizontalLayoutGroup/Slider",
-            "--field", "OpticsSimulation.n2Slider=GridLayoutGroup/Slider");
+            "--field", "OpticsSimulation.n2Slider=GridLayoutGroup/Slider" }.Concat(more).ToArray());
 
         [Fact]
         public void LightEnteringGlassAtSixtyDegreesBendsToThirtyFiveDegreesTwentySix()
@@ -1434,6 +1500,20 @@ namespace Tests
             run.Input("type angleIncidenceInput 60", "frames 1");
             Assert.Contains("text=\"35.26°\"", run.Show("refractionAngle"));
             Assert.Contains("#2ecc71", run.Show("statusText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DenseToRareLightBendsAwayBelowTheCriticalAngleAndIsReflectedAboveIt()
+        {
+            var run = StartRefraction("--field", "OpticsSimulation.modeDropdown.options=LightToDense,DenseToLight");
+            run.Input("set modeDropdown 1", "type n1Input 1.5", "type n2Input 1", "type angleIncidenceInput 30", "frames 1");
+            Assert.Contains("text=\"48.59°\"", run.Show("refractionAngle"));
+            Assert.Contains("text=\"41.81°\"", run.Show("transverseAngle"));
+
+            run.Input("type angleIncidenceInput 50", "frames 1");
+            Assert.Contains("text=\"N/A\"", run.Show("refractionAngle"));
+            Assert.Contains("#e74c3c", run.Show("statusText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1457,6 +1537,20 @@ namespace Tests
             run.Input("type objectDistanceInput 4", "frames 1");
             Assert.Contains("text=\"v = -20.00\"", run.Show("vText"));
             Assert.Contains("text=\"Virtual & Erect\"", run.Show("natureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LensFormulaSolvesTheObjectDistanceAndTheFocalLength()
+        {
+            var run = Run.Start("--add", Optics + "RealLandInvertedConvex", "--field", "RealLandInvertedConvex.formulaDropdown.options=v,u,f");
+            run.Input("set formulaDropdown 1", "type imageDistanceInput 20", "frames 1");
+            Assert.Contains("text=\"u = 6.67\"", run.Show("resultText"));
+            run.Input("type imageDistanceInput 5", "frames 1");
+            Assert.Contains("text=\"u = ∞\"", run.Show("resultText"));
+
+            run.Input("set formulaDropdown 2", "type objectDistanceInput 10", "type imageDistanceInput 10", "frames 1");
+            Assert.Contains("text=\"f = 5.00\"", run.Show("resultText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1646,6 +1740,23 @@ namespace Tests
 
             run.Input("type inputIs 4", "frames 1");
             Assert.Contains("Ideal Transformer", run.Show("mathStepsText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PowerTransformerShowsOnlyTheSideItsTargetNames()
+        {
+            var run = Run.Start("--add", Ch12 + "TransformerPowerManager", "--field", "TransformerPowerManager.targetDropdown.options=Both,Primary,Secondary");
+            run.Input("type inputVp 200", "type inputIp 2", "set targetDropdown 1", "frames 1");
+            var primary = run.Show("mathStepsText");
+            Assert.Contains("P_p = 400.00 W", primary);
+            Assert.DoesNotContain("Secondary", primary);
+            Assert.DoesNotContain("Transformer", primary);
+
+            run.Input("set targetDropdown 2", "frames 1");
+            var secondary = run.Show("mathStepsText");
+            Assert.Contains("P_s = 1.00 W", secondary);
+            Assert.DoesNotContain("Primary", secondary);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
