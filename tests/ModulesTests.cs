@@ -381,6 +381,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TransformerSolvesEitherVoltageAndThePrimaryCurrentThatItsTargetNames()
+        {
+            var run = Run.Start("--add", Transformer);
+            run.Input("set targetDropdown 1", "type inputIs 2", "frames 1");
+            Assert.Contains("text=\"500.00 V\"", run.Show("vsValue"));
+
+            run.Input("set targetDropdown 2", "type inputVs 100", "frames 1");
+            Assert.Contains("text=\"1.00 A\"", run.Show("ipValue"));
+
+            run.Input("set targetDropdown 0", "type inputIs 4", "frames 1");
+            Assert.Contains("text=\"400.00 V\"", run.Show("vpValue"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TransformerTurnsGroupSolvesTheSecondaryCurrentFromTheTurns()
         {
             var run = Run.Start("--add", Transformer);
