@@ -21,6 +21,25 @@ namespace Tests
         }
 
         [Fact]
+        public void MoleConverterWeighsAMoleOfEachSubstanceAndGivesOnlyTheGasesAVolume()
+        {
+            // The scene's dropdown stands on carbon dioxide, the substance the converter starts with.
+            var run = Run.Start("--add", "_SSC.Script.Chemistry.Ch6.MoleConverterController",
+                "--field", "MoleConverterController.dropdownElement.options=C,H2O,CO2,H2", "--field", "MoleConverterController.dropdownElement.value=2");
+            run.Input("set dropdownElement 0", "frames 1");
+            Assert.Contains("text=\"12.00 g\"", run.Show("txtScaleReadout"));
+
+            run.Input("set dropdownElement 1", "set sldMoles 0.5", "frames 1");
+            Assert.Contains("text=\"9.00 g\"", run.Show("txtScaleReadout"));
+            Assert.Contains("(Not a Gas)", run.Show("txtBalloonVolume"));
+
+            run.Input("set dropdownElement 3", "set sldMoles 0.5", "frames 1");
+            Assert.Contains("text=\"1.00 g\"", run.Show("txtScaleReadout"));
+            Assert.Contains("text=\"11.20 L\"", run.Show("txtBalloonVolume"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TemperatureLabConvertsBoilingWaterToFahrenheitAndKelvin()
         {
             var run = Run.Start("--add", Heat + "TemperatureLab");
@@ -80,6 +99,23 @@ namespace Tests
 
             Assert.Contains("t = 3.00\\\\ \\\\text{s}", run.Show("sResultTxt"));
             Assert.Contains("v = 29.4\\\\ \\\\text{ms}", run.Show("vResultTxt"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FreeFallFromItsTimeOrItsLandingSpeedGivesTheHeightAndRefusesASpeedOfZero()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter2Motion.GravityMotionSimulators",
+                "--field", "GravityMotionSimulators.problemMode.options=h,t,v");
+            run.Input("set problemMode 1", "type inputT 5", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"122.50\" disabled]", run.Show("inputH"));
+            Assert.Contains("[input \"49.00\" disabled]", run.Show("inputV"));
+
+            run.Input("set problemMode 2", "type inputV 19.6", "click simulateButton", "frames 2");
+            Assert.Contains("t = 2 s\\nh = 19.6 m", run.Show("resultShowText"));
+
+            run.Input("type inputV 0", "click simulateButton", "frames 2");
+            Assert.Contains("⚠ Velocity must be > 0!", run.Show("resultShowText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -252,6 +288,42 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void HeatLabSolvesTheMassTheSpecificHeatAndEitherTemperatureFromTheHeat()
+        {
+            var run = Run.Start("--add", Heat + "HeatSimulation", "--field", "HeatSimulation.targetDropdown.options=Q,m,s,t1,t2");
+            run.Input("set targetDropdown 1", "type qInput 40000", "frames 2");
+            Assert.Contains("m = 1.667", run.Show("resultText"));
+
+            run.Input("set targetDropdown 2", "type mInput 2", "frames 2");
+            Assert.Contains("s = 666.7", run.Show("resultText"));
+
+            run.Input("set targetDropdown 3", "type t2Input 30", "frames 2");
+            Assert.Contains("theta_1 = 0.00", run.Show("resultText"));
+            run.Input("set targetDropdown 4", "type t1Input 5", "frames 2");
+            Assert.Contains("theta_2 = 35.00", run.Show("resultText"));
+            Assert.Contains("text=\"35.0°C\"", run.Show("tempDisplay3D"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ExpansionLabSolvesTheGrowthTheFirstLengthAndTheTemperaturesInItsOtherModes()
+        {
+            var run = Run.Start("--add", Heat + "ThermalSimulator", "--field", "ThermalSimulator.modeDropdown.options=L2,dL,L1,T2,T1,dT");
+            run.Input("set modeDropdown 1", "type input_L1 100", "frames 2");
+            Assert.Contains("l  = 0.0880m", run.Show("totalText"));
+            run.Input("set modeDropdown 2", "type input_L2 100.044", "frames 2");
+            Assert.Contains("l_1 = 99.9560m", run.Show("totalText"));
+
+            run.Input("set modeDropdown 3", "type input_L1 100", "frames 2");
+            Assert.Contains("theta_2 = 60.00^", run.Show("totalText"));
+            run.Input("set modeDropdown 4", "type input_T2 50", "frames 2");
+            Assert.Contains("theta_1 = 10.00^", run.Show("totalText"));
+            run.Input("set modeDropdown 5", "frames 2");
+            Assert.Contains("Δθ = 39.99", run.Show("totalText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         private const string Pressure = "_TALTANOR.Script.Physic.Chapter5Pressure.PressurePhysicsSim";
 
         [Fact]
@@ -263,6 +335,26 @@ namespace Tests
 
             run.Input("type inputArea 2", "frames 1");
             Assert.Contains("Pressure = 250.0 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureLabSolvesTheForceTheMassAndTheAreaWithTheSideOrRadiusThatGivesIt()
+        {
+            var run = Run.Start("--add", Pressure, "--field", "PressurePhysicsSim.calcModeDropdown.options=P,F,m,A",
+                "--field", "PressurePhysicsSim.shapeDropdown.options=Square,Rect,Circle");
+            run.Input("set calcModeDropdown 1", "type inputPressure 300", "frames 1");
+            Assert.Contains("Force = 300.0 N", run.Show("resultText"));
+            Assert.Contains("[input \"30.58\"]", run.Show("inputMass"));
+
+            run.Input("set calcModeDropdown 2", "type inputArea 2", "frames 1");
+            Assert.Contains("Mass = 61.16 kg", run.Show("resultText"));
+
+            run.Input("set calcModeDropdown 3", "type inputForce 900", "frames 1");
+            Assert.Contains("Area = 3.00 m²", run.Show("resultText"));
+            Assert.Contains("[input \"1.73\"]", run.Show("inputDim1"));
+            run.Input("set shapeDropdown 2", "type inputForce 942.48", "frames 1");
+            Assert.Contains("[input \"1.00\"]", run.Show("inputDim1"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -289,6 +381,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TransformerSolvesEitherVoltageAndThePrimaryCurrentThatItsTargetNames()
+        {
+            var run = Run.Start("--add", Transformer);
+            run.Input("set targetDropdown 1", "type inputIs 2", "frames 1");
+            Assert.Contains("text=\"500.00 V\"", run.Show("vsValue"));
+
+            run.Input("set targetDropdown 2", "type inputVs 100", "frames 1");
+            Assert.Contains("text=\"1.00 A\"", run.Show("ipValue"));
+
+            run.Input("set targetDropdown 0", "type inputIs 4", "frames 1");
+            Assert.Contains("text=\"400.00 V\"", run.Show("vpValue"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TransformerTurnsGroupSolvesTheSecondaryCurrentFromTheTurns()
         {
             var run = Run.Start("--add", Transformer);
@@ -306,6 +413,22 @@ namespace Tests
 
             Assert.Contains("Result (v) = <color=#4ADE80>0.40 ms", run.Show("resultText"));
             Assert.Contains("[input \"0.40\" disabled]", run.Show("inputVelocity"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WaveLabSolvesTheFrequencyAndTheWavelengthFromTheSpeed()
+        {
+            var run = Run.Start("--add", "_TALTANOR.Script.Physic.Chapter7.WaveSimulations",
+                "--field", "WaveSimulations.calculationModeDropdown.options=v,f,λ");
+            run.Input("set calculationModeDropdown 1", "type inputVelocity 2", "type inputWavelength 0.8", "frames 1");
+            Assert.Contains("Result (f) = <color=#DE3F87>2.50 Hz", run.Show("resultText"));
+            Assert.Contains("[input \"2.50\" disabled]", run.Show("inputFrequency"));
+            run.Input("type inputWavelength 0", "frames 1");
+            Assert.Contains("0.00 Hz", run.Show("resultText"));
+
+            run.Input("set calculationModeDropdown 2", "type inputFrequency 4", "frames 1");
+            Assert.Contains("Result (λ) = <color=#F3AE2B>0.50 m", run.Show("resultText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -424,11 +547,15 @@ namespace Tests
 
         private const string Motion = "_TALTANOR.Script.Physic.Chapter2Motion.";
 
+        // The problem-mode dropdown's options, as the scene gives them: one a mode, in the solvers' order.
+        private const string ModeOptions = "mode0,mode1,mode2,mode3";
+
         // A car of the optimised series: its camera rig beside it, each quantity a slider with its typed field.
         private static Run StartOptimizedCar(string type, params string[] quantities)
         {
             string name = type.Substring(type.LastIndexOf('.') + 1);
-            var args = new System.Collections.Generic.List<string> { "--add", type, "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1" };
+            var args = new System.Collections.Generic.List<string> { "--add", type, "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1",
+                "--field", name + ".problemMode.options=" + ModeOptions };
             foreach (var q in quantities)
                 args.AddRange(new[] { "--field", $"{name}.prop{q}.input=input{q}", "--field", $"{name}.prop{q}.slider=slider{q}" });
             return Run.Start(args.ToArray());
@@ -441,7 +568,7 @@ namespace Tests
             string name = type.Substring(type.LastIndexOf('.') + 1), graphName = graph.Substring(graph.LastIndexOf('.') + 1);
             var args = new System.Collections.Generic.List<string> { "--add", "TMPro.TextMeshProUGUI", "--add", graph,
                 "--field", graphName + ".labelTemplateX=TextMeshProUGUI", "--field", graphName + ".labelTemplateY=TextMeshProUGUI",
-                "--add", type, "--field", name + ".velocityGraph=" + graphName };
+                "--add", type, "--field", name + ".velocityGraph=" + graphName, "--field", name + ".problemMode.options=" + ModeOptions };
             if (camera) args.AddRange(new[] { "--add", Motion + "CameraPiroritySetup@" + name, "--field", "CameraPiroritySetup.cameras=cam0,cam1" });
             foreach (var q in quantities)
                 args.AddRange(new[] { "--field", $"{name}.prop{q}.input=input{q}", "--field", $"{name}.prop{q}.slider=slider{q}" });
@@ -559,13 +686,231 @@ namespace Tests
         }
 
         [Fact]
+        public void MotionCarSolvesForAccelerationTimeAndStartingVelocityInItsOtherModes()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarMotionOptimized", "U", "V", "A", "T");
+            run.Input("set problemMode 1", "type inputV 22", "frames 8");
+            Assert.Contains("frac{22.00 - 2.00}{10.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"2.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 2", "type inputA 4", "frames 8");
+            Assert.Contains("mathbf{5.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"5.00\" disabled]", run.Show("inputT"));
+
+            run.Input("set problemMode 3", "type inputT 4", "frames 8");
+            Assert.Contains("u = 22.00 - 16.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"6.00\" disabled]", run.Show("inputU"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistanceCarSolvesForEitherVelocityAndTheTimeInItsOtherModes()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarDistanceOptimized", "U", "V", "S", "T");
+            run.Input("set problemMode 1", "type inputS 200", "frames 8");
+            Assert.Contains("[input \"20.00\" disabled]", run.Show("inputU"));
+
+            run.Input("set problemMode 2", "type inputT 16", "frames 8");
+            Assert.Contains("v = 25.00 - 20.00", run.Show("feedbackText"));
+            Assert.Contains("[input \"5.00\" disabled]", run.Show("inputV"));
+
+            run.Input("set problemMode 3", "type inputS 300", "frames 8");
+            Assert.Contains("frac{600.00}{25.00}", run.Show("feedbackText"));
+            Assert.Contains("text=\"t = 24 s\"", run.Show("resultShowText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void VelocitySquaredCarSolvesTheOtherUnknownsAndRefusesWhatHasNoAnswer()
+        {
+            var run = StartOptimizedCar(Motion + "EducationCarVelocitySquaredOptimized", "U", "V", "A", "S");
+            run.Input("set problemMode 1", "type inputV 30", "frames 8");
+            Assert.Contains("sqrt{675.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"25.98\" disabled]", run.Show("inputU"));
+
+            run.Input("type inputS 400", "frames 8");
+            Assert.Contains("Error: no real solution", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputS 100", "frames 8");
+            Assert.Contains("frac{225.00}{200.00}", run.Show("feedbackText"));
+
+            run.Input("set problemMode 3", "type inputA 0", "frames 8");
+            Assert.Contains("Error: a cannot be 0", run.Show("feedbackText"));
+            run.Input("type inputA 2", "frames 8");
+            Assert.Contains("[input \"56.25\" disabled]", run.Show("inputS"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DistanceTimeCarSolvesItsOtherUnknownsAndRefusesATimeOfZero()
+        {
+            var run = StartOptimizedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarDistanceTimeOptimized", "S", "U", "A", "T");
+            run.Input("set problemMode 1", "type inputS 200", "frames 8");
+            Assert.Contains("[input \"15.00\" disabled]", run.Show("inputU"));
+
+            run.Input("set problemMode 2", "type inputS 250", "frames 8");
+            Assert.Contains("frac{350.00}{25.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"14.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 3", "type inputS 100", "frames 8");
+            Assert.Contains("frac{-15.00 + 55.00}{14.00}", run.Show("feedbackText"));
+            Assert.Contains("[input \"2.86\" disabled]", run.Show("inputT"));
+
+            run.Input("set problemMode 1", "type inputT 0", "frames 8");
+            Assert.Contains("Error: t cannot be 0", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedCarSolvesForAccelerationTimeAndStartingVelocityAndRefusesZeroDivisors()
+        {
+            var run = StartGraphedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarPhysic");
+            run.Input("set problemMode 1", "type inputV 25", "type inputT 0", "click simulateButton", "frames 2");
+            Assert.Contains("Time must be > 0", run.Show("feedbackText"));
+            run.Input("type inputT 10", "click simulateButton", "frames 2");
+            Assert.Contains("Acceleration a: 2.50 m/s²", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputA 0", "click simulateButton", "frames 2");
+            Assert.Contains("Accel is 0, cannot solve for t", run.Show("feedbackText"));
+            run.Input("type inputA 4", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"6.25\" disabled]", run.Show("inputT"));
+
+            run.Input("set problemMode 3", "type inputT 5", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Velocity u: 5.00 m/s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedVelocitySquaredCarSolvesTheOtherUnknownsAndRefusesWhatHasNoAnswer()
+        {
+            var run = StartGraphedCar("_SSC.Script.Physic.Chapter2Motion.EducationCarVelocitySquaredPhysic");
+            run.Input("set problemMode 1", "type inputV 30", "type inputS 400", "click simulateButton", "frames 2");
+            Assert.Contains("Error: u² < 0", run.Show("feedbackText"));
+            run.Input("type inputS 75", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 25.98 m/s", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputS 0", "click simulateButton", "frames 2");
+            Assert.Contains("Distance is 0", run.Show("feedbackText"));
+            run.Input("type inputU 20", "type inputS 125", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"2.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 3", "type inputA 0", "click simulateButton", "frames 2");
+            Assert.Contains("Accel is 0 (use v=u)", run.Show("feedbackText"));
+            run.Input("type inputA 5", "click simulateButton", "frames 2");
+            Assert.Contains("Distance s: 50.00 m", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedDistanceCarSolvesEitherVelocityAndTheTimeAndRefusesZeroDivisors()
+        {
+            var run = StartGraphedCar(Motion + "EducationCarDistancePhysic");
+            run.Input("set problemMode 1", "type inputS 200", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 20.00 m/s", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputT 0", "click simulateButton", "frames 2");
+            Assert.Contains("Time must be > 0", run.Show("feedbackText"));
+            run.Input("type inputT 8", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"30.00\" disabled]", run.Show("inputV"));
+
+            run.Input("set problemMode 3", "type inputU 0", "type inputV 0", "click simulateButton", "frames 2");
+            Assert.Contains("Sum of velocities is 0", run.Show("feedbackText"));
+            run.Input("type inputV 40", "click simulateButton", "frames 2");
+            Assert.Contains("Time t: 10.00 s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SimulatedDistanceTimeCarSolvesItsOtherUnknownsAndTheTimeWithAndWithoutAcceleration()
+        {
+            var run = StartGraphedCar(Motion + "EducationCarDistanceTimePhysic");
+            run.Input("set problemMode 1", "type inputS 200", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 15.00 m/s", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputS 250", "click simulateButton", "frames 2");
+            Assert.Contains("[input \"14.00\" disabled]", run.Show("inputA"));
+
+            run.Input("set problemMode 3", "type inputA 0", "type inputU 0", "click simulateButton", "frames 2");
+            Assert.Contains("u=0 & a=0, cannot move", run.Show("feedbackText"));
+            run.Input("type inputU 10", "click simulateButton", "frames 2");
+            Assert.Contains("Time t: 25.00 s", run.Show("feedbackText"));
+            run.Input("type inputA 2", "type inputS 200", "click simulateButton", "frames 2");
+            Assert.Contains("Time t: 10.00 s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThrownStoneSolvesItsStartingVelocityAndTheTimeOfAFall()
+        {
+            var run = StartGraphedCar(Motion + "GravityMotionSimulator", camera: false);
+            run.Input("set problemMode 1", "type inputV 49", "type inputT 3", "click simulateButton", "frames 2");
+            Assert.Contains("Result u: 19.60 m/s", run.Show("feedbackText"));
+
+            // Falling to -49 m/s from rest: the negative time is taken by its size.
+            run.Input("set problemMode 2", "type inputU 0", "type inputV -49", "click simulateButton", "frames 2");
+            Assert.Contains("Result t: 5.00 s", run.Show("feedbackText"));
+            Assert.Contains("[input \"5.00\" disabled]", run.Show("inputT"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondLawFindsTheForceAndTheTimeToStopOnlyWhenTheyOpposeTheMotion()
+        {
+            var run = StartGraphedCar(Motion + "SecondLawSim", quantities: new[] { "M", "U", "V", "A", "S", "T", "F" });
+            run.Input("set problemMode 1", "frames 2");
+            Assert.Contains("Stopping Force F: -20.00 N", run.Show("feedbackText"));
+            Assert.Contains("[input \"0.00\" disabled]", run.Show("inputV"));
+            run.Input("type inputA 3", "frames 2");
+            Assert.Contains("To stop, use negative a", run.Show("feedbackText"));
+
+            // With no acceleration the stop takes it from the force: -40 N on 10 kg stops 10 m/s in 2.5 s.
+            run.Input("set problemMode 2", "type inputA 0", "type inputF -40", "frames 2");
+            Assert.Contains("[input \"2.50\" disabled]", run.Show("inputT"));
+            run.Input("type inputF 40", "frames 2");
+            Assert.Contains("No stop: a (or F) must oppose motion", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InclineFindsTheForceTheAccelerationAndAFrictionCoefficientThatIsNeverNegative()
+        {
+            var run = StartGraphedCar("_TALTANOR.Script.Physic.Chapter4Incline.SlidingDownInclineSim", "VelocityGraphUI2", camera: false);
+            run.Input("set problemMode 1", "type inputAccel 1", "frames 2");
+            Assert.Contains("Required F: 42.1N", run.Show("feedbackText"));
+
+            run.Input("set problemMode 2", "type inputForce 80", "frames 2");
+            Assert.Contains("[input \"4.79\" disabled]", run.Show("inputAccel"));
+
+            run.Input("set problemMode 3", "type inputForce 0", "type inputAccel -2", "frames 2");
+            Assert.Contains("Calc μk: 0.342", run.Show("feedbackText"));
+            run.Input("type inputAccel -6", "frames 2");
+            Assert.Contains("Calc μk: 0.000", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The distance-time car with its graph (axis labels cloned from a text template) and its start button's label.
+        private static Run StartDistanceTime(params string[] more) => Run.Start(new[] { "--add", "TMPro.TextMeshProUGUI",
+            "--add", Motion + "DistanceAndTime.GraphVisualizer",
+            "--field", "GraphVisualizer.labelTemplateX=TextMeshProUGUI", "--field", "GraphVisualizer.labelTemplateY=TextMeshProUGUI",
+            "--add", Motion + "DistanceAndTime.MotionPhysicsController", "--field", "MotionPhysicsController.graphVisualizer=GraphVisualizer",
+            "--field", "MotionPhysicsController.maxSimulationTime=0.5", "--add", "MotionPhysicsController/btnStart/TMPro.TextMeshProUGUI" }.Concat(more).ToArray());
+
+        [Fact]
+        public void DistanceTimeScenariosBrakeFromTwentyAndBackAwayFromAHundredMetres()
+        {
+            var run = StartDistanceTime("--field", "MotionPhysicsController.scenarioDropdown.options=rest,uniform,accelerating,braking,reverse");
+            run.Input("set scenarioDropdown 3", "click btnStart", "frames 40");
+            Assert.Contains("t: 0.50s | s: 9.75m | v: 19.00m/s", run.Show("txtInfo"));
+
+            run.Input("set scenarioDropdown 4", "click btnStart", "frames 40");
+            Assert.Contains("t: 0.50s | s: 95.00m | v: -10.00m/s", run.Show("txtInfo"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void DistanceTimeCarFromFourAcceleratingAtTwoCoversTwoAndAQuarterMetresInHalfASecond()
         {
-            const string Graph = Motion + "DistanceAndTime.GraphVisualizer";
-            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", Graph,
-                "--field", "GraphVisualizer.labelTemplateX=TextMeshProUGUI", "--field", "GraphVisualizer.labelTemplateY=TextMeshProUGUI",
-                "--add", Motion + "DistanceAndTime.MotionPhysicsController", "--field", "MotionPhysicsController.graphVisualizer=GraphVisualizer",
-                "--field", "MotionPhysicsController.maxSimulationTime=0.5", "--add", "MotionPhysicsController/btnStart/TMPro.TextMeshProUGUI");
+            var run = StartDistanceTime();
             run.Input("type inputU 4", "type inputA 2", "click btnStart", "frames 40");
 
             Assert.Contains("t: 0.50s | s: 2.25m | v: 5.00m/s", run.Show("txtInfo"));
@@ -573,15 +918,29 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // Each slider in its own panel, with the range the scene gives it; the rods and their zooms each a renderer.
+        private static Run StartWorkbench(params string[] more) => Run.Start(new[] { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+            "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
+            "--add", Heat + "PhysicsWorkbench", "--field", "PhysicsWorkbench.tempSlider=VerticalLayoutGroup/Slider",
+            "--field", "PhysicsWorkbench.lengthSlider=HorizontalLayoutGroup/Slider",
+            "--add", "MeshRenderer@rodReference", "--add", "MeshRenderer@rodExperiment", "--add", "MeshRenderer@zoomReference", "--add", "MeshRenderer@zoomExperiment" }.Concat(more).ToArray());
+
+        [Fact]
+        public void WorkbenchRodsOfOtherMaterialsGrowByTheirOwnCoefficients()
+        {
+            var run = StartWorkbench("--field", "PhysicsWorkbench.materialDropdown.options=Steel,Copper,Aluminium,Glass");
+            run.Input("set VerticalLayoutGroup/Slider 30", "set HorizontalLayoutGroup/Slider 100", "set materialDropdown 2", "frames 1");
+            Assert.Contains("text=\"0.0690 m\"", run.Show("deltaText"));
+
+            run.Input("set materialDropdown 3", "frames 1");
+            Assert.Contains("text=\"0.0270 m\"", run.Show("deltaText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void WorkbenchRodOfAHundredMetresHeatedThirtyDegreesGrowsThirtyThreeMillimetres()
         {
-            // Each slider in its own panel, with the range the scene gives it.
-            var run = Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
-                "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=100",
-                "--add", Heat + "PhysicsWorkbench", "--field", "PhysicsWorkbench.tempSlider=VerticalLayoutGroup/Slider",
-                "--field", "PhysicsWorkbench.lengthSlider=HorizontalLayoutGroup/Slider",
-                "--add", "MeshRenderer@rodReference", "--add", "MeshRenderer@rodExperiment", "--add", "MeshRenderer@zoomReference", "--add", "MeshRenderer@zoomExperiment");
+            var run = StartWorkbench();
             run.Input("set VerticalLayoutGroup/Slider 30", "set HorizontalLayoutGroup/Slider 100", "frames 1");
 
             Assert.Contains("text=\"0.0330 m\"", run.Show("deltaText"));
@@ -636,8 +995,11 @@ namespace Tests
         private const string Thermal = Expansion + "NewUpdatedCode.";
 
         // The simulator with its formula view and, on the view's object, the shape that the view scales.
+        // Its inputs' panel carries the mode dropdown with the scene's six unknowns.
         private static Run StartThermal(string visualizer) => Run.Start("--add", Thermal + visualizer, "--add", Thermal + "ThermalVisualizer@" + visualizer,
-            "--add", Thermal + "ThermalSimulatorController", "--field", "ThermalSimulatorController.visualizer=" + visualizer);
+            "--add", Thermal + "ThermalUIManager", "--field", "ThermalUIManager.modeDropdown.options=L2,dL,L1,T2,T1,dT",
+            "--add", Thermal + "ThermalSimulatorController", "--field", "ThermalSimulatorController.visualizer=" + visualizer,
+            "--field", "ThermalSimulatorController.uiManager=ThermalUIManager");
 
         [Fact]
         public void ThermalRodOfFiftyMetresHeatedAHundredDegreesReachesFiftyOnePointThree()
@@ -650,6 +1012,26 @@ namespace Tests
             Assert.Contains("text=\" = 102.6040m\"", run.Show("totalText"));
             Assert.Contains("[input \"102.6040\" disabled]", run.Show("input_L2"));
             Assert.Equal(5f, UnityEngine.GameObject.Find("rodPivot").transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThermalRodSolvesTheGrowthTheLengthsAndTheTemperaturesInItsOtherModes()
+        {
+            var run = StartThermal("LengthVisualizer");
+            run.Input("set modeDropdown 1", "type input_L1 100", "type input_T2 120", "frames 2");
+            Assert.Contains("text=\"= 2.6040m\"", run.Show("totalText"));
+
+            run.Input("set modeDropdown 2", "type input_L2 102.604", "frames 2");
+            Assert.Contains("text=\"= 100.0000m\"", run.Show("totalText"));
+
+            run.Input("set modeDropdown 3", "frames 2");
+            Assert.Contains("= 120.00^", run.Show("totalText"));
+            run.Input("set modeDropdown 4", "frames 2");
+            Assert.Contains("= 20.000", run.Show("totalText"));
+            run.Input("set modeDropdown 5", "frames 2");
+            Assert.Contains("(102.6040 - 100.0000)", run.Show("mathText"));
+            Assert.Contains("= 99.9999^", run.Show("totalText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -696,11 +1078,29 @@ namespace Tests
         private const string Waves = "_TALTANOR.Script.Physic.Chapter7.";
 
         // The two waves each draw on their own line, in their own panel.
-        private static Run StartWaveComparison() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+        private static Run StartWaveComparison(params string[] more) => Run.Start(new[] { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
             "--add", "VerticalLayoutGroup/LineRenderer", "--add", "HorizontalLayoutGroup/LineRenderer",
             "--add", Waves + "WaveAnimation@VerticalLayoutGroup/LineRenderer", "--add", Waves + "WaveAnimation@HorizontalLayoutGroup/LineRenderer",
             "--add", Waves + "PhysicsController", "--field", "PhysicsController.waveP=VerticalLayoutGroup/LineRenderer",
-            "--field", "PhysicsController.waveQ=HorizontalLayoutGroup/LineRenderer");
+            "--field", "PhysicsController.waveQ=HorizontalLayoutGroup/LineRenderer" }.Concat(more).ToArray());
+
+        [Fact]
+        public void WaveComparisonSolvesTheFrequencyAndEitherSpeedAndWarnsOfANegativeSpeed()
+        {
+            var run = StartWaveComparison("--field", "PhysicsController.modeDropdown.options=λ,f,Vp,Vq");
+            run.Input("type in_Vp 340", "type in_Vq 330", "type in_F 250", "set modeDropdown 1", "type in_Delta 0", "frames 2");
+            Assert.Contains("Δλ cannot be zero.", run.Show("mathOutput"));
+            run.Input("type in_Delta 0.04", "frames 2");
+            Assert.Contains("f = 250.00 Hz", run.Show("mathOutput"));
+
+            run.Input("set modeDropdown 2", "type in_Delta 2", "frames 2");
+            Assert.Contains("Warning: Vp is negative.", run.Show("mathOutput"));
+            Assert.Contains("Vp = -170.00 m/s", run.Show("mathOutput"));
+
+            run.Input("set modeDropdown 3", "type in_Vp 100", "frames 2");
+            Assert.Contains("Vq = 600.00 m/s", run.Show("mathOutput"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 
         [Fact]
         public void SoundAtThreeFortyAndThreeThirtyMetresASecondAndTwoFiftyHertzDiffersByFortyMillimetresOfWavelength()
@@ -994,6 +1394,18 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void StencilFixDrawsItsTextOnlyInsideTheMask()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", "_SSC.Script.Chemistry.Module1.TMPStencilFix@TextMeshProUGUI");
+            run.Input("frames 1");
+
+            var material = ((TMPro.TMP_Text)run.Player.Added["TMPro.TextMeshProUGUI"]).fontMaterial;
+            Assert.Equal(3f, material.GetFloat("_StencilComp"));
+            Assert.Equal(1f, material.GetFloat("_Stencil"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         private const string Work = "_SSC.Script.Physic.Chapter4Work_Energy_Power.";
 
         [Fact]
@@ -1088,11 +1500,11 @@ namespace Tests
         private const string Optics = "_SSC.Script.Physic.Chapter9.";
 
         // The angle and the two indices each on a slider of its own panel, with the scene's range.
-        private static Run StartRefraction() => Run.Start("--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
+        private static Run StartRefraction(params string[] more) => Run.Start(new[] { "--add", "UnityEngine.UI.VerticalLayoutGroup", "--add", "UnityEngine.UI.HorizontalLayoutGroup",
             "--add", "UnityEngine.UI.GridLayoutGroup", "--add", "VerticalLayoutGroup/UnityEngine.UI.Slider", "--add", "HorizontalLayoutGroup/UnityEngine.UI.Slider",
             "--add", "GridLayoutGroup/UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=90", "--add", Optics + "OpticsSimulation",
             "--field", "OpticsSimulation.angleIncidence=VerticalLayoutGroup/Slider", "--field", "OpticsSimulation.n1Slider=HorizontalLayoutGroup/Slider",
-            "--field", "OpticsSimulation.n2Slider=GridLayoutGroup/Slider");
+            "--field", "OpticsSimulation.n2Slider=GridLayoutGroup/Slider" }.Concat(more).ToArray());
 
         [Fact]
         public void LightEnteringGlassAtSixtyDegreesBendsToThirtyFiveDegreesTwentySix()
@@ -1103,6 +1515,20 @@ namespace Tests
             run.Input("type angleIncidenceInput 60", "frames 1");
             Assert.Contains("text=\"35.26°\"", run.Show("refractionAngle"));
             Assert.Contains("#2ecc71", run.Show("statusText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DenseToRareLightBendsAwayBelowTheCriticalAngleAndIsReflectedAboveIt()
+        {
+            var run = StartRefraction("--field", "OpticsSimulation.modeDropdown.options=LightToDense,DenseToLight");
+            run.Input("set modeDropdown 1", "type n1Input 1.5", "type n2Input 1", "type angleIncidenceInput 30", "frames 1");
+            Assert.Contains("text=\"48.59°\"", run.Show("refractionAngle"));
+            Assert.Contains("text=\"41.81°\"", run.Show("transverseAngle"));
+
+            run.Input("type angleIncidenceInput 50", "frames 1");
+            Assert.Contains("text=\"N/A\"", run.Show("refractionAngle"));
+            Assert.Contains("#e74c3c", run.Show("statusText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1126,6 +1552,20 @@ namespace Tests
             run.Input("type objectDistanceInput 4", "frames 1");
             Assert.Contains("text=\"v = -20.00\"", run.Show("vText"));
             Assert.Contains("text=\"Virtual & Erect\"", run.Show("natureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LensFormulaSolvesTheObjectDistanceAndTheFocalLength()
+        {
+            var run = Run.Start("--add", Optics + "RealLandInvertedConvex", "--field", "RealLandInvertedConvex.formulaDropdown.options=v,u,f");
+            run.Input("set formulaDropdown 1", "type imageDistanceInput 20", "frames 1");
+            Assert.Contains("text=\"u = 6.67\"", run.Show("resultText"));
+            run.Input("type imageDistanceInput 5", "frames 1");
+            Assert.Contains("text=\"u = ∞\"", run.Show("resultText"));
+
+            run.Input("set formulaDropdown 2", "type objectDistanceInput 10", "type imageDistanceInput 10", "frames 1");
+            Assert.Contains("text=\"f = 5.00\"", run.Show("resultText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1319,6 +1759,23 @@ namespace Tests
         }
 
         [Fact]
+        public void PowerTransformerShowsOnlyTheSideItsTargetNames()
+        {
+            var run = Run.Start("--add", Ch12 + "TransformerPowerManager", "--field", "TransformerPowerManager.targetDropdown.options=Both,Primary,Secondary");
+            run.Input("type inputVp 200", "type inputIp 2", "set targetDropdown 1", "frames 1");
+            var primary = run.Show("mathStepsText");
+            Assert.Contains("P_p = 400.00 W", primary);
+            Assert.DoesNotContain("Secondary", primary);
+            Assert.DoesNotContain("Transformer", primary);
+
+            run.Input("set targetDropdown 2", "frames 1");
+            var secondary = run.Show("mathStepsText");
+            Assert.Contains("P_s = 1.00 W", secondary);
+            Assert.DoesNotContain("Primary", secondary);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TransformerCoilsWindOneLoopPerTenTurnsAndTheTurnsModeHidesTheWaves()
         {
             var run = Run.Start("--add", Ch12 + "TransformerManager", "--add", Ch12 + "TransformerVisualizer", "--field", "TransformerVisualizer.manager=TransformerManager");
@@ -1380,6 +1837,23 @@ namespace Tests
 
             run.Input("set sliderDensity 1500", "frames 2");
             Assert.Contains("Pressure = 29430 Pa", run.Show("resultText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PressureGivesTheLiquidsHeightOrItsDensityWithinTheJarAndTheDensityRange()
+        {
+            var run = Run.Start("--add", Fluid, "--field", "LiquidPressureSim.calcModeDropdown.options=P,h,rho");
+            run.Input("set calcModeDropdown 1", "type inputPressure 9810", "frames 2");
+            Assert.Contains("Height = 1.00 m", run.Show("resultText"));
+            Assert.Contains("Force on Base: 9810N", run.Show("statsText"));
+            run.Input("type inputPressure 90000", "frames 2");
+            Assert.Contains("Height = 3.00 m", run.Show("resultText"));
+
+            run.Input("set calcModeDropdown 2", "type inputPressure 44145", "frames 2");
+            Assert.Contains("Density = 1500 kg/m³", run.Show("resultText"));
+            run.Input("type inputPressure 100", "frames 2");
+            Assert.Contains("[input \"500\" disabled]", run.Show("inputDensity"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
