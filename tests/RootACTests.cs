@@ -205,5 +205,232 @@ namespace Tests
             Assert.DoesNotContain("pauseImage", shown);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"{expected} != {actual}");
+
+        static T Added<T>(Run run, string key = null) where T : Component => (T)run.Player.Added[key ?? typeof(T).Name];
+
+        [Fact]
+        public void TheArrowCircleTurnsAboutZAtItsSpeed()
+        {
+            var run = Run.Start("--add", "ArrowCircleRotation", "--field", "ArrowCircleRotation.rotationSpeed=60");
+            run.Input("frames 29");
+
+            // 30 frames of 1/60 s at 60 degrees a second.
+            Assert.Equal(30f, Added<ArrowCircleRotation>(run).transform.eulerAngles.z, 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheAtomTurnsAboutTheWorldUpUntilAutoRotateIsOff()
+        {
+            var run = Run.Start("--add", "AtomAutoRotate", "--field", "AtomAutoRotate.rotationSpeed=60");
+            run.Input("frames 29");
+            var atom = Added<AtomAutoRotate>(run);
+            Assert.Equal(30f, atom.transform.eulerAngles.y, 1);
+
+            atom.SetAutoRotate(false);
+            run.Input("frames 30");
+            Assert.Equal(30f, atom.transform.eulerAngles.y, 1);
+        }
+
+        [Fact]
+        public void TheCo2LabelShowsItsFormula()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.DisplayCO2");
+            Assert.Contains("textMeshProUI text=\"CO₂\"", run.Show("DisplayCO2"));
+        }
+
+        [Fact]
+        public void TheLabelsTurnToTheCinemachineCamera()
+        {
+            var run = Run.Start("--add", "Unity.Cinemachine.CinemachineCamera", "--field", "CinemachineCamera.position=(3,0,0)",
+                "--add", "CameraAlignment", "--field", "CameraAlignment.cinemachineCamera=CinemachineCamera");
+            run.Input("frames 2");
+
+            Near(Vector3.right, Added<CameraAlignment>(run).transform.forward);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBondPointsAtItsAtom()
+        {
+            var run = Run.Start("--add", "BondDirection", "--field", "BondDirection.lookTransform=Atom");
+            GameObject.Find("Atom").transform.position = new Vector3(0, 5, 0);
+            run.Input("frames 1");
+
+            Near(Vector3.up, Added<BondDirection>(run).transform.forward);
+        }
+
+        [Fact]
+        public void TheLaunchedBallStartsAtItsVelocityTurnedWithIt()
+        {
+            var run = Run.Start("--add", "Rigidbody", "--field", "Rigidbody.position=(0,0,0)",
+                "--add", "BallLauncher@Rigidbody", "--field", "BallLauncher.launchVelocity=(3,0,0)");
+            var ball = Added<BallLauncher>(run, "BallLauncher@Rigidbody");
+            Assert.Equal(new Vector3(3, 0, 0), ball.GetComponent<Rigidbody>().linearVelocity);
+        }
+
+        [Fact]
+        public void SpaceSpawnsABallAtTheSpawnPointWithItsVelocity()
+        {
+            var run = Run.Start("--add", "Rigidbody", "--add", "BallSpawner", "--field", "BallSpawner.ballPrefab=Rigidbody",
+                "--field", "BallSpawner.spawnPoint=Spawn");
+            GameObject.Find("Spawn").transform.position = new Vector3(1, 2, 0);
+            run.Input("frames 2");
+            Assert.DoesNotContain("Rigidbody(Clone)", run.Show());
+
+            run.Input("key Space", "frames 1");
+
+            Assert.Contains("Rigidbody(Clone) pos=(1.00, 2.00, 0.00)", run.Show());
+            Assert.Equal(new Vector3(3, 0, 0), GameObject.Find("Rigidbody(Clone)").GetComponent<Rigidbody>().linearVelocity);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SpacePushesTheBodyForwardWhileHeld()
+        {
+            var run = Run.Start("--add", "Rigidbody", "--add", "CircularMotion@Rigidbody", "--field", "CircularMotion.forceMagnitude=4");
+            run.Input("key Space");
+
+            Assert.Equal(new Vector3(0, 0, 4), Added<CircularMotion>(run, "CircularMotion@Rigidbody").GetComponent<Rigidbody>().linearVelocity);
+        }
+
+        [Fact]
+        public void TheClassSelectorStoresItsClassId()
+        {
+            PlayerPrefs.DeleteAll();
+            var run = Run.Start("--add", "ClassIDSelector", "--field", "ClassIDSelector.ClassId=9");
+            Assert.Equal("9", PlayerPrefs.GetString("ClassId"));
+        }
+
+        [Fact]
+        public void TheArrowLooksAtTheTargetItIsGiven()
+        {
+            var run = Run.Start("--add", "ArrowAligners", "--field", "ArrowAligners.arrow=Arrow");
+            var target = new GameObject("Target").transform;
+            target.position = new Vector3(0, 0, -4);
+            Added<ArrowAligners>(run).LookAt(target);
+
+            Near(Vector3.back, GameObject.Find("Arrow").transform.forward);
+            Added<ArrowAligners>(run).LookAt(null);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheSkyScrollsDownAndWrapsToItsStart()
+        {
+            var run = Run.Start("--add", "BackgroundSky", "--field", "BackgroundSky.moveSpeed=60",
+                "--field", "BackgroundSky.reinstiantePosition=-20", "--field", "BackgroundSky.initialPosition=(0,5,0)");
+            run.Input("frames 9");
+            Assert.Contains("BackgroundSky pos=(0.00, -10.00, 0.00)", run.Show("BackgroundSky"));
+
+            run.Input("frames 10");
+            Assert.Contains("BackgroundSky pos=(0.00, 5.00, 0.00)", run.Show("BackgroundSky"));
+        }
+
+        [Fact]
+        public void ResetPutsEarthAndSkyBack()
+        {
+            var run = Run.Start("--add", "ConstantSpeedLinearMotion", "--field", "ConstantSpeedLinearMotion.earthPositionInit=(1,2,3)",
+                "--field", "ConstantSpeedLinearMotion.skyPositionInit=(0,9,0)");
+            var motion = Added<ConstantSpeedLinearMotion>(run);
+            GameObject.Find("earth").transform.position = new Vector3(7, 7, 7);
+            motion.reset = true;
+            run.Input("frames 1");
+
+            Assert.False(motion.reset);
+            Assert.Contains("earth pos=(1.00, 2.00, 3.00)", run.Show("ConstantSpeedLinearMotion"));
+            Assert.Contains("sky pos=(0.00, 9.00, 0.00)", run.Show("ConstantSpeedLinearMotion"));
+        }
+
+        [Fact]
+        public void AColourButtonSetsThePenColour()
+        {
+            var run = Run.Start("--add", "Drawing.ColorManager", "--field", "ColorManager.colorButtons=Red,Blue",
+                "--field", "ColorManager.buttonColors=#FF0000,#0000FF");
+            run.Input("click Blue");
+
+            Assert.Equal(Color.blue, Object.FindFirstObjectByType<Drawing.DrawingCanvas>().drawColor);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ABrushButtonSetsThePenSizeAtLeastOne()
+        {
+            var run = Run.Start("--add", "Drawing.PenSizeController", "--field", "PenSizeController.brashButtons=Fine,Thick,None",
+                "--field", "PenSizeController.brashSizes=4,20,0");
+            var canvas = Object.FindFirstObjectByType<Drawing.DrawingCanvas>();
+            run.Input("click Thick");
+            Assert.Equal(20, canvas.brushSize);
+
+            run.Input("click None");
+            Assert.Equal(1, canvas.brushSize);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheItemsShowOnlyWhileTheirCameraIsLive()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.UIItemActivator", "--field", "UIItemActivator.itemObject=Label");
+            run.Input("frames 1");
+            Assert.DoesNotContain("Label", run.Show("UIItemActivator"));
+
+            Object.FindFirstObjectByType<Unity.Cinemachine.CinemachineCamera>().Priority = 100;
+            run.Input("frames 1");
+            Assert.Contains("Label", run.Show("UIItemActivator"));
+        }
+
+        [Fact]
+        public void TheCircleIsDrawnWithItsSegmentsAtItsRadius()
+        {
+            var run = Run.Start("--add", "CircleDraw", "--field", "CircleDraw.radius=2", "--field", "CircleDraw.segments=4");
+            var line = Added<CircleDraw>(run).GetComponent<LineRenderer>();
+
+            Assert.Equal(5, line.positionCount);
+            Assert.Equal(new Vector3(2, 0, 0), line.GetPosition(0));
+            Assert.Equal(0f, Vector3.Distance(new Vector3(0, 0, 2), line.GetPosition(1)), 4);
+        }
+
+        [Fact]
+        public void TheBloodCellColourFollowsItsPlaceOnThePath()
+        {
+            var run = Run.Start("--add", "BloodCellColorChange", "--field", "BloodCellColorChange.splineAnimates=Cell",
+                "--field", "BloodCellColorChange.bloodCellRenderers=CellBody");
+            run.Input("frames 29");
+
+            // Half way along the path: between the second colour (green) and the third (blue).
+            var colour = GameObject.Find("CellBody").GetComponent<Renderer>().material.color;
+            Assert.Equal(0f, colour.r);
+            Assert.True(colour.g > 0.3f && colour.b > 0.3f, colour.ToString());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DraggingTheBallMovesItAlongXOnly()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "BoxCollider", "--field", "BoxCollider.position=(0,1,0)", "--add", "AngryBall@BoxCollider");
+            run.Input("drag BoxCollider 200 300");
+
+            var ball = GameObject.Find("BoxCollider").transform.position;
+            Assert.True(ball.x > 0.5f, ball.ToString());
+            Assert.Equal(1f, ball.y);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheAnimationSpeedFollowsHowFastTheObjectMoves()
+        {
+            var run = Run.Start("--add", "AnimationSpeedFromMovement", "--field", "AnimationSpeedFromMovement.smoothing=0");
+            var mover = Added<AnimationSpeedFromMovement>(run);
+            for (int i = 1; i <= 3; i++) { mover.transform.position = new Vector3(0.05f * i, 0, 0); run.Input("frames 1"); }
+            // 0.05 units a frame of 1/60 s: 3 units a second.
+            Assert.Equal(3f, mover.GetComponent<Animator>().speed, 2);
+
+            mover.transform.position += new Vector3(5, 0, 0);
+            run.Input("frames 1");
+            Assert.Equal(10f, mover.GetComponent<Animator>().speed, 2);
+        }
     }
 }
