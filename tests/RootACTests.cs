@@ -432,5 +432,225 @@ namespace Tests
             run.Input("frames 1");
             Assert.Equal(10f, mover.GetComponent<Animator>().speed, 2);
         }
+
+        // Each figure of the atom-model timeline builds its own parts once, on its first enable.
+        [Theory]
+        [InlineData("Pelsatix.DaltonModel", 1, "Dalton: Solid Sphere", 0f, 0f)]
+        [InlineData("Pelsatix.DemocritusModel", 18, "Democritus: Atomos (idea)", 0f, 1.25f)]
+        [InlineData("Pelsatix.ThomsonModel", 13, "Thomson: Plum Pudding", 0f, 0.95f)]
+        [InlineData("Pelsatix.RutherfordModel", 7, "Rutherford: Nuclear Model", 2.2f, 2.2f)]
+        [InlineData("Pelsatix.BohrModel", 13, "Bohr: Quantized Orbits", 1.4f, 2.4f)]
+        [InlineData("Pelsatix.ModernModel", 82, "Modern Model", 0f, 1.2f)]
+        [InlineData("Pelsatix.QuantumModel", 69, "Quantum Model", 0f, 1.15f)]
+        public void EachAtomModelBuildsItsParts(string type, int parts, string title, float innerElectron, float outer)
+        {
+            var run = Run.Start("--add", type);
+            run.Input("frames 2");
+
+            var model = (Pelsatix.AtomModelBase)run.Player.Added[type];
+            Assert.Equal(title, model.title);
+            var spheres = model.GetComponentsInChildren<MeshFilter>();
+            Assert.Equal(parts, spheres.Length);
+            foreach (var sphere in spheres)
+            {
+                float distance = sphere.transform.position.magnitude;
+                Assert.True(distance <= outer + 1e-3f, sphere.name + " at " + distance);
+                if (sphere.name.StartsWith("e_")) Assert.True(distance >= innerElectron - 1e-3f, sphere.name + " at " + distance);
+            }
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnAtomModelHidesItsPartsWhenOffAndBuildsThemOnce()
+        {
+            var run = Run.Start("--add", "Pelsatix.ThomsonModel");
+            var model = Added<Pelsatix.ThomsonModel>(run, "Pelsatix.ThomsonModel");
+            model.enabled = false;
+            run.Input("frames 1");
+            Assert.DoesNotContain("PositiveSphere", run.Show("ThomsonModel"));
+
+            model.enabled = true;
+            run.Input("frames 1");
+            Assert.Contains("PositiveSphere", run.Show("ThomsonModel"));
+            Assert.Equal(13, model.GetComponentsInChildren<MeshFilter>().Length);
+        }
+
+        [Fact]
+        public void ThePresetsSetTheElementAndFormItsCommonIon()
+        {
+            var run = Run.Start("--add", "Atom3DController", "--field", "Atom3DController.transferDuration=0.05",
+                "--add", "AtomPreset", "--field", "AtomPreset.atom=Atom3DController");
+            var preset = Added<AtomPreset>(run);
+            var atom = Added<Atom3DController>(run);
+
+            preset.Magnesium();
+            run.Input("frames 2");
+            Assert.Equal("Mg", atom.GetIonSymbol());
+            preset.FormIon();
+            run.Input("frames 30");
+            Assert.Equal("Mg2+", atom.GetIonSymbol());
+
+            preset.Chlorine();
+            preset.FormIon();
+            run.Input("frames 30");
+            Assert.Equal("Cl-", atom.GetIonSymbol());
+
+            preset.ResetAtom();
+            Assert.Equal("Cl", atom.GetIonSymbol());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheAutoclaveCountsUpToItsTargets()
+        {
+            var run = Run.Start("--add", "AutoClaveMachine", "--field", "AutoClaveMachine.duration=0.2");
+            Added<AutoClaveMachine>(run).StartSignals();
+            run.Input("frames 20");
+
+            string shown = run.Show("AutoClaveMachine");
+            Assert.Contains("timeText text=\"20 min\"", shown);
+            Assert.Contains("tempText text=\"121 °C\"", shown);
+            Assert.Contains("pressureText text=\"15 psi\"", shown);
+
+            Added<AutoClaveMachine>(run).IntitalValueSet();
+            Assert.Contains("timeText text=\"\"", run.Show("AutoClaveMachine"));
+        }
+
+        [Fact]
+        public void TheLogicGatesFollowAAndB()
+        {
+            var run = Run.Start("--add", "BooleanVisualizer", "--field", "BooleanVisualizer.notA=NotA1,NotA2");
+            var gates = Added<BooleanVisualizer>(run);
+            gates.ToggleA();
+            string shown = run.Show("BooleanVisualizer");
+            Assert.Contains("AValue text=\"1\"", shown);
+            Assert.Contains("NotA2 text=\"0\"", shown);
+            Assert.Contains("andAB text=\"0\"", shown);
+            Assert.Contains("orAB text=\"1\"", shown);
+            Assert.Contains("demorgan1 text=\"1\"", shown);
+
+            gates.ToggleB();
+            shown = run.Show("BooleanVisualizer");
+            Assert.Contains("andAB text=\"1\"", shown);
+            Assert.Contains("demorgan1 text=\"0\"", shown);
+            Assert.Contains("demorgan2 text=\"0\"", shown);
+            Assert.Equal(new Color(0, 1, 0), GameObject.Find("toggleB").GetComponent<UnityEngine.UI.Image>().color);
+        }
+
+        [Fact]
+        public void TheBootRouterOpensTheLoadingSceneWithoutADeepLink()
+        {
+            var run = Run.Start("--add", "BootRouter");
+            run.Input("frames 1");
+            Assert.Equal("LoadingScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheRenderScaleStaysFullOnDesktopAndIsRestoredAfter()
+        {
+            var urp = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
+            urp.renderScale = 0.8f;
+            var run = Run.Start();
+            UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = urp;
+            var go = new GameObject("Scale");
+            go.AddComponent<AdaptiveRenderScale>();
+            Assert.Equal(1f, urp.renderScale);
+
+            Object.Destroy(go);
+            run.Input("frames 1");
+            Assert.Equal(0.8f, urp.renderScale);
+            UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = null;
+        }
+
+        [Fact]
+        public void TheAccelerationArrowFollowsMinusOmegaSquaredACos()
+        {
+            var run = Run.Start("--add", "AccelerationOscillation");
+            run.Input("frames 29");
+
+            // t = 0.5 s, a = 1, w = 1.4: acceleration -1.96 cos(0.7) = -1.50, across -1.96 sin(0.7) = -1.26.
+            string shown = run.Show("AccelerationOscillation");
+            Assert.Contains("positionGO pos=(0.00, -1.50, 0.00)", shown);
+            Assert.Contains("arrow pos=(-1.26, -1.50, 0.00)", shown);
+
+            Added<AccelerationOscillation>(run).SetAmplitude(0.5f);
+            run.Input("frames 1");
+            // Half the amplitude a frame later: -0.98 cos(1.4 x 31/60).
+            Assert.Contains("positionGO pos=(0.00, -0.73, 0.00)", run.Show("AccelerationOscillation"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheObjectShowsOnlyOnceItsDateHasPassed()
+        {
+            var run = Run.Start("--add", "ActivateAfterDateTimeAP", "--field", "ActivateAfterDateTimeAP.tryUseInternetTime=false",
+                "--field", "ActivateAfterDateTimeAP.targetDateTime=2001-01-01 00:00:00");
+            run.Input("frames 2");
+            Assert.Contains("objectToActivate", run.Show("ActivateAfterDateTimeAP"));
+
+            run = Run.Start("--add", "ActivateAfterDateTimeAP", "--field", "ActivateAfterDateTimeAP.tryUseInternetTime=false",
+                "--field", "ActivateAfterDateTimeAP.targetDateTime=2999-01-01 00:00:00");
+            run.Input("frames 2");
+            Assert.DoesNotContain("objectToActivate", run.Show("ActivateAfterDateTimeAP"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AMiswrittenDateIsRefused()
+        {
+            var run = Run.Start("--add", "ActivateAfterDateTimeAP", "--field", "ActivateAfterDateTimeAP.tryUseInternetTime=false",
+                "--field", "ActivateAfterDateTimeAP.targetDateTime=1 March 2026");
+            Assert.Contains("Invalid targetDateTime", run.Output);
+            Assert.Equal(1, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DraggingAnArrowBodyTellsItsArrow()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "Arrow", "--add", "Arrow/ArrowBodyCollider");
+            var arrow = Added<Arrow>(run);
+            var selected = new List<bool>();
+            int drags = 0;
+            arrow.OnSelected += selected.Add;
+            arrow.OnDragBody += () => drags++;
+            arrow.OnSetOffset += offset => Assert.True(offset.magnitude < 1e-3f, offset.ToString());
+
+            run.Input("drag ArrowBodyCollider 40 0");
+
+            Assert.Equal(new[] { true, false }, selected);
+            Assert.Equal(5, drags);
+            Assert.False(PhysicsCameraOrbitController.isVectorSelected);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheArrowIndicatorSpansItsPointsAndSizesWithDistance()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "MeshRenderer", "--add", "LineRenderer", "--add", "ArrowIndicator@LineRenderer", "--field", "ArrowIndicator.arrowHead=MeshRenderer");
+            GameObject.Find("endPoint").transform.position = new Vector3(0, 2, 0);
+            run.Input("frames 1");
+
+            var line = GameObject.Find("LineRenderer").GetComponent<LineRenderer>();
+            Assert.Equal(new Vector3(0, 2, 0), line.GetPosition(1));
+            Assert.Equal(new Vector3(0, 2, 0), GameObject.Find("MeshRenderer").transform.position);
+            // 10 units away with a 60 degree view: 10 tan 30 x 0.1 / 0.1 wide.
+            Assert.Equal(5.77f, line.startWidth, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheAtomKeepsItsSpeedWhateverItsDirection()
+        {
+            var run = Run.Start("--add", "Rigidbody", "--add", "AtomControllerUp@Rigidbody", "--field", "AtomControllerUp.speed=20");
+            var body = GameObject.Find("Rigidbody").GetComponent<Rigidbody>();
+            Assert.Equal(20f, body.linearVelocity.magnitude, 3);
+
+            body.linearVelocity = new Vector3(0, -1, 0);
+            run.Input("frames 1");
+            Near(new Vector3(0, -20, 0), body.linearVelocity);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
