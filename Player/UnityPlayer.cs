@@ -263,7 +263,7 @@ namespace Player
                 switch (words[0])
                 {
                     case "click": Click(Find(words[1])); break;
-                    case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3])); break;
+                    case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3]), words.Count > 4 ? int.Parse(words[4], CultureInfo.InvariantCulture) : -1); break;
                     case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "set": Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "key": Engine.PressKey(Key(words[1])); break;
@@ -348,11 +348,13 @@ namespace Player
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
         }
 
-        private static void Drag(GameObject target, float dx, float dy)
+        // drag NAME DX DY BUTTON: the mouse dragged over the view from where the camera sees NAME with button
+        // BUTTON (0 left, 1 right, 2 middle) held, as a person orbits or pans a camera.
+        private static void Drag(GameObject target, float dx, float dy, int button = -1)
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            if (dragTarget == null && HasMessage(target, "OnMouseDrag")) { MouseDrag(target, dx, dy); return; }
+            if (button >= 0 || dragTarget == null && HasMessage(target, "OnMouseDrag")) { MouseDrag(target, dx, dy, Math.Max(0, button)); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;
@@ -373,24 +375,25 @@ namespace Player
 
         // A world object with a collider is dragged as Unity's mouse messages: pressed where the camera sees it,
         // then moved over a few frames with the button held, then released.
-        private static void MouseDrag(GameObject target, float dx, float dy)
+        private static void MouseDrag(GameObject target, float dx, float dy, int button = 0)
         {
             const int steps = 5;
             var camera = Camera.main;
             var start = camera != null ? camera.WorldToScreenPoint(target.transform.position) : target.transform.position;
-            InputState.PointerPosition = start;
-            Engine.PressKey(KeyCode.Mouse0);
-            InputState.Hold(KeyCode.Mouse0);
-            target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+            var key = KeyCode.Mouse0 + button;
+            InputState.Place(start);
+            Engine.PressKey(key);
+            InputState.Hold(key);
+            if (button == 0) target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
             Engine.Step();
             for (int i = 1; i <= steps; i++)
             {
                 InputState.PointerPosition = start + new Vector3(dx, dy, 0f) * i / steps;
-                target.SendMessage("OnMouseDrag", SendMessageOptions.DontRequireReceiver);
+                if (button == 0) target.SendMessage("OnMouseDrag", SendMessageOptions.DontRequireReceiver);
                 Engine.Step();
             }
-            InputState.Release(KeyCode.Mouse0);
-            target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+            InputState.Release(key);
+            if (button == 0) target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
         }
 
         // Typed into the field, then submitted, as Enter would.

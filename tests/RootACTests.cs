@@ -652,5 +652,198 @@ namespace Tests
             Near(new Vector3(0, -20, 0), body.linearVelocity);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static readonly string[] MainCamera = { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)" };
+
+        [Fact]
+        public void TheSoundSliderAndKeySetTheAppsSound()
+        {
+            PlayerPrefs.DeleteAll();
+            var run = Run.Start("--add", "Script.Audio.AudioManager", "--add", "AudioUIController");
+            run.Input("set slider 0.3");
+            Assert.Contains("slider [slider 0.3 of 0..1]", run.Show("AudioUIController"));
+            Assert.Equal(0.3f, Script.Audio.AudioManager.Instance.SfxVolume, 3);
+
+            // The sound key silences everything and brings the level back without moving the slider by hand.
+            run.Input("click soundToggleButton");
+            Assert.Contains("slider [slider 0 of 0..1]", run.Show("AudioUIController"));
+            Assert.False(Script.Audio.AudioManager.Instance.IsSoundOn);
+            run.Input("click soundToggleButton");
+            Assert.Contains("slider [slider 0.3 of 0..1]", run.Show("AudioUIController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheSceneAudioLoaderStartsItsMusic()
+        {
+            var run = Run.Start("--add", "Script.Audio.AudioManager");
+            var config = ScriptableObject.CreateInstance<AudioConfig>();
+            config.bgm = AudioClip.Create("Theme", 44100, 1, 44100, false);
+            var go = new GameObject("Loader");
+            go.SetActive(false);
+            go.AddComponent<AudioLoader>().audioConfig = config;
+            go.SetActive(true);
+            run.Input("frames 1");
+
+            var music = GameObject.Find("bgmSource").GetComponent<AudioSource>();
+            Assert.Same(config.bgm, music.clip);
+            Assert.True(music.isPlaying);
+        }
+
+        [Fact]
+        public void TheBurnerBendsTheStripAndTurnsTheNeedle()
+        {
+            var run = Run.Start("--add", "BimetallicThermometerController");
+            var burner = new GameObject("Burner") { tag = "Burner" }.AddComponent<BoxCollider>();
+            var tick = GameObject.Find("tick").transform;
+            GameObject.Find("bimetallicThermometer").SendMessage("OnTriggerEnter", burner);
+            run.Input("frames 30");
+            Assert.True(Added<BimetallicThermometerController>(run).onHeat);
+            float hot = tick.localEulerAngles.y;
+            Assert.True(hot > 0.5f && hot < 2f, hot.ToString());
+
+            GameObject.Find("bimetallicThermometer").SendMessage("OnTriggerExit", burner);
+            run.Input("frames 30");
+            Assert.True(tick.localRotation.y < 0.01f, tick.localRotation.ToString());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheSectionsCameraTakesTheHighestPriority()
+        {
+            var run = Run.Start("--add", "CameraController", "--field", "CameraController.m_CinemachineVirtualCameras=Wide,Close");
+            var close = GameObject.Find("Close").GetComponent<Unity.Cinemachine.CinemachineCamera>();
+            Added<CameraController>(run).SetCamera(close);
+
+            Assert.Equal(100, close.Priority.Value);
+            Assert.Equal(10, GameObject.Find("Wide").GetComponent<Unity.Cinemachine.CinemachineCamera>().Priority.Value);
+            Assert.Same(close, Added<CameraController>(run).CurrentCam);
+        }
+
+        [Fact]
+        public void ACachedVideoPlaysFromTheDevice()
+        {
+            var cached = System.IO.Path.Combine(Application.persistentDataPath, "rootac-lesson.mp4");
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllBytes(cached, new byte[] { 1, 2, 3 });
+            try
+            {
+                var run = Run.Start("--add", "CachVideoPlayer", "--field", "CachVideoPlayer.videoURL=https://videos.example/rootac-lesson.mp4");
+                run.Input("frames 3");
+
+                var video = GameObject.Find("videoPlayer").GetComponent<UnityEngine.Video.VideoPlayer>();
+                Assert.Equal("file:///" + cached, video.url);
+                Assert.True(video.isPlaying);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally { System.IO.File.Delete(cached); }
+        }
+
+        [Fact]
+        public void TheCarTiltsBackWhileMovingAndKicksForwardWhenItStops()
+        {
+            var run = Run.Start("--add", "CarBodyTiltOnMove");
+            var body = GameObject.Find("carBody").transform;
+            run.Input("click btnStart", "frames 20");
+            Assert.True(Added<CarBodyTiltOnMove>(run).isSimulating);
+            Assert.True(body.localEulerAngles.x > 357f && body.localEulerAngles.x < 359.5f, body.localEulerAngles.ToString());
+
+            Added<CarBodyTiltOnMove>(run).simulator._isSimulating = false;
+            run.Input("frames 6");
+            Assert.True(body.localEulerAngles.x > 0.2f && body.localEulerAngles.x < 3f, body.localEulerAngles.ToString());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheDropdownShowsTheItemsOfTheChosenEntry()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.DropdownBehavior", "--field", "DropdownBehavior.data=Lungs,Heart",
+                "--field", "DropdownBehavior.itemHandler[0].dropDownIndex=0", "--field", "DropdownBehavior.itemHandler[0].itemObject=LungModel",
+                "--field", "DropdownBehavior.itemHandler[1].dropDownIndex=1", "--field", "DropdownBehavior.itemHandler[1].itemObject=HeartModel");
+            string shown = run.Show("DropdownBehavior");
+            Assert.Contains("[dropdown 0 \"Lungs\"]", shown);
+            Assert.Contains("LungModel", shown);
+            Assert.DoesNotContain("HeartModel", shown);
+
+            run.Input("set dropdown Heart");
+            shown = run.Show("DropdownBehavior");
+            Assert.Contains("HeartModel", shown);
+            Assert.DoesNotContain("LungModel", shown);
+        }
+
+        [Fact]
+        public void DraggingWithTheLeftButtonOrbitsTheCameraWithinItsLimits()
+        {
+            var run = Run.Start("--add", "UnityEngine.EventSystems.EventSystem", "--add", "CameraOrbit");
+            run.Input("drag CameraOrbit 40 0 0");
+            // 40 pixels is 4 on the Mouse X axis, at 5 degrees each: 20 degrees round the target, 10 away.
+            Assert.Contains("virtualCamera pos=(-3.42, 0.00, -9.40)", run.Show("CameraOrbit"));
+
+            run.Input("drag CameraOrbit 200 0 0");
+            Assert.Contains("virtualCamera pos=(-7.07, 0.00, -7.07)", run.Show("CameraOrbit"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OnlyTheRightButtonOrbitsTheOtherCameraRig()
+        {
+            var run = Run.Start("--add", "UnityEngine.EventSystems.EventSystem", "--add", "CameraOrbits");
+            run.Input("drag CameraOrbits 40 0 0");
+            Assert.Contains("virtualCamera pos=(0.00, 0.00, -10.00)", run.Show("CameraOrbits"));
+
+            run.Input("drag CameraOrbits 40 0 1");
+            Assert.Contains("virtualCamera pos=(-3.42, 0.00, -9.40)", run.Show("CameraOrbits"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThePointerOrbitsTheCameraAroundItsTarget()
+        {
+            var run = Run.Start("--add", "BoxCollider", "--add", "CameraOrbitAroundTarget", "--field", "CameraOrbitAroundTarget.target=BoxCollider");
+            run.Input("drag BoxCollider 20 0 0");
+
+            // 4 pixels a frame at 120 degrees a second, five frames: 40 degrees, 5 away.
+            Assert.Contains("CameraOrbitAroundTarget pos=(-3.21, 0.00, -3.83)", run.Show("CameraOrbitAroundTarget"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheMiddleButtonPansTheCameraAgainstTheMouseWithinItsRange()
+        {
+            var run = Run.Start("--add", "UnityEngine.EventSystems.EventSystem", "--add", "Unity.Cinemachine.CinemachineCamera",
+                "--add", "CameraPan@CinemachineCamera", "--field", "CameraPan.panRange=(5,5)");
+            run.Input("drag CinemachineCamera 100 0 2");
+            Assert.Contains("CinemachineCamera pos=(-1.00, 0.00, 0.00)", run.Show("CinemachineCamera"));
+
+            run.Input("drag CinemachineCamera 0 -900 2");
+            Assert.Contains("CinemachineCamera pos=(-1.00, 5.00, 0.00)", run.Show("CinemachineCamera"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheMiddleButtonDragsTheVirtualCameraWithinItsClamp()
+        {
+            var run = Run.Start("--add", "Unity.Cinemachine.CinemachineVirtualCamera",
+                "--add", "CinemachineVirtualCameraDrags@CinemachineVirtualCamera", "--field", "CinemachineVirtualCameraDrags.clampY=(-1,1)");
+            run.Input("drag CinemachineVirtualCamera 100 -120 2");
+
+            // 100 pixels at 1 a second over frames of 1/60 s, against the mouse; y held at the clamp.
+            Assert.Contains("CinemachineVirtualCamera pos=(-1.67, 1.00, 0.00)", run.Show("CinemachineVirtualCamera"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheClothFollowsTheFingerAndHandsTheRodTipToItsShader()
+        {
+            var args = new List<string>(MainCamera) { "--add", "ClothInteractionController" };
+            var run = Run.Start(args.ToArray());
+            run.Input("drag ClothInteractionController 100 50 0");
+
+            var cloth = Added<ClothInteractionController>(run);
+            var camera = Camera.main;
+            Near(camera.ScreenToWorldPoint(camera.WorldToScreenPoint(Vector3.zero) + new Vector3(100, 50, 0)), cloth.transform.position);
+            Assert.Equal((Vector4)cloth.rodTip.position, cloth.clothMaterial.GetVector("_RodPos"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
