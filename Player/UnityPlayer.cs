@@ -108,6 +108,8 @@ namespace Player
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
+            // A renderer in a scene is drawn with a material: one added on its own gets a blank one, as a placeholder does.
+            if (component is Renderer added && added.sharedMaterial == null) added.sharedMaterial = new Material(Shader.Find("Standard")) { name = type.Name };
             Added[typeName] = component;
             var empty = new HashSet<string>();
             foreach (var f in fields)

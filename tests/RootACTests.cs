@@ -845,5 +845,263 @@ namespace Tests
             Assert.Equal((Vector4)cloth.rodTip.position, cloth.clothMaterial.GetVector("_RodPos"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static Transform PathOf(string name, params Vector3[] points)
+        {
+            var root = new GameObject(name).transform;
+            foreach (var point in points)
+            {
+                var marker = new GameObject(name + " point").transform;
+                marker.SetParent(root, false);
+                marker.position = point;
+            }
+            return root;
+        }
+
+        static Transform Marker(string name, Vector3 at)
+        {
+            var marker = new GameObject(name).transform;
+            marker.position = at;
+            return marker;
+        }
+
+        [Fact]
+        public void TheHeartsCellsFillTheRouteAndQueueAtTheValves()
+        {
+            var run = Run.Start("--add", "Biology.Heart.CardiacCycleDriver");
+            var heart = Added<Biology.Heart.CardiacCycleDriver>(run, "Biology.Heart.CardiacCycleDriver").gameObject;
+            heart.SetActive(false);
+            var route = new Biology.Heart.BloodRoute();
+            Set(route, "cellCount", 24);
+            Set(route, "inlets", new[] { PathOf("Vein", new Vector3(-1, 0, 0), new Vector3(0, 0, 0)) });
+            Set(route, "trunk", PathOf("Trunk", new Vector3(0, 0, 0), new Vector3(0, -0.5f, 0), new Vector3(0, -1, 0), new Vector3(0.3f, -0.5f, 0), new Vector3(0.3f, 0, 0)));
+            Set(route, "outlets", new[] { PathOf("Artery", new Vector3(0.3f, 0, 0), new Vector3(0.3f, 1, 0)) });
+            Set(route, "atrioventricularValve", Marker("AV valve", new Vector3(0, -0.3f, 0)));
+            Set(route, "ventricularFillLimit", Marker("Apex", new Vector3(0, -1, 0)));
+            Set(route, "semilunarValve", Marker("Semilunar valve", new Vector3(0.3f, -0.2f, 0)));
+            var flow = heart.AddComponent<Biology.Heart.HeartBloodFlow>();
+            var cells = new GameObject("Cells").AddComponent<ParticleSystem>();
+            Set(flow, "routes", new[] { route });
+            Set(flow, "cellParticles", cells);
+            heart.SetActive(true);
+            run.Input("frames 5");
+
+            Assert.True(flow.enabled);
+            Assert.Equal(24, cells.particleCount);
+            var count = flow.CountCells(0);
+            Assert.Equal(24, count.Veins + count.Atrium + count.VentricleInflow + count.VentricleOutflow + count.Artery);
+            Assert.True(count.Atrium > 0 && count.Artery > 0, $"{count.Veins} {count.Atrium} {count.VentricleInflow} {count.VentricleOutflow} {count.Artery}");
+            Assert.Equal(default, flow.CountCells(1));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AHeartWithNoCellParticlesSwitchesItselfOff()
+        {
+            var run = Run.Start("--add", "Biology.Heart.CardiacCycleDriver");
+            var heart = Added<Biology.Heart.CardiacCycleDriver>(run, "Biology.Heart.CardiacCycleDriver").gameObject;
+            var flow = heart.AddComponent<Biology.Heart.HeartBloodFlow>();
+            Assert.False(flow.enabled);
+            Assert.Contains("no cell ParticleSystem", run.Output);
+        }
+
+        [Fact]
+        public void TheArchimedesLabWeighsTheObjectInAirAndInTheFluid()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", "SpriteRenderer", "--add", "SkinnedMeshRenderer", "--add", "ArchimedesSim",
+                "--field", "ArchimedesSim.tankWater=MeshRenderer", "--field", "ArchimedesSim.displacementWater=SkinnedMeshRenderer",
+                "--field", "ArchimedesSim.physicsObject=SpriteRenderer");
+            // Wood (1900 kg/m³), 1 m³, in water (1000 kg/m³), not yet lowered in.
+            Assert.Contains("Avmj IRb: 18639.0 wbDUb", run.Show("txtWeightAir"));
+            Assert.Contains("cøeZv: 0.0 wbDUb", run.Show("txtBuoyantForce"));
+
+            run.Input("set sliderSubmersion 0.5");
+            Assert.Contains("cøeZv: 4905.0 wbDUb", run.Show("txtBuoyantForce"));
+            Assert.Contains("AvcvZ IRb: 13734.0 wbDUb", run.Show("txtWeightApparent"));
+            // Half under: the 1 m cube's centre on the surface, 1 m above the tank's floor.
+            Assert.Contains("SpriteRenderer pos=(0.00, 1.00, 0.00)", run.Show());
+
+            foreach (var name in new[] { "fluidTypeDropdown", "objMatDropdown" })
+                GameObject.Find(name).GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "1", "2", "3" });
+            run.Input("set fluidTypeDropdown 2", "type inputObjVolume 2");
+            // Syrup (1400 kg/m³), 2 m³ half in: 1400 x 1 x 9.81.
+            Assert.Contains("cøeZv: 13734.0 wbDUb", run.Show("txtBuoyantForce"));
+            Assert.Contains("[input \"1400.0\"]", run.Show("inputFluidDensity"));
+
+            // Foam lighter than the syrup it displaces: no tension, the apparent weight held at 0.
+            run.Input("set objMatDropdown 1", "set sliderSubmersion 1");
+            Assert.Contains("AvcvZ IRb: 0.0 wbDUb", run.Show("txtWeightApparent"));
+            Assert.Equal(0, GameObject.Find("arrowTension").GetComponent<LineRenderer>().positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ANonNumberTypedIntoTheLabIsIgnored()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", "SpriteRenderer", "--add", "SkinnedMeshRenderer", "--add", "ArchimedesSim",
+                "--field", "ArchimedesSim.tankWater=MeshRenderer", "--field", "ArchimedesSim.displacementWater=SkinnedMeshRenderer",
+                "--field", "ArchimedesSim.physicsObject=SpriteRenderer");
+            run.Input("type inputObjVolume abc");
+            Assert.Contains("Avmj IRb: 18639.0 wbDUb", run.Show("txtWeightAir"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TappingAHeartPartGrowsItsModelAndLightsIt()
+        {
+            var run = Run.Start("--add", "Biology.BIOF_CHA_02.ObjectToggleManager",
+                "--field", "ObjectToggleManager.targetObjects=Lung,Heart", "--field", "ObjectToggleManager.clickableRenderers=LungMesh,HeartMesh",
+                "--field", "ObjectToggleManager.textInfoGameObject=LungInfo,HeartInfo");
+            string shown = run.Show("ObjectToggleManager");
+            Assert.DoesNotContain("  Heart ", shown);
+            Assert.Contains("LungInfo", shown);
+
+            Biology.BIOF_CHA_02.ObjectToggleManager.Instance.ToggleObject(1);
+            run.Input("frames 70");
+            shown = run.Show("ObjectToggleManager");
+            Assert.Contains("  Heart ", shown);
+            Assert.Contains("HeartInfo", shown);
+            Assert.DoesNotContain("LungInfo", shown);
+            Assert.Equal(Vector3.one, GameObject.Find("Heart").transform.localScale);
+            var glow = GameObject.Find("HeartMesh").GetComponent<Renderer>().material;
+            Assert.Equal(Color.cyan * 2.5f, glow.GetColor("_EmissionColor"));
+
+            // The same part again only takes its glow away.
+            Biology.BIOF_CHA_02.ObjectToggleManager.Instance.ToggleObject(1);
+            Assert.Equal(Color.black, glow.GetColor("_EmissionColor"));
+            Assert.Contains("  Heart ", run.Show("ObjectToggleManager"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheSequenceShowsItsObjectsInTurnAndPauses()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.SequentialObjectDisplayer", "--field", "SequentialObjectDisplayer.objectsToDisplay=First,Second",
+                "--field", "SequentialObjectDisplayer.transitionDuration=0.1", "--field", "SequentialObjectDisplayer.defaultDelay=0.3",
+                "--field", "SequentialObjectDisplayer.loopSequence=false");
+            Assert.DoesNotContain("First", run.Show("SequentialObjectDisplayer"));
+
+            // A second's lead-in, then the first object fades in.
+            run.Input("frames 70");
+            string shown = run.Show("SequentialObjectDisplayer");
+            Assert.Contains("First", shown);
+            Assert.DoesNotContain("Second", shown);
+            Assert.Equal(1f, GameObject.Find("First").GetComponent<CanvasGroup>().alpha);
+
+            run.Input("click pauseResumeButton", "frames 30");
+            Assert.DoesNotContain("Second", run.Show("SequentialObjectDisplayer"));
+
+            run.Input("click pauseResumeButton", "frames 30");
+            shown = run.Show("SequentialObjectDisplayer");
+            Assert.Contains("Second", shown);
+            Assert.DoesNotContain("First", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheEnvironmentLightsTheSceneAndGivesTheLightingBack()
+        {
+            var run = Run.Start("--add", "EnvironmentSystem.EnvironmentController");
+            var controller = Added<EnvironmentSystem.EnvironmentController>(run, "EnvironmentSystem.EnvironmentController");
+            controller.enabled = false;
+            var environment = (EnvironmentSystem.EnvironmentProfile)typeof(EnvironmentSystem.EnvironmentController)
+                .GetField("profile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            environment.lighting = ScriptableObject.CreateInstance<EnvironmentSystem.LightingProfile>();
+            environment.lighting.sunColor = Color.yellow;
+            environment.lighting.sunIntensity = 2f;
+            environment.atmosphere = ScriptableObject.CreateInstance<EnvironmentSystem.AtmosphereProfile>();
+            environment.atmosphere.enableSimpleFog = true;
+            var sun = GameObject.Find("sunLight").GetComponent<Light>();
+            sun.color = Color.white;
+            RenderSettings.fog = false;
+
+            controller.enabled = true;
+            Assert.Equal(Color.yellow, sun.color);
+            Assert.Equal(2f, sun.intensity);
+            Assert.True(RenderSettings.fog);
+
+            controller.enabled = false;
+            Assert.Equal(Color.white, sun.color);
+            Assert.False(RenderSettings.fog);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AHitWobblesOnlyTheSoftBodyMaterials()
+        {
+            var run = Run.Start("--add", "SoftBodyFX.SoftBodyImpulse", "--field", "SoftBodyImpulse._renderers=Jelly,Plate",
+                "--field", "SoftBodyImpulse._defaultStrength=0.4");
+            var jelly = GameObject.Find("Jelly").GetComponent<Renderer>();
+            jelly.sharedMaterial = new Material(Shader.Find(SoftBodyFX.SoftBodyMaterialUtility.ShaderName));
+            var impulse = Added<SoftBodyFX.SoftBodyImpulse>(run, "SoftBodyFX.SoftBodyImpulse");
+            run.Input("frames 3");
+            impulse.Hit(Vector3.zero);
+
+            var block = new MaterialPropertyBlock();
+            jelly.GetPropertyBlock(block);
+            Assert.Equal(0.4f, block.GetFloat(SoftBodyFX.SoftBodyIds.ImpulseStrength));
+            Assert.Equal(Time.timeSinceLevelLoad, block.GetFloat(SoftBodyFX.SoftBodyIds.ImpulseTime));
+            Assert.Equal((Vector4)Vector3.up, block.GetVector(SoftBodyFX.SoftBodyIds.ImpulseDir));
+            GameObject.Find("Plate").GetComponent<Renderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat(SoftBodyFX.SoftBodyIds.ImpulseStrength));
+
+            impulse.enabled = false;
+            jelly.GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat(SoftBodyFX.SoftBodyIds.ImpulseStrength));
+        }
+
+        [Fact]
+        public void DraggingTheViewPansTheBiologyCameraWithinItsBounds()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.DragZoomBehavior", "--field", "DragZoomBehavior.minX=-0.5");
+            run.Input("drag DragZoomBehavior 300 -300 0");
+
+            // 300 pixels at 0.1 a second over frames of 1/60 s, against the pointer; x held at its bound.
+            Assert.Contains("virtualCamera pos=(-0.50, 0.50, 0.00)", run.Show("DragZoomBehavior"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCarBodyPitchesAsTheCarSpeedsUpAndShakesOnDemand()
+        {
+            var run = Run.Start("--add", "BoxCollider", "--add", "BoxCollider/CarBodyTilt");
+            var car = GameObject.Find("BoxCollider").transform;
+            var body = Added<CarBodyTilt>(run, "BoxCollider/CarBodyTilt").transform;
+            for (int i = 1; i <= 20; i++) { car.position = new Vector3(0, 0, 0.002f * i * i); run.Input("frames 1"); }
+
+            float pitch = Mathf.DeltaAngle(0, body.localEulerAngles.x);
+            Assert.True(pitch < -0.5f && pitch >= -8f, pitch.ToString());
+            Assert.Equal(Vector3.zero, body.localPosition);
+
+            body.GetComponent<CarBodyTilt>().SetShake(1f);
+            run.Input("frames 1");
+            Assert.NotEqual(Vector3.zero, body.localPosition);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheVideoSliderSpansTheClipAndSeeksIt()
+        {
+            var run = Run.Start("--add", "Biology.BIOF_CHA_02.VideoPlayerUI");
+            var panel = new GameObject("Lesson", typeof(RectTransform));
+            panel.SetActive(false);
+            var video = panel.AddComponent<UnityEngine.Video.VideoPlayer>();
+            video.clip = new UnityEngine.Video.VideoClip { length = 120 };
+            var control = panel.AddComponent<Biology.BIOF_CHA_02.VideoPlayerController>();
+            control.videoPlayer = video;
+            var slider = new GameObject("Seek", typeof(RectTransform)).AddComponent<UnityEngine.UI.Slider>();
+            slider.transform.SetParent(panel.transform, false);
+            var ui = panel.AddComponent<Biology.BIOF_CHA_02.VideoPlayerUI>();
+            ui.videoSlider = slider;
+            ui.videoControl = control;
+            slider.onValueChanged.AddListener(_ => ui.OnSliderValueChanged());
+            panel.SetActive(true);
+            run.Input("frames 3");
+            Assert.Contains("[slider 0 of 0..120]", run.Show("Seek"));
+
+            run.Input("set Seek 30");
+            Assert.Equal(30f, control.GetVideoPosition(), 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
