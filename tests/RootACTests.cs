@@ -921,15 +921,15 @@ namespace Tests
             // Half under: the 1 m cube's centre on the surface, 1 m above the tank's floor.
             Assert.Contains("SpriteRenderer pos=(0.00, 1.00, 0.00)", run.Show());
 
-            foreach (var name in new[] { "fluidTypeDropdown", "objMatDropdown" })
-                GameObject.Find(name).GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "1", "2", "3" });
-            run.Input("set fluidTypeDropdown 2", "type inputObjVolume 2");
+            GameObject.Find("fluidTypeDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Water", "Oil", "Syrup" });
+            GameObject.Find("objMatDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Wood", "Foam", "Gold" });
+            run.Input("set fluidTypeDropdown Syrup", "type inputObjVolume 2");
             // Syrup (1400 kg/m³), 2 m³ half in: 1400 x 1 x 9.81.
             Assert.Contains("cøeZv: 13734.0 wbDUb", run.Show("txtBuoyantForce"));
             Assert.Contains("[input \"1400.0\"]", run.Show("inputFluidDensity"));
 
             // Foam lighter than the syrup it displaces: no tension, the apparent weight held at 0.
-            run.Input("set objMatDropdown 1", "set sliderSubmersion 1");
+            run.Input("set objMatDropdown Foam", "set sliderSubmersion 1");
             Assert.Contains("AvcvZ IRb: 0.0 wbDUb", run.Show("txtWeightApparent"));
             Assert.Equal(0, GameObject.Find("arrowTension").GetComponent<LineRenderer>().positionCount);
             Assert.Equal(0, run.ScriptExceptions);
