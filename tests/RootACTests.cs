@@ -1103,5 +1103,142 @@ namespace Tests
             Assert.Equal(30f, control.GetVideoPosition(), 1);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheFishPairRunsThroughTheSpawningPhasesAndReleasesGametes()
+        {
+            var run = Run.Start("--add", "BoxCollider");
+            var pair = new GameObject("Pair");
+            foreach (var fish in new[] { "Female", "Male" })
+            {
+                var pivot = new GameObject(fish).transform;
+                pivot.SetParent(pair.transform, false);
+                new GameObject(fish + " body").AddComponent<Animator>().transform.SetParent(pivot, false);
+            }
+            var directorObject = new GameObject("Director");
+            directorObject.SetActive(false);
+            directorObject.transform.SetParent(pair.transform, false);
+            directorObject.AddComponent<BIO_CHA_2.Spawning.GameteSimulation>();
+            var director = directorObject.AddComponent<BIO_CHA_2.Spawning.RuiSpawningDirector>();
+            directorObject.SetActive(true);
+            run.Input("frames 2");
+            Assert.Equal(BIO_CHA_2.Spawning.SpawningPhase.Approach, director.Phase);
+            var female = pair.transform.Find("Female").localPosition;
+
+            // Eleven seconds of the 20 s cycle, as the frames would advance it.
+            for (int i = 0; i < 110; i++) director.Advance(0.1f);
+            Assert.Equal(BIO_CHA_2.Spawning.SpawningPhase.Spawn, director.Phase);
+            Assert.NotEqual(female, pair.transform.Find("Female").localPosition);
+            for (int i = 0; i < 20; i++) director.Advance(0.1f);
+            Assert.True(director.Gametes.EggsReleased > 0 && director.Gametes.SpermReleased > 0,
+                director.Gametes.EggsReleased + " eggs, " + director.Gametes.SpermReleased + " sperm");
+
+            // At the end of the cycle it starts over.
+            for (int i = 0; i < 80; i++) director.Advance(0.1f);
+            Assert.Equal(BIO_CHA_2.Spawning.SpawningPhase.Approach, director.Phase);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ASpawningDirectorWithoutItsFishWarnsAndStaysStill()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.Spawning.RuiSpawningDirector");
+            Assert.Contains("could not find 'Female' and 'Male'", run.Output);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCurvedArrowBendsFromItsStartToItsTarget()
+        {
+            var run = Run.Start("--add", "LineRenderer", "--add", "CurvedArrowDynamicSystem@LineRenderer");
+            var arrow = Added<CurvedArrowDynamicSystem>(run, "CurvedArrowDynamicSystem@LineRenderer");
+            arrow.target.position = new Vector3(4, 0, 0);
+            arrow.bendPoints.Add(new CurvedArrowDynamicSystem.BendPoint { position = 0.5f, carve = 1f });
+            run.Input("frames 1");
+
+            var line = arrow.GetComponent<LineRenderer>();
+            Near(Vector3.zero, line.GetPosition(0));
+            Near(new Vector3(4, 0, 0), line.GetPosition(line.positionCount - 1));
+            // The curve passes through its bend point, carved 1 off the chord half way along.
+            float farthest = 0f;
+            for (int i = 0; i < line.positionCount; i++)
+                farthest = Mathf.Max(farthest, new Vector2(line.GetPosition(i).y, line.GetPosition(i).z).magnitude);
+            Assert.Equal(1f, farthest, 1);
+            Near(new Vector3(4, 0, 0), arrow.arrowHead3D.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBeakerShowsIceMeltingThenSteam()
+        {
+            var run = Run.Start("--add", "LatentHeatController", "--field", "LatentHeatController.isHeating=false",
+                "--field", "LatentHeatController.tempChangeRate=400", "--field", "LatentHeatController.phaseChangeDuration=0.5",
+                "--add", "BeakerVisualsManager", "--field", "BeakerVisualsManager.heatController=LatentHeatController");
+            Assert.DoesNotContain("waterMesh", run.Show("BeakerVisualsManager"));
+
+            run.Input("click btnToggleHeater", "frames 10");
+            Assert.Contains("State: Melting", run.Show("txtState"));
+            float ice = GameObject.Find("iceCubesGroup").transform.localScale.x, water = GameObject.Find("waterMesh").transform.localScale.y;
+            Assert.True(ice > 0f && water > 0f, ice + " " + water);
+            Assert.Equal(1f, ice + water, 3);
+
+            run.Input("frames 80");
+            Assert.Contains("State: HeatingGas", run.Show("txtState"));
+            Assert.DoesNotContain("iceCubesGroup", run.Show("BeakerVisualsManager"));
+            Assert.Equal(0.2f, GameObject.Find("waterMesh").transform.localScale.y, 3);
+            Assert.True(GameObject.Find("steamEffect").GetComponent<ParticleSystem>().isPlaying);
+            Assert.False(GameObject.Find("boilingBubbles").GetComponent<ParticleSystem>().isPlaying);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheAtomTimelineStepsThroughItsErasWithinItsEnds()
+        {
+            var run = Run.Start("--add", "Pelsatix.AtomTimelineController");
+            run.Input("click prevButton");
+            Assert.Contains("titleText text=\"Democritus: Atomos (idea)\"", run.Show("AtomTimelineController"));
+
+            run.Input("click nextButton", "click nextButton", "click nextButton");
+            string shown = run.Show("AtomTimelineController");
+            Assert.Contains("titleText text=\"Rutherford: Nuclear Model\"", shown);
+            Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(run.Show("electronsParent"), "Electron_").Count);
+
+            run.Input("set eraSlider 6", "click nextButton");
+            Assert.Contains("titleText text=\"Modern Model\"", run.Show("AtomTimelineController"));
+            Assert.Contains("[slider 6 of 0..6]", run.Show("eraSlider"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBindingEnergyLabGetsTheElementsOnceLoaded()
+        {
+            var run = Run.Start("--add", "Chemistry.ElementDataLoader", "--add", "BindingEnergy");
+            var loader = Object.FindFirstObjectByType<Chemistry.ElementDataLoader>();
+            List<Chemistry.PropertiesData> received = null;
+            Added<BindingEnergy>(run).OnElementsDataLoad += list => received = list;
+            loader.elements.Add(new Chemistry.PropertiesData { Name = "Helium", ProtonNumber = 2, NeutronNumber = 2 });
+
+            loader.ManualDataLoadInvoker();
+            Assert.Same(loader.elements, received);
+
+            // Once off, the lab no longer listens.
+            received = null;
+            Added<BindingEnergy>(run).enabled = false;
+            loader.ManualDataLoadInvoker();
+            Assert.Null(received);
+        }
+
+        [Fact]
+        public void AnAnimationEventRunsTheScenesTask()
+        {
+            var run = Run.Start("--add", "AnimEventHandler");
+            int runs = 0;
+            var task = (UnityEngine.Events.UnityEvent)typeof(AnimEventHandler)
+                .GetField("m_Task", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Added<AnimEventHandler>(run));
+            task.AddListener(() => runs++);
+
+            Added<AnimEventHandler>(run).PerformEvent();
+            Assert.Equal(1, runs);
+        }
     }
 }
