@@ -1240,5 +1240,32 @@ namespace Tests
             Added<AnimEventHandler>(run).PerformEvent();
             Assert.Equal(1, runs);
         }
+
+        [Fact]
+        public void TheBohrLabShowsEachOrbitsEnergyAndDropsTheElectron()
+        {
+            var run = Run.Start("--add", "BohrsAtomModel", "--field", "BohrsAtomModel.energyLevels=-13.6,-3.4,-1.51,-0.85,-0.54",
+                "--add", "BohrsAtomModelController", "--field", "BohrsAtomModelController.bohrsAtomModel=BohrsAtomModel");
+            Assert.Contains("energyLevelValue text=\"-13.60eV\"", run.Show("BohrsAtomModelController"));
+            // The scene's slider runs over the five orbits and its dropdown lists the transitions.
+            GameObject.Find("energyLevelSlider").GetComponent<UnityEngine.UI.Slider>().maxValue = 5;
+            GameObject.Find("transitionDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "2-1", "3-1", "4-1" });
+
+            run.Input("set energyLevelSlider 3");
+            string shown = run.Show("BohrsAtomModelController");
+            Assert.Contains("energyLevelValue text=\"-1.51eV\"", shown);
+            Assert.Contains("orbitLabelValue text=\"n = 3\"", shown);
+            // r = n² x 0.53.
+            Assert.Contains("electron pos=(4.77, 0.00, 0.00)", run.Show("BohrsAtomModel"));
+
+            run.Input("set transitionDropdown 3-1");
+            Added<BohrsAtomModelController>(run).RunElectronTransition();
+            run.Input("frames 70");
+            // Dropped to n = 1 and orbiting there at r = 0.53.
+            Assert.Equal(0.53f, GameObject.Find("electron").transform.position.magnitude, 2);
+            Assert.Contains("nValue text=\"n = 1\"", run.Show("BohrsAtomModel"));
+            Assert.Contains("energyLevelValue text=\"-13.60eV\"", run.Show("BohrsAtomModelController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
