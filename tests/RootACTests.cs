@@ -1267,5 +1267,130 @@ namespace Tests
             Assert.Contains("energyLevelValue text=\"-13.60eV\"", run.Show("BohrsAtomModelController"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void DraggingTheCelsiusColumnRaisesTheTemperature()
+        {
+            var run = Run.Start("--add", "CelsiusScale");
+            var scale = Added<CelsiusScale>(run);
+            // A column at scale 1 of 2 reads half of 373 degrees above absolute zero.
+            Assert.Equal(-86.5f, scale.temperature, 2);
+            float reported = float.NaN;
+            scale.OnTemperatureUpdate += t => reported = t;
+
+            run.Input("drag CelsiusScale 0 100");
+            Assert.Equal(-76.5f, scale.temperature, 2);
+            Assert.Equal(scale.temperature, reported);
+            Assert.Equal(196.5f * 2f / 373f, GameObject.Find("scale").transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AClickableObjectReportsItsClick()
+        {
+            var run = Run.Start("--add", "Clickable");
+            int clicks = 0;
+            Added<Clickable>(run).OnClickedEvent += () => clicks++;
+            run.Input("click Clickable", "click Clickable");
+            Assert.Equal(2, clicks);
+        }
+
+        [Fact]
+        public void TheLabPanelsSwitchBetweenModelAndIllustration()
+        {
+            var run = Run.Start("--add", "CapillarityController", "--add", "CentreOfGravityController");
+            Added<CapillarityController>(run).ShowIllustration();
+            string shown = run.Show("CapillarityController");
+            Assert.Contains("illustrationG0", shown);
+            Assert.DoesNotContain("modelGO", shown);
+            Added<CapillarityController>(run).ShowModel();
+            Assert.DoesNotContain("illustrationG0", run.Show("CapillarityController"));
+
+            Added<CentreOfGravityController>(run).ShowVarkendroContents();
+            shown = run.Show("CentreOfGravityController");
+            Assert.Contains("varkendroGO", shown);
+            Assert.DoesNotContain("vorkendroGO", shown);
+        }
+
+        [Fact]
+        public void TheForceButtonsSetTheCarsForce()
+        {
+            var run = Run.Start("--add", "ConservativeNonconservativeForceController");
+            var controller = Added<ConservativeNonconservativeForceController>(run);
+            controller.SetNonconservativeForce();
+            Assert.Equal(50f, controller.conservativeForceCar.force);
+            controller.SetConservativeForce();
+            Assert.Equal(110f, controller.conservativeForceCar.force);
+        }
+
+        [Fact]
+        public void TheMolecularViewPacksDenserMatter()
+        {
+            var run = Run.Start("--add", "AtomicVisualizer");
+            var view = Added<AtomicVisualizer>(run);
+            var particles = GameObject.Find("molecularParticleSystem").GetComponent<ParticleSystem>();
+            view.UpdateMolecularView(19300f);
+            Assert.Equal(19300f / 20000f * 5000f, particles.emission.rateOverTime.constant, 1);
+            Assert.Equal(new Color(1f, 0.8f, 0f, 1f), particles.main.startColor.color);
+
+            view.UpdateMolecularView(500f);
+            Assert.Equal(new Color(0.5f, 0.8f, 1f, 0.8f), particles.main.startColor.color);
+        }
+
+        [Fact]
+        public void TheCoilsCurrentScrollsWithTheInducedEmfAndIgnoresNoise()
+        {
+            var run = Run.Start("--add", "CoilCurrentVisual", "--field", "CoilCurrentVisual.smoothness=60");
+            var coil = Added<CoilCurrentVisual>(run);
+            var scroller = Object.FindFirstObjectByType<Utilities.TextureScroller>();
+            coil.OnInduction(-0.5f);
+            // One frame at full smoothness reaches the target: -0.5 x 15.
+            Assert.Equal(-7.5f, scroller.scrollSpeedY, 3);
+            coil.OnInduction(0.01f);
+            Assert.Equal(0f, scroller.scrollSpeedY, 3);
+        }
+
+        [Fact]
+        public void TheEnvironmentPlacesItsContextObjectsAndSetsThemFloating()
+        {
+            var run = Run.Start("--add", "EnvironmentSystem.EnvironmentController");
+            var controller = Added<EnvironmentSystem.EnvironmentController>(run, "EnvironmentSystem.EnvironmentController");
+            controller.enabled = false;
+            var volume = new GameObject("Meadow").AddComponent<EnvironmentSystem.SpawnVolume>();
+            volume.transform.position = new Vector3(0, 0, 20);
+            var spawner = typeof(EnvironmentSystem.EnvironmentController).GetField("spawner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            Set(spawner, "spawnVolumes", new List<EnvironmentSystem.SpawnVolume> { volume });
+            var environment = (EnvironmentSystem.EnvironmentProfile)typeof(EnvironmentSystem.EnvironmentController)
+                .GetField("profile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            environment.contextObjects = ScriptableObject.CreateInstance<EnvironmentSystem.ContextObjectProfile>();
+            var rock = new GameObject("Rock");
+            rock.SetActive(false);
+            environment.contextObjects.entries.Add(new EnvironmentSystem.ContextObjectEntry
+            {
+                prefab = rock, count = 3, movementProfile = ScriptableObject.CreateInstance<EnvironmentSystem.MovementProfile>(),
+            });
+
+            controller.enabled = true;
+            var rocks = controller.GetComponentsInChildren<EnvironmentSystem.FloatingMovement>(true);
+            Assert.Equal(3, rocks.Length);
+            foreach (var placed in rocks)
+                Assert.True(Mathf.Abs(placed.transform.position.z - 20f) <= 5f && Mathf.Abs(placed.transform.position.x) <= 5f, placed.transform.position.ToString());
+
+            controller.enabled = false;
+            run.Input("frames 1");
+            Assert.Empty(controller.GetComponentsInChildren<EnvironmentSystem.FloatingMovement>(true));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheGasAtomsStartDiagonallyAtTheirSpeed()
+        {
+            var run = Run.Start("--add", "Rigidbody", "--add", "AtomController@Rigidbody", "--field", "AtomController.speed=20");
+            var body = GameObject.Find("Rigidbody").GetComponent<Rigidbody>();
+            // After a physics step the speed is held at speed x the fixed step.
+            run.Input("frames 1");
+            Assert.Equal(20f * Time.fixedDeltaTime, body.linearVelocity.magnitude, 3);
+            Near(new Vector3(1, -1, 1).normalized, body.linearVelocity.normalized);
+        }
     }
 }
