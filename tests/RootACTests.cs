@@ -1392,5 +1392,50 @@ namespace Tests
             Assert.Equal(20f * Time.fixedDeltaTime, body.linearVelocity.magnitude, 3);
             Near(new Vector3(1, -1, 1).normalized, body.linearVelocity.normalized);
         }
+
+        [Fact]
+        public void AWiderCylinderTurnsSlowerWithItsAngularMomentumKept()
+        {
+            var run = Run.Start("--add", "AngularMomentumController");
+            var lab = Added<AngularMomentumController>(run);
+            float omega = 0f, force = 0f;
+            lab.OnAngularMomentumChange += (w, fc) => { omega = w; force = fc; };
+
+            lab.SetCylinderRadius(2.5f);
+            // I = ½ 100 2.5² + 50 5² = 1562.5; ω = 2500 / I; Fc = m r ω².
+            Assert.Equal(1.6f, omega, 3);
+            Assert.Equal(640f, force, 1);
+            Assert.Equal(16f, lab.pollRoll.rollSpeed, 2);
+
+            lab.SetCylinderRadius(5f);
+            Assert.Equal(1f, omega, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCarnotCycleDrawsItsFourStrokesInTurn()
+        {
+            var args = new List<string> { "--add", "CarnotCycleController" };
+            foreach (var field in new[] { "step1PointsTraverseDelay", "step2PointsTraverseDelay", "step3PointsTraverseDelay", "step4PointsTraverseDelay", "point2Delay", "point3Delay", "point4Delay" })
+                args.AddRange(new[] { "--field", "CarnotCycleController." + field + "=0.02" });
+            for (int step = 1; step <= 4; step++)
+                args.AddRange(new[] { "--field", $"CarnotCycleController.step{step}Points=S{step}a,S{step}b" });
+            var run = Run.Start(args.ToArray());
+            var cycle = Added<CarnotCycleController>(run);
+            var phases = new List<CarnotCycleController.Phase>();
+            cycle.OnPhaseChange += phases.Add;
+            Assert.DoesNotContain("arrow1GO", run.Show("CarnotCycleController"));
+
+            cycle.StartSimulation();
+            run.Input("frames 30");
+            Assert.Equal(new[] { CarnotCycleController.Phase.One, CarnotCycleController.Phase.Two, CarnotCycleController.Phase.Three, CarnotCycleController.Phase.Four }, phases);
+            Assert.Contains("arrow4GO", run.Show("CarnotCycleController"));
+            Assert.Equal(2, cycle.step3LineRenderer.positionCount);
+
+            cycle.ResetSimulation();
+            Assert.Equal(0, cycle.step3LineRenderer.positionCount);
+            Assert.DoesNotContain("arrow4GO", run.Show("CarnotCycleController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
