@@ -1437,5 +1437,49 @@ namespace Tests
             Assert.DoesNotContain("arrow4GO", run.Show("CarnotCycleController"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheGasCurvesFollowTheChosenGamma()
+        {
+            var run = Run.Start("--add", "AdiabaticVsIsothermalCurve", "--field", "AdiabaticVsIsothermalCurve.steps=2",
+                "--field", "AdiabaticVsIsothermalCurve.drawDelay=0.01");
+            GameObject.Find("gammaSelectDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Monoatomic", "Diatomic", "Triatomic" });
+            run.Input("set gammaSelectDropdown Diatomic");
+            Assert.Contains("gammaText text=\"γ = 1.40\"", run.Show("AdiabaticVsIsothermalCurve"));
+
+            var curves = Added<AdiabaticVsIsothermalCurve>(run);
+            curves.StartAdiabaticCurveDrawing();
+            curves.StartIsothermalDrawing();
+            run.Input("frames 5");
+            // p = 10 / V^1.4 and p = 10 / V at V = 1, 5.5, 10.
+            Assert.Equal(3, curves.adiobaticLineRenderer.positionCount);
+            Near(new Vector3(10f, 10f / Mathf.Pow(10f, 1.4f), 0), curves.adiobaticLineRenderer.GetPosition(2));
+            Near(new Vector3(5.5f, 10f / 5.5f, 0), curves.isothermalLineRenderer.GetPosition(1));
+
+            curves.reset = true;
+            run.Input("frames 1");
+            Assert.Equal(0, curves.adiobaticLineRenderer.positionCount);
+            Assert.Contains("gammaText text=\"γ = 1.67\"", run.Show("AdiabaticVsIsothermalCurve"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void BringingTheChargedRodNearPullsTheElectrons()
+        {
+            var args = new List<string>(MainCamera) { "--add", "BoxCollider", "--field", "BoxCollider.position=(4,0,0)",
+                "--add", "Utilities.ObjectDragController@BoxCollider", "--field", "ObjectDragController.mainCamera=null",
+                "--add", "ConductorInsulatorController", "--field", "ConductorInsulatorController.conductedMaterial=BoxCollider" };
+            var run = Run.Start(args.ToArray());
+            run.Input("drag BoxCollider -280 0 0");
+
+            float distance = GameObject.Find("BoxCollider").transform.position.magnitude;
+            Assert.True(distance < 3.5f && distance > 0.5f, distance.ToString());
+            float near = Mathf.InverseLerp(4.5f, 0.5f, distance);
+            object Field(string holder, string name) => typeof(ElectronBehaviorController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(GameObject.Find(holder).GetComponent<ElectronBehaviorController>());
+            Assert.Equal(near, (float)Field("conductorElectronBehaviorController", "chargeInfluenceStrength"), 3);
+            Assert.Equal(0.2f * near, (float)Field("insulatorElectronBehaviorController", "eccentricity"), 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
