@@ -1481,5 +1481,59 @@ namespace Tests
             Assert.Equal(0.2f * near, (float)Field("insulatorElectronBehaviorController", "eccentricity"), 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void AnOpenPipeHasANodeAtItsMouthAndAClosedOneAnAntinode()
+        {
+            var run = Run.Start("--add", "AirColulmResonance", "--field", "AirColulmResonance.waveSpeed=1");
+            run.Input("frames 9");
+            var pipe = Added<AirColulmResonance>(run);
+            Assert.Equal(200, pipe.lineSum.positionCount);
+            // Two opposite waves of amplitude 1 summed at half weight cancel at x = 0.
+            Assert.Equal(0f, pipe.lineSum.GetPosition(0).y, 4);
+
+            pipe.SetColulmType(PipeType.ClosedOpen);
+            run.Input("frames 1");
+            // With the reflection inverted they add: -sin(2π t / λ), t = 11/60 s, λ = 2.
+            Assert.Equal(-Mathf.Sin(Mathf.PI * 11f / 60f), pipe.lineSum.GetPosition(0).y, 3);
+            Assert.Equal(5f, pipe.lineSum.GetPosition(199).x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheMomentumLabTakesNewMassesAndSpeedsAndResets()
+        {
+            var run = Run.Start("--add", "ConservationOfMomentumController");
+            var lab = Added<ConservationOfMomentumController>(run);
+            // The scene's two carts carry their rigidbodies.
+            foreach (var cart in new[] { "Cart1", "Cart2" })
+            {
+                var body = new GameObject(cart, typeof(Rigidbody));
+                if (cart == "Cart1") lab.momentum1 = body.AddComponent<Momentum>(); else lab.momentum2 = body.AddComponent<Momentum>();
+            }
+            lab.SetM1(20f);
+            lab.SetU1(3f);
+            string shown = run.Show("ConservationOfMomentumController");
+            Assert.Contains("m1Text text=\"m1=20kg\"", shown);
+            Assert.Contains("u1Text text=\"u1=3.00m/s\"", shown);
+            Assert.Equal(new Vector3(3, 0, 0), lab.momentum1.initialForce);
+            Assert.Equal(2f, lab.momentum1.GetComponent<Rigidbody>().mass);
+
+            lab.StartSimulation();
+            lab.Pause();
+            run.Input("frames 1");
+            Assert.Equal(0f, Time.timeScale);
+
+            lab.ResetSimulation();
+            run.Input("frames 1");
+            shown = run.Show("ConservationOfMomentumController");
+            Assert.Contains("m1Text text=\"m1=10kg\"", shown);
+            Assert.Contains("u1Text text=\"u1=4.00m/s\"", shown);
+            // Starting again lets time run.
+            lab.StartSimulation();
+            run.Input("frames 1");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
