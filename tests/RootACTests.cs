@@ -1535,5 +1535,43 @@ namespace Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheAcLabGivesTheMeanRmsAndPowerOfEachWave()
+        {
+            var run = Run.Start("--add", "ACMeanRMSPloss");
+            var ac = Added<ACMeanRMSPloss>(run);
+            run.Input("frames 1");
+            // Sine of peak 10: mean over a half period 20/π, rms 10/√2, power rms² x 5 Ω.
+            var (mean, rms, power) = ac.GetMeanRMSPowerValue();
+            Assert.Equal(20f / Mathf.PI, mean, 1);
+            Assert.Equal(10f / Mathf.Sqrt(2f), rms, 1);
+            Assert.Equal(250f, power, 0);
+
+            ac.SetWaveType(1);
+            ac.SetResistanceValue(2f);
+            run.Input("frames 1");
+            (mean, rms, power) = ac.GetMeanRMSPowerValue();
+            Assert.Equal(10f, mean, 1);
+            Assert.Equal(10f, rms, 1);
+            Assert.Equal(200f, power, 0);
+            Assert.Equal(300, ac.GetComponent<LineRenderer>().positionCount);
+        }
+
+        [Fact]
+        public void TheAlphaSourceKeepsHalfItsPoolInFlight()
+        {
+            var run = Run.Start("--add", "AlphaEmitter", "--field", "AlphaEmitter.MaxParticle=4", "--field", "AlphaEmitter.lifeTime=0.2");
+            int most = 0;
+            for (int i = 0; i < 12; i++)
+            {
+                run.Input("frames 5");
+                int flying = System.Text.RegularExpressions.Regex.Matches(run.Show("AlphaEmitter"), "alphaPrefab\\(Clone\\)").Count;
+                most = Mathf.Max(most, flying);
+            }
+            // One every 0.1 s, each gone after 0.2 s: never more than half of the four.
+            Assert.Equal(2, most);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
