@@ -1573,5 +1573,27 @@ namespace Tests
             Assert.Equal(2, most);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void DraggingTheViscositySlabShowsItsVelocityAndResetPutsItBack()
+        {
+            var args = new List<string>(MainCamera) { "--add", "Rigidbody", "--add", "Dragger@Rigidbody", "--add", "SlidingBody@Rigidbody",
+                "--add", "CoefficientOfViscosityController", "--field", "CoefficientOfViscosityController.slidingBody=Rigidbody",
+                "--field", "CoefficientOfViscosityController.slidingBodyOriPos=(0,0,0)" };
+            var run = Run.Start(args.ToArray());
+            Assert.True(Camera.main.orthographic);
+            var velocities = new List<float>();
+            Added<CoefficientOfViscosityController>(run).OnShowVelocity += velocities.Add;
+
+            run.Input("drag Rigidbody 100 0");
+            var slab = GameObject.Find("Rigidbody").transform;
+            Assert.True(slab.position.x > 0.5f, slab.position.ToString());
+            // Dragged rightwards: the slab moves right and its velocity is shown.
+            Assert.Contains(velocities, v => v > 0f);
+
+            Added<CoefficientOfViscosityController>(run).ResetDragObj();
+            Assert.Equal(Vector3.zero, slab.localPosition);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
