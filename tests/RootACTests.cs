@@ -1595,5 +1595,31 @@ namespace Tests
             Assert.Equal(Vector3.zero, slab.localPosition);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static object Call(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+
+        [Fact]
+        public void TheCarGoesRoundTheCircleWithItsCentripetalForceShown()
+        {
+            var run = Run.Start("--add", "LineRenderer", "--add", "GraphLine@LineRenderer", "--add", "LineRenderer/LineRenderer",
+                "--add", "PhysicsCircle@LineRenderer/LineRenderer", "--add", "CentripetalAndCentrifugalForceController",
+                "--field", "CentripetalAndCentrifugalForceController.linePrefab=LineRenderer",
+                "--field", "CentripetalAndCentrifugalForceController.circle=LineRenderer/LineRenderer");
+            // Fc = m v² / r = 1200 x 1² / 10.
+            Assert.Contains("fcText text=\"Fc = 120.00\"", run.Show("CentripetalAndCentrifugalForceController"));
+
+            var lab = Added<CentripetalAndCentrifugalForceController>(run);
+            Call(lab, "SetVelocity", 2f);
+            Call(lab, "StartSimulation");
+            run.Input("frames 30");
+            // 30 frames at 2 rad/s round a 10 m circle: angle 1 rad.
+            Near(new Vector3(10f * Mathf.Cos(1f), 0, 10f * Mathf.Sin(1f)), lab.carGO.transform.position);
+            Assert.Contains("fcText text=\"Fc = 480.00\"", run.Show("CentripetalAndCentrifugalForceController"));
+
+            lab.ResetSimulation();
+            Assert.Contains("carGO pos=(10.00, 0.00, 0.00)", run.Show("CentripetalAndCentrifugalForceController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
