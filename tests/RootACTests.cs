@@ -1621,5 +1621,22 @@ namespace Tests
             Assert.Contains("carGO pos=(10.00, 0.00, 0.00)", run.Show("CentripetalAndCentrifugalForceController"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void AComptonHitScattersThePhotonAtItsAngleAndKicksTheElectronForward()
+        {
+            var run = Run.Start("--add", "Rigidbody", "--add", "ComptonController", "--field", "ComptonController.scatteringAngleDegrees=90",
+                "--field", "ComptonController.ejectedElectronPrefab=Rigidbody");
+            Added<ComptonController>(run).HandleScattering(Vector3.right, new Vector3(0, 1, 0), null);
+            run.Input("frames 1");
+
+            var photon = GameObject.Find("scatteredPhotonPrefab(Clone)").transform;
+            Assert.Equal(90f, Vector3.Angle(Vector3.right, photon.forward), 2);
+            Near(new Vector3(0, 1, 0), photon.position);
+            // The electron takes the momentum the photon lost: forward along the beam, away from the photon's side.
+            var electron = GameObject.Find("Rigidbody(Clone)").GetComponent<Rigidbody>().linearVelocity;
+            Assert.True(Vector3.Dot(electron, Vector3.right) > 0f && Vector3.Dot(electron, photon.forward) < 0f, electron.ToString());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -100,7 +100,9 @@ public class ComptonController : MonoBehaviour
         //    The incident photon momentum vector Pin = E_in/c * dir_in (we can approximate classical vector addition)
         Vector3 Pin_vec = (float)p_in * incomingDir; // direction ~ incoming
         Vector3 Pout_vec = (float)p_out * scatteredDir;
-        Vector3 P_e_vec = Pin_vec - Pout_vec; // electron momentum direction
+        // In units of the incoming momentum: SI momenta (~1e-22) fall under the 1e-5 below which
+        // normalized returns zero, which left the electron without a direction.
+        Vector3 P_e_vec = (Pin_vec - Pout_vec) / (float)p_in; // electron momentum direction
 
         // Electron momentum magnitude from its kinetic energy (relativistic): (pc)^2 = (T + mc^2)^2 - (mc^2)^2
         double restEnergy_J = electronMass * c * c;
