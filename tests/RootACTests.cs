@@ -1638,5 +1638,28 @@ namespace Tests
             Assert.True(Vector3.Dot(electron, Vector3.right) > 0f && Vector3.Dot(electron, photon.forward) < 0f, electron.ToString());
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ABlockDraggedIntoTheWaterFeelsItsSubmergedVolume()
+        {
+            var args = new List<string>(MainCamera) { "--add", "BuoyancyObject", "--field", "BuoyancyObject.density=800" };
+            var run = Run.Start(args.ToArray());
+            var block = Added<BuoyancyObject>(run);
+            block.UpdateSize(0.5f);
+            // 800 kg/m³ x 0.5³ m³.
+            Assert.Contains("weightLabel text=\"100.0kg\"", run.Show("BuoyancyObject"));
+            block.SetWaterLevel(0f);
+            block.transform.position = new Vector3(1, 2, 0);
+
+            run.Input("drag BuoyancyObject 150 -200");
+            var at = block.transform.position;
+            Assert.Equal(1f, at.x);
+            Assert.True(at.y < 0.25f && at.y > -0.25f, at.ToString());
+            Assert.False(block.isBeingDragged);
+            run.Input("frames 2");
+            // Partly under: the square face times the depth below the surface.
+            Assert.Equal(0.25f * (0.25f - at.y), block.currentSubmergedVol, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
