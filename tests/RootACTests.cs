@@ -1661,5 +1661,67 @@ namespace Tests
             Assert.Equal(0.25f * (0.25f - at.y), block.currentSubmergedVol, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The environment of a scene with one context-object entry of three rocks moving the given way.
+        static EnvironmentSystem.EnvironmentController Environment(Run run, EnvironmentSystem.MovementBehaviorType behaviour)
+        {
+            var controller = Added<EnvironmentSystem.EnvironmentController>(run, "EnvironmentSystem.EnvironmentController");
+            controller.enabled = false;
+            var volume = new GameObject("Meadow").AddComponent<EnvironmentSystem.SpawnVolume>();
+            volume.transform.position = new Vector3(0, 0, 20);
+            var spawner = typeof(EnvironmentSystem.EnvironmentController).GetField("spawner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            Set(spawner, "spawnVolumes", new List<EnvironmentSystem.SpawnVolume> { volume });
+            var environment = (EnvironmentSystem.EnvironmentProfile)typeof(EnvironmentSystem.EnvironmentController)
+                .GetField("profile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            environment.contextObjects = ScriptableObject.CreateInstance<EnvironmentSystem.ContextObjectProfile>();
+            var rock = new GameObject("Rock", typeof(MeshRenderer));
+            rock.SetActive(false);
+            var movement = ScriptableObject.CreateInstance<EnvironmentSystem.MovementProfile>();
+            movement.behaviorType = behaviour;
+            environment.contextObjects.entries.Add(new EnvironmentSystem.ContextObjectEntry { prefab = rock, count = 3, movementProfile = movement });
+            controller.enabled = true;
+            return controller;
+        }
+
+        [Theory]
+        [InlineData(EnvironmentSystem.MovementBehaviorType.Drift)]
+        [InlineData(EnvironmentSystem.MovementBehaviorType.Orbit)]
+        [InlineData(EnvironmentSystem.MovementBehaviorType.PlantSway)]
+        public void EachContextObjectMovesItsOwnWay(EnvironmentSystem.MovementBehaviorType behaviour)
+        {
+            var run = Run.Start("--add", "EnvironmentSystem.EnvironmentController");
+            var controller = Environment(run, behaviour);
+            var rocks = controller.GetComponentsInChildren<MeshRenderer>(true);
+            Assert.Equal(3, rocks.Length);
+            var start = System.Array.ConvertAll(rocks, r => r.transform.localPosition);
+            run.Input("frames 20");
+
+            for (int i = 0; i < rocks.Length; i++)
+            {
+                var now = rocks[i].transform.localPosition;
+                var moved = now - start[i];
+                switch (behaviour)
+                {
+                    case EnvironmentSystem.MovementBehaviorType.Drift:
+                        // Wanders on the ground within its 1 m radius.
+                        Assert.Equal(0f, moved.y, 4);
+                        Assert.True(new Vector2(moved.x, moved.z).magnitude <= 2f, moved.ToString());
+                        break;
+                    case EnvironmentSystem.MovementBehaviorType.Orbit:
+                        // Circles its starting point 2 m away, facing along its path.
+                        Assert.NotNull(rocks[i].GetComponent<EnvironmentSystem.OrbitMovement>());
+                        Assert.True(new Vector2(moved.x, moved.z).magnitude <= 4f, moved.ToString());
+                        break;
+                    default:
+                        // Plants stay put; their shader sways them.
+                        Assert.Equal(Vector3.zero, moved);
+                        var block = new MaterialPropertyBlock();
+                        rocks[i].GetPropertyBlock(block);
+                        Assert.Equal(0.15f, block.GetFloat("_SwayAmount"), 4);
+                        break;
+                }
+            }
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
