@@ -12,6 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityStandIn;
 using Object = UnityEngine.Object;
+using UIE = UnityEngine.UIElements;
 
 namespace Player
 {
@@ -91,7 +92,8 @@ namespace Player
 
         private static Type FindType(string name) =>
             Scripts.GetType(name) ?? typeof(Engine).Assembly.GetType(name)
-            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name) ?? typeof(Engine).Assembly.GetType("UnityEngine." + name)
+            ?? Scripts.GetTypes().FirstOrDefault(t => t.Name == name) 
+            ?? typeof(Engine).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t))
             ?? throw new ArgumentException("no type " + name);
 
         // As a scene file would: the component on its own object (TYPE@NAME: beside the components of the object
@@ -103,15 +105,16 @@ namespace Player
             int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
             var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
             var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = at >= 0 ? Find(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            var go = at >= 0 ? FindOrMake(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
-            // A renderer in a scene is drawn with a material: one added on its own gets a blank one, as a placeholder does.
-            if (component is Renderer added && added.sharedMaterial == null) added.sharedMaterial = new Material(Shader.Find("Standard")) { name = type.Name };
+            // A renderer that a scene holds is drawn with a material, as a placeholder renderer is.
+            if (component is Renderer drawn && drawn.sharedMaterial == null) drawn.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
             Added[typeName] = component;
             var empty = new HashSet<string>();
+            var settings = new List<(FieldInfo row, string member, string value)>();
             foreach (var f in fields)
             {
                 int eq = f.IndexOf('=');
@@ -119,6 +122,7 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
+                FieldInfo held = null;
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -126,7 +130,9 @@ namespace Player
                     string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
                     int bracket = path == null ? -1 : path.IndexOf('[');
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
+                    if (row != null && bracket < 0 && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
                     if (row == null || (target = row.GetValue(component)) == null) continue;
+                    held = row;
                     if (bracket >= 0 && target is Array rows)
                     {
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
@@ -139,6 +145,13 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                     }
+                    else if (bracket >= 0 && target is IList list && !typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
+                    {
+                        // A list of rows grows the same way.
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
+                        target = list[n];
+                    }
                     if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
@@ -150,8 +163,21 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
+                // A row that is a struct is held by value: the changed copy goes back into the component.
+                if (held != null && held.FieldType.IsValueType) held.SetValue(component, target);
             }
             FillPlaceholders(component, go, 0, empty);
+            // TYPE.ref.member=VALUE: a setting of the object that a reference points at (a line's point count, a
+            // slider's range), as the scene holds it; set once the placeholders stand, before Awake.
+            foreach (var (row, member, value) in settings)
+            {
+                if (!(row.GetValue(component) is Object target)) continue;
+                var property = target.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public);
+                var field = target.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (property != null && property.CanWrite) property.SetValue(target, Parse(value, property.PropertyType, go));
+                else if (field != null) field.SetValue(target, Parse(value, field.FieldType, go));
+                else throw new ArgumentException($"no {member} on {row.Name}");
+            }
             go.SetActive(true);
         }
 
@@ -191,12 +217,19 @@ namespace Player
                 // A button is drawn by the Image on its own object, as Unity makes one.
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
-                // A renderer in a scene is drawn with a material: the blank one gets a blank material.
-                if (made is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                // A renderer in a scene is drawn with a material: the blank one (or the one the blank requires) gets a blank material.
+                if (go.GetComponent<Renderer>() is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
             }
+            // An asset that ships (a view in a Resources folder) is the one the scene names.
+            if (Resources.Load(name, type) is Object shipped) return shipped;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
-                return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
+            {
+                if (type.IsAbstract) return null;
+                var made = ScriptableObject.CreateInstance(type);
+                made.name = name;
+                return made;
+            }
             if (type.IsAbstract) return null;
             var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).FirstOrDefault();
             if (ctor == null) return null;
@@ -244,15 +277,22 @@ namespace Player
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                var found = owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
+                // The object's own name: a reference to a component beside it, as Reset fills one in the editor.
+                var found = owner.name == text ? owner.transform : owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
+                if (Resources.Load(text, type) is Object shipped) return shipped;
+                // An asset that another component already holds under that name is the same asset (a shared channel).
+                if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)
+                    && Resources.FindObjectsOfTypeAll(type).FirstOrDefault(o => o.name == text) is Object held) return held;
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
                 int slash = text.LastIndexOf('/');
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));
                 return Placeholder(text, type, owner);
             }
-            throw new ArgumentException($"can't set a {type.Name} from the command line");
+            // A row the Inspector lists by its text, as a dropdown's options.
+            return type.GetConstructor(new[] { typeof(string) })?.Invoke(new object[] { text })
+                ?? throw new ArgumentException($"can't set a {type.Name} from the command line");
         }
 
         /// <summary>Carries out one input command.</summary>
@@ -264,10 +304,10 @@ namespace Player
             {
                 switch (words[0])
                 {
-                    case "click": Click(Find(words[1])); break;
+                    case "click": if (ViewElement(words[1]) is UIE.VisualElement element) ClickElement(element); else Click(Find(words[1])); break;
                     case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3]), words.Count > 4 ? int.Parse(words[4], CultureInfo.InvariantCulture) : -1); break;
                     case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
-                    case "set": Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
+                    case "set": if (ViewElement(words[1]) is UIE.VisualElement control) SetElement(control, string.Join(" ", words.Skip(2))); else Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "key": Engine.PressKey(Key(words[1])); break;
                     case "frames": Engine.Step(int.Parse(words[1], CultureInfo.InvariantCulture)); return;
                     case "show": _out.Write(Show(words.Count > 1 ? words[1] : null)); return;
@@ -321,6 +361,21 @@ namespace Player
             var go = active.Where(g => g.name == name).Skip(skip).FirstOrDefault() ?? active.Where(g => Path(g) == name || Path(g).EndsWith("/" + name)).Skip(skip).FirstOrDefault();
             return go ?? throw new PlayerInputException("no active object " + name);
         }
+        // TYPE@PATH where no object has that path: the object the scene names, under its named parents.
+        private static GameObject FindOrMake(string path)
+        {
+            try { return Find(path); }
+            catch (PlayerInputException)
+            {
+                // An inactive object (a template that the scene keeps hidden), else a new one under its named parents.
+                var hidden = Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(g => g.name == path || Path(g) == path);
+                if (hidden != null) return hidden;
+                int slash = path.LastIndexOf('/');
+                var go = new GameObject(path.Substring(slash + 1));
+                if (slash > 0) go.transform.SetParent(FindOrMake(path.Substring(0, slash)).transform, false);
+                return go;
+            }
+        }
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 
         private static PointerEventData Pointer(GameObject target)
@@ -346,8 +401,18 @@ namespace Player
             // A world object with a collider takes the click as Unity's mouse messages.
             if (clickTarget == null && HasMessage(target, "OnMouseDown"))
             { foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver); return; }
+            if (clickTarget == null && !(target.transform is RectTransform) && Camera.main != null) { WorldPress(target); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // A world object that a script finds itself (mouse button 0 polled at the pointer) is pressed where the
+        // camera sees it: down one frame, up the next.
+        private static void WorldPress(GameObject target)
+        {
+            InputState.PointerPosition = Camera.main.WorldToScreenPoint(target.transform.position);
+            Engine.PressKey(KeyCode.Mouse0);
+            Engine.Step(2);
         }
 
         // drag NAME DX DY BUTTON: the mouse dragged over the view from where the camera sees NAME with button
@@ -356,7 +421,7 @@ namespace Player
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            if (button >= 0 || dragTarget == null && HasMessage(target, "OnMouseDrag")) { MouseDrag(target, dx, dy, Math.Max(0, button)); return; }
+            if (button >= 0 || dragTarget == null && (HasMessage(target, "OnMouseDrag") || !(target.transform is RectTransform))) { MouseDrag(target, dx, dy, Math.Max(0, button)); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;
@@ -375,8 +440,8 @@ namespace Player
         private static bool HasMessage(GameObject target, string message) =>
             target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
 
-        // A world object with a collider is dragged as Unity's mouse messages: pressed where the camera sees it,
-        // then moved over a few frames with the button held, then released.
+        // A world object is dragged with the mouse: pressed where the camera sees it (Unity's mouse messages for
+        // its collider, the button for scripts that read it), then moved over a few frames with the button held, then released.
         private static void MouseDrag(GameObject target, float dx, float dy, int button = 0)
         {
             const int steps = 5;
@@ -418,6 +483,37 @@ namespace Player
             else if (target.GetComponent<Scrollbar>() is Scrollbar bar) bar.value = Float(value);
             else throw new PlayerInputException(target.name + " has no value to set");
         }
+        // An element of an active UI document's view (UI Toolkit) by name, where no object has that name.
+        private static UIE.VisualElement ViewElement(string name)
+        {
+            try { Find(name); return null; }
+            catch (PlayerInputException)
+            {
+                return Object.FindObjectsOfType<UIE.UIDocument>().Where(d => d.isActiveAndEnabled)
+                    .Select(d => UIE.UQueryExtensions.Q(d.rootVisualElement, name)).FirstOrDefault(e => e != null);
+            }
+        }
+
+        private static void ClickElement(UIE.VisualElement element)
+        {
+            using (var down = UIE.PointerDownEvent.GetPooled()) element.SendEvent(down);
+            using (var up = UIE.PointerUpEvent.GetPooled()) element.SendEvent(up);
+            using (var click = UIE.ClickEvent.GetPooled()) element.SendEvent(click);
+        }
+
+        private static void SetElement(UIE.VisualElement element, string value)
+        {
+            switch (element)
+            {
+                case UIE.Slider s: s.value = Float(value); break;
+                case UIE.SliderInt s: s.value = int.Parse(value, CultureInfo.InvariantCulture); break;
+                case UIE.FloatField f: f.value = Float(value); break;
+                case UIE.Toggle t: t.value = bool.Parse(value); break;
+                case UIE.DropdownField d: d.index = Option(value, d.choices); break;
+                default: throw new PlayerInputException(element.name + " has no value to set");
+            }
+        }
+
         private static int Option(string value, List<string> options)
         {
             int i = options.IndexOf(value);
@@ -441,7 +537,28 @@ namespace Player
             if (go.GetComponentInParent<Canvas>() == null)
                 sb.Append(" pos=").Append(go.transform.position.ToString());
             sb.AppendLine();
+            if (go.GetComponent<UIE.UIDocument>() is UIE.UIDocument document && document.isActiveAndEnabled)
+                foreach (var e in document.rootVisualElement.Children()) DescribeElement(e, depth + 1, sb);
             foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
+        }
+
+        // A UI document's shown elements: each with its name (or type), text and value.
+        private static void DescribeElement(UIE.VisualElement e, int depth, StringBuilder sb)
+        {
+            if (e.style.display.value == UIE.DisplayStyle.None) return;
+            sb.Append(' ', depth * 2).Append(string.IsNullOrEmpty(e.name) ? "(" + e.GetType().Name + ")" : e.name);
+            switch (e)
+            {
+                case UIE.Button b: sb.Append(" [button").Append(b.enabledInHierarchy ? "" : " disabled").Append("] text=").Append(Quote(b.text)); break;
+                case UIE.TextElement t: sb.Append(" text=").Append(Quote(t.text)); break;
+                case UIE.Slider s: sb.Append($" [slider {s.value.ToString(CultureInfo.InvariantCulture)} of {s.lowValue.ToString(CultureInfo.InvariantCulture)}..{s.highValue.ToString(CultureInfo.InvariantCulture)}]"); break;
+                case UIE.SliderInt s: sb.Append($" [slider {s.value} of {s.lowValue}..{s.highValue}]"); break;
+                case UIE.Toggle t: sb.Append(t.value ? " [toggle on]" : " [toggle off]"); break;
+                case UIE.FloatField f: sb.Append(" [field ").Append(f.value.ToString(CultureInfo.InvariantCulture)).Append(']'); break;
+                case UIE.DropdownField d: sb.Append(" [dropdown ").Append(Quote(d.value)).Append(']'); break;
+            }
+            sb.AppendLine();
+            foreach (var child in e.Children()) DescribeElement(child, depth + 1, sb);
         }
 
         private static string Quote(string s) => "\"" + (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
