@@ -1723,5 +1723,37 @@ namespace Tests
             }
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheClinicalThermometerRisesOnTheBurnerToItsTopAndFallsBack()
+        {
+            var run = Run.Start("--add", "ClinicalThermometer");
+            var burner = new GameObject("Burner") { tag = "Burner" }.AddComponent<BoxCollider>();
+            GameObject.Find("thermometer").SendMessage("OnTriggerEnter", burner);
+            run.Input("frames 70");
+            // 0.1 a tenth of a second from 1, held below its 1.45 top.
+            Assert.Equal(1.4f, Added<ClinicalThermometer>(run).thermometer.scale.transform.localScale.x, 3);
+            Assert.Equal(1.4f, Added<ClinicalThermometer>(run).modelThermometer.scale.transform.localScale.x, 3);
+
+            GameObject.Find("thermometer").SendMessage("OnTriggerExit", burner);
+            run.Input("frames 70");
+            Assert.Equal(1f, Added<ClinicalThermometer>(run).thermometer.scale.transform.localScale.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCovalentBondPlaysItsAnimationAndResets()
+        {
+            var run = Run.Start("--add", "Animator", "--add", "CovalentBondController@Animator");
+            var bond = Added<CovalentBondController>(run, "CovalentBondController@Animator");
+            bond.StartSimulation();
+            var reference = new GameObject("Reference").AddComponent<Animator>();
+            reference.Play("CovalentBond");
+            int playing = reference.GetCurrentAnimatorStateInfo(0).fullPathHash;
+            Assert.Equal(playing, bond.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
+            bond.ResetSimulation();
+            Assert.NotEqual(playing, bond.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
