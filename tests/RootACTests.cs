@@ -1755,5 +1755,27 @@ namespace Tests
             Assert.NotEqual(playing, bond.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheBoatCrossesAtItsGroundVelocityAndHeadsAlongIt()
+        {
+            var run = Run.Start("--add", "Boat");
+            var boat = Added<Boat>(run);
+            float spent = 0f;
+            boat.OnTimeSpent += t => spent = t;
+            boat.groundVelocity = new Vector2(3, 4);
+            boat.UpdateHeadingFromVelocity();
+            boat.started = true;
+            run.Input("frames 30");
+
+            Assert.Contains("Boat pos=(1.50, 2.00, 0.00)", run.Show("Boat"));
+            Assert.Equal(0.5f, spent, 3);
+            Assert.Equal(Mathf.Atan2(4, 3) * Mathf.Rad2Deg, boat.GetRotation(), 2);
+
+            boat.horizontalOnly = true;
+            run.Input("frames 30");
+            Assert.Contains("Boat pos=(3.00, 2.00, 0.00)", run.Show("Boat"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
