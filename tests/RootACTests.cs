@@ -1777,5 +1777,22 @@ namespace Tests
             Assert.Contains("Boat pos=(3.00, 2.00, 0.00)", run.Show("Boat"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheFissionButtonSplitsTheUraniumIntoFragmentsNeutronsAndAGammaRay()
+        {
+            var run = Run.Start("--add", "NuclearFissionController", "--field", "NuclearFissionController.uraniumNuclei=U235",
+                "--add", "ChainReactionController", "--field", "ChainReactionController.fissionController=NuclearFissionController");
+            Assert.Contains("U235", run.Show("NuclearFissionController"));
+
+            run.Input("click fissionButton", "frames 20");
+            string all = run.Show();
+            Assert.DoesNotContain("U235", all);
+            int Count(string what) => System.Text.RegularExpressions.Regex.Matches(all, what + "\\(Clone\\)").Count;
+            Assert.Equal(2, Count("fissionNucleusPrefab"));
+            Assert.True(Count("nutronTransform") >= 2, all);
+            Assert.Equal(1, Count("gammaTransform"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
