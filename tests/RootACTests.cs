@@ -1794,5 +1794,38 @@ namespace Tests
             Assert.Equal(1, Count("gammaTransform"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheBeatToneIsMixedAtItsGainAndLevel()
+        {
+            var run = Run.Start("--add", "BeatFormation");
+            var beat = Added<BeatFormation>(run);
+            beat.SetFrequency(250f);
+            // A second of stereo samples, as the audio thread asks for them.
+            var data = new float[AudioSettings.outputSampleRate * 2];
+            Call(beat, "OnAudioFilterRead", data, 2);
+
+            // One tone of gain 0.1 on both sides: rms 0.1/√2, about -23 dB.
+            Assert.Equal(20f * Mathf.Log10(0.1f / Mathf.Sqrt(2f)), beat.decibelLevel, 1);
+            Assert.Equal(data[0], data[1]);
+            Assert.True(Mathf.Abs(data[2]) > 0f && Mathf.Abs(data[2]) <= 0.1f);
+        }
+
+        [Fact]
+        public void TheUntunedToneSwellsFromQuietToFullEveryTwoSeconds()
+        {
+            var run = Run.Start("--add", "AudibleSoundController");
+            Added<AudibleSoundController>(run).SetWaveForUnTuned();
+            string shown = run.Show("AudibleSoundController");
+            Assert.Contains("sumWave", shown);
+            Assert.DoesNotContain("blueWave", shown);
+            run.Input("frames 60");
+
+            // 0.02 x 50^(t/2) at t = 1 s.
+            Assert.Equal(0.02f * Mathf.Sqrt(50f), GameObject.Find("beatFormation").GetComponent<AudioSource>().volume, 2);
+            Added<AudibleSoundController>(run).SetWaveForTuned();
+            Assert.Contains("blueWave", run.Show("AudibleSoundController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
