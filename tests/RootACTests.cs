@@ -1827,5 +1827,22 @@ namespace Tests
             Assert.Contains("blueWave", run.Show("AudibleSoundController"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void DraggingOrbitsTheLabCameraSmoothlyRoundItsTarget()
+        {
+            var args = new List<string>(MainCamera) { "--add", "CameraOrbitController" };
+            var run = Run.Start(args.ToArray());
+            run.Input("drag CameraOrbitController 40 0 0", "frames 120");
+
+            // Five frames of 0.8 on the Mouse X axis at 5 x 10 a second: 10/3 degrees round the target, 10 away.
+            var orbit = Added<CameraOrbitController>(run);
+            var camera = orbit.virtualCamera.transform;
+            float angle = 10f / 3f * Mathf.Deg2Rad;
+            Near(new Vector3(-10f * Mathf.Sin(angle), 0, -10f * Mathf.Cos(angle)), camera.position);
+            Near((orbit.target.position - camera.position).normalized, camera.forward);
+            Assert.Equal(CameraClearFlags.SolidColor, Camera.main.clearFlags);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
