@@ -117,6 +117,7 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
+                Action writeBack = null; // a row that is a struct is set on a copy, then put back in its place
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -136,7 +137,9 @@ namespace Player
                             row.SetValue(component, rows = grown);
                         }
                         target = rows.GetValue(n);
+                        writeBack = () => rows.SetValue(target, n);
                     }
+                    else writeBack = () => row.SetValue(component, target);
                     if (target == null || target is Object) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
@@ -148,6 +151,7 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
+                if (target.GetType().IsValueType) writeBack?.Invoke();
             }
             FillPlaceholders(component, go, 0, empty);
             go.SetActive(true);

@@ -788,5 +788,258 @@ namespace Tests
 
             Assert.Matches(@"\[Application\.OpenURL\] https://\S+/signup", printed);
         }
+            // The sample boat heads along its aim angle (0 is +z, 90 is +x) at its speed.
+        [Fact]
+        public void TheSampleBoatSailsAlongItsAimAngle()
+        {
+            var run = Run.Start("--add", "Script.Sampple.BoatControllers", "--field", "BoatControllers.aimAngle=90", "--field", "BoatControllers.boatSpeed=6");
+            run.Input("frames 29");
+
+            var boat = run.Player.Added["Script.Sampple.BoatControllers"].transform.position;
+            Assert.Equal(6f * 30 / 60, boat.x, 3);
+            Assert.Equal(0f, boat.z, 3);
+        }
+
+        [Fact]
+        public void LookAtObjectTurnsToItsTarget()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.position=(5,0,0)",
+                "--add", "Utilities.LookAtObject", "--field", "Utilities.LookAtObject.lookTransform=Camera");
+            run.Input("frames 2");
+
+            var forward = run.Player.Added["Utilities.LookAtObject"].transform.forward;
+            Assert.Equal(1f, forward.x, 3);
+        }
+
+        // The physics menu's subject buttons (CourseManager) load the scene their row names.
+        [Fact]
+        public void TheSubjectButtonLoadsItsScene()
+        {
+            var run = Run.Start("--add", "CourseManager", "--field", "CourseManager.subjectButtons[0].button=physicsBtn",
+                "--field", "CourseManager.subjectButtons[0].scenesName=PhysicsMenu",
+                "--add", "SubjectManager", "--field", "SubjectManager.subjectController=CourseManager");
+
+            run.Input("click physicsBtn", "frames 1");
+
+            Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
+        }
+
+        // Selecting the field opens the touch keyboard; once it is closed the field loses focus.
+        [Fact]
+        public void TheTouchKeyboardActivatorUnfocusesTheFieldWhenTheKeyboardCloses()
+        {
+            var run = Run.Start("--add", "TMPro.TMP_InputField", "--add", "Android.KeybordActivator@TMP_InputField");
+            var field = (TMPro.TMP_InputField)run.Player.Added["TMPro.TMP_InputField"];
+
+            field.ActivateInputField();
+            Assert.True(field.isFocused);
+            run.Input("frames 2");
+
+            Assert.False(field.isFocused);
+        }
+
+        [Fact]
+        public void TheProfileButtonTogglesItsPanelAndPopsItsCardIn()
+        {
+            var run = Run.Start("--add", "ProfileManage");
+            var panel = GameObject.Find("profilePanel");
+            new GameObject("shade").transform.SetParent(panel.transform, false);
+            var card = new GameObject("card").transform;
+            card.SetParent(panel.transform, false);
+
+            run.Input("click profileBtn", "frames 3");
+            Assert.False(panel.activeSelf); // the panel was open
+            run.Input("click profileBtn", "frames 40");
+
+            Assert.True(panel.activeSelf);
+            Assert.Equal(Vector3.one, card.localScale);
+        }
+
+        [Fact]
+        public void ThePdfScreenSizeButtonsShowOneScreen()
+        {
+            var run = Run.Start("--add", "PdfDynamics.ScreenSizeController", "--field", "PdfDynamics.ScreenSizeController.button=small,full",
+                "--field", "PdfDynamics.ScreenSizeController.pdfViewerScreen=smallScreen,fullScreen");
+
+            run.Input("click full");
+            Assert.DoesNotContain("smallScreen", run.Show());
+            Assert.Contains("fullScreen", run.Show());
+            run.Input("click small");
+            Assert.DoesNotContain("fullScreen", run.Show());
+        }
+
+        // The screen never sleeps while the app runs; a second copy from a reloaded scene removes itself.
+        [Fact]
+        public void AlwaysAwakeScreenKeepsTheScreenOnWithOneCopy()
+        {
+            var run = Run.Start("--add", "AlwaysAwakeScreen");
+            Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+
+            new GameObject("second").AddComponent<AlwaysAwakeScreen>();
+            run.Input("frames 1");
+
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<AlwaysAwakeScreen>());
+        }
+
+        // Escape (Android's back) loads the scene named "menuScene", as the code spells it.
+        [Fact]
+        public void EscapeReturnsToTheMenuScene()
+        {
+            var run = Run.Start("--add", "MenuManager", "--field", "MenuManager.menuScene=MenuScene");
+
+            run.Input("key Escape", "frames 1");
+
+            Assert.Equal("menuScene", SceneManager.GetActiveScene().name);
+        }
+
+        // The chapter menu opened with no book picked goes back to the book picker; with one it stays.
+        [Fact]
+        public void TheChapterMenuWithoutAPickedBookReturnsToThePicker()
+        {
+            Run.Start("--scene", "ChapterMenuScene", "--add", "ChapterMenuBootstrap");
+            Assert.Equal("AllSubjectMenuScene", SceneManager.GetActiveScene().name);
+
+            ChapterMenuSelection.Set(ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>());
+            Run.Start("--scene", "ChapterMenuScene", "--add", "ChapterMenuBootstrap");
+            Assert.Equal("ChapterMenuScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheCameraBackgroundTakesItsColourAndGivesItBack()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera",
+                "--add", "Utilities.CameraBackgroundColorController", "--field", "Utilities.CameraBackgroundColorController.backgroundColor=#336699");
+            var camera = Camera.main;
+            var original = new GameObject().AddComponent<Camera>().backgroundColor;
+            Assert.Equal(0.4f, camera.backgroundColor.g, 3);
+            Assert.Equal(CameraClearFlags.SolidColor, camera.clearFlags);
+
+            run.Player.Added["Utilities.CameraBackgroundColorController"].gameObject.SetActive(false);
+
+            Assert.Equal(original, camera.backgroundColor);
+        }
+
+        // A tapped book with chapters opens the shared chapter menu with that book; one without stays.
+        [Fact]
+        public void APickedBookOpensTheChapterMenuWithIt()
+        {
+            var run = Run.Start("--add", "AllSubjectMenuLoader", "--add", "AllSubjectMenuNavigator",
+                "--field", "AllSubjectMenuNavigator.loader=AllSubjectMenuLoader");
+            var classData = ScriptableObject.CreateInstance<ClassSO>();
+            foreach (var id in new[] { SubjectId.Physics_HSC_1stPaper, SubjectId.Biology_HSC_2ndPaper })
+            {
+                var book = ScriptableObject.CreateInstance<BookSO>();
+                book.subjectId = id;
+                if (id == SubjectId.Physics_HSC_1stPaper) book.subjectMenuDataContainerSO = ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>();
+                classData.books.Add(book);
+            }
+            ((AllSubjectMenuLoader)run.Player.Added["AllSubjectMenuLoader"]).Populate(classData);
+
+            Assert.Contains("has no chapter container", run.Input("click Biology_HSC_2ndPaper/button", "frames 40"));
+            Assert.Null(ChapterMenuSelection.Current);
+            run.Input("click Physics_HSC_1stPaper/button", "frames 40");
+
+            Assert.Equal("ChapterMenuScene", SceneManager.GetActiveScene().name);
+            Assert.Same(classData.books[0].subjectMenuDataContainerSO, ChapterMenuSelection.Current);
+        }
+
+        [Fact]
+        public void TheDemoBooksPanelPopsInAndCloses()
+        {
+            var run = Run.Start("--add", "Script.MenuSceneLoad.BookDemoControll");
+            var panel = GameObject.Find("panel");
+            var card = new GameObject("card").transform;
+            card.SetParent(panel.transform, false);
+            panel.SetActive(false);
+
+            run.Input("click bookDemoBtn", "frames 40");
+            Assert.True(panel.activeSelf);
+            Assert.Equal(Vector3.one, card.localScale);
+            run.Input("click exitBtn");
+
+            Assert.False(panel.activeSelf);
+        }
+
+        // The leaderboard key shows only while this scene can show leaderboards, and follows a change.
+        [Fact]
+        public void TheLeaderboardKeyFollowsTheBoardsAvailability()
+        {
+            var run = Run.Start("--add", "LeaderboardKeyGate");
+            Assert.DoesNotContain("key", run.Show("LeaderboardKeyGate"));
+
+            Leaderboards.Leaderboard.SetAvailable(true);
+            Assert.Contains("key", run.Show("LeaderboardKeyGate"));
+            Leaderboards.Leaderboard.SetAvailable(false);
+            Assert.DoesNotContain("key", run.Show("LeaderboardKeyGate"));
+        }
+
+        [Fact]
+        public void TheProfilePanelShowsTheSavedNameOpensDeleteAndCloses()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen("--add", "Script.MenuSceneLoad.ProfilePanelController");
+            // The menu scene's profile panel, kept until sign-in (with Remember on) has saved the name.
+            var first = run.Player.Added["Script.MenuSceneLoad.ProfilePanelController"].gameObject;
+            first.SetActive(false);
+            var menu = UnityEngine.Object.Instantiate(first);
+            UnityEngine.Object.DontDestroyOnLoad(menu);
+            run.Input("set rememberPasswordToggle true");
+            SignIn(run, User, Password);
+            menu.SetActive(true);
+            var delete = menu.transform.Find("deletePanel").gameObject;
+            new GameObject("shade").transform.SetParent(delete.transform, false);
+            var card = new GameObject("card").transform;
+            card.SetParent(delete.transform, false);
+            delete.SetActive(false);
+            run.Input("frames 1");
+            Assert.Contains($"text=\"{User}\"", run.Show("usernameTxt"));
+
+            run.Input("click deleteBtn", "frames 40");
+            Assert.True(delete.activeSelf);
+            Assert.Equal(Vector3.one, card.localScale);
+            run.Input("click panelDeActiveBtn");
+
+            Assert.False(menu.transform.Find("profilePanel").gameObject.activeSelf);
+        }
+
+        // The sample camera switch: the chosen virtual camera goes live (priority 100), the others drop to 10.
+        [Fact]
+        public void TheSampleCameraSwitchPutsTheChosenCameraLive()
+        {
+            var run = Run.Start("--add", "Script.Sampple.CameraControllers", "--field", "Script.Sampple.CameraControllers.mCinemachineVirtualCameras=near,far");
+            var cameras = (Script.Sampple.CameraControllers)run.Player.Added["Script.Sampple.CameraControllers"];
+            var far = GameObject.Find("far").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>();
+
+            cameras.SetCamera(far); // as the scene's button calls it
+
+            Assert.Equal(100, (int)far.Priority);
+            Assert.Equal(10, (int)GameObject.Find("near").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>().Priority);
+            Assert.Same(far, cameras.CurrentCam);
+        }
+
+        // The back-navigation holder survives scene loads and mirrors where "back" leads.
+        [Fact]
+        public void BackFromSceneKeepsWhereBackLeadsAcrossLoads()
+        {
+            var run = Run.Start("--add", "BackFromScene");
+            MyBack.demoSceneMyBack = "DemoPhysics";
+            MyBack.sceneTypeMyBack = "Demo";
+            SceneManager.LoadScene("Lab");
+            run.Input("frames 2");
+
+            var back = UnityEngine.Object.FindObjectOfType<BackFromScene>();
+            Assert.Equal("DemoPhysics", back.demoSceneMyBack);
+            Assert.Equal("Demo", back.sceneTypeMyBack);
+            MyBack.demoSceneMyBack = MyBack.sceneTypeMyBack = null;
+        }
+
+        // Components with no behaviour of their own yet (an empty Start, a data holder) start and run frames.
+        [Fact]
+        public void TheComponentsWithoutBehaviourRunQuietly()
+        {
+            var run = Run.Start("--add", "Script.MenuSceneLoad.SceneOrientationMode", "--add", "AndroidVersionUpdated");
+            run.Input("frames 3");
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
