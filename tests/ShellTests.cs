@@ -1041,5 +1041,170 @@ namespace Tests
             run.Input("frames 3");
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // The scene's copy of an added component, opened again after the menu has saved what it reads
+        // (PlayerPrefs start empty with each run): the first copy is put away and a fresh one starts.
+        private static GameObject Reopen(Run run, string type)
+        {
+            var first = run.Player.Added[type].gameObject;
+            first.SetActive(false);
+            var again = UnityEngine.Object.Instantiate(first);
+            again.SetActive(true);
+            run.Input("frames 1");
+            return again;
+        }
+
+        // DesktopFrameCap attaches itself before the first scene and syncs to the display (60 Hz: every frame).
+        [Fact]
+        public void TheFrameCapAttachesItselfAndSyncsToTheDisplay()
+        {
+            QualitySettings.vSyncCount = 0;
+            var run = Run.Start("--add", "MenuManager");
+            run.Input("frames 70");
+
+            Assert.NotNull(GameObject.Find("DesktopFrameCap").GetComponent<DesktopFrameCap>());
+            Assert.Equal(1, QualitySettings.vSyncCount);
+        }
+
+        // A help button closes its HUD panel and asks its scene's guide host; with no guide catalog it says so.
+        [Fact]
+        public void AGuideButtonAsksItsHostForTheGuide()
+        {
+            var run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=100",
+                "--add", "GuideHost/UnityEngine.UI.Button", "--add", "Guides.GuideButton@Button");
+
+            Assert.Contains("[GuideHost] No catalog at Resources/Guides/GuideCatalog", run.Input("click Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The HUD's back key (click or Escape) goes back to the menu the lab was opened from.
+        [Fact]
+        public void TheHudBackKeyReturnsToTheMenuTheLabCameFrom()
+        {
+            var run = Run.Start("--scene", "Lab", "--add", "UnityEngine.UI.Button", "--add", "HudBackKey@Button");
+            Assert.Contains("No menu scene recorded", run.Input("click Button"));
+
+            MyBack.menuScene = "PhysicsMenu";
+            run.Input("key Escape", "frames 1");
+            MyBack.menuScene = null;
+
+            Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
+        }
+
+        // A lab's menu button and Escape (when nothing open takes it) both load its menu scene.
+        [Fact]
+        public void TheLabsMenuButtonAndEscapeLoadItsMenu()
+        {
+            var run = Run.Start("--scene", "Lab", "--add", "Script.MenuSceneLoad.SceneManage", "--field", "Script.MenuSceneLoad.SceneManage.menuSceneName=ChapterMenuScene");
+            run.Input("click menuButton", "frames 1");
+            Assert.Equal("ChapterMenuScene", SceneManager.GetActiveScene().name);
+
+            run = Run.Start("--scene", "Lab", "--add", "Script.MenuSceneLoad.SceneManage", "--field", "Script.MenuSceneLoad.SceneManage.menuSceneName=ChapterMenuScene");
+            run.Input("key Escape", "frames 1");
+            Assert.Equal("ChapterMenuScene", SceneManager.GetActiveScene().name);
+        }
+
+        // The toggle button shows its objects, then hides them, turn about.
+        [Fact]
+        public void TheToggleButtonShowsThenHidesItsObjects()
+        {
+            var run = Run.Start("--add", "Utilities.ObjectActiveDeactiveUIButton", "--field", "Utilities.ObjectActiveDeactiveUIButton.objectToToggle=info,chart");
+            GameObject info = GameObject.Find("info"), chart = GameObject.Find("chart");
+            info.SetActive(false);
+            chart.SetActive(false);
+
+            run.Input("click button");
+            Assert.True(info.activeSelf && chart.activeSelf);
+            run.Input("click button");
+            Assert.False(info.activeSelf || chart.activeSelf);
+        }
+
+        // The question-bank button opens the chapter's quick MCQ page signed in; without a token it only warns.
+        [Fact]
+        public void TheQuestionBookOpensTheChaptersQuickMcqSignedIn()
+        {
+            var run = Run.Start("--add", "UI.QuestionBook");
+            Assert.Contains("URL is empty or null.", run.Input("click questionButton"));
+
+            UserPreferences.SaveAuthToken("tok");
+            UserPreferences.SaveBookId(12);
+            UserPreferences.SaveChapterId(3);
+            Reopen(run, "UI.QuestionBook");
+
+            Assert.Contains("[Application.OpenURL] https://learning.example/my-courses/12/exams/quick-mcq?chapterId=3&token=tok", run.Input("click questionButton"));
+        }
+
+        // Tab moves to the next field (round to the first), Enter presses sign-in.
+        [Fact]
+        public void TabMovesThroughTheFieldsAndEnterSignsIn()
+        {
+            var run = Run.Start("--add", "Utilities.TabSystemForPC", "--field", "Utilities.TabSystemForPC.inputFieldList=user,pass");
+            TMPro.TMP_InputField user = GameObject.Find("user").GetComponent<TMPro.TMP_InputField>(), pass = GameObject.Find("pass").GetComponent<TMPro.TMP_InputField>();
+            int signIns = 0;
+            GameObject.Find("loginButton").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => signIns++);
+
+            run.Input("key Tab", "frames 1");
+            Assert.True(pass.isFocused);
+            user.ActivateInputField(); // the person clicks the first field again
+            run.Input("key Tab", "frames 1", "key Return", "frames 1");
+
+            Assert.True(pass.isFocused);
+            Assert.Equal(1, signIns);
+        }
+
+        // The cropper's surface pans the photo under the mask by the drag, in surface space.
+        [Fact]
+        public void DraggingTheCropSurfacePansThePhoto()
+        {
+            var run = Run.Start("--add", "Profiles.CropSurface");
+            var surface = run.Player.Added["Profiles.CropSurface"];
+            var cropper = surface.GetComponentInChildren<Profiles.PhotoCropper>(true);
+            ((RectTransform)cropper.transform.Find("viewport")).sizeDelta = new Vector2(200, 200);
+            cropper.Open(new Texture2D(400, 200), _ => { });
+            var photo = cropper.transform.Find("photo").GetComponent<RectTransform>();
+
+            run.Input("drag surface 30 0");
+            Assert.Equal(new Vector2(30, 0), photo.anchoredPosition);
+            run.Input("drag surface 500 0"); // no further than the photo's edge
+
+            Assert.Equal(new Vector2(100, 0), photo.anchoredPosition);
+        }
+
+        // The dropdown's labels go through the multi-language pass once, before they are shown.
+        [Fact]
+        public void TheDropdownsOptionsAreConvertedOnce()
+        {
+            var run = Run.Start();
+            var go = new GameObject("Language", typeof(RectTransform));
+            go.SetActive(false);
+            var dropdown = go.AddComponent<TMPro.TMP_Dropdown>();
+            dropdown.options.Add(new TMPro.TMP_Dropdown.OptionData("<math>x²</math> 12"));
+            go.AddComponent<Utilities.TextRenderSystem.MultiLangDropdownOptionsAdapter>();
+            go.SetActive(true);
+
+            Assert.Equal(Utilities.TextRenderSystem.MultiLangText.Process("<math>x²</math> 12"), dropdown.options[0].text);
+            Assert.NotEqual("<math>x²</math> 12", dropdown.options[0].text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A locked section's button shows the locked colour, stays tappable, and a tap asks for a purchase.
+        [Fact]
+        public void ALockedSectionButtonAsksForAPurchase()
+        {
+            var run = Run.Start("--add", "BottomPanelButton", "--add", "LockedButtonHandler@BottomPanelButton");
+            var button = (BottomPanelButton)run.Player.Added["BottomPanelButton"];
+            ((LockedButtonHandler)run.Player.Added["LockedButtonHandler@BottomPanelButton"]).Init(button, Color.gray); // as the tab strip would
+
+            Assert.Equal(Color.gray, GameObject.Find("m_Image").GetComponent<UnityEngine.UI.Image>().color);
+            Assert.Contains("Purchase this course", run.Input("click m_Button"));
+        }
+
+        // The window buttons call the Windows window API: on another system the click fails there.
+        [Fact]
+        public void TheWindowButtonsNeedWindows()
+        {
+            var run = Run.Start("--add", "Utilities.WindowMinimizeMaximizeController");
+            run.Input("click minimizeButton");
+            Assert.Equal(OperatingSystem.IsWindows() ? 0 : 1, run.ScriptExceptions);
+        }
     }
 }
