@@ -1206,5 +1206,164 @@ namespace Tests
             run.Input("click minimizeButton");
             Assert.Equal(OperatingSystem.IsWindows() ? 0 : 1, run.ScriptExceptions);
         }
+            // Dragging with the mouse orbits the camera round its target at its distance.
+        [Fact]
+        public void DraggingTheMouseOrbitsTheCamera()
+        {
+            var run = Run.Start("--add", "Utilities.CameraOrbitUtilities", "--field", "Utilities.CameraOrbitUtilities.target=null");
+            var camera = run.Player.Added["Utilities.CameraOrbitUtilities"].transform;
+            Assert.Equal(new Vector3(0, 0, 15), camera.position);
+
+            UnityStandIn.InputState.PointerPosition = new Vector3(100, 100);
+            UnityStandIn.Engine.PressKey(KeyCode.Mouse0);
+            UnityStandIn.InputState.Hold(KeyCode.Mouse0);
+            run.Input("frames 1");
+            UnityStandIn.InputState.PointerPosition = new Vector3(200, 100); // 100 px right: 20 degrees round
+            run.Input("frames 60");
+            UnityStandIn.InputState.Release(KeyCode.Mouse0);
+
+            Assert.Equal(15f, camera.position.magnitude, 3);
+            Assert.Equal(15f * Mathf.Sin(20f * Mathf.Deg2Rad), camera.position.x, 1);
+        }
+
+        // The half circle is drawn point by point at its radius, and the object grows or shrinks to its mark.
+        [Fact]
+        public void TheHalfCircleIsDrawnAndScalesToItsMark()
+        {
+            var run = Run.Start("--add", "LineRenderer", "--add", "Utilities.HalfCircleRenderer@LineRenderer",
+                "--field", "HalfCircleRenderer.segments=4", "--field", "HalfCircleRenderer.radius=2");
+            var line = GameObject.Find("LineRenderer").GetComponent<LineRenderer>();
+            run.Input("frames 60");
+
+            Assert.Equal(5, line.positionCount);
+            Assert.Equal(new Vector3(2, 0, 0), line.GetPosition(0));
+            Assert.Equal(2f, line.GetPosition(2).y, 4);
+            Assert.Equal(new Vector3(0.75f, 0.75f, 0.75f), line.transform.localScale);
+        }
+
+        [Fact]
+        public void ADraggableUiObjectFollowsThePointer()
+        {
+            var run = Run.Start("--add", "Canvas", "--add", "Canvas/UIInteractions.DragUIObjects");
+            var item = run.Player.Added["Canvas/UIInteractions.DragUIObjects"].transform;
+
+            run.Input("drag DragUIObjects 40 25");
+
+            Assert.Equal(new Vector3(40, 25, 0), item.localPosition);
+        }
+
+        // A project is downloaded to the device (replacing the last one) and opened from its bundle;
+        // the stand-in reads no bundles, so it reports that, and a missing project reports the failure.
+        [Fact]
+        public void AProjectIsDownloadedThenOpenedFromItsBundle()
+        {
+            var dir = System.IO.Directory.CreateTempSubdirectory().FullName;
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "cell.bundle"), new byte[] { 1, 2, 3 });
+            _api = Api.Start(files: dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
+            var run = Run.Start("--add", "Script.Bilology.ProjectDownloader", "--field", "Script.Bilology.ProjectDownloader.projectUrl1=https://files.example/cell.bundle",
+                "--field", "Script.Bilology.ProjectDownloader.projectUrl2=https://files.example/none.bundle");
+            var downloader = (Script.Bilology.ProjectDownloader)run.Player.Added["Script.Bilology.ProjectDownloader"];
+
+            downloader.DownloadProject1(); // the project's button
+            for (int i = 0; i < 100 && !run.Output.Contains("AssetBundle"); i++) run.Input("frames 2");
+            Assert.Equal(new byte[] { 1, 2, 3 }, System.IO.File.ReadAllBytes(System.IO.Path.Combine(Application.persistentDataPath, "DownloadedProject.bundle")));
+            Assert.Contains("Failed to load AssetBundle from file.", run.Output);
+
+            downloader.DownloadProject2();
+            for (int i = 0; i < 100 && !run.Output.Contains("Download failed"); i++) run.Input("frames 2");
+            Assert.Contains("Previous project deleted.", run.Output);
+            Assert.Contains("Download failed: ", run.Output);
+        }
+
+        // The pill takes its caption's width plus its paddings and icon, and places the icon and caption in it.
+        [Fact]
+        public void ThePillFitsItsCaption()
+        {
+            var run = Run.Start("--add", "HudPillFit", "--field", "HudPillFit.padLeft=10", "--field", "HudPillFit.iconWidth=20",
+                "--field", "HudPillFit.gap=5", "--field", "HudPillFit.padRight=10", "--field", "HudPillFit.marginX=4");
+            var caption = GameObject.Find("caption").GetComponent<TMPro.TMP_Text>();
+            caption.text = "Back to chapters";
+            run.Input("frames 1");
+
+            float w = Mathf.Ceil(caption.preferredWidth) + 2f, pill = 10 + 20 + 5 + w + 10;
+            Assert.Equal(pill, ((RectTransform)run.Player.Added["HudPillFit"].transform).rect.width, 3);
+            Assert.Equal(pill + 8, GameObject.Find("background").GetComponent<RectTransform>().rect.width, 3);
+            Assert.Equal(-pill / 2 + 20, GameObject.Find("icon").GetComponent<RectTransform>().anchoredPosition.x, 3);
+            Assert.Equal(-pill / 2 + 35 + w / 2, caption.rectTransform.anchoredPosition.x, 3);
+        }
+
+        // A failed sign-in opens the error board with the server's message; OK closes it, Get Help calls support.
+        [Fact]
+        public void TheErrorBoardShowsTheSignInFailureAndCallsSupport()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen("--add", "Script.ErrorBoardHandle", "--field", "Script.ErrorBoardHandle.server=Server");
+            var board = GameObject.Find("ErrorBoardHandle").transform.Find("errorBoard").gameObject;
+            Assert.False(board.activeSelf);
+
+            SignIn(run, User, "wrong");
+            run.Input("frames 40");
+            Assert.True(board.activeSelf);
+            Assert.Contains("text=\"Invalid username or password.\"", run.Show("messageLabel"));
+
+            Assert.Contains("[Application.OpenURL] tel:+15550100000", run.Input("click getHelpBtn", "frames 40"));
+            Assert.False(board.activeSelf);
+        }
+
+        // A streamed video's address is switched to the progressive 720p format.
+        [Fact]
+        public void AStreamedVideoIsSwitchedToTheProgressiveFormat()
+        {
+            var run = Run.Start("--add", "UnityEngine.Video.VideoPlayer", "--add", "Unity.VideoHelper.ForceProgressiveItag@VideoPlayer");
+            var video = GameObject.Find("VideoPlayer").GetComponent<UnityEngine.Video.VideoPlayer>();
+            video.source = UnityEngine.Video.VideoSource.Url;
+            video.url = "https://r1.googlevideo.com/videoplayback?id=7&itag=18&mime=video";
+            run.Input("frames 2");
+
+            Assert.Equal("https://r1.googlevideo.com/videoplayback?id=7&itag=22&mime=video", video.url);
+        }
+
+        // The settings card is taller while its optional row shows.
+        [Fact]
+        public void TheSettingsCardGrowsWithItsOptionalRow()
+        {
+            var run = Run.Start("--add", "HudSettingsFit", "--field", "HudSettingsFit.baseHeight=300", "--field", "HudSettingsFit.extraHeight=80", "--field", "HudSettingsFit.unit=2");
+            var fit = (HudSettingsFit)run.Player.Added["HudSettingsFit"];
+            Assert.Equal(380, fit.card.sizeDelta.y);
+            Assert.Equal(760, ((RectTransform)fit.transform).sizeDelta.y);
+
+            fit.optionalRow.SetActive(false);
+            fit.gameObject.SetActive(false);
+            fit.gameObject.SetActive(true);
+            Assert.Equal(300, fit.card.sizeDelta.y);
+        }
+
+        // The loading screen fills its bar to 100 % and then loads its scene.
+        [Fact]
+        public void TheLoadingScreenFillsItsBarThenLoadsTheScene()
+        {
+            var run = Run.Start("--add", "LoadingManager", "--field", "LoadingManager.sceneName=MenuScene");
+            run.Input("frames 90");
+            Assert.Contains("text=\"100%\"", run.Show("loadingText"));
+            Assert.Contains("[slider 1 of 0..1]", run.Show("loadingBar"));
+
+            run.Input("frames 70");
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+        }
+
+        // The background video plays its clip in a loop while shown and stops when hidden.
+        [Fact]
+        public void TheBackgroundVideoLoopsWhileShown()
+        {
+            var run = Run.Start("--add", "Utilities.LoopingVideoPlayer");
+            var video = run.Player.Added["Utilities.LoopingVideoPlayer"].transform.Find("player").GetComponent<UnityEngine.Video.VideoPlayer>();
+            run.Input("frames 3");
+            Assert.True(video.isPlaying && video.isLooping);
+            Assert.NotNull(video.clip);
+
+            run.Player.Added["Utilities.LoopingVideoPlayer"].gameObject.SetActive(false);
+            Assert.False(video.isPlaying);
+        }
     }
 }
