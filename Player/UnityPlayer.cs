@@ -121,7 +121,7 @@ namespace Player
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
-                    // array of rows grows to hold row N), as the Inspector draws it.
+                    // array or list of rows grows to hold row N), as the Inspector draws it.
                     string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
                     int bracket = path == null ? -1 : path.IndexOf('[');
                     var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
@@ -138,6 +138,13 @@ namespace Player
                         }
                         target = rows.GetValue(n);
                         writeBack = () => rows.SetValue(target, n);
+                    }
+                    else if (bracket >= 0 && target is IList list)
+                    {
+                        int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                        while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
+                        target = list[n];
+                        writeBack = () => list[n] = target;
                     }
                     else writeBack = () => row.SetValue(component, target);
                     if (target == null || target is Object) continue;

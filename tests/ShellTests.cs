@@ -1365,5 +1365,117 @@ namespace Tests
             run.Player.Added["Utilities.LoopingVideoPlayer"].gameObject.SetActive(false);
             Assert.False(video.isPlaying);
         }
+            // A UI Toolkit screen as its scene holds it: the UIDocument's view is what its UXML would give (the stand-in
+        // loads no UXML, so the test builds the named elements), and the script's serialized values are the scene's.
+        private static T ViewScreen<T>(UnityEngine.UIElements.VisualElement[] view, params (string field, object value)[] scene) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var document = go.AddComponent<UnityEngine.UIElements.UIDocument>();
+            foreach (var element in view) document.rootVisualElement.Add(element);
+            var script = go.AddComponent<T>();
+            foreach (var (field, value) in scene.Append(("_uiDocument", (object)document)))
+                typeof(T).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(script, value);
+            go.SetActive(true);
+            return script;
+        }
+
+        // A person's tap on a view's button (a click event sent to it), then a frame; what it printed.
+        private static string Tap(Run run, MonoBehaviour screen, string button)
+        {
+            var element = UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Button>(screen.GetComponent<UnityEngine.UIElements.UIDocument>().rootVisualElement, button);
+            using (var click = UnityEngine.UIElements.ClickEvent.GetPooled()) element.SendEvent(click);
+            return run.Output + run.Input("frames 1");
+        }
+
+        private static UnityEngine.UIElements.VisualElement[] Buttons(params string[] names) =>
+            names.Select(n => (UnityEngine.UIElements.VisualElement)new UnityEngine.UIElements.Button { name = n }).ToArray();
+
+        // The lab's menu bar: sound starts muted and its buttons unmute it; the contact and MCQ pages open signed in;
+        // the video key shows the chapter's video; the menu key goes back to the physics menu.
+        [Fact]
+        public void TheMenuBarSetsTheSoundOpensItsPagesAndGoesBack()
+        {
+            var run = Run.Start("--scene", "Lab", "--add", "Script.Audio.AudioManager", "--add", "VideoManager", "--field", "VideoManager.IsAvailable=true");
+            var audio = Script.Audio.AudioManager.Instance;
+            var video = UnityEngine.Object.FindObjectOfType<VideoManager>();
+            PlayerPrefs.SetString("SavedAuthToken", "tok");
+            UserPreferences.SaveAuthToken("tok");
+            UserPreferences.SaveBookId(12);
+            UserPreferences.SaveChapterId(3);
+            var sprites = new[] { Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero), Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero) };
+            var view = Buttons("MenuBtn", "cneBtn", "mcqBtn", "mslBtn", "keybBtn", "bookVideoBtn", "bgsoundBtn", "masterSoundBtn")
+                .Append(new UnityEngine.UIElements.Slider { name = "soundSlider", lowValue = 0, highValue = 1 }).ToArray();
+            var bar = ViewScreen<MenuBarController>(view, ("videoManager", video), ("physicMenuScene", "PhysicsMenu"), ("mvbSprite", sprites),
+                ("activeColor", Color.green), ("deActiveColor", Color.gray));
+            run.Input("frames 2");
+            Assert.True(audio.IsSfxMuted && audio.IsBgmMuted);
+
+            Tap(run, bar, "masterSoundBtn");
+            Assert.False(audio.IsSfxMuted);
+            Assert.True(audio.IsBgmMuted);
+            Tap(run, bar, "bgsoundBtn");
+            Assert.True(audio.IsBgmAudible);
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/contact?token=tok", Tap(run, bar, "cneBtn"));
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/my-courses/12/exams/quick-mcq?chapterId=3&token=tok", Tap(run, bar, "mcqBtn"));
+            Tap(run, bar, "bookVideoBtn");
+            Assert.False(video.gameObject.activeSelf);
+            Tap(run, bar, "MenuBtn");
+
+            Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The book key slides the small PDF screens in, tints itself, and slides them out again, closing the big screen.
+        [Fact]
+        public void TheBookKeySlidesTheSmallPdfScreensInAndOut()
+        {
+            var run = Run.Start("--scene", "Lab");
+            var small = new GameObject("smallScreen", typeof(RectTransform));
+            var big = new GameObject("bigScreen");
+            var book = ViewScreen<BookButtonController>(Buttons("bookBtn"), ("_smallPdfViewerScreen", new[] { small }), ("bigPdfViewerScreen", big),
+                ("activeColor", Color.green), ("deActiveColor", Color.gray));
+            var key = UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Button>(book.GetComponent<UnityEngine.UIElements.UIDocument>().rootVisualElement, "bookBtn");
+            run.Input("frames 40");
+            Assert.False(small.activeSelf);
+
+            Tap(run, book, "bookBtn");
+            run.Input("frames 40");
+            Assert.True(small.activeSelf);
+            Assert.Equal(0f, ((RectTransform)small.transform).anchoredPosition.x);
+            Assert.Equal(Color.green, key.style.unityBackgroundImageTintColor.value);
+
+            Tap(run, book, "bookBtn");
+            run.Input("frames 40");
+            Assert.False(small.activeSelf);
+            Assert.False(big.activeSelf);
+            Assert.Equal(Color.gray, key.style.unityBackgroundImageTintColor.value);
+        }
+
+        // A section's tab shows that section's sub-section buttons, which pop in; the section title hides them again.
+        [Fact]
+        public void ASectionTabShowsItsSubSectionsWhichPopInAndHide()
+        {
+            var run = Run.Start("--add", "BottomTabController", "--field", "BottomTabController.useAuthoredButtons=true", "--field", "BottomTabController.m_ButtonList=sec0,sec1",
+                "--add", "UnityEngine.UI.Button@sec0", "--add", "UnityEngine.UI.Button@sec1",
+                "--add", "Utilities.UIManagerSubSectionHandler", "--field", "UIManagerSubSectionHandler.UseUIManagerSubSections=true",
+                "--field", "UIManagerSubSectionHandler.sectionButtonListSource=BottomTabController",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[0].sectionName=Motion", "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionNames=Speed,Velocity",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].sectionName=Force", "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=Newton",
+                "--add", "subSectionButton/TMPro.TextMeshProUGUI", "--add", "Utilities.SubSectionAnimator@UIManagerSubSectionHandler");
+            var handler = (Utilities.UIManagerSubSectionHandler)run.Player.Added["Utilities.UIManagerSubSectionHandler"];
+            run.Input("frames 2");
+            Assert.Contains("text=\"Velocity\"", run.Show("UIManagerSubSectionHandler"));
+
+            run.Input("click sec1", "frames 30");
+            Assert.Equal(new[] { "Newton" }, handler.ButtonPool.Where(b => b.gameObject.activeSelf).Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
+            var shown = handler.ButtonPool.Single(b => b.gameObject.activeSelf);
+            Assert.Equal(Vector3.one, shown.localScale);
+            Assert.Equal(1f, shown.GetComponent<CanvasGroup>().alpha);
+
+            handler.ToggleSubSectionVisibility(); // the section title's button
+            run.Input("frames 30");
+            Assert.False(shown.gameObject.activeSelf);
+        }
     }
 }
