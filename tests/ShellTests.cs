@@ -1477,5 +1477,130 @@ namespace Tests
             run.Input("frames 30");
             Assert.False(shown.gameObject.activeSelf);
         }
+            // The demo menu's subject buttons load their demo scene behind the loading bar, and mark "back" as the demo menu.
+        [Fact]
+        public void ADemoSubjectLoadsItsSceneBehindTheLoadingBar()
+        {
+            var run = Run.Start("--scene", "DemoMenu", "--add", "Script.AllSubject.DemoSubjectController",
+                "--field", "Script.AllSubject.DemoSubjectController.physic1StScene=PhysicsDemo");
+            Assert.Equal(("Demo", "DemoMenu"), (MyBack.sceneTypeMyBack, MyBack.demoSceneMyBack));
+            Assert.DoesNotContain("loadingUI", run.Show("DemoSubjectController"));
+
+            run.Input("click physic1StSubjectBtnClick", "frames 1");
+            Assert.Contains("loadingUI", run.Show("DemoSubjectController"));
+            Assert.Contains("text=\"100%\"", run.Show("loadingText"));
+            run.Input("frames 30");
+
+            Assert.Equal("PhysicsDemo", SceneManager.GetActiveScene().name);
+            MyBack.sceneTypeMyBack = MyBack.demoSceneMyBack = null;
+        }
+
+        // The colour-shift animation tints each letter between its two colours, each letter a step behind the last.
+        [Fact]
+        public void TheTextAnimatorShiftsEachLettersColour()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--field", "TextMeshProUGUI.m_text=Atom",
+                "--add", "Utilities.TMPTextAnimator@TextMeshProUGUI", "--field", "TMPTextAnimator.animationType=ColorShift",
+                "--field", "TMPTextAnimator.perCharacterDelay=0.25", "--field", "TMPTextAnimator.tmpText=null");
+            var text = GameObject.Find("TextMeshProUGUI").GetComponent<TMPro.TMP_Text>();
+            run.Input("frames 20");
+
+            var info = text.textInfo;
+            Color32 first = info.meshInfo[0].colors32[info.characterInfo[0].vertexIndex], second = info.meshInfo[0].colors32[info.characterInfo[1].vertexIndex];
+            Assert.Equal(255, first.r); // white to red keeps red full
+            Assert.InRange(first.g, (byte)1, (byte)254);
+            Assert.NotEqual(first.g, second.g);
+        }
+
+        // The 3D drag-and-drop picks what the pointer's ray hits; the stand-in's raycasts hit nothing, so a
+        // press and drag move nothing (and nothing fails).
+        [Fact]
+        public void The3DDragAndDropMovesNothingTheRayMisses()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "LanleVo.DragDrop3D", "--add", "LanleVo.DraggableObject");
+            var item = run.Player.Added["LanleVo.DraggableObject"].transform;
+            var before = item.position;
+
+            UnityStandIn.Engine.PressKey(KeyCode.Mouse0);
+            UnityStandIn.InputState.Hold(KeyCode.Mouse0);
+            run.Input("frames 1");
+            UnityStandIn.InputState.PointerPosition += new Vector3(50, 0);
+            run.Input("frames 2");
+            UnityStandIn.InputState.Release(KeyCode.Mouse0);
+            run.Input("frames 1");
+
+            Assert.Equal(before, item.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The exit button opens the notice pop-up with its Yes and No keys only (the pop-up shows its own stored
+        // wording on opening); No closes it and the app stays.
+        [Fact]
+        public void TheExitButtonAsksBeforeQuitting()
+        {
+            var run = Run.Start("--add", "Utilities.BackButtonPopupHandler");
+            var popup = GameObject.Find("noticePopUP");
+            popup.SetActive(false);
+
+            run.Input("click exitButton", "frames 40");
+            Assert.True(popup.activeSelf);
+            string shown = run.Show("noticePopUP");
+            Assert.Contains("leftButton [button]", shown);
+            Assert.Contains("rightButton [button]", shown);
+            Assert.DoesNotContain("middleButton", shown);
+            run.Input("click rightButton");
+
+            Assert.False(popup.activeSelf);
+        }
+
+        // In portrait a selected field lifts its panel clear of the keyboard; leaving the last field sets it back.
+        [Fact]
+        public void ASelectedFieldLiftsItsPanelInPortrait()
+        {
+            try
+            {
+                var run = Run.Start("--add", "Utilities.ResponsiveLayoutSwitcher", "--add", "Utilities.InputFieldResponsivePopup",
+                    "--field", "Utilities.InputFieldResponsivePopup.inputFields=user", "--field", "Utilities.InputFieldResponsivePopup.defaultMoveUpValue=120");
+                Screen.SetResolution(1080, 1920, true); // a phone held upright
+                var panel = run.Player.Added["Utilities.InputFieldResponsivePopup"].transform;
+                var user = GameObject.Find("user").GetComponent<TMPro.TMP_InputField>();
+                run.Input("frames 3");
+
+                user.ActivateInputField();
+                run.Input("frames 30");
+                Assert.Equal(120f, panel.localPosition.y, 3);
+                user.DeactivateInputField();
+                run.Input("frames 30");
+                Assert.Equal(0f, panel.localPosition.y, 3);
+            }
+            finally { Screen.SetResolution(1920, 1080, true); }
+        }
+
+        // The physics app's own sign-in: a wrong password shows the server's error; a right one saves the token
+        // (and, with Remember on, the form) and opens its scene.
+        [Fact]
+        public void ThePhysicsSignInSavesTheTokenAndOpensItsScene()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = Run.Start("--scene", "PhysicsLogin", "--add", "Script.LoginFolder.PhysicServer",
+                "--field", "Script.LoginFolder.PhysicServer.loginUrl=https://apiservice.example/oauth/token", "--field", "Script.LoginFolder.PhysicServer.sceneName=PhysicsMenu");
+            var server = (Script.LoginFolder.PhysicServer)run.Player.Added["Script.LoginFolder.PhysicServer"];
+            run.Input("type username 0171", "frames 1");
+            server.OnLoginButtonClicked(); // the scene's sign-in button
+            Assert.Contains("text=\"Please enter a valid phone number or Gmail address\"", run.Show("errorMessage"));
+
+            run.Input($"type username {User}", "type password wrong");
+            server.OnLoginButtonClicked();
+            for (int i = 0; i < 100 && !run.Show("errorMessage").Contains("Error"); i++) run.Input("frames 2");
+            Assert.Contains("text=\"Error: HTTP/1.1 400 Bad Request\"", run.Show("errorMessage"));
+
+            run.Input($"type password {Password}", "set rememberPasswordToggle true");
+            server.OnLoginButtonClicked();
+            for (int i = 0; i < 100 && SceneManager.GetActiveScene().name != "PhysicsMenu"; i++) run.Input("frames 2");
+            Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
+            Assert.Equal(User, _api.Find(PlayerPrefs.GetString("SavedUsername")).Username);
+            Assert.Matches("^[0-9a-f]{32}$", PlayerPrefs.GetString("SavedAuthToken"));
+        }
     }
 }

@@ -9,7 +9,9 @@ namespace UnityEngine
         private Action<AsyncOperation> _completed;
 
         public bool isDone => _done;
-        public virtual float progress => _done ? 1f : 0f;
+        // A scene load held back by allowSceneActivation = false has loaded all but its activation: 0.9, as in Unity.
+        internal bool awaitingActivation;
+        public virtual float progress => _done ? 1f : awaitingActivation ? 0.9f : 0f;
         public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
 

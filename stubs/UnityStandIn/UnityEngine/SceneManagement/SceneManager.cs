@@ -156,7 +156,7 @@ namespace UnityEngine.SceneManagement
             while (Pending.Count > 0)
             {
                 var (name, index, mode, op) = Pending[0];
-                if (op != null && !op.allowSceneActivation) return;
+                if (op != null && !op.allowSceneActivation) { op.awaitingActivation = true; return; }
                 Pending.RemoveAt(0);
                 Load(name, index, mode);
                 op?.Complete();
