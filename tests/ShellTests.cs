@@ -1602,5 +1602,100 @@ namespace Tests
             Assert.Equal(User, _api.Find(PlayerPrefs.GetString("SavedUsername")).Username);
             Assert.Matches("^[0-9a-f]{32}$", PlayerPrefs.GetString("SavedAuthToken"));
         }
+            // Mouse input as a person gives it: button down, the pointer moved over some frames, button up.
+        private static void MouseDrag(Run run, KeyCode button, Vector3 by, int frames = 5)
+        {
+            UnityStandIn.Engine.PressKey(button);
+            UnityStandIn.InputState.Hold(button);
+            run.Input("frames 1");
+            for (int i = 0; i < frames; i++)
+            {
+                UnityStandIn.InputState.PointerPosition += by / frames;
+                run.Input("frames 1");
+            }
+            UnityStandIn.InputState.Release(button);
+            run.Input("frames 1");
+        }
+
+        // The left button turns the object (clamped to its limits); the right button moves it over the floor.
+        [Fact]
+        public void TheMouseTurnsAndMovesTheModel()
+        {
+            var run = Run.Start("--add", "Utilities.TransformController", "--field", "Utilities.TransformController.interactionCollider=null",
+                "--field", "Utilities.TransformController.pivot=null");
+            var model = run.Player.Added["Utilities.TransformController"].transform;
+
+            MouseDrag(run, KeyCode.Mouse0, new Vector3(50, 0));
+            Assert.Equal(15f, model.localEulerAngles.y, 2); // 50 px = 5 units of "Mouse X", 3 degrees each
+            MouseDrag(run, KeyCode.Mouse0, new Vector3(500, 0));
+            Assert.Equal(45f, model.localEulerAngles.y, 2);
+            MouseDrag(run, KeyCode.Mouse1, new Vector3(0, 100));
+
+            Assert.Equal(0f, Vector3.Distance(model.forward * 0.1f, model.position), 3); // along its own (turned) forward
+        }
+
+        // Holding the left button and moving the mouse spins the object round its upright axis.
+        [Fact]
+        public void HoldingTheMouseSpinsTheObject()
+        {
+            var run = Run.Start("--add", "Utilities.ObjectsRotatorOnTouchClick", "--field", "Utilities.ObjectsRotatorOnTouchClick.rotationFollowSpeed=60");
+            var item = run.Player.Added["Utilities.ObjectsRotatorOnTouchClick"].transform;
+
+            MouseDrag(run, KeyCode.Mouse0, new Vector3(100, 0));
+
+            Assert.Equal(20f, item.eulerAngles.y, 1); // 100 px x 0.1 x sensitivity 2
+        }
+
+        // A label takes its text's width up to its maximum, and follows a change of text.
+        [Fact]
+        public void ALabelTakesItsTextsWidthUpToItsMaximum()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--field", "TextMeshProUGUI.m_text=Cell",
+                "--add", "Utilities.TextMaxWidthClamp@TextMeshProUGUI", "--field", "TextMaxWidthClamp.maxWidth=150");
+            var text = GameObject.Find("TextMeshProUGUI").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal(text.GetPreferredValues("Cell").x, text.rectTransform.sizeDelta.x);
+
+            text.text = "Mitochondria are the powerhouse of the cell";
+            run.Input("frames 1");
+
+            Assert.Equal(150f, text.rectTransform.sizeDelta.x);
+        }
+
+        // The camera follows its target at its offset and turns to it; it goes back where it was when following ends.
+        [Fact]
+        public void TheCameraFollowsItsTargetAndReturns()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.position=(0,1,-3)",
+                "--add", "Utilities.CameraFollowTarget", "--field", "Utilities.CameraFollowTarget.referenceCamera=Camera",
+                "--field", "Utilities.CameraFollowTarget.useDamping=false", "--field", "Utilities.CameraFollowTarget.position=(10,0,0)");
+            var camera = GameObject.Find("Camera").transform;
+            run.Input("frames 120");
+
+            Assert.Equal(0f, Vector3.Distance(new Vector3(10, 5, -10), camera.position), 2);
+            Assert.Equal(0f, camera.eulerAngles.y, 1);
+            run.Player.Added["Utilities.CameraFollowTarget"].gameObject.SetActive(false);
+
+            Assert.Equal(new Vector3(0, 1, -3), camera.position);
+        }
+
+        // A continuous pulse scales the object with time; a one-off effect (boom) plays and sets it back.
+        [Fact]
+        public void TheObjectAnimatorPulsesAndPlaysItsEffects()
+        {
+            var run = Run.Start("--add", "Utilities.ObjectAnimatorAuto", "--field", "Utilities.ObjectAnimatorAuto.animationType=Pulse",
+                "--field", "Utilities.ObjectAnimatorAuto.speed=2", "--field", "Utilities.ObjectAnimatorAuto.intensity=0.5");
+            var animator = (Utilities.ObjectAnimatorAuto)run.Player.Added["Utilities.ObjectAnimatorAuto"];
+            run.Input("frames 29");
+            float pulse = (Mathf.Sin(Time.time * 2f) + 1f) * 0.5f;
+            Assert.Equal(1f + pulse * 0.5f, animator.transform.localScale.x, 3);
+
+            animator.animationType = Utilities.ObjectAnimatorAuto.AnimationMode.None;
+            animator.transform.localScale = Vector3.one;
+            animator.PlayEffect(Utilities.ObjectAnimatorAuto.AnimationMode.Boom);
+            run.Input("frames 7");
+            Assert.True(animator.transform.localScale.x > 1.2f);
+            run.Input("frames 20");
+            Assert.Equal(Vector3.one, animator.transform.localScale);
+        }
     }
 }

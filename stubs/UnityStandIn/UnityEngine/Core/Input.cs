@@ -39,8 +39,10 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
+        // The mouse axes are the pointer's movement this frame at the input manager's default sensitivity (0.1); no other axis has a device.
+        public static float GetAxis(string axisName) => axisName == "Mouse X" ? MouseDelta.x * 0.1f : axisName == "Mouse Y" ? MouseDelta.y * 0.1f : 0f;
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+        private static Vector2 MouseDelta => global::UnityEngine.InputSystem.Mouse.current.delta.ReadValue();
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
