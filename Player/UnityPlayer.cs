@@ -165,8 +165,9 @@ namespace Player
         }
 
         // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's
-        // component gets its own references filled the same way, a few levels deep.
-        private static void FillPlaceholders(Component component, GameObject go, int depth, ISet<string> empty = null)
+        // component gets its own references filled the same way, a few levels deep. Public: a test that sets a
+        // prefab's parts before Awake makes the component itself and fills the rest the same way.
+        public static void FillPlaceholders(Component component, GameObject go, int depth = 0, ISet<string> empty = null)
         {
             foreach (var field in Serializer.SerializedFields(component.GetType()))
             {

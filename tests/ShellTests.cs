@@ -1697,5 +1697,247 @@ namespace Tests
             run.Input("frames 20");
             Assert.Equal(Vector3.one, animator.transform.localScale);
         }
+            // A chapter button saves the chapter, book and token for the chapter scene, then loads its scene through Addressables.
+        [Fact]
+        public void AChapterButtonSavesTheChapterAndLoadsItsSceneThroughAddressables()
+        {
+            var run = Run.Start("--add", "Script.MenuSceneLoad.AddressableSceneManage", "--field", "AddressableSceneManage.buttonList=motion,force",
+                "--field", "AddressableSceneManage.chapterIds=101,102", "--field", "AddressableSceneManage.bookId=7",
+                "--field", "AddressableSceneManage.sceneList[0].m_AssetGUID=Assets/Scenes/Ch1Motion.unity",
+                "--field", "AddressableSceneManage.sceneList[1].m_AssetGUID=Assets/Scenes/Ch2Force.unity");
+
+            run.Input("click force", "frames 2");
+
+            Assert.Equal("Ch2Force", SceneManager.GetActiveScene().name);
+            Assert.Equal((102, 7), (UserPreferences.GetChapterId(), UserPreferences.GetBookId()));
+            Assert.Equal("", UserPreferences.GetAuthToken()); // not signed in: the empty token is saved
+        }
+
+        // The classes screen: a class card opens that class's books (with its titles); Escape goes back to the classes.
+        [Fact]
+        public void AClassCardOpensItsBooksAndEscapeGoesBack()
+        {
+            var run = Run.Start("--add", "ClassMenuLoader", "--field", "ClassMenuLoader.classPanelTitle=Classes", "--field", "ClassMenuLoader.bookPanelTitle=Books");
+            var menu = run.Player.Added["ClassMenuLoader"];
+            var data = (AllClassesMenuDataSO)typeof(ClassMenuLoader).GetField("menuData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu);
+            var nine = ScriptableObject.CreateInstance<ClassSO>();
+            nine.classId = "class9";
+            foreach (var id in new[] { SubjectId.Physics_HSC_1stPaper, SubjectId.Biology_HSC_2ndPaper })
+            {
+                var book = ScriptableObject.CreateInstance<BookSO>();
+                book.subjectId = id;
+                nine.books.Add(book);
+            }
+            data.classes.Add(nine); // the menu asset's classes
+            var screen = Reopen(run, "ClassMenuLoader");
+            Assert.Contains("Classes", run.Show(screen.name + "/panelTitle"));
+
+            run.Input("click class9/button", "frames 30");
+            Assert.True(screen.transform.Find("booksScreen").gameObject.activeSelf);
+            Assert.Contains("Books", run.Show(screen.name + "/panelTitle"));
+            Assert.Contains("Biology_HSC_2ndPaper", run.Show(screen.name + "/bookGridLoader"));
+            run.Input("key Escape", "frames 30");
+
+            Assert.False(screen.transform.Find("booksScreen").gameObject.activeSelf);
+            Assert.Contains("Classes", run.Show(screen.name + "/panelTitle"));
+        }
+
+        // The gesture hint swings side to side until it is tapped away.
+        [Fact]
+        public void TheGestureHintSwingsUntilTapped()
+        {
+            var run = Run.Start("--add", "SpriteRenderer", "--add", "Utilities.GestureOnboadingController@SpriteRenderer",
+                "--field", "GestureOnboadingController.onboardingGestureSprites=swipe", "--field", "GestureOnboadingController.xDistance=2");
+            var hint = GameObject.Find("SpriteRenderer");
+            run.Input("frames 30");
+            Assert.Equal(2f * Mathf.Sin(31f / 60f), hint.transform.localPosition.x, 2);
+            Assert.Equal("swipe", hint.GetComponent<SpriteRenderer>().sprite.name);
+
+            run.Input("click SpriteRenderer");
+            Assert.False(hint.activeSelf);
+        }
+
+        // The focus onboarding opens once a scene: a tap on the shade closes it and marks it seen, so it stays closed next time.
+        [Fact]
+        public void TheFocusOnboardingShowsOnceAndATapClosesIt()
+        {
+            var run = Run.Start("--scene", "MenuScene", "--add", "Utilities.FocusOnboardingOnce", "--field", "Utilities.FocusOnboardingOnce.ignoreClicksInsideHole=false");
+            var panel = GameObject.Find("FocusOnboardingOnce").transform.Find("panelRoot").gameObject;
+            Assert.False(panel.activeSelf);
+            run.Input("frames 30");
+            Assert.True(panel.activeSelf);
+
+            run.Input("click FocusOnboardingOnce");
+            Assert.False(panel.activeSelf);
+            var again = Reopen(run, "Utilities.FocusOnboardingOnce");
+            run.Input("frames 30");
+
+            Assert.False(again.transform.Find("panelRoot").gameObject.activeSelf);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The button feel installs itself once for the whole app (its hover and press are picked by the event
+        // system's raycast, which hits nothing in the stand-in).
+        [Fact]
+        public void TheButtonFeelInstallsOnceForTheApp()
+        {
+            var run = Run.Start("--scene", "MenuScene", "--add", "MenuManager");
+            SceneManager.LoadScene("Lab");
+            run.Input("frames 2");
+
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<ButtonFeel>());
+        }
+
+        // An MCQ key lifts under the pointer with its hover face, and its drop is its face colour darkened.
+        [Fact]
+        public void AnMcqKeyLiftsUnderThePointer()
+        {
+            var run = Run.Start("--add", "HudMcqKey", "--field", "HudMcqKey.dropShade=0.5", "--field", "HudMcqKey.hoverLift=4");
+            var key = (HudMcqKey)run.Player.Added["HudMcqKey"];
+            key.face.color = new Color(0.2f, 0.6f, 1f);
+            run.Input("frames 1");
+            Assert.Equal(new Color(0.1f, 0.3f, 0.5f), key.drop.color);
+            Assert.Equal(0f, ((RectTransform)key.transform).anchoredPosition.y);
+
+            run.Input("click HudMcqKey", "frames 1"); // the pointer stays over it
+
+            Assert.Equal(4f, ((RectTransform)key.transform).anchoredPosition.y);
+            Assert.Same(key.hoverSprite, key.face.sprite);
+        }
+
+        // A menu bar button opens its content in place of the bar; back closes the content and shows the bar again.
+        [Fact]
+        public void AMenuBarButtonOpensItsContentAndBackReturns()
+        {
+            var run = Run.Start("--add", "MenuBarHandler", "--field", "MenuBarHandler.buttons=notesBtn,videoBtn", "--field", "MenuBarHandler.objects=notes,video",
+                "--add", "UnityEngine.UI.Button", "--add", "HudBackKey@Button");
+            GameObject notes = GameObject.Find("notes"), video = GameObject.Find("video"), bar = GameObject.Find("menuBar");
+
+            run.Input("click videoBtn");
+            Assert.True(video.activeSelf);
+            Assert.False(notes.activeSelf || bar.activeSelf);
+            run.Input("key Escape", "frames 1");
+
+            Assert.False(video.activeSelf);
+            Assert.True(bar.activeSelf);
+        }
+            // A prefab as the code reads it: nodes PATH:KIND (Image, Button or Text; an empty PATH is the root), inactive.
+        private static GameObject Template(string name, params string[] nodes)
+        {
+            var root = new GameObject(name, typeof(RectTransform));
+            root.SetActive(false);
+            foreach (var node in nodes)
+            {
+                var at = root.transform;
+                var parts = node.Split(':');
+                if (parts[0].Length > 0)
+                    foreach (var step in parts[0].Split('/'))
+                    {
+                        var next = at.Find(step) ?? new GameObject(step, typeof(RectTransform)).transform;
+                        next.SetParent(at, false);
+                        at = next;
+                    }
+                foreach (var kind in parts.Skip(1))
+                    at.gameObject.AddComponent(kind == "Image" ? typeof(UnityEngine.UI.Image) : kind == "Button" ? typeof(UnityEngine.UI.Button) : typeof(TMPro.TextMeshProUGUI));
+            }
+            return root;
+        }
+
+        // A component as a scene holds it whose prefab parts must be in place before its Awake: the test sets them,
+        // the Player fills the other references with blanks as a run does, then it starts.
+        private static T WithPrefab<T>(Action<T> parts) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            parts(component);
+            Player.UnityPlayer.FillPlaceholders(component, go);
+            go.SetActive(true);
+            return component;
+        }
+
+        // The section strip's keys are skinned as pills; the current section's key is on, with its ink.
+        [Fact]
+        public void TheSectionStripSkinsItsKeysAndLightsTheCurrentOne()
+        {
+            var run = Run.Start("--add", "ChapterInfoManager", "--field", "ChapterInfoManager.ChapterName=Waves", "--field", "ChapterInfoManager.m_SectionList=Intro,Sound",
+                "--add", "BottomTabController", "--add", "HudSkinSectionBar@BottomTabController", "--field", "HudSkinSectionBar.controller=null",
+                "--field", "HudSkinSectionBar.onInkColor=#00FF00");
+            var bar = (HudSkinSectionBar)run.Player.Added["HudSkinSectionBar@BottomTabController"];
+            bar.controller = bar.GetComponent<BottomTabController>(); // on the same object in the scene
+
+            run.Input("click m_Button#3", "frames 2"); // the second section's key (the first m_Button is the prefab's)
+
+            var keys = bar.GetComponentsInChildren<BottomPanelButton>().Where(b => b.name.EndsWith("(Clone)")).Select(b => b.GetComponent<HudSkinKey>()).ToArray();
+            Assert.Equal(new[] { false, true }, keys.Select(k => k.forceOn));
+            Assert.Equal(Color.green, keys[1].transform.Find("m_Text").GetComponent<TMPro.TMP_Text>().color);
+        }
+
+        // The contents key lists the chapter's sections (Bangla numbers); picking one selects that section and closes the list.
+        [Fact]
+        public void TheContentsListPicksASection()
+        {
+            var run = Run.Start("--add", "BottomTabController");
+            var tabs = UnityEngine.Object.FindObjectOfType<BottomTabController>();
+            var list = WithPrefab<HudContentsList>(l =>
+            {
+                l.tabs = tabs;
+                l.rowTemplate = Template("Row", ":Image:Button", "Pill:Image", "Pill/Number:Text", "Title:Text");
+                l.pillNormal = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+                l.pillOn = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            });
+            var chapter = new GameObject("Chapter");
+            chapter.SetActive(false);
+            var info = chapter.AddComponent<ChapterInfoManager>();
+            typeof(ChapterInfoManager).GetField("m_SectionList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(info, new System.Collections.Generic.List<string> { "Intro", "Sound", "Echo" });
+            Player.UnityPlayer.FillPlaceholders(info, chapter);
+            chapter.SetActive(true); // the chapter starts and publishes its sections
+            run.Input("frames 2");
+            var rows = list.content.Cast<Transform>().Where(r => r.gameObject.activeSelf).ToArray();
+            Assert.Equal(new[] { "Intro", "Sound", "Echo" }, rows.Select(r => r.Find("Title").GetComponent<TMPro.TMP_Text>().text));
+            Assert.Equal(Utilities.TextRenderSystem.MultiLangText.Process("\u09E9"), rows[2].Find("Pill/Number").GetComponent<TMPro.TMP_Text>().text);
+
+            rows[2].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            run.Input("frames 2");
+
+            Assert.Same(list.pillOn, rows[2].Find("Pill").GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.Same(list.pillNormal, rows[0].Find("Pill").GetComponent<UnityEngine.UI.Image>().sprite);
+        }
+
+        // The HUD leaderboard asks for the student board: loading, then the ranked rows with the viewer's own row pinned;
+        // the help key swaps in the explainer.
+        [Fact]
+        public void TheHudLeaderboardShowsTheRankingAndItsHelp()
+        {
+            var run = Run.Start("--scene", "Lab");
+            Leaderboards.LeaderboardRole? asked = null;
+            Action<Leaderboards.LeaderboardRole> source = role => asked = role;
+            Leaderboards.Leaderboard.Requested += source;
+            try
+            {
+                var board = WithPrefab<HudLeaderboardPanel>(p => p.rowTemplate = Template("Row", ":Image", "Pill:Image", "Pill/Number:Text", "Name:Text",
+                    "Streak", "Streak/Icon:Image", "Streak/Value:Text", "Points", "Points/Icon:Image", "Points/Value:Text"));
+                run.Input("frames 1");
+                Assert.Equal(Leaderboards.LeaderboardRole.Student, asked);
+                Assert.True(board.loadingPage.activeSelf);
+
+                var ranking = new Leaderboards.LeaderboardBoard { role = Leaderboards.LeaderboardRole.Student };
+                ranking.entries.Add(new Leaderboards.LeaderboardEntry { rank = 1, name = "Mim", points = 90 });
+                ranking.entries.Add(new Leaderboards.LeaderboardEntry { rank = 2, name = "Rafi", points = 75 });
+                ranking.me = new Leaderboards.LeaderboardEntry { rank = 14, name = "You", points = 20 };
+                Leaderboards.Leaderboard.Publish(ranking); // the data source answers
+                run.Input("frames 2");
+                Assert.False(board.loadingPage.activeSelf);
+                var shown = board.content.Cast<Transform>().Where(r => r.gameObject.activeSelf).ToArray();
+                Assert.Equal(new[] { "Mim", "Rafi" }.Select(n => Utilities.TextRenderSystem.MultiLangText.Process(n)), shown.Select(r => r.Find("Name").GetComponent<TMPro.TMP_Text>().text));
+                Assert.Contains(Utilities.TextRenderSystem.MultiLangText.Process("You"), board.meSlot.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text)); // pinned below the table
+
+                run.Input("click helpButton", "frames 1");
+                Assert.True(board.explainerPage.activeSelf);
+                Assert.False(board.scroll.gameObject.activeSelf);
+            }
+            finally { Leaderboards.Leaderboard.Requested -= source; }
+        }
     }
 }
