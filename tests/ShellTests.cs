@@ -663,14 +663,15 @@ namespace Tests
         }
 
         // A chapter's localisation table, as its asset holds it (English lines only), in use while the test runs.
-        private static Utilities.Localization.LocalizationTable EnglishTable(params (string key, string english)[] lines)
+        private static Utilities.Localization.LocalizationTable EnglishTable(params (string key, string english)[] lines) => EnglishTable(true, lines);
+        private static Utilities.Localization.LocalizationTable EnglishTable(bool inUse, params (string key, string english)[] lines)
         {
             var table = ScriptableObject.CreateInstance<Utilities.Localization.LocalizationTable>();
             var entries = (System.Collections.Generic.List<Utilities.Localization.LocalizationTable.Entry>)typeof(Utilities.Localization.LocalizationTable)
                 .GetField("entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(table);
             foreach (var (key, english) in lines)
                 entries.Add(new Utilities.Localization.LocalizationTable.Entry { key = key, texts = { new Utilities.Localization.LocalizationTable.LanguageText { language = "en", text = english } } });
-            Utilities.Localization.LocalizationTableRegistry.Acquire(table);
+            if (inUse) Utilities.Localization.LocalizationTableRegistry.Acquire(table);
             return table;
         }
 
@@ -1938,6 +1939,200 @@ namespace Tests
                 Assert.False(board.scroll.gameObject.activeSelf);
             }
             finally { Leaderboards.Leaderboard.Requested -= source; }
+        }
+            // A body on a tether: kept within its distance of the anchor (pulled back when it strays further).
+        [Fact]
+        public void TheTetherKeepsTheBodyWithinItsDistance()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.position=(0,0,0)", "--add", "Utilities.AnchorOrbitController",
+                "--field", "Utilities.AnchorOrbitController.anchor=Camera", "--field", "Utilities.AnchorOrbitController.distance=2",
+                "--field", "Utilities.AnchorOrbitController.position=(1,0,0)");
+            var body = run.Player.Added["Utilities.AnchorOrbitController"].transform;
+            run.Input("frames 1");
+            Assert.Equal(new Vector3(1, 0, 0), body.position); // closer than the distance: free
+
+            body.position = new Vector3(0, 6, 0);
+            run.Input("frames 1");
+            Assert.Equal(new Vector3(0, 2, 0), body.position);
+        }
+
+        // The tab capsule closes in over an arrow that goes away (its side shrinks to the tab window) and fades it.
+        [Fact]
+        public void TheTabCapsuleClosesOverAHiddenArrow()
+        {
+            var run = Run.Start("--scene", "Lab");
+            var slots = WithPrefab<HudBarSlots>(b =>
+            {
+                Player.UnityPlayer.FillPlaceholders(b, b.gameObject);
+                b.background.sizeDelta = new Vector2(600, 50);
+                b.leftArrow.anchoredPosition = new Vector2(-280, 0);
+                b.rightArrow.anchoredPosition = new Vector2(280, 0);
+                b.rightArrow.gameObject.AddComponent<UnityEngine.UI.Image>();
+                (b.viewportWidth, b.arrowSize) = (400f, 40f);
+            });
+            run.Input("frames 2");
+            Assert.Equal(600f, slots.background.rect.width, 2);
+
+            slots.rightArrow.gameObject.SetActive(false); // the tabs no longer scroll right
+            run.Input("frames 90");
+
+            Assert.Equal(500f, slots.background.rect.width, 1); // right edge at the window's edge (200)
+            Assert.Equal(-50f, slots.background.anchoredPosition.x, 1);
+            Assert.Equal(0f, slots.rightArrow.GetComponent<UnityEngine.UI.Image>().color.a, 2);
+        }
+
+        // A HUD caption shows its key's line from the registered table in English, and its Bangla source otherwise;
+        // the table is in use while its registrar is.
+        [Fact]
+        public void AHudCaptionFollowsTheLanguageFromItsRegisteredTable()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", "Utilities.TextRenderSystem.MultiLangTextAdapterAttachment@TextMeshProUGUI",
+                "--field", "MultiLangTextAdapterAttachment._unicodeSource=সেটিংস", "--add", "HudCaption@TextMeshProUGUI", "--field", "HudCaption.key=hud.settings",
+                "--field", "HudCaption.latinFont=null");
+            var table = EnglishTable(false, ("hud.settings", "Settings"));
+            var registrar = WithPrefab<Utilities.Localization.LocalizationTableRegistrar>(r => typeof(Utilities.Localization.LocalizationTableRegistrar)
+                .GetField("tables", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(r, new[] { table }));
+            var caption = GameObject.Find("TextMeshProUGUI").GetComponent<TMPro.TMP_Text>();
+            try
+            {
+                Utilities.Localization.LanguageSwitcherController.Choose("en");
+                Assert.Contains("Settings", caption.text);
+
+                registrar.gameObject.SetActive(false); // the table is released
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+                Utilities.Localization.LanguageSwitcherController.Choose("en");
+                Assert.DoesNotContain("Settings", caption.text);
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+                Assert.Equal(Utilities.TextRenderSystem.MultiLangText.Process("সেটিংস"), caption.text);
+            }
+            finally { Utilities.Localization.LanguageSwitcherController.Choose("bn"); }
+        }
+
+        // The drawing bar's keys follow the canvas: pen or eraser on, and the swatch and its mark show the pen's colour.
+        [Fact]
+        public void TheDrawingBarFollowsThePenEraserAndColour()
+        {
+            var run = Run.Start("--add", "Drawing.DrawingCanvas", "--add", "HudSkinDrawBar", "--field", "HudSkinDrawBar.canvas=DrawingCanvas",
+                "--field", "HudSkinDrawBar.swatchColors=#FF0000,#0000FF", "--field", "HudSkinDrawBar.swatchMarks=redMark,blueMark");
+            var bar = (HudSkinDrawBar)run.Player.Added["HudSkinDrawBar"];
+            var canvas = (Drawing.DrawingCanvas)run.Player.Added["Drawing.DrawingCanvas"];
+
+            run.Input("click penButton", "frames 1");
+            Assert.True(bar.penKey.forceOn);
+            canvas.SetDrawColor(Color.blue); // a swatch of the colour panel
+            run.Input("frames 1");
+            Assert.Equal(Color.blue, bar.colorSwatch.color);
+            Assert.True(bar.swatchMarks[1].activeSelf);
+            Assert.False(bar.swatchMarks[0].activeSelf);
+            run.Input("click eraseButton", "frames 1");
+
+            Assert.True(bar.eraserKey.forceOn);
+            Assert.False(bar.penKey.forceOn);
+        }
+
+        // The MCQ card draws its question's badges: the picked answer selected, then after submitting a check on the
+        // right answer, a cross on the wrong pick, and the result line.
+        [Fact]
+        public void TheMcqCardMarksThePickAndTheResult()
+        {
+            var run = Run.Start("--scene", "Lab");
+            var card = WithPrefab<HudMcqCard>(c =>
+            {
+                var item = c.GetComponent<MCQQuiz.QuestionItemUI>();
+                Player.UnityPlayer.FillPlaceholders(item, c.gameObject);
+                c.questionSource = c.transform.Find("questionText").GetComponent<TMPro.TMP_Text>(); // the same label in the prefab
+                c.feedback = c.transform.Find("feedbackText").GetComponent<TMPro.TMP_Text>();
+                for (int i = 0; i < 4; i++)
+                {
+                    T Part<T>(string name) where T : Component { var go = new GameObject(name + i, typeof(RectTransform)); go.transform.SetParent(c.transform, false); return go.AddComponent<T>(); }
+                    c.badges[i] = new HudMcqCard.Badge { face = Part<UnityEngine.UI.Image>("face"), letter = Part<TMPro.TextMeshProUGUI>("letter"), mark = Part<UnityEngine.UI.Image>("mark") };
+                }
+                c.badgeSelected = Color.blue;
+                c.badgeCorrect = Color.green;
+                c.badgeWrong = Color.red;
+            });
+            var question = new MCQQuiz.QuizQuestion { question = "Unit of force?", options = new[] { "Newton", "Joule", "Watt", "Pascal" }, correctIndex = 0 };
+            card.GetComponent<MCQQuiz.QuestionItemUI>().Bind(3, question, new MCQQuiz.QuizTheme(), null);
+
+            run.Input("click optionButtons1", "frames 1");
+            Assert.Equal(Color.blue, card.badges[1].face.color);
+            Assert.Contains("Unit of force?", card.question.text);
+            card.GetComponent<MCQQuiz.QuestionItemUI>().ShowResult(); // the quiz is submitted
+            run.Input("frames 1");
+
+            Assert.Equal(Color.green, card.badges[0].face.color);
+            Assert.Equal(Color.red, card.badges[1].face.color);
+            Assert.True(card.badges[1].mark.gameObject.activeSelf);
+            Assert.Same(card.crossIcon, card.badges[1].mark.sprite);
+            Assert.True(card.feedbackPill.activeSelf);
+            Assert.Contains(Utilities.TextRenderSystem.MultiLangText.Process("ভুল"), card.feedback.text);
+        }
+
+        // The MCQ panel's cards stand in two columns while the panel is wide enough, each card in the shorter one; narrow, in one.
+        [Fact]
+        public void TheMcqCardsStandInTwoColumnsWhenThereIsRoom()
+        {
+            var run = Run.Start("--add", "HudMcqColumns");
+            var columns = (RectTransform)run.Player.Added["HudMcqColumns"].transform;
+            var cards = new[] { 100f, 50f, 80f }.Select((h, i) =>
+            {
+                var card = new GameObject("card" + i, typeof(RectTransform)).GetComponent<RectTransform>();
+                card.SetParent(columns, false);
+                card.sizeDelta = new Vector2(0, h);
+                return card;
+            }).ToArray();
+            columns.sizeDelta = new Vector2(1000, 0);
+            run.Input("frames 1");
+
+            Assert.Equal(new[] { new Vector2(0, 0), new Vector2(514, 0), new Vector2(514, -78) }, cards.Select(c => c.anchoredPosition));
+            Assert.Equal(158f, columns.GetComponent<UnityEngine.UI.LayoutElement>().preferredHeight);
+            columns.sizeDelta = new Vector2(600, 0);
+            run.Input("frames 1");
+            Assert.Equal(new[] { 0f, -128f, -206f }, cards.Select(c => c.anchoredPosition.y));
+        }
+
+        // The footer's MCQ key opens its picker; without a picker (the host set none) the key hides itself.
+        [Fact]
+        public void TheMcqKeyOpensItsPickerOrHides()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Button", "--add", "HudMcqPickerOpener@Button");
+            var picker = ((HudMcqPickerOpener)run.Player.Added["HudMcqPickerOpener@Button"]).picker;
+            picker.gameObject.SetActive(false);
+
+            run.Input("click Button");
+            Assert.True(picker.gameObject.activeSelf);
+
+            run = Run.Start("--add", "UnityEngine.UI.Button", "--add", "HudMcqPickerOpener@Button", "--field", "HudMcqPickerOpener.picker=null");
+            Assert.False(run.Player.Added["HudMcqPickerOpener@Button"].gameObject.activeSelf);
+        }
+
+        // The HUD's sound key shows the mute icon in muted ink while muted (as the app starts), its on face, icon and ink
+        // once sound is on; under the pointer it lifts.
+        [Fact]
+        public void TheSoundKeyShowsTheSoundStateAndLifts()
+        {
+            var run = Run.Start("--add", "Script.Audio.AudioManager", "--add", "UnityEngine.UI.Button", "--add", "HudKeyFace@Button",
+                "--field", "HudKeyFace.soundKey=true", "--field", "HudKeyFace.ink=caption", "--field", "HudKeyFace.onInkColor=#00FF00",
+                "--field", "HudKeyFace.mutedInkColor=#808080", "--field", "HudKeyFace.hoverLift=3");
+            var key = (HudKeyFace)run.Player.Added["HudKeyFace@Button"];
+            run.Input("frames 1"); // the app starts muted
+            Assert.Same(key.muteIcon, key.icon.sprite);
+            Assert.Equal(new Color(0.5f, 0.5f, 0.5f), key.ink[0].color, new ColorComparer());
+
+            Script.Audio.AudioManager.Instance.ToggleSound(); // the header's speaker toggle
+            run.Input("frames 1");
+            Assert.Same(key.onSprite, key.face.sprite);
+            Assert.Same(key.soundIcon, key.icon.sprite);
+            Assert.Equal(Color.green, key.ink[0].color);
+            run.Input("click Button", "frames 1");
+
+            Assert.Equal(3f, key.face.rectTransform.anchoredPosition.y);
+        }
+
+        private sealed class ColorComparer : System.Collections.Generic.IEqualityComparer<Color>
+        {
+            public bool Equals(Color a, Color b) => Mathf.Abs(a.r - b.r) < 0.01f && Mathf.Abs(a.g - b.g) < 0.01f && Mathf.Abs(a.b - b.b) < 0.01f;
+            public int GetHashCode(Color c) => 0;
         }
     }
 }
