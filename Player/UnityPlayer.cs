@@ -364,7 +364,8 @@ namespace Player
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            if (dragTarget == null && HasMessage(target, "OnMouseDrag")) { MouseDrag(target, dx, dy); return; }
+            // A world object with Unity's mouse messages (OnMouseDrag, or OnMouseDown with the drag read in Update) is dragged by the mouse.
+            if (dragTarget == null && (HasMessage(target, "OnMouseDrag") || HasMessage(target, "OnMouseDown"))) { MouseDrag(target, dx, dy); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;

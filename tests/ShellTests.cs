@@ -2134,5 +2134,106 @@ namespace Tests
             public bool Equals(Color a, Color b) => Mathf.Abs(a.r - b.r) < 0.01f && Mathf.Abs(a.g - b.g) < 0.01f && Mathf.Abs(a.b - b.b) < 0.01f;
             public int GetHashCode(Color c) => 0;
         }
+            // The lab's two HUD keys: the first shows the lab's own panel (and can't be pressed again), the second the drawing
+        // tools, pressed again back to the lab; each key's highlight follows.
+        [Fact]
+        public void TheLabKeysSwitchBetweenTheLabAndTheDrawingTools()
+        {
+            var run = Run.Start("--add", "UI.UIManager", "--field", "UI.UIManager.uiButtons=labKey,drawKey", "--field", "UI.UIManager.uiGameObjects=labPanel,drawPanel",
+                "--add", "HudKeyHighlight@drawKey");
+            var manager = run.Player.Added["UI.UIManager"].transform;
+            GameObject lab = manager.Find("labPanel").gameObject, draw = manager.Find("drawPanel").gameObject;
+            var highlight = (HudKeyHighlight)run.Player.Added["HudKeyHighlight@drawKey"];
+            Assert.True(lab.activeSelf);
+            Assert.False(draw.activeSelf);
+            Assert.Contains("labKey [button disabled]", run.Show("labKey"));
+
+            run.Input("click drawKey");
+            Assert.True(draw.activeSelf && highlight.IsActive);
+            Assert.False(lab.activeSelf);
+            run.Input("click drawKey");
+            Assert.True(lab.activeSelf);
+            Assert.False(highlight.IsActive);
+        }
+
+        // Every scene after sign-in turns the screen to landscape (auto-rotating between its two sides); the login scenes don't.
+        [Fact]
+        public void ScenesAfterSignInTurnToLandscape()
+        {
+            var run = Run.Start("--scene", "LoginScene", "--add", "GlobalOrientationController");
+            Screen.autorotateToPortrait = true;
+            SceneManager.LoadScene("LoginScene");
+            run.Input("frames 1");
+            Assert.True(Screen.autorotateToPortrait);
+
+            SceneManager.LoadScene("MenuScene");
+            run.Input("frames 1");
+            Assert.False(Screen.autorotateToPortrait);
+            Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight);
+            Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
+        }
+
+        // The chapter menu's top bar shows the subject's picture, and its name unless the prefab's own is kept; a title set later shows.
+        [Fact]
+        public void TheTopBarShowsTheSubject()
+        {
+            var run = Run.Start("--add", "MenuSceneTopBarInfoController", "--field", "MenuSceneTopBarInfoController.showFromPrefab=false",
+                "--field", "MenuSceneTopBarInfoController.subjectNameText=Physics");
+            var bar = (MenuSceneTopBarInfoController)run.Player.Added["MenuSceneTopBarInfoController"];
+            Assert.Contains("text=\"Physics\"", run.Show("subjectName"));
+            Assert.Equal("subjectBgImage", GameObject.Find("subjectBg").GetComponent<UnityEngine.UI.Image>().sprite.name);
+
+            bar.SetTitle("Chemistry");
+            Assert.Contains("text=\"Chemistry\"", run.Show("subjectName"));
+        }
+
+        // A scrolling texture: a copy of the overlay is added on the renderer, and its offset moves at its speed (wrapping at 1).
+        [Fact]
+        public void TheTextureScrollsOnItsOverlay()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", "Utilities.TextureScroller@MeshRenderer", "--field", "TextureScroller.scrollSpeedX=0.5",
+                "--field", "TextureScroller.scrollSpeedY=1.5");
+            var renderer = GameObject.Find("MeshRenderer").GetComponent<MeshRenderer>();
+            run.Input("frames 59");
+
+            var offset = renderer.sharedMaterials.Last().mainTextureOffset; // the overlay's own copy, added last
+            Assert.Equal(0.5f, offset.x, 2);
+            Assert.Equal(0.5f, offset.y, 2); // 1.5 wraps to 0.5
+        }
+
+        // A dragged object follows the mouse (easing towards it) in its own depth plane.
+        [Fact]
+        public void ADraggedObjectFollowsTheMouse()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)",
+                "--add", "Utilities.ObjectDragController", "--add", "BoxCollider@ObjectDragController", "--field", "Utilities.ObjectDragController.mainCamera=Camera");
+            var item = run.Player.Added["Utilities.ObjectDragController"].transform;
+
+            run.Input("drag ObjectDragController 200 0");
+
+            Assert.True(item.position.x > 0.1f);
+            Assert.Equal(0f, item.position.y, 3);
+            Assert.Equal(0f, item.position.z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A line through its points, segment by segment; drawn in part it stops partway.
+        [Fact]
+        public void TheLineRunsThroughItsPointsAndDrawsInPart()
+        {
+            var run = Run.Start("--add", "LineRenderer", "--add", "Utilities.MultiplePointsLineRenderar@LineRenderer",
+                "--field", "MultiplePointsLineRenderar.listOfObjectsToRenderFrom=p0,p1,p2", "--field", "MultiplePointsLineRenderar.curveResolution=2");
+            GameObject.Find("p1").transform.position = new Vector3(1, 0, 0);
+            GameObject.Find("p2").transform.position = new Vector3(1, 1, 0);
+            var line = GameObject.Find("LineRenderer").GetComponent<LineRenderer>();
+            run.Input("frames 1");
+            Assert.Equal(6, line.positionCount);
+            Assert.Equal(new Vector3(0.5f, 0, 0), line.GetPosition(1));
+            Assert.Equal(new Vector3(1, 1, 0), line.GetPosition(5));
+
+            line.GetComponent<Utilities.MultiplePointsLineRenderar>().SetProgress(0.5f);
+            run.Input("frames 1");
+            Assert.Equal(3, line.positionCount);
+        }
     }
 }
