@@ -2235,5 +2235,49 @@ namespace Tests
             run.Input("frames 1");
             Assert.Equal(3, line.positionCount);
         }
+            // A HUD key opens and closes its drop-down panel with each tap.
+        [Fact]
+        public void AHudKeyTogglesItsPanel()
+        {
+            var run = Run.Start("--add", "HudPanelKey");
+            var panel = GameObject.Find("panel");
+
+            run.Input("click HudPanelKey");
+            Assert.False(panel.activeSelf);
+            run.Input("click HudPanelKey");
+            Assert.True(panel.activeSelf);
+        }
+
+        // The hover group gives each of its buttons the skin's hover: under the pointer a button's face rises.
+        [Fact]
+        public void TheHoverGroupLiftsAButtonUnderThePointer()
+        {
+            var run = Run.Start("--add", "Canvas", "--add", "Canvas/HudSkinHoverGroup", "--field", "HudSkinHoverGroup.hoverLift=2",
+                "--add", "HudSkinHoverGroup/UnityEngine.UI.Button", "--add", "Button/TMPro.TextMeshProUGUI");
+            var label = (RectTransform)GameObject.Find("TextMeshProUGUI").transform;
+            run.Input("frames 1");
+            Assert.NotNull(GameObject.Find("Button").GetComponent<HudSkinHoverTarget>());
+
+            run.Input("click Button");
+
+            Assert.Equal(2f * Mathf.Min(Screen.width / 1440f, Screen.height / 860f), label.anchoredPosition.y, 3);
+        }
+
+        // A skinned panel keeps its laid-out parts where the skin put them, and its slider's caption names the value's step.
+        [Fact]
+        public void TheSkinLayoutHoldsItsPartsAndNamesTheSliderStep()
+        {
+            var run = Run.Start("--add", "HudSkinLayout", "--field", "HudSkinLayout.layoutRects=knob", "--field", "HudSkinLayout.valueLabels=Low,Mid,High");
+            var layout = (HudSkinLayout)run.Player.Added["HudSkinLayout"];
+            // The layout the skin baker wrote for the knob.
+            (layout.layoutAnchorMin, layout.layoutAnchorMax, layout.layoutPivot) = (new[] { new Vector2(0.5f, 0.5f) }, new[] { new Vector2(0.5f, 0.5f) }, new[] { new Vector2(0.5f, 0.5f) });
+            (layout.layoutPos, layout.layoutSize, layout.layoutScale) = (new[] { new Vector2(30, 0) }, new[] { new Vector2(40, 40) }, new[] { Vector3.one });
+            var knob = (RectTransform)GameObject.Find("knob").transform;
+            knob.anchoredPosition = new Vector2(99, 99); // moved by something else
+            run.Input("set valueSlider 0.6", "frames 1");
+
+            Assert.Equal(new Vector2(30, 0), knob.anchoredPosition);
+            Assert.Contains("text=\"Mid\"", run.Show("valueText"));
+        }
     }
 }
