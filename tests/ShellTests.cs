@@ -2279,5 +2279,42 @@ namespace Tests
             Assert.Equal(new Vector2(30, 0), knob.anchoredPosition);
             Assert.Contains("text=\"Mid\"", run.Show("valueText"));
         }
+            // The sign-in screen's video: its waiting loop, the sign-in clip while signing in, back to the loop on a refusal;
+        // on success the clip plays out once before the menu loads.
+        [Fact]
+        public void TheSignInVideoFollowsTheSignIn()
+        {
+            StartApi().AddAccount(User, Password);
+            var run = SignInScreen("--add", "Utilities.LoginMenuVideoController", "--field", "Utilities.LoginMenuVideoController.videoPlayers=screenVideo");
+            var videos = (Utilities.LoginMenuVideoController)run.Player.Added["Utilities.LoginMenuVideoController"];
+            UnityEngine.Object.DontDestroyOnLoad(videos.gameObject); // kept to watch the clip across the load
+            var screen = GameObject.Find("screenVideo").GetComponent<UnityEngine.Video.VideoPlayer>();
+            Assert.Same(videos.beforeVideo, screen.clip);
+            Assert.True(screen.isLooping);
+
+            SignIn(run, User, "wrong");
+            Assert.Same(videos.beforeVideo, screen.clip);
+            videos.loginProcess.length = 0.5;
+            run.Input($"type username {User}", $"type password {Password}", "click signInBtn", "frames 5");
+            Assert.Same(videos.loginProcess, screen.clip);
+            for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != "MenuScene"; i++) run.Input("frames 5");
+
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
+            Assert.False(screen.isLooping);
+            Assert.False(screen.isPlaying); // played out
+        }
+
+        // Choosing the user name or password field on the sign-in form brings up the on-screen keyboard's key.
+        [Fact]
+        public void ChoosingASignInFieldShowsTheKeyboardKey()
+        {
+            var run = Run.Start("--add", "Utilities.TMPro_EditTextSystem", "--field", "Utilities.TMPro_EditTextSystem.keyboardBtn=keyRow/keyboardBtn");
+            var row = GameObject.Find("keyRow");
+            row.SetActive(false);
+
+            GameObject.Find("passwordField").GetComponent<TMPro.TMP_InputField>().ActivateInputField();
+
+            Assert.True(row.activeSelf);
+        }
     }
 }
