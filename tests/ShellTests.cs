@@ -2316,5 +2316,41 @@ namespace Tests
 
             Assert.True(row.activeSelf);
         }
+            // An autonomous mover swings along its random direction (here x only) out to its amplitude and back, moved by
+        // the shared job system; disabled, it stays where it is.
+        [Fact]
+        public void TheAutonomousMoverSwingsToItsAmplitude()
+        {
+            var run = Run.Start("--add", "Utilities.AutonomousMover", "--field", "Utilities.AutonomousMover.minSpeed=1", "--field", "Utilities.AutonomousMover.maxSpeed=1",
+                "--field", "Utilities.AutonomousMover.useEaseInOut=false", "--field", "Utilities.AutonomousMover.amplitude=4");
+            var mover = run.Player.Added["Utilities.AutonomousMover"].transform;
+            run.Input("frames 30");
+            Assert.InRange(Mathf.Abs(mover.position.x), 1.8f, 2.2f); // half way out at t = 0.5
+            run.Input("frames 30");
+            Assert.InRange(Mathf.Abs(mover.position.x), 3.7f, 4f);
+            Assert.Equal(0f, mover.position.y);
+
+            mover.gameObject.SetActive(false);
+            var stopped = mover.position;
+            run.Input("frames 10");
+            Assert.Equal(stopped, mover.position);
+        }
+
+        // Dragging with the left mouse button orbits the camera round its target at its distance.
+        [Fact]
+        public void DraggingOrbitsTheCameraRoundTheModel()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--add", "Unity.Cinemachine.CinemachineCamera", "--field", "CinemachineCamera.position=(0,0,-10)",
+                "--add", "Script.NewInputSystem.NewCameraPanner", "--field", "NewCameraPanner.cam=CinemachineCamera", "--field", "NewCameraPanner.target=null");
+            var cam = GameObject.Find("CinemachineCamera").transform;
+            run.Input("frames 2");
+            Assert.Equal(0f, Vector3.Distance(new Vector3(0, 0, -10), cam.position), 3);
+
+            MouseDrag(run, KeyCode.Mouse0, new Vector3(300, 0), 10);
+            run.Input("frames 30");
+
+            Assert.Equal(10f, cam.position.magnitude, 2);
+            Assert.True(Mathf.Abs(cam.position.x) > 0.5f);
+        }
     }
 }
