@@ -2352,5 +2352,24 @@ namespace Tests
             Assert.Equal(10f, cam.position.magnitude, 2);
             Assert.True(Mathf.Abs(cam.position.x) > 0.5f);
         }
+            // The lab camera: a left-button drag turns the view round the model at the same distance.
+        [Fact]
+        public void TheLabCameraTurnsRoundTheModelOnADrag()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--add", "Unity.Cinemachine.CinemachineCamera", "--field", "CinemachineCamera.position=(0,0,-10)",
+                "--add", "Script.NewInputSystem.CameraPanner", "--field", "CameraPanner.cam=CinemachineCamera");
+            var cam = GameObject.Find("CinemachineCamera").transform;
+            var target = GameObject.Find("target").transform;
+            run.Input("frames 2");
+            var before = cam.position;
+            float distance = Vector3.Distance(before, target.position);
+
+            MouseDrag(run, KeyCode.Mouse0, new Vector3(300, 0), 10);
+            run.Input("frames 60");
+
+            Assert.True(Vector3.Distance(before, cam.position) > 0.5f);
+            Assert.Equal(distance, Vector3.Distance(cam.position, target.position), 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -152,11 +152,10 @@ namespace UnityEngine.InputSystem
     public class Pointer : InputDevice
     {
         public static Pointer current => InputSystem.MouseDevice;
-        internal Vector2 lastPosition;
         internal Pointer(string name) : base(name)
         {
             position = new Vector2Control("position", this, () => InputState.PointerPosition);
-            delta = new Vector2Control("delta", this, () => (Vector2)InputState.PointerPosition - lastPosition);
+            delta = new Vector2Control("delta", this, () => (Vector2)InputState.PointerDelta);
         }
         public Vector2Control position { get; }
         public Vector2Control delta { get; }
@@ -212,7 +211,7 @@ namespace UnityEngine.InputSystem
         static InputSystem()
         {
             Engine.FrameTickers.Add(Tick);
-            Engine.ResetHooks += () => { EnabledActions.Clear(); _settings = null; MouseDevice.lastPosition = InputState.PointerPosition; };
+            Engine.ResetHooks += () => { EnabledActions.Clear(); _settings = null; };
         }
 
         public static InputSettings settings
@@ -237,7 +236,6 @@ namespace UnityEngine.InputSystem
         private static void Tick()
         {
             foreach (var a in EnabledActions.ToArray()) a.Update();
-            MouseDevice.lastPosition = InputState.PointerPosition;
         }
     }
 

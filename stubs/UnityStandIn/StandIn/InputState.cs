@@ -12,18 +12,23 @@ namespace UnityStandIn
         internal static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
         /// <summary>The pointer's position in screen pixels.</summary>
         public static Vector3 PointerPosition;
+        /// <summary>How far the pointer moved since the last frame began: the same all through a frame, LateUpdate too.</summary>
+        public static Vector3 PointerDelta { get; private set; }
+        private static Vector3 _framePointer;
 
         /// <summary>Keys (a mouse button in a drag) that stay held from frame to frame until released.</summary>
         private static readonly HashSet<KeyCode> Holding = new HashSet<KeyCode>(), Released = new HashSet<KeyCode>();
         public static void Hold(KeyCode key) => Holding.Add(key);
         public static void Release(KeyCode key) { if (Holding.Remove(key)) Released.Add(key); }
 
-        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); Holding.Clear(); Released.Clear(); PointerPosition = Vector3.zero; }
+        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); Holding.Clear(); Released.Clear(); PointerPosition = _framePointer = PointerDelta = Vector3.zero; }
         internal static void Press(KeyCode key) => Queued.Add(key);
 
         // A key given by the Player is down for one frame and up the frame after.
         internal static void BeginFrame()
         {
+            PointerDelta = PointerPosition - _framePointer;
+            _framePointer = PointerPosition;
             Down.Clear();
             foreach (var k in Queued) { Down.Add(k); Held.Add(k); }
             Queued.Clear();
