@@ -2371,5 +2371,37 @@ namespace Tests
             Assert.Equal(distance, Vector3.Distance(cam.position, target.position), 1);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // The HUD's MCQ picker: with nothing to choose from it says so; with the class data's books it lists the book's
+        // chapters, and Start opens the exam page on the picked chapter and remembers it.
+        [Fact]
+        public void TheMcqPickerOffersTheBooksChaptersAndStartsTheExam()
+        {
+            var run = Run.Start("--add", "HudMcqPicker");
+            var picker = (HudMcqPicker)run.Player.Added["HudMcqPicker"];
+            Assert.True(picker.emptyNote.activeSelf);
+
+            var subject = ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>();
+            foreach (var (title, id) in new[] { ("Motion", 41), ("Force", 42) })
+                subject.chapters.Add(new MenuSceneChapterInfo { chapterTitle = title, chapterName = title, chapterId = new ChapterId(id),
+                    sceneReference = new UnityEngine.AddressableAssets.AssetReference(title) });
+            var book = ScriptableObject.CreateInstance<BookSO>();
+            (book.subjectId, book.displayNameEnglish, book.subjectMenuDataContainerSO) = (SubjectId.Physics_HSC_1stPaper, "Physics", subject);
+            var nine = ScriptableObject.CreateInstance<ClassSO>();
+            nine.classId = "9";
+            nine.books.Add(book);
+            picker.classData.classes.Add(nine); // the menu's class data
+            foreach (var dropdown in new[] { picker.bookDropdown, picker.chapterDropdown }) // the dropdowns' caption and item labels, as the prefab holds them
+                (dropdown.captionText, dropdown.itemText) = (new GameObject("Caption").AddComponent<TMPro.TextMeshProUGUI>(), new GameObject("Item").AddComponent<TMPro.TextMeshProUGUI>());
+            picker.Refresh();
+            run.Input("frames 1");
+            Assert.False(picker.emptyNote.activeSelf);
+            Assert.Equal(2, picker.chapterDropdown.options.Count);
+
+            run.Input("set chapterDropdown 1", "click startKey", "frames 1");
+
+            Assert.True(picker.panel.gameObject.activeSelf);
+            Assert.Equal(42, PlayerPrefs.GetInt("HudMcqPicker.Chapter"));
+            Assert.Equal((int)SubjectId.Physics_HSC_1stPaper, PlayerPrefs.GetInt("HudMcqPicker.Subject"));
+        }
     }
 }
