@@ -1366,91 +1366,65 @@ namespace Tests
             run.Player.Added["Utilities.LoopingVideoPlayer"].gameObject.SetActive(false);
             Assert.False(video.isPlaying);
         }
-            // A UI Toolkit screen as its scene holds it: the UIDocument's view is what its UXML would give (the stand-in
-        // loads no UXML, so the test builds the named elements), and the script's serialized values are the scene's.
-        private static T ViewScreen<T>(UnityEngine.UIElements.VisualElement[] view, params (string field, object value)[] scene) where T : MonoBehaviour
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            var document = go.AddComponent<UnityEngine.UIElements.UIDocument>();
-            foreach (var element in view) document.rootVisualElement.Add(element);
-            var script = go.AddComponent<T>();
-            foreach (var (field, value) in scene.Append(("_uiDocument", (object)document)))
-                typeof(T).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(script, value);
-            go.SetActive(true);
-            return script;
-        }
-
-        // A person's tap on a view's button (a click event sent to it), then a frame; what it printed.
-        private static string Tap(Run run, MonoBehaviour screen, string button)
-        {
-            var element = UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Button>(screen.GetComponent<UnityEngine.UIElements.UIDocument>().rootVisualElement, button);
-            using (var click = UnityEngine.UIElements.ClickEvent.GetPooled()) element.SendEvent(click);
-            return run.Output + run.Input("frames 1");
-        }
-
-        private static UnityEngine.UIElements.VisualElement[] Buttons(params string[] names) =>
-            names.Select(n => (UnityEngine.UIElements.VisualElement)new UnityEngine.UIElements.Button { name = n }).ToArray();
-
-        // The lab's menu bar: sound starts muted and its buttons unmute it; the contact and MCQ pages open signed in;
-        // the video key shows the chapter's video; the menu key goes back to the physics menu.
+        // The lab's menu bar, its UI document showing the MenuBar view: the sound starts muted and its keys unmute it;
+        // the contact and MCQ pages open signed in; the video key shows the chapter's video; the menu key goes back.
         [Fact]
         public void TheMenuBarSetsTheSoundOpensItsPagesAndGoesBack()
         {
-            var run = Run.Start("--scene", "Lab", "--add", "Script.Audio.AudioManager", "--add", "VideoManager", "--field", "VideoManager.IsAvailable=true");
+            var run = Run.Start("--scene", "Lab", "--add", "Script.Audio.AudioManager", "--add", "VideoManager", "--field", "VideoManager.IsAvailable=true",
+                "--add", "UIDocument", "--field", "UIDocument.sourceAsset=MenuBar",
+                "--add", "MenuBarController@UIDocument", "--field", "MenuBarController._uiDocument=UIDocument", "--field", "MenuBarController.videoManager=VideoManager",
+                "--field", "MenuBarController.physicMenuScene=PhysicsMenu", "--field", "MenuBarController.mvbSprite=muted,soundOn");
             var audio = Script.Audio.AudioManager.Instance;
             var video = UnityEngine.Object.FindObjectOfType<VideoManager>();
             PlayerPrefs.SetString("SavedAuthToken", "tok");
             UserPreferences.SaveAuthToken("tok");
             UserPreferences.SaveBookId(12);
             UserPreferences.SaveChapterId(3);
-            var sprites = new[] { Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero), Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero) };
-            var view = Buttons("MenuBtn", "cneBtn", "mcqBtn", "mslBtn", "keybBtn", "bookVideoBtn", "bgsoundBtn", "masterSoundBtn")
-                .Append(new UnityEngine.UIElements.Slider { name = "soundSlider", lowValue = 0, highValue = 1 }).ToArray();
-            var bar = ViewScreen<MenuBarController>(view, ("videoManager", video), ("physicMenuScene", "PhysicsMenu"), ("mvbSprite", sprites),
-                ("activeColor", Color.green), ("deActiveColor", Color.gray));
+            var bar = Reopen(run, "MenuBarController@UIDocument"); // the lab opened after the chapter was picked
             run.Input("frames 2");
             Assert.True(audio.IsSfxMuted && audio.IsBgmMuted);
 
-            Tap(run, bar, "masterSoundBtn");
+            run.Input("click masterSoundBtn");
             Assert.False(audio.IsSfxMuted);
             Assert.True(audio.IsBgmMuted);
-            Tap(run, bar, "bgsoundBtn");
+            run.Input("click bgsoundBtn");
             Assert.True(audio.IsBgmAudible);
-            Assert.Contains("[Application.OpenURL] https://learning-portal.example/contact?token=tok", Tap(run, bar, "cneBtn"));
-            Assert.Contains("[Application.OpenURL] https://learning-portal.example/my-courses/12/exams/quick-mcq?chapterId=3&token=tok", Tap(run, bar, "mcqBtn"));
-            Tap(run, bar, "bookVideoBtn");
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/contact?token=tok", run.Input("click cneBtn"));
+            Assert.Contains("[Application.OpenURL] https://learning-portal.example/my-courses/12/exams/quick-mcq?chapterId=3&token=tok", run.Input("click mcqBtn"));
+            run.Input("click bookVideoBtn");
             Assert.False(video.gameObject.activeSelf);
-            Tap(run, bar, "MenuBtn");
+            run.Input("click MenuBtn", "frames 1");
 
             Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        // The book key slides the small PDF screens in, tints itself, and slides them out again, closing the big screen.
+        // The book key on the same menu bar slides the small PDF screens in and tints itself, then slides them out again,
+        // closing the big screen.
         [Fact]
         public void TheBookKeySlidesTheSmallPdfScreensInAndOut()
         {
-            var run = Run.Start("--scene", "Lab");
-            var small = new GameObject("smallScreen", typeof(RectTransform));
-            var big = new GameObject("bigScreen");
-            var book = ViewScreen<BookButtonController>(Buttons("bookBtn"), ("_smallPdfViewerScreen", new[] { small }), ("bigPdfViewerScreen", big),
-                ("activeColor", Color.green), ("deActiveColor", Color.gray));
-            var key = UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Button>(book.GetComponent<UnityEngine.UIElements.UIDocument>().rootVisualElement, "bookBtn");
+            var run = Run.Start("--scene", "Lab", "--add", "RectTransform@smallScreen", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=MenuBar",
+                "--add", "BookButtonController@UIDocument", "--field", "BookButtonController._uiDocument=UIDocument",
+                "--field", "BookButtonController._smallPdfViewerScreen=smallScreen", "--field", "BookButtonController.activeColor=#00FF00",
+                "--field", "BookButtonController.deActiveColor=#808080");
+            var small = run.Player.Added["RectTransform@smallScreen"].gameObject;
+            var big = GameObject.Find("bigPdfViewerScreen");
+            var key = UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Button>(
+                UnityEngine.Object.FindObjectOfType<UnityEngine.UIElements.UIDocument>().rootVisualElement, "bookBtn");
             run.Input("frames 40");
             Assert.False(small.activeSelf);
 
-            Tap(run, book, "bookBtn");
-            run.Input("frames 40");
+            run.Input("click bookBtn", "frames 40");
             Assert.True(small.activeSelf);
             Assert.Equal(0f, ((RectTransform)small.transform).anchoredPosition.x);
             Assert.Equal(Color.green, key.style.unityBackgroundImageTintColor.value);
 
-            Tap(run, book, "bookBtn");
-            run.Input("frames 40");
+            run.Input("click bookBtn", "frames 40");
             Assert.False(small.activeSelf);
             Assert.False(big.activeSelf);
-            Assert.Equal(Color.gray, key.style.unityBackgroundImageTintColor.value);
+            Assert.Equal(0.5f, key.style.unityBackgroundImageTintColor.value.g, 2);
         }
 
         // A section's tab shows that section's sub-section buttons, which pop in; the section title hides them again.
