@@ -2377,5 +2377,24 @@ namespace Tests
             Assert.Equal(42, PlayerPrefs.GetInt("HudMcqPicker.Chapter"));
             Assert.Equal((int)SubjectId.Physics_HSC_1stPaper, PlayerPrefs.GetInt("HudMcqPicker.Subject"));
         }
+            // A text types itself out letter by letter (word by word in that mode) when shown.
+        [Fact]
+        public void ATextTypesItselfOut()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--field", "TextMeshProUGUI.m_text=Atoms bond", "--add", "Utilities.TMPDynamicTextViewing@TextMeshProUGUI",
+                "--field", "TMPDynamicTextViewing.typingSpeed=0.1");
+            var text = GameObject.Find("TextMeshProUGUI").GetComponent<TMPro.TMP_Text>();
+            run.Input("frames 20");
+            Assert.InRange(text.maxVisibleCharacters, 2, 4); // about three letters in a third of a second
+            run.Input("frames 60");
+            Assert.True(text.maxVisibleCharacters >= "Atoms bond".Length);
+
+            var typing = text.GetComponent<Utilities.TMPDynamicTextViewing>();
+            typing.typingMode = Utilities.TMPDynamicTextViewing.TypingMode.WordByWord;
+            text.gameObject.SetActive(false);
+            text.gameObject.SetActive(true);
+            run.Input("frames 3");
+            Assert.Equal("Atoms".Length, text.maxVisibleCharacters);
+        }
     }
 }
