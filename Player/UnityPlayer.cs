@@ -110,6 +110,8 @@ namespace Player
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
+            // A renderer that a scene holds is drawn with a material, as a placeholder renderer is.
+            if (component is Renderer drawn && drawn.sharedMaterial == null) drawn.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
             Added[typeName] = component;
             var empty = new HashSet<string>();
             var settings = new List<(FieldInfo row, string member, string value)>();
@@ -163,6 +165,7 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
+                // A row that is a struct is held by value (alone, or in an array or list): the changed copy goes back.
                 if (target.GetType().IsValueType) writeBack?.Invoke();
             }
             FillPlaceholders(component, go, 0, empty);
@@ -224,7 +227,12 @@ namespace Player
             // An asset that ships (a view in a Resources folder) is the one the scene names.
             if (Resources.Load(name, type) is Object shipped) return shipped;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
-                return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
+            {
+                if (type.IsAbstract) return null;
+                var made = ScriptableObject.CreateInstance(type);
+                made.name = name;
+                return made;
+            }
             if (type.IsAbstract) return null;
             var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).FirstOrDefault();
             if (ctor == null) return null;
@@ -277,6 +285,9 @@ namespace Player
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
                 if (Resources.Load(text, type) is Object shipped) return shipped;
+                // An asset that another component already holds under that name is the same asset (a shared channel).
+                if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)
+                    && Resources.FindObjectsOfTypeAll(type).FirstOrDefault(o => o.name == text) is Object held) return held;
                 // PATH/NAME: the blank sits under a blank parent group, as a control in its panel would.
                 int slash = text.LastIndexOf('/');
                 if (slash > 0) return Placeholder(text.Substring(slash + 1), type, (GameObject)Parse(text.Substring(0, slash), typeof(GameObject), owner));

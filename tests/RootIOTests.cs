@@ -515,5 +515,87 @@ namespace Tests
             Assert.Equal(10f, camera.Lens.OrthographicSize, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void LabelsHideAndShowFromTheKeyTheButtonAndTheMenuButtonThroughOneChannel()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera",
+                "--add", "LabelArrowIndicator@Group/Heart/Arrow", "--add", "LabelArrowIndicator@Group/Lung/Arrow",
+                "--add", "SectionLabelGroup@Group", "--field", "SectionLabelGroup@Group.channel=Labels",
+                "--add", "LabelVisibilityKeyTrigger", "--field", "LabelVisibilityKeyTrigger.channel=Labels",
+                "--add", "LabelToggleButton", "--field", "LabelToggleButton.channel=Labels",
+                "--add", "LegacyLabelButtonBridge", "--field", "LegacyLabelButtonBridge.channel=Labels");
+            Assert.Contains("Lung", run.Show("Group"));
+            run.Input("key L", "frames 2");
+            Assert.DoesNotContain("Heart", run.Show("Group"));
+            Assert.DoesNotContain("Lung", run.Show("Group"));
+            run.Input("click button", "frames 40");
+            Assert.Contains("Heart", run.Show("Group"));
+            run.Input("click labelButton", "frames 2");
+            Assert.DoesNotContain("Heart", run.Show("Group"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        static readonly string[] MainCamera = { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void TorchFollowsTheMouseInItsPlaneAndStaysOnTheStage()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "MovableTorch", "--field", "MovableTorch.position=0,0,2" }).ToArray());
+            run.Input("drag MovableTorch 100 0");
+            var p = Position(run.Show("MovableTorch"));
+            Assert.True(p[0] > 0.5f);
+            Assert.Equal(new[] { 0f, 2f }, new[] { p[1], p[2] });
+            run.Input("drag MovableTorch 5000 5000");
+            Assert.Equal(new[] { 10f, 5f, 2f }, Position(run.Show("MovableTorch")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ZoomSliderSetsTheOrthographicSizeBetweenItsLimits()
+        {
+            var run = Run.Start("--add", "OrthoCameraZoom");
+            run.Input("set zoomSlider 0.5");
+            var camera = UnityEngine.Object.FindObjectOfType<UnityEngine.Camera>();
+            Assert.True(camera.orthographic);
+            Assert.Equal(12.5f, camera.orthographicSize, 3);
+            run.Input("set zoomSlider 1");
+            Assert.Equal(20f, camera.orthographicSize, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IronNearTheMagnetSnapsToItsEndAndTakesTheOppositePoleWhileFarIronStays()
+        {
+            var args = new List<string> { "--add", "MagneticInduction@Magnet", "--field", "MagneticInduction@Magnet.magneticType=Magnet",
+                "--field", "MagneticInduction@Magnet.endA.localPosition=-0.5,0,0", "--field", "MagneticInduction@Magnet.endB.localPosition=0.5,0,0" };
+            foreach (var (iron, x) in new[] { ("Nail", "0.8"), ("Far", "-1.2") })
+                args.AddRange(new[] { "--add", "MagneticInduction@" + iron, "--field", $"MagneticInduction@{iron}.position={x},0,0",
+                    "--field", $"MagneticInduction@{iron}.endA.localPosition=-0.1,0,0", "--field", $"MagneticInduction@{iron}.endB.localPosition=0.1,0,0" });
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 5");
+            // The nail's end 0.2 from the magnet's south end is pulled onto it and becomes a north pole.
+            Assert.Equal(new[] { 0.5f, 0f, 0f }, Position(run.Show("Nail/endA")));
+            var nail = (MagneticInduction)run.Player.Added["MagneticInduction@Nail"];
+            Assert.Equal(MagneticInduction.Pole.North, nail.GetPoleA());
+            Assert.Equal(MagneticInduction.Pole.South, nail.GetPoleB());
+            Assert.Equal(new[] { -1.2f, 0f, 0f }, Position(run.Show("Far")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void IronInsideTheMagnetsReachIsMagnetisedByTheInverseSquareAndIronOutsideIsNot()
+        {
+            var run = Run.Start("--add", "MagneticEntity@Magnet", "--field", "MagneticEntity@Magnet.isPermanentMagnet=true",
+                "--add", "MagneticEntity@Near", "--field", "MagneticEntity@Near.position=2,0,0",
+                "--add", "MagneticEntity@Away", "--field", "MagneticEntity@Away.position=8,0,0");
+            run.Input("frames 2");
+            // Half of 50 / 2²; the field points back at the magnet.
+            var near = (MagneticEntity)run.Player.Added["MagneticEntity@Near"];
+            Assert.Equal(6.25f, near.GetCurrentStrength(), 3);
+            Assert.Equal(-1f, near.currentFieldDirection.x, 3);
+            Assert.Equal(0f, ((MagneticEntity)run.Player.Added["MagneticEntity@Away"]).GetCurrentStrength());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
