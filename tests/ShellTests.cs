@@ -2396,5 +2396,48 @@ namespace Tests
             run.Input("frames 3");
             Assert.Equal("Atoms".Length, text.maxVisibleCharacters);
         }
+            // The purchase choice pop-up (the chapter menu opens it on a locked chapter): the book's name and how many chapters
+        // buying unlocks; a choice closes it and runs that purchase; back closes it too.
+        [Fact]
+        public void ThePurchaseChoiceNamesTheBookAndRunsTheChoice()
+        {
+            var run = Run.Start("--add", "Utilities.PurchaseChoicePopup", "--add", "UnityEngine.UI.Button@backKey", "--add", "HudBackKey@backKey");
+            var popup = (Utilities.PurchaseChoicePopup)run.Player.Added["Utilities.PurchaseChoicePopup"];
+            string chosen = null;
+
+            popup.Show("Physics", 3, () => chosen = "book", () => chosen = "combo");
+            Assert.Contains("text=\"Physics\"", run.Show("bookNameLabel"));
+            Assert.Contains("text=\"Unlocks 3 more chapters\"", run.Show("chapterCountLabel"));
+            run.Input("click buyComboButton");
+            Assert.Equal("combo", chosen);
+            Assert.False(popup.gameObject.activeSelf);
+
+            popup.Show("Physics", 1, () => chosen = "book", () => chosen = "combo");
+            Assert.Contains("text=\"Unlock 1 more chapter\"", run.Show("chapterCountLabel"));
+            run.Input("key Escape", "frames 1");
+            Assert.False(popup.gameObject.activeSelf);
+        }
+
+        // A lab's result pop-up grows in and reports it is shown; hidden, it shrinks away and turns itself off.
+        [Fact]
+        public void TheResultPopupShowsAndHides()
+        {
+            var run = Run.Start("--scene", "Lab");
+            var popup = WithPrefab<Utilities.UI.ResultPopup>(p => { });
+            bool shown = false;
+            popup.onShowComplete.AddListener(() => shown = true);
+            Assert.False(popup.gameObject.activeSelf); // hidden on start
+
+            popup.Show();
+            run.Input("frames 60"); // the grow, then its punch
+            Assert.Equal(Utilities.UI.ResultPopup.State.Visible, popup.CurrentState);
+            Assert.True(shown);
+            Assert.Equal(1f, popup.GetComponent<CanvasGroup>().alpha);
+            popup.Hide();
+            run.Input("frames 20");
+
+            Assert.Equal(Utilities.UI.ResultPopup.State.Hidden, popup.CurrentState);
+            Assert.False(popup.gameObject.activeSelf);
+        }
     }
 }
