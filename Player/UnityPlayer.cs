@@ -122,7 +122,8 @@ namespace Player
                 if (dot < 0) throw new ArgumentException("--field wants TYPE.field=VALUE, not " + f);
                 var owner = f.Substring(0, dot);
                 object target = component;
-                Action writeBack = null; // a row that is a struct is set on a copy, then put back in its place
+                // A struct row is a copy: what is set in it is written back into its array, list or field.
+                Action writeBack = null;
                 if (owner != typeName && owner != type.Name)
                 {
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
@@ -143,7 +144,8 @@ namespace Player
                             row.SetValue(component, rows = grown);
                         }
                         target = rows.GetValue(n);
-                        writeBack = () => rows.SetValue(target, n);
+                        var boxed = target; var array = rows;
+                        writeBack = () => array.SetValue(boxed, n);
                     }
                     else if (bracket >= 0 && target is IList list && !typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
                     {
@@ -151,10 +153,12 @@ namespace Player
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
                         while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
                         target = list[n];
-                        writeBack = () => list[n] = target;
+                        var boxed = target;
+                        writeBack = () => list[n] = boxed;
                     }
-                    else writeBack = () => row.SetValue(component, target);
-                    if (target == null || target is Object) continue;
+                    else { var boxed = target; writeBack = () => row.SetValue(component, boxed); }
+                    // A component in a row of references (a slider of the panel) takes its values as the Inspector shows them.
+                    if (target == null || target is Object && !(target is Component)) continue;
                 }
                 var field = Serializer.SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == f.Substring(dot + 1, eq - dot - 1));
                 // TYPE.tag=TAG and TYPE.position=(X,Y,Z): the object's tag and place, as the scene gives a camera
@@ -165,7 +169,6 @@ namespace Player
                 // "null": the scene's slot is left empty, so no blank fills it.
                 if (f.Substring(eq + 1) == "null" && typeof(Object).IsAssignableFrom(field.FieldType)) { if (target == component) empty.Add(field.Name); continue; }
                 field.SetValue(target, Parse(f.Substring(eq + 1), field.FieldType, go));
-                // A row that is a struct is held by value (alone, or in an array or list): the changed copy goes back.
                 if (target.GetType().IsValueType) writeBack?.Invoke();
             }
             FillPlaceholders(component, go, 0, empty);
@@ -217,9 +220,11 @@ namespace Player
                 if (concrete == typeof(GameObject) && parent.GetComponent<RectTransform>() != null) go.AddComponent<RectTransform>();
                 if (concrete == typeof(GameObject)) return go;
                 if (concrete.Assembly == Scripts && IsUi(concrete)) go.AddComponent<RectTransform>();
-                // A button is drawn by the Image on its own object, as Unity makes one.
+                // A button is drawn by the Image on its own object, as Unity makes one,
                 if (concrete == typeof(Button)) go.AddComponent<Image>();
                 var made = go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                // ... and that Image is its target graphic (button.image), as Unity sets it.
+                if (made is Button madeButton) madeButton.targetGraphic = go.GetComponent<Image>();
                 // A renderer in a scene is drawn with a material: the blank one (or the one the blank requires) gets a blank material.
                 if (go.GetComponent<Renderer>() is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
                 return made;
@@ -278,6 +283,8 @@ namespace Player
                 foreach (var item in items) list.Add(item);
                 return list;
             }
+            // A text asset of the project: the file of that name, its text as the scene's asset holds it.
+            if (type == typeof(TextAsset) && File.Exists(text)) return new TextAsset(File.ReadAllText(text)) { name = System.IO.Path.GetFileNameWithoutExtension(text) };
             if (typeof(Object).IsAssignableFrom(type))
             {
                 // The object's own name: a reference to a component beside it, as Reset fills one in the editor.
@@ -422,7 +429,7 @@ namespace Player
         {
             var data = Pointer(target);
             var dragTarget = ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            if (dragTarget == null && !(target.transform is RectTransform)) { MouseDrag(target, dx, dy); return; }
+            if (dragTarget == null && (HasMessage(target, "OnMouseDrag") || !(target.transform is RectTransform))) { MouseDrag(target, dx, dy); return; }
             if (dragTarget == null) throw new PlayerInputException(target.name + " takes no drag");
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             data.pointerDrag = dragTarget;
@@ -439,7 +446,15 @@ namespace Player
         }
 
         private static bool HasMessage(GameObject target, string message) =>
-            target.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+            target.GetComponents<MonoBehaviour>().Any(m => DeclaresMessage(m.GetType(), message));
+
+        // A private message of a base class counts too, as Unity calls it.
+        private static bool DeclaresMessage(Type type, string message)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                if (type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null) return true;
+            return false;
+        }
 
         // A world object is dragged with the mouse: pressed where the camera sees it (Unity's mouse messages for
         // its collider, the button for scripts that read it), then moved over a few frames with the button held, then released.

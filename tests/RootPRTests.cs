@@ -261,5 +261,594 @@ namespace Tests
             }
             finally { SequenceController.OnSectionChanged -= changed; }
         }
+
+        // --- Chapter screens (UI Toolkit): the chapter's document, its section list and bottom tab, as its scene holds them ---
+
+        // A chapter screen of COUNT sections s0.. (named S0..), with the section controllers and fields that MORE adds.
+        static Run Chapter(string manager, int count, params string[] more)
+        {
+            string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), names = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
+            var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                // The chapter's PDF has not arrived: its API manager holds no PDF setup yet.
+                "--add", "ChapterAPIManager", "--field", "ChapterAPIManager.pdfDynamicSetup=null", "--field", "BottomTabController.chapterAPIManager=ChapterAPIManager",
+                "--field", manager + ".chapterAPIManager=ChapterAPIManager", "--add", "Script.Audio.AudioManager", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysChapter",
+                "--add", "PhysSSCHSCChapterManager@UIDocument", "--field", "PhysSSCHSCChapterManager.m_SectionList=" + names,
+                "--field", "PhysSSCHSCChapterManager.contentSections=" + sections, "--add", manager + "@UIDocument",
+                "--field", manager + ".sectionNames=" + names, "--field", manager + ".contentSections=" + sections,
+                "--field", manager + ".PhysSSCHSCChapterManager=null" }.Concat(more).Concat(new[] { "--add", "BottomTabController" }).ToArray());
+            run.Input("frames 2");
+            return run;
+        }
+
+        // A uGUI chapter (the chapter's own section manager) of COUNT sections s0.., whose first section's subsection
+        // buttons (Button(Clone)#N) are NAMES and its panels PANELS, with the section controllers and fields that MORE adds.
+        static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
+        {
+            string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), titles = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
+            var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "ChapterAPIManager", "--field", "ChapterAPIManager.pdfDynamicSetup=null", "--field", "BottomTabController.chapterAPIManager=ChapterAPIManager",
+                "--add", "Script.Audio.AudioManager", "--add", "UIInteractions.UIInteractionController",
+                "--field", "UIInteractionController.definitionTextField=definitionPanel/definitionText", "--add", "FormulaSelectorInfoController",
+                "--add", manager, "--field", manager + ".m_SectionList=" + titles, "--field", manager + ".contentSections=" + sections,
+                "--field", manager + ".sectionUIInteraction=null", "--field", manager + ".uiManagerSubSectionHandler=null",
+                // The subsection bar builds its buttons from the scene's button prefab.
+                "--add", "Button", "--add", "Utilities.UIManagerSubSectionHandler", "--field", "UIManagerSubSectionHandler.UseUIManagerSubSections=true",
+                "--field", "UIManagerSubSectionHandler.sectionButtonListSource=null", "--field", "UIManagerSubSectionHandler.sectionListSource=null",
+                "--field", "UIManagerSubSectionHandler.subSectionButton=Button", "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionNames=" + names,
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionPanels=" + panels }
+                .Concat(more).Concat(new[] { "--add", "BottomTabController" }).ToArray());
+            run.Input("frames 3");
+            return run;
+        }
+
+        // An element of the chapter's view.
+        static UnityEngine.UIElements.VisualElement Element(string name) =>
+            Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>().Select(d => UnityEngine.UIElements.UQueryExtensions.Q(d.rootVisualElement, name)).First(e => e != null);
+
+        // The bottom tab's button of section N (from 1), which loads that section's contents view.
+        static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
+
+        [Fact]
+        public void NuclearChapterShowsTheChosenReactionAndItsDefinition()
+        {
+            var run = Chapter("PhysHSCPart2Ch9UIDocManager", 13, "--add", "NuclearReactionController@s10",
+                "--field", "NuclearReactionController.fissionDef=Fission", "--field", "NuclearReactionController.fusionDef=Fusion");
+            run.Input(Tab(11), "click bindingEnergyDef");
+            Assert.Contains("definitionLabel text=\"Fusion\"", run.Show("UIDocument"));
+            Assert.Contains("fusionTransform", run.Show("s10"));
+            run.Input("click massDefectDef");
+            Assert.Contains("definitionLabel text=\"Fission\"", run.Show("UIDocument"));
+            Assert.DoesNotContain("fusionTransform", run.Show("s10"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThermodynamicsChapterStartsPausesAndResetsTheRefrigerator()
+        {
+            var run = Chapter("PhysHSCPart2Ch1UIDocManager", 14, "--add", "RefrigeratorController@s12");
+            run.Input(Tab(13), "click startButton");
+            Assert.Contains("startButton [button] text=\"Pause\"", run.Show("UIDocument"));
+            Assert.Contains("renderImageGO", run.Show("s12"));
+            run.Input("click startButton");
+            Assert.Contains("startButton [button] text=\"Resume\"", run.Show("UIDocument"));
+            run.Input("click resetButton");
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OpticsChapterTurnsSnellsLawArcWithinTheSlidersReversedRange()
+        {
+            var run = Chapter("PhysHSCPart2Ch6UIDocManager", 19, "--add", "Sec6SnellOrIbnSahlIsLawController@s5");
+            run.Input(Tab(6));
+            Assert.Contains("variableSliderR [slider 110 of 110..80]", run.Show("UIDocument"));
+            run.Input("set variableSliderR 100");
+            Assert.Equal(260f, GameObject.Find("arcTransform").transform.localEulerAngles.y, 2);
+            // Past the range's end the slider stays at 80.
+            run.Input("set variableSliderR 30");
+            Assert.InRange(GameObject.Find("arcTransform").transform.localEulerAngles.y, 279f, 281f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void LightWavesChapterOpensOnTheWaveAndTogglesItsFields()
+        {
+            var run = Chapter("PhysHSCPart2Ch7UIDocManager", 12, "--add", "Sec1ElectromagneticWaveController@s0",
+                "--field", "Sec1ElectromagneticWaveController.EMWaveObjs=emWave,electricField,magneticField,arrows");
+            // The wave runs as the section opens, so its button offers to stop it.
+            Assert.Contains("startButton [button] text=\"Stop\"", run.Show("UIDocument"));
+            run.Input("set variableToggle2 true", "set variableToggle2 false", "click startButton");
+            Assert.DoesNotContain("electricField", run.Show("s0"));
+            Assert.Contains("magneticField", run.Show("s0"));
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RelativityChapterShowsTheTrainsSpeedInEachFrameOfReference()
+        {
+            var run = Chapter("PhysHSCPart2Ch8UIDocManager", 16, "--add", "Rigidbody", "--add", "TrainController@Rigidbody",
+                "--add", "Sec1InertialandNonInertialFramesController@s0", "--field", "Sec1InertialandNonInertialFramesController.trainController=Rigidbody");
+            // The inertial frame runs at its constant 5 units a second.
+            run.Input("click variable1DefButton", "frames 5");
+            var view = run.Show("UIDocument");
+            Assert.Contains("speedValue text=\"05.00\"", view);
+            Assert.Contains("breakingValue text=\"Const Speed\"", view);
+            // The non-inertial train speeds up at 2 units a second².
+            run.Input("click variable2DefButton", "frames 5");
+            view = run.Show("UIDocument");
+            Assert.Contains("accValue text=\"2\"", view);
+            Assert.Contains("breakingValue text=\"Speeding\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GasChapterWorksOutTheGasConstantFromTheFields()
+        {
+            var run = Chapter("PhysHscPart1Ch10UIDocManager", 15, "--add", "MagnitudeOfGasConstant@s3");
+            // At the view's starting values (a mole at STP) R = pV / nT = 8.3138.
+            run.Input(Tab(4));
+            Assert.Contains("resultLabel text=\" = 8.3138\"", run.Show("UIDocument"));
+            run.Input("set nFloatField 2");
+            Assert.Contains("resultLabel text=\" = 4.1569\"", run.Show("UIDocument"));
+            // A temperature of zero is not checked: R comes out infinite.
+            run.Input("set tFloatField 0");
+            Assert.Contains("resultLabel text=\" = Infinity\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void VectorChapterTiltsTheUmbrellaAgainstTheRainRelativeToTheWalker()
+        {
+            var run = Chapter("PhysHscPart1Ch2UIDocManager", 16, "--add", "CircleRotation", "--add", "RainController",
+                "--add", "PhysCh2RainEquationController@s6", "--field", "PhysCh2RainEquationController.rainGO=RainController");
+            // Rain 30 m/s and wind 10 m/s on a walker standing still: tan φ = 10 / 30.
+            run.Input(Tab(7));
+            Assert.Contains("alphaAngleValue text=\"18.43°\"", run.Show("UIDocument"));
+            // Walking at 5 m/s with the wind leaves 5 m/s across: tan φ = 5 / 30, the rain at √(5² + 30²).
+            run.Input("set personSpeedSlider 5");
+            var view = run.Show("UIDocument");
+            Assert.Contains("alphaAngleValue text=\"9.46°\"", view);
+            Assert.Contains("rainSpeedValue text=\"30.41 m/s\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MotionChapterOpensOnDistanceAndDisplacementAndShowsOrHidesEachDefinition()
+        {
+            var run = Chapter("PhysHscPart1Ch3UIDocManager", 11, "--add", "Section1Controller@s0",
+                "--field", "Section1Controller.displacementDefinition=Shortest", "--field", "Section1Controller.distanceDefinition=Path");
+            Assert.Contains("displacementDefLabel text=\"Shortest\"", run.Show("UIDocument"));
+            Assert.Contains("distanceDefLabel text=\"Path\"", run.Show("UIDocument"));
+            run.Input("click displacementButton");
+            Assert.Equal(UnityEngine.UIElements.Visibility.Hidden, Element("displacementDefLabel").style.visibility.value);
+            Assert.Equal(UnityEngine.UIElements.Visibility.Visible, Element("distanceDefLabel").style.visibility.value);
+            run.Input("click displacementButton");
+            Assert.Equal(UnityEngine.UIElements.Visibility.Visible, Element("displacementDefLabel").style.visibility.value);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RotationChapterKeepsTheAngularMomentumAsThePersonMovesOnTheTurntable()
+        {
+            var run = Chapter("PhysHscPart1Ch4UIDocManager", 10, "--add", "AngularMomentumController@s5");
+            // L = 2500 over I = ½·100·5² + 50·5² = 2500: ω = 1, F = mrω² = 250.
+            run.Input(Tab(6));
+            Assert.Contains("wValue text=\"1.00\"", run.Show("UIDocument"));
+            Assert.Contains("fValue text=\"250.00\"", run.Show("UIDocument"));
+            // A 200 kg person: I = 6250, ω = 0.4, F = 200·5·0.16.
+            run.Input("set massOfPersonSlider 200");
+            Assert.Contains("wValue text=\"0.40\"", run.Show("UIDocument"));
+            Assert.Contains("fValue text=\"160.00\"", run.Show("UIDocument"));
+            // At the axis only the cylinder turns: ω = 2 and no force is needed.
+            run.Input("set radiusOfPersonSlider 0");
+            Assert.Contains("wValue text=\"2.00\"", run.Show("UIDocument"));
+            Assert.Contains("fValue text=\"0.00\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WorkChapterWorksOutTheEfficiencyFromItsFields()
+        {
+            // The first section's work scene is not built here (its box, person and inputs), so only what follows is counted.
+            var run = Chapter("PhysHscPart1Ch5UIDocManager", 11, "--add", "WorkController@s0", "--add", "EfficiencyController@s9");
+            int before = run.ScriptExceptions;
+            // 40 W useful out of 50 W put in.
+            run.Input(Tab(10));
+            Assert.Contains("efficiencyResult text=\"80.00%\"", run.Show("UIDocument"));
+            run.Input("set totalPowerInputField 80");
+            Assert.Contains("efficiencyResult text=\"50.00%\"", run.Show("UIDocument"));
+            // No input power is not checked: the efficiency comes out infinite.
+            run.Input("set totalPowerInputField 0");
+            Assert.Contains("efficiencyResult text=\"Infinity%\"", run.Show("UIDocument"));
+            Assert.Equal(before, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GravitationChapterWorksOutNewtonsForceFromTheMassesAndDistance()
+        {
+            var run = Chapter("PhysHscPart1Ch6UIDocManager", 7, "--add", "LineRenderer@s1", "--add", "M2Controller",
+                "--add", "GravitationSectionController@s1", "--field", "GravitationSectionController.m2GO=M2Controller");
+            // F = G·m1·m2 / r² with the view's starting values (G = 6.67, unit masses a unit apart).
+            run.Input(Tab(2));
+            Assert.Contains("FValue [field 6.67]", run.Show("UIDocument"));
+            run.Input("set m1Value 3");
+            Assert.Contains("FValue [field 20.01]", run.Show("UIDocument"));
+            // A zero distance is not checked: the force comes out infinite.
+            run.Input("set rValue 0");
+            Assert.Contains("FValue [field Infinity]", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FluidsChapterNamesTheFlowFromTheReynoldsNumber()
+        {
+            var run = Chapter("PhysHscPart1Ch7UIDocManager", 14, "--add", "FlowOfFluidsController@s7",
+                "--field", "FlowOfFluidsController.flowTypeText=Laminar,Transitional,Turbulent");
+            run.Input(Tab(8));
+            Assert.Contains("flowLabel text=\"Laminar\"", run.Show("s7"));
+            run.Input("set xSlider 3000");
+            Assert.Contains("reValue text=\"3000.00\"", run.Show("UIDocument"));
+            Assert.Contains("flowLabel text=\"Transitional\"", run.Show("s7"));
+            // Past the slider's end the number stays at 6000: turbulent.
+            run.Input("set xSlider 9000");
+            Assert.Contains("reValue text=\"6000.00\"", run.Show("UIDocument"));
+            Assert.Contains("flowLabel text=\"Turbulent\"", run.Show("s7"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OscillationChapterStretchesTheVerticalSpringByMgOverK()
+        {
+            var run = Chapter("PhysHscPart1Ch8UIDocManager", 14, "--add", "OscillationOfVerticalSpring@s7");
+            // The lowest point hangs m·g/k below the spring's rest: 5·9.81/50 = 0.98.
+            run.Input(Tab(8), "set gSlider 50", "frames 1");
+            Assert.Contains("lowPoint pos=(0.00, -0.98, 0.00)", run.Show("s7"));
+            Assert.Contains("kText text=\"k = 50\"", run.Show("s7"));
+            run.Input("set ySlider 15", "frames 1");
+            Assert.Contains("lowPoint pos=(0.00, -2.94, 0.00)", run.Show("s7"));
+            Assert.Contains("systemEquilibrium pos=(0.00, -1.47, 0.00)", run.Show("s7"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SoundChapterSoundsTheTunedForkAndItsOctave()
+        {
+            var run = Chapter("PhysHscPart1Ch9UIDocManager", 16, "--add", "HarmonicsandMusicalScaleController@s14");
+            // The tuned fork sounds 256 Hz on both sides.
+            run.Input(Tab(15));
+            var view = run.Show("UIDocument");
+            Assert.Contains("frequencyFieldL [field 256]", view);
+            Assert.Contains("bfValue text=\"256\"", view);
+            Assert.Contains("rfValue text=\"0\"", view);
+            // Its octave joins at 512 Hz; the untuned fork at 300 Hz.
+            run.Input("click eighthButton");
+            Assert.Contains("rfValue text=\"512\"", run.Show("UIDocument"));
+            run.Input("click untunedButton");
+            Assert.Contains("rfValue text=\"300\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PhysicsMenuButtonGoesBackToTheMenuScene()
+        {
+            var run = Run.Start("--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysicMenu",
+                "--add", "PhysicMenuManager@UIDocument", "--field", "PhysicMenuManager.menuScene=MenuScene");
+            run.Input("click MenuBtn", "frames 2");
+            Assert.Equal("MenuScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectrostaticsChapterShowsEachSubsectionsDefinitionAndPanel()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "Sec1PointChargeController.pointChargeDefinition=PointCharge", "--field", "Sec1PointChargeController.positiveDef=Positive");
+            // The section opens with no definition shown.
+            Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
+            run.Input("click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"PointCharge\"", run.Show("definitionPanel"));
+            // The positive charge's subsection shows its own panel alone.
+            run.Input("click \"Button(Clone)#3\"");
+            Assert.Contains("definitionText text=\"Positive\"", run.Show("definitionPanel"));
+            Assert.Contains("p1", run.Show("UIManagerSubSectionHandler"));
+            Assert.DoesNotContain("p2", run.Show("UIManagerSubSectionHandler"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CurrentChapterWorksOutTheWiresResistanceFromItsSliders()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller");
+            // R = ρL/A: 5 Ωcm over 0.5 cm of a 0.2 cm² wire.
+            run.Input("set uiSliders_Pooled_0/slider 5", "set uiSliders_Pooled_1/slider 0.5");
+            Assert.Contains("tmpText text=\"R = 5.00 (0.50/0.20)\"", run.Show("uiTMPGUIs_Pooled_1"));
+            Assert.Contains("tmpText text=\"R= 12.50 Ω(ohms)\"", run.Show("uiTMPGUIs_Pooled_2"));
+            // The area slider stops at its 1 cm² end.
+            run.Input("set uiSliders_Pooled_2/slider 4");
+            Assert.Contains("tmpText text=\"R= 2.50 Ω(ohms)\"", run.Show("uiTMPGUIs_Pooled_2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MagnetismChapterCyclesOerstedsCurrentOffLeftRight()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch4UIDocManager", 21, "a", "", "--add", "ForceFieldSpawner", "--field", "ForceFieldSpawner.isPositiveCharge=true,false",
+                "--add", "ForceFieldArrow", "--field", "ForceFieldArrow.chargePolarity=true,false", "--add", "Sec1OerstedExperimentController@s0",
+                "--field", "Sec1OerstedExperimentController.chargeTransformsLocla=c1,c2", "--field", "Sec1OerstedExperimentController.forceFieldSpawner=ForceFieldSpawner",
+                "--field", "Sec1OerstedExperimentController.forceFieldArrow=ForceFieldArrow", "--field", "Sec1OerstedExperimentController.definition=Oersted");
+            Assert.Contains("buttonText text=\"Switch On\"", run.Show("uiButtons_Pooled_0"));
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Switch Direction\"", run.Show("uiButtons_Pooled_0"));
+            Assert.True(GameObject.Find("ForceFieldArrow").GetComponent<ForceFieldArrow>().chargePolarity[0]);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Switch Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.False(GameObject.Find("ForceFieldArrow").GetComponent<ForceFieldArrow>().chargePolarity[0]);
+            run.Input("click uiButtons_Pooled_0/button", "click \"Button(Clone)\"");
+            Assert.Contains("buttonText text=\"Switch On\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("definitionText text=\"Oersted\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InductionChapterOpensOnItsDefinitionButton()
+        {
+            // The magnet and the coil, each dragged by the hand.
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--add", "Utilities.ObjectDragController", "--add", "Utilities.TextureScroller",
+                "--add", "Utilities.ObjectDragController@TextureScroller", "--add", "Sec1ElectromagneticInductionController@s0",
+                "--field", "Sec1ElectromagneticInductionController.coil=TextureScroller", "--field", "Sec1ElectromagneticInductionController.magnet=ObjectDragController",
+                "--field", "Sec1ElectromagneticInductionController.textureScrollerCoil=TextureScroller", "--field", "Sec1ElectromagneticInductionController.definition=Induction");
+            Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
+            run.Input("click \"Button(Clone)\"");
+            Assert.Contains("definitionText text=\"Induction\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "Sec1PointChargeController.negativeDef=Negative");
+            // The subsection buttons are wired a tenth of a second after they appear.
+            run.Input("frames 10", "click \"Button(Clone)#4\"");
+            Assert.Contains("definitionText text=\"Negative\"", run.Show("definitionPanel"));
+            Assert.Contains("p2", run.Show("UIManagerSubSectionHandler"));
+            Assert.DoesNotContain("p1", run.Show("UIManagerSubSectionHandler"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondaryCurrentChapterShowsTheResistanceDefinitionWithTheHeatOff()
+        {
+            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "Sec1EffectofTemperatureonResistanceController.resistanceDef=Resistance");
+            run.Input("frames 10", "click \"Button(Clone)#1\"");
+            Assert.Contains("definitionText text=\"Resistance\"", run.Show("definitionPanel"));
+            Assert.DoesNotContain("heatSource", run.Show("s0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Scene pieces that move by themselves or follow the hand ---
+
+        [Fact]
+        public void PulledObjectFollowsThePointer()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10", "--add", "PullControl");
+            run.Input("drag PullControl 100 0");
+            Assert.Contains("PullControl pos=(1.07, 0.00, 0.00)", run.Show("PullControl"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RiverTextureScrollsAndWrapsBackPastItsLeftEdge()
+        {
+            // 6 units a second from x = -8: past -10 after a third of a second, it starts again at 10.
+            var run = Run.Start("--add", "RiverTextureScrolls", "--field", "RiverTextureScrolls.riverSpeed=-6", "--field", "RiverTextureScrolls.position=-8,0,0");
+            run.Input("frames 60");
+            Assert.Contains("RiverTextureScrolls pos=(5.90, 0.00, 0.00)", run.Show("RiverTextureScrolls"));
+        }
+
+        [Fact]
+        public void SatelliteCirclesTheTurningEarth()
+        {
+            var run = Run.Start("--add", "RotateEarth", "--add", "RotateSatellite", "--field", "RotateSatellite.targetObject=RotateEarth",
+                "--field", "RotateSatellite.rotationSpeed=90", "--field", "RotateSatellite.position=5,0,0");
+            // A quarter turn in a second (the start's frame and 59 more), facing the earth; the earth turns 10° a second.
+            run.Input("frames 59");
+            var satellite = GameObject.Find("RotateSatellite").transform.position;
+            Assert.Equal(0f, satellite.x, 2);
+            Assert.Equal(-5f, satellite.z, 2);
+            Assert.Equal(1f, GameObject.Find("RotateSatellite").transform.forward.z, 2);
+            Assert.Equal(350f, GameObject.Find("RotateEarth").transform.eulerAngles.z, 0);
+        }
+
+        [Fact]
+        public void DecayControlsSetTheAtomScaleAndTheDecayProbability()
+        {
+            var run = Run.Start("--add", "TextMeshPro", "--add", "Slider", "--field", "Slider.m_MaxValue=10000", "--field", "Slider.m_WholeNumbers=true",
+                "--add", "RadioactiveDecayGraph2", "--field", "RadioactiveDecayGraph2.gridLabelPrefab=TextMeshPro",
+                "--field", "RadioactiveDecayGraph2.atomRangeTexts=" + string.Join(",", Enumerable.Range(0, 11).Select(i => "range" + i)),
+                "--add", "RadioactiveDecayUIController@RadioactiveDecayGraph2", "--field", "RadioactiveDecayUIController.initialAtomsSlider=Slider");
+            // 5000 atoms: the scale climbs in steps of 500 up to 5000.
+            run.Input("set Slider 5000");
+            var graph = run.Show("RadioactiveDecayGraph2");
+            Assert.Contains("initialAtomsSliderValue text=\"5000\"", graph);
+            Assert.Contains("range1 text=\"500\"", graph);
+            Assert.Contains("range10 text=\"5000\"", graph);
+            // Under 500 atoms the step rounds down to nothing.
+            run.Input("set Slider 400");
+            Assert.Contains("range10 text=\"0\"", run.Show("RadioactiveDecayGraph2"));
+            run.Input("set decayProbabilitySlider 0.25");
+            Assert.Contains("decayProbabilitySliderValue text=\"0.250\"", run.Show("RadioactiveDecayGraph2"));
+            Assert.Equal(0.25f, GameObject.Find("RadioactiveDecayGraph2").GetComponent<RadioactiveDecayGraph2>().radioactiveDecay.decayProbability, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DraggingTheHandTurnsTheTargetsAboutTheVertical()
+        {
+            var run = Run.Start("--add", "EventSystem", "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "PullControl", "--add", "RotateOnDrag", "--field", "RotateOnDrag.m_TargetObjects=cube",
+                "--add", "RotateOnDrags", "--field", "RotateOnDrags.m_TargetObjects=cube2");
+            // The hand moves 100 px right while held, at 10° a pixel a second: 100 · 10 / 60 = 16.67° for each target.
+            run.Input("drag PullControl 100 0", "frames 1");
+            float turned = GameObject.Find("cube").transform.eulerAngles.y;
+            Assert.Equal(16.67f, turned, 1);
+            Assert.Equal(turned, GameObject.Find("cube2").transform.eulerAngles.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ProjectedBallReadsItsEnergyFromItsHeight()
+        {
+            // The ball held 2 m up and at rest: PE = ½·g·h with g = -9.81 as the code writes it, no KE.
+            var run = Run.Start("--add", "Rigidbody", "--add", "ProjectedObject@Rigidbody", "--field", "ProjectedObject.position=0,2,0",
+                "--add", "ProjectedObjectController", "--field", "ProjectedObjectController.ball=Rigidbody");
+            run.Input("frames 1");
+            var readout = run.Show("ProjectedObjectController");
+            Assert.Contains("keText text=\"0.000\"", readout);
+            Assert.Contains("peText text=\"-9.810\"", readout);
+            Assert.Contains("teText text=\"-9.810\"", readout);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PhotonSpawnerFiresPhotonsAtItsRateAndSpeed()
+        {
+            var run = Run.Start("--add", "PhotonController", "--add", "PhotonSpawner", "--field", "PhotonSpawner.photonPrefab=PhotonController");
+            // Two a second at 5 units a second: after a second the first has flown half a second, the second just left.
+            run.Input("frames 59");
+            var photons = Object.FindObjectsOfType<PhotonController>().Where(p => p.name == "PhotonController(Clone)").OrderByDescending(p => p.transform.position.z).ToList();
+            Assert.Equal(2, photons.Count);
+            Assert.Equal(2.5f, photons[0].transform.position.z, 1);
+            Assert.Equal(5f, photons[1].speed);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TimelinePlaysWhileItsObjectIsShown()
+        {
+            var run = Run.Start("--add", "PlayableDirector", "--add", "PlayTimeline", "--field", "PlayTimeline.director=PlayableDirector");
+            var director = GameObject.Find("PlayableDirector").GetComponent<UnityEngine.Playables.PlayableDirector>();
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            GameObject.Find("PlayTimeline").SetActive(false);
+            Assert.NotEqual(UnityEngine.Playables.PlayState.Playing, director.state);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PseudoForceArrowPointsOutwardFromTheRotatingFrame()
+        {
+            // A 1 kg body 2 m from the axis of a frame turning 90° a second: centrifugal m·ω²·r = 4.93 N outward, drawn at 1/100.
+            var run = Run.Start("--add", "RotatingFrame", "--field", "RotatingFrame.rotationSpeed=90", "--add", "LineRenderer", "--add", "Rigidbody",
+                "--add", "PseudoForceVisualizer@Rigidbody", "--field", "PseudoForceVisualizer.position=2,0,0",
+                "--field", "PseudoForceVisualizer.rotatingFrame=RotatingFrame", "--field", "PseudoForceVisualizer.centrifugalArrow=LineRenderer");
+            run.Input("frames 2");
+            var arrow = GameObject.Find("LineRenderer").GetComponent<LineRenderer>();
+            Assert.Equal(2f, arrow.GetPosition(0).x, 3);
+            Assert.Equal(2f + 0.0493f, arrow.GetPosition(1).x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RotatorsAndTheBreathingSpineRunByThemselves()
+        {
+            // Rotated turns 50° a second about x; the pressure lab's spine stretches towards 1.2 over 2 s and back.
+            var run = Run.Start("--add", "Rotated", "--add", "PressureController");
+            run.Input("frames 59");
+            Assert.Equal(50f, GameObject.Find("Rotated").transform.eulerAngles.x, 0);
+            Assert.Equal(1.1f, GameObject.Find("spine").transform.localScale.z, 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InertialAndRotatingCamerasSplitTheScreenAndTheSecondFollowsTheFrame()
+        {
+            var run = Run.Start("--add", "Camera", "--add", "Phy2Ch8CameraManager", "--field", "Phy2Ch8CameraManager.inertialCam=Camera",
+                "--field", "Phy2Ch8CameraManager.position=3,0,0");
+            run.Input("frames 1");
+            Assert.Equal(new Rect(0f, 0f, 0.5f, 1f), GameObject.Find("Camera").GetComponent<Camera>().rect);
+            var second = GameObject.Find("nonInertialCam").GetComponent<Camera>();
+            Assert.Equal(new Rect(0.5f, 0f, 0.5f, 1f), second.rect);
+            // 8 above and 8 behind the rotating frame, looking at it.
+            Assert.Equal(GameObject.Find("rotatingFrame").transform.position + new Vector3(0, 8, -8), second.transform.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ShaderDrivenLabsHandTheirSettingsToTheirMaterials()
+        {
+            var run = Run.Start("--add", "MeshRenderer", "--add", "PolarizationSimulator@MeshRenderer", "--field", "PolarizationSimulator.polarizer2Angle=45",
+                "--add", "RodHeatController_Legacy_Shader", "--field", "RodHeatController_Legacy_Shader.heatAmount=0.7");
+            run.Input("frames 1");
+            var polarizer = GameObject.Find("MeshRenderer").GetComponent<PolarizationSimulator>().material;
+            Assert.Equal(45f, polarizer.GetFloat("_Polarizer2Angle"));
+            Assert.Equal(3, polarizer.GetInt("_NumPolarizers"));
+            var rod = GameObject.Find("rod").GetComponent<Renderer>().material;
+            Assert.Equal(0.7f, rod.GetFloat("_HeatAmount"));
+            Assert.Equal(new Vector4(1, 0, 0, 0), rod.GetVector("_HeatDirection"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RepellingParticleHeadsOffEveryTwoSecondsAtItsSpeed()
+        {
+            // It waits out its first 2 s without moving, then runs off at 5 units a second, turning as it goes, in the plane.
+            var run = Run.Start("--add", "RepulsionMovement");
+            run.Input("frames 110");
+            Assert.Equal(Vector3.zero, GameObject.Find("RepulsionMovement").transform.position);
+            run.Input("frames 69");
+            var place = GameObject.Find("RepulsionMovement").transform.position;
+            Assert.InRange(place.magnitude, 1f, 5.01f);
+            Assert.Equal(0f, place.z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FluidsChapterReadsTheViscosityFromTheDraggedLayer()
+        {
+            var run = Chapter("PhysHscPart1Ch7UIDocManager", 14, "--add", "Dragger", "--add", "SlidingBody@Dragger",
+                "--add", "CoefficientOfViscosityController@s10", "--field", "CoefficientOfViscosityController.slidingBody=Dragger");
+            // Dragged 12 px a frame: 0.2 units a second; the coefficient is v / 3.2.
+            run.Input(Tab(11), "drag Dragger 60 0");
+            var view = run.Show("UIDocument");
+            Assert.Contains("dvValue text=\"0.20\"", view);
+            Assert.Contains("cValue text=\"0.06\"", view);
+            Assert.NotEqual(0f, GameObject.Find("Dragger").transform.localPosition.x);
+            run.Input("click resetButton");
+            Assert.Equal(Vector3.zero, GameObject.Find("Dragger").transform.localPosition);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChapterKeepsTheShownSectionWhenItsTabIsChosenAgain()
+        {
+            var run = Chapter("PhysHSCPart2Ch9UIDocManager", 13, "--add", "NuclearReactionController@s10", "--field", "NuclearReactionController.fusionDef=Fusion");
+            run.Input(Tab(11), "click bindingEnergyDef");
+            // The same tab again reloads nothing: the definition stays.
+            run.Input(Tab(11));
+            Assert.Contains("definitionLabel text=\"Fusion\"", run.Show("UIDocument"));
+            // Another tab loads its own contents in place of these.
+            run.Input(Tab(12));
+            Assert.Contains("chainReactionDef [button]", run.Show("UIDocument"));
+            Assert.DoesNotContain("bindingEnergyDef", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ChapterWithoutTheBottomTabBuildsItsOwnNavigationAndOpensTheFirstSection()
+        {
+            var run = Chapter("PhysHSCPart2Ch7UIDocManager", 12, "--field", "PhysHSCPart2Ch7UIDocManager.useUGUI=false",
+                "--field", "PhysHSCPart2Ch7UIDocManager.ChapterName=Light", "--add", "Sec1ElectromagneticWaveController@s0",
+                "--field", "Sec1ElectromagneticWaveController.EMWaveObjs=emWave,electricField,magneticField,arrows");
+            var view = run.Show("UIDocument");
+            Assert.Contains("chapterName text=\"Light\"", view);
+            Assert.Equal(12, ((UnityEngine.UIElements.ScrollView)Element("navScrollView")).contentContainer.Children().Count());
+            Assert.Contains("(Button) [button] text=\"S11\"", view);
+            Assert.Contains("startButton [button] text=\"Stop\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
 }
 }

@@ -43,8 +43,9 @@ namespace UnityEngine
         public static float GetAxis(string axisName) => axisName == "Mouse X" ? MouseDelta.x * 0.1f : axisName == "Mouse Y" ? MouseDelta.y * 0.1f : 0f;
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         private static Vector2 MouseDelta => global::UnityEngine.InputSystem.Mouse.current.delta.ReadValue();
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
+        // The default input manager's virtual buttons: "Fire1" is the left control key or the left mouse button.
+        public static bool GetButton(string buttonName) => buttonName == "Fire1" && (GetKey(KeyCode.LeftControl) || GetKey(KeyCode.Mouse0));
+        public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" && (GetKeyDown(KeyCode.LeftControl) || GetKeyDown(KeyCode.Mouse0));
         public static bool GetButtonUp(string buttonName) => false;
         public static int touchCount => 0;
         public static bool touchSupported => false;
