@@ -43,7 +43,7 @@ namespace UnityEngine
         public static float GetAxis(string axisName) =>
             axisName == "Mouse X" ? (InputState.PointerPosition.x - InputState.LastPointerPosition.x) * 0.1f
             : axisName == "Mouse Y" ? (InputState.PointerPosition.y - InputState.LastPointerPosition.y) * 0.1f : 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         // The default input manager's virtual buttons: "Fire1" is the left control key or the left mouse button.
         public static bool GetButton(string buttonName) => buttonName == "Fire1" && (GetKey(KeyCode.LeftControl) || GetKey(KeyCode.Mouse0));
         public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" && (GetKeyDown(KeyCode.LeftControl) || GetKeyDown(KeyCode.Mouse0));
