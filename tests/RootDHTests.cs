@@ -303,5 +303,36 @@ namespace Tests
             Assert.True(Vector3.Dot(GameObject.Find("arrow0").transform.forward, Vector3.left) > 0.99f);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // --- Ideal gas: pump, heater and volume handle ---
+
+        [Fact]
+        public void IdealGasPressureFollowsTheParticlesTemperatureAndWidth()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "DragPositionControl@pump", "--field", "DragPositionControl@pump.dragOffsetMax=0,2,0", "--field", "DragPositionControl@pump.position=0,2,0",
+                "--add", "PumpHandle@pump", "--field", "PumpHandle@pump.pumpPercentThreshold=0.5",
+                "--add", "DragPositionControl@tempGrip", "--field", "DragPositionControl@tempGrip.dragOffsetMin=0,-1,0", "--field", "DragPositionControl@tempGrip.dragOffsetMax=0,1,0",
+                "--add", "TemperatureController", "--field", "TemperatureController.tempControl=tempGrip", "--field", "TemperatureController.hotPosition.position=0,1,0", "--field", "TemperatureController.coolPosition.position=0,-1,0",
+                "--add", "DragPositionControl@grip", "--field", "DragPositionControl@grip.dragAxis=1,0,0", "--field", "DragPositionControl@grip.dragOffsetMin=-10,0,0", "--field", "DragPositionControl@grip.dragOffsetMax=5,0,0",
+                "--add", "VolumeHandle", "--field", "VolumeHandle.handle=grip", "--field", "VolumeHandle.positionControl=grip",
+                "--add", "UnityEngine.Rigidbody2D@heavyGas", "--add", "UnityEngine.CircleCollider2D@heavyGas", "--add", "GasItem@heavyGas",
+                "--add", "GasProperties", "--field", "GasProperties.heavyGasItem=heavyGas", "--field", "GasProperties.gasHandle=pump",
+                "--field", "GasProperties.temperatureController=TemperatureController", "--field", "GasProperties.volumeHandle=VolumeHandle", "--field", "GasProperties.volumeRightSidePosition.position=10,0,0");
+            // A full stroke just before the pump's check releases 47 particles: P = nRT / 10w = 47 × 8.31 × 300 / 100.
+            run.Input("frames 22", "drag pump 0 -2000", "frames 3");
+            Assert.Equal(47, GameObject.Find("moleculesParent").transform.childCount);
+            Assert.Contains("text=\"1171Nm<sup>-2\"", run.Show("pressureText"));
+
+            // Held at the hot end for five frames the gas warms by 1 K a frame.
+            run.Input("drag tempGrip 0 2000");
+            Assert.Contains("text=\"305K\"", run.Show("temperatureText"));
+            Assert.Contains("text=\"1191Nm<sup>-2\"", run.Show("pressureText"));
+
+            // Cooled back, then the wall pulled out to twice the width: the pressure halves.
+            run.Input("frames 40", "drag tempGrip 0 -2000", "drag grip -2000 0", "frames 2");
+            Assert.Contains("text=\"300K\"", run.Show("temperatureText"));
+            Assert.Contains("text=\"585Nm<sup>-2\"", run.Show("pressureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
