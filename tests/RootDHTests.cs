@@ -334,5 +334,80 @@ namespace Tests
             Assert.Contains("text=\"585Nm<sup>-2\"", run.Show("pressureText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Density and buoyancy tank ---
+
+        [Fact]
+        public void DensityTankBlocksKeepTheirDensityAsSizeOrMassChange()
+        {
+            const string D = "DensitySimManager";
+            var run = Run.Start("--add", "UnityEngine.Rigidbody@block", "--add", "UnityEngine.MeshRenderer@block", "--add", "BuoyancyObject@block",
+                "--add", D, "--field", D + ".blockPrefab=block", "--field", D + ".waterObj.localScale=1,2,1",
+                "--field", D + ".availableMaterials[0].materialName=Wood", "--field", D + ".availableMaterials[0].density=600",
+                "--field", D + ".availableMaterials[1].materialName=Custom");
+            run.Input("set toggle1 true", "frames 3");
+            // A wood cube of 0.5 m: 600 × 0.125 = 75 kg, all of it under water in a tank of 20 m² × 2 m.
+            Assert.Contains("[slider 75 of 1..1000]", run.Show("sliderMass1"));
+            Assert.Contains("text=\"40125 L\"", run.Show("textWaterVolume"));
+
+            run.Input("set sliderSize1 1");
+            Assert.Contains("[slider 600 of 1..1000]", run.Show("sliderMass1"));
+            run.Input("set sliderMass1 1000");
+            Assert.Contains($"[slider {Mathf.Pow(1000f / 600f, 1f / 3f)} of 0.5..2.5]", run.Show("sliderSize1"));
+
+            // The second block of a custom density of 2000 sits two thirds along the gauge.
+            run.Input("set dropdown2 1", "set sliderCustomDensity2 2000", "set toggle2 true", "frames 2");
+            Assert.Contains("[slider 250 of 1..1000]", run.Show("sliderMass2"));
+            Assert.Contains("text=\"2000\"", run.Show("gaugeText2"));
+            Assert.Contains("customPanel2", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Force at an angle on a rough floor ---
+
+        [Fact]
+        public void ForceAtAngleAcceleratesPastFrictionAndSolvesForTheUnknown()
+        {
+            const string F = "ForceAtAngleSim";
+            var run = Run.Start("--add", F, "--field", F + ".problemMode.options=Free,Mu,Force,Mass,Angle,Static",
+                "--add", "TMPro.TextMeshProUGUI@labelTemplateY", "--add", "TMPro.TextMeshProUGUI@labelTemplateX");
+            run.Input("type inputMass 5", "type inputForce 40", "type inputAngle 0", "type inputMu 0.5", "click simulateButton", "frames 58");
+            // a = (40 - 0.5 × 5 × 9.81) / 5.
+            Assert.Contains("Max Friction: 24.5N", run.Show("frictionStatsText"));
+            Assert.Contains("t: 1.0s | a: 3.09 m/s²", run.Show("liveStatsText"));
+
+            // The required force for 10 kg is μmg; too weak a force has no angle that moves the block.
+            run.Input("set problemMode Force", "type inputMass 10");
+            Assert.Contains("[input \"49.05\" disabled]", run.Show("inputForce"));
+            run.Input("set problemMode Angle", "type inputForce 5");
+            Assert.Contains("Impossible (Force too weak)", run.Show("feedbackText"));
+            run.Input("set problemMode Static", "type inputForce 30");
+            Assert.Contains("Fs: 30.00N (Limit: 49.05N)", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A charge let go in another charge's field ---
+
+        private static Run StartFieldCharge(bool polarity) => Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+            "--add", "ForceFieldLineSpawner", "--field", "ForceFieldLineSpawner.charges=plus", "--field", "ForceFieldLineSpawner.chargePolarity=true", "--add", "UnityEngine.LineRenderer@linePrefab",
+            "--add", "UnityEngine.BoxCollider@q", "--add", "UnityEngine.Rigidbody@q", "--add", "Utilities.ObjectDragController@q", "--field", "Utilities.ObjectDragController@q.mainCamera=Camera",
+            "--add", "FieldForceMotionController@q", "--field", "FieldForceMotionController@q.fieldSpawner=ForceFieldLineSpawner", "--field", "FieldForceMotionController@q.myPolarity=" + polarity);
+
+        [Fact]
+        public void ChargeDraggedOffIsPulledByAnOppositeChargeAndPushedByALikeOne()
+        {
+            var run = StartFieldCharge(false);
+            // Twelve lines leave the positive charge.
+            Assert.Equal(12, GameObject.Find("ForceFieldLineSpawner").GetComponentsInChildren<LineRenderer>().Length - 1);
+            run.Input("drag q 100 0", "frames 3");
+            var q = GameObject.Find("q");
+            Assert.True(q.transform.position.x > 0.1f);
+            Assert.True(q.GetComponent<Rigidbody>().linearVelocity.x < 0);
+
+            run = StartFieldCharge(true);
+            run.Input("drag q 100 0", "frames 3");
+            Assert.True(GameObject.Find("q").GetComponent<Rigidbody>().linearVelocity.x > 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
