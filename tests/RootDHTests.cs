@@ -409,5 +409,61 @@ namespace Tests
             Assert.True(GameObject.Find("q").GetComponent<Rigidbody>().linearVelocity.x > 0);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Gravitational field intensity between two masses ---
+
+        [Fact]
+        public void FieldIntensityDistanceFollowsTheDraggedMass()
+        {
+            const string G = "GravitationalFieldIntensityController";
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "M2Controller@m2", "--field", "M2Controller@m2.position=2,0,0", "--field", "M2Controller@m2.xMax=3",
+                "--add", G, "--field", G + ".m2GO=m2", "--field", G + ".rLineRenderer.positionCount=2", "--field", G + ".vLineRenderer.positionCount=2");
+            Assert.Contains("r = 2000.00km", run.Show("rText"));
+
+            // Dragged right past its bound, m2 stops at x = 3; the r label sits midway, the V line end below m2.
+            run.Input("drag m2 400 0");
+            Assert.Contains("r = 3000.00km\" pos=(1.50, 0.20, 0.00)", run.Show("rText"));
+            Assert.Equal(new Vector3(3, -0.5f, 0), Added<GravitationalFieldIntensityController>(run).vLineRenderer.GetPosition(1));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gravity picked from a list ---
+
+        [Fact]
+        public void GravityDropdownReadsTheValueInBracketsOrZero()
+        {
+            var run = Run.Start("--add", "GravityDropdownTMP", "--field", "GravityDropdownTMP.dropdown.options=Earth (9.81),Moon (1.62),Space");
+            run.Input("set massSlider 10", "set dropdown 1");
+            Assert.Contains("10.00 kg * 1.62 m/s<sup>2</sup>", run.Show("calculationText"));
+
+            // An option with no number in brackets leaves no gravity.
+            run.Input("set dropdown Space");
+            Assert.Contains("10.00 kg * 0.00 m/s<sup>2</sup>", run.Show("calculationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Energy levels of Bohr's atom ---
+
+        [Fact]
+        public void EnergyLevelsShowTheChosenOrbitsEnergyRadiusAndSpeed()
+        {
+            var run = Run.Start("--add", "BohrsAtomModel", "--field", "BohrsAtomModel.energyLevels=-13.6,-3.4,-1.51,-0.85,-0.54",
+                "--add", "BohrsAtomModelController", "--field", "BohrsAtomModelController.bohrsAtomModel=BohrsAtomModel",
+                "--field", "BohrsAtomModelController.energyLevelSlider.minValue=1", "--field", "BohrsAtomModelController.energyLevelSlider.maxValue=5",
+                "--field", "BohrsAtomModelController.transitionDropdown.options=2-1,3-1,4-1,3-2,4-2,5-2,4-3,5-3",
+                "--add", "EnergyLevelsController@BohrsAtomModelController");
+            run.Input("set energyLevelSlider 3");
+            // r = 3² × 0.53; v = e / √(4π ε₀ m r).
+            Assert.Contains("radiusValue text=\"4.77\"", run.Show());
+            Assert.Contains("energyLevelValue text=\"-1.51\"", run.Show());
+            Assert.Contains($"velocityValue text=\"{1.6e-19f / Mathf.Sqrt(4 * Mathf.PI * 8.85e-12f * 9.1e-31f * 4.77f):E2}\"", run.Show());
+
+            // The transition from 4 to 3 starts the electron on the fourth orbit.
+            run.Input("set transitionDropdown 4-3");
+            Assert.Contains("energyLevelValue text=\"-0.85\"", run.Show());
+            Assert.Contains("radiusValue text=\"8.48\"", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
