@@ -110,6 +110,8 @@ namespace Player
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
+            // A renderer that the scene holds is drawn with a material, as a blank renderer is.
+            if (component is Renderer added && added.sharedMaterial == null) added.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
             Added[typeName] = component;
             var empty = new HashSet<string>();
             var settings = new List<(FieldInfo row, string member, string value)>();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -463,6 +464,42 @@ namespace Tests
             run.Input("set transitionDropdown 4-3");
             Assert.Contains("energyLevelValue text=\"-0.85\"", run.Show());
             Assert.Contains("radiusValue text=\"8.48\"", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A full oscillation marked on a wave ---
+
+        [Fact]
+        public void FullOscillationMarksTwoPeaksOneWaveApart()
+        {
+            var run = Run.Start("--add", "TransverseWaveEdge", "--field", "TransverseWaveEdge.speed=4", "--add", "FullOscilationSimDefinition");
+            // The first peak (t = π/8 s) gets a bar; the next, one period on, a second bar and the label.
+            run.Input("frames 30");
+            Assert.Single(Regex.Matches(run.Show("FullOscilationSimDefinition"), @"ver_Bar\(Clone\)"));
+            Assert.DoesNotContain("text3D(Clone)", run.Show("FullOscilationSimDefinition"));
+            run.Input("frames 100");
+            Assert.Equal(2, Regex.Matches(run.Show("FullOscilationSimDefinition"), @"ver_Bar\(Clone\)").Count);
+            Assert.Contains("text3D(Clone)", run.Show("FullOscilationSimDefinition"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Electric potential map ---
+
+        [Fact]
+        public void PotentialMapIsRedByAPositiveChargeAndBlueByANegativeOne()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@plus", "--field", "UnityEngine.BoxCollider@plus.position=-1.5,-1.5,0",
+                "--add", "UnityEngine.BoxCollider@minus", "--field", "UnityEngine.BoxCollider@minus.position=1.5,1.5,0",
+                "--add", "ForceFieldLineSpawner", "--field", "ForceFieldLineSpawner.charges=plus,minus", "--field", "ForceFieldLineSpawner.chargePolarity=true,false", "--add", "UnityEngine.LineRenderer@linePrefab",
+                "--add", "UnityEngine.MeshRenderer@map", "--add", "ElectricPotentialMapCPU@map", "--field", "ElectricPotentialMapCPU@map.fieldSpawner=ForceFieldLineSpawner",
+                "--field", "ElectricPotentialMapCPU@map.resolution=8", "--field", "ElectricPotentialMapCPU@map.chargeSigns=1,-1");
+            run.Input("frames 2");
+
+            // Texel (1, 1) lies by the positive charge, texel (6, 6) by the negative one (the blank material
+            // has no texture slot, so the map is read where the lab keeps it).
+            var map = (Texture2D)typeof(ElectricPotentialMapCPU).GetField("mapTex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameObject.Find("map").GetComponent<ElectricPotentialMapCPU>());
+            Assert.True(map.GetPixel(1, 1).r > 0.5f && map.GetPixel(1, 1).b < 0.1f);
+            Assert.True(map.GetPixel(6, 6).b > 0.5f && map.GetPixel(6, 6).r < 0.1f);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
