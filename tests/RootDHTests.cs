@@ -502,5 +502,41 @@ namespace Tests
             Assert.True(map.GetPixel(6, 6).b > 0.5f && map.GetPixel(6, 6).r < 0.1f);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Gravity toward a dragged Earth ---
+
+        private static readonly string[] MainCamera = { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void GravityPointsFromTheSecondSphereToTheDraggedEarth()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "EarthController@earth", "--field", "EarthController@earth.position=0,2,0",
+                "--add", "GravitationalFieldController", "--field", "GravitationalFieldController.sphere1GO=earth" }).ToArray());
+            Assert.Equal(new Vector3(0, 9.81f, 0), Physics.gravity);
+
+            run.Input("drag earth 200 0");
+            var earth = GameObject.Find("earth").transform.position;
+            Assert.True(earth.x > 1);
+            Assert.Equal(earth.normalized * 9.81f, Physics.gravity);
+            Assert.Equal(earth, GameObject.Find("gravitationalField").transform.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A spring pulled by hand ---
+
+        [Fact]
+        public void SpringStretchesToTheHandThatPullsIt()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "HandPushController@hand", "--field", "HandPushController@hand.position=0,-1,0",
+                "--add", "ElasticityController", "--field", "ElasticityController.springBottomGO=hand" }).ToArray());
+            run.Input("frames 1");
+            Assert.Equal(1f, Added<ElasticityController>(run).transform.localScale.y, 3);
+
+            run.Input("drag hand 0 -200", "frames 1");
+            float hand = GameObject.Find("hand").transform.position.y;
+            Assert.True(hand < -2);
+            Assert.Equal(-hand, Added<ElasticityController>(run).transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
