@@ -538,5 +538,42 @@ namespace Tests
             Assert.Equal(-hand, Added<ElasticityController>(run).transform.localScale.y, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- A damped wave drawn once the pulled mass is let go ---
+
+        [Fact]
+        public void DampedWaveStartsWhenThePulledMassIsReleased()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "UnityEngine.Rigidbody@mass", "--add", "ObjectPullControllerY@mass", "--add", "DeformSineWave" }).ToArray());
+            var line = Added<DeformSineWave>(run).GetComponent<LineRenderer>();
+            run.Input("frames 10");
+            Assert.False(line.enabled);
+
+            // Released, the wave restarts: 2 units/s at a point each 0.1 unit, the height decaying as e^(-0.1 t).
+            run.Input("drag mass 0 -100", "frames 30");
+            Assert.True(line.enabled);
+            Assert.InRange(line.positionCount, 9, 11);
+            Assert.True(Mathf.Abs(line.GetPosition(line.positionCount - 1).y) <= Mathf.Exp(-0.1f * 0.4f));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- The DNA helix and its camera ---
+
+        [Fact]
+        public void HelixCameraTurnsAroundTheHelixWithTheArrowKeys()
+        {
+            var run = Run.Start("--add", "DnaHelixGenerator", "--add", "Camera", "--field", "Camera.position=0,0,-10", "--add", "DBCameraController@Camera");
+            run.Input("key LeftArrow", "key LeftArrow", "key LeftArrow", "key RightArrow");
+            // Two frames' net turn at 20°/s about the vertical axis, at the same distance.
+            var camera = GameObject.Find("Camera").transform.position;
+            Assert.Equal(10f, camera.magnitude, 3);
+            Assert.Equal(-10f * Mathf.Sin(2 * 20f / 60f * Mathf.Deg2Rad), camera.x, 3);
+
+            // The strands stand opposite each other around the axis.
+            var helix = Added<DnaHelixGenerator>(run);
+            Assert.Equal(100, helix.strand1.positionCount);
+            Assert.Equal(-helix.strand1.GetPosition(7).x, helix.strand2.GetPosition(7).x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
