@@ -575,5 +575,82 @@ namespace Tests
             Assert.Equal(-helix.strand1.GetPosition(7).x, helix.strand2.GetPosition(7).x, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void FerrimagnetPairsSetTheirSmallerHalfAgainstTheField()
+        {
+            var run = Run.Start("--add", "UnityEngine.Transform@northPole", "--field", "UnityEngine.Transform@northPole.position=-1,0,0",
+                "--add", "UnityEngine.Transform@southPole", "--field", "UnityEngine.Transform@southPole.position=50,0,0",
+                "--add", "BarMagnetField", "--field", "BarMagnetField.northPole=northPole", "--field", "BarMagnetField.southPole=southPole",
+                "--add", "MagneticMaterialResponse", "--field", "MagneticMaterialResponse.materialType=Ferrimagnetic", "--field", "MagneticMaterialResponse.magnet=BarMagnetField",
+                "--add", "DipolePairVisualizer", "--field", "DipolePairVisualizer.material=MagneticMaterialResponse", "--field", "DipolePairVisualizer.upArrows=up0", "--field", "DipolePairVisualizer.downArrows=down0");
+            run.Input("frames 2");
+
+            // The field runs along +x from the north pole: the larger arrow along it, the smaller against it.
+            var up = GameObject.Find("up0").transform;
+            var down = GameObject.Find("down0").transform;
+            Assert.Equal(1f, Vector3.Dot(up.forward, Vector3.right), 3);
+            Assert.Equal(-1f, Vector3.Dot(down.forward, Vector3.right), 3);
+            Assert.Equal(Vector3.one * 0.6f, down.localScale);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Small helpers of the labs' scenes ---
+
+        [Fact]
+        public void WobblingArrowTurnsTowardTheFieldOfTheCharge()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@plus",
+                "--add", "ForceFieldArrow", "--field", "ForceFieldArrow.charges=plus", "--field", "ForceFieldArrow.chargePolarity=true", "--field", "ForceFieldArrow.position=0,2,0",
+                "--add", "DirectionalWobbleRotator", "--field", "DirectionalWobbleRotator.directionSource=ForceFieldArrow");
+            var arrow = Added<DirectionalWobbleRotator>(run).transform;
+            float before = Vector3.Angle(arrow.forward, Vector3.up);
+            run.Input("frames 60");
+
+            // The field arrow points straight away from the charge; the wobbling one has swung toward it.
+            Assert.Equal(Vector3.up, Added<ForceFieldArrow>(run).GetDirection());
+            Assert.True(Vector3.Angle(arrow.forward, Vector3.up) < before - 10);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DragRotateTurnsTheModelWithinItsLimits()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "DragRotate" }).ToArray());
+            run.Input("drag DragRotate 30 0");
+            // Each frame turns −Δx × 20 × 1/60 degrees about y: 30 pixels give −10°.
+            Assert.Equal(350f, Added<DragRotate>(run).transform.localEulerAngles.y, 2);
+
+            run.Input("drag DragRotate 0 -300");
+            Assert.Equal(25f, Added<DragRotate>(run).transform.localEulerAngles.x, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DropSpawnerLetsADropFallEveryThreeSeconds()
+        {
+            var run = Run.Start("--add", "DropSpawner", "--field", "DropSpawner.position=0,5,0");
+            run.Input("frames 185");
+            Assert.Equal(2, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "Prefab(Clone)" && t.position == new Vector3(0, 5, 0)));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DynamicLineJoinsItsTwoMovingEnds()
+        {
+            var run = Run.Start("--add", "DynamicLineRender", "--field", "DynamicLineRender.lineRenderer=null",
+                "--add", "DisableToggleObjectBasedOnReferences", "--field", "DisableToggleObjectBasedOnReferences.targetObject=panel");
+            GameObject.Find("endPoint").transform.position = new Vector3(3, 4, 0);
+            run.Input("frames 1");
+            var line = Added<DynamicLineRender>(run).GetComponent<LineRenderer>();
+            Assert.Equal(new Vector3(3, 4, 0), line.GetPosition(1));
+            Assert.Equal(Vector3.zero, line.GetPosition(0));
+
+            // The panel is hidden while the helper stands, and shown again once it is switched off.
+            Assert.DoesNotContain("panel", run.Show());
+            Added<DisableToggleObjectBasedOnReferences>(run).enabled = false;
+            Assert.Contains("panel", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
