@@ -652,5 +652,37 @@ namespace Tests
             Assert.Contains("panel", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ShaderPotentialMapHandsTheChargesPlacesAndSignsToItsMaterial()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@plus", "--field", "UnityEngine.BoxCollider@plus.position=-2.5,0,0",
+                "--add", "UnityEngine.BoxCollider@minus", "--field", "UnityEngine.BoxCollider@minus.position=2.5,2.5,0",
+                "--add", "ForceFieldLineSpawner", "--field", "ForceFieldLineSpawner.charges=plus,minus", "--field", "ForceFieldLineSpawner.chargePolarity=true,false",
+                "--add", "UnityEngine.LineRenderer@linePrefab", "--add", "UnityEngine.MeshRenderer@panel", "--add", "ElectricPotentialMap@panel", "--field", "ElectricPotentialMap@panel.fieldSpawner=ForceFieldLineSpawner",
+                "--field", "ElectricPotentialMap@panel.chargeSigns=1,-1");
+            run.Input("frames 1");
+            var material = GameObject.Find("panel").GetComponent<Renderer>().material;
+            Assert.Equal(2f, material.GetFloat("_ChargeCount"));
+            // Each charge is a texel: its place across the 5-unit panel, and its sign in blue.
+            var charges = (Texture2D)typeof(ElectricPotentialMap).GetField("chargeTex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameObject.Find("panel").GetComponent<ElectricPotentialMap>());
+            Assert.Equal(new Color32(0, 128, 255, 255), (Color32)charges.GetPixel(0, 0));
+            Assert.Equal(new Color32(255, 255, 0, 255), (Color32)charges.GetPixel(1, 0));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FollowersKeepTheirOffsetAndTheBeamReachesTheMass()
+        {
+            var run = Run.Start("--add", "UnityEngine.SphereCollider@mass", "--add", "FollowWithOffsets", "--field", "FollowWithOffsets.target=mass",
+                "--field", "FollowWithOffsets.position=1,2,0", "--field", "FollowWithOffsets.followY=false",
+                "--add", "EnergyVisualizer", "--field", "EnergyVisualizer.massObject=mass", "--add", "FPSCount");
+            GameObject.Find("mass").transform.position = new Vector3(5, 5, 5);
+            run.Input("frames 60");
+            Assert.Equal(new Vector3(6, 2, 5), Added<FollowWithOffsets>(run).transform.position);
+            Assert.Equal(new Vector3(5, 5, 5), Added<EnergyVisualizer>(run).energyBeam.GetPosition(1));
+            Assert.Matches("^6[01] FPS$", Added<FPSCount>(run).fpsText.text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
