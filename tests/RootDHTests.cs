@@ -684,5 +684,34 @@ namespace Tests
             Assert.Matches("^6[01] FPS$", Added<FPSCount>(run).fpsText.text);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void FieldArrowTurnsWhenTheChargeIsDraggedPastIt()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "UnityEngine.BoxCollider@plus", "--add", "Utilities.ObjectDragController@plus", "--field", "Utilities.ObjectDragController@plus.mainCamera=Camera",
+                "--add", "FroceArrowPoint", "--field", "FroceArrowPoint.charges=plus", "--field", "FroceArrowPoint.position=1,0,0" }).ToArray());
+            run.Input("frames 1");
+            var arrow = Added<FroceArrowPoint>(run);
+            Assert.Equal(Vector3.right, arrow.CurrentFieldDirection);
+
+            run.Input("drag plus 800 0", "frames 30");
+            Assert.True(GameObject.Find("plus").transform.position.x > 1);
+            Assert.Equal(Vector3.left, arrow.CurrentFieldDirection);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GridsLayTheirBubblesAndDashes()
+        {
+            var run = Run.Start("--add", "GridPositionMover", "--add", "HyphenedGrid", "--field", "HyphenedGrid.xMax=2");
+            Assert.Equal(16, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "gridObject(Clone)"));
+            Assert.NotNull(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).FirstOrDefault(t => t.name == "gridObject(Clone)" && t.position == new Vector3(4.5f, 4.5f, 0)));
+            // Three vertical dashes from x = 0 to 2 zig-zagging, then three rows from y = 1 down to -1.
+            var line = Added<HyphenedGrid>(run).lineRenderer;
+            Assert.Equal(12, line.positionCount);
+            Assert.Equal(new Vector3(1, 1, 0), line.GetPosition(2));
+            Assert.Equal(new Vector3(-2, 0, 0), line.GetPosition(8));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
