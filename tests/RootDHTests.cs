@@ -713,5 +713,24 @@ namespace Tests
             Assert.Equal(new Vector3(-2, 0, 0), line.GetPosition(8));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- The lens scene built in code ---
+
+        [Fact]
+        public void LensSceneSetupBuildsAConvergingOrDivergingLens()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "ExampleSceneSetup" }).ToArray());
+            run.Input("frames 2");
+            // A thin lens of n = 1.5 and radii ±0.5: f = 1 / ((n − 1)(1/R1 − 1/R2)) = 0.5.
+            var lens = GameObject.Find("OpticalLens").GetComponent<LensModel>();
+            Assert.Equal(0.5f, lens.FocalLength, 3);
+            Assert.True(Camera.main.orthographic);
+            Assert.Contains("preset: BasicConvergingLens", run.Output);
+
+            run = Run.Start("--add", "ExampleSceneSetup", "--field", "ExampleSceneSetup.preset=StrongDivergingLens");
+            run.Input("frames 2");
+            Assert.True(GameObject.Find("OpticalLens").GetComponent<LensModel>().FocalLength < 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
