@@ -732,5 +732,21 @@ namespace Tests
             Assert.True(GameObject.Find("OpticalLens").GetComponent<LensModel>().FocalLength < 0);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Daughter strands emitted as the fork scrolls ---
+
+        [Fact]
+        public void DaughterPairsAreEmittedEachSpacingOfScrolledStrand()
+        {
+            var run = Run.Start("--add", "ReplicationConveyor", "--add", "DaughterPairEmitter", "--field", "DaughterPairEmitter.m_Conveyor=ReplicationConveyor",
+                "--field", "DaughterPairEmitter.m_Pool=pair0,pair1,pair2", "--field", "DaughterPairEmitter.m_OkazakiPool=null");
+            var pool = GameObject.Find("DaughterPairEmitter").GetComponentsInChildren<ScrollingPair>(true);
+            // The fork scrolls 0.3 a second and a pair leaves each 0.12: the first at once, the second 0.4 s on.
+            run.Input("frames 20");
+            Assert.Equal(new[] { true, false, false }, pool.Select(p => p.IsActive));
+            run.Input("frames 10");
+            Assert.Equal(new[] { true, true, false }, pool.Select(p => p.IsActive));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
