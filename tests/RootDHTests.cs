@@ -748,5 +748,38 @@ namespace Tests
             Assert.Equal(new[] { true, true, false }, pool.Select(p => p.IsActive));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void HeatingGraphLabelsItsAxesFromItsRange()
+        {
+            var run = Run.Start("--add", "UnityEngine.Canvas", "--add", "Canvas/GraphPlotter", "--field", "GraphPlotter.maxTime=60", "--field", "GraphPlotter.maxTemp=100");
+            var labels = run.Show("GraphPlotter");
+            Assert.Contains("lbl text=\"30s\"", labels);
+            Assert.Contains("lbl text=\"60s\"", labels);
+            Assert.Contains("lbl text=\"100°C\"", labels);
+            Assert.DoesNotContain("120°C", labels);
+            Assert.Contains("Melting", labels);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Newton's law of gravitation ---
+
+        [Fact]
+        public void GravitationalForceFollowsTheMassesAndTheInverseSquareOfDistance()
+        {
+            const string G = "GravityLabManager";
+            var run = Run.Start("--add", G, "--field", G + ".m1Slider.maxValue=1000", "--field", G + ".m2Slider.maxValue=1000",
+                "--field", G + ".dSlider.minValue=1", "--field", G + ".dSlider.maxValue=20", "--field", G + ".MSlider.maxValue=100", "--field", G + ".RSlider.maxValue=100",
+                "--field", G + ".hSlider.maxValue=20000", "--field", G + ".orbitView=null", "--field", G + ".appleView=null", "--field", G + ".graphView=null");
+            Assert.Contains("F = <b>3.707×10⁻⁸ N</b>", run.Show("workText"));
+
+            // Twice the distance, a quarter of the force; unreadable text keeps the mass.
+            run.Input("type dInput 12", "type m1Input abc");
+            Assert.Contains("text=\"9.268×10⁻⁹ N\"", run.Show("bigValue"));
+            Assert.Contains("[input \"100\"]", run.Show("m1Input"));
+            run.Input("set m2Slider 400");
+            Assert.Contains("(6.673×10⁻¹¹ × 100 × 400) / 12²", run.Show("workText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
