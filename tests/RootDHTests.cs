@@ -781,5 +781,26 @@ namespace Tests
             Assert.Contains("(6.673×10⁻¹¹ × 100 × 400) / 12²", run.Show("workText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void GravitySimComputesTheForceBetweenDraggedBodiesAndGAtAHeight()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "GravitySim", "--field", "GravitySim.modeDropdown.options=Objects,Planet" }).ToArray());
+            // Two bodies of radius 0.35 can't come closer than 0.72 m between centres.
+            Assert.Contains("d (center-to-center) = 0.72 m", run.Show("objectResultText"));
+
+            run.Input("type m1Input 1000", "type dInput 2");
+            Assert.Contains("F = 1.669E-7 N", run.Show("objectResultText"));
+            // Dragged away, the body sets the distance.
+            run.Input("drag body2 200 0");
+            float d = GameObject.Find("body2").transform.position.x - GameObject.Find("body1").transform.position.x;
+            Assert.Contains($"d (center-to-center) = {d:F2} m", run.Show("objectResultText"));
+
+            // One Earth radius up, g falls to a quarter.
+            run.Input("set modeDropdown Planet", "type heightInput 6371000");
+            Assert.Contains("g = 2.4550 m/s²  (g/g₀ = 0.250)", run.Show("planetResultText"));
+            Assert.DoesNotContain("objectModeUIRoot", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
