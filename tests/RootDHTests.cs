@@ -802,5 +802,33 @@ namespace Tests
             Assert.DoesNotContain("objectModeUIRoot", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Heat engine efficiency ---
+
+        [Fact]
+        public void HeatEngineEfficiencyIsOneLessTheRatioOfHeats()
+        {
+            var run = Run.Start("--add", "HeatEngineEfficiency");
+            run.Input("type q1InputField 1000", "type q2InputField 600");
+            Assert.Contains("text=\"40.00\"", run.Show("result"));
+            run.Input("type q2InputField lots");
+            Assert.Contains("Invalid Input for Q<sub>2</sub>", run.Show("result"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- The Fahrenheit thermometer ---
+
+        [Fact]
+        public void FahrenheitThermometerRisesAsItIsDraggedUp()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "FahrenheitScale" }).ToArray());
+            var scale = Added<FahrenheitScale>(run);
+            // A column at scale 1 of 2 stands at 671 / 2 − 459 °F.
+            Assert.Equal(-123.5f, scale.temperature, 2);
+            run.Input("drag FahrenheitScale 0 100", "frames 1");
+            Assert.Equal(-113.5f, scale.temperature, 2);
+            Assert.Equal((-113.5f + 459) * 2 / 671f, scale.scale.transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
