@@ -830,5 +830,24 @@ namespace Tests
             Assert.Equal((-113.5f + 459) * 2 / 671f, scale.scale.transform.localScale.y, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- g from a simple pendulum carried up ---
+
+        [Fact]
+        public void PendulumCarriedUpFindsASmallerGAndALongerPeriod()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Dragger@pendulum",
+                "--add", "DeterminationOfGBySimplePendulum", "--field", "DeterminationOfGBySimplePendulum.simplePendulum=pendulum" }).ToArray());
+            // At the start one band (of 12.25 / 3) above the foot: g = 9.81 − 0.01.
+            Assert.Contains("(g) = 9.80", run.Show("gText"));
+
+            run.Input("drag pendulum 0 400");
+            float y = GameObject.Find("pendulum").transform.position.y;
+            float g = 9.81f - 0.01f * Mathf.Floor((y + 4.25f) / (12.25f / 3));
+            Assert.Contains($"(g) = {g:F2}", run.Show("gText"));
+            Assert.Contains($"(T) = {2 * Mathf.PI / Mathf.Sqrt(g):F4}", run.Show("TText"));
+            Assert.NotEqual(9.80f, g, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
