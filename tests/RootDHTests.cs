@@ -849,5 +849,23 @@ namespace Tests
             Assert.NotEqual(9.80f, g, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void GoldFoilIsLaidAsAGridAndTheEarthSinksSteadily()
+        {
+            var run = Run.Start("--add", "GoldFoilGenerator", "--field", "GoldFoilGenerator.rows=2", "--field", "GoldFoilGenerator.cols=3",
+                "--add", "EarthMoveDown", "--add", "DemoSceneController");
+            run.Input("frames 60");
+            // Six nuclei centred on the foil, 0.8 apart.
+            var nuclei = Added<GoldFoilGenerator>(run).GetComponentsInChildren<Transform>().Where(t => t.name == "nucleusPrefab(Clone)").Select(t => t.localPosition).ToList();
+            Assert.Equal(6, nuclei.Count);
+            Assert.Contains(new Vector3(-0.8f, -0.4f, 0), nuclei);
+            Assert.Contains(new Vector3(0.8f, 0.4f, 0), nuclei);
+            // 0.2 units a second.
+            Assert.InRange(Added<EarthMoveDown>(run).transform.position.y, -0.22f, -0.19f);
+            // The demo scene starts with its close button hidden.
+            Assert.DoesNotContain("closeBtn", run.Show("DemoSceneController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
