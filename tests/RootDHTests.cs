@@ -676,12 +676,13 @@ namespace Tests
         {
             var run = Run.Start("--add", "UnityEngine.SphereCollider@mass", "--add", "FollowWithOffsets", "--field", "FollowWithOffsets.target=mass",
                 "--field", "FollowWithOffsets.position=1,2,0", "--field", "FollowWithOffsets.followY=false",
-                "--add", "EnergyVisualizer", "--field", "EnergyVisualizer.massObject=mass", "--add", "FPSCount");
+                "--add", "EnergyVisualizer", "--field", "EnergyVisualizer.massObject=mass", "--add", "FPSCount", "--add", "FPSDISPLAY");
             GameObject.Find("mass").transform.position = new Vector3(5, 5, 5);
             run.Input("frames 60");
             Assert.Equal(new Vector3(6, 2, 5), Added<FollowWithOffsets>(run).transform.position);
             Assert.Equal(new Vector3(5, 5, 5), Added<EnergyVisualizer>(run).energyBeam.GetPosition(1));
             Assert.Matches("^6[01] FPS$", Added<FPSCount>(run).fpsText.text);
+            Assert.Matches("^FPS: 6[01]$", Added<FPSDISPLAY>(run).fpsText.text);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -865,6 +866,22 @@ namespace Tests
             Assert.InRange(Added<EarthMoveDown>(run).transform.position.y, -0.22f, -0.19f);
             // The demo scene starts with its close button hidden.
             Assert.DoesNotContain("closeBtn", run.Show("DemoSceneController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquipartitionAtomsGoToTheirPlacesThenStartOver()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@place0", "--field", "UnityEngine.BoxCollider@place0.position=1,0,0",
+                "--add", "EquipartitionController", "--field", "EquipartitionController.atomTransform=atom0", "--field", "EquipartitionController.targetTransform=place0");
+            var atom = GameObject.Find("atom0").transform;
+            // At 5 units a second the atom reaches its place in about twelve frames and waits there.
+            run.Input("frames 20");
+            Assert.True(Vector3.Distance(atom.position, new Vector3(1, 0, 0)) < 0.1f);
+            // After a second beside it, every atom goes back to the start.
+            bool restarted = false;
+            for (int i = 0; i < 70 && !restarted; i++) { run.Input("frames 1"); restarted = atom.position.x < 0.2f; }
+            Assert.True(restarted);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
