@@ -884,5 +884,22 @@ namespace Tests
             Assert.True(restarted);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ElectronBeamIsSteeredToTheAnodeAndNarrowsNearIt()
+        {
+            var run = Run.Start("--add", "ElectronBeamFocuser", "--field", "ElectronBeamFocuser.anodeTarget.position=0,3,0");
+            // Electrons that the gun's particle system sends out.
+            var beam = Added<ElectronBeamFocuser>(run).GetComponent<ParticleSystem>();
+            beam.Emit(3);
+            run.Input("frames 1");
+
+            var electrons = new ParticleSystem.Particle[3];
+            Assert.Equal(3, beam.GetParticles(electrons));
+            // 3 units away (past 2), each heads for the anode at 10 units/s with the smallest size.
+            Assert.All(electrons, e => Assert.Equal(new Vector3(0, 10, 0), e.velocity));
+            Assert.All(electrons, e => Assert.Equal(0.02f, e.startSize, 4));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
