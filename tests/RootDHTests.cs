@@ -901,5 +901,15 @@ namespace Tests
             Assert.All(electrons, e => Assert.Equal(0.02f, e.startSize, 4));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SceneButtonDownloadsAndOpensItsAddressableScene()
+        {
+            var run = Run.Start("--add", "ExampleTest", "--field", "ExampleTest.buttonList=b0,b1",
+                "--field", "ExampleTest.sceneList[0].m_AssetGUID=Assets/Scenes/Lab1.unity", "--field", "ExampleTest.sceneList[1].m_AssetGUID=Assets/Scenes/Lab2.unity");
+            run.Input("click b1", "frames 5");
+            Assert.Equal("Lab2", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
