@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -301,6 +302,613 @@ namespace Tests
             run.Input("frames 90");
 
             Assert.True(Vector3.Dot(GameObject.Find("arrow0").transform.forward, Vector3.left) > 0.99f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            // --- Ideal gas: pump, heater and volume handle ---
+
+        [Fact]
+        public void IdealGasPressureFollowsTheParticlesTemperatureAndWidth()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "DragPositionControl@pump", "--field", "DragPositionControl@pump.dragOffsetMax=0,2,0", "--field", "DragPositionControl@pump.position=0,2,0",
+                "--add", "PumpHandle@pump", "--field", "PumpHandle@pump.pumpPercentThreshold=0.5",
+                "--add", "DragPositionControl@tempGrip", "--field", "DragPositionControl@tempGrip.dragOffsetMin=0,-1,0", "--field", "DragPositionControl@tempGrip.dragOffsetMax=0,1,0",
+                "--add", "TemperatureController", "--field", "TemperatureController.tempControl=tempGrip", "--field", "TemperatureController.hotPosition.position=0,1,0", "--field", "TemperatureController.coolPosition.position=0,-1,0",
+                "--add", "DragPositionControl@grip", "--field", "DragPositionControl@grip.dragAxis=1,0,0", "--field", "DragPositionControl@grip.dragOffsetMin=-10,0,0", "--field", "DragPositionControl@grip.dragOffsetMax=5,0,0",
+                "--add", "VolumeHandle", "--field", "VolumeHandle.handle=grip", "--field", "VolumeHandle.positionControl=grip",
+                "--add", "UnityEngine.Rigidbody2D@heavyGas", "--add", "UnityEngine.CircleCollider2D@heavyGas", "--add", "GasItem@heavyGas",
+                "--add", "GasProperties", "--field", "GasProperties.heavyGasItem=heavyGas", "--field", "GasProperties.gasHandle=pump",
+                "--field", "GasProperties.temperatureController=TemperatureController", "--field", "GasProperties.volumeHandle=VolumeHandle", "--field", "GasProperties.volumeRightSidePosition.position=10,0,0");
+            // A full stroke just before the pump's check releases 47 particles: P = nRT / 10w = 47 × 8.31 × 300 / 100.
+            run.Input("frames 22", "drag pump 0 -2000", "frames 3");
+            Assert.Equal(47, GameObject.Find("moleculesParent").transform.childCount);
+            Assert.Contains("text=\"1171Nm<sup>-2\"", run.Show("pressureText"));
+
+            // Held at the hot end for five frames the gas warms by 1 K a frame.
+            run.Input("drag tempGrip 0 2000");
+            Assert.Contains("text=\"305K\"", run.Show("temperatureText"));
+            Assert.Contains("text=\"1191Nm<sup>-2\"", run.Show("pressureText"));
+
+            // Cooled back, then the wall pulled out to twice the width: the pressure halves.
+            run.Input("frames 40", "drag tempGrip 0 -2000", "drag grip -2000 0", "frames 2");
+            Assert.Contains("text=\"300K\"", run.Show("temperatureText"));
+            Assert.Contains("text=\"585Nm<sup>-2\"", run.Show("pressureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Density and buoyancy tank ---
+
+        [Fact]
+        public void DensityTankBlocksKeepTheirDensityAsSizeOrMassChange()
+        {
+            const string D = "DensitySimManager";
+            var run = Run.Start("--add", "UnityEngine.Rigidbody@block", "--add", "UnityEngine.MeshRenderer@block", "--add", "BuoyancyObject@block",
+                "--add", D, "--field", D + ".blockPrefab=block", "--field", D + ".waterObj.localScale=1,2,1",
+                "--field", D + ".availableMaterials[0].materialName=Wood", "--field", D + ".availableMaterials[0].density=600",
+                "--field", D + ".availableMaterials[1].materialName=Custom");
+            run.Input("set toggle1 true", "frames 3");
+            // A wood cube of 0.5 m: 600 × 0.125 = 75 kg, all of it under water in a tank of 20 m² × 2 m.
+            Assert.Contains("[slider 75 of 1..1000]", run.Show("sliderMass1"));
+            Assert.Contains("text=\"40125 L\"", run.Show("textWaterVolume"));
+
+            run.Input("set sliderSize1 1");
+            Assert.Contains("[slider 600 of 1..1000]", run.Show("sliderMass1"));
+            run.Input("set sliderMass1 1000");
+            Assert.Contains($"[slider {Mathf.Pow(1000f / 600f, 1f / 3f)} of 0.5..2.5]", run.Show("sliderSize1"));
+
+            // The second block of a custom density of 2000 sits two thirds along the gauge.
+            run.Input("set dropdown2 1", "set sliderCustomDensity2 2000", "set toggle2 true", "frames 2");
+            Assert.Contains("[slider 250 of 1..1000]", run.Show("sliderMass2"));
+            Assert.Contains("text=\"2000\"", run.Show("gaugeText2"));
+            Assert.Contains("customPanel2", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Force at an angle on a rough floor ---
+
+        [Fact]
+        public void ForceAtAngleAcceleratesPastFrictionAndSolvesForTheUnknown()
+        {
+            const string F = "ForceAtAngleSim";
+            var run = Run.Start("--add", F, "--field", F + ".problemMode.options=Free,Mu,Force,Mass,Angle,Static",
+                "--add", "TMPro.TextMeshProUGUI@labelTemplateY", "--add", "TMPro.TextMeshProUGUI@labelTemplateX");
+            run.Input("type inputMass 5", "type inputForce 40", "type inputAngle 0", "type inputMu 0.5", "click simulateButton", "frames 58");
+            // a = (40 - 0.5 × 5 × 9.81) / 5.
+            Assert.Contains("Max Friction: 24.5N", run.Show("frictionStatsText"));
+            Assert.Contains("t: 1.0s | a: 3.09 m/s²", run.Show("liveStatsText"));
+
+            // The required force for 10 kg is μmg; too weak a force has no angle that moves the block.
+            run.Input("set problemMode Force", "type inputMass 10");
+            Assert.Contains("[input \"49.05\" disabled]", run.Show("inputForce"));
+            run.Input("set problemMode Angle", "type inputForce 5");
+            Assert.Contains("Impossible (Force too weak)", run.Show("feedbackText"));
+            run.Input("set problemMode Static", "type inputForce 30");
+            Assert.Contains("Fs: 30.00N (Limit: 49.05N)", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A charge let go in another charge's field ---
+
+        private static Run StartFieldCharge(bool polarity) => Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+            "--add", "ForceFieldLineSpawner", "--field", "ForceFieldLineSpawner.charges=plus", "--field", "ForceFieldLineSpawner.chargePolarity=true", "--add", "UnityEngine.LineRenderer@linePrefab",
+            "--add", "UnityEngine.BoxCollider@q", "--add", "UnityEngine.Rigidbody@q", "--add", "Utilities.ObjectDragController@q", "--field", "Utilities.ObjectDragController@q.mainCamera=Camera",
+            "--add", "FieldForceMotionController@q", "--field", "FieldForceMotionController@q.fieldSpawner=ForceFieldLineSpawner", "--field", "FieldForceMotionController@q.myPolarity=" + polarity);
+
+        [Fact]
+        public void ChargeDraggedOffIsPulledByAnOppositeChargeAndPushedByALikeOne()
+        {
+            var run = StartFieldCharge(false);
+            // Twelve lines leave the positive charge.
+            Assert.Equal(12, GameObject.Find("ForceFieldLineSpawner").GetComponentsInChildren<LineRenderer>().Length - 1);
+            run.Input("drag q 100 0", "frames 3");
+            var q = GameObject.Find("q");
+            Assert.True(q.transform.position.x > 0.1f);
+            Assert.True(q.GetComponent<Rigidbody>().linearVelocity.x < 0);
+
+            run = StartFieldCharge(true);
+            run.Input("drag q 100 0", "frames 3");
+            Assert.True(GameObject.Find("q").GetComponent<Rigidbody>().linearVelocity.x > 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gravitational field intensity between two masses ---
+
+        [Fact]
+        public void FieldIntensityDistanceFollowsTheDraggedMass()
+        {
+            const string G = "GravitationalFieldIntensityController";
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "M2Controller@m2", "--field", "M2Controller@m2.position=2,0,0", "--field", "M2Controller@m2.xMax=3",
+                "--add", G, "--field", G + ".m2GO=m2", "--field", G + ".rLineRenderer.positionCount=2", "--field", G + ".vLineRenderer.positionCount=2");
+            Assert.Contains("r = 2000.00km", run.Show("rText"));
+
+            // Dragged right past its bound, m2 stops at x = 3; the r label sits midway, the V line end below m2.
+            run.Input("drag m2 400 0");
+            Assert.Contains("r = 3000.00km\" pos=(1.50, 0.20, 0.00)", run.Show("rText"));
+            Assert.Equal(new Vector3(3, -0.5f, 0), Added<GravitationalFieldIntensityController>(run).vLineRenderer.GetPosition(1));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gravity picked from a list ---
+
+        [Fact]
+        public void GravityDropdownReadsTheValueInBracketsOrZero()
+        {
+            var run = Run.Start("--add", "GravityDropdownTMP", "--field", "GravityDropdownTMP.dropdown.options=Earth (9.81),Moon (1.62),Space");
+            run.Input("set massSlider 10", "set dropdown 1");
+            Assert.Contains("10.00 kg * 1.62 m/s<sup>2</sup>", run.Show("calculationText"));
+
+            // An option with no number in brackets leaves no gravity.
+            run.Input("set dropdown Space");
+            Assert.Contains("10.00 kg * 0.00 m/s<sup>2</sup>", run.Show("calculationText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Energy levels of Bohr's atom ---
+
+        [Fact]
+        public void EnergyLevelsShowTheChosenOrbitsEnergyRadiusAndSpeed()
+        {
+            var run = Run.Start("--add", "BohrsAtomModel", "--field", "BohrsAtomModel.energyLevels=-13.6,-3.4,-1.51,-0.85,-0.54",
+                "--add", "BohrsAtomModelController", "--field", "BohrsAtomModelController.bohrsAtomModel=BohrsAtomModel",
+                "--field", "BohrsAtomModelController.energyLevelSlider.minValue=1", "--field", "BohrsAtomModelController.energyLevelSlider.maxValue=5",
+                "--field", "BohrsAtomModelController.transitionDropdown.options=2-1,3-1,4-1,3-2,4-2,5-2,4-3,5-3",
+                "--add", "EnergyLevelsController@BohrsAtomModelController");
+            run.Input("set energyLevelSlider 3");
+            // r = 3² × 0.53; v = e / √(4π ε₀ m r).
+            Assert.Contains("radiusValue text=\"4.77\"", run.Show());
+            Assert.Contains("energyLevelValue text=\"-1.51\"", run.Show());
+            Assert.Contains($"velocityValue text=\"{1.6e-19f / Mathf.Sqrt(4 * Mathf.PI * 8.85e-12f * 9.1e-31f * 4.77f):E2}\"", run.Show());
+
+            // The transition from 4 to 3 starts the electron on the fourth orbit.
+            run.Input("set transitionDropdown 4-3");
+            Assert.Contains("energyLevelValue text=\"-0.85\"", run.Show());
+            Assert.Contains("radiusValue text=\"8.48\"", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A full oscillation marked on a wave ---
+
+        [Fact]
+        public void FullOscillationMarksTwoPeaksOneWaveApart()
+        {
+            var run = Run.Start("--add", "TransverseWaveEdge", "--field", "TransverseWaveEdge.speed=4", "--add", "FullOscilationSimDefinition");
+            // The first peak (t = π/8 s) gets a bar; the next, one period on, a second bar and the label.
+            run.Input("frames 30");
+            Assert.Single(Regex.Matches(run.Show("FullOscilationSimDefinition"), @"ver_Bar\(Clone\)"));
+            Assert.DoesNotContain("text3D(Clone)", run.Show("FullOscilationSimDefinition"));
+            run.Input("frames 100");
+            Assert.Equal(2, Regex.Matches(run.Show("FullOscilationSimDefinition"), @"ver_Bar\(Clone\)").Count);
+            Assert.Contains("text3D(Clone)", run.Show("FullOscilationSimDefinition"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Electric potential map ---
+
+        [Fact]
+        public void PotentialMapIsRedByAPositiveChargeAndBlueByANegativeOne()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@plus", "--field", "UnityEngine.BoxCollider@plus.position=-1.5,-1.5,0",
+                "--add", "UnityEngine.BoxCollider@minus", "--field", "UnityEngine.BoxCollider@minus.position=1.5,1.5,0",
+                "--add", "ForceFieldLineSpawner", "--field", "ForceFieldLineSpawner.charges=plus,minus", "--field", "ForceFieldLineSpawner.chargePolarity=true,false", "--add", "UnityEngine.LineRenderer@linePrefab",
+                "--add", "UnityEngine.MeshRenderer@map", "--add", "ElectricPotentialMapCPU@map", "--field", "ElectricPotentialMapCPU@map.fieldSpawner=ForceFieldLineSpawner",
+                "--field", "ElectricPotentialMapCPU@map.resolution=8", "--field", "ElectricPotentialMapCPU@map.chargeSigns=1,-1");
+            run.Input("frames 2");
+
+            // Texel (1, 1) lies by the positive charge, texel (6, 6) by the negative one (the blank material
+            // has no texture slot, so the map is read where the lab keeps it).
+            var map = (Texture2D)typeof(ElectricPotentialMapCPU).GetField("mapTex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameObject.Find("map").GetComponent<ElectricPotentialMapCPU>());
+            Assert.True(map.GetPixel(1, 1).r > 0.5f && map.GetPixel(1, 1).b < 0.1f);
+            Assert.True(map.GetPixel(6, 6).b > 0.5f && map.GetPixel(6, 6).r < 0.1f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Gravity toward a dragged Earth ---
+
+        private static readonly string[] MainCamera = { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void GravityPointsFromTheSecondSphereToTheDraggedEarth()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "EarthController@earth", "--field", "EarthController@earth.position=0,2,0",
+                "--add", "GravitationalFieldController", "--field", "GravitationalFieldController.sphere1GO=earth" }).ToArray());
+            Assert.Equal(new Vector3(0, 9.81f, 0), Physics.gravity);
+
+            run.Input("drag earth 200 0");
+            var earth = GameObject.Find("earth").transform.position;
+            Assert.True(earth.x > 1);
+            Assert.Equal(earth.normalized * 9.81f, Physics.gravity);
+            Assert.Equal(earth, GameObject.Find("gravitationalField").transform.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A spring pulled by hand ---
+
+        [Fact]
+        public void SpringStretchesToTheHandThatPullsIt()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "HandPushController@hand", "--field", "HandPushController@hand.position=0,-1,0",
+                "--add", "ElasticityController", "--field", "ElasticityController.springBottomGO=hand" }).ToArray());
+            run.Input("frames 1");
+            Assert.Equal(1f, Added<ElasticityController>(run).transform.localScale.y, 3);
+
+            run.Input("drag hand 0 -200", "frames 1");
+            float hand = GameObject.Find("hand").transform.position.y;
+            Assert.True(hand < -2);
+            Assert.Equal(-hand, Added<ElasticityController>(run).transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- A damped wave drawn once the pulled mass is let go ---
+
+        [Fact]
+        public void DampedWaveStartsWhenThePulledMassIsReleased()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "UnityEngine.Rigidbody@mass", "--add", "ObjectPullControllerY@mass", "--add", "DeformSineWave" }).ToArray());
+            var line = Added<DeformSineWave>(run).GetComponent<LineRenderer>();
+            run.Input("frames 10");
+            Assert.False(line.enabled);
+
+            // Released, the wave restarts: 2 units/s at a point each 0.1 unit, the height decaying as e^(-0.1 t).
+            run.Input("drag mass 0 -100", "frames 30");
+            Assert.True(line.enabled);
+            Assert.InRange(line.positionCount, 9, 11);
+            Assert.True(Mathf.Abs(line.GetPosition(line.positionCount - 1).y) <= Mathf.Exp(-0.1f * 0.4f));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- The DNA helix and its camera ---
+
+        [Fact]
+        public void HelixCameraTurnsAroundTheHelixWithTheArrowKeys()
+        {
+            var run = Run.Start("--add", "DnaHelixGenerator", "--add", "Camera", "--field", "Camera.position=0,0,-10", "--add", "DBCameraController@Camera");
+            run.Input("key LeftArrow", "key LeftArrow", "key LeftArrow", "key RightArrow");
+            // Two frames' net turn at 20°/s about the vertical axis, at the same distance.
+            var camera = GameObject.Find("Camera").transform.position;
+            Assert.Equal(10f, camera.magnitude, 3);
+            Assert.Equal(-10f * Mathf.Sin(2 * 20f / 60f * Mathf.Deg2Rad), camera.x, 3);
+
+            // The strands stand opposite each other around the axis.
+            var helix = Added<DnaHelixGenerator>(run);
+            Assert.Equal(100, helix.strand1.positionCount);
+            Assert.Equal(-helix.strand1.GetPosition(7).x, helix.strand2.GetPosition(7).x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FerrimagnetPairsSetTheirSmallerHalfAgainstTheField()
+        {
+            var run = Run.Start("--add", "UnityEngine.Transform@northPole", "--field", "UnityEngine.Transform@northPole.position=-1,0,0",
+                "--add", "UnityEngine.Transform@southPole", "--field", "UnityEngine.Transform@southPole.position=50,0,0",
+                "--add", "BarMagnetField", "--field", "BarMagnetField.northPole=northPole", "--field", "BarMagnetField.southPole=southPole",
+                "--add", "MagneticMaterialResponse", "--field", "MagneticMaterialResponse.materialType=Ferrimagnetic", "--field", "MagneticMaterialResponse.magnet=BarMagnetField",
+                "--add", "DipolePairVisualizer", "--field", "DipolePairVisualizer.material=MagneticMaterialResponse", "--field", "DipolePairVisualizer.upArrows=up0", "--field", "DipolePairVisualizer.downArrows=down0");
+            run.Input("frames 2");
+
+            // The field runs along +x from the north pole: the larger arrow along it, the smaller against it.
+            var up = GameObject.Find("up0").transform;
+            var down = GameObject.Find("down0").transform;
+            Assert.Equal(1f, Vector3.Dot(up.forward, Vector3.right), 3);
+            Assert.Equal(-1f, Vector3.Dot(down.forward, Vector3.right), 3);
+            Assert.Equal(Vector3.one * 0.6f, down.localScale);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Small helpers of the labs' scenes ---
+
+        [Fact]
+        public void WobblingArrowTurnsTowardTheFieldOfTheCharge()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@plus",
+                "--add", "ForceFieldArrow", "--field", "ForceFieldArrow.charges=plus", "--field", "ForceFieldArrow.chargePolarity=true", "--field", "ForceFieldArrow.position=0,2,0",
+                "--add", "DirectionalWobbleRotator", "--field", "DirectionalWobbleRotator.directionSource=ForceFieldArrow");
+            var arrow = Added<DirectionalWobbleRotator>(run).transform;
+            float before = Vector3.Angle(arrow.forward, Vector3.up);
+            run.Input("frames 60");
+
+            // The field arrow points straight away from the charge; the wobbling one has swung toward it.
+            Assert.Equal(Vector3.up, Added<ForceFieldArrow>(run).GetDirection());
+            Assert.True(Vector3.Angle(arrow.forward, Vector3.up) < before - 10);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DragRotateTurnsTheModelWithinItsLimits()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "DragRotate" }).ToArray());
+            run.Input("drag DragRotate 30 0");
+            // Each frame turns −Δx × 20 × 1/60 degrees about y: 30 pixels give −10°.
+            Assert.Equal(350f, Added<DragRotate>(run).transform.localEulerAngles.y, 2);
+
+            run.Input("drag DragRotate 0 -300");
+            Assert.Equal(25f, Added<DragRotate>(run).transform.localEulerAngles.x, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DropSpawnerLetsADropFallEveryThreeSeconds()
+        {
+            var run = Run.Start("--add", "DropSpawner", "--field", "DropSpawner.position=0,5,0");
+            run.Input("frames 185");
+            Assert.Equal(2, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "Prefab(Clone)" && t.position == new Vector3(0, 5, 0)));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DynamicLineJoinsItsTwoMovingEnds()
+        {
+            var run = Run.Start("--add", "DynamicLineRender", "--field", "DynamicLineRender.lineRenderer=null",
+                "--add", "DisableToggleObjectBasedOnReferences", "--field", "DisableToggleObjectBasedOnReferences.targetObject=panel");
+            GameObject.Find("endPoint").transform.position = new Vector3(3, 4, 0);
+            run.Input("frames 1");
+            var line = Added<DynamicLineRender>(run).GetComponent<LineRenderer>();
+            Assert.Equal(new Vector3(3, 4, 0), line.GetPosition(1));
+            Assert.Equal(Vector3.zero, line.GetPosition(0));
+
+            // The panel is hidden while the helper stands, and shown again once it is switched off.
+            Assert.DoesNotContain("panel", run.Show());
+            Added<DisableToggleObjectBasedOnReferences>(run).enabled = false;
+            Assert.Contains("panel", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ShaderPotentialMapHandsTheChargesPlacesAndSignsToItsMaterial()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@plus", "--field", "UnityEngine.BoxCollider@plus.position=-2.5,0,0",
+                "--add", "UnityEngine.BoxCollider@minus", "--field", "UnityEngine.BoxCollider@minus.position=2.5,2.5,0",
+                "--add", "ForceFieldLineSpawner", "--field", "ForceFieldLineSpawner.charges=plus,minus", "--field", "ForceFieldLineSpawner.chargePolarity=true,false",
+                "--add", "UnityEngine.LineRenderer@linePrefab", "--add", "UnityEngine.MeshRenderer@panel", "--add", "ElectricPotentialMap@panel", "--field", "ElectricPotentialMap@panel.fieldSpawner=ForceFieldLineSpawner",
+                "--field", "ElectricPotentialMap@panel.chargeSigns=1,-1");
+            run.Input("frames 1");
+            var material = GameObject.Find("panel").GetComponent<Renderer>().material;
+            Assert.Equal(2f, material.GetFloat("_ChargeCount"));
+            // Each charge is a texel: its place across the 5-unit panel, and its sign in blue.
+            var charges = (Texture2D)typeof(ElectricPotentialMap).GetField("chargeTex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameObject.Find("panel").GetComponent<ElectricPotentialMap>());
+            Assert.Equal(new Color32(0, 128, 255, 255), (Color32)charges.GetPixel(0, 0));
+            Assert.Equal(new Color32(255, 255, 0, 255), (Color32)charges.GetPixel(1, 0));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FollowersKeepTheirOffsetAndTheBeamReachesTheMass()
+        {
+            var run = Run.Start("--add", "UnityEngine.SphereCollider@mass", "--add", "FollowWithOffsets", "--field", "FollowWithOffsets.target=mass",
+                "--field", "FollowWithOffsets.position=1,2,0", "--field", "FollowWithOffsets.followY=false",
+                "--add", "EnergyVisualizer", "--field", "EnergyVisualizer.massObject=mass", "--add", "FPSCount", "--add", "FPSDISPLAY");
+            GameObject.Find("mass").transform.position = new Vector3(5, 5, 5);
+            run.Input("frames 60");
+            Assert.Equal(new Vector3(6, 2, 5), Added<FollowWithOffsets>(run).transform.position);
+            Assert.Equal(new Vector3(5, 5, 5), Added<EnergyVisualizer>(run).energyBeam.GetPosition(1));
+            Assert.Matches("^6[01] FPS$", Added<FPSCount>(run).fpsText.text);
+            Assert.Matches("^FPS: 6[01]$", Added<FPSDISPLAY>(run).fpsText.text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FieldArrowTurnsWhenTheChargeIsDraggedPastIt()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "UnityEngine.BoxCollider@plus", "--add", "Utilities.ObjectDragController@plus", "--field", "Utilities.ObjectDragController@plus.mainCamera=Camera",
+                "--add", "FroceArrowPoint", "--field", "FroceArrowPoint.charges=plus", "--field", "FroceArrowPoint.position=1,0,0" }).ToArray());
+            run.Input("frames 1");
+            var arrow = Added<FroceArrowPoint>(run);
+            Assert.Equal(Vector3.right, arrow.CurrentFieldDirection);
+
+            run.Input("drag plus 800 0", "frames 30");
+            Assert.True(GameObject.Find("plus").transform.position.x > 1);
+            Assert.Equal(Vector3.left, arrow.CurrentFieldDirection);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GridsLayTheirBubblesAndDashes()
+        {
+            var run = Run.Start("--add", "GridPositionMover", "--add", "HyphenedGrid", "--field", "HyphenedGrid.xMax=2");
+            Assert.Equal(16, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "gridObject(Clone)"));
+            Assert.NotNull(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).FirstOrDefault(t => t.name == "gridObject(Clone)" && t.position == new Vector3(4.5f, 4.5f, 0)));
+            // Three vertical dashes from x = 0 to 2 zig-zagging, then three rows from y = 1 down to -1.
+            var line = Added<HyphenedGrid>(run).lineRenderer;
+            Assert.Equal(12, line.positionCount);
+            Assert.Equal(new Vector3(1, 1, 0), line.GetPosition(2));
+            Assert.Equal(new Vector3(-2, 0, 0), line.GetPosition(8));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- The lens scene built in code ---
+
+        [Fact]
+        public void LensSceneSetupBuildsAConvergingOrDivergingLens()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "ExampleSceneSetup" }).ToArray());
+            run.Input("frames 2");
+            // A thin lens of n = 1.5 and radii ±0.5: f = 1 / ((n − 1)(1/R1 − 1/R2)) = 0.5.
+            var lens = GameObject.Find("OpticalLens").GetComponent<LensModel>();
+            Assert.Equal(0.5f, lens.FocalLength, 3);
+            Assert.True(Camera.main.orthographic);
+            Assert.Contains("preset: BasicConvergingLens", run.Output);
+
+            run = Run.Start("--add", "ExampleSceneSetup", "--field", "ExampleSceneSetup.preset=StrongDivergingLens");
+            run.Input("frames 2");
+            Assert.True(GameObject.Find("OpticalLens").GetComponent<LensModel>().FocalLength < 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Daughter strands emitted as the fork scrolls ---
+
+        [Fact]
+        public void DaughterPairsAreEmittedEachSpacingOfScrolledStrand()
+        {
+            var run = Run.Start("--add", "ReplicationConveyor", "--add", "DaughterPairEmitter", "--field", "DaughterPairEmitter.m_Conveyor=ReplicationConveyor",
+                "--field", "DaughterPairEmitter.m_Pool=pair0,pair1,pair2", "--field", "DaughterPairEmitter.m_OkazakiPool=null");
+            var pool = GameObject.Find("DaughterPairEmitter").GetComponentsInChildren<ScrollingPair>(true);
+            // The fork scrolls 0.3 a second and a pair leaves each 0.12: the first at once, the second 0.4 s on.
+            run.Input("frames 20");
+            Assert.Equal(new[] { true, false, false }, pool.Select(p => p.IsActive));
+            run.Input("frames 10");
+            Assert.Equal(new[] { true, true, false }, pool.Select(p => p.IsActive));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeatingGraphLabelsItsAxesFromItsRange()
+        {
+            var run = Run.Start("--add", "UnityEngine.Canvas", "--add", "Canvas/GraphPlotter", "--field", "GraphPlotter.maxTime=60", "--field", "GraphPlotter.maxTemp=100");
+            var labels = run.Show("GraphPlotter");
+            Assert.Contains("lbl text=\"30s\"", labels);
+            Assert.Contains("lbl text=\"60s\"", labels);
+            Assert.Contains("lbl text=\"100°C\"", labels);
+            Assert.DoesNotContain("120°C", labels);
+            Assert.Contains("Melting", labels);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Newton's law of gravitation ---
+
+        [Fact]
+        public void GravitationalForceFollowsTheMassesAndTheInverseSquareOfDistance()
+        {
+            const string G = "GravityLabManager";
+            var run = Run.Start("--add", G, "--field", G + ".m1Slider.maxValue=1000", "--field", G + ".m2Slider.maxValue=1000",
+                "--field", G + ".dSlider.minValue=1", "--field", G + ".dSlider.maxValue=20", "--field", G + ".MSlider.maxValue=100", "--field", G + ".RSlider.maxValue=100",
+                "--field", G + ".hSlider.maxValue=20000", "--field", G + ".orbitView=null", "--field", G + ".appleView=null", "--field", G + ".graphView=null");
+            Assert.Contains("F = <b>3.707×10⁻⁸ N</b>", run.Show("workText"));
+
+            // Twice the distance, a quarter of the force; unreadable text keeps the mass.
+            run.Input("type dInput 12", "type m1Input abc");
+            Assert.Contains("text=\"9.268×10⁻⁹ N\"", run.Show("bigValue"));
+            Assert.Contains("[input \"100\"]", run.Show("m1Input"));
+            run.Input("set m2Slider 400");
+            Assert.Contains("(6.673×10⁻¹¹ × 100 × 400) / 12²", run.Show("workText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GravitySimComputesTheForceBetweenDraggedBodiesAndGAtAHeight()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "GravitySim", "--field", "GravitySim.modeDropdown.options=Objects,Planet" }).ToArray());
+            // Two bodies of radius 0.35 can't come closer than 0.72 m between centres.
+            Assert.Contains("d (center-to-center) = 0.72 m", run.Show("objectResultText"));
+
+            run.Input("type m1Input 1000", "type dInput 2");
+            Assert.Contains("F = 1.669E-7 N", run.Show("objectResultText"));
+            // Dragged away, the body sets the distance.
+            run.Input("drag body2 200 0");
+            float d = GameObject.Find("body2").transform.position.x - GameObject.Find("body1").transform.position.x;
+            Assert.Contains($"d (center-to-center) = {d:F2} m", run.Show("objectResultText"));
+
+            // One Earth radius up, g falls to a quarter.
+            run.Input("set modeDropdown Planet", "type heightInput 6371000");
+            Assert.Contains("g = 2.4550 m/s²  (g/g₀ = 0.250)", run.Show("planetResultText"));
+            Assert.DoesNotContain("objectModeUIRoot", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Heat engine efficiency ---
+
+        [Fact]
+        public void HeatEngineEfficiencyIsOneLessTheRatioOfHeats()
+        {
+            var run = Run.Start("--add", "HeatEngineEfficiency");
+            run.Input("type q1InputField 1000", "type q2InputField 600");
+            Assert.Contains("text=\"40.00\"", run.Show("result"));
+            run.Input("type q2InputField lots");
+            Assert.Contains("Invalid Input for Q<sub>2</sub>", run.Show("result"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- The Fahrenheit thermometer ---
+
+        [Fact]
+        public void FahrenheitThermometerRisesAsItIsDraggedUp()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "FahrenheitScale" }).ToArray());
+            var scale = Added<FahrenheitScale>(run);
+            // A column at scale 1 of 2 stands at 671 / 2 − 459 °F.
+            Assert.Equal(-123.5f, scale.temperature, 2);
+            run.Input("drag FahrenheitScale 0 100", "frames 1");
+            Assert.Equal(-113.5f, scale.temperature, 2);
+            Assert.Equal((-113.5f + 459) * 2 / 671f, scale.scale.transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- g from a simple pendulum carried up ---
+
+        [Fact]
+        public void PendulumCarriedUpFindsASmallerGAndALongerPeriod()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Dragger@pendulum",
+                "--add", "DeterminationOfGBySimplePendulum", "--field", "DeterminationOfGBySimplePendulum.simplePendulum=pendulum" }).ToArray());
+            // At the start one band (of 12.25 / 3) above the foot: g = 9.81 − 0.01.
+            Assert.Contains("(g) = 9.80", run.Show("gText"));
+
+            run.Input("drag pendulum 0 400");
+            float y = GameObject.Find("pendulum").transform.position.y;
+            float g = 9.81f - 0.01f * Mathf.Floor((y + 4.25f) / (12.25f / 3));
+            Assert.Contains($"(g) = {g:F2}", run.Show("gText"));
+            Assert.Contains($"(T) = {2 * Mathf.PI / Mathf.Sqrt(g):F4}", run.Show("TText"));
+            Assert.NotEqual(9.80f, g, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GoldFoilIsLaidAsAGridAndTheEarthSinksSteadily()
+        {
+            var run = Run.Start("--add", "GoldFoilGenerator", "--field", "GoldFoilGenerator.rows=2", "--field", "GoldFoilGenerator.cols=3",
+                "--add", "EarthMoveDown", "--add", "DemoSceneController");
+            run.Input("frames 60");
+            // Six nuclei centred on the foil, 0.8 apart.
+            var nuclei = Added<GoldFoilGenerator>(run).GetComponentsInChildren<Transform>().Where(t => t.name == "nucleusPrefab(Clone)").Select(t => t.localPosition).ToList();
+            Assert.Equal(6, nuclei.Count);
+            Assert.Contains(new Vector3(-0.8f, -0.4f, 0), nuclei);
+            Assert.Contains(new Vector3(0.8f, 0.4f, 0), nuclei);
+            // 0.2 units a second.
+            Assert.InRange(Added<EarthMoveDown>(run).transform.position.y, -0.22f, -0.19f);
+            // The demo scene starts with its close button hidden.
+            Assert.DoesNotContain("closeBtn", run.Show("DemoSceneController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquipartitionAtomsGoToTheirPlacesThenStartOver()
+        {
+            var run = Run.Start("--add", "UnityEngine.BoxCollider@place0", "--field", "UnityEngine.BoxCollider@place0.position=1,0,0",
+                "--add", "EquipartitionController", "--field", "EquipartitionController.atomTransform=atom0", "--field", "EquipartitionController.targetTransform=place0");
+            var atom = GameObject.Find("atom0").transform;
+            // At 5 units a second the atom reaches its place in about twelve frames and waits there.
+            run.Input("frames 20");
+            Assert.True(Vector3.Distance(atom.position, new Vector3(1, 0, 0)) < 0.1f);
+            // After a second beside it, every atom goes back to the start.
+            bool restarted = false;
+            for (int i = 0; i < 70 && !restarted; i++) { run.Input("frames 1"); restarted = atom.position.x < 0.2f; }
+            Assert.True(restarted);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectronBeamIsSteeredToTheAnodeAndNarrowsNearIt()
+        {
+            var run = Run.Start("--add", "ElectronBeamFocuser", "--field", "ElectronBeamFocuser.anodeTarget.position=0,3,0");
+            // Electrons that the gun's particle system sends out.
+            var beam = Added<ElectronBeamFocuser>(run).GetComponent<ParticleSystem>();
+            beam.Emit(3);
+            run.Input("frames 1");
+
+            var electrons = new ParticleSystem.Particle[3];
+            Assert.Equal(3, beam.GetParticles(electrons));
+            // 3 units away (past 2), each heads for the anode at 10 units/s with the smallest size.
+            Assert.All(electrons, e => Assert.Equal(new Vector3(0, 10, 0), e.velocity));
+            Assert.All(electrons, e => Assert.Equal(0.02f, e.startSize, 4));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SceneButtonDownloadsAndOpensItsAddressableScene()
+        {
+            var run = Run.Start("--add", "ExampleTest", "--field", "ExampleTest.buttonList=b0,b1",
+                "--field", "ExampleTest.sceneList[0].m_AssetGUID=Assets/Scenes/Lab1.unity", "--field", "ExampleTest.sceneList[1].m_AssetGUID=Assets/Scenes/Lab2.unity");
+            run.Input("click b1", "frames 5");
+            Assert.Equal("Lab2", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
