@@ -416,7 +416,8 @@ namespace Player
         // camera sees it: down one frame, up the next.
         private static void WorldPress(GameObject target)
         {
-            InputState.PointerPosition = Camera.main.WorldToScreenPoint(target.transform.position);
+            // The pointer came to the object before it was pressed: no move of the mouse axes.
+            InputState.PointerPosition = InputState.LastPointer = Camera.main.WorldToScreenPoint(target.transform.position);
             Engine.PressKey(KeyCode.Mouse0);
             Engine.Step(2);
         }
@@ -459,7 +460,7 @@ namespace Player
             const int steps = 5;
             var camera = Camera.main;
             var start = camera != null ? camera.WorldToScreenPoint(target.transform.position) : target.transform.position;
-            InputState.PointerPosition = start;
+            InputState.PointerPosition = InputState.LastPointer = start;
             Engine.PressKey(KeyCode.Mouse0);
             InputState.Hold(KeyCode.Mouse0);
             target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);

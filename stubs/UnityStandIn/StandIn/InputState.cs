@@ -12,13 +12,15 @@ namespace UnityStandIn
         internal static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
         /// <summary>The pointer's position in screen pixels.</summary>
         public static Vector3 PointerPosition;
+        /// <summary>Where the pointer was at the end of the last frame: the mouse axes read the move since.</summary>
+        public static Vector3 LastPointer;
 
         /// <summary>Keys (a mouse button in a drag) that stay held from frame to frame until released.</summary>
         private static readonly HashSet<KeyCode> Holding = new HashSet<KeyCode>(), Released = new HashSet<KeyCode>();
         public static void Hold(KeyCode key) => Holding.Add(key);
         public static void Release(KeyCode key) { if (Holding.Remove(key)) Released.Add(key); }
 
-        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); Holding.Clear(); Released.Clear(); PointerPosition = Vector3.zero; }
+        internal static void Clear() { Queued.Clear(); Down.Clear(); Held.Clear(); Up.Clear(); Holding.Clear(); Released.Clear(); PointerPosition = LastPointer = Vector3.zero; }
         internal static void Press(KeyCode key) => Queued.Add(key);
 
         // A key given by the Player is down for one frame and up the frame after.
@@ -37,6 +39,7 @@ namespace UnityStandIn
             Up.UnionWith(Held);
             Up.ExceptWith(Holding);
             Held.Clear();
+            LastPointer = PointerPosition;
         }
     }
 }

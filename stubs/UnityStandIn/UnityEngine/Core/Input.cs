@@ -39,7 +39,9 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => 0f;
+        // The mouse axes: the pointer's move since the last frame, at Unity's default sensitivity (0.1 a pixel).
+        public static float GetAxis(string axisName) => axisName == "Mouse X" ? (InputState.PointerPosition.x - InputState.LastPointer.x) * 0.1f
+            : axisName == "Mouse Y" ? (InputState.PointerPosition.y - InputState.LastPointer.y) * 0.1f : 0f;
         public static float GetAxisRaw(string axisName) => 0f;
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
