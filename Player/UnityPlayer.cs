@@ -245,8 +245,9 @@ namespace Player
         }
 
         // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
+        // (TextMeshPro, the world's text, is no sign of UI.)
         private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
-            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro");
+            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro" && f.FieldType != typeof(TextMeshPro));
 
         private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
         {
