@@ -313,6 +313,7 @@ namespace Player
                 {
                     case "click": if (ViewElement(words[1]) is UIE.VisualElement element) ClickElement(element); else Click(Find(words[1])); break;
                     case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3])); break;
+                    case "hover": Hover(Find(words[1])); break;
                     case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "set": if (ViewElement(words[1]) is UIE.VisualElement control) SetElement(control, string.Join(" ", words.Skip(2))); else Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "key": Engine.PressKey(Key(words[1])); break;
@@ -411,6 +412,16 @@ namespace Player
             if (clickTarget == null && !(target.transform is RectTransform) && Camera.main != null) { WorldPress(target); return; }
             if (clickTarget == null) throw new PlayerInputException(target.name + " takes no click");
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // The pointer moves onto a world object: Unity's OnMouseEnter for it, OnMouseExit for the one it leaves.
+        private GameObject _hovered;
+        private void Hover(GameObject target)
+        {
+            if (_hovered != null && _hovered != target) _hovered.SendMessage("OnMouseExit", SendMessageOptions.DontRequireReceiver);
+            if (Camera.main != null) InputState.PointerPosition = InputState.LastPointer = Camera.main.WorldToScreenPoint(target.transform.position);
+            if (_hovered != target) target.SendMessage("OnMouseEnter", SendMessageOptions.DontRequireReceiver);
+            _hovered = target;
         }
 
         // A world object that a script finds itself (mouse button 0 polled at the pointer) is pressed where the
