@@ -247,8 +247,9 @@ namespace Player
         }
 
         // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
+        // (TextMeshPro, the world's text, is no sign of UI.)
         private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
-            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro");
+            f.FieldType == typeof(RectTransform) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro" && f.FieldType != typeof(TextMeshPro));
 
         private static readonly Dictionary<Type, Type> Defaults = new Dictionary<Type, Type>
         {
@@ -316,6 +317,7 @@ namespace Player
                 {
                     case "click": if (ViewElement(words[1]) is UIE.VisualElement element) ClickElement(element); else Click(Find(words[1])); break;
                     case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3]), words.Count > 4 ? int.Parse(words[4], CultureInfo.InvariantCulture) : -1); break;
+                    case "hover": Hover(Find(words[1])); break;
                     case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "set": if (ViewElement(words[1]) is UIE.VisualElement control) SetElement(control, string.Join(" ", words.Skip(2))); else Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "key": Engine.PressKey(Key(words[1])); break;
@@ -416,11 +418,22 @@ namespace Player
             ExecuteEvents.Execute(clickTarget, data, ExecuteEvents.pointerClickHandler);
         }
 
+        // The pointer moves onto a world object: Unity's OnMouseEnter for it, OnMouseExit for the one it leaves.
+        private GameObject _hovered;
+        private void Hover(GameObject target)
+        {
+            if (_hovered != null && _hovered != target) _hovered.SendMessage("OnMouseExit", SendMessageOptions.DontRequireReceiver);
+            if (Camera.main != null) InputState.Place(Camera.main.WorldToScreenPoint(target.transform.position));
+            if (_hovered != target) target.SendMessage("OnMouseEnter", SendMessageOptions.DontRequireReceiver);
+            _hovered = target;
+        }
+
         // A world object that a script finds itself (mouse button 0 polled at the pointer) is pressed where the
         // camera sees it: down one frame, up the next.
         private static void WorldPress(GameObject target)
         {
-            InputState.PointerPosition = Camera.main.WorldToScreenPoint(target.transform.position);
+            // The pointer came to the object before it was pressed: no move of the mouse axes.
+            InputState.Place(Camera.main.WorldToScreenPoint(target.transform.position));
             Engine.PressKey(KeyCode.Mouse0);
             Engine.Step(2);
         }
