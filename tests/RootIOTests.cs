@@ -624,5 +624,36 @@ namespace Tests
             Assert.Equal(new[] { 0f, 1080f, 0f }, Position(run.Show("Lens")));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void IdealGasButtonsReleaseGasAndHoldAQuantityConstant()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "DragPositionControl@pump", "--add", "PumpHandle@pump",
+                "--add", "DragPositionControl@tempGrip", "--add", "TemperatureController", "--field", "TemperatureController.tempControl=tempGrip",
+                "--add", "DragPositionControl@grip", "--add", "VolumeHandle", "--field", "VolumeHandle.handle=grip", "--field", "VolumeHandle.positionControl=grip",
+                "--add", "UnityEngine.Rigidbody2D@heavyGas", "--add", "UnityEngine.CircleCollider2D@heavyGas", "--add", "GasItem@heavyGas",
+                "--add", "GasProperties", "--field", "GasProperties.heavyGasItem=heavyGas", "--field", "GasProperties.gasHandle=pump",
+                "--field", "GasProperties.temperatureController=TemperatureController", "--field", "GasProperties.volumeHandle=VolumeHandle",
+                "--field", "GasProperties.volumeRightSidePosition.position=10,0,0",
+                "--add", "IdealGasController", "--field", "IdealGasController.gasProperties=GasProperties", "--field", "IdealGasController.volumeHandle=VolumeHandle",
+                "--field", "IdealGasController.temperatureHandle=TemperatureController");
+            var lab = (IdealGasController)run.Player.Added["IdealGasController"];
+            run.Input("frames 2");
+            var molecules = UnityEngine.GameObject.Find("moleculesParent").transform;
+            int before = molecules.childCount;
+            // The lab's buttons, as the scene wires them; each release runs its loop count + 1 times.
+            lab.IncrementHeavyGasBy50();
+            lab.IncrementHeavyGasBy1();
+            run.Input("frames 1");
+            Assert.Equal(before + 53, molecules.childCount);
+            lab.SetVolumeConstant();
+            run.Input("frames 1");
+            Assert.DoesNotContain("VolumeHandle", run.Show());
+            lab.SetNothingConstant();
+            run.Input("frames 1");
+            Assert.Contains("VolumeHandle", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
