@@ -1844,5 +1844,32 @@ namespace Tests
             Assert.Equal(CameraClearFlags.SolidColor, Camera.main.clearFlags);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheComptonPhotonScattersAtItsAngleWithTheComptonShiftAndRecoil()
+        {
+            var args = new List<string>(MainCamera) { "--add", "ComptonEffectSimulator", "--add", "LineRenderer@Photon",
+                "--add", "PhotonWaveCompton@Photon", "--add", "MeshRenderer@Electron", "--add", "ComptonElectron@Electron",
+                "--field", "ComptonEffectSimulator.photonWavePrefab=Photon", "--field", "ComptonEffectSimulator.electronPrefab=Electron",
+                "--field", "ComptonEffectSimulator.startDelay=0", "--field", "ComptonEffectSimulator.scatteringAngle=60" };
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 150");
+
+            // 5 units at 2 a second: the photon reaches the electron after about 2.25 s and scatters at 60 degrees.
+            Assert.Contains("Angle Text text=\"φ = 60.0°\"", run.Show("Angle Indicator"));
+            var simulator = Added<ComptonEffectSimulator>(run).transform;
+            var scattered = simulator.Find("Scattered Photon").localPosition;
+            Assert.Equal(Mathf.Tan(60f * Mathf.Deg2Rad), scattered.y / scattered.x, 2);
+            // 100 keV at 60 degrees: E' = 100 / (1 + 100/511 x 0.5) = 91.09 keV; the electron takes
+            // the momentum left, (100 - E' cos 60, -E' sin 60).
+            float after = 100f / (1f + 100f / 511f * 0.5f);
+            Transform electron = null;
+            foreach (Transform child in simulator)
+                if (child.name == "Electron" && child.gameObject.GetComponent<ComptonElectron>() != null && child.localPosition != Vector3.zero)
+                    electron = child;
+            Assert.NotNull(electron);
+            Assert.Equal((100f - after * 0.5f) / (-after * Mathf.Sin(60f * Mathf.Deg2Rad)), electron.localPosition.x / electron.localPosition.y, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
