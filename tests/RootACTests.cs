@@ -1871,5 +1871,22 @@ namespace Tests
             Assert.Equal((100f - after * 0.5f) / (-after * Mathf.Sin(60f * Mathf.Deg2Rad)), electron.localPosition.x / electron.localPosition.y, 2);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheBilliardBoardsCueFollowsTheMouseAndAResetMakesAFreshBoard()
+        {
+            var args = new List<string>(MainCamera) { "--add", "CueController@Board/Cue", "--add", "BilliardController",
+                "--field", "BilliardController.bilardoPrefab=Board" };
+            var run = Run.Start(args.ToArray());
+            run.Input("drag \"Board(Clone)/Cue\" 50 0");
+
+            // 50 pixels to the right pull the cue back along its forward axis at 5 units a pixel-second.
+            var cue = GameObject.Find("Board(Clone)/Cue").transform;
+            Near(new Vector3(0, 0, -50f * 5f / 60f), cue.position);
+            Added<BilliardController>(run).reset = true;
+            run.Input("frames 2");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.Show(), "^Board\\(Clone\\)", System.Text.RegularExpressions.RegexOptions.Multiline));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
