@@ -1888,5 +1888,34 @@ namespace Tests
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.Show(), "^Board\\(Clone\\)", System.Text.RegularExpressions.RegexOptions.Multiline));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheAppleFallsFromTheDropHeightLandsAndPlayStartsItAgain()
+        {
+            var run = Run.Start("--add", "GravityLabManager", "--field", "GravityLabManager.orbitView=null", "--field", "GravityLabManager.appleView=null",
+                "--field", "GravityLabManager.MSlider.maxValue=100", "--field", "GravityLabManager.RSlider.maxValue=100",
+                "--field", "GravityLabManager.hSlider.maxValue=10000", "--add", "PhysicsSim.LabModeUIController",
+                "--field", "PhysicsSim.LabModeUIController.lab=GravityLabManager", "--add", "AppleFallView", "--field", "AppleFallView.lab=GravityLabManager");
+            var lab = Added<GravityLabManager>(run);
+            var view = Added<AppleFallView>(run);
+            lab.appleView = view;
+            run.Input("click gravityModeBtn");
+
+            // h = 3000 km of 6400 gives a drop of 4.5 x 3000/6400 above the surface at -1.2.
+            float top = -1.2f + 4.5f * 3000f / 6400f;
+            Assert.Equal(top, view.apple.position.y, 3);
+            run.Input("click playBtn", "frames 5");
+            Assert.InRange(view.apple.position.y, -1.05f, top - 0.1f);
+            run.Input("frames 30");
+            Assert.True(view.Landed);
+            Assert.False(lab.playing);
+            Assert.Equal(-1.05f, view.apple.position.y, 3);
+
+            run.Input("click playBtn");
+            Assert.False(view.Landed);
+            Assert.True(lab.playing);
+            Assert.InRange(view.apple.position.y, top - 0.1f, top);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
