@@ -1917,5 +1917,44 @@ namespace Tests
             Assert.InRange(view.apple.position.y, top - 0.1f, top);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheTrainLabsCamerasFollowTheTrainsAndItsBallsDrawGravityAndThePseudoForce()
+        {
+            var run = Run.Start("--add", "Rigidbody@LeftTrain", "--add", "TrainController@LeftTrain", "--add", "Rigidbody@RightTrain",
+                "--add", "TrainController@RightTrain", "--field", "TrainController@RightTrain.trainType=NonInertial",
+                "--add", "Rigidbody@LeftTrain/LeftBall", "--add", "BallController2@LeftTrain/LeftBall",
+                "--add", "Rigidbody@RightTrain/RightBall", "--add", "BallController2@RightTrain/RightBall", "--add", "CameraControllers2",
+                "--add", "SimulationController2", "--field", "SimulationController2.leftTrain=LeftTrain", "--field", "SimulationController2.rightTrain=RightTrain",
+                "--field", "SimulationController2.leftBall=LeftBall", "--field", "SimulationController2.rightBall=RightBall",
+                "--field", "SimulationController2.cameraController=CameraControllers2");
+            var simulation = Added<SimulationController2>(run);
+            foreach (var train in new[] { simulation.leftTrain, simulation.rightTrain })
+                train.SetLabels(new UnityEngine.UIElements.Label(), new UnityEngine.UIElements.Label(), new UnityEngine.UIElements.Label());
+            simulation.StartSimulationAndDropBalls();
+            run.Input("frames 60");
+
+            // Each outside camera closes on its train from 10 back, pitched 30 degrees, and 5 up.
+            var cameras = simulation.cameraController;
+            var offset = new Vector3(0, 5f + 10f * Mathf.Sin(30f * Mathf.Deg2Rad), -10f * Mathf.Cos(30f * Mathf.Deg2Rad));
+            var camera = cameras.leftExternalCamera.transform;
+            Assert.Equal(offset.y, camera.position.y, 1);
+            Assert.InRange(camera.position.z - simulation.leftTrain.transform.position.z, offset.z - 1.5f, offset.z);
+            Near((simulation.leftTrain.transform.position - camera.position).normalized, camera.forward);
+            Assert.True(simulation.leftTrain.transform.position.z > 4f);
+            // Gravity m g x 0.1 down; in the accelerating train, the pseudo-force -m a x 0.1 along the ball's forward axis.
+            var gravity = simulation.rightBall.transform.Find("GravityVector").GetComponent<LineRenderer>();
+            var pseudo = simulation.rightBall.transform.Find("PseudoForceVector").GetComponent<LineRenderer>();
+            Near(Physics.gravity * 0.1f, gravity.GetPosition(1));
+            Near(new Vector3(0, 0, -0.2f), pseudo.GetPosition(1));
+            Assert.Equal(0, simulation.leftBall.transform.Find("PseudoForceVector").GetComponent<LineRenderer>().positionCount);
+
+            simulation.SetCameraView(true);
+            simulation.SetForceVectorsVisibility(false);
+            Assert.True(cameras.leftInternalCamera.gameObject.activeSelf);
+            Assert.False(cameras.rightExternalCamera.gameObject.activeSelf);
+            Assert.Equal(0, gravity.positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
