@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using BIO_CHA_3;
@@ -1954,6 +1955,52 @@ namespace Tests
             Assert.True(cameras.leftInternalCamera.gameObject.activeSelf);
             Assert.False(cameras.rightExternalCamera.gameObject.activeSelf);
             Assert.Equal(0, gravity.positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A chapter screen (PhysChapter view) of COUNT sections s0.. under MANAGER, with what MORE adds, as RootPRTests
+        // starts one; Tab(n) clicks the nth section's button.
+        static Run Chapter(string manager, int count, params string[] more)
+        {
+            string sections = string.Join(",", System.Linq.Enumerable.Range(0, count).Select(i => "s" + i)), names = sections.ToUpperInvariant();
+            var args = new List<string>(MainCamera) { "--add", "ChapterAPIManager", "--field", "ChapterAPIManager.pdfDynamicSetup=null",
+                "--field", "BottomTabController.chapterAPIManager=ChapterAPIManager", "--field", manager + ".chapterAPIManager=ChapterAPIManager",
+                "--add", "Script.Audio.AudioManager", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysChapter",
+                "--add", "PhysSSCHSCChapterManager@UIDocument", "--field", "PhysSSCHSCChapterManager.m_SectionList=" + names,
+                "--field", "PhysSSCHSCChapterManager.contentSections=" + sections, "--add", manager + "@UIDocument",
+                "--field", manager + ".sectionNames=" + names, "--field", manager + ".contentSections=" + sections,
+                "--field", manager + ".PhysSSCHSCChapterManager=null" };
+            args.AddRange(more);
+            args.AddRange(new[] { "--add", "BottomTabController" });
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 2");
+            return run;
+        }
+
+        static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
+
+        [Fact]
+        public void TheBondingSectionShowsOneBondAtATimeAndLeavesThePeriodicTable()
+        {
+            var run = Chapter("PhysHscPart1Ch7UIDocManager", 14, "--add", "BondingSectionController@s2",
+                "--field", "BondingSectionController.periodicTableSceneName=PeriodicTable", "--field", "BondingSectionController.metallicBondDefinition=Metal",
+                "--field", "BondingSectionController.ionicBondController=null", "--field", "BondingSectionController.covalentBondController=null");
+            run.Input(Tab(3));
+            Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName("PeriodicTable").isLoaded);
+            Assert.Equal(61f, Camera.main.fieldOfView);
+
+            run.Input("click metallicBondButton", "frames 2");
+            string section = run.Show("s2");
+            Assert.Contains("metallicBondGO", section);
+            Assert.DoesNotContain("ionicBondGO", section);
+            Assert.Contains("definitionLabel text=\"Metal\"", run.Show("UIDocument"));
+            Assert.True(Camera.main.orthographic);
+            Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("PeriodicTable").isLoaded);
+
+            run.Input("click ionicBondButton");
+            Assert.Contains("ionicBondGO", run.Show("s2"));
+            Assert.DoesNotContain("metallicBondGO", run.Show("s2"));
+            Assert.False(Camera.main.orthographic);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
