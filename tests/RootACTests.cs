@@ -2003,5 +2003,31 @@ namespace Tests
             Assert.False(Camera.main.orthographic);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheCollisionSectionsOneButtonStartsPausesAndResumesItsTimeline()
+        {
+            var run = Chapter("PhysHscPart1Ch4UIDocManager", 10, "--add", "CollisionController@s8",
+                "--field", "CollisionController.impulseOfForceDefinition=Impulse");
+            run.Input(Tab(9), "click startCarButton");
+            var director = Object.FindFirstObjectByType<CollisionController>().director;
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            Assert.Contains("startCarButton [button] text=\"Pause\"", run.Show("UIDocument"));
+
+            run.Input("click startCarButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            Assert.Contains("startCarButton [button] text=\"Resume\"", run.Show("UIDocument"));
+            run.Input("click startCarButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+
+            // Reset rewinds and stops; the button offers Start again.
+            run.Input("click resetButton", "click impulseOfForceButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            Assert.Equal(0d, director.time);
+            var view = run.Show("UIDocument");
+            Assert.Contains("startCarButton [button] text=\"Start\"", view);
+            Assert.Contains("definitionLabel text=\"Impulse\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
