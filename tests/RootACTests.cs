@@ -2029,5 +2029,40 @@ namespace Tests
             Assert.Contains("definitionLabel text=\"Impulse\"", view);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheDrawingToolButtonsShowOneToolAndASecondClickHidesIt()
+        {
+            var run = Run.Start("--add", "Drawing.ToggleSystem", "--field", "Drawing.ToggleSystem.buttons=B0,B1",
+                "--field", "Drawing.ToggleSystem.gameObjects=Pen,Eraser");
+            Assert.DoesNotContain("Pen", run.Show("ToggleSystem"));
+
+            run.Input("click B1", "click B0");
+            string shown = run.Show("ToggleSystem");
+            Assert.Contains("Pen", shown);
+            Assert.DoesNotContain("Eraser", shown);
+            run.Input("click B0");
+            Assert.DoesNotContain("Pen", run.Show("ToggleSystem"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheWavefrontSectionsSlidersAndStopButtonReachTheWaveShader()
+        {
+            var run = Chapter("PhysHSCPart2Ch7UIDocManager", 12, "--add", "Sec4WaveandWavefrontController@s3");
+            run.Input(Tab(4), "set variableSliderR2 1.5", "set variableSliderR 0.4", "frames 1");
+            var material = Object.FindFirstObjectByType<CircularWaveController>().waveMaterial;
+            Assert.Equal(1.5f, material.GetFloat("_Amplitude"));
+            Assert.Equal(0.4f, material.GetFloat("_RingStart"));
+            Assert.Equal(2f, material.GetFloat("_Speed"));
+
+            // The wave runs as the section opens: its button stops it, and the shader's speed drops to 0.
+            run.Input("click startButton", "frames 1");
+            Assert.Equal(0f, material.GetFloat("_Speed"));
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            run.Input("click startButton", "frames 1");
+            Assert.Equal(2f, material.GetFloat("_Speed"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
