@@ -2064,5 +2064,39 @@ namespace Tests
             Assert.Equal(2f, material.GetFloat("_Speed"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ALaunchedAlphaParticleRisesAtItsSpeedAndVanishesAtItsHeight()
+        {
+            var run = Run.Start("--add", "AlphaParticle", "--field", "AlphaParticle.started=true", "--field", "AlphaParticle.moveSpeed=3");
+            var particle = Added<AlphaParticle>(run);
+            run.Input("frames 60");
+            Assert.InRange(particle.transform.position.y, 2.9f, 3.1f);
+
+            // Past y = 6 it is put away.
+            run.Input("frames 62");
+            Assert.False(particle.gameObject.activeSelf);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AtomsVibrateAndJitterWithinTheirBoundsAboutTheirPlace()
+        {
+            var run = Run.Start("--add", "AtomVibration", "--field", "AtomVibration.position=1,1,0", "--add", "Pelsatix.QuantumJitter");
+            var atom = Added<AtomVibration>(run).transform;
+            var electron = Object.FindFirstObjectByType<Pelsatix.QuantumJitter>().transform;
+            var seen = new HashSet<Vector3>();
+            for (int i = 0; i < 10; i++)
+            {
+                run.Input("frames 3");
+                // 0.01 at most on each axis about (1, 1, 0); the electron stays within its radius 1.2.
+                var offset = atom.localPosition - new Vector3(1, 1, 0);
+                Assert.True(Mathf.Abs(offset.x) <= 0.01f && Mathf.Abs(offset.y) <= 0.01f && Mathf.Abs(offset.z) <= 0.01f, offset.ToString());
+                Assert.InRange(electron.localPosition.magnitude, 0f, 1.2f);
+                seen.Add(electron.localPosition);
+            }
+            Assert.True(seen.Count > 5);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
