@@ -2098,5 +2098,54 @@ namespace Tests
             Assert.True(seen.Count > 5);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        static ComparisonData.LocalizedText Text(string bangla)
+        {
+            var text = new ComparisonData.LocalizedText();
+            text.texts.Add(new Utilities.Localization.LocalizationTable.LanguageText { language = "bn", text = bangla });
+            return text;
+        }
+
+        [Fact]
+        public void TheCompareButtonOpensTheComparisonTableAndMovesAsideForTheTimeline()
+        {
+            var run = Run.Start("--add", "ComparisonUI");
+            var comparison = ScriptableObject.CreateInstance<ComparisonData>();
+            Set(comparison, "title", Text("Cells"));
+            var types = new List<ComparisonData.TypeColumn> { new ComparisonData.TypeColumn { name = Text("Plant") }, new ComparisonData.TypeColumn { name = Text("Animal") } };
+            Set(comparison, "types", types);
+            var row = new ComparisonData.Row { criterion = Text("Wall") };
+            row.cells.Add(Text("Yes"));
+            row.cells.Add(Text("No"));
+            Set(comparison, "rows", new List<ComparisonData.Row> { row });
+            var ui = Added<ComparisonUI>(run);
+            var button = Player.UnityPlayer.Find("buttonRoot");
+
+            // The row prefabs hold a cell a type, as the scene's do.
+            foreach (var view in Object.FindObjectsByType<ComparisonRowView>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            {
+                var cell = view.transform.Find("criterionCell").gameObject;
+                Set(view, "typeCells", new[] { Object.Instantiate(cell, view.transform).GetComponent<ComparisonCellView>(),
+                    Object.Instantiate(cell, view.transform).GetComponent<ComparisonCellView>() });
+            }
+            ui.Bind(new[] { comparison, null });
+            run.Input("frames 20");
+            Assert.Equal("timelineSlot", button.transform.parent.name);
+            ui.SetTimelineShown(true);
+            Assert.Equal("cornerSlot", button.transform.parent.name);
+
+            run.Input("click compareButton", "frames 20");
+            string popup = run.Show("popup");
+            Assert.Contains("Cells", popup);
+            Assert.Contains("Plant", popup);
+            Assert.Contains("Wall", popup);
+            Assert.Contains("Yes", popup);
+            Assert.Equal(0f, Player.UnityPlayer.Find("buttonGroup").GetComponent<CanvasGroup>().alpha);
+
+            run.Input("click closeButton", "frames 20");
+            Assert.False(Player.UnityPlayer.Find("ComparisonUI").GetComponentInChildren<ComparisonPopupView>(true).gameObject.activeSelf);
+            Assert.Equal(1f, Player.UnityPlayer.Find("buttonGroup").GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
