@@ -2147,5 +2147,38 @@ namespace Tests
             Assert.Equal(1f, Player.UnityPlayer.Find("buttonGroup").GetComponent<CanvasGroup>().alpha);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void AnArrowTakesItsTwoInspectorMaterialsBodyThenHead()
+        {
+            var run = Run.Start("--add", "ArrowController", "--field", "ArrowController.useMaterialsFromInspector=true",
+                "--field", "ArrowController.localMaterials=Red,Blue");
+            Assert.Equal("Red", Player.UnityPlayer.Find("meshFilterBody").GetComponent<MeshRenderer>().sharedMaterial.name);
+            Assert.Equal("Blue", Player.UnityPlayer.Find("meshFilterHead").GetComponent<MeshRenderer>().sharedMaterial.name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DraggingAnArrowsHandleReportsThePointerOnTheArrowsPlaneAndHoldsTheCamera()
+        {
+            var args = new List<string>(MainCamera) { "--add", "ArrowCollider", "--field", "ArrowCollider.position=(1,2,0)" };
+            var run = Run.Start(args.ToArray());
+            var handle = Added<ArrowCollider>(run);
+            var points = new List<Vector3>();
+            var selected = new List<bool>();
+            handle.OnUpdatePosition += points.Add;
+            handle.OnSelected += on => { selected.Add(on); Assert.Equal(on, PhysicsCameraOrbitController.isVectorSelected); };
+
+            run.Input("drag ArrowCollider 100 0");
+
+            Assert.Equal(new[] { true, false }, selected);
+            Assert.Equal(5, points.Count);
+            // The pointer starts on the handle and moves right at the handle's depth.
+            var seen = Camera.main.WorldToScreenPoint(points[4]) - Camera.main.WorldToScreenPoint(new Vector3(1, 2, 0));
+            Assert.Equal(100f, seen.x, 1);
+            Assert.Equal(0f, seen.y, 1);
+            Assert.Equal(0f, points[4].z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
