@@ -2180,5 +2180,25 @@ namespace Tests
             Assert.Equal(0f, points[4].z, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheIsobarLabsAtomDrawsItsNucleusAndSpinsItsCappedElectrons()
+        {
+            var run = Run.Start("--add", "IsobarDemoController");
+            run.Input("set referenceDropdown 17");
+            var atom = Added<IsobarDemoController>(run).referenceAtom;
+
+            // Argon-40: 18 protons and 22 neutrons in the nucleus, 18 electrons (the cap) round it.
+            Assert.Equal(40, atom.nucleusRoot.childCount);
+            Assert.Equal(18, atom.orbitRoot.childCount);
+            var first = atom.orbitRoot.GetChild(0);
+            Assert.Equal(1.25f, first.localPosition.magnitude, 3);
+            float before = Mathf.Atan2(first.localPosition.z, first.localPosition.x) * Mathf.Rad2Deg;
+            run.Input("frames 60");
+            // 30 degrees a second.
+            float after = Mathf.Atan2(first.localPosition.z, first.localPosition.x) * Mathf.Rad2Deg;
+            Assert.Equal(30f, Mathf.DeltaAngle(before, after), 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
