@@ -2200,5 +2200,22 @@ namespace Tests
             Assert.Equal(30f, Mathf.DeltaAngle(before, after), 0);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheMoleculePostulatesSectionBringsItsGasAndPausesTimeUntilItCloses()
+        {
+            var run = Run.Start("--add", "BasicPostulatesOfMolecules", "--field", "BasicPostulatesOfMolecules.gasPropertiesPrefab=Gas");
+            var section = Added<BasicPostulatesOfMolecules>(run);
+            Assert.Contains("Gas(Clone)", run.Show());
+
+            section.PauseSimulation();
+            Assert.Equal(0f, Time.timeScale);
+            // Closing the section takes its gas away and lets time run again.
+            section.gameObject.SetActive(false);
+            run.Input("frames 1");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.DoesNotContain("Gas(Clone)", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
