@@ -2217,5 +2217,28 @@ namespace Tests
             Assert.DoesNotContain("Gas(Clone)", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheEnergySectionShowsOneDemoAtATimeWithItsCamera()
+        {
+            var run = Chapter("PhysHscPart1Ch5UIDocManager", 10, "--add", "ConservationLawOfEnergy@s7",
+                "--field", "ConservationLawOfEnergy.statement=Energy is conserved", "--field", "ConservationLawOfEnergy.projectedObjectController=null",
+                "--field", "ConservationLawOfEnergy.simpleHarmonicMotion=null", "--field", "ConservationLawOfEnergy.singleHorizontalSpring=null",
+                "--field", "ConservationLawOfEnergy.simplePendulumController=null");
+            run.Input(Tab(8), "click harmoniObjectButton");
+            var section = run.Show("s7");
+            Assert.Contains("simpleHarmoniMotionGO", section);
+            Assert.DoesNotContain("projectObjectGO", section);
+            Assert.DoesNotContain("simplePendulumGO", section);
+            Assert.True(Camera.main.orthographic);
+
+            run.Input("click projectedObjectButton", "click definitionButton");
+            section = run.Show("s7");
+            Assert.Contains("projectObjectGO", section);
+            Assert.DoesNotContain("simpleHarmoniMotionGO", section);
+            Assert.False(Camera.main.orthographic);
+            Assert.Contains("definitionLabel text=\"Energy is conserved\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
