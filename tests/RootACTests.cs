@@ -2240,5 +2240,30 @@ namespace Tests
             Assert.Contains("definitionLabel text=\"Energy is conserved\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheXRayBeamButtonLightsTheAnodeGraduallyAndDimsItAgain()
+        {
+            // The chapter opens on its first section, the trains.
+            var run = Chapter("PhysHSCPart2Ch8UIDocManager", 16, "--add", "Rigidbody", "--add", "TrainController@Rigidbody",
+                "--add", "Sec1InertialandNonInertialFramesController@s0", "--field", "Sec1InertialandNonInertialFramesController.trainController=Rigidbody",
+                "--add", "MeshRenderer@Anode", "--add", "AnodeImpactGlow@Anode",
+                "--add", "Sec13XRayRadiationController@s12", "--field", "Sec13XRayRadiationController.anodeImpactGlow=Anode",
+                "--field", "Sec13XRayRadiationController.particleSystems=Beam");
+            run.Input(Tab(13), "click startButton", "frames 59");
+            var glow = Player.UnityPlayer.Find("Anode").GetComponent<Renderer>().material;
+
+            // Half a second's fade each second: after one second the emission is half way to white x 3.
+            Color emission = glow.GetColor("_EmissionColor");
+            Assert.Equal(1.5f, emission.r, 1);
+            Assert.True(glow.IsKeywordEnabled("_EMISSION"));
+            Assert.Contains("startButton [button] text=\"Stop Beam\"", run.Show("UIDocument"));
+            Assert.Contains("Beam", run.Show("s12"));
+
+            run.Input("click startButton", "frames 120");
+            Assert.Equal(0f, glow.GetColor("_EmissionColor").r, 3);
+            Assert.DoesNotContain("Beam", run.Show("s12"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
