@@ -2265,5 +2265,33 @@ namespace Tests
             Assert.DoesNotContain("Beam", run.Show("s12"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheChapterSceneLoaderWiresOnlyAsManyButtonsAsTheBookHasChaptersAndLoadsTheClickedOne()
+        {
+            var subject = ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>();
+            subject.chapters.Add(new MenuSceneChapterInfo { chapterTitle = "Waves", chapterName = "Waves", chapterId = new ChapterId(7),
+                sceneReference = new UnityEngine.AddressableAssets.AssetReference("Waves") });
+            ChapterMenuSelection.Set(subject);
+            var run = Run.Start("--add", "MenuSceneChapterInfoHolder", "--add", "AddressableAndroidSceneManager",
+                "--add", "UnityEngine.UI.Button@One", "--add", "UnityEngine.UI.Button@Two");
+            run.Input("frames 2");
+            var loader = Added<AddressableAndroidSceneManager>(run);
+            var one = Player.UnityPlayer.Find("One").GetComponent<UnityEngine.UI.Button>();
+            var two = Player.UnityPlayer.Find("Two").GetComponent<UnityEngine.UI.Button>();
+
+            // Two buttons for a one-chapter book: refused, nothing wired.
+            loader.InitializeChapterButtons(new List<UnityEngine.UI.Button> { one, two });
+            Assert.Empty(loader.buttonList);
+            loader.InitializeChapterButtons(new List<UnityEngine.UI.Button> { one });
+            Assert.Single(loader.buttonList);
+
+            run.Input("click One");
+            for (int i = 0; i < 20 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Waves"; i++) run.Input("frames 5");
+            Assert.Equal("Waves", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(7, UserPreferences.GetChapterId());
+            Assert.Equal(0, run.ScriptExceptions);
+            ChapterMenuSelection.Set(null);
+        }
     }
 }
