@@ -1973,9 +1973,14 @@ namespace Tests
             args.AddRange(more);
             args.AddRange(new[] { "--add", "BottomTabController" });
             var run = Run.Start(args.ToArray());
+            // A sub-section the scene holds switched off.
+            foreach (var name in off)
+                Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(t => t.name == name).gameObject.SetActive(false);
             run.Input("frames 2");
             return run;
         }
+
+        static string[] off = new string[0];
 
         static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
 
@@ -2292,6 +2297,36 @@ namespace Tests
             Assert.Equal(7, UserPreferences.GetChapterId());
             Assert.Equal(0, run.ScriptExceptions);
             ChapterMenuSelection.Set(null);
+        }
+
+        [Fact]
+        public void TheAngularFrequencySubSectionCountsSecondsUntilItsStopButton()
+        {
+            const string w = "WaveAndEnergyController", a = "AngularFrequencySimDefination";
+            off = new[] { "Angular" };
+            Run run;
+            try
+            {
+                run = Chapter("PhysHscPart1Ch9UIDocManager", 16, "--add", "SuperPositionofWaves", "--add", a + "@s1/Angular",
+                    "--field", a + "@s1/Angular.superPositionofWaves=SuperPositionofWaves", "--add", w + "@s1",
+                    "--field", w + ".oscilationTImeSimDefinition=null", "--field", w + ".frequencySimDefinition=null", "--field", w + ".subPhaseSimDefinition=null",
+                    "--field", w + ".subWaveVelocitySimDefinition=null", "--field", w + ".angularFrequencySimDefination=Angular",
+                    "--field", w + ".definition=d0,d1,d2,d3,d4,d5,d6,Angular frequency,d8", "--field", w + ".subSection=u0,u1,u2,u3,u4,u5,u6,Angular,u8");
+            }
+            finally { off = new string[0]; }
+            run.Input(Tab(2), "click angularFrequencyButton", "frames 119");
+
+            // Its marker rides the red wave's first point; the time label shows whole seconds.
+            var view = run.Show("UIDocument");
+            Assert.Contains("definitionLabel text=\"Angular frequency\"", view);
+            Assert.Contains("otValue text=\"2\"", view);
+            Assert.Contains("pointTransformPrefab(Clone)", run.Show("SuperPositionofWaves"));
+            run.Input("click ssButton", "frames 120");
+            view = run.Show("UIDocument");
+            Assert.Contains("otValue text=\"2\"", view);
+            Assert.Contains("ssButton [button] text=\"Start\"", view);
+            Assert.Equal(0f, Added<SuperPositionofWaves>(run).waveSpeedR);
+            Assert.Equal(0, run.ScriptExceptions);
         }
     }
 }
