@@ -2328,5 +2328,15 @@ namespace Tests
             Assert.Equal(0f, Added<SuperPositionofWaves>(run).waveSpeedR);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TheCircleTurnsAboutZAtItsSpeed()
+        {
+            var run = Run.Start("--add", "CircleRotation", "--field", "CircleRotation.rotationSpeed=45");
+            run.Input("frames 59");
+            // 45 degrees a second, one second (the start ran the first frame).
+            Assert.Equal(45f, Added<CircleRotation>(run).transform.eulerAngles.z, 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
