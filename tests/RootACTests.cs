@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using BIO_CHA_3;
@@ -1842,6 +1843,499 @@ namespace Tests
             Near(new Vector3(-10f * Mathf.Sin(angle), 0, -10f * Mathf.Cos(angle)), camera.position);
             Near((orbit.target.position - camera.position).normalized, camera.forward);
             Assert.Equal(CameraClearFlags.SolidColor, Camera.main.clearFlags);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheComptonPhotonScattersAtItsAngleWithTheComptonShiftAndRecoil()
+        {
+            var args = new List<string>(MainCamera) { "--add", "ComptonEffectSimulator", "--add", "LineRenderer@Photon",
+                "--add", "PhotonWaveCompton@Photon", "--add", "MeshRenderer@Electron", "--add", "ComptonElectron@Electron",
+                "--field", "ComptonEffectSimulator.photonWavePrefab=Photon", "--field", "ComptonEffectSimulator.electronPrefab=Electron",
+                "--field", "ComptonEffectSimulator.startDelay=0", "--field", "ComptonEffectSimulator.scatteringAngle=60" };
+            var run = Run.Start(args.ToArray());
+            run.Input("frames 150");
+
+            // 5 units at 2 a second: the photon reaches the electron after about 2.25 s and scatters at 60 degrees.
+            Assert.Contains("Angle Text text=\"φ = 60.0°\"", run.Show("Angle Indicator"));
+            var simulator = Added<ComptonEffectSimulator>(run).transform;
+            var scattered = simulator.Find("Scattered Photon").localPosition;
+            Assert.Equal(Mathf.Tan(60f * Mathf.Deg2Rad), scattered.y / scattered.x, 2);
+            // 100 keV at 60 degrees: E' = 100 / (1 + 100/511 x 0.5) = 91.09 keV; the electron takes
+            // the momentum left, (100 - E' cos 60, -E' sin 60).
+            float after = 100f / (1f + 100f / 511f * 0.5f);
+            Transform electron = null;
+            foreach (Transform child in simulator)
+                if (child.name == "Electron" && child.gameObject.GetComponent<ComptonElectron>() != null && child.localPosition != Vector3.zero)
+                    electron = child;
+            Assert.NotNull(electron);
+            Assert.Equal((100f - after * 0.5f) / (-after * Mathf.Sin(60f * Mathf.Deg2Rad)), electron.localPosition.x / electron.localPosition.y, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheBilliardBoardsCueFollowsTheMouseAndAResetMakesAFreshBoard()
+        {
+            var args = new List<string>(MainCamera) { "--add", "CueController@Board/Cue", "--add", "BilliardController",
+                "--field", "BilliardController.bilardoPrefab=Board" };
+            var run = Run.Start(args.ToArray());
+            run.Input("drag \"Board(Clone)/Cue\" 50 0");
+
+            // 50 pixels to the right pull the cue back along its forward axis at 5 units a pixel-second.
+            var cue = GameObject.Find("Board(Clone)/Cue").transform;
+            Near(new Vector3(0, 0, -50f * 5f / 60f), cue.position);
+            Added<BilliardController>(run).reset = true;
+            run.Input("frames 2");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.Show(), "^Board\\(Clone\\)", System.Text.RegularExpressions.RegexOptions.Multiline));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheAppleFallsFromTheDropHeightLandsAndPlayStartsItAgain()
+        {
+            var run = Run.Start("--add", "GravityLabManager", "--field", "GravityLabManager.orbitView=null", "--field", "GravityLabManager.appleView=null",
+                "--field", "GravityLabManager.MSlider.maxValue=100", "--field", "GravityLabManager.RSlider.maxValue=100",
+                "--field", "GravityLabManager.hSlider.maxValue=10000", "--add", "PhysicsSim.LabModeUIController",
+                "--field", "PhysicsSim.LabModeUIController.lab=GravityLabManager", "--add", "AppleFallView", "--field", "AppleFallView.lab=GravityLabManager");
+            var lab = Added<GravityLabManager>(run);
+            var view = Added<AppleFallView>(run);
+            lab.appleView = view;
+            run.Input("click gravityModeBtn");
+
+            // h = 3000 km of 6400 gives a drop of 4.5 x 3000/6400 above the surface at -1.2.
+            float top = -1.2f + 4.5f * 3000f / 6400f;
+            Assert.Equal(top, view.apple.position.y, 3);
+            run.Input("click playBtn", "frames 5");
+            Assert.InRange(view.apple.position.y, -1.05f, top - 0.1f);
+            run.Input("frames 30");
+            Assert.True(view.Landed);
+            Assert.False(lab.playing);
+            Assert.Equal(-1.05f, view.apple.position.y, 3);
+
+            run.Input("click playBtn");
+            Assert.False(view.Landed);
+            Assert.True(lab.playing);
+            Assert.InRange(view.apple.position.y, top - 0.1f, top);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheTrainLabsCamerasFollowTheTrainsAndItsBallsDrawGravityAndThePseudoForce()
+        {
+            var run = Run.Start("--add", "Rigidbody@LeftTrain", "--add", "TrainController@LeftTrain", "--add", "Rigidbody@RightTrain",
+                "--add", "TrainController@RightTrain", "--field", "TrainController@RightTrain.trainType=NonInertial",
+                "--add", "Rigidbody@LeftTrain/LeftBall", "--add", "BallController2@LeftTrain/LeftBall",
+                "--add", "Rigidbody@RightTrain/RightBall", "--add", "BallController2@RightTrain/RightBall", "--add", "CameraControllers2",
+                "--add", "SimulationController2", "--field", "SimulationController2.leftTrain=LeftTrain", "--field", "SimulationController2.rightTrain=RightTrain",
+                "--field", "SimulationController2.leftBall=LeftBall", "--field", "SimulationController2.rightBall=RightBall",
+                "--field", "SimulationController2.cameraController=CameraControllers2");
+            var simulation = Added<SimulationController2>(run);
+            foreach (var train in new[] { simulation.leftTrain, simulation.rightTrain })
+                train.SetLabels(new UnityEngine.UIElements.Label(), new UnityEngine.UIElements.Label(), new UnityEngine.UIElements.Label());
+            simulation.StartSimulationAndDropBalls();
+            run.Input("frames 60");
+
+            // Each outside camera closes on its train from 10 back, pitched 30 degrees, and 5 up.
+            var cameras = simulation.cameraController;
+            var offset = new Vector3(0, 5f + 10f * Mathf.Sin(30f * Mathf.Deg2Rad), -10f * Mathf.Cos(30f * Mathf.Deg2Rad));
+            var camera = cameras.leftExternalCamera.transform;
+            Assert.Equal(offset.y, camera.position.y, 1);
+            Assert.InRange(camera.position.z - simulation.leftTrain.transform.position.z, offset.z - 1.5f, offset.z);
+            Near((simulation.leftTrain.transform.position - camera.position).normalized, camera.forward);
+            Assert.True(simulation.leftTrain.transform.position.z > 4f);
+            // Gravity m g x 0.1 down; in the accelerating train, the pseudo-force -m a x 0.1 along the ball's forward axis.
+            var gravity = simulation.rightBall.transform.Find("GravityVector").GetComponent<LineRenderer>();
+            var pseudo = simulation.rightBall.transform.Find("PseudoForceVector").GetComponent<LineRenderer>();
+            Near(Physics.gravity * 0.1f, gravity.GetPosition(1));
+            Near(new Vector3(0, 0, -0.2f), pseudo.GetPosition(1));
+            Assert.Equal(0, simulation.leftBall.transform.Find("PseudoForceVector").GetComponent<LineRenderer>().positionCount);
+
+            simulation.SetCameraView(true);
+            simulation.SetForceVectorsVisibility(false);
+            Assert.True(cameras.leftInternalCamera.gameObject.activeSelf);
+            Assert.False(cameras.rightExternalCamera.gameObject.activeSelf);
+            Assert.Equal(0, gravity.positionCount);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A chapter screen (PhysChapter view) of COUNT sections s0.. under MANAGER, with what MORE adds, as RootPRTests
+        // starts one; Tab(n) clicks the nth section's button.
+        static Run Chapter(string manager, int count, params string[] more)
+        {
+            string sections = string.Join(",", System.Linq.Enumerable.Range(0, count).Select(i => "s" + i)), names = sections.ToUpperInvariant();
+            var args = new List<string>(MainCamera) { "--add", "ChapterAPIManager", "--field", "ChapterAPIManager.pdfDynamicSetup=null",
+                "--field", "BottomTabController.chapterAPIManager=ChapterAPIManager", "--field", manager + ".chapterAPIManager=ChapterAPIManager",
+                "--add", "Script.Audio.AudioManager", "--add", "UIDocument", "--field", "UIDocument.sourceAsset=PhysChapter",
+                "--add", "PhysSSCHSCChapterManager@UIDocument", "--field", "PhysSSCHSCChapterManager.m_SectionList=" + names,
+                "--field", "PhysSSCHSCChapterManager.contentSections=" + sections, "--add", manager + "@UIDocument",
+                "--field", manager + ".sectionNames=" + names, "--field", manager + ".contentSections=" + sections,
+                "--field", manager + ".PhysSSCHSCChapterManager=null" };
+            args.AddRange(more);
+            args.AddRange(new[] { "--add", "BottomTabController" });
+            var run = Run.Start(args.ToArray());
+            // A sub-section the scene holds switched off.
+            foreach (var name in off)
+                Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(t => t.name == name).gameObject.SetActive(false);
+            run.Input("frames 2");
+            return run;
+        }
+
+        static string[] off = new string[0];
+
+        static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
+
+        [Fact]
+        public void TheBondingSectionShowsOneBondAtATimeAndLeavesThePeriodicTable()
+        {
+            var run = Chapter("PhysHscPart1Ch7UIDocManager", 14, "--add", "BondingSectionController@s2",
+                "--field", "BondingSectionController.periodicTableSceneName=PeriodicTable", "--field", "BondingSectionController.metallicBondDefinition=Metal",
+                "--field", "BondingSectionController.ionicBondController=null", "--field", "BondingSectionController.covalentBondController=null");
+            run.Input(Tab(3));
+            Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName("PeriodicTable").isLoaded);
+            Assert.Equal(61f, Camera.main.fieldOfView);
+
+            run.Input("click metallicBondButton", "frames 2");
+            string section = run.Show("s2");
+            Assert.Contains("metallicBondGO", section);
+            Assert.DoesNotContain("ionicBondGO", section);
+            Assert.Contains("definitionLabel text=\"Metal\"", run.Show("UIDocument"));
+            Assert.True(Camera.main.orthographic);
+            Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("PeriodicTable").isLoaded);
+
+            run.Input("click ionicBondButton");
+            Assert.Contains("ionicBondGO", run.Show("s2"));
+            Assert.DoesNotContain("metallicBondGO", run.Show("s2"));
+            Assert.False(Camera.main.orthographic);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCollisionSectionsOneButtonStartsPausesAndResumesItsTimeline()
+        {
+            var run = Chapter("PhysHscPart1Ch4UIDocManager", 10, "--add", "CollisionController@s8",
+                "--field", "CollisionController.impulseOfForceDefinition=Impulse");
+            run.Input(Tab(9), "click startCarButton");
+            var director = Object.FindFirstObjectByType<CollisionController>().director;
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            Assert.Contains("startCarButton [button] text=\"Pause\"", run.Show("UIDocument"));
+
+            run.Input("click startCarButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            Assert.Contains("startCarButton [button] text=\"Resume\"", run.Show("UIDocument"));
+            run.Input("click startCarButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+
+            // Reset rewinds and stops; the button offers Start again.
+            run.Input("click resetButton", "click impulseOfForceButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            Assert.Equal(0d, director.time);
+            var view = run.Show("UIDocument");
+            Assert.Contains("startCarButton [button] text=\"Start\"", view);
+            Assert.Contains("definitionLabel text=\"Impulse\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheDrawingToolButtonsShowOneToolAndASecondClickHidesIt()
+        {
+            var run = Run.Start("--add", "Drawing.ToggleSystem", "--field", "Drawing.ToggleSystem.buttons=B0,B1",
+                "--field", "Drawing.ToggleSystem.gameObjects=Pen,Eraser");
+            Assert.DoesNotContain("Pen", run.Show("ToggleSystem"));
+
+            run.Input("click B1", "click B0");
+            string shown = run.Show("ToggleSystem");
+            Assert.Contains("Pen", shown);
+            Assert.DoesNotContain("Eraser", shown);
+            run.Input("click B0");
+            Assert.DoesNotContain("Pen", run.Show("ToggleSystem"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheWavefrontSectionsSlidersAndStopButtonReachTheWaveShader()
+        {
+            var run = Chapter("PhysHSCPart2Ch7UIDocManager", 12, "--add", "Sec4WaveandWavefrontController@s3");
+            run.Input(Tab(4), "set variableSliderR2 1.5", "set variableSliderR 0.4", "frames 1");
+            var material = Object.FindFirstObjectByType<CircularWaveController>().waveMaterial;
+            Assert.Equal(1.5f, material.GetFloat("_Amplitude"));
+            Assert.Equal(0.4f, material.GetFloat("_RingStart"));
+            Assert.Equal(2f, material.GetFloat("_Speed"));
+
+            // The wave runs as the section opens: its button stops it, and the shader's speed drops to 0.
+            run.Input("click startButton", "frames 1");
+            Assert.Equal(0f, material.GetFloat("_Speed"));
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            run.Input("click startButton", "frames 1");
+            Assert.Equal(2f, material.GetFloat("_Speed"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ALaunchedAlphaParticleRisesAtItsSpeedAndVanishesAtItsHeight()
+        {
+            var run = Run.Start("--add", "AlphaParticle", "--field", "AlphaParticle.started=true", "--field", "AlphaParticle.moveSpeed=3");
+            var particle = Added<AlphaParticle>(run);
+            run.Input("frames 60");
+            Assert.InRange(particle.transform.position.y, 2.9f, 3.1f);
+
+            // Past y = 6 it is put away.
+            run.Input("frames 62");
+            Assert.False(particle.gameObject.activeSelf);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AtomsVibrateAndJitterWithinTheirBoundsAboutTheirPlace()
+        {
+            var run = Run.Start("--add", "AtomVibration", "--field", "AtomVibration.position=1,1,0", "--add", "Pelsatix.QuantumJitter");
+            var atom = Added<AtomVibration>(run).transform;
+            var electron = Object.FindFirstObjectByType<Pelsatix.QuantumJitter>().transform;
+            var seen = new HashSet<Vector3>();
+            for (int i = 0; i < 10; i++)
+            {
+                run.Input("frames 3");
+                // 0.01 at most on each axis about (1, 1, 0); the electron stays within its radius 1.2.
+                var offset = atom.localPosition - new Vector3(1, 1, 0);
+                Assert.True(Mathf.Abs(offset.x) <= 0.01f && Mathf.Abs(offset.y) <= 0.01f && Mathf.Abs(offset.z) <= 0.01f, offset.ToString());
+                Assert.InRange(electron.localPosition.magnitude, 0f, 1.2f);
+                seen.Add(electron.localPosition);
+            }
+            Assert.True(seen.Count > 5);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        static ComparisonData.LocalizedText Text(string bangla)
+        {
+            var text = new ComparisonData.LocalizedText();
+            text.texts.Add(new Utilities.Localization.LocalizationTable.LanguageText { language = "bn", text = bangla });
+            return text;
+        }
+
+        [Fact]
+        public void TheCompareButtonOpensTheComparisonTableAndMovesAsideForTheTimeline()
+        {
+            var run = Run.Start("--add", "ComparisonUI");
+            var comparison = ScriptableObject.CreateInstance<ComparisonData>();
+            Set(comparison, "title", Text("Cells"));
+            var types = new List<ComparisonData.TypeColumn> { new ComparisonData.TypeColumn { name = Text("Plant") }, new ComparisonData.TypeColumn { name = Text("Animal") } };
+            Set(comparison, "types", types);
+            var row = new ComparisonData.Row { criterion = Text("Wall") };
+            row.cells.Add(Text("Yes"));
+            row.cells.Add(Text("No"));
+            Set(comparison, "rows", new List<ComparisonData.Row> { row });
+            var ui = Added<ComparisonUI>(run);
+            var button = Player.UnityPlayer.Find("buttonRoot");
+
+            // The row prefabs hold a cell a type, as the scene's do.
+            foreach (var view in Object.FindObjectsByType<ComparisonRowView>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            {
+                var cell = view.transform.Find("criterionCell").gameObject;
+                Set(view, "typeCells", new[] { Object.Instantiate(cell, view.transform).GetComponent<ComparisonCellView>(),
+                    Object.Instantiate(cell, view.transform).GetComponent<ComparisonCellView>() });
+            }
+            ui.Bind(new[] { comparison, null });
+            run.Input("frames 20");
+            Assert.Equal("timelineSlot", button.transform.parent.name);
+            ui.SetTimelineShown(true);
+            Assert.Equal("cornerSlot", button.transform.parent.name);
+
+            run.Input("click compareButton", "frames 20");
+            string popup = run.Show("popup");
+            Assert.Contains("Cells", popup);
+            Assert.Contains("Plant", popup);
+            Assert.Contains("Wall", popup);
+            Assert.Contains("Yes", popup);
+            Assert.Equal(0f, Player.UnityPlayer.Find("buttonGroup").GetComponent<CanvasGroup>().alpha);
+
+            run.Input("click closeButton", "frames 20");
+            Assert.False(Player.UnityPlayer.Find("ComparisonUI").GetComponentInChildren<ComparisonPopupView>(true).gameObject.activeSelf);
+            Assert.Equal(1f, Player.UnityPlayer.Find("buttonGroup").GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AnArrowTakesItsTwoInspectorMaterialsBodyThenHead()
+        {
+            var run = Run.Start("--add", "ArrowController", "--field", "ArrowController.useMaterialsFromInspector=true",
+                "--field", "ArrowController.localMaterials=Red,Blue");
+            Assert.Equal("Red", Player.UnityPlayer.Find("meshFilterBody").GetComponent<MeshRenderer>().sharedMaterial.name);
+            Assert.Equal("Blue", Player.UnityPlayer.Find("meshFilterHead").GetComponent<MeshRenderer>().sharedMaterial.name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DraggingAnArrowsHandleReportsThePointerOnTheArrowsPlaneAndHoldsTheCamera()
+        {
+            var args = new List<string>(MainCamera) { "--add", "ArrowCollider", "--field", "ArrowCollider.position=(1,2,0)" };
+            var run = Run.Start(args.ToArray());
+            var handle = Added<ArrowCollider>(run);
+            var points = new List<Vector3>();
+            var selected = new List<bool>();
+            handle.OnUpdatePosition += points.Add;
+            handle.OnSelected += on => { selected.Add(on); Assert.Equal(on, PhysicsCameraOrbitController.isVectorSelected); };
+
+            run.Input("drag ArrowCollider 100 0");
+
+            Assert.Equal(new[] { true, false }, selected);
+            Assert.Equal(5, points.Count);
+            // The pointer starts on the handle and moves right at the handle's depth.
+            var seen = Camera.main.WorldToScreenPoint(points[4]) - Camera.main.WorldToScreenPoint(new Vector3(1, 2, 0));
+            Assert.Equal(100f, seen.x, 1);
+            Assert.Equal(0f, seen.y, 1);
+            Assert.Equal(0f, points[4].z, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheIsobarLabsAtomDrawsItsNucleusAndSpinsItsCappedElectrons()
+        {
+            var run = Run.Start("--add", "IsobarDemoController");
+            run.Input("set referenceDropdown 17");
+            var atom = Added<IsobarDemoController>(run).referenceAtom;
+
+            // Argon-40: 18 protons and 22 neutrons in the nucleus, 18 electrons (the cap) round it.
+            Assert.Equal(40, atom.nucleusRoot.childCount);
+            Assert.Equal(18, atom.orbitRoot.childCount);
+            var first = atom.orbitRoot.GetChild(0);
+            Assert.Equal(1.25f, first.localPosition.magnitude, 3);
+            float before = Mathf.Atan2(first.localPosition.z, first.localPosition.x) * Mathf.Rad2Deg;
+            run.Input("frames 60");
+            // 30 degrees a second.
+            float after = Mathf.Atan2(first.localPosition.z, first.localPosition.x) * Mathf.Rad2Deg;
+            Assert.Equal(30f, Mathf.DeltaAngle(before, after), 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheMoleculePostulatesSectionBringsItsGasAndPausesTimeUntilItCloses()
+        {
+            var run = Run.Start("--add", "BasicPostulatesOfMolecules", "--field", "BasicPostulatesOfMolecules.gasPropertiesPrefab=Gas");
+            var section = Added<BasicPostulatesOfMolecules>(run);
+            Assert.Contains("Gas(Clone)", run.Show());
+
+            section.PauseSimulation();
+            Assert.Equal(0f, Time.timeScale);
+            // Closing the section takes its gas away and lets time run again.
+            section.gameObject.SetActive(false);
+            run.Input("frames 1");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.DoesNotContain("Gas(Clone)", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheEnergySectionShowsOneDemoAtATimeWithItsCamera()
+        {
+            var run = Chapter("PhysHscPart1Ch5UIDocManager", 10, "--add", "ConservationLawOfEnergy@s7",
+                "--field", "ConservationLawOfEnergy.statement=Energy is conserved", "--field", "ConservationLawOfEnergy.projectedObjectController=null",
+                "--field", "ConservationLawOfEnergy.simpleHarmonicMotion=null", "--field", "ConservationLawOfEnergy.singleHorizontalSpring=null",
+                "--field", "ConservationLawOfEnergy.simplePendulumController=null");
+            run.Input(Tab(8), "click harmoniObjectButton");
+            var section = run.Show("s7");
+            Assert.Contains("simpleHarmoniMotionGO", section);
+            Assert.DoesNotContain("projectObjectGO", section);
+            Assert.DoesNotContain("simplePendulumGO", section);
+            Assert.True(Camera.main.orthographic);
+
+            run.Input("click projectedObjectButton", "click definitionButton");
+            section = run.Show("s7");
+            Assert.Contains("projectObjectGO", section);
+            Assert.DoesNotContain("simpleHarmoniMotionGO", section);
+            Assert.False(Camera.main.orthographic);
+            Assert.Contains("definitionLabel text=\"Energy is conserved\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheXRayBeamButtonLightsTheAnodeGraduallyAndDimsItAgain()
+        {
+            // The chapter opens on its first section, the trains.
+            var run = Chapter("PhysHSCPart2Ch8UIDocManager", 16, "--add", "Rigidbody", "--add", "TrainController@Rigidbody",
+                "--add", "Sec1InertialandNonInertialFramesController@s0", "--field", "Sec1InertialandNonInertialFramesController.trainController=Rigidbody",
+                "--add", "MeshRenderer@Anode", "--add", "AnodeImpactGlow@Anode",
+                "--add", "Sec13XRayRadiationController@s12", "--field", "Sec13XRayRadiationController.anodeImpactGlow=Anode",
+                "--field", "Sec13XRayRadiationController.particleSystems=Beam");
+            run.Input(Tab(13), "click startButton", "frames 59");
+            var glow = Player.UnityPlayer.Find("Anode").GetComponent<Renderer>().material;
+
+            // Half a second's fade each second: after one second the emission is half way to white x 3.
+            Color emission = glow.GetColor("_EmissionColor");
+            Assert.Equal(1.5f, emission.r, 1);
+            Assert.True(glow.IsKeywordEnabled("_EMISSION"));
+            Assert.Contains("startButton [button] text=\"Stop Beam\"", run.Show("UIDocument"));
+            Assert.Contains("Beam", run.Show("s12"));
+
+            run.Input("click startButton", "frames 120");
+            Assert.Equal(0f, glow.GetColor("_EmissionColor").r, 3);
+            Assert.DoesNotContain("Beam", run.Show("s12"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheChapterSceneLoaderWiresOnlyAsManyButtonsAsTheBookHasChaptersAndLoadsTheClickedOne()
+        {
+            var subject = ScriptableObject.CreateInstance<SubjectMenuDataContainerSO>();
+            subject.chapters.Add(new MenuSceneChapterInfo { chapterTitle = "Waves", chapterName = "Waves", chapterId = new ChapterId(7),
+                sceneReference = new UnityEngine.AddressableAssets.AssetReference("Waves") });
+            ChapterMenuSelection.Set(subject);
+            var run = Run.Start("--add", "MenuSceneChapterInfoHolder", "--add", "AddressableAndroidSceneManager",
+                "--add", "UnityEngine.UI.Button@One", "--add", "UnityEngine.UI.Button@Two");
+            run.Input("frames 2");
+            var loader = Added<AddressableAndroidSceneManager>(run);
+            var one = Player.UnityPlayer.Find("One").GetComponent<UnityEngine.UI.Button>();
+            var two = Player.UnityPlayer.Find("Two").GetComponent<UnityEngine.UI.Button>();
+
+            // Two buttons for a one-chapter book: refused, nothing wired.
+            loader.InitializeChapterButtons(new List<UnityEngine.UI.Button> { one, two });
+            Assert.Empty(loader.buttonList);
+            loader.InitializeChapterButtons(new List<UnityEngine.UI.Button> { one });
+            Assert.Single(loader.buttonList);
+
+            run.Input("click One");
+            for (int i = 0; i < 20 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Waves"; i++) run.Input("frames 5");
+            Assert.Equal("Waves", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(7, UserPreferences.GetChapterId());
+            Assert.Equal(0, run.ScriptExceptions);
+            ChapterMenuSelection.Set(null);
+        }
+
+        [Fact]
+        public void TheAngularFrequencySubSectionCountsSecondsUntilItsStopButton()
+        {
+            const string w = "WaveAndEnergyController", a = "AngularFrequencySimDefination";
+            off = new[] { "Angular" };
+            Run run;
+            try
+            {
+                run = Chapter("PhysHscPart1Ch9UIDocManager", 16, "--add", "SuperPositionofWaves", "--add", a + "@s1/Angular",
+                    "--field", a + "@s1/Angular.superPositionofWaves=SuperPositionofWaves", "--add", w + "@s1",
+                    "--field", w + ".oscilationTImeSimDefinition=null", "--field", w + ".frequencySimDefinition=null", "--field", w + ".subPhaseSimDefinition=null",
+                    "--field", w + ".subWaveVelocitySimDefinition=null", "--field", w + ".angularFrequencySimDefination=Angular",
+                    "--field", w + ".definition=d0,d1,d2,d3,d4,d5,d6,Angular frequency,d8", "--field", w + ".subSection=u0,u1,u2,u3,u4,u5,u6,Angular,u8");
+            }
+            finally { off = new string[0]; }
+            run.Input(Tab(2), "click angularFrequencyButton", "frames 119");
+
+            // Its marker rides the red wave's first point; the time label shows whole seconds.
+            var view = run.Show("UIDocument");
+            Assert.Contains("definitionLabel text=\"Angular frequency\"", view);
+            Assert.Contains("otValue text=\"2\"", view);
+            Assert.Contains("pointTransformPrefab(Clone)", run.Show("SuperPositionofWaves"));
+            run.Input("click ssButton", "frames 120");
+            view = run.Show("UIDocument");
+            Assert.Contains("otValue text=\"2\"", view);
+            Assert.Contains("ssButton [button] text=\"Start\"", view);
+            Assert.Equal(0f, Added<SuperPositionofWaves>(run).waveSpeedR);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TheCircleTurnsAboutZAtItsSpeed()
+        {
+            var run = Run.Start("--add", "CircleRotation", "--field", "CircleRotation.rotationSpeed=45");
+            run.Input("frames 59");
+            // 45 degrees a second, one second (the start ran the first frame).
+            Assert.Equal(45f, Added<CircleRotation>(run).transform.eulerAngles.z, 1);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
