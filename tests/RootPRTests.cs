@@ -630,6 +630,54 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // --- Cameras steered with the right and middle mouse buttons ---
+
+        static readonly string[] MainCamera = { "--add", "EventSystem", "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void MiddleDragPansTheCameraAgainstTheHandWithinItsRange()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Unity.Cinemachine.CinemachineCamera", "--add", "PanController@CinemachineCamera",
+                "--field", "PanController@CinemachineCamera.panRange=3,3" }).ToArray());
+            // 100 by 50 pixels at 0.01 a pixel; the right button pans nothing.
+            run.Input("drag CinemachineCamera 100 50 2", "drag CinemachineCamera 100 50 1");
+            Assert.Contains("CinemachineCamera pos=(-1.00, -0.50, 0.00)", run.Show("CinemachineCamera"));
+            // Far past the range the camera stops at 3 units from where it began.
+            run.Input("drag CinemachineCamera -900 0 2");
+            Assert.Contains("CinemachineCamera pos=(3.00, -0.50, 0.00)", run.Show("CinemachineCamera"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MiddleDragMovesTheComposersOffsetClampedPerAxis()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Unity.Cinemachine.CinemachineCamera", "--add", "Unity.Cinemachine.CinemachinePositionComposer@CinemachineCamera",
+                "--add", "PaningController", "--field", "PaningController.cameraCinemachine=CinemachineCamera" }).ToArray());
+            var composer = GameObject.Find("CinemachineCamera").GetComponent<Unity.Cinemachine.CinemachinePositionComposer>();
+            // 100 by 50 pixels at 0.005 a pixel, against the hand.
+            run.Input("drag CinemachineCamera 100 50 2");
+            Assert.Equal(-0.5f, composer.TargetOffset.x, 3);
+            Assert.Equal(-0.25f, composer.TargetOffset.y, 3);
+            // Up by 400 pixels would be -2.25: y stops at its own limit -1, x stays.
+            run.Input("drag CinemachineCamera 0 400 2");
+            Assert.Equal(-0.5f, composer.TargetOffset.x, 3);
+            Assert.Equal(-1f, composer.TargetOffset.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RightDragTurnsTheAimOffsetWithTheVerticalInverted()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Unity.Cinemachine.CinemachineCamera", "--add", "Unity.Cinemachine.CinemachineRotationComposer@CinemachineCamera",
+                "--add", "RotationController@Camera", "--field", "RotationController@Camera.camera=CinemachineCamera" }).ToArray());
+            var composer = GameObject.Find("CinemachineCamera").GetComponent<Unity.Cinemachine.CinemachineRotationComposer>();
+            // 100 by 50 pixels at 0.1 a pixel; the middle button turns nothing.
+            run.Input("drag CinemachineCamera 100 50 1", "drag CinemachineCamera 100 50 2");
+            Assert.Equal(10f, composer.TargetOffset.x, 3);
+            Assert.Equal(-5f, composer.TargetOffset.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Scene pieces that move by themselves or follow the hand ---
 
         [Fact]
