@@ -678,6 +678,20 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void EachBodysVelocityIsReadFromTheChosenFrame()
+        {
+            // The train runs at 3 m/s; the passenger's body stands still on the ground.
+            var run = Run.Start("--add", "ReferenceFrameManager", "--field", "ReferenceFrameManager.trainRb.linearVelocity=3,0,0",
+                "--add", "RelativeMotionVisualizer@trainRb", "--add", "Rigidbody@Passenger", "--add", "RelativeMotionVisualizer@Passenger",
+                "--field", "ReferenceFrameManager.activeFrame=Train");
+            run.Input("frames 1");
+            // Seen from the train, the train stands still and the ground body goes back at 3 m/s.
+            Assert.Contains("trainRb velocity in Train frame: (0.00, 0.00, 0.00)", run.Output);
+            Assert.Contains("Passenger velocity in Train frame: (-3.00, 0.00, 0.00)", run.Output);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Scene pieces that move by themselves or follow the hand ---
 
         [Fact]
