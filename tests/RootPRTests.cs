@@ -296,7 +296,10 @@ namespace Tests
                 "--field", "UIManagerSubSectionHandler.sectionButtonListSource=null", "--field", "UIManagerSubSectionHandler.sectionListSource=null",
                 "--field", "UIManagerSubSectionHandler.subSectionButton=Button", "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionNames=" + names,
                 "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionPanels=" + panels }
-                .Concat(more).Concat(new[] { "--add", "BottomTabController" }).ToArray());
+                // The tab bar's button prefab carries its Button on its own object, where the subsection bar looks for it.
+                .Concat(more).Concat(new[] { "--add", "Button@BottomTabController/m_BottomPanelButtonPrefab", "--add", "BottomPanelButton@BottomTabController/m_BottomPanelButtonPrefab",
+                    "--field", "BottomPanelButton.m_Button=m_BottomPanelButtonPrefab", "--add", "BottomTabController@BottomTabController",
+                    "--field", "BottomTabController.m_BottomPanelButtonPrefab=m_BottomPanelButtonPrefab" }).ToArray());
             run.Input("frames 3");
             return run;
         }
@@ -602,6 +605,29 @@ namespace Tests
             Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
             run.Input("click \"Button(Clone)\"");
             Assert.Contains("definitionText text=\"Induction\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InductionChaptersFluxSectionTurnsTheSurfaceAndComputesBACosTheta()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=a",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[2].subSectionNames=def,r1,r2,r3,r4",
+                "--add", "Sec3MagneticFluxController@s2", "--field", "Sec3MagneticFluxController.definition=Flux");
+            // The third tab opens the flux section with its five subsection buttons.
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#3\"", "frames 3");
+            Assert.Equal(5, Object.FindObjectsOfType<UnityEngine.UI.Button>().Count(b => b.name == "Button(Clone)"));
+            var surface = Object.FindObjectOfType<Sec3MagneticFluxController>().transform.Find("surface");
+            run.Input("click \"Button(Clone)#3\"");
+            Assert.Contains("tmpText text=\"the magnetic flux is changable\"", run.Show("uiContentSections"));
+            Assert.Equal(45f, surface.localEulerAngles.z, 3);
+            // The free case: B 2 Wb/m², A 3 m², θ 60° gives 2 × 3 × cos 60° = 3 Wb.
+            run.Input("click \"Button(Clone)#5\"", "set uiSliders_Pooled_0/slider 3", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 60");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"  = 2.0 x 3.0 x cos 60\"", view);
+            Assert.Contains("tmpText text=\"  = 3.0 Wb\"", view);
+            Assert.Equal(60f, surface.localEulerAngles.z, 3);
+            Assert.Equal(0.3f, surface.localScale.y, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
