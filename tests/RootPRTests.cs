@@ -632,6 +632,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TransformerSectionSolvesTheSecondaryVoltageFromTheCurrentRatio()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--field", "UIManagerSubSectionHandler.subSectionInfos[6].subSectionNames=def",
+                "--add", "Sec7TransformerController@s6");
+            // Solving for Vs rules out the voltage ratio: the ratio moves to Current and asks for both currents.
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#7\"", "frames 3", "set uiDropdowns_Pooled_0/dropdown 2");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("[dropdown 1 \"Current\"]", view);
+            Assert.Contains("tmpText text=\"Provide Ip and Is\"", view);
+            // Choosing the voltage ratio anyway is turned back.
+            run.Input("set uiDropdowns_Pooled_1/dropdown 0");
+            Assert.Contains("[dropdown 1 \"Current\"]", run.Show("uiDropdowns_Pooled_1"));
+            // Vp 240 V with Is/Ip = 20/1: Vs = 12 V and the secondary's power 12 × 20 = 240 W.
+            run.Input("set uiSliders_Pooled_0/slider 240", "set uiSliders_Pooled_1/slider 20", "set uiSliders_Pooled_2/slider 1");
+            view = run.Show("uiContentSections");
+            Assert.Contains("V<sub>p</sub> = 240.00 V , V<sub>s</sub> = 12.00 V", view);
+            Assert.Contains("tmpText text=\"P = 240.00 W\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
