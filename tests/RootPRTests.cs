@@ -653,6 +653,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AlternatingCurrentSectionAveragesTheWaveItDraws()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionNames=def",
+                "--add", "Sec9AverageValueofAlternatingCurrentController@s8");
+            // A sine of peak 20 A through 10 Ω: mean 2·20/π, rms 20/√2 and 200 A² × 10 Ω, read from the wave's samples.
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#9\"", "frames 3", "set uiSliders_Pooled_0/slider 20", "set uiSliders_Pooled_1/slider 10", "frames 40");
+            Assert.Contains("I<sub>avg</sub>=12.73 A\\nI<sub>rms</sub>=14.14 A\\nP<sub>ac</sub>=2000.00 W", run.Show("uiTMPGUIs_Pooled_2"));
+            // A square wave is at its peak all the time: both averages are the peak and the power doubles.
+            run.Input("set uiDropdowns_Pooled_0/dropdown Square", "frames 40");
+            Assert.Contains("I<sub>avg</sub>=20.00 A\\nI<sub>rms</sub>=20.00 A\\nP<sub>ac</sub>=4000.00 W", run.Show("uiTMPGUIs_Pooled_2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
