@@ -667,6 +667,37 @@ namespace Tests
         }
 
         [Fact]
+        public void ParallelPlateSectionComputesCapacitanceAndStoredEnergy()
+        {
+            const string S = "Sec7ConductorCapacitanceController", P = "ParallelPlateCapacitorController@Plates";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=q1,q2,q3,q4",
+                // The plates, with their pool of field arrows.
+                "--add", "ArrowController@ArrowPrefab", "--add", P, "--field", P + ".arrowPrefab=ArrowPrefab", "--field", P + ".maxArrows=3",
+                "--field", P + ".arrowMaterials=m1,m2", "--field", P + ".surfaces=top,bottom",
+                "--add", S + "@s7", "--field", S + ".defParallelPlateCapacitor=Plates", "--field", S + ".parallelPlateCapacitorController=Plates",
+                "--field", S + ".seriesCapacitorConnectionController=null", "--field", S + ".parallelCapacitorConnectionController=null",
+                "--field", S + ".parallelSeriesCombinationCapacitorController=null");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3", "click \"Button(Clone)#4\"");
+            Assert.Contains("definitionText text=\"Plates\"", run.Show("definitionPanel"));
+            // 2 m² plates 0.5 mm apart: C = ε0·A/d = 35.42 nF; at 2 V they hold ½CV² = 70.83 nJ.
+            run.Input("set uiSliders_Pooled_0/slider 0.5", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 2", "set uiSliders_Pooled_3/slider 10");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"C = 35.42 nF\"", view);
+            Assert.Contains("E = 1/2 CV² = 70.83 nJ", view);
+            Assert.Contains("voltageText text=\"Voltage: 2.0 V\"", run.Show("Plates"));
+            // Twice the gap halves the capacitance and moves the plates apart.
+            run.Input("set uiSliders_Pooled_0/slider 1");
+            Assert.Contains("tmpText text=\"C = 17.71 nF\"", run.Show("uiContentSections"));
+            Assert.Contains("top pos=(0.00, 0.15, 0.00)", run.Show("Plates"));
+            // The switch charges them; discharging waits until it is off again.
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("[button disabled]", run.Show("uiButtons_Pooled_1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
