@@ -784,6 +784,34 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void SeriesResistorsPanelAddsTheResistancesItIsGiven()
+        {
+            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors";
+            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3",
+                // The series circuit of three resistors, its lines and their joints, which the section's controller draws.
+                "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
+                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
+                "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
+                "--field", R + ".sec10CombinationofResistorsController=null",
+                "--add", S + "@s5", "--field", S + ".defSeriesResistor=Series", "--field", S + ".seriesConnectionsOfResistors=SeriesConnectionsOfResistors",
+                "--field", S + ".parallelConnectionsOfResistors=null", "--field", S + ".parallelSeriesCombinationResistorController=null",
+                "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=s5");
+            // The first section is set up a tenth of a second after it opens.
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Series\"", run.Show("definitionPanel"));
+            // The scene's three resistors are taken out first (once more than there are, which the list ignores).
+            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.DoesNotContain("r1", run.Show("SeriesConnectionsOfResistors"));
+            // 2 Ω and 4 Ω in series: Rs = 6 Ω.
+            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Scene pieces that move by themselves or follow the hand ---
 
         [Fact]

@@ -607,16 +607,18 @@ public class PhysSSCCh11UIDocManager : PhysSSCHSCChapterManager
                     // working is cleared.
                     if (values.Length == 0)
                     {
-                        formula.SetTexts(@"\frac{1}{R_{p}} = 0");
+                        formula.SetTexts(@"R_{s} = 0");
                         calculations.SetTexts("");
-                        result.SetTexts(@"R_{p} = 0\,\Omega");
+                        result.SetTexts(@"R_{s} = 0\,\Omega");
                         return;
                     }
 
-                    string formulaStr = @"\frac{1}{R_{p}} = ";
-                    string calcStr = @"\frac{1}{R_{p}} = ";
+                    string formulaStr = @"R_{s} = ";
+                    string calcStr = @"R_{s} = ";
 
-                    decimal parallelSum = 0m;
+                    // This is a plain sum. Example: 2, 3 and 5 give 10.000. Skipping zeros does
+                    // not change the total.
+                    decimal seriesSum = 0m;
                     for (int i = 0; i < values.Length; i++)
                     {
                         if (i > 0)
@@ -625,32 +627,20 @@ public class PhysSSCCh11UIDocManager : PhysSSCHSCChapterManager
                             calcStr += " + ";
                         }
 
-                        formulaStr += $@"\frac{{1}}{{R_{{{i + 1}}}}}";
-                        // This string is not verbatim, so "\\" produces a single backslash for
-                        // TEXDraw. Values of zero or below are written as 1/0 in the working.
-                        calcStr += values[i] > 0 ? $"\\frac{{1}}{{{FormatValue(values[i])}}}" : "\\frac{1}{0}";
+                        formulaStr += $@"R_{{{i + 1}}}";
+                        calcStr += values[i] > 0 ? $"{FormatValue(values[i])}" : "0";
 
                         if (values[i] != 0)
                         {
-                            parallelSum += 1m / values[i];
+                            seriesSum += values[i];
                         }
                     }
 
-                    // Zero entries are left out of the sum, and the guard prevents a division by
-                    // zero when nothing was added. Example: 2 and 4 give 1/2 + 1/4 = 0.75, so the
-                    // total is 1/0.75 = 1.333. Values at or below zero are written as 1/0 in the
-                    // working, but only exact zeros are left out of the sum.
-                    decimal totalResistance = parallelSum > 0 ? 1m / parallelSum : 0;
-
                     formula.SetTexts(formulaStr);
-                    // This verbatim string keeps its real line breaks, so the working shows the
-                    // summed reciprocal and the total on separate lines.
                     calculations.SetTexts(calcStr + $@"
 
-\frac{{1}}{{R_{{p}}}} = {FormatValue(parallelSum)}
-
-R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
-                    result.SetTexts($@"R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
+R_{{s}} = {FormatValue(seriesSum)}\,\Omega");
+                    result.SetTexts($@"R_{{s}} = {FormatValue(seriesSum)}\,\Omega");
                 }
 
                 // Load in the default series caps values
@@ -726,18 +716,16 @@ R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
                     // working is cleared.
                     if (values.Length == 0)
                     {
-                        formula.SetTexts(@"R_{s} = 0");
+                        formula.SetTexts(@"\frac{1}{R_{p}} = 0");
                         calculations.SetTexts("");
-                        result.SetTexts(@"R_{s} = 0\,\Omega");
+                        result.SetTexts(@"R_{p} = 0\,\Omega");
                         return;
                     }
 
-                    string formulaStr = @"R_{s} = ";
-                    string calcStr = @"R_{s} = ";
+                    string formulaStr = @"\frac{1}{R_{p}} = ";
+                    string calcStr = @"\frac{1}{R_{p}} = ";
 
-                    // This is a plain sum. Example: 2, 3 and 5 give 10.000. Skipping zeros does
-                    // not change the total.
-                    decimal seriesSum = 0m;
+                    decimal parallelSum = 0m;
                     for (int i = 0; i < values.Length; i++)
                     {
                         if (i > 0)
@@ -746,20 +734,32 @@ R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
                             calcStr += " + ";
                         }
 
-                        formulaStr += $@"R_{{{i + 1}}}";
-                        calcStr += values[i] > 0 ? $"{FormatValue(values[i])}" : "0";
+                        formulaStr += $@"\frac{{1}}{{R_{{{i + 1}}}}}";
+                        // This string is not verbatim, so "\\" produces a single backslash for
+                        // TEXDraw. Values of zero or below are written as 1/0 in the working.
+                        calcStr += values[i] > 0 ? $"\\frac{{1}}{{{FormatValue(values[i])}}}" : "\\frac{1}{0}";
 
                         if (values[i] != 0)
                         {
-                            seriesSum += values[i];
+                            parallelSum += 1m / values[i];
                         }
                     }
 
+                    // Zero entries are left out of the sum, and the guard prevents a division by
+                    // zero when nothing was added. Example: 2 and 4 give 1/2 + 1/4 = 0.75, so the
+                    // total is 1/0.75 = 1.333. Values at or below zero are written as 1/0 in the
+                    // working, but only exact zeros are left out of the sum.
+                    decimal totalResistance = parallelSum > 0 ? 1m / parallelSum : 0;
+
                     formula.SetTexts(formulaStr);
+                    // This verbatim string keeps its real line breaks, so the working shows the
+                    // summed reciprocal and the total on separate lines.
                     calculations.SetTexts(calcStr + $@"
 
-R_{{s}} = {FormatValue(seriesSum)}\,\Omega");
-                    result.SetTexts($@"R_{{s}} = {FormatValue(seriesSum)}\,\Omega");
+\frac{{1}}{{R_{{p}}}} = {FormatValue(parallelSum)}
+
+R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
+                    result.SetTexts($@"R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
                 }
 
                 // Load in the default parallel caps values
