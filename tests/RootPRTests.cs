@@ -595,6 +595,25 @@ namespace Tests
         }
 
         [Fact]
+        public void MagnetismChaptersChargeCirclesTheFieldUnlessItMovesAlongIt()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch4UIDocManager", 21, "a", "", "--add", "ForceFieldSpawner", "--add", "ForceFieldArrow", "--add", "Sec1OerstedExperimentController@s0",
+                "--field", "Sec1OerstedExperimentController.forceFieldSpawner=ForceFieldSpawner", "--field", "Sec1OerstedExperimentController.forceFieldArrow=ForceFieldArrow",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=def", "--add", "Sec2MagneticFieldController@s1");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 10");
+            var particle = Object.FindObjectOfType<LorentzParticle>().particle;
+            // Charge 1 at 3 m/s against a 2 T field: no force, a straight line back along the field.
+            run.Input("set uiSliders_Pooled_0/slider 1", "set uiSliders_Pooled_1/slider 3", "set uiSliders_Pooled_2/slider 2", "set uiSliders_Pooled_3/slider 180", "frames 10");
+            Assert.Equal(0f, particle.localPosition.x, 4);
+            Assert.True(particle.localPosition.z < -0.5f);
+            // Across the field it turns on a circle of radius mv/qB = 1.5 m about (0, -1.5, 0).
+            run.Input("set uiSliders_Pooled_3/slider 90", "frames 10");
+            Assert.True(particle.localPosition.x > 0.5f);
+            Assert.Equal(1.5f, Vector3.Distance(particle.localPosition, new Vector3(0, -1.5f, 0)), 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void InductionChapterOpensOnItsDefinitionButton()
         {
             // The magnet and the coil, each dragged by the hand.
