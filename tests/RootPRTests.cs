@@ -614,6 +614,21 @@ namespace Tests
         }
 
         [Fact]
+        public void CoulombSectionComputesTheForceBetweenTheCharges()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionPanels=v1,v2,v3",
+                "--add", "Sec2CoulombsLawController@s4");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#5\"", "frames 10");
+            // k 9, q1 2 C, q2 3 C, 2 m apart: F = 9 × 2 × 3 / 2² = 13.5 N.
+            run.Input("set uiSliders_Pooled_0/slider 9", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 3", "set uiSliders_Pooled_3/slider 2");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"F = \\frac{9.00 \\times 2.00 \\times 3.00}{2.00^2}", view);
+            Assert.Contains(@"F = 13.50\\,N", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void InductionChapterOpensOnItsDefinitionButton()
         {
             // The magnet and the coil, each dragged by the hand.
