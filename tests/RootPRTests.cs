@@ -629,6 +629,20 @@ namespace Tests
         }
 
         [Fact]
+        public void OhmsLawSectionMultipliesTheCurrentByTheResistance()
+        {
+            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=a,b", "--add", "Sec8OhmsLawController@s1", "--field", "Sec8OhmsLawController.resistiveCable=TextureScroller");
+            // The section opens solving for the voltage: 1.5 A through 100 Ω gives 150 V.
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 10", "set uiSliders_Pooled_0/slider 1.5", "set uiSliders_Pooled_1/slider 100");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"V = 1.50 \\times 100.00", view);
+            Assert.Contains(@"V = 150.00\\,V", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void InductionChapterOpensOnItsDefinitionButton()
         {
             // The magnet and the coil, each dragged by the hand.
