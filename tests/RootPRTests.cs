@@ -643,6 +643,22 @@ namespace Tests
         }
 
         [Fact]
+        public void JouleHeatingSectionComputesTheHeatFromCurrentResistanceAndTime()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=a,b", "--add", "Sec2JoulesHeatingEffectController@s1");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 10", "click \"Button(Clone)#2\"",
+                // The second subsection hides the heater and shows the heat's sliders.
+                "set uiSliders_Pooled_0/slider 2", "set uiSliders_Pooled_1/slider 3", "set uiSliders_Pooled_2/slider 5");
+            // 2 A through 3 Ω for 5 s: H = I²Rt = 60 J.
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"H = 2.00² * (3.00*5.00)\"", view);
+            Assert.Contains("tmpText text=\"H= 60.00 J(Joules)\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void InductionChapterOpensOnItsDefinitionButton()
         {
             // The magnet and the coil, each dragged by the hand.
