@@ -296,7 +296,10 @@ namespace Tests
                 "--field", "UIManagerSubSectionHandler.sectionButtonListSource=null", "--field", "UIManagerSubSectionHandler.sectionListSource=null",
                 "--field", "UIManagerSubSectionHandler.subSectionButton=Button", "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionNames=" + names,
                 "--field", "UIManagerSubSectionHandler.subSectionInfos[0].subSectionPanels=" + panels }
-                .Concat(more).Concat(new[] { "--add", "BottomTabController" }).ToArray());
+                // The tab bar's button prefab carries its Button on its own object, where the subsection bar looks for it.
+                .Concat(more).Concat(new[] { "--add", "Button@BottomTabController/m_BottomPanelButtonPrefab", "--add", "BottomPanelButton@BottomTabController/m_BottomPanelButtonPrefab",
+                    "--field", "BottomPanelButton.m_Button=m_BottomPanelButtonPrefab", "--add", "BottomTabController@BottomTabController",
+                    "--field", "BottomTabController.m_BottomPanelButtonPrefab=m_BottomPanelButtonPrefab" }).ToArray());
             run.Input("frames 3");
             return run;
         }
@@ -592,6 +595,70 @@ namespace Tests
         }
 
         [Fact]
+        public void MagnetismChaptersChargeCirclesTheFieldUnlessItMovesAlongIt()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch4UIDocManager", 21, "a", "", "--add", "ForceFieldSpawner", "--add", "ForceFieldArrow", "--add", "Sec1OerstedExperimentController@s0",
+                "--field", "Sec1OerstedExperimentController.forceFieldSpawner=ForceFieldSpawner", "--field", "Sec1OerstedExperimentController.forceFieldArrow=ForceFieldArrow",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=def", "--add", "Sec2MagneticFieldController@s1");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 10");
+            var particle = Object.FindObjectOfType<LorentzParticle>().particle;
+            // Charge 1 at 3 m/s against a 2 T field: no force, a straight line back along the field.
+            run.Input("set uiSliders_Pooled_0/slider 1", "set uiSliders_Pooled_1/slider 3", "set uiSliders_Pooled_2/slider 2", "set uiSliders_Pooled_3/slider 180", "frames 10");
+            Assert.Equal(0f, particle.localPosition.x, 4);
+            Assert.True(particle.localPosition.z < -0.5f);
+            // Across the field it turns on a circle of radius mv/qB = 1.5 m about (0, -1.5, 0).
+            run.Input("set uiSliders_Pooled_3/slider 90", "frames 10");
+            Assert.True(particle.localPosition.x > 0.5f);
+            Assert.Equal(1.5f, Vector3.Distance(particle.localPosition, new Vector3(0, -1.5f, 0)), 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CoulombSectionComputesTheForceBetweenTheCharges()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionPanels=v1,v2,v3",
+                "--add", "Sec2CoulombsLawController@s4");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#5\"", "frames 10");
+            // k 9, q1 2 C, q2 3 C, 2 m apart: F = 9 × 2 × 3 / 2² = 13.5 N.
+            run.Input("set uiSliders_Pooled_0/slider 9", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 3", "set uiSliders_Pooled_3/slider 2");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"F = \\frac{9.00 \\times 2.00 \\times 3.00}{2.00^2}", view);
+            Assert.Contains(@"F = 13.50\\,N", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OhmsLawSectionMultipliesTheCurrentByTheResistance()
+        {
+            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=a,b", "--add", "Sec8OhmsLawController@s1", "--field", "Sec8OhmsLawController.resistiveCable=TextureScroller");
+            // The section opens solving for the voltage: 1.5 A through 100 Ω gives 150 V.
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 10", "set uiSliders_Pooled_0/slider 1.5", "set uiSliders_Pooled_1/slider 100");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"V = 1.50 \\times 100.00", view);
+            Assert.Contains(@"V = 150.00\\,V", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void JouleHeatingSectionComputesTheHeatFromCurrentResistanceAndTime()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=a,b", "--add", "Sec2JoulesHeatingEffectController@s1");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 10", "click \"Button(Clone)#2\"",
+                // The second subsection hides the heater and shows the heat's sliders.
+                "set uiSliders_Pooled_0/slider 2", "set uiSliders_Pooled_1/slider 3", "set uiSliders_Pooled_2/slider 5");
+            // 2 A through 3 Ω for 5 s: H = I²Rt = 60 J.
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"H = 2.00² * (3.00*5.00)\"", view);
+            Assert.Contains("tmpText text=\"H= 60.00 J(Joules)\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void InductionChapterOpensOnItsDefinitionButton()
         {
             // The magnet and the coil, each dragged by the hand.
@@ -602,6 +669,95 @@ namespace Tests
             Assert.DoesNotContain("definitionPanel", run.Show("UIInteractionController"));
             run.Input("click \"Button(Clone)\"");
             Assert.Contains("definitionText text=\"Induction\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void InductionChaptersFluxSectionTurnsTheSurfaceAndComputesBACosTheta()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=a",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[2].subSectionNames=def,r1,r2,r3,r4",
+                "--add", "Sec3MagneticFluxController@s2", "--field", "Sec3MagneticFluxController.definition=Flux");
+            // The third tab opens the flux section with its five subsection buttons.
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#3\"", "frames 3");
+            Assert.Equal(5, Object.FindObjectsOfType<UnityEngine.UI.Button>().Count(b => b.name == "Button(Clone)"));
+            var surface = Object.FindObjectOfType<Sec3MagneticFluxController>().transform.Find("surface");
+            run.Input("click \"Button(Clone)#3\"");
+            Assert.Contains("tmpText text=\"the magnetic flux is changable\"", run.Show("uiContentSections"));
+            Assert.Equal(45f, surface.localEulerAngles.z, 3);
+            // The free case: B 2 Wb/m², A 3 m², θ 60° gives 2 × 3 × cos 60° = 3 Wb.
+            run.Input("click \"Button(Clone)#5\"", "set uiSliders_Pooled_0/slider 3", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 60");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"  = 2.0 x 3.0 x cos 60\"", view);
+            Assert.Contains("tmpText text=\"  = 3.0 Wb\"", view);
+            Assert.Equal(60f, surface.localEulerAngles.z, 3);
+            Assert.Equal(0.3f, surface.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void TransformerSectionSolvesTheSecondaryVoltageFromTheCurrentRatio()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--field", "UIManagerSubSectionHandler.subSectionInfos[6].subSectionNames=def",
+                "--add", "Sec7TransformerController@s6");
+            // Solving for Vs rules out the voltage ratio: the ratio moves to Current and asks for both currents.
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#7\"", "frames 3", "set uiDropdowns_Pooled_0/dropdown 2");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("[dropdown 1 \"Current\"]", view);
+            Assert.Contains("tmpText text=\"Provide Ip and Is\"", view);
+            // Choosing the voltage ratio anyway is turned back.
+            run.Input("set uiDropdowns_Pooled_1/dropdown 0");
+            Assert.Contains("[dropdown 1 \"Current\"]", run.Show("uiDropdowns_Pooled_1"));
+            // Vp 240 V with Is/Ip = 20/1: Vs = 12 V and the secondary's power 12 × 20 = 240 W.
+            run.Input("set uiSliders_Pooled_0/slider 240", "set uiSliders_Pooled_1/slider 20", "set uiSliders_Pooled_2/slider 1");
+            view = run.Show("uiContentSections");
+            Assert.Contains("V<sub>p</sub> = 240.00 V , V<sub>s</sub> = 12.00 V", view);
+            Assert.Contains("tmpText text=\"P = 240.00 W\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AlternatingCurrentSectionAveragesTheWaveItDraws()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch5UIDocManager", 9, "a", "", "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionNames=def",
+                "--add", "Sec9AverageValueofAlternatingCurrentController@s8");
+            // A sine of peak 20 A through 10 Ω: mean 2·20/π, rms 20/√2 and 200 A² × 10 Ω, read from the wave's samples.
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#9\"", "frames 3", "set uiSliders_Pooled_0/slider 20", "set uiSliders_Pooled_1/slider 10", "frames 40");
+            Assert.Contains("I<sub>avg</sub>=12.73 A\\nI<sub>rms</sub>=14.14 A\\nP<sub>ac</sub>=2000.00 W", run.Show("uiTMPGUIs_Pooled_2"));
+            // A square wave is at its peak all the time: both averages are the peak and the power doubles.
+            run.Input("set uiDropdowns_Pooled_0/dropdown Square", "frames 40");
+            Assert.Contains("I<sub>avg</sub>=20.00 A\\nI<sub>rms</sub>=20.00 A\\nP<sub>ac</sub>=4000.00 W", run.Show("uiTMPGUIs_Pooled_2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ParallelPlateSectionComputesCapacitanceAndStoredEnergy()
+        {
+            const string S = "Sec7ConductorCapacitanceController", P = "ParallelPlateCapacitorController@Plates";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=q1,q2,q3,q4",
+                // The plates, with their pool of field arrows.
+                "--add", "ArrowController@ArrowPrefab", "--add", P, "--field", P + ".arrowPrefab=ArrowPrefab", "--field", P + ".maxArrows=3",
+                "--field", P + ".arrowMaterials=m1,m2", "--field", P + ".surfaces=top,bottom",
+                "--add", S + "@s7", "--field", S + ".defParallelPlateCapacitor=Plates", "--field", S + ".parallelPlateCapacitorController=Plates",
+                "--field", S + ".seriesCapacitorConnectionController=null", "--field", S + ".parallelCapacitorConnectionController=null",
+                "--field", S + ".parallelSeriesCombinationCapacitorController=null");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3", "click \"Button(Clone)#4\"");
+            Assert.Contains("definitionText text=\"Plates\"", run.Show("definitionPanel"));
+            // 2 m² plates 0.5 mm apart: C = ε0·A/d = 35.42 nF; at 2 V they hold ½CV² = 70.83 nJ.
+            run.Input("set uiSliders_Pooled_0/slider 0.5", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 2", "set uiSliders_Pooled_3/slider 10");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"C = 35.42 nF\"", view);
+            Assert.Contains("E = 1/2 CV² = 70.83 nJ", view);
+            Assert.Contains("voltageText text=\"Voltage: 2.0 V\"", run.Show("Plates"));
+            // Twice the gap halves the capacitance and moves the plates apart.
+            run.Input("set uiSliders_Pooled_0/slider 1");
+            Assert.Contains("tmpText text=\"C = 17.71 nF\"", run.Show("uiContentSections"));
+            Assert.Contains("top pos=(0.00, 0.15, 0.00)", run.Show("Plates"));
+            // The switch charges them; discharging waits until it is off again.
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("[button disabled]", run.Show("uiButtons_Pooled_1"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -627,6 +783,96 @@ namespace Tests
             run.Input("frames 10", "click \"Button(Clone)#1\"");
             Assert.Contains("definitionText text=\"Resistance\"", run.Show("definitionPanel"));
             Assert.DoesNotContain("heatSource", run.Show("s0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Cameras steered with the right and middle mouse buttons ---
+
+        static readonly string[] MainCamera = { "--add", "EventSystem", "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
+
+        [Fact]
+        public void MiddleDragPansTheCameraAgainstTheHandWithinItsRange()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Unity.Cinemachine.CinemachineCamera", "--add", "PanController@CinemachineCamera",
+                "--field", "PanController@CinemachineCamera.panRange=3,3" }).ToArray());
+            // 100 by 50 pixels at 0.01 a pixel; the right button pans nothing.
+            run.Input("drag CinemachineCamera 100 50 2", "drag CinemachineCamera 100 50 1");
+            Assert.Contains("CinemachineCamera pos=(-1.00, -0.50, 0.00)", run.Show("CinemachineCamera"));
+            // Far past the range the camera stops at 3 units from where it began.
+            run.Input("drag CinemachineCamera -900 0 2");
+            Assert.Contains("CinemachineCamera pos=(3.00, -0.50, 0.00)", run.Show("CinemachineCamera"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MiddleDragMovesTheComposersOffsetClampedPerAxis()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Unity.Cinemachine.CinemachineCamera", "--add", "Unity.Cinemachine.CinemachinePositionComposer@CinemachineCamera",
+                "--add", "PaningController", "--field", "PaningController.cameraCinemachine=CinemachineCamera" }).ToArray());
+            var composer = GameObject.Find("CinemachineCamera").GetComponent<Unity.Cinemachine.CinemachinePositionComposer>();
+            // 100 by 50 pixels at 0.005 a pixel, against the hand.
+            run.Input("drag CinemachineCamera 100 50 2");
+            Assert.Equal(-0.5f, composer.TargetOffset.x, 3);
+            Assert.Equal(-0.25f, composer.TargetOffset.y, 3);
+            // Up by 400 pixels would be -2.25: y stops at its own limit -1, x stays.
+            run.Input("drag CinemachineCamera 0 400 2");
+            Assert.Equal(-0.5f, composer.TargetOffset.x, 3);
+            Assert.Equal(-1f, composer.TargetOffset.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RightDragTurnsTheAimOffsetWithTheVerticalInverted()
+        {
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "Unity.Cinemachine.CinemachineCamera", "--add", "Unity.Cinemachine.CinemachineRotationComposer@CinemachineCamera",
+                "--add", "RotationController@Camera", "--field", "RotationController@Camera.camera=CinemachineCamera" }).ToArray());
+            var composer = GameObject.Find("CinemachineCamera").GetComponent<Unity.Cinemachine.CinemachineRotationComposer>();
+            // 100 by 50 pixels at 0.1 a pixel; the middle button turns nothing.
+            run.Input("drag CinemachineCamera 100 50 1", "drag CinemachineCamera 100 50 2");
+            Assert.Equal(10f, composer.TargetOffset.x, 3);
+            Assert.Equal(-5f, composer.TargetOffset.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EachBodysVelocityIsReadFromTheChosenFrame()
+        {
+            // The train runs at 3 m/s; the passenger's body stands still on the ground.
+            var run = Run.Start("--add", "ReferenceFrameManager", "--field", "ReferenceFrameManager.trainRb.linearVelocity=3,0,0",
+                "--add", "RelativeMotionVisualizer@trainRb", "--add", "Rigidbody@Passenger", "--add", "RelativeMotionVisualizer@Passenger",
+                "--field", "ReferenceFrameManager.activeFrame=Train");
+            run.Input("frames 1");
+            // Seen from the train, the train stands still and the ground body goes back at 3 m/s.
+            Assert.Contains("trainRb velocity in Train frame: (0.00, 0.00, 0.00)", run.Output);
+            Assert.Contains("Passenger velocity in Train frame: (-3.00, 0.00, 0.00)", run.Output);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SeriesResistorsPanelAddsTheResistancesItIsGiven()
+        {
+            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors";
+            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3",
+                // The series circuit of three resistors, its lines and their joints, which the section's controller draws.
+                "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
+                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
+                "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
+                "--field", R + ".sec10CombinationofResistorsController=null",
+                "--add", S + "@s5", "--field", S + ".defSeriesResistor=Series", "--field", S + ".seriesConnectionsOfResistors=SeriesConnectionsOfResistors",
+                "--field", S + ".parallelConnectionsOfResistors=null", "--field", S + ".parallelSeriesCombinationResistorController=null",
+                "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=s5");
+            // The first section is set up a tenth of a second after it opens.
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Series\"", run.Show("definitionPanel"));
+            // The scene's three resistors are taken out first (once more than there are, which the list ignores).
+            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.DoesNotContain("r1", run.Show("SeriesConnectionsOfResistors"));
+            // 2 Ω and 4 Ω in series: Rs = 6 Ω.
+            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
