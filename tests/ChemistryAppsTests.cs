@@ -1447,6 +1447,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ElementDataLoaderReadsTheCsvTheWebServesAndReportsAMissingOne()
+        {
+            using var api = ApiServer.Api.Start(0, System.IO.Path.GetDirectoryName(ElementsCsv()));
+            System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", api.Url);
+            try
+            {
+                foreach (var (file, said) in new[] { ("elements.csv", "Loaded 2 elements from CSV."), ("missing.csv", "Failed to download CSV") })
+                {
+                    var run = Run.Start("--add", "Chemistry.ElementDataLoaderFromGoogleDrive", "--field", "ElementDataLoaderFromGoogleDrive.csvUrl=https://drive.example/" + file);
+                    for (int i = 0; i < 100 && !run.Output.Contains(said); i++) run.Input("frames 3");
+                    Assert.Contains(said, run.Output);
+                    Assert.Equal(0, run.ScriptExceptions);
+                }
+            }
+            finally { System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null); }
+        }
+
+        [Fact]
         public void LeadAcidBatteryButtonsSlideItsSetupsInAndOut()
         {
             var run = Run.Start(With(new[] { "--add", "Transform@coverOpen", "--field", "Transform@coverOpen.position=(0,2,0)",

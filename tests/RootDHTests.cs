@@ -911,5 +911,26 @@ namespace Tests
             Assert.Equal("Lab2", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void CompoundDataIsReplacedByTheJsonTheWebServes()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "root-dh-files");
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "compounds.json"),
+                "{\"elements\":[{\"elementSymbol\":\"Na\",\"compounds\":[\"NaCl\",\"NaOH\"]},{\"elementSymbol\":\"C\",\"compounds\":[\"CO2\"]}]}");
+            using var api = ApiServer.Api.Start(0, dir);
+            System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", api.Url);
+            try
+            {
+                var run = Run.Start("--add", "GoogleDriveManager");
+                for (int i = 0; i < 100 && !run.Output.Contains("has been updated"); i++) run.Input("frames 3");
+                var data = Added<GoogleDriveManager>(run).elementCompoundData;
+                Assert.Equal(new[] { "Na", "C" }, data.elements.Select(e => e.elementSymbol));
+                Assert.Equal(new[] { "NaCl", "NaOH" }, data.elements[0].compounds);
+                Assert.Equal(0, run.ScriptExceptions);
+            }
+            finally { System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null); }
+        }
     }
 }

@@ -59,14 +59,16 @@ namespace ApiServer
                     FileProvider = new PhysicalFileProvider(Path.GetFullPath(files)),
                     ServeUnknownFileTypes = true
                 });
-            _app.StartAsync().GetAwaiter().GetResult();
+            // Started and stopped on the thread pool: a caller's thread may hold the player loop's synchronization
+            // context, which runs continuations only between frames, so waiting on it there would never end.
+            Task.Run(() => _app.StartAsync()).GetAwaiter().GetResult();
             Url = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
         }
 
         /// <summary>Starts the API on 127.0.0.1 (port 0: a free one), serving files from the folder when one is named.</summary>
         public static Api Start(int port = 0, string files = null) => new Api(port, files);
 
-        public void Dispose() => _app.StopAsync().GetAwaiter().GetResult();
+        public void Dispose() => Task.Run(() => _app.StopAsync()).GetAwaiter().GetResult();
 
         // ---- a test's own calls ----
 
