@@ -655,5 +655,35 @@ namespace Tests
             Assert.Contains("VolumeHandle", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void KineticEnergyHistogramShowsTheGasKindsItsButtonsTurnOn()
+        {
+            var args = new List<string> { "--add", "DragPositionControl@pump", "--add", "PumpHandle@pump",
+                "--add", "DragPositionControl@tempGrip", "--add", "TemperatureController", "--field", "TemperatureController.tempControl=tempGrip",
+                "--add", "DragPositionControl@grip", "--add", "VolumeHandle", "--field", "VolumeHandle.handle=grip", "--field", "VolumeHandle.positionControl=grip",
+                "--add", "UnityEngine.Rigidbody2D@heavyGas", "--add", "UnityEngine.CircleCollider2D@heavyGas", "--add", "GasItem@heavyGas",
+                "--add", "GasProperties", "--field", "GasProperties.heavyGasItem=heavyGas", "--field", "GasProperties.gasHandle=pump",
+                "--field", "GasProperties.temperatureController=TemperatureController", "--field", "GasProperties.volumeHandle=VolumeHandle" };
+            // Three bars a histogram, each drawn by its own sprite, as the scene's graph holds them.
+            foreach (var bars in new[] { "total", "heavy", "light" })
+                for (int b = 0; b < 3; b++)
+                    args.AddRange(new[] { "--add", $"SpriteRenderer@{bars}{b}", "--add", $"GraphBar@{bars}{b}",
+                        "--field", $"GraphBar@{bars}{b}.outlineGO={bars}{b}", "--field", $"GraphBar@{bars}{b}.fillGO={bars}{b}" });
+            args.AddRange(new[] { "--add", "KineticEnergyGraphController", "--field", "KineticEnergyGraphController.totalBars=total0,total1,total2",
+                "--field", "KineticEnergyGraphController.heavyParticleBars=heavy0,heavy1,heavy2", "--field", "KineticEnergyGraphController.lightParticleBars=light0,light1,light2",
+                "--field", "KineticEnergyGraphController.updateDelay=0.05" });
+            var run = Run.Start(args.ToArray());
+            UnityEngine.Object.FindObjectOfType<GasProperties>().ReleaseGasByCount(19);
+            run.Input("frames 6");
+            // No particle is moved here, so all 20 sit in the lowest energy bin (KE 0 counts as bin 2): hidden until shown.
+            Assert.Equal(0f, UnityEngine.GameObject.Find("heavy2").transform.localScale.y);
+            run.Input("click heavyParticleKEShowButton", "frames 6");
+            Assert.Equal(0.2f, UnityEngine.GameObject.Find("heavy2").transform.localScale.y, 3);
+            Assert.Equal(0f, UnityEngine.GameObject.Find("total2").transform.localScale.y);
+            run.Input("click lightParticleKEShowButton", "frames 6");
+            Assert.Equal(0.2f, UnityEngine.GameObject.Find("total2").transform.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
