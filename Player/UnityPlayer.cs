@@ -140,7 +140,7 @@ namespace Player
                         {
                             var grown = Array.CreateInstance(rows.GetType().GetElementType(), n + 1);
                             rows.CopyTo(grown, 0);
-                            for (int i = rows.Length; i <= n; i++) grown.SetValue(Activator.CreateInstance(grown.GetType().GetElementType()), i);
+                            for (int i = rows.Length; i <= n; i++) grown.SetValue(NewRow(grown.GetType().GetElementType()), i);
                             row.SetValue(component, rows = grown);
                         }
                         target = rows.GetValue(n);
@@ -151,7 +151,7 @@ namespace Player
                     {
                         // A list of rows grows the same way.
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
-                        while (list.Count <= n) list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
+                        while (list.Count <= n) list.Add(NewRow(list.GetType().GetGenericArguments()[0]));
                         target = list[n];
                         var boxed = target;
                         writeBack = () => list[n] = boxed;
@@ -184,6 +184,14 @@ namespace Player
                 else throw new ArgumentException($"no {member} on {row.Name}");
             }
             go.SetActive(true);
+        }
+
+        // A new row, with the serialization defaults the Inspector gives it (an event, a list, a nested row).
+        private static object NewRow(Type type)
+        {
+            var row = Activator.CreateInstance(type);
+            if (!type.IsValueType) Serializer.ApplyDefaults(row);
+            return row;
         }
 
         // Each serialized reference that nothing set gets a placeholder; a placeholder that carries a script's

@@ -685,5 +685,37 @@ namespace Tests
             Assert.Equal(0.2f, UnityEngine.GameObject.Find("total2").transform.localScale.y, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void TypedFieldsSendTheirNumberAndSkipWhatIsNoNumber()
+        {
+            var run = Run.Start("--add", "InputFieldDataChangeController", "--field", "InputFieldDataChangeController.inputFieldBindings[0].field=massField");
+            var heard = new List<float>();
+            // The scene's listener on the row's event.
+            var rows = (InputFieldDataChangeController.FieldBinding[])typeof(InputFieldDataChangeController)
+                .GetField("inputFieldBindings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(run.Player.Added["InputFieldDataChangeController"]);
+            rows[0].onFloatChanged.AddListener(heard.Add);
+            run.Input("type massField 2.5", "type massField abc", "type massField 1,25");
+            Assert.Equal(new[] { 2.5f, 1.25f }, heard.Distinct());
+            Assert.Contains("could not parse float from 'abc'", run.Output);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void NonContactThermometerReadsTheHotBodyOnlyInPosition()
+        {
+            var run = Run.Start("--add", "NonContactThermometerController", "--add", "DragPositionControl@nonContactThermometer");
+            var meter = UnityEngine.GameObject.Find("nonContactThermometer");
+            var spot = new UnityEngine.GameObject("Spot") { tag = "MeterInPosition" }.AddComponent<UnityEngine.BoxCollider>();
+            // The meter's collider meets the spot, as physics would report it.
+            meter.SendMessage("OnTriggerEnter", spot);
+            Assert.Contains("text=\"80°\"", run.Show("temperatureResultText"));
+            Assert.Contains("backgroundImage", run.Show("NonContactThermometerController"));
+            meter.SendMessage("OnTriggerExit", spot);
+            Assert.Contains("text=\"20°\"", run.Show("temperatureResultText"));
+            Assert.DoesNotContain("backgroundImage", run.Show("NonContactThermometerController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
