@@ -717,5 +717,52 @@ namespace Tests
             Assert.DoesNotContain("backgroundImage", run.Show("NonContactThermometerController"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // The scenes' moving pieces, a second of frames each.
+        [Fact]
+        public void SpinnerTurnsAtItsSpeedOnlyWhileAllowed()
+        {
+            var run = Run.Start("--add", "JustRotate", "--field", "JustRotate.speed=30");
+            run.Input("frames 59");
+            var spinner = UnityEngine.Object.FindObjectOfType<JustRotate>();
+            Assert.Equal(30f, spinner.transform.eulerAngles.z, 0);
+            spinner.canRotate = false;
+            run.Input("frames 30");
+            Assert.Equal(30f, spinner.transform.eulerAngles.z, 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RotatorTurnsEachOfItsObjects()
+        {
+            var run = Run.Start("--add", "ObjectRotate", "--field", "ObjectRotate.objectsToRotate=a,b");
+            run.Input("frames 59");
+            Assert.Equal(100f, UnityEngine.GameObject.Find("a").transform.eulerAngles.y, 0);
+            Assert.Equal(100f, UnityEngine.GameObject.Find("b").transform.eulerAngles.y, 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PingPongMoverGoesOutAndComesBack()
+        {
+            var run = Run.Start("--add", "LocalPingPongMove", "--field", "LocalPingPongMove.moveSpeed=2");
+            // Out to (2, 1) in half a second, back home after a second.
+            run.Input("frames 29");
+            Assert.Equal(new[] { 2f, 1f, 0f }, Position(run.Show("LocalPingPongMove")));
+            run.Input("frames 30");
+            Assert.Equal(new[] { 0f, 0f, 0f }, Position(run.Show("LocalPingPongMove")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SkyDriftsLeftAndStartsOverPastItsEnd()
+        {
+            var run = Run.Start("--add", "MoveSkyLeft", "--field", "MoveSkyLeft.moveSpeed=-30", "--field", "MoveSkyLeft.initialPosition=(5,0,0)");
+            run.Input("frames 29");
+            Assert.Equal(-15f, Position(run.Show("MoveSkyLeft"))[0], 1);
+            run.Input("frames 30");
+            Assert.True(Position(run.Show("MoveSkyLeft"))[0] > -25f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
