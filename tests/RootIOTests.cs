@@ -764,5 +764,21 @@ namespace Tests
             Assert.True(Position(run.Show("MoveSkyLeft"))[0] > -25f);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void PendulumRunnerRelaunchesTheBallFromItsStartEveryDelay()
+        {
+            var run = Run.Start("--add", "Rigidbody@ball", "--add", "TrailRenderer@ball",
+                "--add", "NonsimpleHarmonicMotion", "--field", "NonsimpleHarmonicMotion.ball=ball", "--field", "NonsimpleHarmonicMotion.ballInitPosition.position=0,3,0",
+                "--add", "NonSimpleHarmonicMotionRunner", "--field", "NonSimpleHarmonicMotionRunner.nonsimpleHarmonicMotion=NonsimpleHarmonicMotion",
+                "--field", "NonSimpleHarmonicMotionRunner.restartDelay=0.5");
+            var ball = UnityEngine.GameObject.Find("ball");
+            ball.transform.position = new UnityEngine.Vector3(5, 0, 0);
+            run.Input("frames 31");
+            // Launched with an impulse of 5 along its right, then put back at the start in the same frame.
+            Assert.Equal(new[] { 0f, 3f, 0f }, Position(run.Show("ball")));
+            Assert.Equal(5f, ball.GetComponent<UnityEngine.Rigidbody>().linearVelocity.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
