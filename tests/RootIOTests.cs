@@ -780,5 +780,33 @@ namespace Tests
             Assert.Equal(5f, ball.GetComponent<UnityEngine.Rigidbody>().linearVelocity.x, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void LongitudinalWaveDrawsItsPointsAlongTheLine()
+        {
+            var run = Run.Start("--add", "LineRenderer@Wave", "--add", "LongitudinalWaveEdge@Wave", "--field", "LongitudinalWaveEdge@Wave.pointCount=5",
+                "--field", "LongitudinalWaveEdge@Wave.springIndices=0,4");
+            run.Input("frames 1");
+            var line = UnityEngine.GameObject.Find("Wave").GetComponent<UnityEngine.LineRenderer>();
+            var wave = (LongitudinalWaveEdge)run.Player.Added["LongitudinalWaveEdge@Wave"];
+            // Five points 1.25 apart along the 5-long wave, each pushed along x by at most the 0.5 amplitude.
+            Assert.Equal(5, line.positionCount);
+            for (int p = 0; p < 5; p++) Assert.InRange(line.GetPosition(p).x, p * 1.25f - 0.5f, p * 1.25f + 0.5f);
+            Assert.Equal(2, wave.SpringAttachmentWorldPositions.Count);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FusionCoreStartsWithItsAmbientParticles()
+        {
+            var run = Run.Start("--add", "NuclearFusionController", "--field", "NuclearFusionController.continuous=false",
+                "--field", "NuclearFusionController.ambientProtons=5", "--field", "NuclearFusionController.ambientElectrons=3");
+            run.Input("frames 2");
+            var bodies = UnityEngine.Object.FindObjectsOfType<NuclearFusionController.ParticleBody>();
+            // The five ambient protons drift; the first chain brings two more for its head-on pair.
+            Assert.Equal(7, bodies.Count(b => b.Kind == NuclearFusionController.Kind.Proton));
+            Assert.Equal(3, bodies.Count(b => b.Kind == NuclearFusionController.Kind.Electron));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
