@@ -808,5 +808,31 @@ namespace Tests
             Assert.Equal(3, bodies.Count(b => b.Kind == NuclearFusionController.Kind.Electron));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void BodyOutsideTheSphereIsPutBackOnItsSurface()
+        {
+            var run = Run.Start("--add", "SphereCollider@Centre", "--add", "KeepInsideSphere", "--field", "KeepInsideSphere.position=0,8,6", "--field", "KeepInsideSphere.sphereCenter=Centre");
+            run.Input("frames 1");
+            Assert.Equal(new[] { 0f, 4f, 3f }, Position(run.Show("KeepInsideSphere")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PassengerFeelsTheTrainsAccelerationBackwards()
+        {
+            var run = Run.Start("--add", "Rigidbody@Passenger", "--add", "NonInertialForceSimulator@Passenger",
+                "--field", "NonInertialForceSimulator@Passenger.trainRb=Train");
+            run.Input("frames 1");
+            var train = UnityEngine.GameObject.Find("Train").GetComponent<UnityEngine.Rigidbody>();
+            var passenger = UnityEngine.GameObject.Find("Passenger").GetComponent<UnityEngine.Rigidbody>();
+            // The train speeds up by 0.1 in one fixed step of 0.02 s: 5 m/s², so the unit mass is pushed back by 5 N,
+            // drawn a tenth as long.
+            train.linearVelocity = new UnityEngine.Vector3(0.1f, 0, 0);
+            run.Input("frames 1");
+            var line = UnityEngine.GameObject.Find("Passenger").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(-0.5f, line.GetPosition(1).x - line.GetPosition(0).x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
