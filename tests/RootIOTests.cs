@@ -834,5 +834,35 @@ namespace Tests
             Assert.Equal(-0.5f, line.GetPosition(1).x - line.GetPosition(0).x, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void IndicatorLinesJoinTheirEndsAndWidenWithTheCamerasDistance()
+        {
+            var run = Run.Start("--add", "LineRenderer@Flat", "--add", "LineRenderIndecator@Flat", "--field", "LineRenderIndecator@Flat.endPoint.position=3,0,0",
+                "--add", "Linerender3d", "--field", "Linerender3d.endPoint.position=0,2,0");
+            UnityEngine.GameObject.Find("mainCamera").transform.position = new UnityEngine.Vector3(0, 0, -10);
+            run.Input("frames 1");
+            var flat = UnityEngine.GameObject.Find("Flat").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(3f, flat.GetPosition(1).x);
+            var line = UnityEngine.GameObject.Find("Linerender3d").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(2f, line.GetPosition(1).y);
+            // 0.05 wide at a tenth of the 10 to the camera.
+            Assert.Equal(0.05f, line.startWidth, 4);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ScrollerMovesTheTextureAndWrapsAtItsRange()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Belt", "--add", "MaterialScrollers", "--field", "MaterialScrollers.m_TargetRenderer=Belt",
+                "--field", "MaterialScrollers.m_ScrollSpeed=1.5");
+            run.Input("frames 30");
+            var offset = UnityEngine.GameObject.Find("Belt").GetComponent<UnityEngine.Renderer>().material.mainTextureOffset.x;
+            // 1.5 a second for half a second is 0.75; past 1 it starts over.
+            Assert.InRange(offset, 0.7f, 0.8f);
+            run.Input("frames 30");
+            Assert.InRange(UnityEngine.GameObject.Find("Belt").GetComponent<UnityEngine.Renderer>().material.mainTextureOffset.x, 0.45f, 0.55f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
