@@ -864,5 +864,31 @@ namespace Tests
             Assert.InRange(UnityEngine.GameObject.Find("Belt").GetComponent<UnityEngine.Renderer>().material.mainTextureOffset.x, 0.45f, 0.55f);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void MoverSpreadsItsObjectsAroundTheTargetAndGrowsThem()
+        {
+            var run = Run.Start("--add", "ObjectMover", "--field", "ObjectMover.objectsToMove=a,b,c", "--field", "ObjectMover.moveDuration=0.5",
+                "--field", "ObjectMover.target.position=4,0,0");
+            run.Input("frames 40");
+            foreach (var name in new[] { "a", "b", "c" })
+            {
+                var moved = UnityEngine.GameObject.Find(name).transform;
+                // Each lands 2 to 5 from the target in its plane, at the largest scale.
+                Assert.InRange(UnityEngine.Vector3.Distance(moved.position, new UnityEngine.Vector3(4, 0, 0)), 2f, 5f);
+                Assert.Equal(0f, moved.position.z);
+                Assert.Equal(2f, moved.localScale.x);
+            }
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MotionSectionOpensWithItsSubsectionsClosed()
+        {
+            var run = Run.Start("--add", "MotionSectionController");
+            Assert.DoesNotContain("nonPeriodicMotionSection", run.Show("MotionSectionController"));
+            Assert.DoesNotContain("nonSimpleHarmonicMotionSection", run.Show("MotionSectionController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
