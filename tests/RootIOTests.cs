@@ -890,5 +890,16 @@ namespace Tests
             Assert.DoesNotContain("nonSimpleHarmonicMotionSection", run.Show("MotionSectionController"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void FieldPlaneFacesAlongTheFieldAtItsSize()
+        {
+            var run = Run.Start("--add", "MagneticFieldPlane", "--field", "MagneticFieldPlane.magneticField=1,0,0", "--field", "MagneticFieldPlane.planeSize=4");
+            run.Input("frames 1");
+            var plane = UnityEngine.Object.FindObjectOfType<MagneticFieldPlane>().transform;
+            Assert.Equal(1f, plane.forward.x, 4);
+            Assert.Equal(new UnityEngine.Vector3(4, 4, 1), plane.localScale);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
