@@ -901,5 +901,24 @@ namespace Tests
             Assert.Equal(new UnityEngine.Vector3(4, 4, 1), plane.localScale);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ImagesFadeOutAndBackInFromNothing()
+        {
+            var run = Run.Start("--add", "ImageTransparentController", "--field", "ImageTransparentController.m_Graphics=picture",
+                "--field", "ImageTransparentController.m_Duration=0.25");
+            var fader = UnityEngine.Object.FindObjectOfType<ImageTransparentController>();
+            var picture = UnityEngine.GameObject.Find("picture").GetComponent<UnityEngine.UI.Graphic>();
+            // The fades, as the scene's buttons call them.
+            fader.FadeOut();
+            run.Input("frames 20");
+            Assert.Equal(0f, picture.color.a, 3);
+            fader.FadeIn();
+            run.Input("frames 5");
+            Assert.InRange(picture.color.a, 0.05f, 0.6f);
+            run.Input("frames 20");
+            Assert.Equal(1f, picture.color.a, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
