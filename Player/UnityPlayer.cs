@@ -177,6 +177,8 @@ namespace Player
             foreach (var (row, member, value) in settings)
             {
                 if (!(row.GetValue(component) is Object target)) continue;
+                // A member the component lacks is its object's place (a camera's position).
+                if (target is Component part && target.GetType().GetMember(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Length == 0) target = part.transform;
                 var property = target.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public);
                 var field = target.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (property != null && property.CanWrite) property.SetValue(target, Parse(value, property.PropertyType, go));

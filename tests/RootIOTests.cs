@@ -839,8 +839,7 @@ namespace Tests
         public void IndicatorLinesJoinTheirEndsAndWidenWithTheCamerasDistance()
         {
             var run = Run.Start("--add", "LineRenderer@Flat", "--add", "LineRenderIndecator@Flat", "--field", "LineRenderIndecator@Flat.endPoint.position=3,0,0",
-                "--add", "Linerender3d", "--field", "Linerender3d.endPoint.position=0,2,0");
-            UnityEngine.GameObject.Find("mainCamera").transform.position = new UnityEngine.Vector3(0, 0, -10);
+                "--add", "Linerender3d", "--field", "Linerender3d.endPoint.position=0,2,0", "--field", "Linerender3d.mainCamera.position=0,0,-10");
             run.Input("frames 1");
             var flat = UnityEngine.GameObject.Find("Flat").GetComponent<UnityEngine.LineRenderer>();
             Assert.Equal(3f, flat.GetPosition(1).x);
