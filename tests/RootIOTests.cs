@@ -920,5 +920,182 @@ namespace Tests
             Assert.Equal(1f, picture.color.a, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // A scene's renderer is drawn with the default material, whose Standard shader has a main colour.
+        [Fact]
+        public void MeshFadesInWhenShownAndOutToAHiddenScale()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Model", "--add", "MeshFadeEffect@Model");
+            var model = UnityEngine.GameObject.Find("Model");
+            var material = model.GetComponent<UnityEngine.Renderer>().material;
+            Assert.Equal(3000, material.renderQueue);
+            run.Input("frames 15");
+            Assert.InRange(material.color.a, 0.4f, 0.6f);
+            run.Input("frames 20");
+            Assert.Equal(1f, material.color.a, 3);
+
+            // As the scene's close button calls it.
+            model.GetComponent<MeshFadeEffect>().FadeOutAndHide();
+            run.Input("frames 35");
+            Assert.Equal(0f, material.color.a, 3);
+            Assert.Equal(UnityEngine.Vector3.zero, model.transform.localScale);
+
+            // Shown again: its scale comes back and it fades in from transparent.
+            model.SetActive(false);
+            model.SetActive(true);
+            Assert.Equal(UnityEngine.Vector3.one, model.transform.localScale);
+            Assert.InRange(material.color.a, 0f, 0.05f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MeshFadeWithoutScaleHidingDeactivatesTheObject()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Model", "--add", "MeshFadeEffect@Model", "--field", "MeshFadeEffect@Model.useScaleHide=false",
+                "--field", "MeshFadeEffect@Model.fadeDuration=0");
+            var model = UnityEngine.GameObject.Find("Model");
+            model.GetComponent<MeshFadeEffect>().FadeOutAndHide();
+            run.Input("frames 1");
+            Assert.False(model.activeSelf);
+            Assert.Equal(0f, model.GetComponent<UnityEngine.Renderer>().material.color.a, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // Every tenth of 21 points along a 10 m wave: springs at x = 0 and 5, from the ground to the wave.
+        [Fact]
+        public void SpringsStretchFromTheGroundToTheWave()
+        {
+            var run = Run.Start("--add", "LineSpringVisualizer", "--field", "LineSpringVisualizer.wave.pointCount=21",
+                "--field", "LineSpringVisualizer.springEveryNPoints=10", "--field", "LineSpringVisualizer.groundY=-2");
+            run.Input("frames 3");
+            Assert.Contains("ZigZagSpring_1", run.Show("LineSpringVisualizer"));
+            Assert.DoesNotContain("ZigZagSpring_2", run.Show("LineSpringVisualizer"));
+            var spring = UnityEngine.GameObject.Find("ZigZagSpring_1").GetComponent<UnityEngine.LineRenderer>();
+            var wave = UnityEngine.GameObject.Find("wave").GetComponent<UnityEngine.LineRenderer>();
+            Assert.Equal(new UnityEngine.Vector3(5f, -2f, 0f), spring.GetPosition(0));
+            // The spring's top is the wave's own point 10, the ends are not bent and the middle zigzags.
+            Assert.Equal(wave.GetPosition(10).y, spring.GetPosition(11).y, 4);
+            Assert.Equal(5f, spring.GetPosition(11).x, 4);
+            Assert.NotEqual(5f, spring.GetPosition(5).x, 2);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The HUD box sits between the facing edges of the two bars, under the higher one.
+        [Fact]
+        public void MathBoxCentresBetweenTheHudBars()
+        {
+            var run = Run.Start("--add", "Canvas", "--add", "RectTransform@Canvas/Band", "--add", "MathShowBand@Canvas/Band",
+                "--add", "RectTransform@Canvas/LeftBar", "--add", "HudBarEdge@Canvas/LeftBar",
+                "--add", "RectTransform@Canvas/RightBar", "--add", "HudBarEdge@Canvas/RightBar", "--field", "HudBarEdge@Canvas/RightBar._isRight=true");
+            var band = (UnityEngine.RectTransform)UnityEngine.GameObject.Find("Band").transform;
+            var right = UnityEngine.GameObject.Find("RightBar").transform;
+            UnityEngine.GameObject.Find("LeftBar").transform.localPosition = new UnityEngine.Vector3(-500, 0, 0);
+            right.localPosition = new UnityEngine.Vector3(300, 100, 0);
+            var label = UnityEngine.GameObject.Find("_label").GetComponent<TMPro.TMP_Text>();
+            label.text = "F = ma\na = F / m";
+            run.Input("frames 1");
+            // The bars face at -450 and 250: centre -100, top 150 less 18; the gap of 700 is wider than the box.
+            var top = band.localPosition;
+            Assert.Equal(-100f, top.x, 3);
+            Assert.Equal(132f, top.y, 3);
+            Assert.Equal(640f, band.rect.width, 3);
+            Assert.Equal(label.GetPreferredValues(label.text).y + 26f, band.rect.height, 3);
+
+            // Bars 300 apart: the box narrows to the gap less its margins.
+            right.localPosition = new UnityEngine.Vector3(-100, 100, 0);
+            run.Input("frames 1");
+            Assert.Equal(268f, band.rect.width, 3);
+            Assert.Equal(-300f, band.localPosition.x, 3);
+
+            // Overlapping bars give no band: the box stays where it was.
+            right.localPosition = new UnityEngine.Vector3(-520, 100, 0);
+            run.Input("frames 1");
+            Assert.Equal(-300f, band.localPosition.x, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MirrorHandsItsCameraViewToItsOwnMaterial()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Mirror", "--add", "MirrorReflection@Mirror", "--field", "MirrorReflection@Mirror.targetRenderer=Mirror");
+            run.Input("frames 1");
+            var mirror = UnityEngine.GameObject.Find("Mirror").GetComponent<UnityEngine.Renderer>().sharedMaterial;
+            Assert.EndsWith("(Instance)", mirror.name);
+            Assert.True(mirror.HasProperty("_ReflectionTex"));
+            Assert.True(mirror.HasProperty("_ReflectionVP"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MirrorWithoutACameraLeavesItsMaterialAlone()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Mirror", "--add", "MirrorReflection@Mirror", "--field", "MirrorReflection@Mirror.targetRenderer=Mirror",
+                "--field", "MirrorReflection@Mirror.reflectionCamera=null");
+            run.Input("frames 1");
+            Assert.False(UnityEngine.GameObject.Find("Mirror").GetComponent<UnityEngine.Renderer>().sharedMaterial.HasProperty("_ReflectionTex"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The body takes the mouse's sideways travel as speed while the button is held, and stops when it is let go.
+        [Fact]
+        public void DraggedBodyMovesWithTheMouseAndStopsOnRelease()
+        {
+            var run = Run.Start("--add", "MouseDragVelocity");
+            var body = UnityEngine.Object.FindObjectOfType<UnityEngine.Rigidbody>();
+            body.linearVelocity = new UnityEngine.Vector3(0, -1, 0);
+            UnityStandIn.InputState.Place(new UnityEngine.Vector3(100, 100, 0));
+            UnityStandIn.Engine.PressKey(UnityEngine.KeyCode.Mouse0);
+            UnityStandIn.InputState.Hold(UnityEngine.KeyCode.Mouse0);
+            run.Input("frames 1");
+            UnityStandIn.InputState.PointerPosition = new UnityEngine.Vector3(130, 120, 0);
+            run.Input("frames 1");
+            // 30 px · 10 · 1/60 s, the fall kept.
+            Assert.Equal(5f, body.linearVelocity.x, 3);
+            Assert.Equal(-1f, body.linearVelocity.y, 3);
+            UnityStandIn.InputState.Release(UnityEngine.KeyCode.Mouse0);
+            run.Input("frames 1");
+            Assert.Equal(UnityEngine.Vector3.zero, body.linearVelocity);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AlignedObjectFollowsTheMouseAndSlidesBackAtItsFloor()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "MoveAligned", "--field", "MoveAligned.position=0,1,0");
+            run.Input("drag MoveAligned 200 0");
+            var moved = Position(run.Show("MoveAligned"));
+            Assert.True(moved[0] > 0.5f);
+            Assert.Equal(1f, moved[1], 2);
+            Assert.Equal(0f, moved[2], 2);
+
+            // Far down the table (z 20 and on) at its floor it slides back toward the camera.
+            var aligned = UnityEngine.GameObject.Find("MoveAligned").transform;
+            aligned.position = new UnityEngine.Vector3(0, 0.5f, 25);
+            run.Input("frames 60");
+            Assert.Equal(new[] { 0f, 1f, 24f }, Position(run.Show("MoveAligned")));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // As the scene that sets a domain's magnetisation calls it.
+        [Fact]
+        public void DomainArrowPointsAlongItsMagnetisationAndGrowsRedWithStrength()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Arrow", "--add", "MagneticDomainArrow@Arrow",
+                "--field", "MagneticDomainArrow@Arrow.magnetization=1,0,0", "--field", "MagneticDomainArrow@Arrow.strength=0.5");
+            var arrow = UnityEngine.Object.FindObjectOfType<MagneticDomainArrow>();
+            arrow.UpdateVisual();
+            Assert.Equal(1f, arrow.transform.forward.x, 4);
+            Assert.Equal(0.375f, arrow.transform.localScale.z, 4);
+            Assert.Equal(UnityEngine.Color.Lerp(UnityEngine.Color.gray, UnityEngine.Color.red, 0.5f), arrow.GetComponentInChildren<UnityEngine.Renderer>().material.color);
+
+            // A vanished magnetisation keeps the last direction.
+            arrow.magnetization = UnityEngine.Vector3.zero;
+            arrow.strength = 0f;
+            arrow.UpdateVisual();
+            Assert.Equal(1f, arrow.transform.forward.x, 4);
+            Assert.Equal(0.15f, arrow.transform.localScale.z, 4);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -213,6 +213,9 @@ namespace UnityEngine
         public static void SetGlobalFloat(int nameID, float value) => Globals[nameID] = value;
         public bool isSupported => true;
         public int renderQueue => 2000;
+        // The properties a shader declares, so a material reports them before any is set: the built-in
+        // Standard shader (Unity's default material) has a main colour and a main texture.
+        internal bool Declares(int nameID) => name == "Standard" && (nameID == PropertyToID("_Color") || nameID == PropertyToID("_MainTex"));
     }
 
     // Values are kept by property id (Shader.PropertyToID), so name and id forms read the same property.
@@ -245,7 +248,7 @@ namespace UnityEngine
         private void Set(int id, object value) { _values.RemoveAll(kv => kv.Key == id); _values.Add(new KeyValuePair<int, object>(id, value)); }
         private static int Id(string name) => Shader.PropertyToID(name);
         public bool HasProperty(string name) => HasProperty(Id(name));
-        public bool HasProperty(int nameID) => _values.Any(kv => kv.Key == nameID);
+        public bool HasProperty(int nameID) => _values.Any(kv => kv.Key == nameID) || shader.Declares(nameID);
         public void SetColor(string name, Color value) => Set(Id(name), value);
         public void SetColor(int nameID, Color value) => Set(nameID, value);
         public Color GetColor(string name) => GetColor(Id(name));
