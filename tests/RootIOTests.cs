@@ -1097,5 +1097,71 @@ namespace Tests
             Assert.Equal(0.15f, arrow.transform.localScale.z, 4);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // As the scene's number event calls it: each number gets its own view, drawn on the object's mesh.
+        [Fact]
+        public void NumberLineNumberShowsItsNumberInANewView()
+        {
+            var run = Run.Start("--add", "MeshRenderer@Number", "--add", "NumberLineNumber@Number");
+            var number = UnityEngine.Object.FindObjectOfType<NumberLineNumber>();
+            number.SetNumber("7");
+            run.Input("frames 1");
+            Assert.Contains("(Label) text=\"7\"", run.Show("Number"));
+            var material = number.GetComponent<UnityEngine.Renderer>().sharedMaterial;
+            Assert.Equal("Universal Render Pipeline/Lit", material.shader.name);
+            Assert.Equal(3000, material.renderQueue);
+
+            number.SetNumber("-3");
+            run.Input("frames 1");
+            var views = number.GetComponents<UnityEngine.UIElements.UIDocument>();
+            Assert.Equal(2, views.Length);
+            Assert.Equal("-3", UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Label>(views[1].rootVisualElement).text);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A bar magnet's pole magnetises a piece of iron within its range, more strongly the nearer it is.
+        [Fact]
+        public void MagnetPoleMagnetisesIronWithinItsRange()
+        {
+            var run = Run.Start("--add", "Rigidbody@Magnet", "--add", "MagneticPole@Magnet/North", "--field", "MagneticPole@Magnet/North.isPermanent=true",
+                "--add", "Rigidbody@Iron", "--add", "MagneticPole@Iron/End", "--field", "MagneticPole@Iron/End.type=South");
+            var iron = UnityEngine.GameObject.Find("Iron").transform;
+            var end = UnityEngine.GameObject.Find("End").GetComponent<MagneticPole>();
+            iron.position = new UnityEngine.Vector3(2, 0, 0);
+            run.Input("frames 2");
+            // 10 / (2 + 1) · 0.8
+            Assert.Equal(2.6667f, end.GetCurrentStrength(), 3);
+            Assert.Equal(5f, iron.GetComponent<UnityEngine.Rigidbody>().linearDamping);
+            Assert.Equal(10f, UnityEngine.GameObject.Find("North").GetComponent<MagneticPole>().GetCurrentStrength());
+
+            iron.position = new UnityEngine.Vector3(6, 0, 0);
+            run.Input("frames 2");
+            Assert.Equal(0f, end.GetCurrentStrength());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A magnet holds still and magnetised; a piece of iron that the scene holds on it lets go when the magnet is pulled away.
+        [Fact]
+        public void IronLetsGoOfAMagnetPulledAway()
+        {
+            var run = Run.Start("--add", "MagneticLink@Magnet", "--field", "MagneticLink@Magnet.type=Magnet",
+                "--add", "MeshRenderer@Iron", "--add", "MagneticLink@Iron", "--field", "MagneticLink@Iron.isAttached=true", "--field", "MagneticLink@Iron.isMagnetized=true",
+                "--field", "MagneticLink@Iron.magnetizedBy=Magnet", "--field", "MagneticLink@Iron.magnetisedMat=plain,magnetised");
+            var magnet = UnityEngine.GameObject.Find("Magnet");
+            var iron = UnityEngine.GameObject.Find("Iron").GetComponent<MagneticLink>();
+            Assert.True(magnet.GetComponent<MagneticLink>().isMagnetized);
+            Assert.True(magnet.GetComponent<UnityEngine.Rigidbody>().isKinematic);
+
+            magnet.transform.position = new UnityEngine.Vector3(0.5f, 0, 0);
+            run.Input("frames 2");
+            Assert.True(iron.isAttached);
+            magnet.transform.position = new UnityEngine.Vector3(1f, 0, 0);
+            run.Input("frames 2");
+            Assert.False(iron.isAttached);
+            Assert.False(iron.isMagnetized);
+            Assert.True(iron.GetComponent<UnityEngine.Rigidbody>().useGravity);
+            Assert.Equal("plain", iron.GetComponent<UnityEngine.Renderer>().sharedMaterial.name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
