@@ -322,7 +322,6 @@ namespace Tests
             var run = Run.Start("--add", "MatarialTransparentController", "--field", "MatarialTransparentController.m_MeshRenders=body");
             var fader = UnityEngine.Object.FindObjectOfType<MatarialTransparentController>();
             var material = UnityEngine.GameObject.Find("body").GetComponent<UnityEngine.Renderer>().materials[0];
-            material.color = UnityEngine.Color.white;   // the model's material has a colour
 
             // As the section's buttons call it.
             fader.DeactivatedMeshRenderer();
