@@ -47,5 +47,87 @@ namespace Tests
             Assert.Contains("FValue [field 6.25]", view);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            // The rotational motion section: the car's circles (velocity and acceleration layouts) and the line prefab.
+        static readonly string[] Rotation = { "--add", "LineRenderer", "--add", "GraphLine@LineRenderer",
+            "--add", "LineRenderer@circles/velocity", "--add", "PhysicsCircle@circles/velocity", "--add", "LineRenderer@circles/acceleration", "--add", "PhysicsCircle@circles/acceleration",
+            "--add", "Section10Controller@s3/angularVelocityGO", "--field", "Section10Controller.linePrefab=LineRenderer", "--field", "Section10Controller.circle=circles/velocity",
+            "--add", "Section11Controller@s3/angularAccelerationGO", "--field", "Section11Controller.linePrefab=LineRenderer", "--field", "Section11Controller.circle=circles/acceleration",
+            "--add", "RotationalMotionController@s3", "--field", "RotationalMotionController.angularVelocityController=angularVelocityGO",
+            "--field", "RotationalMotionController.angularAccelerationController=angularAccelerationGO", "--field", "RotationalMotionController.angularVelocityGO=angularVelocityGO",
+            "--field", "RotationalMotionController.angularAccelerationGO=angularAccelerationGO" };
+
+        [Fact]
+        public void AngularVelocitySectionShowsTheArcAsRadiusTimesAngle()
+        {
+            var run = Chapter(Rotation);
+            run.Input(Tab(4));
+            Assert.Contains("vLabel text=\"0.00 = 10.00 x 0.00\"", run.Show("UIDocument"));
+            // A second at 1 m/s round a 5 m circle: θ = 0.2 rad, s = rθ = 1 m.
+            run.Input("set vSlider 5", "click startCarButton", "frames 59");
+            Assert.Contains("vLabel text=\"1.00 = 5.00 x 0.20\"", run.Show("UIDocument"));
+            // Reset puts the radius back to 10 and the car to the start of its circle.
+            run.Input("click resetButton");
+            Assert.Contains("vLabel text=\"0.00 = 10.00 x 0.00\"", run.Show("UIDocument"));
+            Assert.Contains("startCarButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Contains("carGO pos=(10.00, 0.00, 0.00)", run.Show("angularVelocityGO"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void AngularAccelerationSectionDividesTheChangeInSpeedByTheFrameTime()
+        {
+            var run = Chapter(Rotation);
+            run.Input(Tab(4), "click angularAccelerationButton");
+            // From 1 to 2 m/s in the first frame (1/60 s) on a 10 m circle: a = 60, ω from 0 to 0.2 rad/s so α = 12.
+            run.Input("set ySlider 2", "click startCarButton");
+            var view = run.Show("UIDocument");
+            Assert.Contains("tLabel4 text=\"60.00 = 1.00 / 0.02\"", view);
+            Assert.Contains("tLabel6 text=\"12.00 = 0.20 / 0.02\"", view);
+            Assert.Contains("tLabel8 text=\"60.00 = 10.00 x 12.00\"", view);
+            // At a steady speed the next frame has no acceleration.
+            run.Input("frames 1");
+            Assert.Contains("tLabel4 text=\"0.00 = 0.00 / 0.02\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void MomentOfInertiaSectionWorksOutTheChosenBodysInertiaFromTheMass()
+        {
+            // Each body's scaler gives it a radius of 5 (half its scale of 1, times 10).
+            var run = Chapter("--add", "MomentOfInertia1Controller@s4/moi1GO", "--add", "MomentOfInertia2Controller@s4/moi2GO",
+                "--add", "MomentOfInertiaSectionController@s4", "--field", "MomentOfInertiaSectionController.moi1GO=moi1GO",
+                "--field", "MomentOfInertiaSectionController.moi2GO=moi2GO", "--field", "MomentOfInertiaSectionController.momentOfInertia1Controller=moi1GO",
+                "--field", "MomentOfInertiaSectionController.momentOfInertia2Controller=moi2GO", "--field", "MomentOfInertiaSectionController.moi2Definition=Annulus");
+            // The first body opens: I = mR² = 3 x 5², its radius of gyration 5.
+            run.Input(Tab(5), "set m1Value 3");
+            Assert.Contains("iResultText text=\"= 75.00\"", run.Show("moi1GO"));
+            Assert.Contains("rResultText text=\"= 5.00\"", run.Show("moi1GO"));
+            // The second, of radii 5 and 5.5: I = ½ m (R1² + R2²) = 110.5 for 4 kg, k = √(I/m).
+            run.Input("click moi2Button", "set m1Value 4");
+            Assert.Contains("definitionLabel text=\"Annulus\"", run.Show("UIDocument"));
+            Assert.Contains("iResultText text=\"= 110.50\"", run.Show("moi2GO"));
+            Assert.Contains("rResultText text=\"= 5.26\"", run.Show("moi2GO"));
+            Assert.Null(GameObject.Find("moi1GO"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CentripetalForceSectionWorksOutMvSquaredOverRFromTheSliders()
+        {
+            var run = Chapter("--add", "LineRenderer", "--add", "GraphLine@LineRenderer", "--add", "LineRenderer/LineRenderer",
+                "--add", "PhysicsCircle@LineRenderer/LineRenderer", "--add", "CentripetalAndCentrifugalForceController@s7",
+                "--field", "CentripetalAndCentrifugalForceController.linePrefab=LineRenderer", "--field", "CentripetalAndCentrifugalForceController.circle=LineRenderer/LineRenderer");
+            // Fc = m v² / r = 1200 x 1² / 10.
+            run.Input(Tab(8));
+            Assert.Contains("fcText text=\"Fc = 120.00\"", run.Show("s7"));
+            // A 5 m circle at 2: 1200 x 4 / 5, shown once the car runs.
+            run.Input("set vSlider 5", "set ySlider 2", "click startCarButton");
+            Assert.Contains("fcText text=\"Fc = 960.00\"", run.Show("s7"));
+            Assert.Contains("_fcText text=\"-Fc = -960.00\"", run.Show("s7"));
+            Assert.Contains("startCarButton [button] text=\"Stop\"", run.Show("UIDocument"));
+            run.Input("click startCarButton");
+            Assert.Contains("startCarButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
