@@ -129,5 +129,58 @@ namespace Tests
             Assert.Contains("startCarButton [button] text=\"Start\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void FundamentalForcesSectionDrawsUnlikeChargesTogetherAndLikeChargesApart()
+        {
+            var run = Chapter("--add", "MeshRenderer@s0/electromagneticForceGO/q1", "--add", "MoveTowards@s0/electromagneticForceGO/q1",
+                "--field", "MoveTowards@s0/electromagneticForceGO/q1.position=-2,0,0", "--add", "MeshRenderer@s0/electromagneticForceGO/q2",
+                "--add", "MoveTowards@s0/electromagneticForceGO/q2", "--field", "MoveTowards@s0/electromagneticForceGO/q2.position=2,0,0",
+                "--add", "ElectromagneticForceController@s0/electromagneticForceGO", "--field", "ElectromagneticForceController.q1GO=q1",
+                "--field", "ElectromagneticForceController.q2GO=q2", "--add", "FundamentalForcesController@s0",
+                "--field", "FundamentalForcesController.electromagneticForceGO=electromagneticForceGO", "--field", "FundamentalForcesController.weakNuclearForceController=null");
+            // q1 + and q2 -: a second at 1 unit a second brings each one unit towards the other.
+            run.Input("click electromagneticForceButton", "click q2Negative", "click startButton", "frames 59");
+            Assert.Contains("q1 pos=(-1.00, 0.00, 0.00)", run.Show("s0"));
+            Assert.Contains("q2 pos=(1.00, 0.00, 0.00)", run.Show("s0"));
+            Assert.Contains("emcText text=\"q2-\"", run.Show("q2"));
+            Assert.Contains("startButton [button] text=\"Stop\"", run.Show("UIDocument"));
+            // Both negative: they push apart.
+            run.Input("click q1Negative", "frames 59");
+            Assert.Contains("q1 pos=(-2.00, 0.00, 0.00)", run.Show("s0"));
+            Assert.Contains("q2 pos=(2.00, 0.00, 0.00)", run.Show("s0"));
+            // Stopped, they stay where they are.
+            run.Input("click startButton", "frames 30");
+            Assert.Contains("q1 pos=(-2.00, 0.00, 0.00)", run.Show("s0"));
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ConservationOfMomentumSectionTakesTheMassesAndSpeedsAndRestoresThemOnReset()
+        {
+            var run = Chapter("--add", "Rigidbody@s2/m1GO", "--add", "Momentum@s2/m1GO", "--add", "Rigidbody@s2/m2GO", "--add", "Momentum@s2/m2GO",
+                "--add", "ConservationOfMomentumController@s2", "--field", "ConservationOfMomentumController.momentum1=m1GO",
+                "--field", "ConservationOfMomentumController.momentum2=m2GO", "--field", "ConservationOfMomentumController.m1GO=m1GO", "--field", "ConservationOfMomentumController.m2GO=m2GO");
+            run.Input(Tab(3), "set m1Value 30", "set u1Value 6");
+            Assert.Contains("m1Text text=\"m1=30kg\"", run.Show("s2"));
+            Assert.Contains("u1Text text=\"u1=6.00m/s\"", run.Show("s2"));
+            // The body's mass is a tenth of the shown one, and its push the speed along x.
+            var body = GameObject.Find("m1GO");
+            Assert.Equal(3f, body.GetComponent<Rigidbody>().mass);
+            Assert.Equal(new Vector3(6, 0, 0), body.GetComponent<Momentum>().initialForce);
+            // Stop pauses time; Start runs it again.
+            run.Input("click startButton", "click startButton");
+            Assert.Equal(0f, Time.timeScale);
+            run.Input("click startButton");
+            Assert.Equal(1f, Time.timeScale);
+            run.Input("click resetButton");
+            var view = run.Show("UIDocument");
+            Assert.Contains("m1Value [field 10]", view);
+            Assert.Contains("u1Value [field 4]", view);
+            Assert.Contains("m1Text text=\"m1=10kg\"", view);
+            Assert.Contains("u1Text text=\"u1=4.00m/s\"", view);
+            Assert.Contains("startButton [button] text=\"Start\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
