@@ -182,5 +182,42 @@ namespace Tests
             Assert.Contains("startButton [button] text=\"Start\"", view);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void NewtonsLawsSectionFiresThePistolOnceAndHandsTheButtonToTheThirdLaw()
+        {
+            var run = Chapter("--add", "Rigidbody@s1/secondLawGO/pistol", "--add", "Rigidbody@s1/secondLawGO/bullet", "--add", "ParticleSystem@s1/secondLawGO/muzzleFlash",
+                "--add", "NewtonsSecondLawController@s1/secondLawGO", "--field", "NewtonsSecondLawController.pistolGO=pistol", "--field", "NewtonsSecondLawController.bulletGO=bullet",
+                "--field", "NewtonsSecondLawController.muzzleFlash=muzzleFlash", "--add", "Rigidbody@s1/thirdLawGO/car1", "--add", "ForceCar@s1/thirdLawGO/car1",
+                "--add", "Rigidbody@s1/thirdLawGO/car2", "--add", "ForceCar@s1/thirdLawGO/car2", "--add", "NewtonsThirdLawController@s1/thirdLawGO",
+                "--field", "NewtonsThirdLawController.car1=car1", "--field", "NewtonsThirdLawController.car2=car2", "--field", "NewtonsThirdLawController.car2InitPosition=3,0,0",
+                "--add", "NewtonsLawOfMotionController@s1", "--field", "NewtonsLawOfMotionController.secondLawGO=secondLawGO", "--field", "NewtonsLawOfMotionController.thirdLawGO=thirdLawGO",
+                "--field", "NewtonsLawOfMotionController.secondLawController=secondLawGO", "--field", "NewtonsLawOfMotionController.thirdLawController=thirdLawGO",
+                "--field", "NewtonsLawOfMotionController.secondLaw=F=ma");
+            run.Input(Tab(2), "click secondLawButton");
+            // The scene's 2 kg pistol and 10 g bullet.
+            var pistol = GameObject.Find("pistol").GetComponent<Rigidbody>();
+            var bullet = GameObject.Find("bullet").GetComponent<Rigidbody>();
+            pistol.mass = 2f;
+            bullet.mass = 0.01f;
+            Assert.Contains("startButton [button] text=\"Fire\"", run.Show("UIDocument"));
+            Assert.Contains("definitionLabel text=\"F=ma\"", run.Show("UIDocument"));
+            // Equal and opposite impulses of 10: the pistol recoils at 5 m/s, the bullet leaves at 1000 m/s.
+            run.Input("click startButton");
+            Assert.Equal(new Vector3(-5, 0, 0), pistol.linearVelocity);
+            Assert.Equal(new Vector3(1000, 0, 0), bullet.linearVelocity);
+            Assert.True(GameObject.Find("muzzleFlash").GetComponent<ParticleSystem>().isPlaying);
+            // Fire stays off until Reset.
+            Assert.Contains("startButton [button disabled] text=\"Fire\"", run.Show("UIDocument"));
+            run.Input("click resetButton");
+            Assert.Equal(RigidbodyConstraints.FreezeAll, pistol.constraints);
+            // The third law takes the button over: its cars are put back, and the pistol fires no more.
+            run.Input("click thirdLawButton", "click startButton");
+            Assert.Equal(new Vector3(-5, 0, 0), pistol.linearVelocity);
+            Assert.Contains("startButton [button disabled] text=\"Start\"", run.Show("UIDocument"));
+            run.Input("click resetButton");
+            Assert.Contains("car2 pos=(3.00, 0.00, 0.00)", run.Show("thirdLawGO"));
+            Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
