@@ -24,6 +24,10 @@ namespace Tests
             return run;
         }
 
+        // An element of the chapter's view.
+        static UnityEngine.UIElements.VisualElement Element(string name) =>
+            Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>().Select(d => UnityEngine.UIElements.UQueryExtensions.Q(d.rootVisualElement, name)).First(e => e != null);
+
         // The bottom tab's button of section N (from 1), which loads that section's contents view.
         static string Tab(int n) => "click \"m_BottomPanelButtonPrefab(Clone)/m_Button#" + n + "\"";
 
@@ -217,6 +221,49 @@ namespace Tests
             run.Input("click resetButton");
             Assert.Contains("car2 pos=(3.00, 0.00, 0.00)", run.Show("thirdLawGO"));
             Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+            [Fact]
+        public void CollisionSectionPlaysPausesAndResumesItsTimelineFromOneButton()
+        {
+            var run = Chapter("--add", "CollisionController@s8");
+            run.Input(Tab(9), "click startCarButton");
+            var director = GameObject.Find("director").GetComponent<UnityEngine.Playables.PlayableDirector>();
+            Assert.Contains("startCarButton [button] text=\"Pause\"", run.Show("UIDocument"));
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            run.Input("click startCarButton");
+            Assert.Contains("startCarButton [button] text=\"Resume\"", run.Show("UIDocument"));
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            run.Input("click startCarButton");
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            // Reset stops it, so the next press starts it from the beginning.
+            run.Input("click resetButton");
+            Assert.Contains("startCarButton [button] text=\"Start\"", run.Show("UIDocument"));
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FrictionSectionResetsOnlyTheShownDemo()
+        {
+            var run = Chapter("--add", "FrictionController@s9", "--field", "FrictionController.fluidFrictionDefinition=Drag");
+            run.Input(Tab(10));
+            // Static friction comes first, with nothing to reset.
+            Assert.Equal(UnityEngine.UIElements.Visibility.Hidden, Element("resetButton").style.visibility.value);
+            run.Input("click fluidFrictionButton");
+            Assert.Contains("definitionLabel text=\"Drag\"", run.Show("UIDocument"));
+            Assert.Equal(UnityEngine.UIElements.Visibility.Visible, Element("resetButton").style.visibility.value);
+            // The boat and the trolley have moved; Reset puts back the boat, the one shown.
+            var boat = GameObject.Find("boat").transform;
+            var trolley = GameObject.Find("trolly").transform;
+            boat.position = trolley.position = new Vector3(4, 0, 0);
+            run.Input("click resetButton");
+            Assert.Equal(Vector3.zero, boat.position);
+            Assert.Equal(new Vector3(4, 0, 0), trolley.position);
+            run.Input("click rollingFrictionButton", "click resetButton");
+            Assert.Equal(Vector3.zero, trolley.position);
+            run.Input("click staticFrictionButton");
+            Assert.Equal(UnityEngine.UIElements.Visibility.Hidden, Element("resetButton").style.visibility.value);
             Assert.Equal(0, run.ScriptExceptions);
         }
     }
