@@ -91,6 +91,12 @@ namespace Tests
             // At a steady speed the next frame has no acceleration.
             run.Input("frames 1");
             Assert.Contains("tLabel4 text=\"0.00 = 0.00 / 0.02\"", run.Show("UIDocument"));
+            // Back to the angular velocity layout, its car shown again.
+            run.Input("click angularVelocityButton");
+            Assert.DoesNotContain("tLabel4", run.Show("UIDocument"));
+            Assert.Contains("vLabel text=\"0.00 = 10.00 x 0.00\"", run.Show("UIDocument"));
+            Assert.NotNull(GameObject.Find("angularVelocityGO"));
+            Assert.Null(GameObject.Find("angularAccelerationGO"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
