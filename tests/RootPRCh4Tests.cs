@@ -272,5 +272,22 @@ namespace Tests
             Assert.Equal(UnityEngine.UIElements.Visibility.Hidden, Element("resetButton").style.visibility.value);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void MomentOfInertiaSectionGivesEachOtherBodyItsOwnFormula()
+        {
+            // The bodies' scalers give R = 5 (2R = 10 for the sphere and the shell), the rods and plate sides 5.
+            var run = Chapter("--add", "MomentOfInertiaSectionController@s4");
+            run.Input(Tab(5));
+            // Body, mass, I and radius of gyration: ½mR², ¼mR² + ml²/12, ml²/12, ⅖m(2R)², ⅔m(2R)², ½mR², m(a² + b²)/12.
+            foreach (var (body, mass, i, k) in new[] { (3, 2, "25.00", "3.54"), (4, 3, "25.00", "2.89"), (5, 4, "8.33", "1.44"), (6, 5, "200.00", "6.32"),
+                (7, 6, "400.00", "8.16"), (8, 7, "87.50", "3.54"), (9, 8, "33.33", "2.04") })
+            {
+                run.Input("click moi" + body + "Button", "set m1Value " + mass);
+                var shown = run.Show("momentOfInertia" + body + "Controller");
+                Assert.Contains("iResultText text=\"= " + i + "\"", shown);
+                Assert.Contains("rResultText text=\"= " + k + "\"", shown);
+            }
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
