@@ -51,7 +51,8 @@ namespace Tests
             Assert.Contains("FValue [field 6.25]", view);
             Assert.Equal(0, run.ScriptExceptions);
         }
-            // The rotational motion section: the car's circles (velocity and acceleration layouts) and the line prefab.
+
+        // The rotational motion section: the car's circles (velocity and acceleration layouts) and the line prefab.
         static readonly string[] Rotation = { "--add", "LineRenderer", "--add", "GraphLine@LineRenderer",
             "--add", "LineRenderer@circles/velocity", "--add", "PhysicsCircle@circles/velocity", "--add", "LineRenderer@circles/acceleration", "--add", "PhysicsCircle@circles/acceleration",
             "--add", "Section10Controller@s3/angularVelocityGO", "--field", "Section10Controller.linePrefab=LineRenderer", "--field", "Section10Controller.circle=circles/velocity",
@@ -139,7 +140,8 @@ namespace Tests
             Assert.Contains("startCarButton [button] text=\"Start\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
-            [Fact]
+
+        [Fact]
         public void FundamentalForcesSectionDrawsUnlikeChargesTogetherAndLikeChargesApart()
         {
             var run = Chapter("--add", "MeshRenderer@s0/electromagneticForceGO/q1", "--add", "MoveTowards@s0/electromagneticForceGO/q1",
@@ -192,7 +194,8 @@ namespace Tests
             Assert.Contains("startButton [button] text=\"Start\"", view);
             Assert.Equal(0, run.ScriptExceptions);
         }
-            [Fact]
+
+        [Fact]
         public void NewtonsLawsSectionFiresThePistolOnceAndHandsTheButtonToTheThirdLaw()
         {
             var run = Chapter("--add", "Rigidbody@s1/secondLawGO/pistol", "--add", "Rigidbody@s1/secondLawGO/bullet", "--add", "ParticleSystem@s1/secondLawGO/muzzleFlash",
@@ -229,7 +232,8 @@ namespace Tests
             Assert.Contains("startButton [button] text=\"Start\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
-            [Fact]
+
+        [Fact]
         public void CollisionSectionPlaysPausesAndResumesItsTimelineFromOneButton()
         {
             var run = Chapter("--add", "CollisionController@s8");
@@ -272,7 +276,8 @@ namespace Tests
             Assert.Equal(UnityEngine.UIElements.Visibility.Hidden, Element("resetButton").style.visibility.value);
             Assert.Equal(0, run.ScriptExceptions);
         }
-            [Fact]
+
+        [Fact]
         public void MomentOfInertiaSectionGivesEachOtherBodyItsOwnFormula()
         {
             // The bodies' scalers give R = 5 (2R = 10 for the sphere and the shell), the rods and plate sides 5.
