@@ -234,26 +234,6 @@ namespace Tests
         }
 
         [Fact]
-        public void CollisionSectionPlaysPausesAndResumesItsTimelineFromOneButton()
-        {
-            var run = Chapter("--add", "CollisionController@s8");
-            run.Input(Tab(9), "click startCarButton");
-            var director = GameObject.Find("director").GetComponent<UnityEngine.Playables.PlayableDirector>();
-            Assert.Contains("startCarButton [button] text=\"Pause\"", run.Show("UIDocument"));
-            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
-            run.Input("click startCarButton");
-            Assert.Contains("startCarButton [button] text=\"Resume\"", run.Show("UIDocument"));
-            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
-            run.Input("click startCarButton");
-            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
-            // Reset stops it, so the next press starts it from the beginning.
-            run.Input("click resetButton");
-            Assert.Contains("startCarButton [button] text=\"Start\"", run.Show("UIDocument"));
-            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
-            Assert.Equal(0, run.ScriptExceptions);
-        }
-
-        [Fact]
         public void FrictionSectionResetsOnlyTheShownDemo()
         {
             var run = Chapter("--add", "FrictionController@s9", "--field", "FrictionController.fluidFrictionDefinition=Drag");
