@@ -1066,15 +1066,70 @@ namespace Tests
             Assert.Equal(1, QualitySettings.vSyncCount);
         }
 
-        // A help button closes its HUD panel and asks its scene's guide host; with no guide catalog it says so.
+        // A help button closes its HUD panel and asks its scene's guide host, which takes the catalog's rule for its
+        // context and kind and opens the rule's card deck in the presenter (a prefab the scene's assets held: none here).
         [Fact]
         public void AGuideButtonAsksItsHostForTheGuide()
         {
             var run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=100",
                 "--add", "GuideHost/UnityEngine.UI.Button", "--add", "Guides.GuideButton@Button");
 
-            Assert.Contains("[GuideHost] No catalog at Resources/Guides/GuideCatalog", run.Input("click Button"));
+            Assert.Contains("[GuideHost] No prefab at Resources/Guides/GuidePresenter", run.Input("click Button"));
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A chapter's help button plays its rule's tour deck in the tour overlay; a kind with no rule has nothing to show.
+        [Fact]
+        public void AChapterGuideIsATourAndAKindWithNoRuleShowsNothing()
+        {
+            string Click(string kind) => Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
+                "--field", "Guides.GuideHost.autoShowDelay=100", "--add", "GuideHost/UnityEngine.UI.Button",
+                "--add", "Guides.GuideButton@Button", "--field", "Guides.GuideButton@Button.kind=" + kind).Input("click Button");
+
+            Assert.Contains("[GuideHost] No prefab at Resources/Guides/GuideTour", Click("Use"));
+            string buy = Click("Buy");
+            Assert.DoesNotContain("No prefab", buy);
+            Assert.Contains("[GuideHost] Nothing to show for Chapter/Buy in 'Scene'", buy);
+        }
+
+        // The first-visit guide waits for a signed-in account; a guide that could not be shown is not marked seen.
+        [Fact]
+        public void TheFirstVisitGuideComesOnlyForAnAccountAndStaysUnseenUntilShown()
+        {
+            var run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=0.1");
+            Assert.DoesNotContain("GuidePresenter", run.Input("frames 20")); // no account: no guide by itself
+
+            run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=0.1");
+            PlayerPrefs.SetString("LoggedInUsername", User);
+            Assert.Contains("[GuideHost] No prefab at Resources/Guides/GuidePresenter", run.Input("frames 20"));
+            Assert.False(Guides.GuideSeenStore.IsSeen(Guides.GuideCatalogSO.Load().Rules[0]));
+        }
+
+        // The most specific rule for a scene is tried first: an exact name, then the longer prefix, then the catch-all.
+        [Fact]
+        public void AGuideRuleForTheSceneOutranksAWiderOne()
+        {
+            int Rank(string pattern) => new Guides.GuideCatalogSO.Rule { scene = pattern }.Specificity("SSC_PHY_CHA_1");
+
+            Assert.True(Rank("SSC_PHY_CHA_1") > Rank("SSC_PHY_*"));
+            Assert.True(Rank("SSC_PHY_*") > Rank("SSC_*"));
+            Assert.True(Rank("SSC_*") > Rank(""));
+            Assert.Equal(-1, Rank("SSC_PHY_CHA_2"));
+            Assert.Equal(-1, Rank("HSC_*"));
+        }
+
+        // The HUD palette repaints its skin with the theme whose scene match is in the scene's name, mapping each of the
+        // base theme's colours onto the theme's; in a scene no theme matches, the HUD keeps its base look.
+        [Fact]
+        public void TheHudTakesTheThemeOfItsSubjectsScene()
+        {
+            Color Ink(string scene) => ((HudSkinKey)Run.Start("--scene", scene, "--add", "HudSkinPalette",
+                "--field", "HudSkinPalette.baseTheme=HudSkin/HudSkinBase", "--add", "HudSkinKey@HudSkinPalette/SkinKey",
+                "--field", "HudSkinKey@HudSkinPalette/SkinKey.inkColor=#E3F3F5").Player.Added["HudSkinKey@HudSkinPalette/SkinKey"]).inkColor;
+
+            var chemistry = Resources.Load<HudSkinTheme>("HudSkin/HudSkinChemistry");
+            Assert.Equal(chemistry.keyInk, Ink("SSC_CHE_CH1"));
+            Assert.Equal(HudSkinTheme.Hex("#E3F3F5"), Ink("SSC_PHY_CH1"));
         }
 
         // The HUD's back key (click or Escape) goes back to the menu the lab was opened from.

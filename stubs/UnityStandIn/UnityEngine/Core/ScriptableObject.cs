@@ -1,6 +1,9 @@
-// Stand-in for UnityEngine (core module): ScriptableObject and Resources. The only asset files are the views
-// (.uxml) that the scripts' assembly carries from its Resources folders; Resources finds nothing else.
+// Stand-in for UnityEngine (core module): ScriptableObject and Resources. The asset files are those that the
+// scripts' assembly carries from its Resources folders: views (.uxml), and data assets (.asset: a first line
+// naming the ScriptableObject type, then its serialized fields as JSON). Resources finds nothing else.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityStandIn;
 
@@ -9,10 +12,13 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
+        public static ScriptableObject CreateInstance(Type type) => Create(type, null);
+        // A loaded asset gets its saved fields before Awake and OnEnable, as Unity deserializes it first.
+        internal static ScriptableObject Create(Type type, string json)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             Serializer.ApplyDefaults(so);
+            JsonUtility.FromJsonOverwrite(json, so);
             Engine.Assets.Add(so);
             var m = Messages.Find(type, "Awake");
             if (m != null) Engine.Guard(() => m.Invoke(so, null));
@@ -30,6 +36,8 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) || systemTypeInstance.IsAssignableFrom(typeof(ScriptableObject)))
+                if (LoadAsset("Resources/" + path + ".asset", systemTypeInstance) is Object asset) return asset;
             if (!systemTypeInstance.IsAssignableFrom(typeof(UIElements.VisualTreeAsset))) return null;
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
                 using (var stream = assembly.GetManifestResourceStream("Resources/" + path + ".uxml"))
@@ -43,8 +51,41 @@ namespace UnityEngine
                         }
             return null;
         }
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static Object[] LoadAll(string path) => new Object[0];
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        // Every data asset of that type in the folder and its subfolders ("" is every Resources folder).
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            string folder = "Resources/" + (path.Length == 0 ? "" : path.TrimEnd('/') + "/");
+            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => a.GetManifestResourceNames())
+                .Where(n => n.StartsWith(folder, StringComparison.Ordinal) && n.EndsWith(".asset", StringComparison.Ordinal))
+                .Select(n => LoadAsset(n, systemTypeInstance)).Where(o => o != null).ToArray();
+        }
+
+        // A path loads once: later loads give the same instance, until the engine is reset.
+        private static readonly Dictionary<string, Object> LoadedAssets = new Dictionary<string, Object>();
+        private static Object LoadAsset(string resource, Type type)
+        {
+            if (!LoadedAssets.TryGetValue(resource, out var asset) || !Engine.Assets.Contains(asset))
+            {
+                asset = null;
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+                    using (var stream = assembly.GetManifestResourceStream(resource))
+                        if (stream != null)
+                            using (var reader = new StreamReader(stream))
+                            {
+                                string typeName = reader.ReadLine().Trim();
+                                var assetType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+                                if (assetType == null) return null;
+                                asset = ScriptableObject.Create(assetType, reader.ReadToEnd());
+                                asset.name = Path.GetFileNameWithoutExtension(resource);
+                                LoadedAssets[resource] = asset;
+                                break;
+                            }
+            }
+            return asset != null && type.IsInstanceOfType(asset) ? asset : null;
+        }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest();
         public static T GetBuiltinResource<T>(string path) where T : Object => null;
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Loaded(typeof(T), true).Cast<T>().ToArray();
