@@ -432,6 +432,8 @@ namespace Player
         {
             if (_hovered != null && _hovered != target) _hovered.SendMessage("OnMouseExit", SendMessageOptions.DontRequireReceiver);
             if (Camera.main != null) InputState.Place(Camera.main.WorldToScreenPoint(target.transform.position));
+            // Over a UI object, the pointer is where the event system's raycast finds it.
+            InputState.PointerOver = target.transform is RectTransform ? target : null;
             if (_hovered != target) target.SendMessage("OnMouseEnter", SendMessageOptions.DontRequireReceiver);
             _hovered = target;
         }

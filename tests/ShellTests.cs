@@ -1132,6 +1132,146 @@ namespace Tests
             Assert.Equal(HudSkinTheme.Hex("#E3F3F5"), Ink("SSC_PHY_CH1"));
         }
 
+        // A chapter's formula panel: the chapter joins the UI controller's text fields to the formula selector, and a
+        // section's formula list fills the selector's dropdown; picking a formula shows its steps, one field a step.
+        [Fact]
+        public void TheFormulaPanelShowsThePickedFormulasSteps()
+        {
+            var run = Run.Start("--add", "UIInteractions.UIInteractionController", "--add", "Utilities.UI.FormulaSelectorInfoController",
+                "--add", "PhysSSCHSCChapterManager", "--field", "PhysSSCHSCChapterManager.m_SectionList=Current",
+                "--field", "PhysSSCHSCChapterManager.contentSections=s0");
+            run.Input("frames 1");
+            WithPrefab<Sec8OhmsLawController>(c => typeof(TelriRix.UI.Formula<OhmsLawFormula>)
+                .GetField("formulaGroups", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(c, new Utilities.UI.DropdownFormulaGroup<OhmsLawFormula> { options = new[] {
+                    new Utilities.UI.FormulaDropdownOption<OhmsLawFormula> { selectionText = "Ohm", FormulaSets = new[] { "V = IR", "R = V/I" } },
+                    new Utilities.UI.FormulaDropdownOption<OhmsLawFormula> { selectionText = "Power", FormulaSets = new[] { "P = VI" } } } }));
+
+            string Step(int n) => run.Show("FormulaField_" + n);
+            Assert.Contains("V = IR", Step(0));
+            Assert.Contains("R = V/I", Step(1));
+            Assert.DoesNotContain("texDrawText", Step(2)); // no third step: hidden
+            run.Input("set formulaSelectionDropdown Power");
+            Assert.Contains("P = VI", Step(0));
+            Assert.DoesNotContain("texDrawText", Step(1));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // A diffraction lab colours its light by the wavelength: 470 nm lies between blue and cyan; below the visible
+        // range the colour is the range's violet end.
+        [Fact]
+        public void TheDiffractionLightTakesTheWavelengthsColour()
+        {
+            Color Light(string nm) => Run.Start("--add", "LightDiffractionController", "--field", "LightDiffractionController.wavelength=" + nm)
+                .Player.Added["LightDiffractionController"].GetComponent<LightDiffractionController>().lineMaterial.GetColor("_WavelengthColor");
+
+            Assert.Equal(new Color(0f, 0.6f, 1f), Light("470"));
+            Assert.Equal(new Color(1f, 0f, 1f), Light("300"));
+        }
+
+        // A spinning part turns while the car runs, about the axis its direction id names, and stops with the car.
+        [Fact]
+        public void ARotatorSpinsWhileTheCarRuns()
+        {
+            var run = Run.Start("--add", "Utilities.ObjectRotatorAuto", "--field", "ObjectRotatorAuto.directionID=1", "--field", "ObjectRotatorAuto.rotatingSpeed=60");
+            var part = run.Player.Added["Utilities.ObjectRotatorAuto"].transform;
+            run.Input("frames 10");
+            Assert.Equal(0f, part.eulerAngles.y, 3); // still until the car starts
+
+            PhysicsCar.OnCarStarted();
+            run.Input("frames 30"); // half a second at 60 degrees a second
+            Assert.Equal(30f, part.eulerAngles.y, 1);
+            PhysicsCar.OnCarStopped();
+            run.Input("frames 30");
+            Assert.Equal(30f, part.eulerAngles.y, 1);
+        }
+
+        // A chapter's textbook page follows its section: the first section's page at the start, the picked one's after.
+        [Fact]
+        public void TheTextbookPageFollowsTheChaptersSection()
+        {
+            var run = Run.Start("--add", "ChapterInfoManager", "--field", "ChapterInfoManager.m_SectionList=Intro,Sound",
+                "--add", "PdfDynamicSetup@Book", "--field", "PdfDynamicSetup@Book.sectionPages=5,12", "--add", "ChapterAPIManager@Book",
+                "--field", "ChapterAPIManager@Book.pdfDynamicSetup=Book", "--add", "BottomTabController", "--field", "BottomTabController.chapterAPIManager=Book");
+            var book = (PdfDynamicSetup)run.Player.Added["PdfDynamicSetup@Book"];
+            run.Input("frames 1");
+            Assert.Equal(5, book.CurrentPage);
+
+            run.Input("click m_Button#3", "frames 2"); // the second section's key (the first m_Button is the prefab's)
+            Assert.Equal(12, book.CurrentPage);
+        }
+
+        // The language grid's options: the one picked is lit, the others are not, and picking closes the drop-down.
+        [Fact]
+        public void ALanguageOptionLightsThePickedLanguageAndClosesTheDropDown()
+        {
+            try
+            {
+                var run = Run.Start("--add", "Utilities.Localization.LanguageSwitcherController", "--field", "LanguageSwitcherController.languageKey=null",
+                    "--add", "HudLanguageOption@LanguageOption", "--add", "HudKeyHighlight@LanguageOption",
+                    "--add", "LanguageSwitcherController/HudPanelKey", "--field", "HudPanelKey.panel=HudLanguagePanel",
+                    "--add", "HudPanelKey/HudLanguagePanel", "--field", "HudLanguagePanel.optionPrefab=LanguageOption");
+                HudKeyHighlight Lit(string code) => GameObject.Find("LanguageOption_" + code).GetComponent<HudKeyHighlight>();
+                HudKeyHighlight en = Lit("en"), bn = Lit("bn");
+
+                run.Input("click LanguageOption_en");
+
+                Assert.True(en.IsActive);
+                Assert.False(bn.IsActive);
+                Assert.False(en.transform.parent.gameObject.activeSelf); // the grid's drop-down
+            }
+            finally
+            {
+                Utilities.Localization.LanguageSwitcherController.Choose("bn");
+            }
+        }
+
+        // The shared button feel lifts and lights a button under the pointer; a control marked NoButtonFeel keeps still.
+        [Fact]
+        public void AButtonLiftsUnderThePointerUnlessItOptsOut()
+        {
+            float Lift(params string[] more)
+            {
+                var run = Run.Start(new[] { "--add", "UnityEngine.EventSystems.EventSystem", "--add", "Canvas",
+                    "--add", "UnityEngine.UI.Image@Canvas/Play", "--add", "UnityEngine.UI.Button@Canvas/Play" }.Concat(more).ToArray());
+                run.Input("hover Play", "frames 15");
+                return ((RectTransform)GameObject.Find("Play").transform).anchoredPosition.y;
+            }
+
+            Assert.Equal(2f, Lift(), 3);
+            Assert.True(GameObject.Find("~HoverLight").GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.Equal(0f, Lift("--add", "NoButtonFeel@Canvas"));
+        }
+
+        // A carousel's scroll is remembered when its scene unloads and glides back when the scene is entered again.
+        [Fact]
+        public void ACarouselReturnsToWhereItWasLeft()
+        {
+            UnityEngine.UI.ScrollRect Carousel()
+            {
+                var go = new GameObject("Row", typeof(RectTransform));
+                go.SetActive(false);
+                var scroll = go.AddComponent<UnityEngine.UI.ScrollRect>();
+                scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+                scroll.content.SetParent(go.transform, false);
+                new GameObject("Card", typeof(RectTransform)).transform.SetParent(scroll.content, false);
+                go.AddComponent<Utilities.UI.ScrollerValuePreferences>();
+                go.SetActive(true);
+                return scroll;
+            }
+            var run = Run.Start("--scene", "CourseMenu");
+            Carousel().normalizedPosition = new Vector2(0f, 0.25f);
+            SceneManager.LoadScene("Lab");
+            run.Input("frames 1");
+            SceneManager.LoadScene("CourseMenu");
+            run.Input("frames 1");
+
+            var again = Carousel();
+            Assert.NotEqual(new Vector2(0f, 0.25f), again.normalizedPosition);
+            run.Input("frames 30");
+            Assert.Equal(new Vector2(0f, 0.25f), again.normalizedPosition);
+        }
+
         // The HUD's back key (click or Escape) goes back to the menu the lab was opened from.
         [Fact]
         public void TheHudBackKeyReturnsToTheMenuTheLabCameFrom()

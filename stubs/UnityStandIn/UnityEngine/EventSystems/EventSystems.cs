@@ -179,7 +179,13 @@ namespace UnityEngine.EventSystems
         }
         public bool IsPointerOverGameObject() => false;
         public bool IsPointerOverGameObject(int pointerId) => false;
-        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults) => raycastResults.Clear();
+        // Nothing is drawn, so the only UI hit is the object the Player put the pointer over.
+        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            if (UnityStandIn.InputState.PointerOver != null && UnityStandIn.InputState.PointerOver.activeInHierarchy)
+                raycastResults.Add(new RaycastResult { gameObject = UnityStandIn.InputState.PointerOver });
+        }
         public void UpdateModules() { }
     }
 
