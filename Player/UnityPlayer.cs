@@ -129,10 +129,18 @@ namespace Player
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
                     // array or list of rows grows to hold row N), as the Inspector draws it.
                     string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
+                    // TYPE.group.rows[N].field: the rows sit in a [Serializable] group that the component holds.
+                    object holder = component;
+                    for (int d; path != null && (d = path.IndexOf('.')) > 0 && (path.IndexOf('[') < 0 || d < path.IndexOf('['));)
+                    {
+                        var group = Serializer.SerializedFields(holder.GetType()).FirstOrDefault(x => x.Name == path.Substring(0, d));
+                        if (group == null || group.FieldType.IsValueType || (holder = group.GetValue(holder)) == null) { path = null; holder = component; }
+                        else path = path.Substring(d + 1);
+                    }
                     int bracket = path == null ? -1 : path.IndexOf('[');
-                    var row = path == null ? null : Serializer.SerializedFields(type).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
-                    if (row != null && bracket < 0 && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
-                    if (row == null || (target = row.GetValue(component)) == null) continue;
+                    var row = path == null ? null : Serializer.SerializedFields(holder.GetType()).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
+                    if (row != null && bracket < 0 && holder == component && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
+                    if (row == null || (target = row.GetValue(holder)) == null) continue;
                     if (bracket >= 0 && target is Array rows)
                     {
                         int n = int.Parse(path.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
@@ -141,7 +149,7 @@ namespace Player
                             var grown = Array.CreateInstance(rows.GetType().GetElementType(), n + 1);
                             rows.CopyTo(grown, 0);
                             for (int i = rows.Length; i <= n; i++) grown.SetValue(NewRow(grown.GetType().GetElementType()), i);
-                            row.SetValue(component, rows = grown);
+                            row.SetValue(holder, rows = grown);
                         }
                         target = rows.GetValue(n);
                         var boxed = target; var array = rows;
@@ -156,7 +164,7 @@ namespace Player
                         var boxed = target;
                         writeBack = () => list[n] = boxed;
                     }
-                    else { var boxed = target; writeBack = () => row.SetValue(component, boxed); }
+                    else { var boxed = target; writeBack = () => row.SetValue(holder, boxed); }
                     // A component in a row of references (a slider of the panel) takes its values as the Inspector shows them.
                     if (target == null || target is Object && !(target is Component)) continue;
                 }

@@ -1137,15 +1137,13 @@ namespace Tests
         [Fact]
         public void TheFormulaPanelShowsThePickedFormulasSteps()
         {
+            const string Lab = "Sec8OhmsLawController@s0.formulaGroups.options";
             var run = Run.Start("--add", "UIInteractions.UIInteractionController", "--add", "Utilities.UI.FormulaSelectorInfoController",
                 "--add", "PhysSSCHSCChapterManager", "--field", "PhysSSCHSCChapterManager.m_SectionList=Current",
-                "--field", "PhysSSCHSCChapterManager.contentSections=s0");
-            run.Input("frames 1");
-            WithPrefab<Sec8OhmsLawController>(c => typeof(TelriRix.UI.Formula<OhmsLawFormula>)
-                .GetField("formulaGroups", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(c, new Utilities.UI.DropdownFormulaGroup<OhmsLawFormula> { options = new[] {
-                    new Utilities.UI.FormulaDropdownOption<OhmsLawFormula> { selectionText = "Ohm", FormulaSets = new[] { "V = IR", "R = V/I" } },
-                    new Utilities.UI.FormulaDropdownOption<OhmsLawFormula> { selectionText = "Power", FormulaSets = new[] { "P = VI" } } } }));
+                "--field", "PhysSSCHSCChapterManager.contentSections=s0", "--add", "Sec8OhmsLawController@s0",
+                "--field", Lab + "[0].selectionText=Ohm", "--field", Lab + "[0].FormulaSets=V = IR,R = V/I",
+                "--field", Lab + "[1].selectionText=Power", "--field", Lab + "[1].FormulaSets=P = VI", "--add", "BottomTabController");
+            run.Input("frames 2"); // the chapter opens its first section
 
             string Step(int n) => run.Show("FormulaField_" + n);
             Assert.Contains("V = IR", Step(0));
