@@ -762,6 +762,75 @@ namespace Tests
         }
 
         [Fact]
+        public void DipoleSectionReadsTheFieldAndPotentialAtItsSensor()
+        {
+            const string S = "Sec6ElectricDipoleController", F = "ForceFieldLineSpawner";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[6].subSectionNames=def,field,potential",
+                "--add", "LineRenderer@Line", "--add", F, "--field", F + ".linePrefab=Line", "--field", F + ".linesPerCharge=1", "--field", F + ".charges=plus,minus", "--field", F + ".chargePolarity=true,false",
+                "--add", S + "@s6", "--field", S + ".forceFieldLineSpawner=" + F, "--field", S + ".efDef=Field");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#7\"", "frames 3");
+            // +1 at x = -1 and -1 at x = 1; the sensor 3 and 1 units from them, at x = 2.
+            GameObject.Find("plus").transform.position = new Vector3(-1, 0, 0);
+            GameObject.Find("minus").transform.position = new Vector3(1, 0, 0);
+            GameObject.Find("electricFieldSensor").transform.position = GameObject.Find("voltageSensor").transform.position = new Vector3(2, 0, 0);
+            run.Input("click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Field\"", run.Show("definitionPanel"));
+            // |1/3² - 1/1²| = 0.89 and 1/3 - 1/1 = -0.67.
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\" Electric Field Intensity0.89 V\"", view);
+            Assert.Contains("tmpText text=\" Electric Potential -0.67 N/C\"", view);
+            Assert.DoesNotContain("voltageSensor", run.Show("s6"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricFluxSectionTurnsTheSurfaceAndComputesEACosTheta()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=def,r1,r2,r3,r4", "--add", "Sec14ElectricFluxController@s9");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 3", "click \"Button(Clone)#4\"");
+            Assert.Contains("tmpText text=\"the electric flux is zero\"", run.Show("uiContentSections"));
+            var surface = Object.FindObjectOfType<Sec14ElectricFluxController>().transform.Find("surface");
+            Assert.Equal(90f, surface.localEulerAngles.z, 3);
+            // A 4 m² surface in a 2 V/m field at 60°: 2 × 4 × cos 60° = 4 Vm.
+            run.Input("click \"Button(Clone)#5\"", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 60");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"  = 2.0 x 4.0 x cos 60\"", view);
+            Assert.Contains("tmpText text=\"  = 4.0 Vm\"", view);
+            Assert.Equal(60f, surface.localEulerAngles.z, 3);
+            Assert.Equal(0.4f, surface.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GaussSimulatorShowsTheChosenScenariosFieldAndFlux()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionNames=surface,simulator",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionPanels=g1,g2", "--add", "GaussSimulator",
+                // The section's two Gaussian surfaces, each dragged by the hand (their meshes left blank).
+                "--add", "MeshFilter@Cube", "--field", "MeshFilter@Cube.sharedMesh=cube", "--add", "Utilities.ObjectDragController@Cube", "--add", "GaussSurfaceVisualizer@Cube",
+                "--add", "MeshFilter@Sphere", "--field", "MeshFilter@Sphere.sharedMesh=sphere", "--add", "Utilities.ObjectDragController@Sphere", "--add", "GaussSurfaceVisualizer@Sphere",
+                "--field", "GaussSurfaceVisualizer@Cube.allowProceduralSampling=false", "--field", "GaussSurfaceVisualizer@Sphere.allowProceduralSampling=false",
+                "--field", "GaussSurfaceVisualizer@Cube.maxArrowCount=1", "--field", "GaussSurfaceVisualizer@Sphere.maxArrowCount=1",
+                "--field", "Sec15GaussLawController.cubeGauss=Cube", "--field", "Sec15GaussLawController.sphereGauss=Sphere",
+                "--add", "Sec15GaussLawController@s10", "--field", "Sec15GaussLawController.gaussSimulator=GaussSimulator",
+                "--field", "Sec15GaussLawController.gaussLawUsage=Rod,Sphere");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#11\"", "frames 3", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Rod\"", run.Show("definitionPanel"));
+            // A charged sphere of 25 µC (three quarters along -50..50), read on its 3 m surface:
+            // E = kq/r² = 2.5e4 N/C and the flux q/ε0 = 2.82e6; the labels read the simulator's last frame.
+            run.Input("set uiDropdowns_Pooled_0/dropdown 1", "set uiSliders_Pooled_0/slider 0.75", "frames 2", "set uiSliders_Pooled_2/slider 0.5");
+            Assert.Contains("definitionText text=\"Sphere\"", run.Show("definitionPanel"));
+            var view = run.Show("uiContentSections");
+            Assert.Contains("E = q/(4πεr²)", view);
+            Assert.Contains("Intensity > E = 2.5e^4 N/C", view);
+            Assert.Contains("Flux > E = 2.82e^6 N·m²/C", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
