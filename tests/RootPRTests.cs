@@ -629,6 +629,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ElectricFieldSectionSolvesForTheUnknownTheFormulaSelectorNames()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=v1,v2,v3",
+                "--add", "Sec3ElectricFieldController@s5");
+            // The section's formulas, as its scene lists them: the field, then the charge a field holds up against its weight.
+            var option = typeof(Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType>);
+            typeof(TelriRix.UI.Formula<ElectricFieldSolveType>).GetField("formulaGroups", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(Object.FindObjectOfType<Sec3ElectricFieldController>(true), new Utilities.UI.DropdownFormulaGroup<ElectricFieldSolveType> { options = new[] {
+                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "E", formulaId = ElectricFieldSolveType.ElecField_ElectricField, FormulaSets = new[] { "E = F/q" } },
+                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "q", formulaId = ElectricFieldSolveType.ElecField_Charge, FormulaSets = new[] { "q = mg/E" } } } });
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10");
+            // 6 N on 2 C: E = 3 N/C.
+            run.Input("set uiSliders_Pooled_0/slider 6", "set uiSliders_Pooled_1/slider 2");
+            Assert.Contains(@"E = 3.00\\,N/C", run.Show("uiContentSections"));
+            // The selector's second formula asks for the mass, g and the field instead: 2 kg × 9.8 / 4 N/C = 4.9 C.
+            Assert.Contains("[dropdown 0 \"E\"]", run.Show("formulaSelectionDropdown"));
+            run.Input("set formulaSelectionDropdown 1", "set uiSliders_Pooled_0/slider 2", "set uiSliders_Pooled_2/slider 4");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"q = \\frac{2.00 \\times 9.80}{4.00}", view);
+            Assert.Contains(@"q = 4.90\\,C", view);
+            Assert.Contains("texDrawText text=\"q = mg/E\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void OhmsLawSectionMultipliesTheCurrentByTheResistance()
         {
             var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",

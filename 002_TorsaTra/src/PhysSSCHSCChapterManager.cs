@@ -218,10 +218,12 @@ public class PhysSSCHSCChapterManager : ChapterInfoManager
             // Wire handler
             formulaChangedHandler = formulaType =>
             {
-                currentFormula = formulaType;
-                if (uiGetter == null || uiRenderer == null) return;
-                var request = uiGetter(currentFormula);
+                if (uiGetter == null || uiRenderer == null) { currentFormula = formulaType; return; }
+                var request = uiGetter(formulaType);
+                // The reused sliders' reset during Build still runs the old formula on the old inputs;
+                // the new formula is taken once its own inputs stand.
                 uiRenderer.Build(request);
+                currentFormula = formulaType;
 
                 // Build rebuilds the inputs for the new formula, so value-changed bindings are
                 // added again after every build.
