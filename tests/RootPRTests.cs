@@ -655,6 +655,44 @@ namespace Tests
         }
 
         [Fact]
+        public void PotentialSectionDividesTheWorkByTheChargeAndSwitchesTheSurface()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=def", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=e1",
+                "--add", "EquipotentialSurface", "--field", "EquipotentialSurface.equipotentialSurfaces=sphere,plane",
+                "--add", "Sec5ElectricPotentialController@s7", "--field", "Sec5ElectricPotentialController.equipotentialSurface=EquipotentialSurface");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 10");
+            // 10 J to bring 4 C: V = W/q = 2.5 V.
+            run.Input("set uiSliders_Pooled_0/slider 10", "set uiSliders_Pooled_1/slider 4");
+            Assert.Contains(@"V = 2.50\\,V", run.Show("uiContentSections"));
+            // The switch shows one surface at a time, in turn.
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("sphere", run.Show("EquipotentialSurface"));
+            Assert.DoesNotContain("plane", run.Show("EquipotentialSurface"));
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("plane", run.Show("EquipotentialSurface"));
+            Assert.DoesNotContain("sphere", run.Show("EquipotentialSurface"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CapacitanceSectionMultipliesTheCapacitanceByTheVoltage()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3,q4",
+                "--add", "Sec7ConductorCapacitanceController@s9", "--field", "Sec7ConductorCapacitanceController.parallelPlateCapacitorController=null",
+                "--field", "Sec7ConductorCapacitanceController.seriesCapacitorConnectionController=null", "--field", "Sec7ConductorCapacitanceController.parallelCapacitorConnectionController=null",
+                "--field", "Sec7ConductorCapacitanceController.parallelSeriesCombinationCapacitorController=null");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10");
+            // 2 F at 5 V holds Q = CV = 10 C.
+            run.Input("set uiSliders_Pooled_0/slider 2", "set uiSliders_Pooled_1/slider 5");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"Q = 2.00 \\times 5.00", view);
+            Assert.Contains(@"Q = 10.00\\,C", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void OhmsLawSectionMultipliesTheCurrentByTheResistance()
         {
             var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
