@@ -676,6 +676,17 @@ namespace Tests
         }
 
         [Fact]
+        public void PotentialDifferenceSectionShowsItsOwnDefinitionOpenedFirst()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionNames=def", "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionPanels=e1",
+                "--add", "Sec9ElectricPotentialController@s8", "--field", "Sec9ElectricPotentialController.definition=Difference");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#9\"", "frames 10", "click \"Button(Clone)\"");
+            Assert.Contains("definitionText text=\"Difference\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void CapacitanceSectionMultipliesTheCapacitanceByTheVoltage()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",

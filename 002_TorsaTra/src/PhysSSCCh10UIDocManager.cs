@@ -398,9 +398,7 @@ private void AssignSubSectionFunctions(int sectionIndex)
 
         subButtons[0].onClick.AddListener(() => {
 
-            // This reads the section-8 controller field, not the one fetched above. If section 8
-            // was never opened, that field is still null when the button is clicked.
-            SetDefinition(sec5ElectricpotentialController.definition);
+            SetDefinition(sec9ElectricPotentialController.definition);
 
         });
     }
