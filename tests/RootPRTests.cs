@@ -717,6 +717,61 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The secondary current chapter, whose first section (the wire's resistance) opens with it, with the sections that MORE adds.
+        static Run SecondaryCurrentChapter(params string[] more) => UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", new[] { "--add", "Utilities.TextureScroller",
+            "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller" }.Concat(more).ToArray());
+
+        [Fact]
+        public void SecondaryResistanceSectionComputesRhoLOverA()
+        {
+            var run = SecondaryCurrentChapter();
+            // 4 Ωm over 0.9 m of a 0.3 m² wire: R = 12 Ω.
+            run.Input("frames 10", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 0.9", "set uiSliders_Pooled_2/slider 0.3");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"R = \\frac{4.00 \\times 0.90}{0.30}", view);
+            Assert.Contains(@"R = 12.00\\,\\Omega", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricCurrentSectionDividesTheChargeByTheTimeAndStartsTheFlow()
+        {
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[2].subSectionNames=a", "--add", "Sec3ElectricCurrentController@s2");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#3\"", "frames 10");
+            // 100 C in 40 s: I = 2.5 A.
+            run.Input("set uiSliders_Pooled_0/slider 100", "set uiSliders_Pooled_1/slider 40");
+            Assert.Contains(@"I = 2.50\\,A", run.Show("uiContentSections"));
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Stop\"", run.Show("uiButtons_Pooled_0"));
+            run.Input("frames 5", "click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Start\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CircuitCurrentSectionDividesTheEmfByTheWholeResistance()
+        {
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[3].subSectionNames=a", "--add", "Sec4CircuitElectricCurrentController@s3");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#4\"", "frames 10");
+            // 12 V across 5 Ω with 1 Ω inside the cell: I = 12 / 6 = 2 A.
+            run.Input("set uiSliders_Pooled_0/slider 12", "set uiSliders_Pooled_1/slider 5", "set uiSliders_Pooled_2/slider 1");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"I = \\frac{12.00}{5.00 + 1.00}", view);
+            Assert.Contains(@"I = 2.00\\,A", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricPowerSectionMultipliesTheVoltageByTheCharge()
+        {
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionNames=a", "--add", "Sec5ElectricPowerController@s4");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#5\"", "frames 10");
+            // 5 V moving 3 C: W = VQ = 15 J.
+            run.Input("set uiSliders_Pooled_0/slider 5", "set uiSliders_Pooled_1/slider 3");
+            Assert.Contains(@"W = 15.00\\,J", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void JouleHeatingSectionComputesTheHeatFromCurrentResistanceAndTime()
         {
