@@ -1026,6 +1026,33 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void ParallelResistorsPanelAddsTheReciprocalsOfTheResistancesItIsGiven()
+        {
+            const string S = "Sec10CombinationofResistorsController", R = "ParallelConnectionsOfResistors";
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3",
+                // The parallel circuit of three resistors: its two rails run through all eight joints.
+                "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5,p6,p7", "--field", R + ".resistorLines=l1,l2",
+                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3,p6,p4,p6,p5,p6,p0", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p7,p1,p7,p2,p7,p1,p0",
+                "--field", R + ".sec10CombinationofResistorsController=null",
+                "--add", S + "@s5", "--field", S + ".defParallelResistor=Parallel", "--field", S + ".parallelConnectionsOfResistors=" + R,
+                "--field", S + ".seriesConnectionsOfResistors=null", "--field", S + ".parallelSeriesCombinationResistorController=null",
+                "--field", S + ".parallelConnectionsOfResistors.sec10CombinationofResistorsController=s5");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#3\"");
+            Assert.Contains("definitionText text=\"Parallel\"", run.Show("definitionPanel"));
+            // The scene's three resistors are taken out first.
+            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.Contains(@"R_{p} = 0\\,\\Omega", run.Show("uiContentSections"));
+            // 3 Ω and 6 Ω in parallel: 1/Rp = 1/3 + 1/6 = 0.5, Rp = 2 Ω.
+            run.Input("type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_0/button");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"\\frac{1}{R_{p}} = \\frac{1}{3.000} + \\frac{1}{6.000}\n\n\\frac{1}{R_{p}} = 0.500", view);
+            Assert.Contains(@"R_{p} = 2.000\\,\\Omega", view);
+            Assert.Contains("r2", run.Show(R));
+            Assert.DoesNotContain("r3", run.Show(R));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Cameras steered with the right and middle mouse buttons ---
 
         static readonly string[] MainCamera = { "--add", "EventSystem", "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };
