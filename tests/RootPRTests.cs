@@ -574,6 +574,111 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The current chapter, whose first section (the wire's resistance) opens with it, with the section at INDEX (of SUBSECTIONS) that MORE adds, opened.
+        static Run CurrentChapterSection(int index, string subsections, params string[] more)
+        {
+            var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", new[] { "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[" + index + "].subSectionNames=" + subsections }.Concat(more).ToArray());
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#" + (index + 1) + "\"", "frames 10");
+            return run;
+        }
+
+        [Fact]
+        public void HeatSectionComputesVSquaredOverRTimesT()
+        {
+            var run = CurrentChapterSection(3, "def", "--add", "Sec4HeatProducedbyElectricCurrentController@s3");
+            // 4 V across 2 Ω for 3 s: H = (V²/R)t = 24 J.
+            run.Input("click \"Button(Clone)\"", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 3");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"H = 4.00² * (2.00*3.00)\"", view);
+            Assert.Contains("tmpText text=\"H= 24.00 J(Joules)\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SafetyFuseBlowsAtTenMilliamperes()
+        {
+            var run = CurrentChapterSection(4, "def", "--add", "MeshRenderer@FuseWire", "--add", "Sec5SafetyFuseController@s4",
+                "--field", "Sec5SafetyFuseController.fuseWire=FuseWire", "--field", "Sec5SafetyFuseController.fuseStatusSigns=intact,broken");
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Stop Current\"", run.Show("uiButtons_Pooled_0"));
+            // 5 mA flows; 12 mA blows the fuse and the current is off again.
+            run.Input("set uiSliders_Pooled_0/slider 5");
+            Assert.Contains("buttonText text=\"Stop Current\"", run.Show("uiButtons_Pooled_0"));
+            Assert.DoesNotContain("broken", run.Show("s4"));
+            run.Input("set uiSliders_Pooled_0/slider 12");
+            Assert.Contains("buttonText text=\"Start Current\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("blownFuseWire", run.Show("s4"));
+            Assert.DoesNotContain("intact", run.Show("s4"));
+            Assert.False(GameObject.Find("FuseWire"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DriftVelocitySectionComputesMuVOverL()
+        {
+            var run = CurrentChapterSection(6, "def", "--add", "Sec7DriftVelocityController@s6");
+            // 8 V over 2 m: Vd = 0.0032 × 4 = 0.0128 m/s.
+            run.Input("set uiSliders_Pooled_0/slider 8", "set uiSliders_Pooled_1/slider 2");
+            Assert.Contains("tmpText text=\"Vd\u200B = 0.0128 m/s\"", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OhmsLawSectionDividesTheVoltageByTheResistanceInMilliamperes()
+        {
+            var run = CurrentChapterSection(7, "def", "--add", "Utilities.TextureScroller@Cable", "--add", "Sec8OhmsLawController@s7", "--field", "Sec8OhmsLawController.resistiveCable=Cable");
+            // 5 V across 250 Ω: I = 20 mA.
+            run.Input("set uiSliders_Pooled_0/slider 250", "set uiSliders_Pooled_1/slider 5");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"I = 5.00 / 250.00\"", view);
+            Assert.Contains("tmpText text=\"I= 20.00 mA(Amp)\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ConductivitySectionRaisesTheResistanceWithTheHeat()
+        {
+            var run = CurrentChapterSection(8, "a,b,c,d,e,f", "--add", "Utilities.TextureScroller@Cable", "--add", "Sec9ResistanceandConductivityController@s8",
+                "--field", "Sec9ResistanceandConductivityController.resistiveCable=Cable");
+            // 4 Ωcm over 0.5 cm of a 0.25 cm² wire: 8 Ω; heated by 50 °C at α = 0.01: 8 × 1.5 = 12 Ω.
+            run.Input("set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 0.5", "set uiSliders_Pooled_2/slider 0.25");
+            Assert.Contains("tmpText text=\"R= 8.00 Ω(ohms)\"", run.Show("uiContentSections"));
+            Assert.False(GameObject.Find("uiSliders_Pooled_3").GetComponentInChildren<UnityEngine.UI.Slider>().interactable);
+            run.Input("click \"Button(Clone)#2\"", "set uiSliders_Pooled_3/slider 50");
+            Assert.Contains("tmpText text=\"R= 12.00 Ω(ohms)\"", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WheatstoneBridgeBalancesRToPSOverQ()
+        {
+            var run = CurrentChapterSection(11, "def", "--add", "Sec12WheatstoneBridgeController@s11");
+            run.Input("set uiSliders_Pooled_0/slider 10", "set uiSliders_Pooled_1/slider 20", "set uiSliders_Pooled_2/slider 7", "set uiSliders_Pooled_3/slider 40");
+            // Balanced, R = PS/Q = 10 × 40 / 20 = 20 Ω and no current crosses the galvanometer.
+            run.Input("click uiButtons_Pooled_1/button", "frames 100");
+            Assert.Contains("[slider 20 of 1..100]", run.Show("uiSliders_Pooled_2"));
+            Assert.Contains("unitText text=\"   20 Ω(R)\"", run.Show("uiSliders_Pooled_2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ShuntSectionSplitsTheCurrentAndWarnsWhenTheGalvanometerTakesTooMuch()
+        {
+            var run = CurrentChapterSection(12, "def", "--add", "Sec13ShuntController@s12");
+            // 1 mA through a 5 Ω shunt beside the 100 Ω galvanometer: 5/105 of it, 0.048 mA, goes through the galvanometer.
+            run.Input("click uiButtons_Pooled_0/button", "set uiSliders_Pooled_0/slider 5");
+            Assert.Contains("buttonText text=\"Stop Current\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("currentIgalv text=\"I<sub>g</sub>=0.048 mA\"", run.Show("s12"));
+            Assert.Contains("currentIshunt text=\"I<sub>s</sub>=0.952 mA\"", run.Show("s12"));
+            Assert.DoesNotContain("warningSign", run.Show("s12"));
+            // A 20 Ω shunt leaves 0.167 mA, past the galvanometer's 0.1 mA.
+            run.Input("set uiSliders_Pooled_0/slider 20");
+            Assert.Contains("warningSign", run.Show("s12"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void MagnetismChapterCyclesOerstedsCurrentOffLeftRight()
         {
