@@ -1131,18 +1131,46 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The chapter's two resistor circuits, as its scene wires them: three resistors in series (its lines and their joints) and three
+        // in parallel (its two rails run through all eight joints), with the combination section on SECTION holding both.
+        static string[] ResistorCircuits(string section, params string[] more)
+        {
+            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors", P = "ParallelConnectionsOfResistors";
+            return new[] { "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
+                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
+                "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
+                "--field", R + ".sec10CombinationofResistorsController=null",
+                "--add", P, "--field", P + ".resistors=pr1,pr2,pr3", "--field", P + ".points=j0,j1,j2,j3,j4,j5,j6,j7", "--field", P + ".resistorLines=rail1,rail2",
+                "--field", P + ".resistorLines[0].listOfObjectsToRenderFrom=j0,j3,j6,j4,j6,j5,j6,j0", "--field", P + ".resistorLines[1].listOfObjectsToRenderFrom=j0,j7,j1,j7,j2,j7,j1,j0",
+                "--field", P + ".sec10CombinationofResistorsController=null",
+                "--add", S + "@" + section, "--field", S + ".seriesConnectionsOfResistors=" + R, "--field", S + ".parallelConnectionsOfResistors=" + P,
+                "--field", S + ".parallelSeriesCombinationResistorController=null", "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=" + section,
+                "--field", S + ".parallelConnectionsOfResistors.sec10CombinationofResistorsController=" + section }.Concat(more).ToArray();
+        }
+
+        [Fact]
+        public void SeriesResistorsPanelAddsTheResistancesItIsGiven()
+        {
+            var run = SecondaryCurrentChapter(ResistorCircuits("s5", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3", "--field", "Sec10CombinationofResistorsController.defSeriesResistor=Series"));
+            // The first section is set up a tenth of a second after it opens.
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Series\"", run.Show("definitionPanel"));
+            // The scene's three resistors are taken out first (once more than there are, which the list ignores).
+            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.DoesNotContain("r1", run.Show("SeriesConnectionsOfResistors"));
+            // 2 Ω and 4 Ω in series: Rs = 6 Ω.
+            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void ParallelResistorsPanelAddsTheReciprocalsOfTheResistancesItIsGiven()
         {
-            const string S = "Sec10CombinationofResistorsController", R = "ParallelConnectionsOfResistors";
-            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3",
-                // The parallel circuit of three resistors: its two rails run through all eight joints.
-                "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5,p6,p7", "--field", R + ".resistorLines=l1,l2",
-                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3,p6,p4,p6,p5,p6,p0", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p7,p1,p7,p2,p7,p1,p0",
-                "--field", R + ".sec10CombinationofResistorsController=null",
-                "--add", S + "@s5", "--field", S + ".defParallelResistor=Parallel", "--field", S + ".parallelConnectionsOfResistors=" + R,
-                "--field", S + ".seriesConnectionsOfResistors=null", "--field", S + ".parallelSeriesCombinationResistorController=null",
-                "--field", S + ".parallelConnectionsOfResistors.sec10CombinationofResistorsController=s5");
+            var run = SecondaryCurrentChapter(ResistorCircuits("s5", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3", "--field", "Sec10CombinationofResistorsController.defParallelResistor=Parallel"));
             run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#3\"");
             Assert.Contains("definitionText text=\"Parallel\"", run.Show("definitionPanel"));
             // The scene's three resistors are taken out first.
@@ -1153,8 +1181,23 @@ namespace Tests
             var view = run.Show("uiContentSections");
             Assert.Contains(@"\\frac{1}{R_{p}} = \\frac{1}{3.000} + \\frac{1}{6.000}\n\n\\frac{1}{R_{p}} = 0.500", view);
             Assert.Contains(@"R_{p} = 2.000\\,\\Omega", view);
-            Assert.Contains("r2", run.Show(R));
-            Assert.DoesNotContain("r3", run.Show(R));
+            Assert.Contains("pr2", run.Show("ParallelConnectionsOfResistors"));
+            Assert.DoesNotContain("pr3", run.Show("ParallelConnectionsOfResistors"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CurrentChaptersCombinationSectionAddsResistorsInSeriesAndInParallel()
+        {
+            var run = CurrentChapterSection(9, "def,series,parallel,combined", ResistorCircuits("s9", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3"));
+            // The series panel draws on the scene's parallel circuit: its three resistors are taken out first; then 2 Ω + 4 Ω = 6 Ω.
+            run.Input("click \"Button(Clone)#2\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
+                "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
+            // The parallel panel, on the series circuit: 3 Ω and 6 Ω give 2 Ω.
+            run.Input("click \"Button(Clone)#3\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
+                "type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{p} = 2.000\\,\\Omega", run.Show("uiContentSections"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1217,34 +1260,6 @@ namespace Tests
             // Seen from the train, the train stands still and the ground body goes back at 3 m/s.
             Assert.Contains("trainRb velocity in Train frame: (0.00, 0.00, 0.00)", run.Output);
             Assert.Contains("Passenger velocity in Train frame: (-3.00, 0.00, 0.00)", run.Output);
-            Assert.Equal(0, run.ScriptExceptions);
-        }
-
-        [Fact]
-        public void SeriesResistorsPanelAddsTheResistancesItIsGiven()
-        {
-            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors";
-            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
-                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
-                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3",
-                // The series circuit of three resistors, its lines and their joints, which the section's controller draws.
-                "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
-                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
-                "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
-                "--field", R + ".sec10CombinationofResistorsController=null",
-                "--add", S + "@s5", "--field", S + ".defSeriesResistor=Series", "--field", S + ".seriesConnectionsOfResistors=SeriesConnectionsOfResistors",
-                "--field", S + ".parallelConnectionsOfResistors=null", "--field", S + ".parallelSeriesCombinationResistorController=null",
-                "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=s5");
-            // The first section is set up a tenth of a second after it opens.
-            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#2\"");
-            Assert.Contains("definitionText text=\"Series\"", run.Show("definitionPanel"));
-            // The scene's three resistors are taken out first (once more than there are, which the list ignores).
-            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
-            Assert.DoesNotContain("r1", run.Show("SeriesConnectionsOfResistors"));
-            // 2 Ω and 4 Ω in series: Rs = 6 Ω.
-            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
-            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
-            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
