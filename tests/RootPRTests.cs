@@ -585,6 +585,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MechanicalEquivalentSectionStartsAndStopsTheHammer()
+        {
+            var run = CurrentChapterSection(2, "a,b,c,d,e", "--add", "Animator@Hammer", "--add", "Sec3MechanicalEquivalentofHeatController@s2",
+                "--field", "Sec3MechanicalEquivalentofHeatController.hammer=Hammer");
+            var hammer = GameObject.Find("Hammer").GetComponent<Animator>();
+            Assert.Equal(0f, hammer.speed);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Stop Hammerring\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(1f, hammer.speed);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Start Hammerring\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(0f, hammer.speed);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void KirchhoffsSecondLawTurnsItsSignsAndTheCurrentWithTheLoop()
+        {
+            var run = CurrentChapterSection(10, "def,first,second", "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionPanels=k1,k2",
+                "--add", "Utilities.TextureScroller@Wire", "--field", "Utilities.TextureScroller@Wire.scrollSpeedY=2",
+                "--add", "Sec11KirchhoffsLawsController@s10", "--field", "Sec11KirchhoffsLawsController.wireElectrics=Wire");
+            run.Input("click \"Button(Clone)#3\"", "set uiDropdowns_Pooled_0/dropdown Clockwise");
+            Assert.Contains("tmpText text=\"Or, \\n +E-IR<sub>1</sub>-IR<sub>2</sub>-IR<sub>3</sub>\"", run.Show("uiContentSections"));
+            Assert.Equal(-2f, GameObject.Find("Wire").GetComponent<Utilities.TextureScroller>().scrollSpeedY);
+            run.Input("set uiDropdowns_Pooled_0/dropdown Anti-Clockwise");
+            Assert.Contains("tmpText text=\"Or, \\n -E+IR<sub>1</sub>+IR<sub>2</sub>+IR<sub>3</sub>\"", run.Show("uiContentSections"));
+            Assert.Equal(2f, GameObject.Find("Wire").GetComponent<Utilities.TextureScroller>().scrollSpeedY);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void HeatSectionComputesVSquaredOverRTimesT()
         {
             var run = CurrentChapterSection(3, "def", "--add", "Sec4HeatProducedbyElectricCurrentController@s3");
