@@ -1096,14 +1096,12 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        [Fact]
-        public void CapacitanceSectionCombinesTheCapacitorsItIsGivenInSeriesAndInParallel()
+        // The chapter's capacitor circuits, as its scene wires them: three capacitors in series with their lines and joints, and the
+        // combined circuit of a series and a parallel capacitor; with the capacitance section on SECTION holding both.
+        static string[] CapacitorCircuits(string section, params string[] more)
         {
             const string S = "Sec7ConductorCapacitanceController", C = "SeriesCapacitorConnectionController", B = "ParallelSeriesCombinationCapacitorController";
-            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
-                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=q1,q2,q3,q4",
-                // The series circuit of three capacitors, and the combined one of a series and a parallel capacitor, with their lines.
-                "--add", C, "--field", C + ".capacitors=c1,c2,c3", "--field", C + ".points=p0,p1,p2,p3,p4,p5", "--field", C + ".capacitorLines=l1,l2,l3,l4",
+            return new[] { "--add", C, "--field", C + ".capacitors=c1,c2,c3", "--field", C + ".points=p0,p1,p2,p3,p4,p5", "--field", C + ".capacitorLines=l1,l2,l3,l4",
                 "--field", C + ".capacitorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", C + ".capacitorLines[1].listOfObjectsToRenderFrom=p0,p1",
                 "--field", C + ".capacitorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", C + ".capacitorLines[3].listOfObjectsToRenderFrom=p2,p5",
                 "--field", C + ".sec7ConductorCapacitanceController=null",
@@ -1113,28 +1111,49 @@ namespace Tests
                 "--field", B + ".capacitorLines[0].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".capacitorLines[1].listOfObjectsToRenderFrom=t0,t1,t0,t1",
                 "--field", B + ".capacitorLines[2].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".capacitorLines[3].listOfObjectsToRenderFrom=t0,t1",
                 "--field", B + ".sec7ConductorCapacitanceController=null",
-                "--add", S + "@s7", "--field", S + ".parallelPlateCapacitorController=null", "--field", S + ".parallelCapacitorConnectionController=null",
+                "--add", S + "@" + section, "--field", S + ".parallelPlateCapacitorController=null", "--field", S + ".parallelCapacitorConnectionController=null",
                 "--field", S + ".seriesCapacitorConnectionController=" + C, "--field", S + ".parallelSeriesCombinationCapacitorController=" + B,
-                "--field", S + ".seriesCapacitorConnectionController.sec7ConductorCapacitanceController=s7",
-                "--field", S + ".parallelSeriesCombinationCapacitorController.sec7ConductorCapacitanceController=s7");
-            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3", "click \"Button(Clone)#5\"",
-                // The scene's three capacitors are taken out first.
-                "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+                "--field", S + ".seriesCapacitorConnectionController.sec7ConductorCapacitanceController=" + section,
+                "--field", S + ".parallelSeriesCombinationCapacitorController.sec7ConductorCapacitanceController=" + section }.Concat(more).ToArray();
+        }
+
+        // Takes the scene's three series capacitors out, adds 2 µF and 2 µF in series, then in the combination 4 µF in parallel and 3 µF in series.
+        static void CombineCapacitors(Run run)
+        {
+            run.Input("click \"Button(Clone)#5\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
             Assert.Contains("tmpText text=\"No capacitors connected.\"", run.Show("uiContentSections"));
-            // 2 µF and 2 µF in series: 1/C = 1/2 + 1/2, C = 1 µF.
+            // 1/C = 1/2 + 1/2, C = 1 µF.
             run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button");
             var view = run.Show("uiContentSections");
             Assert.Contains("tmpText text=\"1/C = 1/C1 + 1/C2\"", view);
             Assert.Contains(@"1/C = 1/2 + 1/2\n\nCeq = 1.0000 uF", view);
-            Assert.Contains("c2", run.Show(C));
-            Assert.DoesNotContain("c3", run.Show(C));
-            // The combination: 4 µF in parallel, then 3 µF in series with it: 1/(1/3 + 1/4) = 1.7143 µF.
+            Assert.Contains("c2", run.Show("SeriesCapacitorConnectionController"));
+            Assert.DoesNotContain("c3", run.Show("SeriesCapacitorConnectionController"));
+            // The parallel 4 µF in series with 3 µF: 1/(1/3 + 1/4) = 1.7143 µF.
             run.Input("click \"Button(Clone)#7\"", "click uiButtons_Pooled_2/button", "click uiButtons_Pooled_3/button",
                 "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_1/button", "type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button");
             view = run.Show("uiContentSections");
             Assert.Contains("Series: 1/C = 1/C1 + 1/C2", view);
             Assert.Contains("Final Ceq = 1.7143 µF", view);
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CapacitanceSectionCombinesTheCapacitorsItIsGivenInSeriesAndInParallel()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", CapacitorCircuits("s7",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=q1,q2,q3,q4"));
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3");
+            CombineCapacitors(run);
+        }
+
+        [Fact]
+        public void SecondaryCapacitanceSectionCombinesTheCapacitorsItIsGivenInSeriesAndInParallel()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", CapacitorCircuits("s9", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3,q4"));
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10");
+            CombineCapacitors(run);
         }
 
         [Fact]
