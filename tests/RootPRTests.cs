@@ -1181,11 +1181,13 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        // The chapter's two resistor circuits, as its scene wires them: three resistors in series (its lines and their joints) and three
-        // in parallel (its two rails run through all eight joints), with the combination section on SECTION holding both.
+        // The chapter's resistor circuits, as its scene wires them: three resistors in series (its lines and their joints), three in parallel
+        // (its two rails run through all eight joints) and the combined one of a series and a parallel resistor; with the combination
+        // section on SECTION holding them.
         static string[] ResistorCircuits(string section, params string[] more)
         {
-            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors", P = "ParallelConnectionsOfResistors";
+            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors", P = "ParallelConnectionsOfResistors",
+                B = "ParallelSeriesCombinationResistorController";
             return new[] { "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
                 "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
                 "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
@@ -1193,9 +1195,30 @@ namespace Tests
                 "--add", P, "--field", P + ".resistors=pr1,pr2,pr3", "--field", P + ".points=j0,j1,j2,j3,j4,j5,j6,j7", "--field", P + ".resistorLines=rail1,rail2",
                 "--field", P + ".resistorLines[0].listOfObjectsToRenderFrom=j0,j3,j6,j4,j6,j5,j6,j0", "--field", P + ".resistorLines[1].listOfObjectsToRenderFrom=j0,j7,j1,j7,j2,j7,j1,j0",
                 "--field", P + ".sec10CombinationofResistorsController=null",
+                "--add", "CapacitorsController@rs", "--field", "CapacitorsController@rs.capacitorLeftLeg=left", "--field", "CapacitorsController@rs.capacitorRightLeg=right",
+                "--add", "CapacitorsController@rp", "--field", "CapacitorsController@rp.capacitorLeftLeg=left", "--field", "CapacitorsController@rp.capacitorRightLeg=right",
+                "--add", B, "--field", B + ".resistorsSeries=rs", "--field", B + ".resistorParallel=rp", "--field", B + ".points=t0,t1", "--field", B + ".resistorLines=m1,m2,m3,m4",
+                "--field", B + ".resistorLines[0].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".resistorLines[1].listOfObjectsToRenderFrom=t0,t1,t0,t1",
+                "--field", B + ".resistorLines[2].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".resistorLines[3].listOfObjectsToRenderFrom=t0,t1",
+                "--field", B + ".sec10CombinationofResistorsController=null",
                 "--add", S + "@" + section, "--field", S + ".seriesConnectionsOfResistors=" + R, "--field", S + ".parallelConnectionsOfResistors=" + P,
-                "--field", S + ".parallelSeriesCombinationResistorController=null", "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=" + section,
-                "--field", S + ".parallelConnectionsOfResistors.sec10CombinationofResistorsController=" + section }.Concat(more).ToArray();
+                "--field", S + ".parallelSeriesCombinationResistorController=" + B, "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=" + section,
+                "--field", S + ".parallelConnectionsOfResistors.sec10CombinationofResistorsController=" + section,
+                "--field", S + ".parallelSeriesCombinationResistorController.sec10CombinationofResistorsController=" + section }.Concat(more).ToArray();
+        }
+
+        // In the combined panel: 2 Ω in series with 3 Ω and 6 Ω in parallel, Req = 2 + 2 = 4 Ω.
+        static void CombineResistors(Run run)
+        {
+            run.Input("click \"Button(Clone)#4\"", "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 3",
+                "click uiButtons_Pooled_1/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_1/button");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"R_{p} = 2.000\\,\\Omega", view);
+            Assert.Contains(@"R_{eq} = 4.000\\,\\Omega", view);
+            // Taking the series resistor out leaves the parallel pair.
+            run.Input("click uiButtons_Pooled_2/button");
+            Assert.Contains(@"R_{eq} = 2.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         [Fact]
@@ -1234,6 +1257,21 @@ namespace Tests
             Assert.Contains("pr2", run.Show("ParallelConnectionsOfResistors"));
             Assert.DoesNotContain("pr3", run.Show("ParallelConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CombinedResistorsPanelAddsTheSeriesResistanceToTheParallelOnes()
+        {
+            var run = SecondaryCurrentChapter(ResistorCircuits("s5", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3"));
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10");
+            CombineResistors(run);
+        }
+
+        [Fact]
+        public void CurrentChaptersCombinedResistorsPanelAddsTheSeriesResistanceToTheParallelOnes()
+        {
+            CombineResistors(CurrentChapterSection(9, "def,series,parallel,combined", ResistorCircuits("s9", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3")));
         }
 
         [Fact]
