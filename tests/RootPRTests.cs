@@ -812,6 +812,27 @@ namespace Tests
         }
 
         [Fact]
+        public void SecondaryParallelPlateSectionComputesCapacitanceAndStoredEnergy()
+        {
+            const string S = "Sec7ConductorCapacitanceController", P = "ParallelPlateCapacitorController@Plates";
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3,q4",
+                "--add", "ArrowController@ArrowPrefab", "--add", P, "--field", P + ".arrowPrefab=ArrowPrefab", "--field", P + ".maxArrows=3",
+                "--field", P + ".arrowMaterials=m1,m2", "--field", P + ".surfaces=top,bottom",
+                "--add", S + "@s9", "--field", S + ".parallelPlateCapacitorController=Plates", "--field", S + ".seriesCapacitorConnectionController=null",
+                "--field", S + ".parallelCapacitorConnectionController=null", "--field", S + ".parallelSeriesCombinationCapacitorController=null");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10", "click \"Button(Clone)#4\"");
+            // 4 m² plates 1 mm apart: C = ε0·A/d = 35.42 nF; at 3 V they hold ½CV² = 159.37 nJ.
+            run.Input("set uiSliders_Pooled_0/slider 1", "set uiSliders_Pooled_1/slider 4", "set uiSliders_Pooled_2/slider 3");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"C = 35.42 nF\"", view);
+            Assert.Contains("E = 1/2 CV² = 159.37 nJ", view);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void PotentialDifferenceSectionShowsItsOwnDefinitionOpenedFirst()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
@@ -1024,6 +1045,30 @@ namespace Tests
             run.Input("click uiButtons_Pooled_0/button");
             Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
             Assert.Contains("[button disabled]", run.Show("uiButtons_Pooled_1"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CoulombSectionPullsUnlikeChargesTogetherAndPushesLikeOnesApart()
+        {
+            const string S = "Sec2CoulombsLawController";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=def,attract,positive,negative",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionPanels=v1,v2,v3",
+                // The scene's charges: an unlike pair 2 m apart and a like pair 1 m apart.
+                "--add", "SphereCollider@Minus", "--field", "SphereCollider@Minus.position=-1,0,0", "--add", "SphereCollider@Plus", "--field", "SphereCollider@Plus.position=1,0,0",
+                "--add", "SphereCollider@Left", "--field", "SphereCollider@Left.position=-0.5,2,0", "--add", "SphereCollider@Right", "--field", "SphereCollider@Right.position=0.5,2,0",
+                "--add", S + "@s1", "--field", S + ".attraction=Minus,Plus", "--field", S + ".repultionPos=Right,Left", "--field", S + ".moveSpeed=10");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 3", "click \"Button(Clone)#2\"", "frames 20");
+            Vector3 Place(string name) => GameObject.Find(name).transform.position;
+            // The unlike pair meets in the middle.
+            Assert.True(Vector3.Distance(Place("Minus"), Place("Plus")) <= 0.1f);
+            Assert.Equal(0f, (Place("Minus").x + Place("Plus").x) / 2, 3);
+            // The like pair moves apart by 2 m more; the unlike pair is put back first.
+            run.Input("click \"Button(Clone)#3\"", "frames 20");
+            Assert.Equal(-1f, Place("Minus").x, 3);
+            Assert.True(Place("Right").x - Place("Left").x >= 3f);
+            Assert.Equal(0f, (Place("Left").x + Place("Right").x) / 2, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

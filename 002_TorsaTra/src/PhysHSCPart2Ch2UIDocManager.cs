@@ -51,6 +51,8 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
     private void OnDisable()
     {
         uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+        // The dipole's handler joined a static event: it leaves with the chapter, or a later drag runs it on this destroyed screen.
+        Utilities.ObjectDragController.OnDragging -= UpdateDipole;
     }
 
     private void UiManagerSubSectionHandler_OnSubSectionAdded(List<Button> subButtonList, List<GameObject> subPanelList)
