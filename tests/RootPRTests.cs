@@ -1093,6 +1093,9 @@ namespace Tests
             Assert.Contains("tmpText text=\" Electric Potential -0.67 N/C\"", view);
             Assert.DoesNotContain("voltageSensor", run.Show("s6"));
             Assert.Equal(0, run.ScriptExceptions);
+            // Closing the chapter lets go of the handler it gave the hand's static drag event.
+            Run.Start("--add", "Camera");
+            Assert.DoesNotContain(Utilities.ObjectDragController.OnDragging?.GetInvocationList() ?? new System.Delegate[0], d => d.Target is PhysHSCPart2Ch2UIDocManager);
         }
 
         [Fact]
