@@ -1117,21 +1117,52 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        [Fact]
-        public void GaussSimulatorShowsTheChosenScenariosFieldAndFlux()
+        // Ch2's Gauss's law section, opened: its two Gaussian surfaces, each dragged by the hand and each with a point charge q in it
+        // (their meshes left blank), and the simulator of the law's uses.
+        static Run GaussSection()
         {
             var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
                 "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionNames=surface,simulator",
                 "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionPanels=g1,g2", "--add", "GaussSimulator",
-                // The section's two Gaussian surfaces, each dragged by the hand (their meshes left blank).
                 "--add", "MeshFilter@Cube", "--field", "MeshFilter@Cube.sharedMesh=cube", "--add", "Utilities.ObjectDragController@Cube", "--add", "GaussSurfaceVisualizer@Cube",
                 "--add", "MeshFilter@Sphere", "--field", "MeshFilter@Sphere.sharedMesh=sphere", "--add", "Utilities.ObjectDragController@Sphere", "--add", "GaussSurfaceVisualizer@Sphere",
                 "--field", "GaussSurfaceVisualizer@Cube.allowProceduralSampling=false", "--field", "GaussSurfaceVisualizer@Sphere.allowProceduralSampling=false",
                 "--field", "GaussSurfaceVisualizer@Cube.maxArrowCount=1", "--field", "GaussSurfaceVisualizer@Sphere.maxArrowCount=1",
+                "--field", "GaussSurfaceVisualizer@Cube.charges=q", "--field", "GaussSurfaceVisualizer@Sphere.charges=q",
+                "--field", "GaussSurfaceVisualizer@Cube.chargeValues=0", "--field", "GaussSurfaceVisualizer@Sphere.chargeValues=0",
                 "--field", "Sec15GaussLawController.cubeGauss=Cube", "--field", "Sec15GaussLawController.sphereGauss=Sphere",
                 "--add", "Sec15GaussLawController@s10", "--field", "Sec15GaussLawController.gaussSimulator=GaussSimulator",
                 "--field", "Sec15GaussLawController.gaussLawUsage=Rod,Sphere");
-            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#11\"", "frames 3", "click \"Button(Clone)#2\"");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#11\"", "frames 3");
+            return run;
+        }
+
+        [Fact]
+        public void GaussSurfaceCarriesTheEnclosedChargeOverEpsilonZero()
+        {
+            var run = GaussSection();
+            // The cube's surface: the 2 m cube about its centre.
+            var cube = GameObject.Find("Cube").GetComponent<MeshFilter>().sharedMesh;
+            cube.vertices = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1)).ToArray();
+            cube.triangles = new[] { 1, 3, 7, 1, 7, 5, 0, 2, 6, 0, 6, 4, 2, 3, 7, 2, 7, 6, 0, 1, 5, 0, 5, 4, 4, 5, 7, 4, 7, 6, 0, 1, 3, 0, 3, 2 };
+            var charge = GameObject.Find("Cube/q").transform;
+            charge.position = new Vector3(0, 0.1f, 0.2f);
+            // 5 C (three quarters along -10..10) inside the cube, the surface shown: Φ = q/ε0 = 5.647e11 N·m²/C.
+            run.Input("click \"Button(Clone)#1\"", "set uiSliders_Pooled_0/slider 0.75");
+            Assert.Contains("unitText text=\"(C) 5.0\"", run.Show("uiSliders_Pooled_0"));
+            Assert.Contains("tmpText text=\"Φ = 5.647e+011 N·m²/C\"", run.Show("uiContentSections"));
+            // Outside it, no flux.
+            charge.position = new Vector3(3, 0, 0);
+            run.Input("set uiSliders_Pooled_0/slider 1");
+            Assert.Contains("tmpText text=\"Φ = 0.000e+000 N·m²/C\"", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GaussSimulatorShowsTheChosenScenariosFieldAndFlux()
+        {
+            var run = GaussSection();
+            run.Input("click \"Button(Clone)#2\"");
             Assert.Contains("definitionText text=\"Rod\"", run.Show("definitionPanel"));
             // A charged sphere of 25 µC (three quarters along -50..50), read on its 3 m surface:
             // E = kq/r² = 2.5e4 N/C and the flux q/ε0 = 2.82e6; the labels read the simulator's last frame.
