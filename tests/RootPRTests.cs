@@ -1117,6 +1117,36 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void DielectricSectionStretchesTheSlabAndSeparatesTheChargesUntilDischarged()
+        {
+            const string D = "DielectricController";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionNames=conductor,dielectric",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionPanels=c1,c2",
+                // The capacitor: a glowing plate, the dielectric slab between, a charge on each face.
+                "--add", "MeshRenderer@Plate", "--add", "Chemistry.EmissionPingPong@Plate", "--add", D, "--field", D + ".surfaces=Plate", "--field", D + ".dielectricMaterials=slab",
+                "--field", D + ".positiveCharges=plus", "--field", D + ".negativeCharges=minus", "--field", D + ".animationDuration=0.5",
+                "--add", "Sec12ConductorInsulatorandDielectricController@s8", "--field", "Sec12ConductorInsulatorandDielectricController.conductorInsulatorController=null",
+                "--field", "Sec12ConductorInsulatorandDielectricController.dielectricController=" + D, "--field", "Sec12ConductorInsulatorandDielectricController.dielctricDefinition=Dielectric");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#9\"", "frames 3", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Dielectric\"", run.Show("definitionPanel"));
+            Assert.Contains("[button disabled]", run.Show("uiButtons_Pooled_1"));
+            Transform Part(string name) => GameObject.Find(D + "/" + name).transform;
+            // Switched on, the slab grows to 1.5 and the charges part by 0.2 each way.
+            run.Input("click uiButtons_Pooled_0/button", "frames 40");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(1.5f, Part("slab").localScale.y, 3);
+            Assert.Equal(0.2f, Part("plus").localPosition.y, 3);
+            Assert.Equal(-0.2f, Part("minus").localPosition.y, 3);
+            // Off, it may be discharged: all goes back.
+            run.Input("click uiButtons_Pooled_0/button", "frames 40", "click uiButtons_Pooled_1/button", "frames 40");
+            Assert.Contains("buttonText text=\"Swtich On\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(1f, Part("slab").localScale.y, 3);
+            Assert.Equal(0f, Part("plus").localPosition.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // Ch2's Gauss's law section, opened: its two Gaussian surfaces, each dragged by the hand and each with a point charge q in it
         // (their meshes left blank), and the simulator of the law's uses.
         static Run GaussSection()
