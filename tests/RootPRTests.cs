@@ -1073,6 +1073,24 @@ namespace Tests
         }
 
         [Fact]
+        public void EquipotentialSubsectionSwitchesTheSurfaceWithNoWorkDone()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionNames=potential,equipotential",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionPanels=e1,e2",
+                "--add", "EquipotentialSurface", "--field", "EquipotentialSurface.equipotentialSurfaces=sphere,plane",
+                "--add", "Sec5ElectricPotentialController@s4", "--field", "Sec5ElectricPotentialController.equipotentialSurface=EquipotentialSurface");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#5\"", "frames 3", "click \"Button(Clone)#2\"");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"No Work Done\"", view);
+            Assert.Contains("tmpText text=\"ΔV = 0\"", view);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("sphere", run.Show("EquipotentialSurface"));
+            Assert.DoesNotContain("plane", run.Show("EquipotentialSurface"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void DipoleSectionReadsTheFieldAndPotentialAtItsSensor()
         {
             const string S = "Sec6ElectricDipoleController", F = "ForceFieldLineSpawner";
