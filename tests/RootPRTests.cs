@@ -1091,6 +1091,22 @@ namespace Tests
         }
 
         [Fact]
+        public void FieldIntensitySectionPutsTheDraggedChargesBack()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=def",
+                "--add", "SphereCollider@Probe", "--field", "SphereCollider@Probe.position=2,1,0",
+                "--add", "Sec13ElectricFieldIntensity@s5", "--field", "Sec13ElectricFieldIntensity.charges=Probe");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 3");
+            Assert.Contains("buttonText text=\"Reset Position\"", run.Show("uiButtons_Pooled_0"));
+            var probe = GameObject.Find("Probe").transform;
+            probe.position = new Vector3(-3, 0, 0);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Equal(new Vector3(2, 1, 0), probe.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void DipoleSectionReadsTheFieldAndPotentialAtItsSensor()
         {
             const string S = "Sec6ElectricDipoleController", F = "ForceFieldLineSpawner";
