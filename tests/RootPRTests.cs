@@ -574,6 +574,142 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // The current chapter, whose first section (the wire's resistance) opens with it, with the section at INDEX (of SUBSECTIONS) that MORE adds, opened.
+        static Run CurrentChapterSection(int index, string subsections, params string[] more)
+        {
+            var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", new[] { "--add", "Utilities.TextureScroller",
+                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[" + index + "].subSectionNames=" + subsections }.Concat(more).ToArray());
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#" + (index + 1) + "\"", "frames 10");
+            return run;
+        }
+
+        [Fact]
+        public void MechanicalEquivalentSectionStartsAndStopsTheHammer()
+        {
+            var run = CurrentChapterSection(2, "a,b,c,d,e", "--add", "Animator@Hammer", "--add", "Sec3MechanicalEquivalentofHeatController@s2",
+                "--field", "Sec3MechanicalEquivalentofHeatController.hammer=Hammer");
+            var hammer = GameObject.Find("Hammer").GetComponent<Animator>();
+            Assert.Equal(0f, hammer.speed);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Stop Hammerring\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(1f, hammer.speed);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Start Hammerring\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(0f, hammer.speed);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void KirchhoffsSecondLawTurnsItsSignsAndTheCurrentWithTheLoop()
+        {
+            var run = CurrentChapterSection(10, "def,first,second", "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionPanels=k1,k2",
+                "--add", "Utilities.TextureScroller@Wire", "--field", "Utilities.TextureScroller@Wire.scrollSpeedY=2",
+                "--add", "Sec11KirchhoffsLawsController@s10", "--field", "Sec11KirchhoffsLawsController.wireElectrics=Wire");
+            run.Input("click \"Button(Clone)#3\"", "set uiDropdowns_Pooled_0/dropdown Clockwise");
+            Assert.Contains("tmpText text=\"Or, \\n +E-IR<sub>1</sub>-IR<sub>2</sub>-IR<sub>3</sub>\"", run.Show("uiContentSections"));
+            Assert.Equal(-2f, GameObject.Find("Wire").GetComponent<Utilities.TextureScroller>().scrollSpeedY);
+            run.Input("set uiDropdowns_Pooled_0/dropdown Anti-Clockwise");
+            Assert.Contains("tmpText text=\"Or, \\n -E+IR<sub>1</sub>+IR<sub>2</sub>+IR<sub>3</sub>\"", run.Show("uiContentSections"));
+            Assert.Equal(2f, GameObject.Find("Wire").GetComponent<Utilities.TextureScroller>().scrollSpeedY);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HeatSectionComputesVSquaredOverRTimesT()
+        {
+            var run = CurrentChapterSection(3, "def", "--add", "Sec4HeatProducedbyElectricCurrentController@s3");
+            // 4 V across 2 Ω for 3 s: H = (V²/R)t = 24 J.
+            run.Input("click \"Button(Clone)\"", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 3");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"H = 4.00² * (2.00*3.00)\"", view);
+            Assert.Contains("tmpText text=\"H= 24.00 J(Joules)\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SafetyFuseBlowsAtTenMilliamperes()
+        {
+            var run = CurrentChapterSection(4, "def", "--add", "MeshRenderer@FuseWire", "--add", "Sec5SafetyFuseController@s4",
+                "--field", "Sec5SafetyFuseController.fuseWire=FuseWire", "--field", "Sec5SafetyFuseController.fuseStatusSigns=intact,broken");
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Stop Current\"", run.Show("uiButtons_Pooled_0"));
+            // 5 mA flows; 12 mA blows the fuse and the current is off again.
+            run.Input("set uiSliders_Pooled_0/slider 5");
+            Assert.Contains("buttonText text=\"Stop Current\"", run.Show("uiButtons_Pooled_0"));
+            Assert.DoesNotContain("broken", run.Show("s4"));
+            run.Input("set uiSliders_Pooled_0/slider 12");
+            Assert.Contains("buttonText text=\"Start Current\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("blownFuseWire", run.Show("s4"));
+            Assert.DoesNotContain("intact", run.Show("s4"));
+            Assert.False(GameObject.Find("FuseWire"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DriftVelocitySectionComputesMuVOverL()
+        {
+            var run = CurrentChapterSection(6, "def", "--add", "Sec7DriftVelocityController@s6");
+            // 8 V over 2 m: Vd = 0.0032 × 4 = 0.0128 m/s.
+            run.Input("set uiSliders_Pooled_0/slider 8", "set uiSliders_Pooled_1/slider 2");
+            Assert.Contains("tmpText text=\"Vd\u200B = 0.0128 m/s\"", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void OhmsLawSectionDividesTheVoltageByTheResistanceInMilliamperes()
+        {
+            var run = CurrentChapterSection(7, "def", "--add", "Utilities.TextureScroller@Cable", "--add", "Sec8OhmsLawController@s7", "--field", "Sec8OhmsLawController.resistiveCable=Cable");
+            // 5 V across 250 Ω: I = 20 mA.
+            run.Input("set uiSliders_Pooled_0/slider 250", "set uiSliders_Pooled_1/slider 5");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"I = 5.00 / 250.00\"", view);
+            Assert.Contains("tmpText text=\"I= 20.00 mA(Amp)\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ConductivitySectionRaisesTheResistanceWithTheHeat()
+        {
+            var run = CurrentChapterSection(8, "a,b,c,d,e,f", "--add", "Utilities.TextureScroller@Cable", "--add", "Sec9ResistanceandConductivityController@s8",
+                "--field", "Sec9ResistanceandConductivityController.resistiveCable=Cable");
+            // 4 Ωcm over 0.5 cm of a 0.25 cm² wire: 8 Ω; heated by 50 °C at α = 0.01: 8 × 1.5 = 12 Ω.
+            run.Input("set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 0.5", "set uiSliders_Pooled_2/slider 0.25");
+            Assert.Contains("tmpText text=\"R= 8.00 Ω(ohms)\"", run.Show("uiContentSections"));
+            Assert.False(GameObject.Find("uiSliders_Pooled_3").GetComponentInChildren<UnityEngine.UI.Slider>().interactable);
+            run.Input("click \"Button(Clone)#2\"", "set uiSliders_Pooled_3/slider 50");
+            Assert.Contains("tmpText text=\"R= 12.00 Ω(ohms)\"", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void WheatstoneBridgeBalancesRToPSOverQ()
+        {
+            var run = CurrentChapterSection(11, "def", "--add", "Sec12WheatstoneBridgeController@s11");
+            run.Input("set uiSliders_Pooled_0/slider 10", "set uiSliders_Pooled_1/slider 20", "set uiSliders_Pooled_2/slider 7", "set uiSliders_Pooled_3/slider 40");
+            // Balanced, R = PS/Q = 10 × 40 / 20 = 20 Ω and no current crosses the galvanometer.
+            run.Input("click uiButtons_Pooled_1/button", "frames 100");
+            Assert.Contains("[slider 20 of 1..100]", run.Show("uiSliders_Pooled_2"));
+            Assert.Contains("unitText text=\"   20 Ω(R)\"", run.Show("uiSliders_Pooled_2"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ShuntSectionSplitsTheCurrentAndWarnsWhenTheGalvanometerTakesTooMuch()
+        {
+            var run = CurrentChapterSection(12, "def", "--add", "Sec13ShuntController@s12");
+            // 1 mA through a 5 Ω shunt beside the 100 Ω galvanometer: 5/105 of it, 0.048 mA, goes through the galvanometer.
+            run.Input("click uiButtons_Pooled_0/button", "set uiSliders_Pooled_0/slider 5");
+            Assert.Contains("buttonText text=\"Stop Current\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Contains("currentIgalv text=\"I<sub>g</sub>=0.048 mA\"", run.Show("s12"));
+            Assert.Contains("currentIshunt text=\"I<sub>s</sub>=0.952 mA\"", run.Show("s12"));
+            Assert.DoesNotContain("warningSign", run.Show("s12"));
+            // A 20 Ω shunt leaves 0.167 mA, past the galvanometer's 0.1 mA.
+            run.Input("set uiSliders_Pooled_0/slider 20");
+            Assert.Contains("warningSign", run.Show("s12"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Fact]
         public void MagnetismChapterCyclesOerstedsCurrentOffLeftRight()
         {
@@ -629,6 +765,102 @@ namespace Tests
         }
 
         [Fact]
+        public void ElectricFieldSectionSolvesForTheUnknownTheFormulaSelectorNames()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=v1,v2,v3",
+                "--add", "Sec3ElectricFieldController@s5");
+            // The section's formulas, as its scene lists them: the field, then the charge a field holds up against its weight.
+            var option = typeof(Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType>);
+            typeof(TelriRix.UI.Formula<ElectricFieldSolveType>).GetField("formulaGroups", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(Object.FindObjectOfType<Sec3ElectricFieldController>(true), new Utilities.UI.DropdownFormulaGroup<ElectricFieldSolveType> { options = new[] {
+                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "E", formulaId = ElectricFieldSolveType.ElecField_ElectricField, FormulaSets = new[] { "E = F/q" } },
+                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "q", formulaId = ElectricFieldSolveType.ElecField_Charge, FormulaSets = new[] { "q = mg/E" } } } });
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10");
+            // 6 N on 2 C: E = 3 N/C.
+            run.Input("set uiSliders_Pooled_0/slider 6", "set uiSliders_Pooled_1/slider 2");
+            Assert.Contains(@"E = 3.00\\,N/C", run.Show("uiContentSections"));
+            // The selector's second formula asks for the mass, g and the field instead: 2 kg × 9.8 / 4 N/C = 4.9 C.
+            Assert.Contains("[dropdown 0 \"E\"]", run.Show("formulaSelectionDropdown"));
+            run.Input("set formulaSelectionDropdown 1", "set uiSliders_Pooled_0/slider 2", "set uiSliders_Pooled_2/slider 4");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"q = \\frac{2.00 \\times 9.80}{4.00}", view);
+            Assert.Contains(@"q = 4.90\\,C", view);
+            Assert.Contains("texDrawText text=\"q = mg/E\"", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PotentialSectionDividesTheWorkByTheChargeAndSwitchesTheSurface()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=def", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=e1",
+                "--add", "EquipotentialSurface", "--field", "EquipotentialSurface.equipotentialSurfaces=sphere,plane",
+                "--add", "Sec5ElectricPotentialController@s7", "--field", "Sec5ElectricPotentialController.equipotentialSurface=EquipotentialSurface");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 10");
+            // 10 J to bring 4 C: V = W/q = 2.5 V.
+            run.Input("set uiSliders_Pooled_0/slider 10", "set uiSliders_Pooled_1/slider 4");
+            Assert.Contains(@"V = 2.50\\,V", run.Show("uiContentSections"));
+            // The switch shows one surface at a time, in turn.
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("sphere", run.Show("EquipotentialSurface"));
+            Assert.DoesNotContain("plane", run.Show("EquipotentialSurface"));
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("plane", run.Show("EquipotentialSurface"));
+            Assert.DoesNotContain("sphere", run.Show("EquipotentialSurface"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SecondaryParallelPlateSectionComputesCapacitanceAndStoredEnergy()
+        {
+            const string S = "Sec7ConductorCapacitanceController", P = "ParallelPlateCapacitorController@Plates";
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3,q4",
+                "--add", "ArrowController@ArrowPrefab", "--add", P, "--field", P + ".arrowPrefab=ArrowPrefab", "--field", P + ".maxArrows=3",
+                "--field", P + ".arrowMaterials=m1,m2", "--field", P + ".surfaces=top,bottom",
+                "--add", S + "@s9", "--field", S + ".parallelPlateCapacitorController=Plates", "--field", S + ".seriesCapacitorConnectionController=null",
+                "--field", S + ".parallelCapacitorConnectionController=null", "--field", S + ".parallelSeriesCombinationCapacitorController=null");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10", "click \"Button(Clone)#4\"");
+            // 4 m² plates 1 mm apart: C = ε0·A/d = 35.42 nF; at 3 V they hold ½CV² = 159.37 nJ.
+            run.Input("set uiSliders_Pooled_0/slider 1", "set uiSliders_Pooled_1/slider 4", "set uiSliders_Pooled_2/slider 3");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"C = 35.42 nF\"", view);
+            Assert.Contains("E = 1/2 CV² = 159.37 nJ", view);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PotentialDifferenceSectionShowsItsOwnDefinitionOpenedFirst()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionNames=def", "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionPanels=e1",
+                "--add", "Sec9ElectricPotentialController@s8", "--field", "Sec9ElectricPotentialController.definition=Difference");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#9\"", "frames 10", "click \"Button(Clone)\"");
+            Assert.Contains("definitionText text=\"Difference\"", run.Show("definitionPanel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CapacitanceSectionMultipliesTheCapacitanceByTheVoltage()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3,q4",
+                "--add", "Sec7ConductorCapacitanceController@s9", "--field", "Sec7ConductorCapacitanceController.parallelPlateCapacitorController=null",
+                "--field", "Sec7ConductorCapacitanceController.seriesCapacitorConnectionController=null", "--field", "Sec7ConductorCapacitanceController.parallelCapacitorConnectionController=null",
+                "--field", "Sec7ConductorCapacitanceController.parallelSeriesCombinationCapacitorController=null");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10");
+            // 2 F at 5 V holds Q = CV = 10 C.
+            run.Input("set uiSliders_Pooled_0/slider 2", "set uiSliders_Pooled_1/slider 5");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"Q = 2.00 \\times 5.00", view);
+            Assert.Contains(@"Q = 10.00\\,C", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void OhmsLawSectionMultipliesTheCurrentByTheResistance()
         {
             var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
@@ -639,6 +871,61 @@ namespace Tests
             var view = run.Show("uiContentSections");
             Assert.Contains(@"V = 1.50 \\times 100.00", view);
             Assert.Contains(@"V = 150.00\\,V", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The secondary current chapter, whose first section (the wire's resistance) opens with it, with the sections that MORE adds.
+        static Run SecondaryCurrentChapter(params string[] more) => UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", new[] { "--add", "Utilities.TextureScroller",
+            "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller" }.Concat(more).ToArray());
+
+        [Fact]
+        public void SecondaryResistanceSectionComputesRhoLOverA()
+        {
+            var run = SecondaryCurrentChapter();
+            // 4 Ωm over 0.9 m of a 0.3 m² wire: R = 12 Ω.
+            run.Input("frames 10", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 0.9", "set uiSliders_Pooled_2/slider 0.3");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"R = \\frac{4.00 \\times 0.90}{0.30}", view);
+            Assert.Contains(@"R = 12.00\\,\\Omega", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricCurrentSectionDividesTheChargeByTheTimeAndStartsTheFlow()
+        {
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[2].subSectionNames=a", "--add", "Sec3ElectricCurrentController@s2");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#3\"", "frames 10");
+            // 100 C in 40 s: I = 2.5 A.
+            run.Input("set uiSliders_Pooled_0/slider 100", "set uiSliders_Pooled_1/slider 40");
+            Assert.Contains(@"I = 2.50\\,A", run.Show("uiContentSections"));
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Stop\"", run.Show("uiButtons_Pooled_0"));
+            run.Input("frames 5", "click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Start\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CircuitCurrentSectionDividesTheEmfByTheWholeResistance()
+        {
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[3].subSectionNames=a", "--add", "Sec4CircuitElectricCurrentController@s3");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#4\"", "frames 10");
+            // 12 V across 5 Ω with 1 Ω inside the cell: I = 12 / 6 = 2 A.
+            run.Input("set uiSliders_Pooled_0/slider 12", "set uiSliders_Pooled_1/slider 5", "set uiSliders_Pooled_2/slider 1");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"I = \\frac{12.00}{5.00 + 1.00}", view);
+            Assert.Contains(@"I = 2.00\\,A", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ElectricPowerSectionMultipliesTheVoltageByTheCharge()
+        {
+            var run = SecondaryCurrentChapter("--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionNames=a", "--add", "Sec5ElectricPowerController@s4");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#5\"", "frames 10");
+            // 5 V moving 3 C: W = VQ = 15 J.
+            run.Input("set uiSliders_Pooled_0/slider 5", "set uiSliders_Pooled_1/slider 3");
+            Assert.Contains(@"W = 15.00\\,J", run.Show("uiContentSections"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -762,6 +1049,257 @@ namespace Tests
         }
 
         [Fact]
+        public void CoulombSectionPullsUnlikeChargesTogetherAndPushesLikeOnesApart()
+        {
+            const string S = "Sec2CoulombsLawController";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionNames=def,attract,positive,negative",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[1].subSectionPanels=v1,v2,v3",
+                // The scene's charges: an unlike pair 2 m apart and a like pair 1 m apart.
+                "--add", "SphereCollider@Minus", "--field", "SphereCollider@Minus.position=-1,0,0", "--add", "SphereCollider@Plus", "--field", "SphereCollider@Plus.position=1,0,0",
+                "--add", "SphereCollider@Left", "--field", "SphereCollider@Left.position=-0.5,2,0", "--add", "SphereCollider@Right", "--field", "SphereCollider@Right.position=0.5,2,0",
+                "--add", S + "@s1", "--field", S + ".attraction=Minus,Plus", "--field", S + ".repultionPos=Right,Left", "--field", S + ".moveSpeed=10");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#2\"", "frames 3", "click \"Button(Clone)#2\"", "frames 20");
+            Vector3 Place(string name) => GameObject.Find(name).transform.position;
+            // The unlike pair meets in the middle.
+            Assert.True(Vector3.Distance(Place("Minus"), Place("Plus")) <= 0.1f);
+            Assert.Equal(0f, (Place("Minus").x + Place("Plus").x) / 2, 3);
+            // The like pair moves apart by 2 m more; the unlike pair is put back first.
+            run.Input("click \"Button(Clone)#3\"", "frames 20");
+            Assert.Equal(-1f, Place("Minus").x, 3);
+            Assert.True(Place("Right").x - Place("Left").x >= 3f);
+            Assert.Equal(0f, (Place("Left").x + Place("Right").x) / 2, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void EquipotentialSubsectionSwitchesTheSurfaceWithNoWorkDone()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionNames=potential,equipotential",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[4].subSectionPanels=e1,e2",
+                "--add", "EquipotentialSurface", "--field", "EquipotentialSurface.equipotentialSurfaces=sphere,plane",
+                "--add", "Sec5ElectricPotentialController@s4", "--field", "Sec5ElectricPotentialController.equipotentialSurface=EquipotentialSurface");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#5\"", "frames 3", "click \"Button(Clone)#2\"");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"No Work Done\"", view);
+            Assert.Contains("tmpText text=\"ΔV = 0\"", view);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Contains("sphere", run.Show("EquipotentialSurface"));
+            Assert.DoesNotContain("plane", run.Show("EquipotentialSurface"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void FieldIntensitySectionPutsTheDraggedChargesBack()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=def",
+                "--add", "SphereCollider@Probe", "--field", "SphereCollider@Probe.position=2,1,0",
+                "--add", "Sec13ElectricFieldIntensity@s5", "--field", "Sec13ElectricFieldIntensity.charges=Probe");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 3");
+            Assert.Contains("buttonText text=\"Reset Position\"", run.Show("uiButtons_Pooled_0"));
+            var probe = GameObject.Find("Probe").transform;
+            probe.position = new Vector3(-3, 0, 0);
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Equal(new Vector3(2, 1, 0), probe.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DipoleSectionReadsTheFieldAndPotentialAtItsSensor()
+        {
+            const string S = "Sec6ElectricDipoleController", F = "ForceFieldLineSpawner";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[6].subSectionNames=def,field,potential",
+                "--add", "LineRenderer@Line", "--add", F, "--field", F + ".linePrefab=Line", "--field", F + ".linesPerCharge=1", "--field", F + ".charges=plus,minus", "--field", F + ".chargePolarity=true,false",
+                "--add", S + "@s6", "--field", S + ".forceFieldLineSpawner=" + F, "--field", S + ".efDef=Field");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#7\"", "frames 3");
+            // +1 at x = -1 and -1 at x = 1; the sensor 3 and 1 units from them, at x = 2.
+            GameObject.Find("plus").transform.position = new Vector3(-1, 0, 0);
+            GameObject.Find("minus").transform.position = new Vector3(1, 0, 0);
+            GameObject.Find("electricFieldSensor").transform.position = GameObject.Find("voltageSensor").transform.position = new Vector3(2, 0, 0);
+            run.Input("click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Field\"", run.Show("definitionPanel"));
+            // |1/3² - 1/1²| = 0.89 and 1/3 - 1/1 = -0.67.
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\" Electric Field Intensity0.89 V\"", view);
+            Assert.Contains("tmpText text=\" Electric Potential -0.67 N/C\"", view);
+            Assert.DoesNotContain("voltageSensor", run.Show("s6"));
+            Assert.Equal(0, run.ScriptExceptions);
+            // Closing the chapter lets go of the handler it gave the hand's static drag event.
+            Run.Start("--add", "Camera");
+            Assert.DoesNotContain(Utilities.ObjectDragController.OnDragging?.GetInvocationList() ?? new System.Delegate[0], d => d.Target is PhysHSCPart2Ch2UIDocManager);
+        }
+
+        [Fact]
+        public void ElectricFluxSectionTurnsTheSurfaceAndComputesEACosTheta()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=def,r1,r2,r3,r4", "--add", "Sec14ElectricFluxController@s9");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 3", "click \"Button(Clone)#4\"");
+            Assert.Contains("tmpText text=\"the electric flux is zero\"", run.Show("uiContentSections"));
+            var surface = Object.FindObjectOfType<Sec14ElectricFluxController>().transform.Find("surface");
+            Assert.Equal(90f, surface.localEulerAngles.z, 3);
+            // A 4 m² surface in a 2 V/m field at 60°: 2 × 4 × cos 60° = 4 Vm.
+            run.Input("click \"Button(Clone)#5\"", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 60");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"  = 2.0 x 4.0 x cos 60\"", view);
+            Assert.Contains("tmpText text=\"  = 4.0 Vm\"", view);
+            Assert.Equal(60f, surface.localEulerAngles.z, 3);
+            Assert.Equal(0.4f, surface.localScale.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void DielectricSectionStretchesTheSlabAndSeparatesTheChargesUntilDischarged()
+        {
+            const string D = "DielectricController";
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionNames=conductor,dielectric",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[8].subSectionPanels=c1,c2",
+                // The capacitor: a glowing plate, the dielectric slab between, a charge on each face.
+                "--add", "MeshRenderer@Plate", "--add", "Chemistry.EmissionPingPong@Plate", "--add", D, "--field", D + ".surfaces=Plate", "--field", D + ".dielectricMaterials=slab",
+                "--field", D + ".positiveCharges=plus", "--field", D + ".negativeCharges=minus", "--field", D + ".animationDuration=0.5",
+                "--add", "Sec12ConductorInsulatorandDielectricController@s8", "--field", "Sec12ConductorInsulatorandDielectricController.conductorInsulatorController=null",
+                "--field", "Sec12ConductorInsulatorandDielectricController.dielectricController=" + D, "--field", "Sec12ConductorInsulatorandDielectricController.dielctricDefinition=Dielectric");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#9\"", "frames 3", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Dielectric\"", run.Show("definitionPanel"));
+            Assert.Contains("[button disabled]", run.Show("uiButtons_Pooled_1"));
+            Transform Part(string name) => GameObject.Find(D + "/" + name).transform;
+            // Switched on, the slab grows to 1.5 and the charges part by 0.2 each way.
+            run.Input("click uiButtons_Pooled_0/button", "frames 40");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(1.5f, Part("slab").localScale.y, 3);
+            Assert.Equal(0.2f, Part("plus").localPosition.y, 3);
+            Assert.Equal(-0.2f, Part("minus").localPosition.y, 3);
+            // Off, it may be discharged: all goes back.
+            run.Input("click uiButtons_Pooled_0/button", "frames 40", "click uiButtons_Pooled_1/button", "frames 40");
+            Assert.Contains("buttonText text=\"Swtich On\"", run.Show("uiButtons_Pooled_0"));
+            Assert.Equal(1f, Part("slab").localScale.y, 3);
+            Assert.Equal(0f, Part("plus").localPosition.y, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // Ch2's Gauss's law section, opened: its two Gaussian surfaces, each dragged by the hand and each with a point charge q in it
+        // (their meshes left blank), and the simulator of the law's uses.
+        static Run GaussSection()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionNames=surface,simulator",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[10].subSectionPanels=g1,g2", "--add", "GaussSimulator",
+                "--add", "MeshFilter@Cube", "--field", "MeshFilter@Cube.sharedMesh=cube", "--add", "Utilities.ObjectDragController@Cube", "--add", "GaussSurfaceVisualizer@Cube",
+                "--add", "MeshFilter@Sphere", "--field", "MeshFilter@Sphere.sharedMesh=sphere", "--add", "Utilities.ObjectDragController@Sphere", "--add", "GaussSurfaceVisualizer@Sphere",
+                "--field", "GaussSurfaceVisualizer@Cube.allowProceduralSampling=false", "--field", "GaussSurfaceVisualizer@Sphere.allowProceduralSampling=false",
+                "--field", "GaussSurfaceVisualizer@Cube.maxArrowCount=1", "--field", "GaussSurfaceVisualizer@Sphere.maxArrowCount=1",
+                "--field", "GaussSurfaceVisualizer@Cube.charges=q", "--field", "GaussSurfaceVisualizer@Sphere.charges=q",
+                "--field", "GaussSurfaceVisualizer@Cube.chargeValues=0", "--field", "GaussSurfaceVisualizer@Sphere.chargeValues=0",
+                "--field", "Sec15GaussLawController.cubeGauss=Cube", "--field", "Sec15GaussLawController.sphereGauss=Sphere",
+                "--add", "Sec15GaussLawController@s10", "--field", "Sec15GaussLawController.gaussSimulator=GaussSimulator",
+                "--field", "Sec15GaussLawController.gaussLawUsage=Rod,Sphere");
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#11\"", "frames 3");
+            return run;
+        }
+
+        [Fact]
+        public void GaussSurfaceCarriesTheEnclosedChargeOverEpsilonZero()
+        {
+            var run = GaussSection();
+            // The cube's surface: the 2 m cube about its centre.
+            var cube = GameObject.Find("Cube").GetComponent<MeshFilter>().sharedMesh;
+            cube.vertices = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1)).ToArray();
+            cube.triangles = new[] { 1, 3, 7, 1, 7, 5, 0, 2, 6, 0, 6, 4, 2, 3, 7, 2, 7, 6, 0, 1, 5, 0, 5, 4, 4, 5, 7, 4, 7, 6, 0, 1, 3, 0, 3, 2 };
+            var charge = GameObject.Find("Cube/q").transform;
+            charge.position = new Vector3(0, 0.1f, 0.2f);
+            // 5 C (three quarters along -10..10) inside the cube, the surface shown: Φ = q/ε0 = 5.647e11 N·m²/C.
+            run.Input("click \"Button(Clone)#1\"", "set uiSliders_Pooled_0/slider 0.75");
+            Assert.Contains("unitText text=\"(C) 5.0\"", run.Show("uiSliders_Pooled_0"));
+            Assert.Contains("tmpText text=\"Φ = 5.647e+011 N·m²/C\"", run.Show("uiContentSections"));
+            // Outside it, no flux.
+            charge.position = new Vector3(3, 0, 0);
+            run.Input("set uiSliders_Pooled_0/slider 1");
+            Assert.Contains("tmpText text=\"Φ = 0.000e+000 N·m²/C\"", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GaussSimulatorShowsTheChosenScenariosFieldAndFlux()
+        {
+            var run = GaussSection();
+            run.Input("click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Rod\"", run.Show("definitionPanel"));
+            // A charged sphere of 25 µC (three quarters along -50..50), read on its 3 m surface:
+            // E = kq/r² = 2.5e4 N/C and the flux q/ε0 = 2.82e6; the labels read the simulator's last frame.
+            run.Input("set uiDropdowns_Pooled_0/dropdown 1", "set uiSliders_Pooled_0/slider 0.75", "frames 2", "set uiSliders_Pooled_2/slider 0.5");
+            Assert.Contains("definitionText text=\"Sphere\"", run.Show("definitionPanel"));
+            var view = run.Show("uiContentSections");
+            Assert.Contains("E = q/(4πεr²)", view);
+            Assert.Contains("Intensity > E = 2.5e^4 N/C", view);
+            Assert.Contains("Flux > E = 2.82e^6 N·m²/C", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The chapter's capacitor circuits, as its scene wires them: three capacitors in series with their lines and joints, and the
+        // combined circuit of a series and a parallel capacitor; with the capacitance section on SECTION holding both.
+        static string[] CapacitorCircuits(string section, params string[] more)
+        {
+            const string S = "Sec7ConductorCapacitanceController", C = "SeriesCapacitorConnectionController", B = "ParallelSeriesCombinationCapacitorController";
+            return new[] { "--add", C, "--field", C + ".capacitors=c1,c2,c3", "--field", C + ".points=p0,p1,p2,p3,p4,p5", "--field", C + ".capacitorLines=l1,l2,l3,l4",
+                "--field", C + ".capacitorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", C + ".capacitorLines[1].listOfObjectsToRenderFrom=p0,p1",
+                "--field", C + ".capacitorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", C + ".capacitorLines[3].listOfObjectsToRenderFrom=p2,p5",
+                "--field", C + ".sec7ConductorCapacitanceController=null",
+                "--add", "CapacitorsController@cs", "--field", "CapacitorsController@cs.capacitorLeftLeg=left", "--field", "CapacitorsController@cs.capacitorRightLeg=right",
+                "--add", "CapacitorsController@cp", "--field", "CapacitorsController@cp.capacitorLeftLeg=left", "--field", "CapacitorsController@cp.capacitorRightLeg=right",
+                "--add", B, "--field", B + ".capacitorsSeries=cs", "--field", B + ".capacitorsParallel=cp", "--field", B + ".points=t0,t1", "--field", B + ".capacitorLines=m1,m2,m3,m4",
+                "--field", B + ".capacitorLines[0].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".capacitorLines[1].listOfObjectsToRenderFrom=t0,t1,t0,t1",
+                "--field", B + ".capacitorLines[2].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".capacitorLines[3].listOfObjectsToRenderFrom=t0,t1",
+                "--field", B + ".sec7ConductorCapacitanceController=null",
+                "--add", S + "@" + section, "--field", S + ".parallelPlateCapacitorController=null", "--field", S + ".parallelCapacitorConnectionController=null",
+                "--field", S + ".seriesCapacitorConnectionController=" + C, "--field", S + ".parallelSeriesCombinationCapacitorController=" + B,
+                "--field", S + ".seriesCapacitorConnectionController.sec7ConductorCapacitanceController=" + section,
+                "--field", S + ".parallelSeriesCombinationCapacitorController.sec7ConductorCapacitanceController=" + section }.Concat(more).ToArray();
+        }
+
+        // Takes the scene's three series capacitors out, adds 2 µF and 2 µF in series, then in the combination 4 µF in parallel and 3 µF in series.
+        static void CombineCapacitors(Run run)
+        {
+            run.Input("click \"Button(Clone)#5\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.Contains("tmpText text=\"No capacitors connected.\"", run.Show("uiContentSections"));
+            // 1/C = 1/2 + 1/2, C = 1 µF.
+            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button");
+            var view = run.Show("uiContentSections");
+            Assert.Contains("tmpText text=\"1/C = 1/C1 + 1/C2\"", view);
+            Assert.Contains(@"1/C = 1/2 + 1/2\n\nCeq = 1.0000 uF", view);
+            Assert.Contains("c2", run.Show("SeriesCapacitorConnectionController"));
+            Assert.DoesNotContain("c3", run.Show("SeriesCapacitorConnectionController"));
+            // The parallel 4 µF in series with 3 µF: 1/(1/3 + 1/4) = 1.7143 µF.
+            run.Input("click \"Button(Clone)#7\"", "click uiButtons_Pooled_2/button", "click uiButtons_Pooled_3/button",
+                "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_1/button", "type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button");
+            view = run.Show("uiContentSections");
+            Assert.Contains("Series: 1/C = 1/C1 + 1/C2", view);
+            Assert.Contains("Final Ceq = 1.7143 µF", view);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CapacitanceSectionCombinesTheCapacitorsItIsGivenInSeriesAndInParallel()
+        {
+            var run = UguiChapter("PhysHSCPart2Ch2UIDocManager", 11, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", CapacitorCircuits("s7",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=q1,q2,q3,q4"));
+            run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3");
+            CombineCapacitors(run);
+        }
+
+        [Fact]
+        public void SecondaryCapacitanceSectionCombinesTheCapacitorsItIsGivenInSeriesAndInParallel()
+        {
+            var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", CapacitorCircuits("s9", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3,q4"));
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10");
+            CombineCapacitors(run);
+        }
+
+        [Fact]
         public void SecondaryElectricityChapterShowsAChargesDefinitionAndPanel()
         {
             var run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
@@ -783,6 +1321,114 @@ namespace Tests
             run.Input("frames 10", "click \"Button(Clone)#1\"");
             Assert.Contains("definitionText text=\"Resistance\"", run.Show("definitionPanel"));
             Assert.DoesNotContain("heatSource", run.Show("s0"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The chapter's resistor circuits, as its scene wires them: three resistors in series (its lines and their joints), three in parallel
+        // (its two rails run through all eight joints) and the combined one of a series and a parallel resistor; with the combination
+        // section on SECTION holding them.
+        static string[] ResistorCircuits(string section, params string[] more)
+        {
+            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors", P = "ParallelConnectionsOfResistors",
+                B = "ParallelSeriesCombinationResistorController";
+            return new[] { "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
+                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
+                "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
+                "--field", R + ".sec10CombinationofResistorsController=null",
+                "--add", P, "--field", P + ".resistors=pr1,pr2,pr3", "--field", P + ".points=j0,j1,j2,j3,j4,j5,j6,j7", "--field", P + ".resistorLines=rail1,rail2",
+                "--field", P + ".resistorLines[0].listOfObjectsToRenderFrom=j0,j3,j6,j4,j6,j5,j6,j0", "--field", P + ".resistorLines[1].listOfObjectsToRenderFrom=j0,j7,j1,j7,j2,j7,j1,j0",
+                "--field", P + ".sec10CombinationofResistorsController=null",
+                "--add", "CapacitorsController@rs", "--field", "CapacitorsController@rs.capacitorLeftLeg=left", "--field", "CapacitorsController@rs.capacitorRightLeg=right",
+                "--add", "CapacitorsController@rp", "--field", "CapacitorsController@rp.capacitorLeftLeg=left", "--field", "CapacitorsController@rp.capacitorRightLeg=right",
+                "--add", B, "--field", B + ".resistorsSeries=rs", "--field", B + ".resistorParallel=rp", "--field", B + ".points=t0,t1", "--field", B + ".resistorLines=m1,m2,m3,m4",
+                "--field", B + ".resistorLines[0].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".resistorLines[1].listOfObjectsToRenderFrom=t0,t1,t0,t1",
+                "--field", B + ".resistorLines[2].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".resistorLines[3].listOfObjectsToRenderFrom=t0,t1",
+                "--field", B + ".sec10CombinationofResistorsController=null",
+                "--add", S + "@" + section, "--field", S + ".seriesConnectionsOfResistors=" + R, "--field", S + ".parallelConnectionsOfResistors=" + P,
+                "--field", S + ".parallelSeriesCombinationResistorController=" + B, "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=" + section,
+                "--field", S + ".parallelConnectionsOfResistors.sec10CombinationofResistorsController=" + section,
+                "--field", S + ".parallelSeriesCombinationResistorController.sec10CombinationofResistorsController=" + section }.Concat(more).ToArray();
+        }
+
+        // In the combined panel: 2 Ω in series with 3 Ω and 6 Ω in parallel, Req = 2 + 2 = 4 Ω.
+        static void CombineResistors(Run run)
+        {
+            run.Input("click \"Button(Clone)#4\"", "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 3",
+                "click uiButtons_Pooled_1/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_1/button");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"R_{p} = 2.000\\,\\Omega", view);
+            Assert.Contains(@"R_{eq} = 4.000\\,\\Omega", view);
+            // Taking the series resistor out leaves the parallel pair.
+            run.Input("click uiButtons_Pooled_2/button");
+            Assert.Contains(@"R_{eq} = 2.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void SeriesResistorsPanelAddsTheResistancesItIsGiven()
+        {
+            var run = SecondaryCurrentChapter(ResistorCircuits("s5", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3", "--field", "Sec10CombinationofResistorsController.defSeriesResistor=Series"));
+            // The first section is set up a tenth of a second after it opens.
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#2\"");
+            Assert.Contains("definitionText text=\"Series\"", run.Show("definitionPanel"));
+            // The scene's three resistors are taken out first (once more than there are, which the list ignores).
+            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.DoesNotContain("r1", run.Show("SeriesConnectionsOfResistors"));
+            // 2 Ω and 4 Ω in series: Rs = 6 Ω.
+            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ParallelResistorsPanelAddsTheReciprocalsOfTheResistancesItIsGiven()
+        {
+            var run = SecondaryCurrentChapter(ResistorCircuits("s5", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3", "--field", "Sec10CombinationofResistorsController.defParallelResistor=Parallel"));
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#3\"");
+            Assert.Contains("definitionText text=\"Parallel\"", run.Show("definitionPanel"));
+            // The scene's three resistors are taken out first.
+            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
+            Assert.Contains(@"R_{p} = 0\\,\\Omega", run.Show("uiContentSections"));
+            // 3 Ω and 6 Ω in parallel: 1/Rp = 1/3 + 1/6 = 0.5, Rp = 2 Ω.
+            run.Input("type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_0/button");
+            var view = run.Show("uiContentSections");
+            Assert.Contains(@"\\frac{1}{R_{p}} = \\frac{1}{3.000} + \\frac{1}{6.000}\n\n\\frac{1}{R_{p}} = 0.500", view);
+            Assert.Contains(@"R_{p} = 2.000\\,\\Omega", view);
+            Assert.Contains("pr2", run.Show("ParallelConnectionsOfResistors"));
+            Assert.DoesNotContain("pr3", run.Show("ParallelConnectionsOfResistors"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void CombinedResistorsPanelAddsTheSeriesResistanceToTheParallelOnes()
+        {
+            var run = SecondaryCurrentChapter(ResistorCircuits("s5", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3"));
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10");
+            CombineResistors(run);
+        }
+
+        [Fact]
+        public void CurrentChaptersCombinedResistorsPanelAddsTheSeriesResistanceToTheParallelOnes()
+        {
+            CombineResistors(CurrentChapterSection(9, "def,series,parallel,combined", ResistorCircuits("s9", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3")));
+        }
+
+        [Fact]
+        public void CurrentChaptersCombinationSectionAddsResistorsInSeriesAndInParallel()
+        {
+            var run = CurrentChapterSection(9, "def,series,parallel,combined", ResistorCircuits("s9", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3"));
+            // The series panel draws on the scene's parallel circuit: its three resistors are taken out first; then 2 Ω + 4 Ω = 6 Ω.
+            run.Input("click \"Button(Clone)#2\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
+                "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
+            // The parallel panel, on the series circuit: 3 Ω and 6 Ω give 2 Ω.
+            run.Input("click \"Button(Clone)#3\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
+                "type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"R_{p} = 2.000\\,\\Omega", run.Show("uiContentSections"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -845,34 +1491,6 @@ namespace Tests
             // Seen from the train, the train stands still and the ground body goes back at 3 m/s.
             Assert.Contains("trainRb velocity in Train frame: (0.00, 0.00, 0.00)", run.Output);
             Assert.Contains("Passenger velocity in Train frame: (-3.00, 0.00, 0.00)", run.Output);
-            Assert.Equal(0, run.ScriptExceptions);
-        }
-
-        [Fact]
-        public void SeriesResistorsPanelAddsTheResistancesItIsGiven()
-        {
-            const string S = "Sec10CombinationofResistorsController", R = "SeriesConnectionsOfResistors";
-            var run = UguiChapter("PhysSSCCh11UIDocManager", 6, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
-                "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller",
-                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=q1,q2,q3",
-                // The series circuit of three resistors, its lines and their joints, which the section's controller draws.
-                "--add", R, "--field", R + ".resistors=r1,r2,r3", "--field", R + ".points=p0,p1,p2,p3,p4,p5", "--field", R + ".resistorLines=l1,l2,l3,l4",
-                "--field", R + ".resistorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", R + ".resistorLines[1].listOfObjectsToRenderFrom=p0,p1",
-                "--field", R + ".resistorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", R + ".resistorLines[3].listOfObjectsToRenderFrom=p2,p5",
-                "--field", R + ".sec10CombinationofResistorsController=null",
-                "--add", S + "@s5", "--field", S + ".defSeriesResistor=Series", "--field", S + ".seriesConnectionsOfResistors=SeriesConnectionsOfResistors",
-                "--field", S + ".parallelConnectionsOfResistors=null", "--field", S + ".parallelSeriesCombinationResistorController=null",
-                "--field", S + ".seriesConnectionsOfResistors.sec10CombinationofResistorsController=s5");
-            // The first section is set up a tenth of a second after it opens.
-            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "click \"Button(Clone)#2\"");
-            Assert.Contains("definitionText text=\"Series\"", run.Show("definitionPanel"));
-            // The scene's three resistors are taken out first (once more than there are, which the list ignores).
-            run.Input("click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
-            Assert.DoesNotContain("r1", run.Show("SeriesConnectionsOfResistors"));
-            // 2 Ω and 4 Ω in series: Rs = 6 Ω.
-            run.Input("type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
-            Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
-            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
