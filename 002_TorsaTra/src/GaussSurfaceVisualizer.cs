@@ -40,7 +40,7 @@ public class GaussSurfaceVisualizer : MonoBehaviour
     /// <summary>
     /// Assumes an ObjectDragController exists among the children; without one this throws.
     /// </summary>
-    private void OnDisable() => GetComponentInChildren<ObjectDragController>().enabled = false;
+    private void OnDisable() => GetComponentInChildren<ObjectDragController>(true).enabled = false;
 
     private void OnEnable()  => GetComponentInChildren<ObjectDragController>().enabled = true;
 
