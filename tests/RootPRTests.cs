@@ -1967,5 +1967,78 @@ namespace Tests
             }
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- The root simulations' last pieces ---
+
+        [Fact]
+        public void AverageSpeedBoardShowsTheGasAveragesTheSpeedGraphWorksOut()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "DragPositionControl@pump", "--field", "DragPositionControl@pump.dragOffsetMax=0,2,0", "--field", "DragPositionControl@pump.position=0,2,0",
+                "--add", "PumpHandle@pump", "--field", "PumpHandle@pump.pumpPercentThreshold=0.5",
+                "--add", "DragPositionControl@tempGrip", "--add", "TemperatureController", "--field", "TemperatureController.tempControl=tempGrip",
+                "--add", "DragPositionControl@grip", "--add", "VolumeHandle", "--field", "VolumeHandle.handle=grip", "--field", "VolumeHandle.positionControl=grip",
+                "--add", "UnityEngine.Rigidbody2D@heavyGas", "--add", "UnityEngine.CircleCollider2D@heavyGas", "--add", "GasItem@heavyGas",
+                "--add", "GasProperties", "--field", "GasProperties.heavyGasItem=heavyGas", "--field", "GasProperties.gasHandle=pump",
+                "--field", "GasProperties.temperatureController=TemperatureController", "--field", "GasProperties.volumeHandle=VolumeHandle",
+                "--add", "SpeedGraphController", "--field", "SpeedGraphController.updateDelay=0.1", "--add", "ParticlesAverageSpeedController");
+            // An empty box averages nothing over no particles.
+            run.Input("frames 8");
+            Assert.Contains("heavyParticlesAvgText text=\"NaNms<sup>-1</sup>\"", run.Show("ParticlesAverageSpeedController"));
+            // A pump stroke lets heavy gas in, at rest here (no physics pushes it): 0 over 47; still no light gas.
+            run.Input("frames 14", "drag pump 0 -2000", "frames 8");
+            var board = run.Show("ParticlesAverageSpeedController");
+            Assert.Contains("heavyParticlesAvgText text=\"0.00ms<sup>-1</sup>\"", board);
+            Assert.Contains("lightParticlesAvgText text=\"NaNms<sup>-1</sup>\"", board);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PhotonViewSwingsThePhotonAndColoursItWithTheSpectrumsWavelength()
+        {
+            var run = Run.Start("--add", "MeshRenderer@photon", "--add", "PhotonEnergyView", "--field", "PhotonEnergyView.photon=photon",
+                "--field", "PhotonEnergyView.spectrum.startLambda=450", "--field", "PhotonEnergyView.photonSpeed=2", "--field", "PhotonEnergyView.graphPoints=8");
+            var photon = GameObject.Find("photon");
+            // 450 nm: no red, a fifth of the way from blue to cyan.
+            run.Input("frames 29");
+            Assert.Equal(new Color(0f, 0.2f, 1f), photon.GetComponent<Renderer>().material.color);
+            // x = 5·sin(2t) after 30 frames (t = 0.5 s).
+            Assert.Equal(5f * Mathf.Sin(1f), photon.transform.localPosition.x, 3);
+            var graph = GameObject.Find("energyGraph").GetComponent<LineRenderer>();
+            Assert.Equal(8, graph.positionCount);
+            Assert.Equal(new Vector3(-5, 0, 0), graph.GetPosition(0));
+            Assert.Equal(new Color(0f, 0.2f, 1f), graph.startColor);
+
+            // A press on the bar at 620 nm (its raycast, which the stand-in can't make), then one that a hidden view ignores.
+            var spectrum = GameObject.Find("spectrum").GetComponent<SpectrumBarController>();
+            spectrum.SetWavelength(620);
+            Assert.Equal(25f / 65f, photon.GetComponent<Renderer>().material.color.g, 4);
+            GameObject.Find("PhotonEnergyView").SetActive(false);
+            spectrum.SetWavelength(450);
+            Assert.Equal(25f / 65f, graph.startColor.g, 4);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PhotonFliesOnAndLosesComptonEnergyAtAnElectron()
+        {
+            var run = Run.Start("--add", "MeshRenderer@photon", "--add", "PhotonScript@photon",
+                "--add", "Rigidbody@electron", "--add", "BoxCollider@electron", "--add", "ElectronScript@electron", "--field", "ElectronScript@electron.tag=Electron");
+            var photon = GameObject.Find("photon");
+            // 2 units a second to the right, at full energy (blue).
+            run.Input("frames 29");
+            Assert.Equal(1f, photon.transform.position.x, 3);
+            Assert.Equal(Color.blue, photon.GetComponent<Renderer>().material.color);
+
+            // The electron's trigger, as physics would report it: 100 keV at 45° leaves 100 / (1 + (100/511)(1 − cos 45°)) keV.
+            photon.SendMessage("OnTriggerEnter", GameObject.Find("electron").GetComponent<Collider>());
+            float ratio = 1f / (1f + 100f / 511f * (1f - Mathf.Cos(Mathf.PI / 4)));
+            Assert.Equal(ratio, photon.GetComponent<Renderer>().material.color.b, 4);
+            Assert.Equal(1f - ratio, photon.GetComponent<Renderer>().material.color.r, 4);
+            run.Input("frames 6");
+            Assert.Equal(photon.transform.position.x - 1f, photon.transform.position.z, 3);
+            Assert.True(GameObject.Find("electron").GetComponent<Rigidbody>().linearVelocity.x > 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
