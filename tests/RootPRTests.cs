@@ -2040,5 +2040,131 @@ namespace Tests
             Assert.True(GameObject.Find("electron").GetComponent<Rigidbody>().linearVelocity.x > 0);
             Assert.Equal(0, run.ScriptExceptions);
         }
+            [Fact]
+        public void TimelineControllerShowsItsIndicatorFromTheDelayedPlayUntilTheTimelineStops()
+        {
+            var run = Run.Start("--add", "PlayableDirectorController", "--field", "PlayableDirectorController.delay=0.5");
+            var controller = (PlayableDirectorController)run.Player.Added["PlayableDirectorController"];
+            var director = controller.playableDirector;
+            run.Input("frames 1");
+            Assert.False(controller.playIndicator.activeSelf);
+            // The scene's play button; the timeline starts half a second later.
+            controller.TriggerPlayback();
+            run.Input("frames 20");
+            Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
+            run.Input("frames 15");
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
+            Assert.True(controller.playIndicator.activeSelf);
+            director.Stop();
+            Assert.False(controller.playIndicator.activeSelf);
+
+            // A scene that left the director unassigned is told so.
+            var unassigned = Run.Start("--add", "PlayableDirectorController", "--field", "PlayableDirectorController.playableDirector=null");
+            unassigned.Input("frames 1");
+            Assert.Contains("Please assign the PlayableDirector and playIndicator in the Inspector.", unassigned.Output);
+        }
+
+        [Fact]
+        public void ProjectileArrowsFollowTheLaunchSpeedAndAngle()
+        {
+            var run = Chapter("PhysHscPart1Ch3UIDocManager", 11, "--add", "Section1Controller@s0",
+                "--add", "Rigidbody@ball", "--add", "ProjectileBall@ball", "--add", "LineRenderer@graph", "--add", "ProjectileMotionGraph1Controller@graph",
+                "--field", "ProjectileMotionGraph1Controller.ballPrefab=ball", "--add", "Section7Controller@s6", "--field", "Section7Controller.graph1ControllerGO=graph",
+                "--field", "Section7Controller.projectileMotionGraph1Controller=graph", "--add", "Arrow@vXY", "--add", "Arrow@vX", "--add", "Arrow@vY", "--add", "Image@arc",
+                "--add", "ProjectileVectorComponents", "--field", "ProjectileVectorComponents.parent=s6", "--field", "ProjectileVectorComponents.controller=graph",
+                "--field", "ProjectileVectorComponents.vXY=vXY", "--field", "ProjectileVectorComponents.vX=vX", "--field", "ProjectileVectorComponents.vY=vY",
+                "--field", "ProjectileVectorComponents.angleImage=arc");
+            // 8 m/s at 60°: Vx = 4, Vy = 6.93; each body stretches to its speed and its head sits at 0.2 × that length.
+            run.Input(Tab(7), "set vSlider 8", "set angleSlider 60");
+            Assert.Contains("head pos=(0.00, 0.00, 0.80)", run.Show("vX"));
+            Assert.Contains("head pos=(0.00, 0.00, 1.39)", run.Show("vY"));
+            // The whole arrow is pitched up by 60°: its head at 1.6 along that direction.
+            Assert.Contains("head pos=(0.00, 1.39, 0.80)", run.Show("vXY"));
+            var arc = GameObject.Find("arc").GetComponent<UnityEngine.UI.Image>();
+            Assert.Equal(60f / 90f / 4, arc.fillAmount, 4);
+            Assert.Equal(new Vector2(200, 200), arc.rectTransform.sizeDelta);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RaysFlyAtTheirOwnSpeedAndStopOnlyAtTheAbsorbersTheyCannotPass()
+        {
+            var run = Run.Start("--add", "RadioactiveRay@Templates/alphaRay", "--field", "RadioactiveRay@Templates/alphaRay.rayType=Alpha",
+                "--add", "RadioactiveRay@Templates/gammaRay", "--field", "RadioactiveRay@Templates/gammaRay.rayType=Gamma",
+                "--add", "GenericGameObjectPool@alphaPool", "--field", "GenericGameObjectPool@alphaPool.prefab=alphaRay",
+                "--add", "GenericGameObjectPool@gammaPool", "--field", "GenericGameObjectPool@gammaPool.prefab=gammaRay",
+                "--add", "TypesOfRadioActiveRay", "--field", "TypesOfRadioActiveRay.alphaPool=alphaPool", "--field", "TypesOfRadioActiveRay.gammaPool=gammaPool");
+            GameObject.Find("Templates").SetActive(false);
+            var source = (TypesOfRadioActiveRay)run.Player.Added["TypesOfRadioActiveRay"];
+            // The scene's alpha and gamma buttons: each ray leaves the emission point along its forward axis.
+            source.AlphaDecay();
+            source.GammaDecay();
+            var alpha = GameObject.Find("alphaPool").transform.GetChild(0).gameObject;
+            var gamma = GameObject.Find("gammaPool").transform.GetChild(0).gameObject;
+            run.Input("frames 6");
+            // Alpha moves 10 units a second, straight on.
+            Assert.Equal(new Vector3(0, 0, 1), alpha.transform.position);
+            Assert.True(gamma.transform.position.z > 1.6f);
+
+            // Paper in their way, as physics would report it: it stops the alpha ray (back to its pool) and not the gamma ray.
+            var paper = new GameObject("Paper").AddComponent<BoxCollider>();
+            paper.gameObject.AddComponent<AbsorberBlock>().materialType = AbsorberMaterial.Paper;
+            alpha.SendMessage("OnTriggerEnter", paper);
+            gamma.SendMessage("OnTriggerEnter", paper);
+            Assert.False(alpha.activeSelf);
+            Assert.True(gamma.activeSelf);
+            var lead = new GameObject("Lead").AddComponent<BoxCollider>();
+            lead.gameObject.AddComponent<AbsorberBlock>().materialType = AbsorberMaterial.Lead;
+            gamma.SendMessage("OnTriggerEnter", lead);
+            Assert.False(gamma.activeSelf);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void RiverCrossingWorksOutTheCrossingFromTheInspectorsValues()
+        {
+            var run = Run.Start("--add", "RiverCrossingCalculator", "--field", "RiverCrossingCalculator.angleDegrees=120");
+            var calculator = run.Player.Added["RiverCrossingCalculator"];
+            float Result(string name) => (float)typeof(RiverCrossingCalculator).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(calculator);
+            // The editor validates the values it loads: 5 m/s aimed 120° from downstream on a 2 m/s river 100 m wide.
+            calculator.SendMessage("OnValidate");
+            Assert.Equal(5f * Mathf.Sin(120 * Mathf.Deg2Rad), Result("effectiveAcrossSpeed"), 4);
+            Assert.Equal(-0.5f, Result("downstreamSpeed"), 4);
+            Assert.Equal(100f / Result("effectiveAcrossSpeed"), Result("crossingTime"), 4);
+            Assert.Equal(-0.5f * Result("crossingTime"), Result("driftDistance"), 3);
+            Assert.Equal(Mathf.Sqrt(0.25f + 18.75f), Result("resultantSpeed"), 4);
+            // Aimed along the bank the boat never crosses.
+            ((RiverCrossingCalculator)calculator).angleDegrees = 0;
+            calculator.SendMessage("OnValidate");
+            Assert.Equal(float.PositiveInfinity, Result("crossingTime"));
+            Assert.Equal(float.PositiveInfinity, Result("driftDistance"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void HammeredRodHeatsWithEachHitAndStretchesOnlyWhileHammering()
+        {
+            var run = CurrentChapterSection(2, "a,b,c,d,e", "--add", "Animator@Hammer", "--add", "Sec3MechanicalEquivalentofHeatController@s2",
+                "--field", "Sec3MechanicalEquivalentofHeatController.hammer=Hammer", "--add", "MeshRenderer@rod", "--add", "MeshRenderer@overlay",
+                "--add", "RodHeatController", "--field", "RodHeatController.parentController=s2", "--field", "RodHeatController.baseRod=rod",
+                "--field", "RodHeatController.heatOverlay=overlay");
+            var rod = (RodHeatController)run.Player.Added["RodHeatController"];
+            var overlay = GameObject.Find("overlay").transform;
+            // Four hits of ten (the hammer animation's events) heat it to 0.4; not hammering, it keeps its shape.
+            for (int i = 0; i < 4; i++) rod.TriggerHit();
+            run.Input("frames 1");
+            Assert.Equal(Vector3.one, overlay.localScale);
+            Assert.Equal(Color.Lerp(rod.coldColor, rod.redHot, 0.1f), GameObject.Find("rod").GetComponent<Renderer>().material.color);
+            // Hammering: x grows by 0.4 × 0.4, y shrinks by 0.12 of that, and it shifts by half the growth.
+            run.Input("click uiButtons_Pooled_0/button");
+            Assert.Equal(1.16f, overlay.localScale.x, 4);
+            Assert.Equal(1f - 0.16f * 0.12f, overlay.localScale.y, 4);
+            Assert.Equal(0.08f, overlay.localPosition.x, 4);
+            // Past ten hits the heat stays at its maximum.
+            for (int i = 0; i < 8; i++) rod.TriggerHit();
+            run.Input("frames 1");
+            Assert.Equal(1.4f, overlay.localScale.x, 4);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
