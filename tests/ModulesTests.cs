@@ -2031,5 +2031,28 @@ namespace Tests
             Assert.DoesNotContain(closed, shown);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void SceneNavigatorIgnoresAnEmptySceneNameAndLoadsOrReloadsANamedScene()
+        {
+            // The scene's buttons call these through their persistent OnClick wiring, which no file holds: called as a button would.
+            var run = Run.Start("--scene", "DalnoTo_Menu", "--add", "DalnoTo.SceneNavigator");
+            var navigator = (DalnoTo.SceneNavigator)run.Player.Added["DalnoTo.SceneNavigator"];
+            navigator.LoadScene("");
+            run.Input("frames 1");
+            Assert.Equal("DalnoTo_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Contains("SceneNavigator", run.Show());
+
+            navigator.ReloadCurrent();
+            run.Input("frames 1");
+            Assert.Equal("DalnoTo_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.DoesNotContain("SceneNavigator", run.Show());
+
+            run = Run.Start("--add", "DalnoTo.SceneNavigator");
+            ((DalnoTo.SceneNavigator)run.Player.Added["DalnoTo.SceneNavigator"]).LoadScene("Diffusion3D");
+            run.Input("frames 1");
+            Assert.Equal("Diffusion3D", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

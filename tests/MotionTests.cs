@@ -62,6 +62,9 @@ namespace Tests
             Assert.Contains("Single mode: only segment BC", run.Show("hintText"));
             Assert.EndsWith(" 0 3 6 বেগ\\nv(ms<sup>-1</sup>) 15 7.5 0",
                 string.Join(" ", Regex.Matches(run.Show("questionTable"), "text=\"([^\"]*)\"").Select(m => m.Groups[1].Value)));
+            // QuestionTableView hides the journey's other columns and marks the segment's border samples (t = 0 and 6).
+            var cells = UnityPlayer.Find("questionTable/Table/Row_Time").GetComponentsInChildren<Image>().Skip(1).Select(i => i.color == new UnityEngine.Color(1f, 0.92f, 0.62f));
+            Assert.Equal(new[] { true, false, true }, cells);
         }
 
         [Fact]
@@ -629,6 +632,32 @@ namespace Tests
             var other = Run.Start("--scene", "SSC_PHY_CHA_02", "--add", "PhysicsSim.PowerConceptController");
             Assert.DoesNotContain("[Sim Performance Booster]", other.Show());
             Assert.True(UnityPlayer.Find("derivationText").GetComponent<TMPro.TMP_Text>().raycastTarget);
+        }
+
+        [Fact]
+        public void SimPerformanceBoosterAuthoredInTheSceneIsTheOnlyOneAndLeavesAButtonsLabelHitTestable()
+        {
+            var run = Run.Start("--scene", "SSC_PHY_CHA_03", "--add", "PhysicsSim.Perf.SimPerformanceBooster",
+                "--add", "Button", "--add", "Button/TMPro.TextMeshProUGUI", "--add", "TMPro.TextMeshProUGUI");
+            Assert.DoesNotContain("[Sim Performance Booster]", run.Show());
+            Assert.True(UnityPlayer.Find("Button/TextMeshProUGUI").GetComponent<TMPro.TMP_Text>().raycastTarget);
+            Assert.False(((TMPro.TMP_Text)run.Player.Added["TMPro.TextMeshProUGUI"]).raycastTarget);
+        }
+
+        [Fact]
+        public void HeavyTextRunnerHoldsAQuickSecondChangeOfTheGunDerivationUntilItsWindowPasses()
+        {
+            var run = Run.Start(new[] { "--add", Gun }
+                .Concat(Rows(Gun, "mBullet.slider=bulletMass", "MGun.slider=gunMass", "vBullet.slider=bulletSpeed")).ToArray());
+            // A label idle for longer than SimUi.HeavyInterval (0.08 s) is written at once.
+            run.Input("frames 10", "set bulletMass 0.1");
+            Assert.Contains("V= -5\\\\ ", run.Show("derivationText"));
+            // A change one frame later is staged, and lands once 0.08 s have passed since the last write.
+            run.Input("set bulletMass 0.2", "frames 1");
+            Assert.Contains("V= -5\\\\ ", run.Show("derivationText"));
+            run.Input("frames 5");
+            Assert.Contains("V= -10\\\\ ", run.Show("derivationText"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         const string CH10 = "Phys.HSC_Part2.CH10.";
