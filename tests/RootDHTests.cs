@@ -957,5 +957,68 @@ namespace Tests
             Assert.Equal(32, lab.blueParticleMass);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        // --- Latitude and effective gravity ---
+
+        [Fact]
+        public void DragInQuadrantShowsTheEquatorsEffectiveGravityBeforeAnyDrag()
+        {
+            // Its drag begins on a physics raycast onto itself, which the stand-in never hits.
+            var run = Run.Start(MainCamera.Concat(new[] { "--add", "DragInQuadrant", "--field", "DragInQuadrant.position=3,3,-1" }).ToArray());
+            run.Input("frames 2");
+            // g' = 9.8 (1 − ω²R / 9.8) at λ = 0.
+            Assert.Contains("text=\"λ = 0\"", run.Show("m_LambdaText"));
+            Assert.Contains("text=\"g' = 9.77\"", run.Show("m_gPrimeText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // --- Thermometers on the burner (the trigger is delivered as the physics engine would) ---
+
+        [Fact]
+        public void ElectricThermometerCountsUpOnTheBurnerAndBackDownOffIt()
+        {
+            var run = Run.Start("--add", "MeshRenderer@scroller", "--add", "Chemistry.TextureScroller@scroller",
+                "--add", "ElectricThermometerController", "--field", "ElectricThermometerController.textureScroller=scroller",
+                "--field", "ElectricThermometerController.minValue=1", "--field", "ElectricThermometerController.maxValue=1",
+                "--field", "ElectricThermometerController.valueUpdateStep=0.5");
+            var probe = GameObject.Find("electricThermometer");
+            var scroller = GameObject.Find("scroller").GetComponent<Chemistry.TextureScroller>();
+            // Only a collider tagged Burner heats it.
+            probe.SendMessage("OnTriggerEnter", new GameObject("Hand").AddComponent<BoxCollider>());
+            run.Input("frames 10");
+            Assert.Contains("textMeshPro text=\"\"", run.Show("textMeshPro"));
+
+            var burner = new GameObject("Burner") { tag = "Burner" }.AddComponent<BoxCollider>();
+            probe.SendMessage("OnTriggerEnter", burner);
+            run.Input("frames 30");
+            // 0 → 0.5 → 1 → 1.5: the check comes before each step, so it ends one step past the top.
+            Assert.Contains("text=\"01.50\"", run.Show("textMeshPro"));
+            Assert.Equal(10f, scroller.scrollSpeedY);
+
+            probe.SendMessage("OnTriggerExit", burner);
+            run.Input("frames 30");
+            Assert.Contains("text=\"00.50\"", run.Show("textMeshPro"));
+            Assert.Equal(5f, scroller.scrollSpeedY);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void GasThermometerTriggersItsAnimationAndResetsItWhenReopened()
+        {
+            var run = Run.Start("--add", "GasThermometerController");
+            var probe = GameObject.Find("gasThermometer");
+            var anim = GameObject.Find("anim").GetComponent<Animator>();
+            var burner = new GameObject("Burner") { tag = "Burner" }.AddComponent<BoxCollider>();
+            probe.SendMessage("OnTriggerEnter", burner);
+            probe.SendMessage("OnTriggerExit", burner);
+            Assert.True(anim.GetBool("HeatEnter"));
+            Assert.True(anim.GetBool("HeatExit"));
+
+            var lab = Added<GasThermometerController>(run).gameObject;
+            lab.SetActive(false);
+            lab.SetActive(true);
+            Assert.False(anim.GetBool("HeatEnter"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }
