@@ -81,6 +81,7 @@ namespace Player
                 fields.Insert(1, FirstScreen + ".sceneName=MenuScene");
             }
 
+            Engine.MissingPrefab = (path, type) => BlankPrefab(path, type, fields);
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
                 Engine.RunInitializeHooks(Scripts, stage);
@@ -98,21 +99,21 @@ namespace Player
 
         // As a scene file would: the component on its own object (TYPE@NAME: beside the components of the object
         // NAME, as a scene puts several on one object), its serialized values set before Awake.
-        private void Add(string typeName, List<string> fields)
+        private Component Add(string typeName, List<string> fields, string prefab = null)
         {
             // PARENT/TYPE: the component goes on PARENT's child of the type's name (the blank that a field of
             // PARENT made, or a new one), as a scene nests a panel's parts.
             int slash = typeName.LastIndexOf('/'), at = typeName.IndexOf('@');
             var type = FindType(at < 0 ? typeName.Substring(slash + 1) : typeName.Substring(0, at));
             var parent = slash < 0 || at >= 0 ? null : Find(typeName.Substring(0, slash)).transform;
-            var go = at >= 0 ? FindOrMake(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
+            var go = prefab != null ? new GameObject(prefab) : at >= 0 ? FindOrMake(typeName.Substring(at + 1)) : parent?.Find(type.Name)?.gameObject ?? new GameObject(type.Name);
             if (parent != null) go.transform.SetParent(parent, false);
             go.SetActive(false);
             if (IsUi(type)) go.AddComponent<RectTransform>();
             var component = go.AddComponent(type);
             // A renderer that a scene holds is drawn with a material, as a placeholder renderer is.
             if (component is Renderer drawn && drawn.sharedMaterial == null) drawn.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
-            Added[typeName] = component;
+            if (prefab == null) Added[typeName] = component;
             var empty = new HashSet<string>();
             var settings = new List<(FieldInfo row, string member, string value)>();
             foreach (var f in fields)
@@ -193,7 +194,8 @@ namespace Player
                 else if (field != null) field.SetValue(target, Parse(value, field.FieldType, go));
                 else throw new ArgumentException($"no {member} on {row.Name}");
             }
-            go.SetActive(true);
+            if (prefab == null) go.SetActive(true);
+            return component;
         }
 
         // A new row, with the serialization defaults the Inspector gives it (an event, a list, a nested row).
@@ -264,6 +266,19 @@ namespace Player
             return asset;
         }
 
+        // A prefab that code loads from Resources by path, where none ships (prefabs, like scenes, are not written):
+        // a blank template named after the path's last segment, carrying the type asked for, with the --field values
+        // of its type and its other references filled as an added component's are. Left inactive, so that none of
+        // its messages run: Resources holds it as an asset, and Instantiate gives active clones of it.
+        private Object BlankPrefab(string path, Type type, List<string> fields)
+        {
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            if (type != typeof(GameObject)) return Concrete(type) is Type concrete ? Add(concrete.FullName, fields, name) : null;
+            var go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
         // A script that holds UI references sits on a UI object, and UI objects have RectTransforms.
         // (TextMeshPro, the world's text, is no sign of UI.)
         private static bool IsUi(Type type) => Serializer.SerializedFields(type).Any(f =>
@@ -310,7 +325,7 @@ namespace Player
                 var found = owner.name == text ? owner.transform : owner.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (found != null)
                     return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type) ?? Placeholder(text, type, owner);
-                if (Resources.Load(text, type) is Object shipped) return shipped;
+                if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) && Resources.Load(text, type) is Object shipped) return shipped;
                 // An asset that another component already holds under that name is the same asset (a shared channel).
                 if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)
                     && Resources.FindObjectsOfTypeAll(type).FirstOrDefault(o => o.name == text) is Object held) return held;

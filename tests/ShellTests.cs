@@ -79,7 +79,27 @@ namespace Tests
             Assert.Equal(User, PlayerPrefs.GetString("LoggedInUsername"));
             Assert.Equal("", PlayerPrefs.GetString("PurchasedSubjects", "unset"));
             Assert.Contains("/user/view gave userType 1, name found", run.Output);
-            Assert.Contains("[LoginGreeting] No toast prefab", run.Output); // queued for MenuScene, played on its load
+            Assert.Contains("GreetingToast(Clone)", run.Show()); // queued for MenuScene, played on its load
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        // The greeting after sign-in: the toast (the blank prefab from Resources, with its timings as the test sets them)
+        // plays in the chapter scene that the sign-in opens, with the account's name, and frees IsBusy as it goes.
+        [Fact]
+        public void TheGreetingPlaysInTheOpenedChapterAndFreesIsBusyWhenItGoes()
+        {
+            StartApi().AddAccount(User, Password, "Rafi");
+            var run = SignInScreen("--field", "Script.LoginFolder.Server.sceneName=SSC_PHY_CHA_1", "--field", "Greetings.GreetingToast.startDelay=0",
+                "--field", "Greetings.GreetingToast.holdDuration=0.1", "--field", "Greetings.GreetingToast.exitDuration=0.1");
+
+            SignIn(run, User, Password);
+
+            Assert.Equal("SSC_PHY_CHA_1", SceneManager.GetActiveScene().name);
+            Assert.Contains("Rafi", run.Show("GreetingToast(Clone)/titleLabel"));
+            Assert.True(Greetings.LoginGreeting.IsBusy);
+            run.Input("frames 90");
+            Assert.DoesNotContain("GreetingToast", run.Show());
+            Assert.False(Greetings.LoginGreeting.IsBusy);
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -708,8 +728,9 @@ namespace Tests
             }
         }
 
-        // The censor tab in the language picked on the HUD's language panel: its words come from a localisation table;
-        // a tap while the bands cover does nothing, holding the tab uncovers, and a tap covers again.
+        // The censor UI (the blank prefab from Resources, made when the first band registers) with its tab, in the language
+        // picked on the HUD's language panel: its words come from a localisation table; a tap while the bands cover does
+        // nothing, holding the tab uncovers, and a tap covers again.
         [Fact]
         public void TheCensorTabHoldsToUncoverTapsToCoverAndSpeaksThePickedLanguage()
         {
@@ -718,18 +739,19 @@ namespace Tests
             try
             {
                 var run = Run.Start("--add", "Utilities.Localization.LanguageSwitcherController", "--field", "LanguageSwitcherController.languageKey=null",
-                    "--add", "LanguageSwitcherController/HudLanguagePanel", "--add", "Censor.CensorBand", "--add", "Censor.CensorToggleTab");
+                    "--add", "LanguageSwitcherController/HudLanguagePanel", "--add", "Censor.CensorBand", "--add", "Censor.CensorToggleTab@CensorUI");
                 var band = run.Player.Added["Censor.CensorBand"].GetComponent<MeshRenderer>();
 
+                Assert.Equal("DontDestroyOnLoad", GameObject.Find("CensorUI").scene.name); // loaded when the band registered, kept
                 Assert.Contains("LanguageOption_bn", run.Show("HudLanguagePanel"));
                 Assert.Contains("text=\"\"", run.Show("title")); // no Bangla line in the table
                 run.Input("click LanguageOption_en");
                 Assert.Equal("en", Loc.CurrentLanguage);
                 Assert.Contains(">Covered<", run.Show("title"));
 
-                run.Input("click CensorToggleTab", "frames 2");
+                run.Input("click CensorUI", "frames 2");
                 Assert.True(Censor.CensorSystem.IsOn);
-                ((Censor.CensorToggleTab)run.Player.Added["Censor.CensorToggleTab"]).OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+                ((Censor.CensorToggleTab)run.Player.Added["Censor.CensorToggleTab@CensorUI"]).OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
                 run.Input("frames 20");
                 Assert.Contains(">Keep holding<", run.Show("hint"));
                 run.Input("frames 50");
@@ -737,7 +759,7 @@ namespace Tests
                 Assert.False(band.enabled);
                 Assert.Contains(">Uncovered<", run.Show("title"));
 
-                run.Input("click CensorToggleTab");
+                run.Input("click CensorUI");
                 Assert.True(Censor.CensorSystem.IsOn);
                 Assert.True(band.enabled);
                 Assert.Equal(0, run.ScriptExceptions);
@@ -1067,42 +1089,63 @@ namespace Tests
         }
 
         // A help button closes its HUD panel and asks its scene's guide host, which takes the catalog's rule for its
-        // context and kind and opens the rule's card deck in the presenter (a prefab the scene's assets held: none here).
+        // context and kind and opens the rule's card deck in the presenter (the blank prefab from Resources, without
+        // its optional animator): the deck's one card, its keys as their text, and Done on the last card closes it.
         [Fact]
-        public void AGuideButtonAsksItsHostForTheGuide()
+        public void AGuideButtonShowsTheDecksCardInThePresenter()
         {
             var run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=100",
-                "--add", "GuideHost/UnityEngine.UI.Button", "--add", "Guides.GuideButton@Button");
+                "--add", "GuideHost/UnityEngine.UI.Button", "--add", "Guides.GuideButton@Button", "--field", "Guides.GuidePresenter.animator=null");
 
-            Assert.Contains("[GuideHost] No prefab at Resources/Guides/GuidePresenter", run.Input("click Button"));
+            run.Input("click Button");
+            string card = run.Show("GuidePresenter(Clone)");
+            Assert.Contains("titleLabel text=\"guide.classpicker.title\"", card);
+            Assert.Contains("bodyLabel text=\"guide.classpicker.body\"", card);
+            Assert.Contains("nextLabel text=\"guide.done\"", card);
+            run.Input("click nextButton");
+            Assert.DoesNotContain("GuidePresenter", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        // A chapter's help button plays its rule's tour deck in the tour overlay; a kind with no rule has nothing to show.
+        // A chapter's help button plays its rule's tour deck in the tour overlay: the first step explains, Next moves the
+        // spotlight onto the control that the second step names (a GuideTarget's id); a kind with no rule shows nothing.
         [Fact]
         public void AChapterGuideIsATourAndAKindWithNoRuleShowsNothing()
         {
-            string Click(string kind) => Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
+            Run Chapter(string kind) => Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
                 "--field", "Guides.GuideHost.autoShowDelay=100", "--add", "GuideHost/UnityEngine.UI.Button",
-                "--add", "Guides.GuideButton@Button", "--field", "Guides.GuideButton@Button.kind=" + kind).Input("click Button");
+                "--add", "Guides.GuideButton@Button", "--field", "Guides.GuideButton@Button.kind=" + kind,
+                "--add", "UnityEngine.UI.Slider", "--add", "Guides.GuideTarget@Slider", "--field", "Guides.GuideTarget@Slider.targetId=Input Slider");
 
-            Assert.Contains("[GuideHost] No prefab at Resources/Guides/GuideTour", Click("Use"));
-            string buy = Click("Buy");
-            Assert.DoesNotContain("No prefab", buy);
-            Assert.Contains("[GuideHost] Nothing to show for Chapter/Buy in 'Scene'", buy);
+            var run = Chapter("Use");
+            run.Input("click Button");
+            Assert.Contains("bodyLabel text=\"guide.chapter.start\"", run.Show("GuideTour(Clone)"));
+            run.Input("click nextButton");
+            string step = run.Show("GuideTour(Clone)");
+            Assert.Contains("bodyLabel text=\"guide.chapter.slider\"", step);
+            Assert.Contains("ring", step);
+            Assert.Equal(0, run.ScriptExceptions);
+            Assert.Contains("[GuideHost] Nothing to show for Chapter/Buy in 'Scene'", Chapter("Buy").Input("click Button"));
         }
 
-        // The first-visit guide waits for a signed-in account; a guide that could not be shown is not marked seen.
+        // The first-visit guide waits for a signed-in account, shows its deck once and marks it seen: a host that comes
+        // later for the same account shows nothing.
         [Fact]
-        public void TheFirstVisitGuideComesOnlyForAnAccountAndStaysUnseenUntilShown()
+        public void TheFirstVisitGuideComesOnceForAnAccountAndIsMarkedSeen()
         {
             var run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=0.1");
             Assert.DoesNotContain("GuidePresenter", run.Input("frames 20")); // no account: no guide by itself
 
-            run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=0.1");
+            run = Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.autoShowDelay=0.1", "--field", "Guides.GuidePresenter.animator=null");
             PlayerPrefs.SetString("LoggedInUsername", User);
-            Assert.Contains("[GuideHost] No prefab at Resources/Guides/GuidePresenter", run.Input("frames 20"));
-            Assert.False(Guides.GuideSeenStore.IsSeen(Guides.GuideCatalogSO.Load().Rules[0]));
+            run.Input("frames 20");
+            Assert.Contains("guide.classpicker.title", run.Show("GuidePresenter(Clone)"));
+            Assert.True(Guides.GuideSeenStore.IsSeen(Guides.GuideCatalogSO.Load().Rules[0]));
+            run.Input("click closeButton");
+            UnityEngine.Object.Instantiate(run.Player.Added["Guides.GuideHost"].gameObject);
+            run.Input("frames 20");
+            Assert.DoesNotContain("GuidePresenter", run.Show());
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         // The most specific rule for a scene is tried first: an exact name, then the longer prefix, then the catch-all.

@@ -39,6 +39,10 @@ namespace UnityStandIn
         public static Action<string> Output = Console.WriteLine;
         /// <summary>When true, each frame lasts at least 1/60 s of real time, as the player's frames do.</summary>
         public static bool RealTimeFrames = true;
+        /// <summary>Asked by Resources.Load for a prefab (a GameObject or a component) at a path where no asset ships,
+        /// with the path and the type asked for: the start that plays the player gives one, as it fills a scene's
+        /// empty prefab slot. Null: Resources.Load finds nothing there.</summary>
+        public static Func<string, Type, Object> MissingPrefab;
         internal static double RealSeconds => Clock.Elapsed.TotalSeconds;
 
         /// <summary>Ends every object and scene, clears PlayerPrefs, Time and input: a fresh player.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (core module): ScriptableObject and Resources. The asset files are those that the
 // scripts' assembly carries from its Resources folders: views (.uxml), and data assets (.asset: a first line
-// naming the ScriptableObject type, then its serialized fields as JSON). Resources finds nothing else.
+// naming the ScriptableObject type, then its serialized fields as JSON). Prefabs are not among them: a prefab
+// (a GameObject or a component) is the one that the start playing the player gives (Engine.MissingPrefab).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +39,7 @@ namespace UnityEngine
         {
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) || systemTypeInstance.IsAssignableFrom(typeof(ScriptableObject)))
                 if (LoadAsset("Resources/" + path + ".asset", systemTypeInstance) is Object asset) return asset;
+            if (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance)) return Prefab(path, systemTypeInstance);
             if (!systemTypeInstance.IsAssignableFrom(typeof(UIElements.VisualTreeAsset))) return null;
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
                 using (var stream = assembly.GetManifestResourceStream("Resources/" + path + ".uxml"))
@@ -86,6 +88,31 @@ namespace UnityEngine
             }
             return asset != null && type.IsInstanceOfType(asset) ? asset : null;
         }
+
+        // A prefab is held as an asset: in no scene, under an inactive holder, so it runs no messages and no scene
+        // load ends it, while its own active state is what Instantiate gives the clone. One a path, until the reset.
+        private static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+        private static GameObject _prefabHolder;
+        private static Object Prefab(string path, Type type)
+        {
+            if (!Prefabs.TryGetValue(path, out var prefab) || !Object.Alive(prefab))
+            {
+                var made = Engine.MissingPrefab?.Invoke(path, type);
+                prefab = made as GameObject ?? (made as Component)?.gameObject;
+                if (prefab == null) return null;
+                if (!Object.Alive(_prefabHolder))
+                {
+                    _prefabHolder = new GameObject("Resources");
+                    _prefabHolder.SetActive(false);
+                    _prefabHolder.MoveToScene(default);
+                }
+                prefab.transform.SetParent(_prefabHolder.transform, false);
+                prefab.SetActive(true);
+                Prefabs[path] = prefab;
+            }
+            return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
+        }
+
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest();
         public static T GetBuiltinResource<T>(string path) where T : Object => null;
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Loaded(typeof(T), true).Cast<T>().ToArray();
