@@ -1123,7 +1123,7 @@ namespace Tests
             run.Input("click nextButton");
             string step = run.Show("GuideTour(Clone)");
             Assert.Contains("bodyLabel text=\"guide.chapter.slider\"", step);
-            Assert.Contains("ring", step);
+            Assert.Contains("  ring pos=", step); // the spotlight's ring, off on the first step
             Assert.Equal(0, run.ScriptExceptions);
             Assert.Contains("[GuideHost] Nothing to show for Chapter/Buy in 'Scene'", Chapter("Buy").Input("click Button"));
         }
