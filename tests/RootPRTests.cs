@@ -280,6 +280,9 @@ namespace Tests
             return run;
         }
 
+        // The rotation chapter (PhysHscPart1Ch4UIDocManager) of its ten sections.
+        static Run RotationChapter(params string[] more) => Chapter("PhysHscPart1Ch4UIDocManager", 10, more);
+
         // A uGUI chapter (the chapter's own section manager) of COUNT sections s0.., whose first section's subsection
         // buttons (Button(Clone)#N) are NAMES and its panels PANELS, with the section controllers and fields that MORE adds.
         static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
@@ -434,7 +437,7 @@ namespace Tests
         [Fact]
         public void RotationChapterKeepsTheAngularMomentumAsThePersonMovesOnTheTurntable()
         {
-            var run = Chapter("PhysHscPart1Ch4UIDocManager", 10, "--add", "AngularMomentumController@s5");
+            var run = RotationChapter("--add", "AngularMomentumController@s5");
             // L = 2500 over I = ½·100·5² + 50·5² = 2500: ω = 1, F = mrω² = 250.
             run.Input(Tab(6));
             Assert.Contains("wValue text=\"1.00\"", run.Show("UIDocument"));
@@ -1721,8 +1724,6 @@ namespace Tests
         }
 
         // --- The rotation chapter (PhysHscPart1Ch4UIDocManager): its ten sections, each from its tab ---
-
-        static Run RotationChapter(params string[] more) => Chapter("PhysHscPart1Ch4UIDocManager", 10, more);
 
         [Fact]
         public void FundamentalForcesSectionWorksOutNewtonsGravitationAsTheSecondMassMoves()
