@@ -685,6 +685,8 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
             var equivalantCapacitance = textFields[2];
 
             float numberOfCapacitors = 0;
+            // This panel's own capacitors: the field of that name is the series panel's.
+            var capacitorValues = parallelCapacitorValues;
 
             addFarad.SetTitle("Add Farad");
             addButton.SetButtonText("Add");
@@ -915,10 +917,10 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
     }
 
     /// <summary>
-    /// Shared by the series and parallel panels of ConfigSection8, so values entered in one panel
-    /// remain when the other panel is opened. It is only trimmed by the Remove buttons.
+    /// The series panel's capacitors of ConfigSection8, and the parallel panel's beside them; each is
+    /// only trimmed by its panel's Remove button.
     /// </summary>
-    [SerializeField] private List<decimal> capacitorValues = new List<decimal>();
+    [SerializeField] private List<decimal> capacitorValues = new List<decimal>(), parallelCapacitorValues = new List<decimal>();
 
     private void ConfigSection9()
     {

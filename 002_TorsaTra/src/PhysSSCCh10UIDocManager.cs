@@ -45,11 +45,11 @@ List<GameObject> subPanels = new List<GameObject>();
 
 
 /// <summary>
-/// Shared by the series and parallel builders in section 10. Each entry is one capacitor value in
-/// the order it was added.
+/// The series builder's capacitors in section 10, and the parallel builder's beside them. Each entry
+/// is one capacitor value in the order it was added.
 /// </summary>
 [SerializeField]
-List<decimal> capacitorValues = new List<decimal>();
+List<decimal> capacitorValues = new List<decimal>(), parallelCapacitorValues = new List<decimal>();
 
     #endregion
 
@@ -707,6 +707,8 @@ private void AssignSubSectionFunctions(int sectionIndex)
             UITMPTextGUIs calculations2 = uiInfoTexts[2];
 
             float numberOfCapacitors = 0;
+            // This panel's own capacitors: the field of that name is the series builder's.
+            List<decimal> capacitorValues = parallelCapacitorValues;
 
             // Setup UI labels
             addFarad.SetTitle("Add Farad");
@@ -722,8 +724,6 @@ private void AssignSubSectionFunctions(int sectionIndex)
                 capacitorValues.Add(newVal);
 
                 // Same guard as the series builder, against the parallel controller's count.
-                // capacitorValues is shared with the series builder and is never cleared when the
-                // panel changes, so values entered there are still in the list here.
                 if (capacitorValues.Count == numberOfCapacitors)
                 {
                     UpdateCalculations(capacitorValues.ToArray());
