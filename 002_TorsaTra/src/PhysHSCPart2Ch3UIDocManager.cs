@@ -1038,7 +1038,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
             { 
                 // The controller returns its own count after the change. The value list is checked
                 // against it below.
-                numberOfCapacitors = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(1);
+                numberOfCapacitors = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(1);
 
                 string newValueStr = addFarad.GetInputField().text;
                 // An empty field counts as 0. Convert.ToDecimal uses the current culture and
@@ -1064,7 +1064,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
             discardButton.GetButton().onClick.AddListener(() =>
             {
 
-                numberOfCapacitors = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(-1);
+                numberOfCapacitors = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(-1);
                 // The guard keeps a remove on an empty list from throwing.
                 if (parallelResistorValues.Count > 0)
                 {
@@ -1138,7 +1138,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
 
             addButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitors = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(1);
+                numberOfCapacitors = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(1);
 
                 string newValueStr = addFarad.GetInputField().text;
                 decimal newValue = string.IsNullOrEmpty(newValueStr) ? 0m : Convert.ToDecimal(newValueStr);
@@ -1156,7 +1156,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
 
             discardButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitors = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(-1);
+                numberOfCapacitors = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(-1);
 
                 if (seriesResistorValues.Count > 0)
                 {
