@@ -1066,8 +1066,8 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
         var uiInfoDisplay1 = uiInfoDisplays[1];
 
         // Item1 and Item2 are read from separate GetSensorReadings calls.
-        uiInfoDisplay.SetTexts(string.Format(" Electric Field Intensity{0:F2} V", sec6ElectricDipoleController.GetSensorReadings().Item1));
-        uiInfoDisplay1.SetTexts(string.Format(" Electric Potential {0:F2} N/C", sec6ElectricDipoleController.GetSensorReadings().Item2));
+        uiInfoDisplay.SetTexts(string.Format(" Electric Field Intensity{0:F2} N/C", sec6ElectricDipoleController.GetSensorReadings().Item1));
+        uiInfoDisplay1.SetTexts(string.Format(" Electric Potential {0:F2} V", sec6ElectricDipoleController.GetSensorReadings().Item2));
     }
     #endregion
 
