@@ -1126,8 +1126,8 @@ namespace Tests
             Assert.Contains("definitionText text=\"Field\"", run.Show("definitionPanel"));
             // |1/3² - 1/1²| = 0.89 and 1/3 - 1/1 = -0.67.
             var view = run.Show("uiContentSections");
-            Assert.Contains("tmpText text=\" Electric Field Intensity0.89 V\"", view);
-            Assert.Contains("tmpText text=\" Electric Potential -0.67 N/C\"", view);
+            Assert.Contains("tmpText text=\" Electric Field Intensity0.89 N/C\"", view);
+            Assert.Contains("tmpText text=\" Electric Potential -0.67 V\"", view);
             Assert.DoesNotContain("voltageSensor", run.Show("s6"));
             Assert.Equal(0, run.ScriptExceptions);
             // Closing the chapter lets go of the handler it gave the hand's static drag event.
@@ -1247,28 +1247,35 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        // The chapter's capacitor circuits, as its scene wires them: three capacitors in series with their lines and joints, and the
-        // combined circuit of a series and a parallel capacitor; with the capacitance section on SECTION holding both.
+        // The chapter's capacitor circuits, as its scene wires them: three capacitors in series with their lines and joints, three in
+        // parallel (its two rails run through all eight joints) and the combined circuit of a series and a parallel capacitor; with the
+        // capacitance section on SECTION holding them.
         static string[] CapacitorCircuits(string section, params string[] more)
         {
-            const string S = "Sec7ConductorCapacitanceController", C = "SeriesCapacitorConnectionController", B = "ParallelSeriesCombinationCapacitorController";
+            const string S = "Sec7ConductorCapacitanceController", C = "SeriesCapacitorConnectionController", B = "ParallelSeriesCombinationCapacitorController",
+                P = "ParallelCapacitorConnectionController";
             return new[] { "--add", C, "--field", C + ".capacitors=c1,c2,c3", "--field", C + ".points=p0,p1,p2,p3,p4,p5", "--field", C + ".capacitorLines=l1,l2,l3,l4",
                 "--field", C + ".capacitorLines[0].listOfObjectsToRenderFrom=p0,p3", "--field", C + ".capacitorLines[1].listOfObjectsToRenderFrom=p0,p1",
                 "--field", C + ".capacitorLines[2].listOfObjectsToRenderFrom=p1,p4", "--field", C + ".capacitorLines[3].listOfObjectsToRenderFrom=p2,p5",
                 "--field", C + ".sec7ConductorCapacitanceController=null",
+                "--add", P, "--field", P + ".capacitors=pc1,pc2,pc3", "--field", P + ".points=j0,j1,j2,j3,j4,j5,j6,j7", "--field", P + ".capacitorLines=rail1,rail2",
+                "--field", P + ".capacitorLines[0].listOfObjectsToRenderFrom=j0,j3,j6,j4,j6,j5,j6,j0", "--field", P + ".capacitorLines[1].listOfObjectsToRenderFrom=j0,j7,j1,j7,j2,j7,j1,j0",
+                "--field", P + ".sec7ConductorCapacitanceController=null",
                 "--add", "CapacitorsController@cs", "--field", "CapacitorsController@cs.capacitorLeftLeg=left", "--field", "CapacitorsController@cs.capacitorRightLeg=right",
                 "--add", "CapacitorsController@cp", "--field", "CapacitorsController@cp.capacitorLeftLeg=left", "--field", "CapacitorsController@cp.capacitorRightLeg=right",
                 "--add", B, "--field", B + ".capacitorsSeries=cs", "--field", B + ".capacitorsParallel=cp", "--field", B + ".points=t0,t1", "--field", B + ".capacitorLines=m1,m2,m3,m4",
                 "--field", B + ".capacitorLines[0].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".capacitorLines[1].listOfObjectsToRenderFrom=t0,t1,t0,t1",
                 "--field", B + ".capacitorLines[2].listOfObjectsToRenderFrom=t0,t1", "--field", B + ".capacitorLines[3].listOfObjectsToRenderFrom=t0,t1",
                 "--field", B + ".sec7ConductorCapacitanceController=null",
-                "--add", S + "@" + section, "--field", S + ".parallelPlateCapacitorController=null", "--field", S + ".parallelCapacitorConnectionController=null",
+                "--add", S + "@" + section, "--field", S + ".parallelPlateCapacitorController=null", "--field", S + ".parallelCapacitorConnectionController=" + P,
                 "--field", S + ".seriesCapacitorConnectionController=" + C, "--field", S + ".parallelSeriesCombinationCapacitorController=" + B,
                 "--field", S + ".seriesCapacitorConnectionController.sec7ConductorCapacitanceController=" + section,
+                "--field", S + ".parallelCapacitorConnectionController.sec7ConductorCapacitanceController=" + section,
                 "--field", S + ".parallelSeriesCombinationCapacitorController.sec7ConductorCapacitanceController=" + section }.Concat(more).ToArray();
         }
 
-        // Takes the scene's three series capacitors out, adds 2 µF and 2 µF in series, then in the combination 4 µF in parallel and 3 µF in series.
+        // Takes the scene's three series capacitors out, adds 2 µF and 2 µF in series, in the parallel panel (its own three out) 4 µF, in series
+        // 4 µF more, then in the combination 4 µF in parallel and 3 µF in series.
         static void CombineCapacitors(Run run)
         {
             run.Input("click \"Button(Clone)#5\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button");
@@ -1280,6 +1287,14 @@ namespace Tests
             Assert.Contains(@"1/C = 1/2 + 1/2\n\nCeq = 1.0000 uF", view);
             Assert.Contains("c2", run.Show("SeriesCapacitorConnectionController"));
             Assert.DoesNotContain("c3", run.Show("SeriesCapacitorConnectionController"));
+            // Each panel computes from its own capacitors: the parallel panel's 4 µF alone gives C = 4 µF, and the series panel's third
+            // 4 µF gives 1/C = 1/2 + 1/2 + 1/4, C = 0.8 µF.
+            run.Input("click \"Button(Clone)#6\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
+                "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"\n\nC = 4\n\nCeq = 4.0000 uF", run.Show("uiContentSections"));
+            Assert.DoesNotContain("pc2", run.Show("ParallelCapacitorConnectionController"));
+            run.Input("click \"Button(Clone)#5\"", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
+            Assert.Contains(@"1/C = 1/2 + 1/2 + 1/4\n\nCeq = 0.8000 uF", run.Show("uiContentSections"));
             // The parallel 4 µF in series with 3 µF: 1/(1/3 + 1/4) = 1.7143 µF.
             run.Input("click \"Button(Clone)#7\"", "click uiButtons_Pooled_2/button", "click uiButtons_Pooled_3/button",
                 "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_1/button", "type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button");
@@ -1429,14 +1444,19 @@ namespace Tests
         public void CurrentChaptersCombinationSectionAddsResistorsInSeriesAndInParallel()
         {
             var run = CurrentChapterSection(9, "def,series,parallel,combined", ResistorCircuits("s9", "--field", "UIManagerSubSectionHandler.subSectionInfos[9].subSectionPanels=q1,q2,q3"));
-            // The series panel draws on the scene's parallel circuit: its three resistors are taken out first; then 2 Ω + 4 Ω = 6 Ω.
+            // The series panel, on the scene's series circuit: its three resistors are taken out first; then 2 Ω + 4 Ω = 6 Ω.
             run.Input("click \"Button(Clone)#2\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
                 "type uiInputFields_Pooled_0/inputField 2", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 4", "click uiButtons_Pooled_0/button");
             Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
-            // The parallel panel, on the series circuit: 3 Ω and 6 Ω give 2 Ω.
+            Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
+            Assert.DoesNotContain("r3", run.Show("SeriesConnectionsOfResistors"));
+            Assert.Contains("pr3", run.Show("ParallelConnectionsOfResistors"));
+            // The parallel panel, on the parallel circuit: 3 Ω and 6 Ω give 2 Ω.
             run.Input("click \"Button(Clone)#3\"", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button", "click uiButtons_Pooled_1/button",
                 "type uiInputFields_Pooled_0/inputField 3", "click uiButtons_Pooled_0/button", "type uiInputFields_Pooled_0/inputField 6", "click uiButtons_Pooled_0/button");
             Assert.Contains(@"R_{p} = 2.000\\,\\Omega", run.Show("uiContentSections"));
+            Assert.Contains("pr2", run.Show("ParallelConnectionsOfResistors"));
+            Assert.DoesNotContain("pr3", run.Show("ParallelConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
