@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Player
 {
@@ -7,7 +8,11 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            var player = new UnityPlayer(Console.Out);
+            // PlayerPrefs are kept on disk between runs, as the player keeps them: in UNITY_PLAYERPREFS, else one
+            // file in the user's config folder.
+            string prefs = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS");
+            if (string.IsNullOrEmpty(prefs)) prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Program", "playerprefs.json");
+            var player = new UnityPlayer(Console.Out) { PlayerPrefsFile = prefs };
             return player.Run(args, Console.In);
         }
     }

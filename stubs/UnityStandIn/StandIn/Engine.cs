@@ -62,7 +62,8 @@ namespace UnityStandIn
             Exceptions.Clear();
             _fixedAccumulator = 0f;
             Time.ResetClock();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Load(null);
+            DebugBuild = false;
             InputState.Clear();
             SceneManager.ResetScenes();
             Application.ResetState();
@@ -71,6 +72,12 @@ namespace UnityStandIn
             SynchronizationContext.SetSynchronizationContext(_context);
             _nextFrameAt = RealSeconds;
         }
+        /// <summary>Keeps PlayerPrefs in a file from now on, as the player keeps them on disk: read now, written by
+        /// PlayerPrefs.Save. Reset goes back to memory only.</summary>
+        public static void KeepPlayerPrefs(string file) => PlayerPrefs.Load(file);
+        /// <summary>A development build (Debug.isDebugBuild); the Player plays a release player, where it is false.</summary>
+        public static bool DebugBuild;
+
         /// <summary>Run by Reset, for stand-in packages that keep static state.</summary>
         public static event Action ResetHooks;
 

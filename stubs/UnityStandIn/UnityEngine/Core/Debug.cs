@@ -8,7 +8,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
+        public static bool isDebugBuild => Engine.DebugBuild;
         public static bool developerConsoleVisible { get; set; }
 
         private static void Print(LogType type, object message)

@@ -1,11 +1,16 @@
-// Stand-in for UnityEngine (core module): PlayerPrefs, kept in memory for the process.
+// Stand-in for UnityEngine (core module): PlayerPrefs, kept in memory; where the start names a file
+// (Engine.KeepPlayerPrefs), read from it when the player starts and written to it by Save, as Unity keeps them on disk.
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
     public static class PlayerPrefs
     {
         private static readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+        internal static string File;
 
         public static void SetString(string key, string value) => Values[key] = value ?? "";
         public static void SetInt(string key, int value) => Values[key] = value;
@@ -19,6 +24,26 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => Values.Clear();
-        public static void Save() { }
+
+        // The file holds each key with its kind, so an int stays an int: {"key": {"int": 1}}.
+        public static void Save()
+        {
+            if (File == null) return;
+            var all = new JObject();
+            foreach (var pair in Values)
+                all[pair.Key] = new JObject { [pair.Value is string ? "string" : pair.Value is int ? "int" : "float"] = JToken.FromObject(pair.Value) };
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(File)));
+            System.IO.File.WriteAllText(File, all.ToString(Formatting.Indented));
+        }
+
+        internal static void Load(string file)
+        {
+            File = file;
+            Values.Clear();
+            if (file == null || !System.IO.File.Exists(file)) return;
+            foreach (var pair in JObject.Parse(System.IO.File.ReadAllText(file)))
+                if (pair.Value is JObject kind && kind.First is JProperty value)
+                    Values[pair.Key] = value.Name == "string" ? (string)value.Value : value.Name == "int" ? (object)(int)value.Value : (float)value.Value;
+        }
     }
 }
