@@ -43,7 +43,8 @@ namespace TMPro
         public bool onFocusSelectAll { get; set; } = true;
         public float pointSize { get; set; } = 14f;
         public TMP_FontAsset fontAsset { get; set; }
-        public int caretPosition { get; set; }
+        // The caret is the selection's focus end; placing it collapses the selection there (anchor and focus move with it).
+        public int caretPosition { get => selectionFocusPosition; set => selectionAnchorPosition = selectionFocusPosition = value; }
         public int stringPosition { get => caretPosition; set => caretPosition = value; }
         public int selectionAnchorPosition { get; set; }
         public int selectionFocusPosition { get; set; }
