@@ -6,7 +6,7 @@ namespace Script.LoginFolder
 {
     /// <summary>
     /// Registers this device for the account that signs in. Server.cs awaits it during sign-in when one
-    /// is in the scene; a refusal stops the sign-in with Server's own message.
+    /// is in the scene; a refusal stops the sign-in with the API's reason, or Server's own message where it gives none.
     /// </summary>
     public class DeviceRestriction : MonoBehaviour
     {
@@ -34,8 +34,18 @@ namespace Script.LoginFolder
                 while (!operation.isDone) await Task.Yield();
 
                 if (www.result == UnityWebRequest.Result.Success) return (true, "");
-                return (false, www.result == UnityWebRequest.Result.ConnectionError ? Server.NoConnectionMessage : "");
+                if (www.result == UnityWebRequest.Result.ConnectionError) return (false, Server.NoConnectionMessage);
+                // The API's own reason ("This account is in use on another device"), which Server shows; a body
+                // that holds none leaves "" for Server's own message.
+                try { return (false, JsonUtility.FromJson<Refusal>(www.downloadHandler.text)?.message ?? ""); }
+                catch (System.ArgumentException) { return (false, ""); }
             }
+        }
+
+        [System.Serializable]
+        private class Refusal
+        {
+            public string message;
         }
     }
 }
