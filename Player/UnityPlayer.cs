@@ -9,6 +9,7 @@ using System.Text;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Object = UnityEngine.Object;
@@ -34,6 +35,8 @@ namespace Player
         /// <summary>The objects that --add made, by type name.</summary>
         public Dictionary<string, Component> Added { get; } = new Dictionary<string, Component>();
         public bool Quit { get; private set; }
+        /// <summary>The file that keeps PlayerPrefs between runs (the Player's; tests keep them in memory).</summary>
+        public string PlayerPrefsFile { get; set; }
         public int ExitCode => Engine.Exceptions.Count > 0 ? 1 : 0;
 
         public int Run(string[] args, TextReader input)
@@ -50,24 +53,31 @@ namespace Player
                 Engine.Exceptions.Add(ex);
                 _out.WriteLine("[Exception] " + ex);
             }
+            // The player writes its PlayerPrefs when it quits.
+            PlayerPrefs.Save();
             return ExitCode;
         }
 
         public void Start(params string[] args)
         {
             Engine.Reset();
+            if (PlayerPrefsFile != null) Engine.KeepPlayerPrefs(PlayerPrefsFile);
             Engine.Output = _out.WriteLine;
             Engine.ExceptionReported = ex => _out.WriteLine("[Exception] " + ex);
             string scene = null;
             var adds = new List<string>();
             var fields = new List<string>();
+            // A second --scene NAME starts what a scene that the app loads later holds: its --adds are put in each
+            // time the app loads it, as its scene file would be.
+            var later = new Dictionary<string, List<string>>();
+            var current = adds;
             for (int i = 0; i < args.Length; i++)
             {
                 string value = i + 1 < args.Length ? args[i + 1] : throw new ArgumentException(args[i] + " needs a value");
                 switch (args[i])
                 {
-                    case "--scene": scene = value; break;
-                    case "--add": adds.Add(value); break;
+                    case "--scene": if (scene == null) scene = value; else later[value] = current = new List<string>(); break;
+                    case "--add": current.Add(value); break;
                     case "--field": fields.Add(value); break;
                     default: throw new ArgumentException("unknown argument " + args[i]);
                 }
@@ -82,10 +92,13 @@ namespace Player
             }
 
             Engine.MissingPrefab = (path, type) => BlankPrefab(path, type, fields);
+            bool firstLoaded = false;
+            SceneManager.sceneLoaded += (loaded, mode) => { if (firstLoaded && later.TryGetValue(loaded.name, out var parts)) foreach (var type in parts) Add(type, fields); };
             foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                          RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
                 Engine.RunInitializeHooks(Scripts, stage);
             Engine.LoadScene(scene ?? "Scene");
+            firstLoaded = true;
             foreach (var type in adds) Add(type, fields);
             Engine.RunInitializeHooks(Scripts, RuntimeInitializeLoadType.AfterSceneLoad);
             Engine.Step(1);
@@ -130,6 +143,11 @@ namespace Player
                     // TYPE.row.field or TYPE.rows[N].field: a field of a [Serializable] row that the component holds (an
                     // array or list of rows grows to hold row N), as the Inspector draws it.
                     string path = owner.StartsWith(typeName + ".") ? owner.Substring(typeName.Length + 1) : owner.StartsWith(type.Name + ".") ? owner.Substring(type.Name.Length + 1) : null;
+                    // TYPE.ref.rows[N].member=VALUE: a path through the asset that a reference points at (its lists of rows
+                    // and of other assets), set once the placeholders stand.
+                    var asset = Serializer.SerializedFields(type).FirstOrDefault(x => path != null && path.StartsWith(x.Name + "."));
+                    if (asset != null && typeof(ScriptableObject).IsAssignableFrom(asset.FieldType))
+                    { settings.Add((asset, path.Substring(asset.Name.Length + 1) + "." + f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
                     // TYPE.group.rows[N].field: the rows sit in a [Serializable] group that the component holds.
                     object holder = component;
                     for (int d; path != null && (d = path.IndexOf('.')) > 0 && (path.IndexOf('[') < 0 || d < path.IndexOf('['));)
@@ -186,9 +204,14 @@ namespace Player
             FillPlaceholders(component, go, 0, empty);
             // TYPE.ref.member=VALUE: a setting of the object that a reference points at (a line's point count, a
             // slider's range), as the scene holds it; set once the placeholders stand, before Awake.
-            foreach (var (row, member, value) in settings)
+            foreach (var (row, path, value) in settings)
             {
-                if (!(row.GetValue(component) is Object target)) continue;
+                if (!(row.GetValue(component) is Object asset)) continue;
+                object target = asset;
+                var steps = path.Split('.');
+                var chain = new List<(object holder, string step)>();
+                foreach (var step in steps.Take(steps.Length - 1)) { chain.Add((target, step)); target = Member(target, step); }
+                string member = steps[steps.Length - 1];
                 // A member the component lacks is its object's place (a camera's position).
                 if (target is Component part && target.GetType().GetMember(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Length == 0) target = part.transform;
                 var property = target.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public);
@@ -196,9 +219,51 @@ namespace Player
                 if (property != null && property.CanWrite) property.SetValue(target, Parse(value, property.PropertyType, go));
                 else if (field != null) field.SetValue(target, Parse(value, field.FieldType, go));
                 else throw new ArgumentException($"no {member} on {row.Name}");
+                // A struct on the path (a chapter's id) is a copy: it is written back into what holds it.
+                for (int i = chain.Count - 1; i >= 0 && target.GetType().IsValueType; i--) { Member(chain[i].holder, chain[i].step, target); target = chain[i].holder; }
             }
             if (prefab == null) go.SetActive(true);
             return component;
+        }
+
+        // One step of a --field path into an asset: a member, or slot N of a list or array, grown as the Inspector grows
+        // it; an empty slot or reference gets a new row, or a new blank asset of its type, whose members the path sets.
+        private static object Member(object holder, string step, object store = null)
+        {
+            int bracket = step.IndexOf('[');
+            string name = bracket < 0 ? step : step.Substring(0, bracket);
+            var field = holder.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? throw new ArgumentException($"no {name} on {holder}");
+            // With a value to store: it goes into that member or slot (a struct written back).
+            if (store != null && bracket < 0) { field.SetValue(holder, store); return store; }
+            if (store != null) { ((IList)field.GetValue(holder))[int.Parse(step.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture)] = store; return store; }
+            object Blank(Type type, string called)
+            {
+                if (!typeof(ScriptableObject).IsAssignableFrom(type)) return typeof(Object).IsAssignableFrom(type) ? null : NewRow(type);
+                var made = ScriptableObject.CreateInstance(type);
+                made.name = called;
+                return made;
+            }
+            var value = field.GetValue(holder);
+            if (bracket < 0)
+            {
+                if (value == null || value is Object o && !o) field.SetValue(holder, value = Blank(field.FieldType, name));
+                return value;
+            }
+            int n = int.Parse(step.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+            if (field.FieldType.IsArray)
+            {
+                var element = field.FieldType.GetElementType();
+                var rows = value as Array ?? Array.CreateInstance(element, 0);
+                if (n >= rows.Length) { var grown = Array.CreateInstance(element, n + 1); rows.CopyTo(grown, 0); field.SetValue(holder, rows = grown); }
+                if (rows.GetValue(n) == null) rows.SetValue(Blank(element, name + n), n);
+                return rows.GetValue(n);
+            }
+            var list = (IList)(value ?? Activator.CreateInstance(field.FieldType));
+            field.SetValue(holder, list);
+            var type = field.FieldType.GetGenericArguments()[0];
+            while (list.Count <= n) list.Add(Blank(type, name + list.Count));
+            if (list[n] == null) list[n] = Blank(type, name + n);
+            return list[n];
         }
 
         // A new row, with the serialization defaults the Inspector gives it (an event, a list, a nested row).
