@@ -146,7 +146,7 @@ namespace Tests
 
             SignIn(run, User, Password);
 
-            Assert.Contains("text=\"This device could not be verified. Please try again.\"", run.Show("errorMessage"));
+            Assert.Contains("text=\"This account is in use on another device\"", run.Show("errorMessage")); // the API's reason
             Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
         }
 
@@ -454,11 +454,11 @@ namespace Tests
             Assert.False(PurchaseState.IsPurchased(SubjectId.Chemistry_HSC_1stPaper)); // the screen locks ended plans
         }
 
-        // The on-screen keyboard: its keys (as the scene holds them) type into the bound output; shift is one-shot.
+        // The on-screen keyboard: its keys (as the scene holds them) type at the caret of the focused field; shift is one-shot.
         [Fact]
         public void TheOnScreenKeyboardTypesShiftsOnceAndErases()
         {
-            var run = Run.Start();
+            var run = Run.Start("--add", "UnityEngine.EventSystems.EventSystem", "--add", "TMPro.TMP_InputField");
             var board = new GameObject("Keyboard");
             board.SetActive(false);
             var keyboard = board.AddComponent<OSKey.OSKeyController>();
@@ -473,13 +473,11 @@ namespace Tests
             Key("Key_I", KeyCode.I, 'i', 'I');
             Key("Key_Shift", KeyCode.LeftShift, '\0', '\0');
             Key("Key_Backspace", KeyCode.Backspace, '\0', '\0');
-            var output = new GameObject("Output", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-            keyboard.BindTextOutputs(richOutput: output);
             board.SetActive(true);
 
-            run.Input("click Key_Shift", "click Key_H", "click Key_I", "click Key_I", "click Key_Backspace", "click Key_I");
+            run.Input("click TMP_InputField", "click Key_Shift", "click Key_H", "click Key_I", "click Key_I", "click Key_Backspace", "click Key_I");
 
-            Assert.Equal("Hii", output.text);
+            Assert.Contains("[input \"Hii\"]", run.Show("TMP_InputField"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -1928,19 +1926,11 @@ namespace Tests
         [Fact]
         public void AClassCardOpensItsBooksAndEscapeGoesBack()
         {
-            var run = Run.Start("--add", "ClassMenuLoader", "--field", "ClassMenuLoader.classPanelTitle=Classes", "--field", "ClassMenuLoader.bookPanelTitle=Books");
-            var menu = run.Player.Added["ClassMenuLoader"];
-            var data = (AllClassesMenuDataSO)typeof(ClassMenuLoader).GetField("menuData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu);
-            var nine = ScriptableObject.CreateInstance<ClassSO>();
-            nine.classId = "class9";
-            foreach (var id in new[] { SubjectId.Physics_HSC_1stPaper, SubjectId.Biology_HSC_2ndPaper })
-            {
-                var book = ScriptableObject.CreateInstance<BookSO>();
-                book.subjectId = id;
-                nine.books.Add(book);
-            }
-            data.classes.Add(nine); // the menu asset's classes
-            var screen = Reopen(run, "ClassMenuLoader");
+            // The menu asset's class and its books, as the scene's asset holds them.
+            var run = Run.Start("--add", "ClassMenuLoader", "--field", "ClassMenuLoader.classPanelTitle=Classes", "--field", "ClassMenuLoader.bookPanelTitle=Books",
+                "--field", "ClassMenuLoader.menuData.classes[0].classId=class9", "--field", "ClassMenuLoader.menuData.classes[0].books[0].subjectId=Physics_HSC_1stPaper",
+                "--field", "ClassMenuLoader.menuData.classes[0].books[1].subjectId=Biology_HSC_2ndPaper");
+            var screen = run.Player.Added["ClassMenuLoader"].gameObject;
             Assert.Contains("Classes", run.Show(screen.name + "/panelTitle"));
 
             run.Input("click class9/button", "frames 30");
