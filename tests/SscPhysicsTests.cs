@@ -555,6 +555,10 @@ namespace Tests
             // One more, and centi (the 9th of the 14 "to" prefixes, after 3 units and 14 "from"): 6 km = 600,000 cm.
             run.Input("click \"Prefix Mode/Reading/Row/Button#3\"", "click \"Prefix Mode/Choices/Choice Buttons/Button#26\"", "frames 2");
             Assert.Contains("6 km = 6 × 10<sup>3</sup> m = <b>600,000 cm</b>", Plain(run.Show("Conversion/Result")));
+
+            // The gram button converts grams.
+            run.Input("click \"Prefix Mode/Choices/Choice Buttons/Button#2\"", "frames 2");
+            Assert.Contains("6 kg = 6 × 10<sup>3</sup> g = <b>600,000 cg</b>", Plain(run.Show("Conversion/Result")));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

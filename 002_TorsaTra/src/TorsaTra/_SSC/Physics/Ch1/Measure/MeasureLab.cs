@@ -202,7 +202,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         Ask _siAsk;
         QFlow _siQ;
 
-        static readonly string[] SiQtyUnit = { "m", "kg", "s", "m/s", "N", "J" };
+        static readonly string[] SiQtyUnit = { "m", "g", "s", "m/s", "N", "J" };
 
         // =========================== Magnifier ===========================
         RectTransform _magBox;
