@@ -73,7 +73,7 @@ namespace Tests
             // "হয়নি" (not right) for the explosive sign on petrol, "ঠিক" (right) for the flammable one.
             var wrong = Concept(5);
             wrong.Input("click \"Sign 1\"");
-            Assert.Contains("<b>nয়wb|</b>", wrong.Show("Note Card"));
+            Assert.Contains("<b>nqwb|</b>", wrong.Show("Note Card"));
 
             var right = Concept(5);
             right.Input("click \"Sign 2\"");
@@ -132,7 +132,7 @@ namespace Tests
             run.Input("click \"Mode Card#2\"");
 
             // "হিলিয়াম · ২টি ইলেকট্রন"
-            Assert.Contains("wnwjয়vg" + Latin + " · </font>2wU", run.Show("Badge"));
+            Assert.Contains("wnwjqvg" + Latin + " · </font>2wU", run.Show("Badge"));
             Assert.Equal(0, run.ScriptExceptions);
         }
             private static Run Elements(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.ElementSymbols.ElementsLab", part);
@@ -144,7 +144,7 @@ namespace Tests
             run.Input("click \"Substances/Button#4\"", "click \"Guess Buttons/Button#2\"", "click \"Actions/Button\"");
 
             // "উত্তরটি সঠিক হয়েছে!" (the answer is right)
-            Assert.Contains("mwVK" + Latin + " </font>n‡য়‡Q", run.Show("Note Card"));
+            Assert.Contains("mwVK" + Latin + " </font>n‡q‡Q", run.Show("Note Card"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
@@ -155,7 +155,7 @@ namespace Tests
             run.Input("click \"Substances/Button#4\"", "click \"Guess Buttons/Button\"", "click \"Actions/Button\"");
 
             // "উত্তরটি সঠিক হয়নি।" (the answer is not right)
-            Assert.Contains("mwVK" + Latin + " </font>nয়wb|", run.Show("Note Card"));
+            Assert.Contains("mwVK" + Latin + " </font>nqwb|", run.Show("Note Card"));
         }
 
         [Fact]
@@ -291,7 +291,7 @@ namespace Tests
 
             Assert.Contains("Mass Number text=\"" + Latin + "14</font>\"", run.Show("Notation"));
             // "(তেজস্ক্রিয়)" (radioactive), not an abundance in percent.
-            Assert.Contains("(</font>‡ZRw¯Œয়" + Latin + ")</font>", run.Show("Status"));
+            Assert.Contains("(</font>‡ZRw¯Œq" + Latin + ")</font>", run.Show("Status"));
         }
 
         [Fact]
@@ -376,7 +376,7 @@ namespace Tests
             run.Input("click \"Molecule Panel/Button\"", "click \"Atom H\"", "click \"Atom H\"", "click \"Atom H\"");
 
             // "অণু নয়" (not a molecule): the valences don't pair up.
-            Assert.Contains("  ·  3  ·  </font>AYy" + Latin + " </font>bয়", run.Show("Molecule Model/Formula"));
+            Assert.Contains("  ·  3  ·  </font>AYy" + Latin + " </font>bq", run.Show("Molecule Model/Formula"));
         }
 
             private static Run ElectronConfig(int part) => Lab("TorsaTra._SSC.Chemistry.Ch3.ElectronConfig.ElectronConfigLab", part);
@@ -459,7 +459,7 @@ namespace Tests
             run.Input("click \"Tab Card#2\"", "click \"Zone Buttons/Button\"");
 
             // "হয়নি, সঠিক উত্তর: থাইরয়েড (গলা)"
-            Assert.Contains("<b>nয়wb" + Latin + ", </font>mwVK", run.Show("Medical Panel/Note Card"));
+            Assert.Contains("<b>nqwb" + Latin + ", </font>mwVK", run.Show("Medical Panel/Note Card"));
         }
 
         [Fact]

@@ -2191,6 +2191,16 @@ namespace Tests
             Assert.Equal(0f, slots.rightArrow.GetComponent<UnityEngine.UI.Image>().color.a, 2);
         }
 
+        // A Bangla text is shown in the font's encoding: য় and ড় (typed with a nukta) are one letter each.
+        [Fact]
+        public void ABanglaTextIsShownInItsFontsEncoding()
+        {
+            Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", "Utilities.TextRenderSystem.MultiLangTextAdapterAttachment@TextMeshProUGUI",
+                "--field", "MultiLangTextAdapterAttachment._unicodeSource=তপু রায় পড়ুন");
+            string shown = GameObject.Find("TextMeshProUGUI").GetComponent<TMPro.TMP_Text>().text;
+            Assert.Equal("Zcy ivq co–b", System.Text.RegularExpressions.Regex.Replace(shown, "</?font[^>]*>", ""));
+        }
+
         // A HUD caption shows its key's line from the registered table in English, and its Bangla source otherwise;
         // the table is in use while its registrar is.
         [Fact]

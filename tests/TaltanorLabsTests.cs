@@ -226,7 +226,7 @@ namespace Tests
                 "--add", Chem + "Ch4.Periodic.TableLab", "--field", "TableLab.part=8");
             // The first mystery is sodium; potassium is in period 4.
             run.Input("frames 3", "click \"Tile K\"", "frames 1");
-            Assert.Contains("(K)</b>: ch©vয় 4, MÖæc 1", Plain(run.Show("Detective Panel/Note Card")));
+            Assert.Contains("(K)</b>: ch©vq 4, MÖæc 1", Plain(run.Show("Detective Panel/Note Card")));
 
             run.Input("click \"Tile Na\"", "frames 1");
             Assert.Contains("(Na), +3 Zviv", Plain(run.Show("Detective Panel/Note Card")));
@@ -259,7 +259,7 @@ namespace Tests
 
             // Sodium has one electron to give.
             run.Input("click \"Ask Card/Options/Button\"", "click \"Action Bar/Button\"", "frames 90", "click \"Action Bar/Button\"", "frames 1");
-            Assert.Contains("Na-Gi ‡`Iয়vi g‡Zv Avi B‡jKUªb ‡bB", Plain(run.Show("Redox Panel/Note Card")));
+            Assert.Contains("Na-Gi ‡`Iqvi g‡Zv Avi B‡jKUªb ‡bB", Plain(run.Show("Redox Panel/Note Card")));
         }
 
         [Fact]

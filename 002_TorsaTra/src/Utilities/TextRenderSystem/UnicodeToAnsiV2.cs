@@ -119,7 +119,7 @@ namespace Utilities.TextRenderSystem
             {"র্ষ", "l©"},
             {"র্স", "m©"},
             {"র্হ", "n©"},
-            {"র্য়", "q©"}, // র + hasanta + য়
+            {"র্\u09DF", "q©"}, // র + hasanta + য়
 
             // Explicit pattern: র + ZWJ + hasanta + য → ra + ya-phala
             {"র\u200D্য", "i¨"},
@@ -268,8 +268,8 @@ namespace Utilities.TextRenderSystem
             // --- Matra conjunct ligatures (consonant + matra together) ---
             {"রু", "iæ"},  // ra + u sign ligature
             {"রূ", "iƒ"},  // ra + uu sign ligature
-            {"ড়ু", "o–"},
-            {"ঢ়ু", "p–"},
+            {"\u09DCু", "o–"},
+            {"\u09DDু", "p–"},
 
             {"ল্ক", "é"},
             {"ল্গ", "ê"},
@@ -370,9 +370,9 @@ namespace Utilities.TextRenderSystem
             {"ষ", "l"},    // SSHA
             {"স", "m"},    // SA
             {"হ", "n"},    // HA
-            {"ড়", "o"},   // RRA
-            {"ঢ়", "p"},   // RHA
-            {"য়", "q"},   // YYA
+            {"\u09DC", "o"},   // RRA
+            {"\u09DD", "p"},   // RHA
+            {"\u09DF", "q"},   // YYA
             {"ৎ", "r"},    // KHANDA TA
             // Digits
             {"০", "0"}, {"১", "1"}, {"২", "2"}, {"৩", "3"}, {"৪", "4"},
