@@ -315,12 +315,16 @@ namespace Tests
         {
             var run = Lab(Acid, 1);
 
-            run.Input("click \"Action Bar/Button\"", "frames 140");
+            run.Input("click \"pH Ask/Options/Button\"", "click \"Action Bar/Button\"", "frames 140");
             Assert.StartsWith("Reading text=\"1.00\"", Plain(run.Show("Reading")));
             Assert.Equal("Cell text=\"1.00\"", Cells(run.Show("Readings"))[4 + 2]);
 
-            run.Input("click \"Choice Buttons/Button#3\"", "frames 5", "click \"Action Bar/Button\"", "frames 140");
+            // Diluted and measured again, HCl answers question 1; NaOH, the same way, answers question 2.
+            run.Input("click \"Action Bar/Button#3\"", "frames 300", "click \"Action Bar/Button\"", "frames 140", "frames 240");
+            run.Input("click \"pH Ask/Options/Button\"", "click \"Choice Buttons/Button#3\"", "frames 5", "click \"Action Bar/Button\"", "frames 140");
             Assert.StartsWith("Reading text=\"13.00\"", Plain(run.Show("Reading")));
+            run.Input("click \"Action Bar/Button#3\"", "frames 300", "click \"Action Bar/Button\"", "frames 140", "frames 240");
+            Assert.Contains(" · 3/3", Plain(run.Show("pH Ask/Eyebrow")));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

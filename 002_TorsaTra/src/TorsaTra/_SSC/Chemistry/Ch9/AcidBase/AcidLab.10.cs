@@ -281,7 +281,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     o = new[] { "কমে ৭-এর দিকে", "বেড়ে ১৪-এর দিকে", "একই থাকবে" },
                     c = 0,
                     how = "লঘু NaOH বেছে মাপুন, লঘু করে আবার মাপুন।",
-                    chk = () => _phS == 7 && _phN >= 1 && _phMeasured && _phAnim == 0,
+                    chk = () => _phS == 2 && _phN >= 1 && _phMeasured && _phAnim == 0,
                     dock = () => new[] { _phMeasured ? _phDilute : _phMeasure },
                     panel = () => new[] { _phBox },
                     ex = "ক্ষার পাতলা হলে [OH<sup>−</sup>] কমে, তাই pH ১২ থেকে ১১, ১০ এভাবে ৭-এর দিকে নামে।"
