@@ -230,7 +230,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EnergyUseFuelWithLittleAirBurnsIncompletelyToCarbonMonoxide()
+        public void EnergyUseFuelWithLittleAirGivesCarbonMonoxideAndCoalAnswersTheSmokeQuestions()
         {
             var run = EnergyUsePart(2);
 
@@ -239,6 +239,13 @@ namespace Tests
             Assert.Contains("2CO + 4H<sub>2</sub>O", run.Show("Tip"));
             run.Input("set \"Air Input/Slider\" 90", "frames 20");
             Assert.DoesNotContain("2CO", run.Show("Tip"));
+
+            // Question 1 is answered with the air shut; 2 and 3 ask for coal, the third fuel, where their hint points.
+            run.Input("click \"Ask Card/Options/Button\"", "set \"Air Input/Slider\" 10", "frames 2", "set \"Air Input/Slider\" 90", "frames 240");
+            run.Input("click \"Ask Card/Options/Button#3\"", "click \"Choice Buttons/Button#3\"", "frames 150");
+            Assert.Contains("SO<sub>2</sub>, NO<sub>x</sub>", run.Show("Notebook"));
+            run.Input("frames 240", "click \"Ask Card/Options/Button\"", "click \"Action Bar/Button#3\"", "frames 300");
+            Assert.Contains(" · 4/4", Regex.Replace(run.Show("Ask Card/Eyebrow"), "<[^>]*>", ""));
         }
 
         [Fact]
