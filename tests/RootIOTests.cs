@@ -437,6 +437,9 @@ namespace Tests
             Assert.Contains("text=\"Calculated a: 5.09 m/s²\"", run.Show("feedbackText"));
             Assert.Contains("Kinetic Friction (fk): 49.05 N", run.Show("frictionStatsText"));
             Assert.Contains("labelTemplateY(Clone) text=\"31\"", run.Show("graphContainer"));
+            // An emptied mass field keeps its 10 kg, as its own handler does.
+            run.Input("type inputMass", "click simulateButton", "frames 30");
+            Assert.Contains("text=\"Calculated a: 5.09 m/s²\"", run.Show("feedbackText"));
 
             // Back from that acceleration the coefficient is 0.5 again; a steep, strong pull lifts the block off the floor.
             run.Input("set problemMode 3", "set sliderAccel 5.095");

@@ -347,11 +347,11 @@ public class KineticFrictionSim : MonoBehaviour
 
     private void ParseInputs()
     {
-        if (inputMass.interactable) float.TryParse(inputMass.text, out _m);
-        if (inputForce.interactable) float.TryParse(inputForce.text, out _F);
-        if (inputAccel.interactable) float.TryParse(inputAccel.text, out _a);
-        if (inputMuK.interactable) float.TryParse(inputMuK.text, out _muK);
-        if (inputAngle.interactable) float.TryParse(inputAngle.text, out _theta);
+        if (inputMass.interactable && float.TryParse(inputMass.text, out float m)) _m = m;
+        if (inputForce.interactable && float.TryParse(inputForce.text, out float f)) _F = f;
+        if (inputAccel.interactable && float.TryParse(inputAccel.text, out float a)) _a = a;
+        if (inputMuK.interactable && float.TryParse(inputMuK.text, out float muK)) _muK = muK;
+        if (inputAngle.interactable && float.TryParse(inputAngle.text, out float theta)) _theta = theta;
     }
 
     // ==========================================
