@@ -602,6 +602,8 @@ namespace Tests
             var run = Run.Start("--add", "ActivateAfterDateTimeAP", "--field", "ActivateAfterDateTimeAP.tryUseInternetTime=false",
                 "--field", "ActivateAfterDateTimeAP.targetDateTime=1 March 2026");
             Assert.Contains("Invalid targetDateTime", run.Output);
+            run.Input("frames 2");   // the object stays hidden
+            Assert.DoesNotContain("objectToActivate", run.Show("ActivateAfterDateTimeAP"));
             Assert.Equal(1, run.ScriptExceptions);
         }
 

@@ -60,14 +60,14 @@ public class ActivateAfterDateTimeAP : MonoBehaviour
         if (objectToActivate != null)
             objectToActivate.SetActive(false);
 
-        // A malformed target throws here, and since Awake fails, Start and the loop never run and
-        // the object stays hidden.
+        // A malformed target throws here and leaves _target unset (its kind Unspecified). Start
+        // still runs, as in Unity, but starts no loop, so the object stays hidden.
         _target = ParseTargetOrThrow();
     }
 
     void Start()
     {
-        StartCoroutine(MainLoop());
+        if (_target.Kind != DateTimeKind.Unspecified) StartCoroutine(MainLoop());
     }
 
     IEnumerator MainLoop()
