@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -56,6 +57,7 @@ namespace Player
         public void Start(params string[] args)
         {
             Engine.Reset();
+            Wiring.Clear();
             Engine.Output = _out.WriteLine;
             Engine.ExceptionReported = ex => _out.WriteLine("[Exception] " + ex);
             string scene = null;
@@ -87,6 +89,7 @@ namespace Player
                 Engine.RunInitializeHooks(Scripts, stage);
             Engine.LoadScene(scene ?? "Scene");
             foreach (var type in adds) Add(type, fields);
+            Wire();
             Engine.RunInitializeHooks(Scripts, RuntimeInitializeLoadType.AfterSceneLoad);
             Engine.Step(1);
         }
@@ -139,7 +142,7 @@ namespace Player
                         else path = path.Substring(d + 1);
                     }
                     int bracket = path == null ? -1 : path.IndexOf('[');
-                    var row = path == null ? null : Serializer.SerializedFields(holder.GetType()).FirstOrDefault(x => x.Name == (bracket < 0 ? path : path.Substring(0, bracket)));
+                    var row = path == null ? null : Member(holder, bracket < 0 ? path : path.Substring(0, bracket));
                     if (row != null && bracket < 0 && holder == component && typeof(Object).IsAssignableFrom(row.FieldType)) { settings.Add((row, f.Substring(dot + 1, eq - dot - 1), f.Substring(eq + 1))); continue; }
                     if (row == null || (target = row.GetValue(holder)) == null) continue;
                     if (bracket >= 0 && target is Array rows)
@@ -175,7 +178,8 @@ namespace Player
                 if (field == null && target == component && f.Substring(dot + 1, eq - dot - 1) == "tag") { go.tag = f.Substring(eq + 1); continue; }
                 if (field == null && target == component && f.Substring(dot + 1, eq - dot - 1) == "position") { go.transform.position = (Vector3)Parse(f.Substring(eq + 1), typeof(Vector3), go); continue; }
                 // An engine component's setting that Unity serializes behind a property (a filter's mesh): set through it.
-                if (field == null && target == component && type.Assembly == typeof(Engine).Assembly && type.GetProperty(f.Substring(dot + 1, eq - dot - 1)) is PropertyInfo setting && setting.CanWrite)
+                if (field == null && target == component && (type.Assembly == typeof(Engine).Assembly || IsEvent(type.GetProperty(f.Substring(dot + 1, eq - dot - 1))?.PropertyType))
+                    && type.GetProperty(f.Substring(dot + 1, eq - dot - 1)) is PropertyInfo setting && setting.CanWrite)
                 { setting.SetValue(component, Parse(f.Substring(eq + 1), setting.PropertyType, go)); continue; }
                 field = field ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 // "null": the scene's slot is left empty, so no blank fills it.
@@ -199,6 +203,42 @@ namespace Player
             }
             if (prefab == null) go.SetActive(true);
             return component;
+        }
+
+        // A serialized field by name, or the one behind a property of that name (an EventTrigger's triggers).
+        private static FieldInfo Member(object holder, string name)
+        {
+            var fields = Serializer.SerializedFields(holder.GetType()).ToList();
+            return fields.FirstOrDefault(x => x.Name == name)
+                ?? (holder.GetType().GetProperty(name)?.GetValue(holder) is object value ? fields.FirstOrDefault(x => ReferenceEquals(x.GetValue(holder), value)) : null);
+        }
+
+        private static bool IsEvent(Type type) => type != null && typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type);
+
+        // An event's persistent listeners, as the scene wires them: the targets are found once every component stands.
+        private static readonly List<Action> Wiring = new List<Action>();
+        private static void Wire()
+        {
+            var wiring = Wiring.ToList();
+            Wiring.Clear();
+            foreach (var wire in wiring) wire();
+        }
+
+        // TARGETTYPE.Method, TARGETTYPE@NAME.Method or TARGETTYPE.Method(ARG): the component of that type on the
+        // event's own object, on the object NAME or else in the scene; a method with no parameters is called as it
+        // is, one with ARG with that fixed argument, and one without with the event's own arguments (dynamic).
+        private static void Wire(UnityEngine.Events.UnityEventBase events, string target, string method, string argument, GameObject owner)
+        {
+            int at = target.IndexOf('@');
+            string typeName = at < 0 ? target : target.Substring(0, at);
+            var type = typeName == "GameObject" ? typeof(GameObject) : FindType(typeName);
+            var go = at < 0 ? owner : FindOrMake(target.Substring(at + 1));
+            var found = type == typeof(GameObject) ? (Object)go : go.GetComponent(type) ?? (at < 0 ? Object.FindObjectOfType(type, true) : null);
+            if (found == null) throw new ArgumentException($"no {typeName} for the listener {target}.{method}");
+            var methods = found.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == method).ToList();
+            var fixedOne = methods.FirstOrDefault(m => m.GetParameters().Length == (argument == null ? 0 : 1));
+            if (fixedOne == null && (argument != null || methods.Count == 0)) throw new ArgumentException($"no method {method} on {found.GetType().Name}");
+            Engine.AddPersistentListener(events, found, method, fixedOne == null || argument == null ? null : Parse(argument, fixedOne.GetParameters()[0].ParameterType, go), fixedOne == null);
         }
 
         // A new row, with the serialization defaults the Inspector gives it (an event, a list, a nested row).
@@ -276,7 +316,7 @@ namespace Player
         private Object BlankPrefab(string path, Type type, List<string> fields)
         {
             string name = path.Substring(path.LastIndexOf('/') + 1);
-            if (type != typeof(GameObject)) return Concrete(type) is Type concrete ? Add(concrete.FullName, fields, name) : null;
+            if (type != typeof(GameObject)) { var made = Concrete(type) is Type concrete ? Add(concrete.FullName, fields, name) : null; Wire(); return made; }
             var go = new GameObject(name);
             go.SetActive(false);
             return go;
@@ -320,6 +360,14 @@ namespace Player
                 foreach (var item in items) list.Add(item);
                 return list;
             }
+            // An event's wiring: persistent listeners, comma-separated.
+            if (IsEvent(type))
+            {
+                var events = (UnityEngine.Events.UnityEventBase)Activator.CreateInstance(type);
+                foreach (Match m in Regex.Matches(text, @"\s*([^,(]+)\.([^.,(]+)(?:\(([^)]*)\))?\s*(?:,|$)"))
+                    Wiring.Add(() => Wire(events, m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Success ? m.Groups[3].Value : null, owner));
+                return events;
+            }
             // A text asset of the project: the file of that name, its text as the scene's asset holds it.
             if (type == typeof(TextAsset) && File.Exists(text)) return new TextAsset(File.ReadAllText(text)) { name = System.IO.Path.GetFileNameWithoutExtension(text) };
             if (typeof(Object).IsAssignableFrom(type))
@@ -354,6 +402,7 @@ namespace Player
                     case "click": if (ViewElement(words[1]) is UIE.VisualElement element) ClickElement(element); else Click(Find(words[1])); break;
                     case "drag": Drag(Find(words[1]), Float(words[2]), Float(words[3]), words.Count > 4 ? int.Parse(words[4], CultureInfo.InvariantCulture) : -1); break;
                     case "hover": Hover(Find(words[1])); break;
+                    case "hold": Hold(Find(words[1]), Float(words[2])); break;
                     case "type": TypeInto(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "set": if (ViewElement(words[1]) is UIE.VisualElement control) SetElement(control, string.Join(" ", words.Skip(2))); else Set(Find(words[1]), string.Join(" ", words.Skip(2))); break;
                     case "key": Engine.PressKey(Key(words[1])); break;
@@ -543,7 +592,31 @@ namespace Player
             else { legacy.ActivateInputField(); legacy.text = text; legacy.OnSubmit(data); }
         }
 
+        // Pressed for a time, as a person's press-and-hold: pointer down, frames with the button held, pointer up
+        // (and the click that a release over the object gives).
+        private static void Hold(GameObject target, float seconds)
+        {
+            var data = Pointer(target);
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler) ?? throw new PlayerInputException(target.name + " takes no press");
+            data.eligibleForClick = true;
+            InputState.Hold(KeyCode.Mouse0);
+            Engine.Step(Mathf.RoundToInt(seconds / Engine.FrameTime));
+            InputState.Release(KeyCode.Mouse0);
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(ExecuteEvents.GetEventHandler<IPointerClickHandler>(target), data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // As a person's pointer changes a control: pressed and selected around the change, then released.
         private static void Set(GameObject target, string value)
+        {
+            var data = Pointer(target);
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target, data);
+            try { Change(target, value); }
+            finally { ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler); }
+        }
+
+        private static void Change(GameObject target, string value)
         {
             if (target.GetComponent<Slider>() is Slider slider) slider.value = Float(value);
             else if (target.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = bool.Parse(value);

@@ -519,24 +519,24 @@ namespace Tests
         public void BinaryCalculatorAddsAndSubtractsBitByBit()
         {
             const string type = "Phys.HSC_Part2.CH10.BinaryAdditionVisualizer";
-            var run = Run.Start("--add", type, "--add", "TMPro.TextMeshProUGUI@BitCellPrefab");
-            var calculator = (Phys.HSC_Part2.CH10.BinaryAdditionVisualizer)run.Player.Added[type];
+            var run = Run.Start("--add", type, "--add", "TMPro.TextMeshProUGUI@BitCellPrefab",
+                "--add", "Button@AddButton", "--field", "Button@AddButton.onClick=" + type + ".OnAddPressed",
+                "--add", "Button@SubtractButton", "--field", "Button@SubtractButton.onClick=" + type + ".OnSubtractPressed");
             // Typing keeps only the binary digits.
             run.Input("type InputA 1a01x1", "type InputB 111");
             Assert.Contains("[input \"1011\"]", run.Show("InputA"));
 
-            calculator.OnAddPressed();
+            run.Input("click AddButton");
             Assert.Contains("text=\"10010\"", run.Show("BinaryResult"));
             Assert.Contains("text=\"18  (11 + 7)\"", run.Show("DecimalResult"));
             Assert.Equal(5, UnityPlayer.Find("CarryRow").transform.childCount);
 
-            calculator.OnSubtractPressed();
-            run.Input("frames 1");
+            run.Input("click SubtractButton", "frames 1");
             Assert.Contains("text=\"100\"", run.Show("BinaryResult"));
             Assert.Equal(4, UnityPlayer.Find("ResultRow").transform.childCount);
 
             run.Input("type InputB 1111");
-            calculator.OnSubtractPressed();
+            run.Input("click SubtractButton");
             Assert.Contains("text=\"-100\"", run.Show("BinaryResult"));
             Assert.Contains("text=\"-4  (11 - 15)\"", run.Show("DecimalResult"));
             Assert.Equal(0, run.ScriptExceptions);

@@ -168,22 +168,21 @@ namespace Tests
         public void SignUpMakesAnAccountThatThenSignsIn()
         {
             var api = StartApi();
-            var run = Run.Start("--add", "SignUpManager");
-            var signUp = (SignUpManager)run.Player.Added["SignUpManager"];
-            signUp.userTypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "Select", "Student", "Teacher" });
+            var run = Run.Start("--add", "SignUpManager", "--field", "SignUpManager.userTypeDropdown.options=Select,Student,Teacher",
+                "--add", "Button@Register", "--field", "Button@Register.onClick=SignUpManager.Register");
             run.Input("type fullNameInput Rafi Ahmed", "type phoneInput 01812345678", "type emailInput rafi@example.com",
                 "set userTypeDropdown Student", "type passwordInput pw-1", "type confirmPasswordInput pw-2");
 
-            signUp.Register(); // the Register button's onClick
+            run.Input("click Register");
             Assert.Contains("text=\"Passwords do not match\"", run.Show("messageText"));
 
             run.Input("type confirmPasswordInput pw-1");
-            signUp.Register();
+            run.Input("click Register");
             for (int i = 0; i < 40 && !run.Show("messageText").Contains("successful"); i++) run.Input("frames 3");
             Assert.Contains("text=\"Registration successful!\"", run.Show("messageText"));
             Assert.Equal("Rafi Ahmed", api.Find("01812345678").NickName);
 
-            signUp.Register(); // the same number again
+            run.Input("click Register"); // the same number again
             for (int i = 0; i < 40 && !run.Show("messageText").Contains("exist"); i++) run.Input("frames 3");
             Assert.Contains("text=\"User already exists\"", run.Show("messageText"));
 
@@ -751,10 +750,10 @@ namespace Tests
 
                 run.Input("click CensorUI", "frames 2");
                 Assert.True(Censor.CensorSystem.IsOn);
-                ((Censor.CensorToggleTab)run.Player.Added["Censor.CensorToggleTab@CensorUI"]).OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
-                run.Input("frames 20");
-                Assert.Contains(">Keep holding<", run.Show("hint"));
-                run.Input("frames 50");
+                run.Input("hold CensorUI 0.5"); // let go too early
+                Assert.True(Censor.CensorSystem.IsOn);
+                Assert.Contains(">Hold to uncover<", run.Show("hint"));
+                run.Input("hold CensorUI 1.2");
                 Assert.False(Censor.CensorSystem.IsOn);
                 Assert.False(band.enabled);
                 Assert.Contains(">Uncovered<", run.Show("title"));
@@ -1108,11 +1107,12 @@ namespace Tests
         }
 
         // A chapter's help button plays its rule's tour deck in the tour overlay: the first step explains, Next moves the
-        // spotlight onto the control that the second step names (a GuideTarget's id); a kind with no rule shows nothing.
+        // spotlight onto the control that the second step names (a GuideTarget's id), and using that control ends the
+        // tour; a kind with no rule shows nothing.
         [Fact]
         public void AChapterGuideIsATourAndAKindWithNoRuleShowsNothing()
         {
-            Run Chapter(string kind) => Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
+            Run Chapter(string kind) => Run.Start("--add", "EventSystem", "--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
                 "--field", "Guides.GuideHost.autoShowDelay=100", "--add", "GuideHost/UnityEngine.UI.Button",
                 "--add", "Guides.GuideButton@Button", "--field", "Guides.GuideButton@Button.kind=" + kind,
                 "--add", "UnityEngine.UI.Slider", "--add", "Guides.GuideTarget@Slider", "--field", "Guides.GuideTarget@Slider.targetId=Input Slider");
@@ -1124,6 +1124,8 @@ namespace Tests
             string step = run.Show("GuideTour(Clone)");
             Assert.Contains("bodyLabel text=\"guide.chapter.slider\"", step);
             Assert.Contains("  ring pos=", step); // the spotlight's ring, off on the first step
+            run.Input("set Slider 0.5", "frames 60"); // the person uses the target control: the last step is done
+            Assert.DoesNotContain("GuideTour(Clone)", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
             Assert.Contains("[GuideHost] Nothing to show for Chapter/Buy in 'Scene'", Chapter("Buy").Input("click Button"));
         }

@@ -97,6 +97,11 @@ namespace UnityStandIn
         /// <summary>Holds a key down for the next frame (for Input and the Input System).</summary>
         public static void PressKey(KeyCode key) => InputState.Press(key);
 
+        /// <summary>Adds a persistent listener to an event, as a scene file holds it: the target's public method,
+        /// called with its fixed argument (none for a method with no parameters) or, if dynamic, the event's own.</summary>
+        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase e, Object target, string method, object argument = null, bool dynamic = false) =>
+            e.AddPersistent(target, method, argument, dynamic);
+
         /// <summary>Loads a scene by name now, as the player loads its first scene.</summary>
         public static Scene LoadScene(string name) => SceneManager.Load(name, SceneManager.BuildScenes.IndexOf(name), LoadSceneMode.Single);
 

@@ -94,7 +94,10 @@ namespace UnityStandIn
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out var mapped) ? mapped : o;
                 case string _: return v;
-                case UnityEventBase _: return New(v.GetType());
+                case UnityEventBase e:
+                    var events = (UnityEventBase)New(v.GetType());
+                    e.CopyPersistentTo(events, o => o != null && map.TryGetValue(o, out var m) ? m : o);
+                    return events;
                 case Delegate _: return null;
                 case Array a:
                     var copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
