@@ -238,7 +238,7 @@ namespace Player
             var methods = found.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == method).ToList();
             var fixedOne = methods.FirstOrDefault(m => m.GetParameters().Length == (argument == null ? 0 : 1));
             if (fixedOne == null && (argument != null || methods.Count == 0)) throw new ArgumentException($"no method {method} on {found.GetType().Name}");
-            Engine.AddPersistentListener(events, found, method, fixedOne == null || argument == null ? null : Parse(argument, fixedOne.GetParameters()[0].ParameterType, go), fixedOne == null);
+            Engine.AddPersistentListener(events, found, method, fixedOne == null || argument == null ? null : Parse(argument, fixedOne.GetParameters()[0].ParameterType, (found as Component)?.gameObject ?? go), fixedOne == null);
         }
 
         // A new row, with the serialization defaults the Inspector gives it (an event, a list, a nested row).

@@ -877,9 +877,9 @@ namespace Tests
         {
             var run = Run.Start("--add", "Chemistry.ElementProperties@prefab", "--add", "Chemistry.periodicData@prefab", "--field", "periodicData.properties=null",
                 "--add", "Chemistry.SliderGen", "--field", "SliderGen.periodicDataPrefab=prefab", "--add", "Chemistry.setValuesForSliderGen",
-                "--field", "setValuesForSliderGen.SliderGen=SliderGen", "--field", "setValuesForSliderGen.values=8,16");
-            // The section button of its scene.
-            Added<Chemistry.setValuesForSliderGen>(run, "Chemistry.setValuesForSliderGen").setValues();
+                "--field", "setValuesForSliderGen.SliderGen=SliderGen", "--field", "setValuesForSliderGen.values=8,16",
+                "--add", "Button@SectionButton", "--field", "Button@SectionButton.onClick=Chemistry.setValuesForSliderGen.setValues"); // its scene's section button
+            run.Input("click SectionButton");
             run.Input(Frames(40));
 
             var made = UnityEngine.GameObject.Find("SliderGen").GetComponentsInChildren<Chemistry.ElementProperties>();

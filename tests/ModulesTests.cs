@@ -2035,22 +2035,20 @@ namespace Tests
         [Fact]
         public void SceneNavigatorIgnoresAnEmptySceneNameAndLoadsOrReloadsANamedScene()
         {
-            // The scene's buttons call these through their persistent OnClick wiring, which no file holds: called as a button would.
-            var run = Run.Start("--scene", "DalnoTo_Menu", "--add", "DalnoTo.SceneNavigator");
-            var navigator = (DalnoTo.SceneNavigator)run.Player.Added["DalnoTo.SceneNavigator"];
-            navigator.LoadScene("");
-            run.Input("frames 1");
+            // The scene's buttons call these through their persistent OnClick wiring, given as the scene holds it.
+            var run = Run.Start("--scene", "DalnoTo_Menu", "--add", "DalnoTo.SceneNavigator",
+                "--add", "Button@EmptyButton", "--field", "Button@EmptyButton.onClick=DalnoTo.SceneNavigator.LoadScene()",
+                "--add", "Button@ReloadButton", "--field", "Button@ReloadButton.onClick=DalnoTo.SceneNavigator.ReloadCurrent");
+            run.Input("click EmptyButton", "frames 1");
             Assert.Equal("DalnoTo_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Contains("SceneNavigator", run.Show());
 
-            navigator.ReloadCurrent();
-            run.Input("frames 1");
+            run.Input("click ReloadButton", "frames 1");
             Assert.Equal("DalnoTo_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.DoesNotContain("SceneNavigator", run.Show());
 
-            run = Run.Start("--add", "DalnoTo.SceneNavigator");
-            ((DalnoTo.SceneNavigator)run.Player.Added["DalnoTo.SceneNavigator"]).LoadScene("Diffusion3D");
-            run.Input("frames 1");
+            run = Run.Start("--add", "DalnoTo.SceneNavigator", "--add", "Button@LabButton", "--field", "Button@LabButton.onClick=DalnoTo.SceneNavigator.LoadScene(Diffusion3D)");
+            run.Input("click LabButton", "frames 1");
             Assert.Equal("Diffusion3D", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(0, run.ScriptExceptions);
         }

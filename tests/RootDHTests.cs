@@ -936,23 +936,20 @@ namespace Tests
         [Fact]
         public void DiffusionButtonsAddGasOnItsSideWithinTheLabsLimits()
         {
-            var run = Run.Start("--add", "UnityEngine.Rigidbody2D@blueGas", "--add", "UnityEngine.CircleCollider2D@blueGas", "--add", "GasItem@blueGas",
-                "--add", "DiffusionController", "--field", "DiffusionController.blueGasItem=blueGas");
-            var lab = Added<DiffusionController>(run);
             // The lab's buttons, as the scene wires them: 150 and 50 fit the box's 200, 1 more does not.
-            lab.IncreaseBlueParticle(150);
-            lab.IncreaseBlueParticle(50);
-            lab.IncreaseBlueParticle(1);
-            run.Input("frames 1");
+            var calls = new[] { "IncreaseBlueParticle(150)", "IncreaseBlueParticle(50)", "IncreaseBlueParticle(1)", "UpdateBlueParticleTemperature(200)",
+                "UpdateBlueParticleTemperature(10)", "UpdateBlueParticleMass(4)", "UpdateBlueParticleMass(1)" };
+            var run = Run.Start(new[] { "--add", "UnityEngine.Rigidbody2D@blueGas", "--add", "UnityEngine.CircleCollider2D@blueGas", "--add", "GasItem@blueGas",
+                "--add", "DiffusionController", "--field", "DiffusionController.blueGasItem=blueGas" }
+                .Concat(calls.SelectMany((c, i) => new[] { "--add", "Button@button" + i, "--field", $"Button@button{i}.onClick=DiffusionController.{c}" })).ToArray());
+            var lab = Added<DiffusionController>(run);
+            run.Input("click button0", "click button1", "click button2", "frames 1");
             var clones = Object.FindObjectsOfType<GasItem>().Where(g => g.name == "blueGas(Clone)").ToList();
             Assert.Equal(200, clones.Count);
             Assert.All(clones, g => Assert.InRange(g.transform.position.x, -9f, -1f));
             Assert.Equal(0.025f, clones[0].transform.localScale.x, 4);
             // Temperature and mass stay inside 50..500 K and 4..32.
-            lab.UpdateBlueParticleTemperature(200);
-            lab.UpdateBlueParticleTemperature(10);
-            lab.UpdateBlueParticleMass(4);
-            lab.UpdateBlueParticleMass(1);
+            run.Input("click button3", "click button4", "click button5", "click button6");
             Assert.Equal(500, lab.blueParticleTemperature);
             Assert.Equal(32, lab.blueParticleMass);
             Assert.Equal(0, run.ScriptExceptions);

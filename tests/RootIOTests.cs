@@ -64,10 +64,16 @@ namespace Tests
         [Fact]
         public void LiquidPressureSim1SolvesWhenTheSlidersMove()
         {
-            var run = Run.Start("--add", "LiquidPressureSim1");
+            var run = Run.Start("--add", "LiquidPressureSim1", "--add", "EventTrigger@btnDrain",
+                "--field", "EventTrigger@btnDrain.triggers[0].eventID=PointerDown", "--field", "EventTrigger@btnDrain.triggers[0].callback=LiquidPressureSim1.OnDrainPointerDown",
+                "--field", "EventTrigger@btnDrain.triggers[1].eventID=PointerUp", "--field", "EventTrigger@btnDrain.triggers[1].callback=LiquidPressureSim1.OnDrainPointerUp");
             run.Input("set sliderDensity 1200", "set sliderLiquidHeight 2");
             Assert.Contains("text=\"Pressure = 23544 Pa\"", run.Show("resultText"));
             Assert.Contains("Density: 1200 | Height: 2.00m", run.Show("statsText"));
+
+            // Holding the drain button half a second lowers the liquid 0.4 m, at 0.8 m/s.
+            run.Input("hold btnDrain 0.5");
+            Assert.Contains("text=\"Pressure = 18835 Pa\"", run.Show("resultText"));
 
             // A typed height past the 3 m jar fills it to the brim.
             run.Input("type inputLiquidHeight 7");

@@ -2044,14 +2044,14 @@ namespace Tests
             [Fact]
         public void TimelineControllerShowsItsIndicatorFromTheDelayedPlayUntilTheTimelineStops()
         {
-            var run = Run.Start("--add", "PlayableDirectorController", "--field", "PlayableDirectorController.delay=0.5");
+            var run = Run.Start("--add", "PlayableDirectorController", "--field", "PlayableDirectorController.delay=0.5",
+                "--add", "Button@PlayButton", "--field", "Button@PlayButton.onClick=PlayableDirectorController.TriggerPlayback");
             var controller = (PlayableDirectorController)run.Player.Added["PlayableDirectorController"];
             var director = controller.playableDirector;
             run.Input("frames 1");
             Assert.False(controller.playIndicator.activeSelf);
             // The scene's play button; the timeline starts half a second later.
-            controller.TriggerPlayback();
-            run.Input("frames 20");
+            run.Input("click PlayButton", "frames 19");
             Assert.Equal(UnityEngine.Playables.PlayState.Paused, director.state);
             run.Input("frames 15");
             Assert.Equal(UnityEngine.Playables.PlayState.Playing, director.state);
@@ -2094,15 +2094,14 @@ namespace Tests
                 "--add", "RadioactiveRay@Templates/gammaRay", "--field", "RadioactiveRay@Templates/gammaRay.rayType=Gamma",
                 "--add", "GenericGameObjectPool@alphaPool", "--field", "GenericGameObjectPool@alphaPool.prefab=alphaRay",
                 "--add", "GenericGameObjectPool@gammaPool", "--field", "GenericGameObjectPool@gammaPool.prefab=gammaRay",
-                "--add", "TypesOfRadioActiveRay", "--field", "TypesOfRadioActiveRay.alphaPool=alphaPool", "--field", "TypesOfRadioActiveRay.gammaPool=gammaPool");
+                "--add", "TypesOfRadioActiveRay", "--field", "TypesOfRadioActiveRay.alphaPool=alphaPool", "--field", "TypesOfRadioActiveRay.gammaPool=gammaPool",
+                "--add", "Button@AlphaButton", "--field", "Button@AlphaButton.onClick=TypesOfRadioActiveRay.AlphaDecay",
+                "--add", "Button@GammaButton", "--field", "Button@GammaButton.onClick=TypesOfRadioActiveRay.GammaDecay");
             GameObject.Find("Templates").SetActive(false);
-            var source = (TypesOfRadioActiveRay)run.Player.Added["TypesOfRadioActiveRay"];
             // The scene's alpha and gamma buttons: each ray leaves the emission point along its forward axis.
-            source.AlphaDecay();
-            source.GammaDecay();
+            run.Input("click AlphaButton", "click GammaButton", "frames 4");
             var alpha = GameObject.Find("alphaPool").transform.GetChild(0).gameObject;
             var gamma = GameObject.Find("gammaPool").transform.GetChild(0).gameObject;
-            run.Input("frames 6");
             // Alpha moves 10 units a second, straight on.
             Assert.Equal(new Vector3(0, 0, 1), alpha.transform.position);
             Assert.True(gamma.transform.position.z > 1.6f);

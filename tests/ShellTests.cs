@@ -1028,11 +1028,12 @@ namespace Tests
         [Fact]
         public void TheSampleCameraSwitchPutsTheChosenCameraLive()
         {
-            var run = Run.Start("--add", "Script.Sampple.CameraControllers", "--field", "Script.Sampple.CameraControllers.mCinemachineVirtualCameras=near,far");
+            var run = Run.Start("--add", "Script.Sampple.CameraControllers", "--field", "Script.Sampple.CameraControllers.mCinemachineVirtualCameras=near,far",
+                "--add", "Button@FarButton", "--field", "Button@FarButton.onClick=Script.Sampple.CameraControllers.SetCamera(far)");
             var cameras = (Script.Sampple.CameraControllers)run.Player.Added["Script.Sampple.CameraControllers"];
             var far = GameObject.Find("far").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>();
 
-            cameras.SetCamera(far); // as the scene's button calls it
+            run.Input("click FarButton");
 
             Assert.Equal(100, (int)far.Priority);
             Assert.Equal(10, (int)GameObject.Find("near").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>().Priority);
@@ -1501,15 +1502,16 @@ namespace Tests
             _api = Api.Start(files: dir);
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
             var run = Run.Start("--add", "Script.Bilology.ProjectDownloader", "--field", "Script.Bilology.ProjectDownloader.projectUrl1=https://files.example/cell.bundle",
-                "--field", "Script.Bilology.ProjectDownloader.projectUrl2=https://files.example/none.bundle");
-            var downloader = (Script.Bilology.ProjectDownloader)run.Player.Added["Script.Bilology.ProjectDownloader"];
+                "--field", "Script.Bilology.ProjectDownloader.projectUrl2=https://files.example/none.bundle",
+                "--add", "Button@Project1Button", "--field", "Button@Project1Button.onClick=Script.Bilology.ProjectDownloader.DownloadProject1",
+                "--add", "Button@Project2Button", "--field", "Button@Project2Button.onClick=Script.Bilology.ProjectDownloader.DownloadProject2");
 
-            downloader.DownloadProject1(); // the project's button
+            run.Input("click Project1Button");
             for (int i = 0; i < 100 && !run.Output.Contains("AssetBundle"); i++) run.Input("frames 2");
             Assert.Equal(new byte[] { 1, 2, 3 }, System.IO.File.ReadAllBytes(System.IO.Path.Combine(Application.persistentDataPath, "DownloadedProject.bundle")));
             Assert.Contains("Failed to load AssetBundle from file.", run.Output);
 
-            downloader.DownloadProject2();
+            run.Input("click Project2Button");
             for (int i = 0; i < 100 && !run.Output.Contains("Download failed"); i++) run.Input("frames 2");
             Assert.Contains("Previous project deleted.", run.Output);
             Assert.Contains("Download failed: ", run.Output);
@@ -1797,19 +1799,17 @@ namespace Tests
         {
             StartApi().AddAccount(User, Password);
             var run = Run.Start("--scene", "PhysicsLogin", "--add", "Script.LoginFolder.PhysicServer",
-                "--field", "Script.LoginFolder.PhysicServer.loginUrl=https://apiservice.example/oauth/token", "--field", "Script.LoginFolder.PhysicServer.sceneName=PhysicsMenu");
-            var server = (Script.LoginFolder.PhysicServer)run.Player.Added["Script.LoginFolder.PhysicServer"];
+                "--field", "Script.LoginFolder.PhysicServer.loginUrl=https://apiservice.example/oauth/token", "--field", "Script.LoginFolder.PhysicServer.sceneName=PhysicsMenu",
+                "--add", "Button@LoginButton", "--field", "Button@LoginButton.onClick=Script.LoginFolder.PhysicServer.OnLoginButtonClicked");
             run.Input("type username 0171", "frames 1");
-            server.OnLoginButtonClicked(); // the scene's sign-in button
+            run.Input("click LoginButton");
             Assert.Contains("text=\"Please enter a valid phone number or Gmail address\"", run.Show("errorMessage"));
 
-            run.Input($"type username {User}", "type password wrong");
-            server.OnLoginButtonClicked();
+            run.Input($"type username {User}", "type password wrong", "click LoginButton");
             for (int i = 0; i < 100 && !run.Show("errorMessage").Contains("Error"); i++) run.Input("frames 2");
             Assert.Contains("text=\"Error: HTTP/1.1 400 Bad Request\"", run.Show("errorMessage"));
 
-            run.Input($"type password {Password}", "set rememberPasswordToggle true");
-            server.OnLoginButtonClicked();
+            run.Input($"type password {Password}", "set rememberPasswordToggle true", "click LoginButton");
             for (int i = 0; i < 100 && SceneManager.GetActiveScene().name != "PhysicsMenu"; i++) run.Input("frames 2");
             Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
             Assert.Equal(User, _api.Find(PlayerPrefs.GetString("SavedUsername")).Username);
