@@ -787,12 +787,12 @@ namespace Tests
         public void HubShowsOnlyTheObjectOfTheAgentsStop()
         {
             var run = Run.Start("--add", "Chemistry.MoveAgent", "--field", "MoveAgent.pos=p0,p1,p2", "--add", "Chemistry.ManageHubObjects",
-                "--field", "ManageHubObjects.hub=h0,h1,h2", "--field", "ManageHubObjects.MoveAgent=MoveAgent");
+                "--field", "ManageHubObjects.hub=h0,h1,h2", "--field", "ManageHubObjects.MoveAgent=MoveAgent",
+                "--add", "Button@NextButton", "--field", "Button@NextButton.onClick=Chemistry.MoveAgent.MoveToNextPosition");
             Assert.Contains("h0", run.Show("ManageHubObjects"));
 
             // The scene's next button calls the agent on.
-            Added<Chemistry.MoveAgent>(run, "Chemistry.MoveAgent").MoveToNextPosition();
-            run.Input(Frames(1));
+            run.Input("click NextButton");
             var hub = run.Show("ManageHubObjects");
             Assert.DoesNotContain("h0", hub);
             Assert.Contains("h1", hub);
@@ -803,10 +803,10 @@ namespace Tests
         public void ContentButtonSendsTheAgentToTheStopAfterItsOwnPlace()
         {
             var run = Run.Start("--add", "Chemistry.MoveAgent", "--field", "MoveAgent.pos=p0,p1,p2", "--add", "Chemistry.ContentManager",
-                "--field", "ContentManager.MoveAgent=MoveAgent", "--add", "ContentManager/Chemistry.myButtons", "--field", "myButtons.ContentManager=null");
+                "--field", "ContentManager.MoveAgent=MoveAgent", "--add", "ContentManager/Chemistry.myButtons", "--field", "myButtons.ContentManager=null",
+                "--add", "Button@myButtons", "--field", "Button@myButtons.onClick=Chemistry.myButtons.ButtonPress");
             // The button's click in its scene.
-            Added<Chemistry.myButtons>(run, "ContentManager/Chemistry.myButtons").ButtonPress();
-            run.Input(Frames(1));
+            run.Input("click myButtons");
 
             Assert.Equal(1, Added<Chemistry.MoveAgent>(run, "Chemistry.MoveAgent").currentPosIndex);
             Assert.Equal(0, run.ScriptExceptions);

@@ -910,15 +910,14 @@ namespace Tests
         public void ImagesFadeOutAndBackInFromNothing()
         {
             var run = Run.Start("--add", "ImageTransparentController", "--field", "ImageTransparentController.m_Graphics=picture",
-                "--field", "ImageTransparentController.m_Duration=0.25");
-            var fader = UnityEngine.Object.FindObjectOfType<ImageTransparentController>();
+                "--field", "ImageTransparentController.m_Duration=0.25",
+                "--add", "Button@FadeOutButton", "--field", "Button@FadeOutButton.onClick=ImageTransparentController.FadeOut",
+                "--add", "Button@FadeInButton", "--field", "Button@FadeInButton.onClick=ImageTransparentController.FadeIn");
             var picture = UnityEngine.GameObject.Find("picture").GetComponent<UnityEngine.UI.Graphic>();
             // The fades, as the scene's buttons call them.
-            fader.FadeOut();
-            run.Input("frames 20");
+            run.Input("click FadeOutButton", "frames 19");
             Assert.Equal(0f, picture.color.a, 3);
-            fader.FadeIn();
-            run.Input("frames 5");
+            run.Input("click FadeInButton", "frames 4");
             Assert.InRange(picture.color.a, 0.05f, 0.6f);
             run.Input("frames 20");
             Assert.Equal(1f, picture.color.a, 3);
@@ -929,7 +928,8 @@ namespace Tests
         [Fact]
         public void MeshFadesInWhenShownAndOutToAHiddenScale()
         {
-            var run = Run.Start("--add", "MeshRenderer@Model", "--add", "MeshFadeEffect@Model");
+            var run = Run.Start("--add", "MeshRenderer@Model", "--add", "MeshFadeEffect@Model",
+                "--add", "Button@CloseButton", "--field", "Button@CloseButton.onClick=MeshFadeEffect.FadeOutAndHide");
             var model = UnityEngine.GameObject.Find("Model");
             var material = model.GetComponent<UnityEngine.Renderer>().material;
             Assert.Equal(3000, material.renderQueue);
@@ -938,9 +938,8 @@ namespace Tests
             run.Input("frames 20");
             Assert.Equal(1f, material.color.a, 3);
 
-            // As the scene's close button calls it.
-            model.GetComponent<MeshFadeEffect>().FadeOutAndHide();
-            run.Input("frames 35");
+            // The scene's close button.
+            run.Input("click CloseButton", "frames 34");
             Assert.Equal(0f, material.color.a, 3);
             Assert.Equal(UnityEngine.Vector3.zero, model.transform.localScale);
 
