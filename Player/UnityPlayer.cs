@@ -178,8 +178,9 @@ namespace Player
                 if (field == null && target == component && f.Substring(dot + 1, eq - dot - 1) == "tag") { go.tag = f.Substring(eq + 1); continue; }
                 if (field == null && target == component && f.Substring(dot + 1, eq - dot - 1) == "position") { go.transform.position = (Vector3)Parse(f.Substring(eq + 1), typeof(Vector3), go); continue; }
                 // An engine component's setting that Unity serializes behind a property (a filter's mesh): set through it.
-                if (field == null && target == component && (type.Assembly == typeof(Engine).Assembly || IsEvent(type.GetProperty(f.Substring(dot + 1, eq - dot - 1))?.PropertyType))
-                    && type.GetProperty(f.Substring(dot + 1, eq - dot - 1)) is PropertyInfo setting && setting.CanWrite)
+                // A script's event property takes its wiring the same way.
+                if (field == null && target == component && type.GetProperty(f.Substring(dot + 1, eq - dot - 1)) is PropertyInfo setting && setting.CanWrite
+                    && (type.Assembly == typeof(Engine).Assembly || IsEvent(setting.PropertyType)))
                 { setting.SetValue(component, Parse(f.Substring(eq + 1), setting.PropertyType, go)); continue; }
                 field = field ?? throw new ArgumentException("no serialized field " + f.Substring(0, eq));
                 // "null": the scene's slot is left empty, so no blank fills it.
