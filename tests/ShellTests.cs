@@ -168,22 +168,21 @@ namespace Tests
         public void SignUpMakesAnAccountThatThenSignsIn()
         {
             var api = StartApi();
-            var run = Run.Start("--add", "SignUpManager");
-            var signUp = (SignUpManager)run.Player.Added["SignUpManager"];
-            signUp.userTypeDropdown.AddOptions(new System.Collections.Generic.List<string> { "Select", "Student", "Teacher" });
+            var run = Run.Start("--add", "SignUpManager", "--field", "SignUpManager.userTypeDropdown.options=Select,Student,Teacher",
+                "--add", "Button@Register", "--field", "Button@Register.onClick=SignUpManager.Register");
             run.Input("type fullNameInput Rafi Ahmed", "type phoneInput 01812345678", "type emailInput rafi@example.com",
                 "set userTypeDropdown Student", "type passwordInput pw-1", "type confirmPasswordInput pw-2");
 
-            signUp.Register(); // the Register button's onClick
+            run.Input("click Register");
             Assert.Contains("text=\"Passwords do not match\"", run.Show("messageText"));
 
             run.Input("type confirmPasswordInput pw-1");
-            signUp.Register();
+            run.Input("click Register");
             for (int i = 0; i < 40 && !run.Show("messageText").Contains("successful"); i++) run.Input("frames 3");
             Assert.Contains("text=\"Registration successful!\"", run.Show("messageText"));
             Assert.Equal("Rafi Ahmed", api.Find("01812345678").NickName);
 
-            signUp.Register(); // the same number again
+            run.Input("click Register"); // the same number again
             for (int i = 0; i < 40 && !run.Show("messageText").Contains("exist"); i++) run.Input("frames 3");
             Assert.Contains("text=\"User already exists\"", run.Show("messageText"));
 
@@ -749,10 +748,10 @@ namespace Tests
 
                 run.Input("click CensorUI", "frames 2");
                 Assert.True(Censor.CensorSystem.IsOn);
-                ((Censor.CensorToggleTab)run.Player.Added["Censor.CensorToggleTab@CensorUI"]).OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
-                run.Input("frames 20");
-                Assert.Contains(">Keep holding<", run.Show("hint"));
-                run.Input("frames 50");
+                run.Input("hold CensorUI 0.5"); // let go too early
+                Assert.True(Censor.CensorSystem.IsOn);
+                Assert.Contains(">Hold to uncover<", run.Show("hint"));
+                run.Input("hold CensorUI 1.2");
                 Assert.False(Censor.CensorSystem.IsOn);
                 Assert.False(band.enabled);
                 Assert.Contains(">Uncovered<", run.Show("title"));
@@ -1027,11 +1026,12 @@ namespace Tests
         [Fact]
         public void TheSampleCameraSwitchPutsTheChosenCameraLive()
         {
-            var run = Run.Start("--add", "Script.Sampple.CameraControllers", "--field", "Script.Sampple.CameraControllers.mCinemachineVirtualCameras=near,far");
+            var run = Run.Start("--add", "Script.Sampple.CameraControllers", "--field", "Script.Sampple.CameraControllers.mCinemachineVirtualCameras=near,far",
+                "--add", "Button@FarButton", "--field", "Button@FarButton.onClick=Script.Sampple.CameraControllers.SetCamera(far)");
             var cameras = (Script.Sampple.CameraControllers)run.Player.Added["Script.Sampple.CameraControllers"];
             var far = GameObject.Find("far").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>();
 
-            cameras.SetCamera(far); // as the scene's button calls it
+            run.Input("click FarButton");
 
             Assert.Equal(100, (int)far.Priority);
             Assert.Equal(10, (int)GameObject.Find("near").GetComponent<Unity.Cinemachine.CinemachineVirtualCamera>().Priority);
@@ -1106,11 +1106,12 @@ namespace Tests
         }
 
         // A chapter's help button plays its rule's tour deck in the tour overlay: the first step explains, Next moves the
-        // spotlight onto the control that the second step names (a GuideTarget's id); a kind with no rule shows nothing.
+        // spotlight onto the control that the second step names (a GuideTarget's id), and using that control ends the
+        // tour; a kind with no rule shows nothing.
         [Fact]
         public void AChapterGuideIsATourAndAKindWithNoRuleShowsNothing()
         {
-            Run Chapter(string kind) => Run.Start("--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
+            Run Chapter(string kind) => Run.Start("--add", "EventSystem", "--add", "Guides.GuideHost", "--field", "Guides.GuideHost.context=Chapter",
                 "--field", "Guides.GuideHost.autoShowDelay=100", "--add", "GuideHost/UnityEngine.UI.Button",
                 "--add", "Guides.GuideButton@Button", "--field", "Guides.GuideButton@Button.kind=" + kind,
                 "--add", "UnityEngine.UI.Slider", "--add", "Guides.GuideTarget@Slider", "--field", "Guides.GuideTarget@Slider.targetId=Input Slider");
@@ -1122,6 +1123,8 @@ namespace Tests
             string step = run.Show("GuideTour(Clone)");
             Assert.Contains("bodyLabel text=\"guide.chapter.slider\"", step);
             Assert.Contains("  ring pos=", step); // the spotlight's ring, off on the first step
+            run.Input("set Slider 0.5", "frames 60"); // the person uses the target control: the last step is done
+            Assert.DoesNotContain("GuideTour(Clone)", run.Show());
             Assert.Equal(0, run.ScriptExceptions);
             Assert.Contains("[GuideHost] Nothing to show for Chapter/Buy in 'Scene'", Chapter("Buy").Input("click Button"));
         }
@@ -1497,15 +1500,16 @@ namespace Tests
             _api = Api.Start(files: dir);
             Environment.SetEnvironmentVariable("UNITY_WEB_BASE", _api.Url);
             var run = Run.Start("--add", "Script.Bilology.ProjectDownloader", "--field", "Script.Bilology.ProjectDownloader.projectUrl1=https://files.example/cell.bundle",
-                "--field", "Script.Bilology.ProjectDownloader.projectUrl2=https://files.example/none.bundle");
-            var downloader = (Script.Bilology.ProjectDownloader)run.Player.Added["Script.Bilology.ProjectDownloader"];
+                "--field", "Script.Bilology.ProjectDownloader.projectUrl2=https://files.example/none.bundle",
+                "--add", "Button@Project1Button", "--field", "Button@Project1Button.onClick=Script.Bilology.ProjectDownloader.DownloadProject1",
+                "--add", "Button@Project2Button", "--field", "Button@Project2Button.onClick=Script.Bilology.ProjectDownloader.DownloadProject2");
 
-            downloader.DownloadProject1(); // the project's button
+            run.Input("click Project1Button");
             for (int i = 0; i < 100 && !run.Output.Contains("AssetBundle"); i++) run.Input("frames 2");
             Assert.Equal(new byte[] { 1, 2, 3 }, System.IO.File.ReadAllBytes(System.IO.Path.Combine(Application.persistentDataPath, "DownloadedProject.bundle")));
             Assert.Contains("Failed to load AssetBundle from file.", run.Output);
 
-            downloader.DownloadProject2();
+            run.Input("click Project2Button");
             for (int i = 0; i < 100 && !run.Output.Contains("Download failed"); i++) run.Input("frames 2");
             Assert.Contains("Previous project deleted.", run.Output);
             Assert.Contains("Download failed: ", run.Output);
@@ -1793,19 +1797,17 @@ namespace Tests
         {
             StartApi().AddAccount(User, Password);
             var run = Run.Start("--scene", "PhysicsLogin", "--add", "Script.LoginFolder.PhysicServer",
-                "--field", "Script.LoginFolder.PhysicServer.loginUrl=https://apiservice.example/oauth/token", "--field", "Script.LoginFolder.PhysicServer.sceneName=PhysicsMenu");
-            var server = (Script.LoginFolder.PhysicServer)run.Player.Added["Script.LoginFolder.PhysicServer"];
+                "--field", "Script.LoginFolder.PhysicServer.loginUrl=https://apiservice.example/oauth/token", "--field", "Script.LoginFolder.PhysicServer.sceneName=PhysicsMenu",
+                "--add", "Button@LoginButton", "--field", "Button@LoginButton.onClick=Script.LoginFolder.PhysicServer.OnLoginButtonClicked");
             run.Input("type username 0171", "frames 1");
-            server.OnLoginButtonClicked(); // the scene's sign-in button
+            run.Input("click LoginButton");
             Assert.Contains("text=\"Please enter a valid phone number or Gmail address\"", run.Show("errorMessage"));
 
-            run.Input($"type username {User}", "type password wrong");
-            server.OnLoginButtonClicked();
+            run.Input($"type username {User}", "type password wrong", "click LoginButton");
             for (int i = 0; i < 100 && !run.Show("errorMessage").Contains("Error"); i++) run.Input("frames 2");
             Assert.Contains("text=\"Error: HTTP/1.1 400 Bad Request\"", run.Show("errorMessage"));
 
-            run.Input($"type password {Password}", "set rememberPasswordToggle true");
-            server.OnLoginButtonClicked();
+            run.Input($"type password {Password}", "set rememberPasswordToggle true", "click LoginButton");
             for (int i = 0; i < 100 && SceneManager.GetActiveScene().name != "PhysicsMenu"; i++) run.Input("frames 2");
             Assert.Equal("PhysicsMenu", SceneManager.GetActiveScene().name);
             Assert.Equal(User, _api.Find(PlayerPrefs.GetString("SavedUsername")).Username);
