@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine (core module): Light, RenderSettings, QualitySettings, SystemInfo, Graphics, GL, Gizmos,
 // ReflectionProbe. Nothing is lit or drawn: settings are kept and read back, draw calls do nothing.
 using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -65,8 +68,19 @@ namespace UnityEngine
     {
         public static int graphicsShaderLevel => 0;
         public static int maxTextureSize => 16384;
-        // One id for this machine, kept for the process.
-        public static string deviceUniqueIdentifier { get; } = Guid.NewGuid().ToString("N");
+        // One id for this machine, the same in every run on it: worked out from the machine's id (its name where it
+        // has none). UNITY_DEVICE_ID gives another device's id, to play a second device from this machine.
+        public static string deviceUniqueIdentifier { get; } = DeviceId();
+
+        static string DeviceId()
+        {
+            string given = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
+            if (!string.IsNullOrEmpty(given)) return given;
+            string machine = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : "";
+            if (machine == "") machine = Environment.MachineName;
+            using (var sha = SHA1.Create())
+                return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(machine))).Replace("-", "").ToLowerInvariant();
+        }
     }
 
     public static class Graphics
