@@ -20,6 +20,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCatchUpGraphLabelsHalfStepTicksWithTheirDecimals()
+        {
+            var run = Run.Start("--add", "UnityEngine.Canvas", "--add", "Canvas/PhysicsSim.DistanceTimeGraphCard",
+                "--add", "TMPro.TextMeshProUGUI@Canvas/DistanceTimeGraphCard/labelPrefab", "--add", Physics + "Chapter2.TrainBusCatchUp",
+                "--field", Physics + "Chapter2.TrainBusCatchUp.velocityGraph=DistanceTimeGraphCard");
+            // They meet at 14 s, so the time axis steps by 2.5 s; at 1.4 s it steps by 0.25 s.
+            run.Input("type busInputV 7", "type trainInputA 1", "click simulateButton", "frames 5");
+            Assert.Matches("text=\"2.5\"[\\s\\S]*text=\"7.5\"[\\s\\S]*text=\"17.5\"", run.Show("DistanceTimeGraphCard"));
+            run.Input("type trainInputA 10", "click simulateButton", "frames 5");
+            Assert.Matches("text=\"0.25\"[\\s\\S]*text=\"0.75\"", run.Show("DistanceTimeGraphCard"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TrainWithNoAccelerationIsRefusedBeforeTheRun()
         {
             var run = Run.Start("--add", Physics + "Chapter2.TrainBusCatchUp");

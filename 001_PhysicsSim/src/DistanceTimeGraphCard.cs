@@ -334,9 +334,9 @@ namespace PhysicsSim
 
                 if (_hasData)
                 {
-                    // One decimal appears only when the step is fractional, such as 2.5 s.
+                    // Decimals are shown only as far as the step needs, such as 2.5 s or 0.25 s.
                     // Whole-number steps print without decimals.
-                    string fmtT = _stepT < 1f ? "F1" : "F0";
+                    string fmtT = _stepT < 1f ? "0.###" : "0.#";
                     for (float tt = 0f; tt <= _maxT + 0.001f; tt += _stepT)
                     {
                         Vector2 p = DataToLocal(tt, 0f);
@@ -344,7 +344,7 @@ namespace PhysicsSim
                                    TextAlignmentOptions.Center);
                     }
 
-                    string fmtS = _stepS < 1f ? "F1" : "F0";
+                    string fmtS = _stepS < 1f ? "0.###" : "0.#";
                     for (float ss = 0f; ss <= _maxS + 0.001f; ss += _stepS)
                     {
                         Vector2 p = DataToLocal(0f, ss);
