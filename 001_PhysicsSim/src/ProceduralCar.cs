@@ -59,8 +59,8 @@ namespace PhysicsSim
             // This is the offset along Z, the width axis; 0.55 × 1.0 puts the wheels slightly
             // outside the body's half-width of 0.5.
             float halfBodyL = bodySize.z * 0.55f;    // left/right axle distance from centre
-            // A Unity cylinder's axis is Y, so it needs one 90 deg roll about Z
-            // to lie on its side (wheel axle along X) -- see MakeWheel().
+            // A Unity cylinder's axis is Y, so it needs one 90 deg turn about X
+            // to lie on its side (wheel axle along Z) -- see MakeWheel().
             wheelTransforms.Add(MakeWheel("Wheel_FR",
                 new Vector3(halfBodyW, wheelRadius, halfBodyL)));
             wheelTransforms.Add(MakeWheel("Wheel_FL",
@@ -84,9 +84,9 @@ namespace PhysicsSim
             w.name = name;
             w.transform.SetParent(transform, worldPositionStays: false);
             w.transform.localPosition = localPos;
-            // The 90° roll about Z turns the cylinder's Y axis onto X, which puts the wheel axle
-            // along the car's length rather than across it.
-            w.transform.localRotation = Quaternion.Euler(0f, 0f, 90f);
+            // The 90° turn about X turns the cylinder's Y axis onto Z, which puts the wheel axle
+            // across the car's length rather than along it.
+            w.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
             // Cylinder diameter = 2 * wheelRadius so it rests on the ground
             // (its origin is at y = wheelRadius in local space); thin width.
             w.transform.localScale = new Vector3(wheelRadius * 2f,
