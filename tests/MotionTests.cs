@@ -36,6 +36,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ChangingTheModeStopsAJourneyThatIsPlaying()
+        {
+            var run = Run.Start("--add", Simulator);
+            run.Input("click buttonApply", "click buttonApply", "click buttonApply", "click buttonPlay", "frames 20");
+            Assert.DoesNotContain("Distance = 0.0 m", run.Show("teleDist"));
+
+            // The results are cleared, and the readout stays cleared rather than running on.
+            run.Input("set modeDropdown Single", "frames 30");
+            Assert.Contains("text=\"0.0 m\"", run.Show("teleDist"));
+            Assert.Contains("Awaiting input...", run.Show("resultOA"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SimulatorRejectsAZeroTimeAndABrokenContinuationAndKeepsTheEarlierResult()
         {
             var run = Run.Start("--add", Simulator);

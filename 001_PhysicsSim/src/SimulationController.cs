@@ -115,6 +115,9 @@ namespace PhysicsSim
         void OnEnable()
         {
             ResetAll();
+            _currentSegment = Segment.OA;
+            if (segmentDropdown != null)
+                segmentDropdown.SetValueWithoutNotify((int)_currentSegment);
             LoadSegmentDefaults();
             RefreshUI();
         }
@@ -238,6 +241,8 @@ namespace PhysicsSim
             // This relies on the option order set in BuildDropdowns: index 0 is "Continuously",
             // and any other index means Single.
             _model.Mode = (index == 0) ? SimMode.Continuous : SimMode.Single;
+
+            if (playback != null) playback.Stop();
 
             // Switching mode discards every result, so the Continuous chain and the Single results
             // are never mixed.
