@@ -386,16 +386,16 @@ namespace PhysicsSim
 
                 if (_hasData)
                 {
-                    // One decimal is shown only when the step is below one, so ticks like 0.5
-                    // don't all read as 0 or 1.
-                    string fmtT = _stepT < 1f ? "F1" : "F0";
+                    // Decimals are shown only as far as the step needs, so ticks like 0.25 or 2.5
+                    // don't read as rounded values.
+                    string fmtT = _stepT < 1f ? "0.###" : "0.#";
                     for (float t = 0f; t <= _maxT + 0.001f; t += _stepT)
                     {
                         Vector2 p = DataToLocal(t, 0f);
                         PlaceLabel(t.ToString(fmtT), new Vector2(p.x, p.y - 15f), tickFontSize, tickTextColor,
                                    TextAlignmentOptions.Center);
                     }
-                    string fmtS = _stepS < 1f ? "F1" : "F0";
+                    string fmtS = _stepS < 1f ? "0.###" : "0.#";
                     for (float s = 0f; s <= _maxS + 0.001f; s += _stepS)
                     {
                         Vector2 p = DataToLocal(0f, s);
