@@ -73,15 +73,15 @@ public class AdiabaticVsIsothermalCurve : MonoBehaviour
         if (isothermal)
         {
             isothermal = false;
-            // Started without keeping the handle, so ClearLines cannot stop it and repeated
-            // toggles can run several draws at once.
-            StartCoroutine(DrawIsothermalLine());
+            // Started through the tracked handle, so ClearLines can stop it and a new toggle
+            // replaces any draw still running.
+            StartIsothermalDrawing();
         }
 
         if (adiabatic)
         {
             adiabatic = false;
-            StartCoroutine(DrawAdiabaticLine());
+            StartAdiabaticCurveDrawing();
         }
 
         if (reset)
@@ -141,6 +141,7 @@ public class AdiabaticVsIsothermalCurve : MonoBehaviour
 
     public void StartIsothermalDrawing()
     {
+        StopIsothermalDrawing();
         isothermalCoroutine = StartCoroutine(DrawIsothermalLine());
     }
 
@@ -152,6 +153,7 @@ public class AdiabaticVsIsothermalCurve : MonoBehaviour
 
     public void StartAdiabaticCurveDrawing()
     {
+        StopAdiabaticCurveDrawing();
         adiabaticCoroutine = StartCoroutine(DrawAdiabaticLine());
     }
 
