@@ -15,6 +15,7 @@ public class AlphaEmitter : MonoBehaviour
     private int maxActive;
     private float spawnInterval;
     private Queue<GameObject> pool = new Queue<GameObject>();
+    private int created;
 
     void OnEnable()
     {
@@ -24,8 +25,8 @@ public class AlphaEmitter : MonoBehaviour
         maxActive = MaxParticle / 2;
         spawnInterval = lifeTime / maxActive;
 
-        // Every OnEnable adds another MaxParticle objects and starts another emit loop.
-        for (int i = 0; i < MaxParticle; i++)
+        // The pool is filled only once; a later OnEnable restarts the single emit loop.
+        for (; created < MaxParticle; created++)
         {
             var go = Instantiate(alphaPrefab, transform);
             go.SetActive(false);
@@ -37,6 +38,7 @@ public class AlphaEmitter : MonoBehaviour
             pool.Enqueue(go);
         }
 
+        StopAllCoroutines();
         StartCoroutine(EmitLoop());
     }
 
