@@ -68,6 +68,10 @@ public class AngularFrequencySimDefination : MonoBehaviour, ISuperPositionofWave
     private void SuperPositionofWaves_OnWaveRPoint5ReachedTop(Vector3 obj)
     {
         fullOscilationCount++;
+        if (countLabel != null)
+        {
+            countLabel.text = fullOscilationCount.ToString();
+        }
     }
 
     /// <summary>
