@@ -638,8 +638,8 @@ namespace Tests
             var line = GameObject.Find("LineRenderer").GetComponent<LineRenderer>();
             Assert.Equal(new Vector3(0, 2, 0), line.GetPosition(1));
             Assert.Equal(new Vector3(0, 2, 0), GameObject.Find("MeshRenderer").transform.position);
-            // 10 units away with a 60 degree view: 10 tan 30 x 0.1 / 0.1 wide.
-            Assert.Equal(5.77f, line.startWidth, 2);
+            // 10 units away with a 60 degree view: 10 tan 30 x 0.1 x 0.1 wide.
+            Assert.Equal(0.0577f, line.startWidth, 4);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

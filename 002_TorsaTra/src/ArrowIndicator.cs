@@ -99,9 +99,9 @@ public class ArrowIndicator : MonoBehaviour
             float tanFov = Mathf.Tan(activeCamera.fieldOfView * Mathf.Deg2Rad * 0.5f);
             float desiredSize = Vector3.Distance(activeCamera.transform.position, startPoint.position) * tanFov * sizeMultiplier;
 
-            // width is a divisor and must be non-zero; 0.577 / 0.1 gives 5.77.
-            lineRenderer.startWidth = desiredSize / width;
-            lineRenderer.endWidth = desiredSize / width;
+            // width is a multiplier; 0.577 * 0.1 gives 0.0577.
+            lineRenderer.startWidth = desiredSize * width;
+            lineRenderer.endWidth = desiredSize * width;
 
             if (arrowHead)
             {
