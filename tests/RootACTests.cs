@@ -502,6 +502,22 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoLossesAtOnceTakeTheLastElectronOnlyOnce()
+        {
+            var run = Run.Start("--add", "Atom3DController", "--field", "Atom3DController.transferDuration=0.05");
+            var atom = Added<Atom3DController>(run);
+            atom.SetElement(1, "Hydrogen", "H");
+            run.Input("frames 2");
+
+            atom.LoseElectron();
+            atom.LoseElectron();
+            run.Input("frames 30");
+            Assert.Equal(0, atom.electronCount);
+            Assert.Equal("H+", atom.GetIonSymbol());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TheAutoclaveCountsUpToItsTargets()
         {
             var run = Run.Start("--add", "AutoClaveMachine", "--field", "AutoClaveMachine.duration=0.2");

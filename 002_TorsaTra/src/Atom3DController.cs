@@ -65,6 +65,8 @@ public class Atom3DController : MonoBehaviour
         elementName = newName;
         symbol = newSymbol;
 
+        StopAllCoroutines();
+
         // A new element always starts neutral, with one electron per proton.
         electronCount = atomicNumber;
 
@@ -473,6 +475,9 @@ public class Atom3DController : MonoBehaviour
         foreach (ElectronOrbit electron in electrons)
         {
             // The first electron found in the highest shell wins. Orbit angle is not considered.
+            if (electron.isTransferring)
+                continue;
+
             if (outermost == null || electron.shellIndex > outermost.shellIndex)
             {
                 outermost = electron;
@@ -501,6 +506,13 @@ public class Atom3DController : MonoBehaviour
     private IEnumerator RebuildNextFrame()
     {
         yield return null;
+
+        foreach (ElectronOrbit electron in electrons)
+        {
+            if (electron.isTransferring)
+                yield break;
+        }
+
         BuildAtom();
     }
 
