@@ -1406,9 +1406,9 @@ namespace Tests
         {
             var run = Run.Start("--add", "Rigidbody", "--add", "AtomController@Rigidbody", "--field", "AtomController.speed=20");
             var body = GameObject.Find("Rigidbody").GetComponent<Rigidbody>();
-            // After a physics step the speed is held at speed x the fixed step.
+            // After a physics step the speed is held at speed.
             run.Input("frames 1");
-            Assert.Equal(20f * Time.fixedDeltaTime, body.linearVelocity.magnitude, 3);
+            Assert.Equal(20f, body.linearVelocity.magnitude, 3);
             Near(new Vector3(1, -1, 1).normalized, body.linearVelocity.normalized);
         }
 

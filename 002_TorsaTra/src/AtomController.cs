@@ -21,8 +21,8 @@ public class AtomController : MonoBehaviour
 
     void FixedUpdate()
     {
-        // Velocity is renormalised every physics step and scaled by fixedDeltaTime, so a speed of
-        // 20 at a 0.02 s step gives 0.4 units per second, not 20.
-        atomRigidbody.linearVelocity = speed * atomRigidbody.linearVelocity.normalized*Time.fixedDeltaTime;
+        // Velocity is renormalised every physics step and scaled by speed, so the body
+        // moves at speed units per second.
+        atomRigidbody.linearVelocity = speed * atomRigidbody.linearVelocity.normalized;
     }
 }
