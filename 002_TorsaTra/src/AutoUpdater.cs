@@ -211,6 +211,7 @@ public class AutoUpdater : MonoBehaviour
     private void OnCloseProgressButtonClicked()
     {
         if (progressPanel != null) progressPanel.SetActive(false);
+        if (clickBlocker != null) clickBlocker.SetActive(false);
     }
 
     private IEnumerator DownloadInstaller()
