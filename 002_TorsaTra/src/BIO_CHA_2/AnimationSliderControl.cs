@@ -35,7 +35,7 @@ namespace BIO_CHA_2
             if (!isPaused)
             {
                 float normalizedTime = animator.GetCurrentAnimatorStateInfo(0).normalizedTime % 1f;
-                slider.value = normalizedTime;
+                slider.SetValueWithoutNotify(normalizedTime);
             }
         }
 
