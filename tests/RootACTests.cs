@@ -1018,6 +1018,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSequenceSkipsAnEmptySlotAndGoesOn()
+        {
+            var run = Run.Start("--add", "BIO_CHA_2.SequentialObjectDisplayer", "--field", "SequentialObjectDisplayer.objectsToDisplay=First,Gap,Second",
+                "--field", "SequentialObjectDisplayer.transitionDuration=0.1", "--field", "SequentialObjectDisplayer.defaultDelay=0.3",
+                "--field", "SequentialObjectDisplayer.loopSequence=false");
+            // The middle slot left unassigned; a second's lead-in, the first for 0.4 s, then on past it to the second.
+            Added<BIO_CHA_2.SequentialObjectDisplayer>(run, "BIO_CHA_2.SequentialObjectDisplayer").objectsToDisplay[1] = null;
+            run.Input("frames 120");
+            string shown = run.Show("SequentialObjectDisplayer");
+            Assert.Contains("Second", shown);
+            Assert.DoesNotContain("First", shown);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TheEnvironmentLightsTheSceneAndGivesTheLightingBack()
         {
             var run = Run.Start("--add", "EnvironmentSystem.EnvironmentController");

@@ -193,6 +193,7 @@ namespace BIO_CHA_2
 
                     GameObject currentObj = currentIndex >= 0 ? objectsToDisplay[currentIndex] : null;
                     GameObject nextObj = objectsToDisplay[i];
+                    if (nextObj == null) continue;
 
                     yield return HandleObjectTransition(currentObj, nextObj);
                     currentIndex = i;
@@ -206,6 +207,11 @@ namespace BIO_CHA_2
                         // Hides the last shown object before the loop restarts, so the first
                         // object fades in from nothing.
                         objectsToDisplay[currentIndex].SetActive(false);
+                    }
+                    else
+                    {
+                        // Nothing was shown this pass, so wait a frame before looping again.
+                        yield return null;
                     }
                     currentIndex = -1;
                     currentTime = 0;
