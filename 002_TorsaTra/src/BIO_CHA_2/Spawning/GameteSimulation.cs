@@ -386,7 +386,7 @@ namespace BIO_CHA_2.Spawning
                 s.Dir = Vector3.Slerp(s.Dir, want, blend).normalized;
 
                 var water = Water(s.P);
-                var speed = spermSwimSpeed * Mathf.Lerp(0.7f, 1.3f, s.Seed);
+                var speed = age < spermActivationDelay ? 0f : spermSwimSpeed * Mathf.Lerp(0.7f, 1.3f, s.Seed);
                 // Sperm take 85% of the water velocity plus their own swim, varied from 0.7x to
                 // 1.3x by Seed.
                 var target = water * 0.85f + s.Dir * speed;
