@@ -172,7 +172,7 @@ namespace BIO_CHA_3
                 materialController.DissolveLineRenderers();
             }
 
-            m_FadeOutTween?.Kill();
+            if (m_FadeOutTween.IsActive()) m_FadeOutTween.Complete(true);
             m_FadeOutTween = DOVirtual.DelayedCall(fadeOutTime, () =>
             {
                 SetTransformsActive(sectionData, false);

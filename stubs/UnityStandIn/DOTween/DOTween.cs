@@ -130,7 +130,7 @@ namespace DG.Tweening
             if (complete) t.DoComplete(false);
             t.Kill();
         }
-        public static void Complete(this Tween t) => t?.DoComplete(false);
+        public static void Complete(this Tween t, bool withCallbacks = false) => t?.DoComplete(withCallbacks);
         public static bool IsActive(this Tween t) => t != null && t.active;
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitForCompletionInstruction(t);
 
