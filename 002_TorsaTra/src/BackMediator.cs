@@ -121,13 +121,16 @@ public static class BackMediator
         {
             // Outside play mode frameCount does not advance, so the once-per-frame guard is
             // skipped there.
-            if (_lastFrame == Time.frameCount)
+            if (_lastFrame == Time.frameCount || _handledFrame == Time.frameCount)
                 return false;
             _lastFrame = Time.frameCount;
         }
 
         // The default exit runs only when no context consumed the request.
-        return Dispatch() || Exit();
+        bool handled = Dispatch() || Exit();
+        if (handled && Application.isPlaying)
+            _handledFrame = Time.frameCount;
+        return handled;
     }
 
     static bool Dispatch()
