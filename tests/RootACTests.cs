@@ -1976,11 +1976,12 @@ namespace Tests
             Assert.InRange(camera.position.z - simulation.leftTrain.transform.position.z, offset.z - 1.5f, offset.z);
             Near((simulation.leftTrain.transform.position - camera.position).normalized, camera.forward);
             Assert.True(simulation.leftTrain.transform.position.z > 4f);
-            // Gravity m g x 0.1 down; in the accelerating train, the pseudo-force -m a x 0.1 along the ball's forward axis.
+            // From the ball, gravity m g x 0.1 down; in the accelerating train, the pseudo-force -m a x 0.1 along the ball's forward axis.
             var gravity = simulation.rightBall.transform.Find("GravityVector").GetComponent<LineRenderer>();
             var pseudo = simulation.rightBall.transform.Find("PseudoForceVector").GetComponent<LineRenderer>();
-            Near(Physics.gravity * 0.1f, gravity.GetPosition(1));
-            Near(new Vector3(0, 0, -0.2f), pseudo.GetPosition(1));
+            Near(simulation.rightBall.transform.position, gravity.GetPosition(0));
+            Near(Physics.gravity * 0.1f, gravity.GetPosition(1) - gravity.GetPosition(0));
+            Near(new Vector3(0, 0, -0.2f), pseudo.GetPosition(1) - pseudo.GetPosition(0));
             Assert.Equal(0, simulation.leftBall.transform.Find("PseudoForceVector").GetComponent<LineRenderer>().positionCount);
 
             simulation.SetCameraView(true);

@@ -148,10 +148,9 @@ public class BallController2 : MonoBehaviour
     // Draw a force vector using a line renderer
     void DrawForceVector(LineRenderer renderer, Vector3 force)
     {
-        // Points are only relative to the ball if the LineRenderer draws in local space; in world
-        // space they are drawn from the world origin.
-        Vector3 start = Vector3.zero; // Relative to ball's position
-        Vector3 end = force * forceVectorScale; // Scale for visualization
+        // Points are given in world space, starting at the ball's current position.
+        Vector3 start = transform.position; // Ball's position
+        Vector3 end = start + force * forceVectorScale; // Scale for visualization
         
         renderer.positionCount = 2;
         renderer.SetPosition(0, start);
