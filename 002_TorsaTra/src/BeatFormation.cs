@@ -51,7 +51,7 @@ public class BeatFormation : MonoBehaviour
 
             // sampleRate stays 0 until Start runs, and dividing by it gives NaN or infinity; this
             // resets the phase so later buffers recover.
-            if (double.IsNaN(phaseL) || double.IsNaN(phaseR))
+            if (double.IsNaN(phaseL) || double.IsNaN(phaseR) || double.IsInfinity(phaseL) || double.IsInfinity(phaseR))
             {
                 phaseL = 0;
                 phaseR = 0;
