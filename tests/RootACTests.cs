@@ -728,6 +728,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TheNeedleStopsAtItsMaximumAndTurnsAgainWhenReheated()
+        {
+            var run = Run.Start("--add", "BimetallicThermometerController", "--field", "BimetallicThermometerController.maxTickRotation=1");
+            var burner = new GameObject("Burner") { tag = "Burner" }.AddComponent<BoxCollider>();
+            var tick = GameObject.Find("tick").transform;
+            var strip = GameObject.Find("bimetallicThermometer");
+            strip.SendMessage("OnTriggerEnter", burner);
+            // 0.2 degrees every 0.1 s would give 4 degrees in two seconds; the needle stops just past 1.
+            run.Input("frames 120");
+            Assert.True(tick.localEulerAngles.y < 1.5f, tick.localEulerAngles.y.ToString());
+
+            // Cooled back (just below 0) and heated again, it turns again.
+            strip.SendMessage("OnTriggerExit", burner);
+            run.Input("frames 60");
+            strip.SendMessage("OnTriggerEnter", burner);
+            run.Input("frames 30");
+            Assert.True(Mathf.DeltaAngle(0f, tick.localEulerAngles.y) > 0.3f, tick.localEulerAngles.y.ToString());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TheSectionsCameraTakesTheHighestPriority()
         {
             var run = Run.Start("--add", "CameraController", "--field", "CameraController.m_CinemachineVirtualCameras=Wide,Close");

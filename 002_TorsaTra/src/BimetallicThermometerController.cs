@@ -70,9 +70,9 @@ public class BimetallicThermometerController : MonoBehaviour
 
     void RotateTick()
     {
-        // localRotation is a quaternion, so .y is a component between -1 and 1, not degrees;
-        // comparing to 140 is always true.
-        if(tick.transform.localRotation.y <= maxTickRotation)
+        // localEulerAngles.y is in degrees (0..360), so it is taken as a signed angle before it is
+        // compared to the maximum rotation; the turn back stops just below 0, at about 359.8.
+        if(Mathf.DeltaAngle(0f, tick.transform.localEulerAngles.y) <= maxTickRotation)
         {
             tick.transform.Rotate(Vector3.up * tickRotationStep);
         }
