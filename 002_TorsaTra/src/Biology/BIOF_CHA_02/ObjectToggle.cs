@@ -166,8 +166,8 @@ namespace Biology.BIOF_CHA_02
 
         void Update()
         {
-            // A touch that begins and a mouse click in the same frame both raycast, so both can
-            // toggle this part in one frame.
+            // While a touch is present only the touch raycasts, so a simulated mouse click cannot
+            // toggle this part a second time in the same frame.
             if (Input.touchCount > 0)
             {
                 Touch touch = Input.GetTouch(0);
@@ -177,7 +177,7 @@ namespace Biology.BIOF_CHA_02
                 }
             }
 
-            if (Input.GetMouseButtonDown(0))
+            else if (Input.GetMouseButtonDown(0))
             {
                 RaycastCheck(Input.mousePosition);
             }
