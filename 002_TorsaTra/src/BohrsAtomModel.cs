@@ -123,7 +123,9 @@ public class BohrsAtomModel : MonoBehaviour
             {
                 // Setting the slider fires OnOrbitUpdate and refreshes the labels for the new
                 // orbit.
+                Vector3 landed = electron.transform.position;
                 controller.energyLevelSlider.value = newOrbit;
+                electron.transform.position = landed;
             }
         });
     }
