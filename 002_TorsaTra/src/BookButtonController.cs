@@ -30,9 +30,16 @@ public class BookButtonController : MonoBehaviour
         root = _uiDocument.rootVisualElement;
         _bookButton = root.Q<Button>("bookBtn");
         _bookButton.style.visibility = Visibility.Visible;
-        // The handler is an anonymous lambda and is never removed, so each re-enable adds another
-        // handler and one click then toggles more than once.
-        _bookButton.clicked += () => ToggleBookTexts();
+        // The handler is removed again in OnDisable, so each enable leaves exactly one handler.
+        _bookButton.clicked += ToggleBookTexts;
+    }
+
+    private void OnDisable()
+    {
+        if (_bookButton != null)
+        {
+            _bookButton.clicked -= ToggleBookTexts;
+        }
     }
 
     protected virtual void Start()
