@@ -13,9 +13,18 @@ public class BottomPanelButton : MonoBehaviour
     public bool KeepImageClear { get; set; }
     private void OnEnable()
     {
-        // An anonymous listener cannot be removed, so each re-enable adds one more and a click
-        // then raises the event once per enable.
-        m_Button.onClick.AddListener(() => OnButtonClicked?.Invoke(this));
+        // A named listener is removed again on disable, so each enable adds exactly one.
+        m_Button.onClick.AddListener(HandleButtonClick);
+    }
+
+    private void OnDisable()
+    {
+        m_Button.onClick.RemoveListener(HandleButtonClick);
+    }
+
+    private void HandleButtonClick()
+    {
+        OnButtonClicked?.Invoke(this);
     }
 
     public void SetActiveState(bool state, Color color)
