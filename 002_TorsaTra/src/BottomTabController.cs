@@ -34,6 +34,7 @@ public class BottomTabController : MonoBehaviour
 
     public TextMeshProUGUI ChapterTitleTextField => chapterTitleTextField;
     private ChapterData chapterDataTemp;
+    private Tween _transitionTween;
     // Version of the data the section buttons were last rebuilt from. The
     // -1 start is what lets OnEnable catch data that is already cached when
     // this object subscribes.
@@ -143,6 +144,9 @@ public class BottomTabController : MonoBehaviour
                 Debug.LogError("Authored navigation button count must match chapter sections.", this);
                 return;
             }
+            _transitionTween?.Kill();
+            _transitionTween = null;
+            IsTransitioning = false;
             for (int index = 0; index < m_ButtonList.Count; index++)
             {
                 BottomPanelButton button = m_ButtonList[index];
@@ -156,6 +160,9 @@ public class BottomTabController : MonoBehaviour
             SetAllButtonStatus(true);
             return;
         }
+        _transitionTween?.Kill();
+        _transitionTween = null;
+        IsTransitioning = false;
         foreach (var button in m_ButtonList)
         {
             button.OnButtonClicked -= UpdateButtonStates;
@@ -211,10 +218,11 @@ public class BottomTabController : MonoBehaviour
         // Every button is disabled until the transition delay ends, so taps during it are ignored.
         SetAllButtonStatus(false);
         IsTransitioning = true;
-        // The delayed call runs even if this bar is destroyed first, since it is not tied to this
-        // object.
-        DOVirtual.DelayedCall(ChapterInfoManager.SectionTransitionSeconds, () =>
+        // The delayed call is killed if the buttons are rebuilt or this bar is destroyed first.
+        _transitionTween?.Kill();
+        _transitionTween = DOVirtual.DelayedCall(ChapterInfoManager.SectionTransitionSeconds, () =>
         {
+            _transitionTween = null;
             IsTransitioning = false;
             SetAllButtonStatus(true);
             bottomPanelButton.SetActiveState(true, buttonColorSettings.ActiveColor);
@@ -239,6 +247,8 @@ public class BottomTabController : MonoBehaviour
 
     private void OnDestroy()
     {
+        _transitionTween?.Kill();
+        _transitionTween = null;
         foreach (var button in m_ButtonList)
             button.OnButtonClicked -= UpdateButtonStates;
     }
