@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MText = Utilities.TextRenderSystem.MultiLangText;
 using PhysicsSim;
 using TexDrawLib;
@@ -111,7 +112,8 @@ namespace BulletLab
                 if (suppress || !r.input.interactable) return;
                 // Partial input such as "-" or "." fails to parse and is ignored until it becomes
                 // a number.
-                if (!float.TryParse(txt, out float v)) return;
+                if (!float.TryParse(txt, NumberStyles.Float, CultureInfo.InvariantCulture, out float v)
+                    && !float.TryParse(txt, out v)) return;
                 core.SetQty(r.id, v);
                 OnValueEdited();
             });
