@@ -50,7 +50,9 @@ public class CachVideoPlayer : MonoBehaviour
 
     private IEnumerator DownloadAndCacheVideo()
     {
-        using (UnityWebRequest request = UnityWebRequest.Get(currentURL))
+        string url = currentURL;
+        string localPath = currentLocalPath;
+        using (UnityWebRequest request = UnityWebRequest.Get(url))
         {
             yield return request.SendWebRequest();
 
@@ -61,10 +63,13 @@ public class CachVideoPlayer : MonoBehaviour
                 yield break;
             }
 
-            File.WriteAllBytes(currentLocalPath, request.downloadHandler.data);
-            Debug.Log("Video cached: " + currentLocalPath);
+            File.WriteAllBytes(localPath, request.downloadHandler.data);
+            Debug.Log("Video cached: " + localPath);
 
-            PlayFromCache();
+            if (localPath == currentLocalPath)
+            {
+                PlayFromCache();
+            }
         }
     }
 
