@@ -487,9 +487,9 @@ public class TransitionCamera : MonoBehaviour
         }
 
         var euler       = Quaternion.LookRotation(-CameraToTarget.normalized).eulerAngles;
-        float yaw       = euler.y;
-        // eulerAngles gives 0..360; for example 350 becomes -10, so the pitch can be clamped
-        // against signed limits.
+        float yaw       = Mathf.DeltaAngle(0f, euler.y);
+        // eulerAngles gives 0..360; for example 350 becomes -10, so the yaw and pitch can be
+        // clamped against signed limits.
         float pitch     = euler.x > 180f ? euler.x - 360f : euler.x;
 
         if (panner.clampRotationEnabled)
