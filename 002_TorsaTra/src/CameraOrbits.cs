@@ -33,10 +33,10 @@ public class CameraOrbits : MonoBehaviour
         if (virtualCamera != null && target != null)
         {
             // Initialize rotation based on the camera's current angles
-            currentX = virtualCamera.transform.eulerAngles.y;
-            // eulerAngles come back in the 0..360 range, so a camera pitched at -10 degrees starts
-            // with currentY at 350.
-            currentY = virtualCamera.transform.eulerAngles.x;
+            currentX = Mathf.DeltaAngle(0f, virtualCamera.transform.eulerAngles.y);
+            // eulerAngles come back in the 0..360 range, so they are mapped to -180..180 and a
+            // camera pitched at -10 degrees starts with currentY at -10.
+            currentY = Mathf.DeltaAngle(0f, virtualCamera.transform.eulerAngles.x);
             SetCameraPosition();
         }
     }
