@@ -41,6 +41,7 @@ public class CarBodyTilt : MonoBehaviour
 
     private Vector3 baseLocalPos;
     private Quaternion baseLocalRot;
+    private Quaternion smoothedTiltRot;
 
     // Shake
     private float shakeTrauma;       // 0..1 shake intensity (Mario Kart style)
@@ -54,6 +55,7 @@ public class CarBodyTilt : MonoBehaviour
         // to the local pose are overwritten.
         baseLocalPos = transform.localPosition;
         baseLocalRot = transform.localRotation;
+        smoothedTiltRot = baseLocalRot;
 
         shakeSeedX = Random.value * 100f;
         shakeSeedY = Random.value * 100f;
@@ -96,13 +98,14 @@ public class CarBodyTilt : MonoBehaviour
 
         // --- 5. Apply smoothed tilt to base rotation ---
         Quaternion baseRot = baseLocalRot * tiltRotation;
-        // Eases from the current rotation, which still holds last frame's shake, so the shake
-        // rotation feeds into the smoothing.
+        // Eases from last frame's smoothed tilt, which holds no shake, so the shake rotation stays
+        // out of the smoothing.
         Quaternion smoothedRot = Quaternion.Slerp(
-            transform.localRotation,
+            smoothedTiltRot,
             baseRot,
             dt * tiltSmoothing
         );
+        smoothedTiltRot = smoothedRot;
 
         // --- 6. Trauma/shake (Mario Kart style: intensity^2 for snap feel) ---
         shakeTrauma = Mathf.Max(0f, shakeTrauma - shakeDecay * dt);
