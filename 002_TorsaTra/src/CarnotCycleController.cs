@@ -156,6 +156,7 @@ public class CarnotCycleController : MonoBehaviour
     /// </summary>
     public void ResetSimulation()
     {
+        StopAllCoroutines();
         playableDirector.time = 0;
         playableDirector.Stop();
         playableDirector.Evaluate();
