@@ -573,16 +573,17 @@ namespace Tests
         }
 
         [Fact]
-        public void BottomMiddleColorSnapsAtOrBelowItsThresholdAndResetRestoresTheStart()
+        public void BottomMiddleColorKeepsTheStartAtOrBelowItsThresholdAndResetRestoresTheStart()
         {
             var run = Run.Start("--add", "Chemistry.LiquidFillController_3", "--field", "LiquidFillController_3.fillLevel=0.5",
                 "--add", "Chemistry.Bottom_Middle_Color@LiquidFillController_3", "--field", "Bottom_Middle_Color.MIddle_endColor=#FF0000",
                 "--field", "Bottom_Middle_Color.Bottom_endColor=#00FF00");
             var fill = Added<Chemistry.LiquidFillController_3>(run, "Chemistry.LiquidFillController_3");
             var startMiddle = fill.middleColor;
+            var startBottom = fill.bottomColor;
             run.Input(Frames(2));
-            Assert.Equal(UnityEngine.Color.red, fill.middleColor);
-            Assert.Equal(UnityEngine.Color.green, fill.bottomColor);
+            Assert.Equal(startMiddle, fill.middleColor);
+            Assert.Equal(startBottom, fill.bottomColor);
 
             Added<Chemistry.Bottom_Middle_Color>(run, "Chemistry.Bottom_Middle_Color@LiquidFillController_3").Reset();
             fill.fillLevel = 0.9f;

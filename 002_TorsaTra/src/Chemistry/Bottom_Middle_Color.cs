@@ -29,9 +29,9 @@ namespace Chemistry
             }
             else
             {
-                // At or below the threshold they snap to the end colours straight away.
-                LiquidFillController_3.middleColor = MIddle_endColor;
-                LiquidFillController_3.bottomColor = Bottom_endColor;
+                // At or below the threshold they stay at the starting colours.
+                LiquidFillController_3.middleColor = Middle_startColor;
+                LiquidFillController_3.bottomColor = Bottom_startColor;
             }
         }
 
