@@ -36,8 +36,8 @@ namespace Chemistry
                 // Alpha is a hard 1 or 0; no fade in between is computed.
                 fadeTo.a = Mathf.Clamp01(1);
 
-                SpriteRendererInChildren[0].color = fadeTo;
                 SpriteRendererInChildren[1].color = fadeTo;
+                SpriteRendererInChildren[2].color = fadeTo;
                 SpriteRenderer.color = fadeTo;
             }
             else
@@ -45,8 +45,8 @@ namespace Chemistry
                 fadeTo = SpriteRenderer.color;
                 fadeTo.a = Mathf.Clamp01(0);
 
-                SpriteRendererInChildren[0].color = fadeTo;
                 SpriteRendererInChildren[1].color = fadeTo;
+                SpriteRendererInChildren[2].color = fadeTo;
                 SpriteRenderer.color = fadeTo;
             }
         }
