@@ -1466,6 +1466,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ElementDataLoaderReadsTheCsvsDottedDecimalsOnADecimalCommaSystem()
+        {
+            using var api = ApiServer.Api.Start(0, System.IO.Path.GetDirectoryName(ElementsCsv()));
+            System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", api.Url);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var run = Run.Start("--add", "Chemistry.ElementDataLoader", "--field", "ElementDataLoader.csvUrl=https://data.example/elements.csv");
+                var loader = Added<Chemistry.ElementDataLoader>(run, "Chemistry.ElementDataLoader");
+                for (int i = 0; i < 100 && loader.elements.Count == 0; i++) run.Input("frames 3");
+                Assert.Equal(444.6f, loader.elements.Find(e => e.Name == "Sulfur").boilingPointCelsius);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                System.Environment.SetEnvironmentVariable("UNITY_WEB_BASE", null);
+            }
+        }
+
+        [Fact]
         public void LeadAcidBatteryButtonsSlideItsSetupsInAndOut()
         {
             var run = Run.Start(With(new[] { "--add", "Transform@coverOpen", "--field", "Transform@coverOpen.position=(0,2,0)",

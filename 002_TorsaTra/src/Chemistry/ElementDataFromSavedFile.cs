@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 namespace Chemistry
 {
@@ -53,22 +54,22 @@ namespace Chemistry
                     {
                         myElementsFromSavedData element = new myElementsFromSavedData();
                         element.Name = data[0];
-                        // float.Parse uses the current culture, so on decimal-comma systems rows
-                        // fail and are skipped.
-                        element.AtomicNumber = float.Parse(data[1]);
-                        element.MassNumber = float.Parse(data[2]);
+                        // float.Parse uses the invariant culture, so the file's dotted decimals read
+                        // the same on decimal-comma systems.
+                        element.AtomicNumber = float.Parse(data[1], CultureInfo.InvariantCulture);
+                        element.MassNumber = float.Parse(data[2], CultureInfo.InvariantCulture);
                         element.ElectronNumber = int.Parse(data[3]);
                         element.ProtonNumber = int.Parse(data[4]);
                         element.NeutronNumber = int.Parse(data[5]);
                         element.Group = data[6];
                         element.Block = data[7];
-                        element.MeltingPointCelsius = float.Parse(data[8]);
-                        element.boilingPointCelsius = float.Parse(data[9]);
-                        element.EnergyLevel = float.Parse(data[10]);
-                        element.ElectroNegativity_KJperMol = float.Parse(data[11]);
-                        element.ElectronAffinity_KJperMol = float.Parse(data[12]);
-                        element.IonizationEnergy_KJperMol = float.Parse(data[13]);
-                        element.AtomicRadius = float.Parse(data[14]);
+                        element.MeltingPointCelsius = float.Parse(data[8], CultureInfo.InvariantCulture);
+                        element.boilingPointCelsius = float.Parse(data[9], CultureInfo.InvariantCulture);
+                        element.EnergyLevel = float.Parse(data[10], CultureInfo.InvariantCulture);
+                        element.ElectroNegativity_KJperMol = float.Parse(data[11], CultureInfo.InvariantCulture);
+                        element.ElectronAffinity_KJperMol = float.Parse(data[12], CultureInfo.InvariantCulture);
+                        element.IonizationEnergy_KJperMol = float.Parse(data[13], CultureInfo.InvariantCulture);
+                        element.AtomicRadius = float.Parse(data[14], CultureInfo.InvariantCulture);
                         // The file stores standard state in column 15, after atomic radius, not
                         // next to group.
                         element.StandardState = data[15];

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
+using System.Globalization;
 
 namespace Chemistry
 {
@@ -119,12 +120,12 @@ namespace Chemistry
         }
 
         /// <summary>
-        /// Uses the current culture; a value that will not parse becomes the fallback, e.g. "n/a"
+        /// Uses the invariant culture; a value that will not parse becomes the fallback, e.g. "n/a"
         /// gives 0.
         /// </summary>
         private float TryParseFloat(string input, float fallback = 0f)
         {
-            if (float.TryParse(input.Trim(), out float result))
+            if (float.TryParse(input.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result))
                 return result;
             return fallback;
         }

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
+using System.Globalization;
 
 namespace Chemistry
 {
@@ -68,20 +69,20 @@ namespace Chemistry
                         element.Name = data[0].Trim();
                         // Unlike ElementDataLoader, strict parsing here means an empty cell
                         // rejects the row.
-                        element.AtomicNumber = float.Parse(data[1]);
-                        element.MassNumber = float.Parse(data[2]);
+                        element.AtomicNumber = float.Parse(data[1], CultureInfo.InvariantCulture);
+                        element.MassNumber = float.Parse(data[2], CultureInfo.InvariantCulture);
                         element.ElectronNumber = int.Parse(data[3]);
                         element.ProtonNumber = int.Parse(data[4]);
                         element.NeutronNumber = int.Parse(data[5]);
                         element.Group = data[6].Trim();
                         element.Block = data[7].Trim();
-                        element.MeltingPointCelsius = float.Parse(data[8]);
-                        element.boilingPointCelsius = float.Parse(data[9]);
-                        element.EnergyLevel = float.Parse(data[10]);
-                        element.ElectroNegativity_KJperMol = float.Parse(data[11]);
-                        element.ElectronAffinity_KJperMol = float.Parse(data[12]);
-                        element.IonizationEnergy_KJperMol = float.Parse(data[13]);
-                        element.AtomicRadius = float.Parse(data[14]);
+                        element.MeltingPointCelsius = float.Parse(data[8], CultureInfo.InvariantCulture);
+                        element.boilingPointCelsius = float.Parse(data[9], CultureInfo.InvariantCulture);
+                        element.EnergyLevel = float.Parse(data[10], CultureInfo.InvariantCulture);
+                        element.ElectroNegativity_KJperMol = float.Parse(data[11], CultureInfo.InvariantCulture);
+                        element.ElectronAffinity_KJperMol = float.Parse(data[12], CultureInfo.InvariantCulture);
+                        element.IonizationEnergy_KJperMol = float.Parse(data[13], CultureInfo.InvariantCulture);
+                        element.AtomicRadius = float.Parse(data[14], CultureInfo.InvariantCulture);
                         element.StandardState = data[15].Trim();
                         element.SpecificGroup = data[16].Trim();
 
