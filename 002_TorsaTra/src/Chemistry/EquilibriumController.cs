@@ -26,8 +26,9 @@ namespace Chemistry
 
             // Initialize the emission rates
             SetEmission(reactantEmission, 0);
-            // These set the emitters directly, but the rate fields start at 0, so the first Update
-            // lerps both from zero.
+            // These set the emitters directly, and the rate fields match them, so the first Update
+            // lerps each from its starting value.
+            productRate = maxRate;
             SetEmission(productEmission, maxRate);
         }
 
