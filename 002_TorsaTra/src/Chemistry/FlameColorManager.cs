@@ -73,7 +73,7 @@ namespace Chemistry
             {
                 // Group 1 - Alkali Metals
                 case 3:
-                    color = new Color(1f, 0.49f, 0f); // Lithium - crimson red
+                    color = Color.red; // Lithium - crimson red
                     name = "Lithium"; desc = "Crimson red"; break;
                 case 11:
                     color = new Color(1f, 0.65f, 0f); // Sodium - yellow
@@ -90,7 +90,7 @@ namespace Chemistry
 
                 // Group 2 - Alkaline Earth Metals
                 case 4:
-                    color = new Color(1f, 0.85f, 0f); // Beryllium - white flame, faint
+                    color = Color.white; // Beryllium - white flame, faint
                     name = "Beryllium"; desc = "White (invisible)"; break;
                 case 12:
                     color = new Color(1f, 1f, 1f); // Magnesium - brilliant white
@@ -99,10 +99,10 @@ namespace Chemistry
                     color = new Color(1f, 0.4f, 0.3f); // Calcium - brick red / orange-red
                     name = "Calcium"; desc = "Brick red / orange-red"; break;
                 case 38:
-                    color = new Color(0.8f, 0.7f, 0.2f); // Strontium - red
+                    color = Color.red; // Strontium - red
                     name = "Strontium"; desc = "Bright red"; break;
                 case 56:
-                    color = new Color(1f, 0.75f, 0f); // Barium - green
+                    color = Color.green; // Barium - green
                     name = "Barium"; desc = "Yellow-green"; break;
                 case 88:
                     color = new Color(0.9f, 1f, 0.6f); // Radium - crimson, theoretical
