@@ -79,15 +79,15 @@ namespace Chemistry
                 transform.position = new Vector3(worldPosition.x, worldPosition.y, initialPosition.z);
             }
 
-            // Any grabbable that is not held re-enables the panner, so with several of them the
-            // last to update decides.
+            // The panner is re-enabled only on release, so grabbables that are not held leave it
+            // locked while another one is dragged.
             if (isGrabbed && CameraPanner != null)
             {
                 // Lock the camera panning while dragging the object
                 CameraPanner.enabled = false;
                 return;
             }
-            if (CameraPanner != null)
+            if (CameraPanner != null && Input.GetMouseButtonUp(0))
             {
                 CameraPanner.enabled = true;
             }
