@@ -65,6 +65,7 @@ namespace Chemistry
             // under a closed cover.
             SingleCellOff();
             CellChargingOff();
+            lightSetupOn = false;
         }
 
         public void SingleCellOn()
