@@ -321,6 +321,19 @@ namespace Tests
         }
 
         [Fact]
+        public void UiAtomGeneratorDrawsPotassiumsLastElectronOnTheFourthShell()
+        {
+            var run = StartLab("Chemistry.UIAtomGenerator", "properties=null", "electronCount=19");
+            run.Input("frames 2");
+
+            Assert.Contains("Electron_8", run.Show("ElectronGroup_3"));
+            Assert.DoesNotContain("Electron_9", run.Show("ElectronGroup_3"));
+            Assert.Contains("Electron_1", run.Show("ElectronGroup_4"));
+            Assert.DoesNotContain("Electron_2", run.Show("ElectronGroup_4"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void BondPropertiesConductivityTestRunsToItsObservation()
         {
             var run = StartLab("WellaLio.Chemistry.BondPropertiesLabController");

@@ -139,28 +139,22 @@ namespace Chemistry
         }
 
         /// <summary>
-        /// Fills shells in order up to their caps, with any remainder in the last shell counted.
-        /// For 11: {2, 8, 1}. For 118 the seven caps sum to exactly 118, so nothing is left over.
+        /// Fills the subshells in aufbau order (1s 2s 2p 3s 3p 4s 3d 4p ...), each counted in its
+        /// shell. For 11: {2, 8, 1}; for 19: {2, 8, 8, 1}; for 35: {2, 8, 18, 7}. For 118 the shells
+        /// hold 2, 8, 18, 32, 32, 18 and 8, so nothing is left over.
         /// </summary>
         int[] DistributeElectrons(int totalElectrons, int shellCount)
         {
-            int[] maxPerShell = { 2, 8, 18, 32, 32, 18, 8 };
+            int[] subshellShell = { 1, 2, 2, 3, 3, 4, 3, 4, 5, 4, 5, 6, 4, 5, 6, 7, 5, 6, 7 };
+            int[] subshellMax = { 2, 2, 6, 2, 6, 2, 10, 6, 2, 10, 6, 2, 14, 10, 6, 2, 14, 10, 6 };
             int[] shells = new int[shellCount];
             int remaining = totalElectrons;
 
-            for (int i = 0; i < shellCount; i++)
+            for (int i = 0; i < subshellMax.Length && remaining > 0; i++)
             {
-                int max = maxPerShell[i];
-                if (remaining >= max)
-                {
-                    shells[i] = max;
-                    remaining -= max;
-                }
-                else
-                {
-                    shells[i] = remaining;
-                    break;
-                }
+                int count = Mathf.Min(remaining, subshellMax[i]);
+                shells[subshellShell[i] - 1] += count;
+                remaining -= count;
             }
             return shells;
         }
