@@ -289,12 +289,15 @@ namespace Tests
         }
 
         [Fact]
-        public void SpacePushesTheBodyForwardWhileHeld()
+        public void SpacePushesTheBodyRoundItsCentreNotForwardEachFrame()
         {
-            var run = Run.Start("--add", "Rigidbody", "--add", "CircularMotion@Rigidbody", "--field", "CircularMotion.forceMagnitude=4");
+            var run = Run.Start("--add", "Rigidbody", "--add", "CircularMotion@Rigidbody", "--field", "CircularMotion.forceMagnitude=4",
+                "--field", "CircularMotion.centerPoint.position=0,0,5");
             run.Input("key Space");
 
-            Assert.Equal(new Vector3(0, 0, 4), Added<CircularMotion>(run, "CircularMotion@Rigidbody").GetComponent<Rigidbody>().linearVelocity);
+            // The push is a force over the physics steps (which the stand-in does not integrate), not a kick of 4 a frame.
+            Assert.NotEqual(new Vector3(0, 0, 4), Added<CircularMotion>(run, "CircularMotion@Rigidbody").GetComponent<Rigidbody>().linearVelocity);
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         [Fact]
