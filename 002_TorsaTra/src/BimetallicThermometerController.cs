@@ -10,6 +10,7 @@ public class BimetallicThermometerController : MonoBehaviour
     public Animator anim;
     public GameObject spring;
     public bool onHeat = false;
+    private Coroutine heatRoutine;
 
     public float maxTickRotation = 140f;
     public float tickRotationStep = 0.2f;
@@ -30,17 +31,19 @@ public class BimetallicThermometerController : MonoBehaviour
 
     private void OnBimetallicThermometerHeat(bool heat)
     {
+        if (heatRoutine != null)
+            StopCoroutine(heatRoutine);
         if (heat)
         {
             onHeat = true;
             anim.SetTrigger("HeatEnter");
-            StartCoroutine(RotateTickMax());
+            heatRoutine = StartCoroutine(RotateTickMax());
         }
         else
         {
             onHeat = false;
             anim.SetTrigger("HeatExit");
-            StartCoroutine(RotateTickMin());
+            heatRoutine = StartCoroutine(RotateTickMin());
         }
     }
 

@@ -7,6 +7,7 @@ public class ClinicalThermometer : MonoBehaviour
     public Thermometer modelThermometer;
     public bool onHeat = false;
     public float scaleDelay = 0.1f;
+    private Coroutine heatRoutine;
 
     private void OnEnable()
     {
@@ -15,15 +16,17 @@ public class ClinicalThermometer : MonoBehaviour
 
     private void OnThermometerHeat(bool heat)
     {
+        if (heatRoutine != null)
+            StopCoroutine(heatRoutine);
         if (heat)
         {
             onHeat = true;
-            StartCoroutine(IncrementHeat());
+            heatRoutine = StartCoroutine(IncrementHeat());
         }
         else
         {
             onHeat = false;
-            StartCoroutine(DecrementHeat());
+            heatRoutine = StartCoroutine(DecrementHeat());
         }
     }
 

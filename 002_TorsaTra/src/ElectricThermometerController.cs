@@ -19,6 +19,7 @@ public class ElectricThermometerController : MonoBehaviour
     public float valueUpdateStep = 0.2f;
 
     public bool onHeat;
+    private Coroutine heatRoutine;
     private float currentValue;
     private void OnEnable()
     {
@@ -26,23 +27,24 @@ public class ElectricThermometerController : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call starts a fresh coroutine; the older one exits on its next loop because it checks
-    /// onHeat.
+    /// Each call stops the running coroutine and starts a fresh one.
     /// </summary>
     private void OnThermometerHeat(bool heat)
     {
+        if (heatRoutine != null)
+            StopCoroutine(heatRoutine);
 
         if(heat)
         {
             onHeat = true;
             textureScroller.scrollSpeedY = textureScrollMaxSpeed;
-            StartCoroutine(MaximizeValue());
+            heatRoutine = StartCoroutine(MaximizeValue());
         }
         else
         {
             onHeat = false;
             textureScroller.scrollSpeedY = textureScrollMinSpeed;
-            StartCoroutine(MinimizeValue());
+            heatRoutine = StartCoroutine(MinimizeValue());
         }
     }
 
