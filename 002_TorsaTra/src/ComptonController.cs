@@ -79,7 +79,7 @@ public class ComptonController : MonoBehaviour
         Vector3 worldForward = incomingDir;
         Vector3 worldUp = Vector3.up;
         // pick a world up not parallel to incoming
-        if (Vector3.Dot(worldUp, worldForward) > 0.95f) worldUp = Vector3.right;
+        if (Mathf.Abs(Vector3.Dot(worldUp, worldForward)) > 0.95f) worldUp = Vector3.right;
 
         // create orthonormal basis: local X -> worldForward, local Y/Z perpendicular
         Vector3 localX = worldForward;
