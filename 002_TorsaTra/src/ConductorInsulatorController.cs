@@ -24,6 +24,11 @@ public class ConductorInsulatorController : MonoBehaviour
         ObjectDragController.OnDragging += ObjectDragController_OnDragging;
     }
 
+    private void OnDestroy()
+    {
+        ObjectDragController.OnDragging -= ObjectDragController_OnDragging;
+    }
+
     /// <summary>
     /// All three values share one ramp: 0 at a distance of 4.5 or more and full at 0.5 or less. At
     /// a distance of 2.5 the ramp is half, giving eccentricity 0.1, offset ∓0.075 and charge ±0.5.
