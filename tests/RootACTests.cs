@@ -1595,6 +1595,22 @@ namespace Tests
         }
 
         [Fact]
+        public void TheMomentumLabRunsOnWhenAPauseIsResumed()
+        {
+            var run = Run.Start("--add", "Rigidbody@Cart1", "--add", "Momentum@Cart1", "--add", "Rigidbody@Cart2", "--add", "Momentum@Cart2",
+                "--add", "ConservationOfMomentumController", "--field", "ConservationOfMomentumController.momentum1=Cart1",
+                "--field", "ConservationOfMomentumController.momentum2=Cart2");
+            var lab = Added<ConservationOfMomentumController>(run);
+            lab.StartSimulation();
+            lab.Pause();
+            run.Input("frames 1");
+            lab.Resume();
+            run.Input("frames 1");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TheAcLabGivesTheMeanRmsAndPowerOfEachWave()
         {
             var run = Run.Start("--add", "ACMeanRMSPloss");

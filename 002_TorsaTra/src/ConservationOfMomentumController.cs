@@ -71,11 +71,9 @@ public class ConservationOfMomentumController : MonoBehaviour
         var f2 = momentum2.currentForce.x;
         OnHit?.Invoke(f1, f2);
         StartCoroutine(ShowF());
-        // The post-collision currentForce.x values are stored as the new velocities. A later Init
-        // therefore shows them as u1 and u2.
-        u1 = f1;
-        u2 = f2;
-        SetValues($"m1={m1}kg", $"m2={m2}kg", $"v1={u1:F2}m/s", $"v2={u2:F2}m/s");
+        // The post-collision currentForce.x values are shown as v1 and v2; u1 and u2 keep the
+        // initial velocities that the Momentum components start from, so a later Init shows those.
+        SetValues($"m1={m1}kg", $"m2={m2}kg", $"v1={f1:F2}m/s", $"v2={f2:F2}m/s");
     }
     IEnumerator ShowF()
     {
@@ -133,8 +131,8 @@ public class ConservationOfMomentumController : MonoBehaviour
     }
     public void ResetSimulation()
     {
-        // Resets the flags, positions and defaults (10 kg, 4 and 2 m/s). SetU1 and SetU2 push the
-        // velocities into Momentum before Init redraws the labels.
+        // Resets the flags, positions and defaults (10 kg, 4 and 2 m/s). SetM1, SetM2, SetU1 and
+        // SetU2 push the masses and velocities into Momentum before Init redraws the labels.
         started = momentum2.started = momentum1.started = false;
         pause = false;
         momentum1.Stop();
@@ -142,6 +140,8 @@ public class ConservationOfMomentumController : MonoBehaviour
         m1GO.transform.position = m1GOInitialPosition;
         m2GO.transform.position = m2GOInitialPosition;
         m1 = m2 = 10f; // Masses of the objects
+        SetM1(m1);
+        SetM2(m2);
         u1 = 4f;
         u2 = 2f;
         SetU1(u1);
@@ -161,6 +161,7 @@ public class ConservationOfMomentumController : MonoBehaviour
     }
     public void Resume()
     {
+        pause = false;
         Time.timeScale = 1;
     }
     private void OnDisable()
