@@ -43,11 +43,11 @@ public class AxialVectorDefinition : VectorDefinition
     /// </summary>
     public static AxialVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new AxialVectorDefinition(dimension, physicsVectorPrefab);
                 }

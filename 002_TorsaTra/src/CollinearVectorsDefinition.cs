@@ -65,11 +65,11 @@ public class CollinearVectorsDefinition : VectorDefinition
     /// </summary>
     public static CollinearVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new CollinearVectorsDefinition(dimension, physicsVectorPrefab);
                 }

@@ -61,15 +61,16 @@ public class CoplanerVectorsDefinition : VectorDefinition
     public Vector3 nadirPosition3 = new Vector3(6, 1, 0);
 
     /// <summary>
-    /// One shared instance is made on first call; later calls return it and ignore their arguments.
+    /// One shared instance is made on first call; later calls return it and ignore their arguments,
+    /// unless its arrows have been destroyed, in which case a new instance is made.
     /// </summary>
     public static CoplanerVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null || instance.physicsVector2 == null || instance.physicsVector3 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null || instance.physicsVector2 == null || instance.physicsVector3 == null)
                 {
                     instance = new CoplanerVectorsDefinition(dimension, physicsVectorPrefab);
                 }

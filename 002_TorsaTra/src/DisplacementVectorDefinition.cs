@@ -92,11 +92,11 @@ public class DisplacementVectorDefinition : VectorDefinition
     /// </summary>
     public static DisplacementVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new DisplacementVectorDefinition(dimension, physicsVectorPrefab);
                 }

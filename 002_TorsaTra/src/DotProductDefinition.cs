@@ -14,11 +14,11 @@ public class DotProductDefinition : VectorDefinition
     /// </summary>
     public static DotProductDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab, Image angleImage)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new DotProductDefinition(dimension, physicsVectorPrefab, angleImage);
                 }

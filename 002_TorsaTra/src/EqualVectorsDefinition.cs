@@ -11,11 +11,11 @@ public class EqualVectorsDefinition : VectorDefinition
     /// </summary>
     public static EqualVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new EqualVectorsDefinition(dimension, physicsVectorPrefab);
                 }

@@ -11,11 +11,11 @@ public class LikeVectorsDefinition : VectorDefinition
     /// </summary>
     public static LikeVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new LikeVectorsDefinition(dimension, physicsVectorPrefab);
                 }

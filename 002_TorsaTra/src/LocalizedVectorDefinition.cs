@@ -11,11 +11,11 @@ public class LocalizedVectorDefinition : VectorDefinition
     /// </summary>
     public static LocalizedVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector == null)
                 {
                     instance = new LocalizedVectorDefinition(dimension, physicsVectorPrefab);
                 }

@@ -11,11 +11,11 @@ public class NegativeVectorDefinition : VectorDefinition
     /// </summary>
     public static NegativeVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new NegativeVectorDefinition(dimension, physicsVectorPrefab);
                 }

@@ -10,11 +10,11 @@ public class NullVectorsDefinition : VectorDefinition
     /// </summary>
     public static NullVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector == null)
                 {
                     instance = new NullVectorsDefinition(dimension, physicsVectorPrefab);
                 }

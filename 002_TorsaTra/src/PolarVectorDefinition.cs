@@ -49,11 +49,11 @@ public class PolarVectorDefinition : VectorDefinition
     // Public accessor for Singleton instance
     public static PolarVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector == null)
                 {
                     // The instance is cached for the whole process lifetime. Calling this again
                     // with a new prefab or dimension is ignored, even after a scene reload

@@ -48,11 +48,11 @@ public class PositionVectorDefinition : VectorDefinition
     // Public accessor for Singleton instance
     public static PositionVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector == null)
                 {
                     // Like the other definitions this is cached statically, so a second request
                     // returns the first instance with its original dimension.

@@ -49,11 +49,11 @@ public class ProperVectorsDefinition : VectorDefinition
     // Public accessor for Singleton instance
     public static ProperVectorsDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector == null)
                 {
                     instance = new ProperVectorsDefinition(dimension, physicsVectorPrefab);
                 }

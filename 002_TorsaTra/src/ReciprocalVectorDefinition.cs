@@ -30,11 +30,11 @@ public class ReciprocalVectorDefinition : VectorDefinition
     public static ReciprocalVectorDefinition Instance(IDimension dimension,
         GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new ReciprocalVectorDefinition(dimension, physicsVectorPrefab);
                 }

@@ -37,11 +37,11 @@ public class TrippleProductDefinition : VectorDefinition
     public static TrippleProductDefinition Instance(IDimension dimension,
         GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVectorA == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVectorA == null)
                 {
                     instance = new TrippleProductDefinition(dimension, physicsVectorPrefab);
                 }

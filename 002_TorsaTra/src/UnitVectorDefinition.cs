@@ -27,11 +27,11 @@ public class UnitVectorDefinition : VectorDefinition
     public static UnitVectorDefinition Instance(IDimension dimension,
     GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new UnitVectorDefinition(dimension, physicsVectorPrefab);
                 }

@@ -26,11 +26,11 @@ public class UnlikeVectorsDefinition : VectorDefinition
     public static UnlikeVectorsDefinition Instance(IDimension dimension,
         GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new UnlikeVectorsDefinition(dimension, physicsVectorPrefab);
                 }

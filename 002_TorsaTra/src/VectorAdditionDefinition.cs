@@ -20,11 +20,11 @@ public class VectorAdditionDefinition : VectorDefinition
     {
         // Double-checked locking, so the lock is taken only while no instance exists yet. Later
         // calls ignore their arguments and return the first instance.
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new VectorAdditionDefinition(dimension, physicsVectorPrefab, lineRenderer);
                 }

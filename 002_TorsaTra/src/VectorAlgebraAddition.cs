@@ -14,11 +14,11 @@ public class VectorAlgebraAddition : VectorDefinition
 
     public static VectorAlgebraAddition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new VectorAlgebraAddition(dimension, physicsVectorPrefab);
                 }

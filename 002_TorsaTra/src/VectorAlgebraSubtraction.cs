@@ -15,11 +15,11 @@ public class VectorAlgebraSubtraction : VectorDefinition
 
     public static VectorAlgebraSubtraction Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null)
                 {
                     instance = new VectorAlgebraSubtraction(dimension, physicsVectorPrefab);
                 }
