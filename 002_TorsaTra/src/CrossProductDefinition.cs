@@ -96,15 +96,16 @@ public class CrossProductDefinition : VectorDefinition
     public Color vector2Color = Color.yellow;
 
     /// <summary>
-    /// One shared instance is made on first call; later calls return it and ignore their arguments.
+    /// One shared instance is made on first call; later calls return it and ignore their arguments,
+    /// unless its arrows have been destroyed, in which case a new instance is made.
     /// </summary>
     public static CrossProductDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector1 == null || instance.physicsVector2 == null || instance.resultantVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector1 == null || instance.physicsVector2 == null || instance.resultantVector == null)
                 {
                     instance = new CrossProductDefinition(dimension, physicsVectorPrefab);
                 }
