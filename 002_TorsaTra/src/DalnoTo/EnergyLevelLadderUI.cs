@@ -46,6 +46,7 @@ namespace DalnoTo
         private RectTransform _markerRect;
         private Image _markerImage;
         private Coroutine _jumpRoutine;
+        private bool _isResizing;
 
         private void OnEnable()
         {
@@ -55,6 +56,7 @@ namespace DalnoTo
 
         private void OnRectTransformDimensionsChange()
         {
+            if (_isResizing) return;
             RequestRebuild();
         }
 
@@ -118,7 +120,9 @@ namespace DalnoTo
             float totalHeight = maxLevel * rungHeight + Mathf.Max(0, maxLevel - 1) * rungGap;
             Vector2 rectSize = _rect.sizeDelta;
             rectSize.y = totalHeight;
-            _rect.sizeDelta = rectSize;
+            _isResizing = true;
+            try { _rect.sizeDelta = rectSize; }
+            finally { _isResizing = false; }
 
             BuildMarker();
             _builtForLevel = maxLevel;
