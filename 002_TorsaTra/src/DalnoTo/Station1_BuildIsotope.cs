@@ -214,7 +214,7 @@ namespace DalnoTo
             if (protonSubscriptText) protonSubscriptText.text = protons.ToString();
             if (symbolText) symbolText.text = def.symbol;
             if (isotopeNameText) isotopeNameText.text = match != null
-                ? (match.nameEn + " · ").Process()
+                ? (match.nameEn + " · " + match.nameBn).Process()
                 : (def.symbol + "-" + mass + " · কাল্পনিক আইসোটোপ").Process();
 
             bool known = match != null;
