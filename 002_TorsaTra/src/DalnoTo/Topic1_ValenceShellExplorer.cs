@@ -286,10 +286,10 @@ namespace DalnoTo
 
             // The full-peel reward only triggers when the snap finishes at 1; a restore that is
             // interrupted or ends at 0 never reports mastery.
+            if (target >= 0.999f && socialShellLabelText) socialShellLabelText.text = MultiLangText.Process(socialShellLabel);
             if (target >= 0.999f && !_everFullyPeeled)
             {
                 _everFullyPeeled = true;
-                if (socialShellLabelText) socialShellLabelText.text = MultiLangText.Process(socialShellLabel);
                 if (nextStepHintText) nextStepHintText.text = MultiLangText.Process(nextStepHint);
                 masteryTracker?.ReportMastery(topicIndex, 1f);
             }
