@@ -93,10 +93,11 @@ namespace DalnoTo
         private string _cachedReasoning;
         private bool _answered;
         /// <summary>
-        /// Counts correct guesses across all elements and is never reset, so revisiting elements
-        /// can push the reported ratio past one.
+        /// Counts elements guessed correctly at least once; each element counts only once, so
+        /// revisiting elements cannot push the reported ratio past one.
         /// </summary>
         private int _correctCount;
+        private readonly HashSet<int> _correctElements = new HashSet<int>();
 
         private void OnEnable()
         {
@@ -191,7 +192,7 @@ namespace DalnoTo
                 if (btn) btn.interactable = false;
 
             bool correct = guessedValency == _currentValency;
-            if (correct) _correctCount++;
+            if (correct && _correctElements.Add(_index)) _correctCount++;
             // Mastery is correct guesses over the preset count, e.g. 5 correct out of 7 presets
             // reports about 0.71; Max(1, …) avoids dividing by zero when the list is empty.
             masteryTracker?.ReportMastery(topicIndex, (float)_correctCount / Mathf.Max(1, presets.Count));
