@@ -74,6 +74,7 @@ namespace DalnoTo
         private int _protons;
         private bool _answered;
         private int _correctCount;
+        private readonly HashSet<int> _correctElements = new HashSet<int>();
         private Coroutine _outcomeRoutine;
 
         private void OnEnable()
@@ -185,10 +186,10 @@ namespace DalnoTo
 
             bool giveIsEasier = ValenceRules.EasierToGiveAway(_protons);
             bool correct = chosenGive == giveIsEasier;
-            if (correct) _correctCount++;
+            if (correct && _correctElements.Add(_index)) _correctCount++;
             // The score is correct answers over list length, so each correct answer adds one sixth
-            // with six presets. _correctCount is never reset when the list cycles, so a second
-            // pass can push the ratio above 1.
+            // with six presets. Each element counts once, so a second pass cannot push the ratio
+            // above 1.
             masteryTracker?.ReportMastery(topicIndex, (float)_correctCount / Mathf.Max(1, presetProtonCounts.Length));
 
             if (feedbackText)
