@@ -71,6 +71,7 @@ namespace DalnoTo
         private int _guessValueA = 0;
         private int _guessValueB = 0;
         private int _correctPairCount = 0;
+        private readonly HashSet<int> _correctPairIndices = new();
         private Coroutine _resolveRoutine;
 
         private void OnEnable()
@@ -316,9 +317,9 @@ namespace DalnoTo
             bool correctB = (_guessValueB == result.rawSubscriptB);
             bool bothCorrect = correctA && correctB;
 
-            // The count only grows, and it is never reset on LoadPair, so re-solving a pair
-            // already answered correctly raises mastery again and the ratio can exceed 1.
-            if(bothCorrect) _correctPairCount++;
+            // The count only grows, and each pair counts once, so re-solving a pair already
+            // answered correctly does not raise mastery again.
+            if(bothCorrect && _correctPairIndices.Add(_index)) _correctPairCount++;
             // Mathf.Max guards against division by zero when the pair list is empty. With 6 pairs
             // and 3 correct, the reported value is 0.5.
             masteryTracker?.ReportMastery(topicIndex, (float)_correctPairCount / Mathf.Max(1, pairs.Count));
