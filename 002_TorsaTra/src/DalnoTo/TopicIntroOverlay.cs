@@ -46,6 +46,9 @@ namespace DalnoTo
         private bool _everShown;
         private Coroutine _animRoutine;
         private bool _collapsed = true;
+        private bool _collapsing;
+        private bool _collapseInvokeStart;
+        private bool _collapseResume;
 
         private bool _ready;
         private bool _expandPending;
@@ -96,12 +99,25 @@ namespace DalnoTo
                 floatingButtonDrag.OnDragDelta += HandleFloatingDrag;
             }
 
+            if (startButton != null && _everShown)
+            {
+                startButton.onClick.RemoveListener(HandleStart);
+                startButton.onClick.AddListener(HandleStart);
+            }
+
+            bool resumeCollapse = _collapseResume;
+            _collapseResume = false;
+
             // Replays an expand requested while the object was inactive or disabled; a null start
             // point falls back to the home position.
             if (_expandPending)
             {
                 _expandPending = false;
                 StartExpand(_pendingFromPos ?? _panelHomeAnchoredPos, animate: true);
+            }
+            else if (resumeCollapse)
+            {
+                Collapse(_collapseInvokeStart);
             }
         }
 
@@ -118,12 +134,14 @@ namespace DalnoTo
             if (startButton != null)
                 startButton.onClick.RemoveListener(HandleStart);
 
-            // A stopped coroutine never reaches its finish step, so the card can stay half-scaled
-            // until the next expand or collapse.
+            // A stopped expand never reaches its finish step, so the card can stay half-scaled
+            // until the next expand or collapse; a stopped collapse resumes in OnEnable.
             if (_animRoutine != null)
             {
                 StopCoroutine(_animRoutine);
                 _animRoutine = null;
+                _collapseResume = _collapsing;
+                _collapsing = false;
             }
         }
 
@@ -245,6 +263,7 @@ namespace DalnoTo
 
             // Restarting cancels a running collapse, whose start callback then never fires.
             if (_animRoutine != null) StopCoroutine(_animRoutine);
+            _collapsing = false;
 
             if (backdrop != null) backdrop.SetActive(true);
             panelRoot.gameObject.SetActive(true);
@@ -325,6 +344,8 @@ namespace DalnoTo
                 return;
             }
 
+            _collapsing = true;
+            _collapseInvokeStart = invokeStartCallback;
             _animRoutine = StartCoroutine(AnimateCollapse(invokeStartCallback));
         }
 
@@ -349,6 +370,7 @@ namespace DalnoTo
 
             FinishCollapse();
             _animRoutine = null;
+            _collapsing = false;
             // The callback runs after the state is final, so it may call Show again.
             if (invokeStartCallback) _pendingStart?.Invoke();
         }
