@@ -148,6 +148,18 @@ namespace Tests
         }
 
         [Fact]
+        public void CrissCrossOfCalciumAndHydroxideTakesCalciumValencyTwoAndWritesCaOH2()
+        {
+            var run = StartCrissCross();
+            for (int i = 0; i < 3; i++)
+                run.Input("click a1", "click b1", "click crissCrossButton", "frames 150", "click nextPairButton", "frames 1");
+            run.Input("click a1", "click b2", "click crissCrossButton", "frames 150");
+
+            Assert.Contains("Ca(OH)<sub>2</sub>", run.Show("finalFormulaText"));
+            Assert.Contains("✅", run.Show("guessFeedbackText"));
+        }
+
+        [Fact]
         public void CrissCrossWithAWrongGuessStillRevealsTheFormulaButNotAsCorrect()
         {
             var run = StartCrissCross();

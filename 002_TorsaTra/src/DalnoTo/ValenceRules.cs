@@ -57,9 +57,9 @@ namespace DalnoTo
         public static int ValenceShellCapacity(int electronCount)
         {
             int shellIndex = ValenceShellIndex(electronCount);
-            // Must use the same fallback of 8 as ShellFill so that IsFullShell agrees with the
-            // fill.
-            return shellIndex < ShellCapacities.Length ? ShellCapacities[shellIndex] : 8;
+            // The first shell is complete at 2; any later outer shell is complete at an octet of 8,
+            // even though ShellFill stops the fourth shell at 2.
+            return shellIndex == 0 ? ShellCapacities[0] : 8;
         }
 
         public static bool IsFullShell(int electronCount) =>
