@@ -240,9 +240,9 @@ public class DebugPanel : MonoBehaviour
         // Clamp indices
         currentRayIndex = Mathf.Clamp(currentRayIndex, 0, tracedRays.Count - 1);
         TracedRay currentRay = tracedRays[currentRayIndex];
-        // If the current ray has no segments, Clamp(x, 0, -1) gives 0. Index 0 is then out of
+        // If the current ray has no segments, the upper bound is held at 0, so the index is 0. Index 0 is then out of
         // range for the segment list, so the Update* methods below bound-check before indexing.
-        currentSegmentIndex = Mathf.Clamp(currentSegmentIndex, 0, currentRay.segments.Count - 1);
+        currentSegmentIndex = Mathf.Clamp(currentSegmentIndex, 0, Mathf.Max(0, currentRay.segments.Count - 1));
 
         // Update index display
         UpdateRayIndexDisplay();
