@@ -955,6 +955,18 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void DiffusionLoweringTheGasTakesItsParticlesOutOfTheBox()
+        {
+            var calls = new[] { "IncreaseBlueParticle(50)", "DecreaseBlueParticle(30)" };
+            var run = Run.Start(new[] { "--add", "UnityEngine.Rigidbody2D@blueGas", "--add", "UnityEngine.CircleCollider2D@blueGas", "--add", "GasItem@blueGas",
+                "--add", "DiffusionController", "--field", "DiffusionController.blueGasItem=blueGas" }
+                .Concat(calls.SelectMany((c, i) => new[] { "--add", "Button@button" + i, "--field", $"Button@button{i}.onClick=DiffusionController.{c}" })).ToArray());
+            run.Input("click button0", "click button1", "frames 1");
+            Assert.Equal(20, Object.FindObjectsOfType<GasItem>().Count(g => g.name == "blueGas(Clone)"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Latitude and effective gravity ---
 
         [Fact]

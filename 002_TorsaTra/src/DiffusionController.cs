@@ -74,13 +74,13 @@ public class DiffusionController : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes the oldest entries from the list only; the removed GameObjects are not destroyed
-    /// here and stay in the scene.
+    /// Removes the oldest entries from the list and destroys their GameObjects.
     /// </summary>
     public void DecreaseBlueParticle(int count)
     {
         if (count <= blueParticles.Count)
         {
+            for (var i = 0; i < count; i++) Destroy(blueParticles[i]);
             blueParticles.RemoveRange(0, count);
         }
     }
@@ -100,6 +100,7 @@ public class DiffusionController : MonoBehaviour
     {
         if (count <= redParticles.Count)
         {
+            for (var i = 0; i < count; i++) Destroy(redParticles[i]);
             redParticles.RemoveRange(0, count);
         }
     }
