@@ -30,9 +30,12 @@ public class DipoleFluxCalculator : MonoBehaviour
         float deltaFlux = flux - lastFlux;
         lastFlux = flux;
 
-        // Changes smaller than minFluxChange fire no event, so listeners keep their last value.
+        // Changes smaller than minFluxChange report zero EMF, so listeners settle when nothing moves.
         if (Mathf.Abs(deltaFlux) < minFluxChange)
+        {
+            OnInduction?.Invoke(0f);
             return;
+        }
 
         // The minus sign follows Lenz's law; the flux change is divided by the frame time to get a
         // rate.
