@@ -94,9 +94,9 @@ public class EarthMagneticFieldOnSphere : MonoBehaviour
             Mathf.Cos(lonRad)
         ).normalized;
 
-        // up × east gives north; for example, at lat 0 and lon 0, up (1,0,0) × east (0,0,1) =
-        // (0,-1,0).
-        north = Vector3.Cross(up, east).normalized;
+        // east × up gives north; for example, at lat 0 and lon 0, east (0,0,1) × up (1,0,0) =
+        // (0,1,0).
+        north = Vector3.Cross(east, up).normalized;
 
         transform.rotation = Quaternion.LookRotation(north, up);
     }
