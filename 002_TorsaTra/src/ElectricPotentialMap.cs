@@ -36,7 +36,10 @@ public class ElectricPotentialMap : MonoBehaviour
     void Update()
     {
         if (!fieldSpawner || fieldSpawner.charges == null || fieldSpawner.charges.Count == 0)
+        {
+            mat.SetFloat("_ChargeCount", 0);
             return;
+        }
 
         // Charges beyond maxCharges are ignored.
         int count = Mathf.Min(fieldSpawner.charges.Count, maxCharges);
