@@ -78,6 +78,7 @@ public class ElectricPotentialMapCPU : MonoBehaviour
     void OnEnable()
     {
         ObjectDragController.OnDragging += TryUpdatePotentialMap;
+        if (jobRunning) StartCoroutine(ApplyWhenDone(lastCount));
     }
 
     void OnDisable()
