@@ -26,6 +26,11 @@ public class ElectricThermometerController : MonoBehaviour
         electricThermometer.OnHeat += OnThermometerHeat;
     }
 
+    private void OnDisable()
+    {
+        electricThermometer.OnHeat -= OnThermometerHeat;
+    }
+
     /// <summary>
     /// Each call stops the running coroutine and starts a fresh one.
     /// </summary>

@@ -14,6 +14,11 @@ public class GasThermometerController : MonoBehaviour
         anim.Update(0);
     }
 
+    private void OnDisable()
+    {
+        gasThermometer.OnHeat -= OnGasThemrmometerHeat;
+    }
+
     private void OnGasThemrmometerHeat(bool heat)
     {
         if(heat)
