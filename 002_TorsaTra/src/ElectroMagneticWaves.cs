@@ -101,8 +101,8 @@ public class ElectroMagneticWaves : MonoBehaviour
 
             Vector3 point5Pos = lineWaveR.GetPosition(5);
             float yPos = point5Pos.y;
-            float topThreshold = waveR.amplitude + 2f;
-            float bottomThreshold = -waveR.amplitude + 2f;
+            float topThreshold = waveR.amplitude + lineWaveROffSet;
+            float bottomThreshold = -waveR.amplitude + lineWaveROffSet;
             float epsilon = 0.05f;
 
             // The two flags make each top or bottom event fire once per swing; reaching the other
