@@ -50,14 +50,16 @@ public class ExampleTest : MonoBehaviour
         }
 
         // Async download first-layer chunk (core scene)
-        AsyncOperationHandle coreHandle = Addressables.DownloadDependenciesAsync(sceneAsset, true);
+        AsyncOperationHandle coreHandle = Addressables.DownloadDependenciesAsync(sceneAsset, false);
         while (!coreHandle.IsDone)
         {
             UpdateProgress(coreHandle.PercentComplete);
             yield return null;
         }
 
-        if (coreHandle.Status != AsyncOperationStatus.Succeeded)
+        AsyncOperationStatus coreStatus = coreHandle.Status;
+        Addressables.Release(coreHandle);
+        if (coreStatus != AsyncOperationStatus.Succeeded)
         {
             loadingText.text = "Core scene download failed!";
             yield break;
