@@ -387,6 +387,19 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void ForceAtAngleBlockComesToRestWhenThePushDropsBelowFriction()
+        {
+            const string F = "ForceAtAngleSim";
+            var run = Run.Start("--add", F, "--field", F + ".problemMode.options=Free,Mu,Force,Mass,Angle,Static",
+                "--add", "TMPro.TextMeshProUGUI@labelTemplateY", "--add", "TMPro.TextMeshProUGUI@labelTemplateX");
+            run.Input("type inputMass 5", "type inputForce 40", "type inputAngle 0", "type inputMu 0.5", "click simulateButton", "frames 60");
+            // 2 N is under the 24.5 N limit: the block slows to a stop and stays there.
+            run.Input("type inputForce 2", "frames 240");
+            Assert.Contains("| a: 0.00 m/s²", run.Show("liveStatsText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- A charge let go in another charge's field ---
 
         private static Run StartFieldCharge(bool polarity) => Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",

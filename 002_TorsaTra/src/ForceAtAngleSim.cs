@@ -114,7 +114,10 @@ public class ForceAtAngleSim : MonoBehaviour
             _currentAcceleration = acceleration; 
             // The calculation already handled division by mass.
             
+            float prevVelocity = _currentVelocity;
             _currentVelocity += _currentAcceleration * dt;
+            // Friction cannot reverse the motion; crossing zero hands over to the static check.
+            if (prevVelocity * _currentVelocity < 0f) _currentVelocity = 0f;
             // Directly update physics velocity; GraphUI will track it
             float displacement = _currentVelocity * dt;
             // Collision Check
@@ -165,11 +168,11 @@ public class ForceAtAngleSim : MonoBehaviour
     // Maximum static friction available when at rest
     fMaxStatic = _mu * forceNormal;
         float fFricMag = 0f;
-        // Friction always opposes the push, not the velocity, so a moving block that is no longer
-        // pushed gets no friction.
+        // Friction opposes the push while at rest and opposes the velocity while moving.
         float frictionDir = -Mathf.Sign(fPush); 
         if (Mathf.Abs(_currentVelocity) > 0.001f)
         {
+            frictionDir = -Mathf.Sign(_currentVelocity);
             fFricMag = fMaxStatic; 
             float netForce = fPush + (frictionDir * fFricMag);
             acceleration = netForce / _m; 
@@ -294,6 +297,9 @@ public class ForceAtAngleSim : MonoBehaviour
 
     void RunSimulation()
     {
+        _simTime = 0f;
+        _currentVelocity = 0f;
+        _currentAcceleration = 0f;
         ResetObjectPosition();
         // Parsing must come before solving so the solved field overwrites its own "?" text, which
         // TryParse turns into 0.
@@ -349,8 +355,9 @@ public class ForceAtAngleSim : MonoBehaviour
 
     void ParseInputs()
     {
-        // A TryParse that fails writes 0 to the field, so bad text zeroes that parameter.
-        if (inputMass.interactable) float.TryParse(inputMass.text, out _m);
+        // A TryParse that fails writes 0 to the field, so bad text zeroes that parameter; mass is
+        // held at the slider minimum instead.
+        if (inputMass.interactable) { float.TryParse(inputMass.text, out _m); _m = Mathf.Max(_m, sliderMass.minValue); }
         if (inputForce.interactable) float.TryParse(inputForce.text, out _F);
         if (inputAngle.interactable) float.TryParse(inputAngle.text, out _theta);
         if (inputMu.interactable) float.TryParse(inputMu.text, out _mu);

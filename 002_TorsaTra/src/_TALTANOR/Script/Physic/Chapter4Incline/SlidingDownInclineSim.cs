@@ -258,6 +258,7 @@ namespace _TALTANOR.Script.Physic.Chapter4Incline
             // Re-apply logic one last time to ensure consistency
             RecalculateUnknown();
 
+            _simTime = 0;
             // The small negative start velocity sets the first ray to point down the slope.
             _currentVelocity = -0.01f; // Tiny nudge
             
@@ -387,7 +388,7 @@ namespace _TALTANOR.Script.Physic.Chapter4Incline
         {
             // Only fields the user can edit are read back. If parsing fails, TryParse writes 0
             // into the field.
-            if (inputMass.interactable) float.TryParse(inputMass.text, out _m);
+            if (inputMass.interactable) { float.TryParse(inputMass.text, out _m); _m = Mathf.Max(_m, sliderMass.minValue); }
             if (inputForce.interactable) float.TryParse(inputForce.text, out _F);
             if (inputAccel.interactable) float.TryParse(inputAccel.text, out _a);
             if (inputMu.interactable) float.TryParse(inputMu.text, out _mu);
