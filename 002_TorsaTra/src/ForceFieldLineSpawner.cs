@@ -214,7 +214,7 @@ public class ForceFieldLineSpawner : MonoBehaviour
             // The offset of 0.0001 avoids division by zero at a charge; unlike the arrow, this
             // ignores z.
             float distSqr = diff.sqrMagnitude + 0.0001f;
-            float sign = chargePolarity[i] ? 1f : -1f;
+            float sign = (chargePolarity.Count > i ? chargePolarity[i] : true) ? 1f : -1f;
 
             total += (diff.normalized * sign / distSqr) * fieldStrengthScale;
         }
@@ -292,7 +292,7 @@ public class ForceFieldLineSpawner : MonoBehaviour
             // The 0.0001 offset keeps the potential finite exactly at a charge.
             float r = diff.magnitude + 0.0001f;
 
-            float q = chargePolarity[i] ? 1f : -1f;
+            float q = (chargePolarity.Count > i ? chargePolarity[i] : true) ? 1f : -1f;
             V += q * (fieldStrengthScale / r);
         }
         return V;
