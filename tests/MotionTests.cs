@@ -375,6 +375,17 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void ForceLabBrakingPresetGivesTheTimeToStopNotTheTimeToHalfSpeed()
+        {
+            const string type = "ForceLab.ForceLab";
+            var run = Run.Start(new[] { "--add", type }.Concat(Rows(type, "rowM.id=m", "rowM.slider=massSlider")).ToArray());
+            run.Input("set presetDropdown 6", "frames 6");
+            // u = 30 falls to 15 over 50 m: a = -6.75, so the car stops after 30 / 6.75 = 4.44 s.
+            Assert.Contains(" F = 675 N ,  t = 4.44 s", run.Show("answerText"));
+            Assert.Contains("\\\\frac{0 - 30}{-6.75}", run.Show("formulaThirdText"));
+        }
+
         const string ForceSim = "PhysicsSim.ForceSimController";
         static string[] ForceSimLab() => new[] { "--add", ForceSim }.Concat(Rows(ForceSim, "rowMass.id=m", "rowMass.slider=massSlider",
             "rowTime.id=t", "rowTime.input=timeInput", "rowFinalVelocity.id=v", "rowInitialVelocity.id=u", "rowDistance.id=s")).ToArray();

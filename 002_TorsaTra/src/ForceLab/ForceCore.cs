@@ -158,8 +158,9 @@ namespace ForceLab
         float StopTime()
         {
             float a = Accel();
-            // For V2S this equals Duration's first case. With a = 0 it returns 0, not infinity.
-            return Math.Abs(a) > 1e-6f ? (v - u) / a : 0f;
+            // While braking this is the time for the speed to fall from u to zero, else the time to
+            // reach v. With a = 0 it returns 0, not infinity.
+            return Math.Abs(a) > 1e-6f ? ((IsResistive() ? 0f : v) - u) / a : 0f;
         }
 
         string[] ActiveInputs()
@@ -289,7 +290,7 @@ namespace ForceLab
                 case ForceMethod.V2S:
                     {
                         float acc = Accel();
-                        return @"t = \frac{v - u}{a} \\\Rightarrow t = \frac{" + Fmt(v, 1) + " - " + Fmt(u, 1) + "}{" + Fmt(acc, 2) + @"} \\∴ t = \mathbf{" + Fmt(StopTime(), 2) + "\\ s}";
+                        return @"t = \frac{v - u}{a} \\\Rightarrow t = \frac{" + Fmt(IsResistive() ? 0f : v, 1) + " - " + Fmt(u, 1) + "}{" + Fmt(acc, 2) + @"} \\∴ t = \mathbf{" + Fmt(StopTime(), 2) + "\\ s}";
                     }
                 case ForceMethod.TwoPhase:
                     {
