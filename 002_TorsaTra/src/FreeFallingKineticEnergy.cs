@@ -394,6 +394,7 @@ public class FreeFallingKineticEnergy : MonoBehaviour
         _t = t;
         _v = v;
         _x = x;
+        ClampDependentInputs();
 
         SetSafeUI(inputM, sliderM, _m);
         SetSafeUI(inputH, sliderH, _h);

@@ -438,6 +438,7 @@ public class FreeFallingPotentialEnergy : MonoBehaviour
     private void SetModeDefaults(float m, float h, float t, float v)
     {
         _m = m; _h = h; _t = t; _v = v;
+        ClampTimeAndVelocity();
 
         SetSafeUI(inputM, sliderM, _m);
         SetSafeUI(inputH, sliderH, _h);
