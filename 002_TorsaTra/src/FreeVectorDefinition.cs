@@ -11,11 +11,11 @@ public class FreeVectorDefinition : VectorDefinition
     /// </summary>
     public static FreeVectorDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab)
     {
-        if (instance == null)
+        if (instance == null || instance.physicsVector == null)
         {
             lock (padlock)
             {
-                if (instance == null)
+                if (instance == null || instance.physicsVector == null)
                 {
                     instance = new FreeVectorDefinition(dimension, physicsVectorPrefab);
                 }
