@@ -92,7 +92,10 @@ public class FrictionController : MonoBehaviour
     public void ShowFluidFriction()
     {
         // Disable the Global Directional Light and enable the Ocean Directional Light
-        globalDirectionalLight.SetActive(false);
+        if (globalDirectionalLight != null)
+        {
+            globalDirectionalLight.SetActive(false);
+        }
         oceanDirectionalLight.SetActive(true);
 
         // Disable other friction state GameObjects
