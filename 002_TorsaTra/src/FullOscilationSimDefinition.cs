@@ -15,10 +15,15 @@ public class FullOscilationSimDefinition : MonoBehaviour
     int countBar;
     Transform _goT, bar1, bar2, text;
 
-    private void Start()
+    private void OnEnable()
     {
         TransverseWaveEdge.OnFirstPointReachedTop += TransverseWaveEdge_OnFirstPointReachedTop;
         ObjectDestroyEventHandler.OnObjectDestroyed += ObjectDestroyEventHandler_OnObjectDestroyed;
+        countBar = 0;
+    }
+
+    private void Start()
+    {
         definitionObjectList.Clear();
     }
 
