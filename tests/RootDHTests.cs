@@ -319,20 +319,20 @@ namespace Tests
                 "--add", "UnityEngine.Rigidbody2D@heavyGas", "--add", "UnityEngine.CircleCollider2D@heavyGas", "--add", "GasItem@heavyGas",
                 "--add", "GasProperties", "--field", "GasProperties.heavyGasItem=heavyGas", "--field", "GasProperties.gasHandle=pump",
                 "--field", "GasProperties.temperatureController=TemperatureController", "--field", "GasProperties.volumeHandle=VolumeHandle", "--field", "GasProperties.volumeRightSidePosition.position=10,0,0");
-            // A full stroke just before the pump's check releases 47 particles: P = nRT / 10w = 47 × 8.31 × 300 / 100.
+            // A full stroke just before the pump's check releases 46 particles: P = nRT / 10w = 46 × 8.31 × 300 / 100.
             run.Input("frames 22", "drag pump 0 -2000", "frames 3");
-            Assert.Equal(47, GameObject.Find("moleculesParent").transform.childCount);
-            Assert.Contains("text=\"1171Nm<sup>-2\"", run.Show("pressureText"));
+            Assert.Equal(46, GameObject.Find("moleculesParent").transform.childCount);
+            Assert.Contains("text=\"1146Nm<sup>-2\"", run.Show("pressureText"));
 
             // Held at the hot end for five frames the gas warms by 1 K a frame.
             run.Input("drag tempGrip 0 2000");
             Assert.Contains("text=\"305K\"", run.Show("temperatureText"));
-            Assert.Contains("text=\"1191Nm<sup>-2\"", run.Show("pressureText"));
+            Assert.Contains("text=\"1165Nm<sup>-2\"", run.Show("pressureText"));
 
             // Cooled back, then the wall pulled out to twice the width: the pressure halves.
             run.Input("frames 40", "drag tempGrip 0 -2000", "drag grip -2000 0", "frames 2");
             Assert.Contains("text=\"300K\"", run.Show("temperatureText"));
-            Assert.Contains("text=\"585Nm<sup>-2\"", run.Show("pressureText"));
+            Assert.Contains("text=\"573Nm<sup>-2\"", run.Show("pressureText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

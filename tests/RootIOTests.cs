@@ -650,11 +650,11 @@ namespace Tests
             run.Input("frames 2");
             var molecules = UnityEngine.GameObject.Find("moleculesParent").transform;
             int before = molecules.childCount;
-            // The lab's buttons, as the scene wires them; each release runs its loop count + 1 times.
+            // The lab's buttons, as the scene wires them; each release adds its count.
             lab.IncrementHeavyGasBy50();
             lab.IncrementHeavyGasBy1();
             run.Input("frames 1");
-            Assert.Equal(before + 53, molecules.childCount);
+            Assert.Equal(before + 51, molecules.childCount);
             lab.SetVolumeConstant();
             run.Input("frames 1");
             Assert.DoesNotContain("VolumeHandle", run.Show());
@@ -684,13 +684,13 @@ namespace Tests
             var run = Run.Start(args.ToArray());
             UnityEngine.Object.FindObjectOfType<GasProperties>().ReleaseGasByCount(19);
             run.Input("frames 6");
-            // No particle is moved here, so all 20 sit in the lowest energy bin (KE 0 counts as bin 2): hidden until shown.
+            // No particle is moved here, so all 19 sit in the lowest energy bin (KE 0 counts as bin 2): hidden until shown.
             Assert.Equal(0f, UnityEngine.GameObject.Find("heavy2").transform.localScale.y);
             run.Input("click heavyParticleKEShowButton", "frames 6");
-            Assert.Equal(0.2f, UnityEngine.GameObject.Find("heavy2").transform.localScale.y, 3);
+            Assert.Equal(0.19f, UnityEngine.GameObject.Find("heavy2").transform.localScale.y, 3);
             Assert.Equal(0f, UnityEngine.GameObject.Find("total2").transform.localScale.y);
             run.Input("click lightParticleKEShowButton", "frames 6");
-            Assert.Equal(0.2f, UnityEngine.GameObject.Find("total2").transform.localScale.y, 3);
+            Assert.Equal(0.19f, UnityEngine.GameObject.Find("total2").transform.localScale.y, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

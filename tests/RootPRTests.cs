@@ -2006,7 +2006,7 @@ namespace Tests
             // An empty box averages nothing over no particles.
             run.Input("frames 8");
             Assert.Contains("heavyParticlesAvgText text=\"NaNms<sup>-1</sup>\"", run.Show("ParticlesAverageSpeedController"));
-            // A pump stroke lets heavy gas in, at rest here (no physics pushes it): 0 over 47; still no light gas.
+            // A pump stroke lets heavy gas in, at rest here (no physics pushes it): 0 over 46; still no light gas.
             run.Input("frames 14", "drag pump 0 -2000", "frames 8");
             var board = run.Show("ParticlesAverageSpeedController");
             Assert.Contains("heavyParticlesAvgText text=\"0.00ms<sup>-1</sup>\"", board);

@@ -336,13 +336,13 @@ public class GasProperties : MonoBehaviour
         pressure = gasCount * R * currentTempInKelvin / realWorldDistance;
 
         var unitStr = currentPressureUnit == PressureUnit.NM ? "Nm<sup>-2" : "atm";
-        pressure = currentPressureUnit == PressureUnit.NM ? pressure : GasUtils.NmToAtm(pressure);
+        var displayPressure = currentPressureUnit == PressureUnit.NM ? pressure : GasUtils.NmToAtm(pressure);
 
-        pressureText.text = $"{(int) pressure}{unitStr}";
+        pressureText.text = $"{(int) displayPressure}{unitStr}";
 
         // The needle angle falls by 1 degree per 100 units of the displayed value, starting at
         // 102; the value shown in atm therefore barely moves it.
-        var rot = 102 - pressure / 100f;
+        var rot = 102 - displayPressure / 100f;
         pressureMeter.transform.rotation = Quaternion.Euler(0, 0, rot);
     }
 
@@ -459,8 +459,8 @@ public class GasProperties : MonoBehaviour
 
     public void ReleaseGasByCount(int gasItemToRelease)
     {
-        // The loop runs count + 1 times (<=), but CountGas adds only count to the per-type total.
-        for (var i = 0; i <= gasItemToRelease; i++)
+        // The loop runs count times, matching what CountGas adds to the per-type total.
+        for (var i = 0; i < gasItemToRelease; i++)
         {
             var randomX = Random.Range(-randomGasInitXRange, randomGasInitXRange);
             var randomY = Random.Range(-randomGasInitYRange, randomGasInitYRange);
@@ -505,12 +505,15 @@ public class GasProperties : MonoBehaviour
 
     public void ResetSimulation()
     {
-        // The gas list and gasCount are not cleared here after destroying, so pressure still uses
-        // the old count.
+        // The gas list and gasCount are cleared here after destroying, so pressure starts from
+        // zero particles.
         foreach (var g in gas)
         {
             Destroy(g);
         }
+
+        gas.Clear();
+        gasCount = 0;
 
         currentGasType = GasType.HEAVY;
         currentLeftSideDistanceFromRightSide = 10;
