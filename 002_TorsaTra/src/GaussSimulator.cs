@@ -43,7 +43,7 @@ public class GaussSimulator : MonoBehaviour
     public int   maxArrows              = 2000;
     public float arrowSpacing           = 0.6f;
     public float arrowBaseScale         = 0.25f;
-    public float visualScaleMultiplier  = 1e-10f;
+    public float visualScaleMultiplier  = 1e-5f;
 
     [Header("Single-Point Field Data (Analytic)")]
     public float representativeE;
