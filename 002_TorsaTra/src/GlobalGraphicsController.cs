@@ -186,12 +186,15 @@ public class GlobalGraphicsController : MonoBehaviour
     {
         if (manager != null)
         {
+            int previousTier = activeTier;
             // While the chapter info manager is active, follow the saved tier;
             // otherwise drop to the lowest tier.
             if (manager.gameObject.activeInHierarchy)
                 activeTier = Mathf.Clamp(PlayerPrefs.GetInt(ActiveTierPrefKey, activeTier), 0, TierCount - 1);
             else
                 activeTier = 0;
+            if (activeTier != previousTier)
+                Apply();
         }
     }
     void OnEnable()
