@@ -79,9 +79,9 @@ public class GraphPlotter : Graphic
 
         temp = Mathf.Clamp(temp, minTemp, maxTemp);
 
-        // Moves the newest sample forward instead of appending; e.g. at interval 0.06, samples at
-        // 1.00 then 1.03 leave one point at 1.03.
-        if (data.Count > 0 && (time - data[data.Count - 1].x) < sampleInterval)
+        // Moves the newest sample forward while it is within the interval of the point before it;
+        // e.g. at interval 0.06, with a point at 1.00, samples at 1.03 then 1.05 leave one point at 1.05.
+        if (data.Count > 1 && (time - data[data.Count - 2].x) < sampleInterval)
             data[data.Count - 1] = new Vector2(time, temp);
         else
             data.Add(new Vector2(time, temp));
