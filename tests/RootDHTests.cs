@@ -438,6 +438,8 @@ namespace Tests
             // Dragged right past its bound, m2 stops at x = 3; the r label sits midway, the V line end below m2.
             run.Input("drag m2 400 0");
             Assert.Contains("r = 3000.00km\" pos=(1.50, 0.20, 0.00)", run.Show("rText"));
+            // V = G / r² = 6.6743e-11 / 3000², far below two decimals, reads in scientific notation.
+            Assert.Contains("V = 7.42E-018", run.Show("vText"));
             Assert.Equal(new Vector3(3, -0.5f, 0), Added<GravitationalFieldIntensityController>(run).vLineRenderer.GetPosition(1));
             Assert.Equal(0, run.ScriptExceptions);
         }

@@ -70,8 +70,8 @@ public class GravitationalFieldIntensityController : MonoBehaviour
         float distance = Vector3.Distance(m1GO.transform.position, m2GO.transform.position);
         distance *= distanceFactor;
 
-        // At 2 units the distance is 2000, so V is 6.6743e-11 over 4e6; to two decimals that shows
-        // as 0.00.
-        vText.text = $"V = {gravitationConstant / (distance * distance):F2}";
+        // At 2 units the distance is 2000, so V is 6.6743e-11 over 4e6; it is shown in scientific
+        // notation so the small value stays readable.
+        vText.text = $"V = {gravitationConstant / (distance * distance):E2}";
     }
 }
