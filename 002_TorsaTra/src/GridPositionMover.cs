@@ -28,13 +28,15 @@ public class GridPositionMover : MonoBehaviour
         // Loop through the grid and instantiate objects
         for (int x = 0; x < gridSize; x++)
         {
-            // localPosition is passed as a world position, so the grid lines up only if
-            // startPosition's parent sits at the origin. Spacing 1.5 from (0,0,0) ends at (4.5,
+            // The local grid position is converted to world space through startPosition's
+            // parent. Spacing 1.5 from (0,0,0) ends at (4.5,
             // 4.5, 0).
             for (int y = 0; y < gridSize; y++)
             {
                 // Calculate the position based on X, Y coordinates and start position (local)
                 Vector3 position = startPosition.localPosition + new Vector3(x * xSpacing, y * ySpacing, 0f);
+                if (startPosition.parent != null)
+                    position = startPosition.parent.TransformPoint(position);
 
                 // Instantiate the GameObject at the calculated position (relative to this parent object)
                 Instantiate(gridObject, position, Quaternion.identity);
