@@ -105,19 +105,21 @@ namespace Guides
         {
             // Cards are filtered once per Show; a later change to the deck or to the available
             // features does not reach an open guide.
-            _cards.Clear();
+            List<GuideDeckSO.Card> applicable = new List<GuideDeckSO.Card>();
             if (deck != null)
             {
                 foreach (GuideDeckSO.Card card in deck.Cards)
                 {
-                    if (GuideDeckSO.Applies(card, available)) _cards.Add(card);
+                    if (GuideDeckSO.Applies(card, available)) applicable.Add(card);
                 }
             }
-            if (_cards.Count == 0)
+            if (applicable.Count == 0)
             {
                 Debug.LogWarning("[GuidePresenter] Nothing to show: the deck is missing or no card applies here.", this);
                 return false;
             }
+            _cards.Clear();
+            _cards.AddRange(applicable);
 
             // Stored only after the empty check, so a refused Show keeps any callback from a deck
             // already showing.
