@@ -86,6 +86,8 @@ public class AudibleSoundController : MonoBehaviour
         blueWave.gameObject.SetActive(true);
         sumWave.gameObject.SetActive(false);
         isUntunedOn = false;
+        timer = 0f;
+        this.BeatFormation.SetAudioSourceVolume(1f);
     }
     public void SetWaveForUnTuned()
     {

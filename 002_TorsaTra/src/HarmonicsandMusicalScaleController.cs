@@ -95,6 +95,8 @@ public class HarmonicsandMusicalScaleController : MonoBehaviour
         redWave.gameObject.SetActive(false);
         beatFormationUnTuned.gameObject.SetActive(false);
         isUntunedOn = false;
+        timer = 0f;
+        BeatFormationTuned.SetAudioSourceVolume(1f);
     }
     /// <summary>
     /// Turns off the second source, so the complex view must be selected again to hear it.
