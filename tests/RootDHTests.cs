@@ -722,11 +722,11 @@ namespace Tests
             var run = Run.Start("--add", "GridPositionMover", "--add", "HyphenedGrid", "--field", "HyphenedGrid.xMax=2");
             Assert.Equal(16, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "gridObject(Clone)"));
             Assert.NotNull(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).FirstOrDefault(t => t.name == "gridObject(Clone)" && t.position == new Vector3(4.5f, 4.5f, 0)));
-            // Three vertical dashes from x = 0 to 2 zig-zagging, then three rows from y = 1 down to -1.
+            // Three vertical dashes from x = 0 to 2 zig-zagging, then three rows from y = 1 down to -1, each starting where the last ended.
             var line = Added<HyphenedGrid>(run).lineRenderer;
             Assert.Equal(12, line.positionCount);
             Assert.Equal(new Vector3(1, 1, 0), line.GetPosition(2));
-            Assert.Equal(new Vector3(-2, 0, 0), line.GetPosition(8));
+            Assert.Equal(new Vector3(0, 0, 0), line.GetPosition(8));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

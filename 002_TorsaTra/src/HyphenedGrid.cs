@@ -28,8 +28,8 @@ public class HyphenedGrid : MonoBehaviour
         //draw vertical lines
         for (int x = xMin; x <= xMax; x += xSpacing)
         {
-            points.Add(new Vector3(origin.position.x + x, origin.position.y + yMin * u, 0));
-            points.Add(new Vector3(origin.position.x + x, origin.position.y + yMax * u, 0));
+            points.Add(new Vector3(origin.position.x + x, origin.position.y + (u > 0 ? yMin : yMax), 0));
+            points.Add(new Vector3(origin.position.x + x, origin.position.y + (u > 0 ? yMax : yMin), 0));
             // Flipping u swaps which end each vertical line starts from, so the next line begins
             // where this one ended.
             u = -u;
@@ -39,10 +39,10 @@ public class HyphenedGrid : MonoBehaviour
         // draw horizontal lines
         for (int y = yMax; y >= yMin; y -= ySpacing)
         {
-            points.Add(new Vector3(origin.position.x + xMax * u, origin.position.y + y, 0));
-            points.Add(new Vector3(origin.position.x + xMin * u, origin.position.y + y, 0));
-            // Multiplying xMax and xMin by u mirrors the X extents every other row, so with xMin =
-            // 0 alternate rows reach to -xMax.
+            points.Add(new Vector3(origin.position.x + (u > 0 ? xMax : xMin), origin.position.y + y, 0));
+            points.Add(new Vector3(origin.position.x + (u > 0 ? xMin : xMax), origin.position.y + y, 0));
+            // Flipping u swaps which X extent each row starts from, so the next row begins
+            // where this one ended.
             u = -u;
         }
 
