@@ -304,6 +304,9 @@ public class InclineStaticSim : MonoBehaviour
     // ==========================================
     private void RunSimulation()
     {
+        _simTime = 0;
+        _currentVelocity = 0;
+        _currentAcceleration = 0;
         ResetObjectPosition();
         if(velocityGraph) velocityGraph.InitializeGraph(0, 10f, 5f);
         _isSimulating = true;
