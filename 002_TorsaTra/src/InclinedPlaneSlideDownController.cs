@@ -138,11 +138,11 @@ public class InclinedPlaneSlideDownController : MonoBehaviour
 
 
         // s is measured from the start to the box, or to its final resting point once reached.
-        s =  Vector3.Distance(boxInitPosition.transform.TransformPoint(boxInitPosition.transform.position),
+        s =  Vector3.Distance(boxInitPosition.transform.position,
                 reachedLastPosition ? new Vector3(position2.x, position2.y, position1.z) : position1);
         this.sText.text = string.Format("s = {0:F2}", s);
         this.hText.text = string.Format("h = {0:F2}", Vector3.Distance(
-            boxInitPosition.transform.TransformPoint(boxInitPosition.transform.position),
+            boxInitPosition.transform.position,
             hPositionGO.transform.position));
 
         fGO.transform.position = new Vector3(position1.x, position1.y, fGO.transform.position.z);
