@@ -955,6 +955,23 @@ namespace Tests
         }
 
         [Fact]
+        public void IntermolecularMoleculesComeFromOnePoolHoweverOftenTheSectionIsShown()
+        {
+            var run = Run.Start("--add", "IntermolecularForcesController", "--field", "IntermolecularForcesController.moleculeCount=20");
+            var lab = (IntermolecularForcesController)run.Player.Added["IntermolecularForcesController"];
+            var atoms = UnityEngine.GameObject.Find("atomParentTransform").transform;
+            Assert.Equal(20, atoms.Cast<UnityEngine.Transform>().Count(t => t.gameObject.activeSelf));
+
+            // Hidden and shown again, the section reuses its pool of 1000 molecules.
+            lab.gameObject.SetActive(false);
+            lab.gameObject.SetActive(true);
+            run.Input("frames 1");
+            Assert.Equal(1000, atoms.childCount);
+            Assert.Equal(20, atoms.Cast<UnityEngine.Transform>().Count(t => t.gameObject.activeSelf));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void MeshFadeWithoutScaleHidingDeactivatesTheObject()
         {
             var run = Run.Start("--add", "MeshRenderer@Model", "--add", "MeshFadeEffect@Model", "--field", "MeshFadeEffect@Model.useScaleHide=false",

@@ -30,7 +30,8 @@ public class IntermolecularForcesController : MonoBehaviour
     void OnEnable()
     {
         targetCount = moleculeCount;
-        InitializePool(targetCount);
+        if (moleculePool.Count == 0 && activeMolecules.Count == 0)
+            InitializePool(targetCount);
         UpdateMoleculesImmediate();
     }
 
@@ -49,8 +50,8 @@ public class IntermolecularForcesController : MonoBehaviour
 
     void InitializePool(int count)
     {
-        // Always builds 1000 pooled molecules, whatever count is passed in, and adds 1000 more on
-        // every enable.
+        // Always builds 1000 pooled molecules, whatever count is passed in; it runs only on the
+        // first enable.
         for (int i = 0; i < 1000; i++)
         {
             GameObject molecule = Instantiate(moleculeGO);
