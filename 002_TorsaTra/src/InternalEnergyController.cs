@@ -59,5 +59,6 @@ public class InternalEnergyController : MonoBehaviour
     private void OnDisable()
     {
         globalVolume.SetActive(false);
+        metallicSubstance.OnFire -= OnFire;
     }
 }
