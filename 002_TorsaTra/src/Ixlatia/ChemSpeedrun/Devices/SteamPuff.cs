@@ -126,9 +126,9 @@ namespace Ixlatia.ChemSpeedrun.Devices
             if (r == null) return;
             r.GetPropertyBlock(_mpb);
             Color col = _mpb.GetColor("_Color");
-            // An unset block reads as all-zero, which would give black; white keeps the shared
-            // material's tint.
-            if (col == default(Color)) col = Color.white;
+            // An unset block reads as all-zero, which would give black; start from the shared
+            // material's tint instead.
+            if (col == default(Color)) col = r.sharedMaterial.GetColor("_Color");
             col.a = alpha;
             _mpb.SetColor("_Color", col);
             r.SetPropertyBlock(_mpb);
