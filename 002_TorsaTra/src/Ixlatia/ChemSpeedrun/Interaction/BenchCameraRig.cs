@@ -79,9 +79,9 @@ namespace Ixlatia.ChemSpeedrun.Interaction
             // LateUpdate away from zero.
             _duration = f.duration > 0f ? f.duration : defaultDuration;
             _t = 0f;
-            // Cut: jumps straight to the end pose now; LateUpdate then finishes the easing from _t
-            // = 0 over the default duration, to the same pose.
-            if (f.duration <= 0f) { Apply(1f); }
+            // Cut: jumps straight to the end pose now; LateUpdate then stays idle because _t is
+            // already 1.
+            if (f.duration <= 0f) { _t = 1f; Apply(1f); }
         }
 
         private void LateUpdate()
