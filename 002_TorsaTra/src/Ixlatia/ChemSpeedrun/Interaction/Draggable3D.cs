@@ -68,11 +68,16 @@ namespace Ixlatia.ChemSpeedrun.Interaction
             }
 
             DropTarget nearest = null;
-            // This ray can also hit the dragged object's own collider, in which case no drop
-            // target is found under the pointer.
-            if (Physics.Raycast(ray, out var hit, 100f))
+            // Hits on the dragged object's own colliders are skipped, so the nearest other
+            // collider under the pointer decides the drop target.
+            float best = float.MaxValue;
+            foreach (var hit in Physics.RaycastAll(ray, 100f))
             {
-                nearest = hit.collider.GetComponentInParent<DropTarget>();
+                if (hit.distance < best && !hit.collider.transform.IsChildOf(transform))
+                {
+                    best = hit.distance;
+                    nearest = hit.collider.GetComponentInParent<DropTarget>();
+                }
             }
             if (nearest != _hovered)
             {
