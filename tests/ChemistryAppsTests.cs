@@ -62,6 +62,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SpeedRunFlashedPromptGivesWayAgainAfterASecondFlash()
+        {
+            var run = StartMoleModule();
+            run.Input("click m01.p1.step.dozen", "frames 100", "click m01.p1.step.mole", "frames 100", "click ui.continue",
+                "set MoleSlider 1", "frames 2", "set MoleSlider 0.5", "click Station_c/Scale/PanAnchor/Beaker", "frames 30", "click Station_c/Scale/PanAnchor/Beaker", "frames 120");
+            Assert.DoesNotContain("আগে ঠিক ১.০০ মোল নির্বাচন করো।", run.Show("__LabNotebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SpeedRunRefusesTheMoleBeforeTheDozen()
         {
             var run = StartMoleModule();

@@ -66,6 +66,10 @@ namespace Ixlatia.ChemSpeedrun.Notebook
         readonly Queue<NotebookEntryView>                      _revealQueue = new Queue<NotebookEntryView>();
         Coroutine _revealPump;
         bool      _built;
+        Coroutine _flashRoutine;
+        bool      _flashing;
+        string    _flashPrevious;
+        bool      _flashWasActive;
 
         public NotebookTheme Theme => theme;
 
@@ -85,6 +89,8 @@ namespace Ixlatia.ChemSpeedrun.Notebook
             // therefore rebuilds from scratch rather than reusing destroyed objects.
             StopAllCoroutines();
             _revealPump = null;
+            _flashRoutine = null;
+            _flashing = false;
             _revealQueue.Clear();
             _entries.Clear();
             _dataRows.Clear();
@@ -229,7 +235,11 @@ namespace Ixlatia.ChemSpeedrun.Notebook
 
             promptLabel = _ui.Label("PromptLabel", strip, "", 21f,
                                     theme.inkPrimary, TextAlignmentOptions.MidlineLeft, wrap: false);
-            Place(promptLabel, 18, 8, -18, -8);
+            var promptRt = promptLabel.rectTransform;
+            promptRt.anchorMin = Vector2.zero;
+            promptRt.anchorMax = Vector2.one;
+            promptRt.offsetMin = new Vector2(18, 8);
+            promptRt.offsetMax = new Vector2(-18, -8);
 
             promptRoot = strip.gameObject;
             // The strip stays hidden until SetPrompt is called.
@@ -425,14 +435,21 @@ namespace Ixlatia.ChemSpeedrun.Notebook
         {
             // Coroutines cannot start on an inactive object, so the flash is silently skipped.
             if (!isActiveAndEnabled) return;
-            StartCoroutine(FlashPromptRoutine(text, seconds));
+            if (_flashRoutine != null) StopCoroutine(_flashRoutine);
+            _flashRoutine = StartCoroutine(FlashPromptRoutine(text, seconds));
         }
 
         IEnumerator FlashPromptRoutine(string text, float seconds)
         {
             // The old text and visibility are captured before SetPrompt overwrites them.
-            string previous = promptLabel != null ? promptLabel.text : null;
-            bool wasActive  = promptRoot != null && promptRoot.activeSelf;
+            if (!_flashing)
+            {
+                _flashPrevious  = promptLabel != null ? promptLabel.text : null;
+                _flashWasActive = promptRoot != null && promptRoot.activeSelf;
+                _flashing = true;
+            }
+            string previous = _flashPrevious;
+            bool wasActive  = _flashWasActive;
             SetPrompt(text);
 
             // A flashed prompt draws the eye — the rail is tinted in the danger hue.
@@ -440,6 +457,8 @@ namespace Ixlatia.ChemSpeedrun.Notebook
 
             yield return new WaitForSeconds(seconds);
 
+            _flashing = false;
+            _flashRoutine = null;
             if (promptAccent != null) promptAccent.color = theme.accentWarm;
             // The previous prompt is restored only if the strip was showing when the flash began.
             if (previous != null & wasActive) SetPrompt(previous);
