@@ -51,8 +51,8 @@ public class KineticEnergyController : MonoBehaviour
         float distance = GetDistance();
         float t = GetTimeToReach();
         // DOMoveX sets an absolute x, not an offset from the hit point.
-        box.transform.DOMoveX(distance, t);
-        car.transform.DOMoveX(distance, t);
+        box.transform.DOMoveX(box.transform.position.x + distance, t);
+        car.transform.DOMoveX(car.transform.position.x + distance, t);
     }
 
     private float GetTimeToReach()
@@ -128,6 +128,8 @@ public class KineticEnergyController : MonoBehaviour
         carMass =1;
         boxFriction = 1;
         carVelocity = 1;
+        car.transform.DOKill();
+        box.transform.DOKill();
         car.transform.position = carInitPosition;
         box.transform.position = boxInitPosition;
         graphLineRenderer.positionCount =0;
