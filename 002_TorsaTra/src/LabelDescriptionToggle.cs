@@ -141,19 +141,20 @@ public class LabelDescriptionToggle : MonoBehaviour, IBackContext
 
     void OnEnable()
     {
-        // Re-registers a description that was opened while it was inactive (see Open), so the back
-        // action can close it.
-        if (_isOpen)
-        {
-            BackMediator.Register(this);
-        }
-
         // The table is remembered so OnDisable releases the same one, even if the field is changed
         // in between.
         _acquiredTable = localizationTable;
         LocalizationTableRegistry.Acquire(_acquiredTable);
         Loc.OnTextChanged += RefreshText;
         RefreshText();
+
+        // Finishes a description that was opened while it was inactive (see Open), which also
+        // registers it so the back action can close it; after the table above, which it reads.
+        if (_isOpen)
+        {
+            _isOpen = false;
+            Open();
+        }
 
         SetLayer();
 
