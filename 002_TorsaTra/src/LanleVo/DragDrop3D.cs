@@ -108,7 +108,21 @@ namespace LanleVo
             {
                 // Check if dropped on a container
                 Ray ray = mainCamera.ScreenPointToRay(Input.mousePosition);
-                if (Physics.Raycast(ray, out RaycastHit hit))
+                // The dragged object's own colliders are skipped so the nearest other hit is used.
+                RaycastHit[] hits = Physics.RaycastAll(ray);
+                System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+                RaycastHit hit = default;
+                bool found = false;
+                foreach (RaycastHit h in hits)
+                {
+                    if (!h.transform.IsChildOf(selectedObject))
+                    {
+                        hit = h;
+                        found = true;
+                        break;
+                    }
+                }
+                if (found)
                 {
                     if (hit.collider != null && hit.transform.GetComponent<Container>() != null)
                     {
