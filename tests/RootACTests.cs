@@ -1250,6 +1250,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheFirstHeaterPressAfterStartOrResetTurnsTheBurnerOn()
+        {
+            var run = Run.Start("--add", "LatentHeatController", "--field", "LatentHeatController.tempChangeRate=400");
+            run.Input("click btnToggleHeater", "frames 10");
+            Assert.Contains("State: Melting", run.Show("txtState"));
+
+            run.Input("click btnReset", "click btnToggleHeater", "frames 10");
+            Assert.Contains("State: Melting", run.Show("txtState"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TheAtomTimelineStepsThroughItsErasWithinItsEnds()
         {
             var run = Run.Start("--add", "Pelsatix.AtomTimelineController");

@@ -91,7 +91,8 @@ public class LatentHeatController : MonoBehaviour
 
     public void ToggleHeaterMode()
     {
-        isHeating = !isHeating;
+        // The first press after start or reset turns the burner on; later presses swap modes.
+        isHeating = (isPlaying || timeElapsed > 0f) ? !isHeating : true;
         isPlaying = true; // auto play when toggled
 
         if (imgBurner) imgBurner.gameObject.SetActive(isHeating);
