@@ -35,7 +35,8 @@ public class LensModel : MonoBehaviour
     
     // Cached values for performance
     private float cachedF;
-    private float lastR1, lastR2, lastD, lastN;
+    private float lastR1, lastR2, lastD, lastN, lastNMedium;
+    private bool lastUseThickLensFormula;
     private bool needsRecalculation = true;
     
     /// <summary>
@@ -55,10 +56,11 @@ public class LensModel : MonoBehaviour
         if (!Mathf.Approximately(R1, lastR1) || 
             !Mathf.Approximately(R2, lastR2) || 
             !Mathf.Approximately(d, lastD) || 
-            !Mathf.Approximately(n, lastN))
+            !Mathf.Approximately(n, lastN) ||
+            !Mathf.Approximately(n_medium, lastNMedium) ||
+            useThickLensFormula != lastUseThickLensFormula)
         {
-            // Only R1, R2, d and n are watched. Changing n_medium or useThickLensFormula does not
-            // trigger a recalculation until something else changes or needsRecalculation is set.
+            // R1, R2, d, n, n_medium and useThickLensFormula are watched.
             needsRecalculation = true;
         }
         
@@ -109,6 +111,8 @@ public class LensModel : MonoBehaviour
         lastR2 = R2;
         lastD = d;
         lastN = n;
+        lastNMedium = n_medium;
+        lastUseThickLensFormula = useThickLensFormula;
         needsRecalculation = false;
     }
     
@@ -175,9 +179,9 @@ public class LensModel : MonoBehaviour
         }
         
         // Both offsets scale with d. With d=0.05 and both powers at 1,
-        // h1=h2≈-0.05/(1.5*1.967)≈-0.017.
-        h1 = -d * power2 / (n_rel * totalPower);
-        h2 = -d * power1 / (n_rel * totalPower);
+        // h1≈0.05/(1.5*1.967)≈0.017 and h2≈0.05-0.017≈0.033.
+        h1 = d * power2 / (n_rel * totalPower);
+        h2 = d - d * power1 / (n_rel * totalPower);
     }
     
     /// <summary>
@@ -194,8 +198,8 @@ public class LensModel : MonoBehaviour
             GetPrincipalPlanes(out float h1, out float h2);
             
             // Focal points are F from principal planes
-            f1 = lensCenter + new Vector2(h1 - cachedF, 0f);
-            f2 = lensCenter + new Vector2(h2 + cachedF, 0f);
+            f1 = lensCenter + new Vector2(h1 - d / 2f - cachedF, 0f);
+            f2 = lensCenter + new Vector2(h2 - d / 2f + cachedF, 0f);
         }
         else
         {
