@@ -49,6 +49,7 @@ public class LightWave : MonoBehaviour
 
         float amplitude = Amplitude;
         float lastPolarizerAngle = 0f;
+        int passedPolarizers = 0;
 
         for (int i = 0; i < segments; i++)
         {
@@ -61,7 +62,7 @@ public class LightWave : MonoBehaviour
             {
                 if (x > polarizerPositions[j])
                 {
-                    if (j == 0 || x > polarizerPositions[j - 1])
+                    if (j == passedPolarizers)
                     {
                         float angleRad = polarizers[j].Angle - lastPolarizerAngle;
                         // Each polarizer passes cos² of the angle between it and the one before
@@ -69,6 +70,7 @@ public class LightWave : MonoBehaviour
                         // the reduction builds up along the line.
                         amplitude *= Mathf.Pow(Mathf.Cos(Mathf.Deg2Rad * (angleRad)), 2);
                         lastPolarizerAngle = polarizers[j].Angle;
+                        passedPolarizers++;
                     }
                 }
             }
