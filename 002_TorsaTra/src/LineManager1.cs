@@ -76,6 +76,10 @@ public class LineManager1 : MonoBehaviour
     {
         displacementPositionStart = lineDraw.GetFirstPosition();
         displacementPositionEnd = lineDraw.GetLastPosition();
+        if (displacementPositionStart == displacementPositionEnd)
+        {
+            return;
+        }
 
         // Labels sit 0.25 units below each endpoint and keep their own z, so they stay on their
         // layer.
