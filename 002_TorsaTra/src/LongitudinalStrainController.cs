@@ -17,7 +17,7 @@ public class LongitudinalStrainController : StrainController
     {
         // The scale is 1/(drop), clamped to between 0 and 1; a drop of 2 units gives 0.5, and any
         // drop of 1 or less gives 1.
-        float Y = Mathf.Clamp(1f / (initMousePosition.y - mousePosition.y), 0f, 1f);
+        float Y = Mathf.Clamp(1f / Mathf.Max(initMousePosition.y - mousePosition.y, 1f), 0f, 1f);
 
         opaqueGO.transform.localScale = new Vector3(opaqueGO.transform.localScale.x, Y, opaqueGO.transform.localScale.z);
 
