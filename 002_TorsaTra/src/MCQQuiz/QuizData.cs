@@ -91,6 +91,7 @@ namespace MCQQuiz
         private static readonly Regex LatexSupSingle = new Regex(@"\^([^\s{}])");
         private static readonly Regex LatexSubBraced = new Regex(@"_\{([^}]*)\}");
         private static readonly Regex LatexSubSingle = new Regex(@"_([^\s{}])");
+        private static readonly Regex LatexCommand = new Regex(@"\\[A-Za-z]+");
         private static readonly Dictionary<string, string> LatexSymbols = new Dictionary<string, string>
         {
             { @"\Delta", "Δ" }, { @"\delta", "δ" }, { @"\alpha", "α" }, { @"\beta", "β" },
@@ -329,7 +330,7 @@ namespace MCQQuiz
         private static string ConvertLatex(string tex)
         {
             tex = LatexText.Replace(tex, "$1");
-            foreach (var pair in LatexSymbols) tex = tex.Replace(pair.Key, pair.Value);
+            tex = LatexCommand.Replace(tex, m => LatexSymbols.TryGetValue(m.Value, out var sym) ? sym : m.Value);
             // Braced forms run before single-character forms, so "^{2+}" becomes <sup>2+</sup> and
             // is not split.
             tex = LatexSupBraced.Replace(tex, "<sup>$1</sup>");
