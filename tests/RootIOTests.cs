@@ -607,6 +607,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoTouchingIronPiecesNearTheMagnetKeepTheMagnetsInducedStrength()
+        {
+            var run = Run.Start("--add", "MagneticEntity@Magnet", "--field", "MagneticEntity@Magnet.isPermanentMagnet=true",
+                "--add", "MagneticEntity@Near", "--field", "MagneticEntity@Near.position=2,0,0",
+                "--add", "MagneticEntity@Touching", "--field", "MagneticEntity@Touching.position=2.2,0,0");
+            run.Input("frames 30");
+            // Only the magnet induces: half of 50 / 2², not fed back and forth between the pieces.
+            Assert.Equal(6.25f, ((MagneticEntity)run.Player.Added["MagneticEntity@Near"]).GetCurrentStrength(), 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void ElectronPathJoinsTheOrbitalsInMadelungOrder()
         {
             var args = new List<string>();

@@ -44,7 +44,8 @@ public class MagneticEntity : MonoBehaviour
         {
             if (other == this) continue;
 
-            float otherStrength = other.GetCurrentStrength();
+            // Only permanent magnets induce, so induced strengths cannot feed each other.
+            float otherStrength = other.isPermanentMagnet ? other.GetCurrentStrength() : 0f;
             if (otherStrength <= 0.01f) continue;
 
             float dist = Vector3.Distance(transform.position, other.transform.position);
