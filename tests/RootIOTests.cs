@@ -592,6 +592,19 @@ namespace Tests
         }
 
         [Fact]
+        public void IronNearTheMagnetsNorthEndSnapsToItAndTakesASouthPole()
+        {
+            var run = Run.Start("--add", "MagneticInduction@Magnet", "--field", "MagneticInduction@Magnet.magneticType=Magnet",
+                "--field", "MagneticInduction@Magnet.endA.localPosition=-0.5,0,0", "--field", "MagneticInduction@Magnet.endB.localPosition=0.5,0,0",
+                "--add", "MagneticInduction@Pin", "--field", "MagneticInduction@Pin.position=-0.8,0,0",
+                "--field", "MagneticInduction@Pin.endA.localPosition=-0.1,0,0", "--field", "MagneticInduction@Pin.endB.localPosition=0.1,0,0");
+            run.Input("frames 5");
+            Assert.Equal(new[] { -0.5f, 0f, 0f }, Position(run.Show("Pin/endB")));
+            Assert.Equal(MagneticInduction.Pole.South, ((MagneticInduction)run.Player.Added["MagneticInduction@Pin"]).GetPoleB());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void IronInsideTheMagnetsReachIsMagnetisedByTheInverseSquareAndIronOutsideIsNot()
         {
             var run = Run.Start("--add", "MagneticEntity@Magnet", "--field", "MagneticEntity@Magnet.isPermanentMagnet=true",

@@ -97,7 +97,7 @@ public class MagneticInduction : MonoBehaviour
         Transform otherEnd = other.GetClosestEnd(transform.position, out Pole otherPole);
 
         // Like poles give no attraction; repulsion is not modelled.
-        if (myPole == otherPole)
+        if (IsMagnetic && myPole == otherPole)
             return;
 
         float dist = Vector3.Distance(myEnd.position, otherEnd.position);
