@@ -901,7 +901,7 @@ namespace Tests
             Assert.Single(UnityEngine.Object.FindObjectsOfType<AlwaysAwakeScreen>());
         }
 
-        // Escape (Android's back) loads the scene named "menuScene", as the code spells it.
+        // Escape (Android's back) loads the scene that its menuScene field names.
         [Fact]
         public void EscapeReturnsToTheMenuScene()
         {
@@ -909,7 +909,7 @@ namespace Tests
 
             run.Input("key Escape", "frames 1");
 
-            Assert.Equal("menuScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("MenuScene", SceneManager.GetActiveScene().name);
         }
 
         // The chapter menu opened with no book picked goes back to the book picker; with one it stays.

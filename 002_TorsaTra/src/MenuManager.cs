@@ -20,8 +20,8 @@ public class MenuManager : MonoBehaviour
     private void HandleBackButtonPress()
     {
 
-        // This passes the literal "menuScene", not the serialized menuScene field.
-        SceneManager.LoadScene("menuScene");
+        // This passes the serialized menuScene field.
+        SceneManager.LoadScene(menuScene);
 
         StartCoroutine(SetPortraitMode());
     }
