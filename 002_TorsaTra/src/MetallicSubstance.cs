@@ -32,18 +32,19 @@ public class MetallicSubstance : MonoBehaviour
 
     private void UpdateIntensity()
     {
+        Color emissionColor = baseEmissionColor * Mathf.Pow(2, currentIntensity);
         if(burning && currentIntensity < emissionRange)
         {
-            // The color is multiplied into itself each step, so brightness compounds over calls
-            // rather than tracking currentIntensity directly.
-            baseEmissionColor *= Mathf.Pow(2, currentIntensity);
+            // The color is derived from the base color each step, so brightness
+            // tracks currentIntensity directly.
+            emissionColor = baseEmissionColor * Mathf.Pow(2, currentIntensity);
         }
         else if(!burning && currentIntensity > 0)
         {
-            baseEmissionColor /= Mathf.Pow(2, currentIntensity);
+            emissionColor = baseEmissionColor * Mathf.Pow(2, currentIntensity);
         }
         // Written every call, even when neither branch changes the color.
-        mat.SetColor("_EmissionColor", baseEmissionColor);
+        mat.SetColor("_EmissionColor", emissionColor);
     }
 
     public void DecrementEmission()
