@@ -138,9 +138,10 @@ public class MirrorRay : MonoBehaviour
             firstPoints[1].gameObject.SetActive(true);
             firstPoints[1].localPosition = Vector3.Lerp(firstPoints01StartPos, firstPoints01EndPos, normalDistVal);
         }
-        // The object holder is always offset from the Awake position, including after
-        // SetNonRayObjects has swapped the holder.
-        leftObjHolder.localPosition = new Vector3(leftObjPosCocaveMirror.x + distanceValue, leftObjPosCocaveMirror.y, leftObjPosCocaveMirror.z);
+        // The object holder is offset from the Awake position, or from the recorded convex start
+        // position once SetNonRayObjects has swapped the holder for a convex mirror.
+        Vector3 leftObjOrigin = (!isConcave && IsConvexInitialPosSet) ? leftObjPosCovexMirror : leftObjPosCocaveMirror;
+        leftObjHolder.localPosition = new Vector3(leftObjOrigin.x + distanceValue, leftObjOrigin.y, leftObjOrigin.z);
     }
 
     /// <summary>
