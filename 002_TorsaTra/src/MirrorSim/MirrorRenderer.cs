@@ -350,12 +350,12 @@ namespace MirrorSim
 
         private LineRenderer GetSolidLine()
         {
-            // A pooled entry destroyed from outside leaves a null slot; the loop appends new
-            // renderers until the slot at the cursor is live. The null slot itself stays in the
-            // list, so the pool keeps growing by one each frame that slot is reached.
+            // A pooled entry destroyed from outside leaves a null slot; the slot at the cursor is
+            // refilled in place with a new renderer, and the pool only grows past its end.
             while (_solidUsed >= _solidLines.Count || _solidLines[_solidUsed] == null)
             {
-                _solidLines.Add(CreateLineRenderer("Line_Solid_" + _solidLines.Count));
+                if (_solidUsed < _solidLines.Count) _solidLines[_solidUsed] = CreateLineRenderer("Line_Solid_" + _solidUsed);
+                else _solidLines.Add(CreateLineRenderer("Line_Solid_" + _solidLines.Count));
             }
             var lr = _solidLines[_solidUsed++];
             lr.gameObject.SetActive(true);
@@ -366,7 +366,8 @@ namespace MirrorSim
         {
             while (_dashUsed >= _dashSegments.Count || _dashSegments[_dashUsed] == null)
             {
-                _dashSegments.Add(CreateLineRenderer("Line_Dash_" + _dashSegments.Count));
+                if (_dashUsed < _dashSegments.Count) _dashSegments[_dashUsed] = CreateLineRenderer("Line_Dash_" + _dashUsed);
+                else _dashSegments.Add(CreateLineRenderer("Line_Dash_" + _dashSegments.Count));
             }
             var lr = _dashSegments[_dashUsed++];
             lr.gameObject.SetActive(true);
@@ -377,7 +378,8 @@ namespace MirrorSim
         {
             while (_labelUsed >= _labels.Count || _labels[_labelUsed] == null)
             {
-                _labels.Add(CreateLabel("Label_" + _labels.Count));
+                if (_labelUsed < _labels.Count) _labels[_labelUsed] = CreateLabel("Label_" + _labelUsed);
+                else _labels.Add(CreateLabel("Label_" + _labels.Count));
             }
             var tmp = _labels[_labelUsed++];
             tmp.gameObject.SetActive(true);
