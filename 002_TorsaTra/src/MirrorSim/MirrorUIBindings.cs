@@ -937,7 +937,8 @@ namespace MirrorSim
                 // The magnitude floor keeps the sign meaningful. A radius of 0 becomes 0.0001 for
                 // concave and -0.0001 for convex, so the kind can still be read back from the
                 // sign.
-                float mag = Mathf.Max(0.0001f, Mathf.Abs(model.radius));
+                // A plane-sized radius falls back to the default preset radius.
+                float mag = Mathf.Abs(model.radius) >= 1e6f ? Mathf.Abs(new Preset().radius) : Mathf.Max(0.0001f, Mathf.Abs(model.radius));
                 model.radius = (idx == 0) ? mag : -mag;
             }
 
@@ -974,6 +975,8 @@ namespace MirrorSim
             model.surfaceType = (MirrorModel.SurfaceType)idx;
             if (model.surfaceType == MirrorModel.SurfaceType.Plane && Mathf.Abs(model.radius) < 1e6f)
                 model.radius = 1e7f;
+            else if (model.surfaceType != MirrorModel.SurfaceType.Plane && Mathf.Abs(model.radius) >= 1e6f)
+                model.radius = Mathf.Sign(model.radius) * new Preset().radius;
         }
 
         // ----------------------------
