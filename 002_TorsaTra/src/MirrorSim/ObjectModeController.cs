@@ -431,8 +431,8 @@ namespace MirrorSim
                     // Using the camera's viewing direction makes sprites face the camera.
                     // Use the model's 3D up so the sprite stays consistent with the (roll-free) mirror rig.
                     Vector3 upRef = (model != null) ? model.upWorld : Vector3.up;
-                    // Negating the camera forward makes the sprite face toward the camera.
-                    Vector3 fwd = -cam.transform.forward;
+                    // Aligning with the camera forward shows the sprite's front face to the camera.
+                    Vector3 fwd = cam.transform.forward;
                     // LookRotation needs an up vector that is not parallel to forward. When the
                     // model's up nearly lines up with the view direction, the camera's up is used
                     // instead.
@@ -475,7 +475,11 @@ namespace MirrorSim
 
         private void UpdateImageSprite(float v, float hImg, bool isReal)
         {
-            if (model == null || imageSpriteRenderer == null || imageSpriteRenderer.sprite == null) return;
+            if (model == null || imageSpriteRenderer == null || imageSpriteRenderer.sprite == null)
+            {
+                SetImageSpriteEnabled(false);
+                return;
+            }
 
             float xImg = -v;
             Vector3 basePos = model.Local2DToWorld(new Vector2(xImg, 0f));
@@ -714,10 +718,10 @@ namespace MirrorSim
                     // reflection instead.
                     outDir = model.IsPlane
                         ? model.Reflect(incomingDir, inHit.normal)
-                        : ((new Vector2(model.FocusXLocal, 0f)) - inHit.point).normalized;
+                        : ((new Vector2(model.FocusXLocal, 0f)) - inHit.point).normalized * (model.FocusXLocal > 0f ? -1f : 1f);
                     break;
                 case OutgoingMode.ParallelToAxis:
-                    outDir = new Vector2(1f, 0f);
+                    outDir = new Vector2(-1f, 0f);
                     break;
                 case OutgoingMode.BackOnItself:
                     // A ray aimed through the centre of curvature strikes along the normal and
@@ -795,10 +799,10 @@ namespace MirrorSim
                 case OutgoingMode.ThroughFocusOrFromFocus:
                     outDir = model.IsPlane
                         ? model.Reflect(incomingDir, inHit.normal)
-                        : ((new Vector2(model.FocusXLocal, 0f) - inHit.point).normalized);
+                        : ((new Vector2(model.FocusXLocal, 0f) - inHit.point).normalized * (model.FocusXLocal > 0f ? -1f : 1f));
                     break;
                 case OutgoingMode.ParallelToAxis:
-                    outDir = new Vector2(1f, 0f);
+                    outDir = new Vector2(-1f, 0f);
                     break;
                 case OutgoingMode.BackOnItself:
                     outDir = -incomingDir;
