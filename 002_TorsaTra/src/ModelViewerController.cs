@@ -136,7 +136,7 @@ public class ModelViewerController : MonoBehaviour
                         // the first drag starts where the camera already is instead of snapping;
                         // euler.x is remapped from 0..360 to -180..180, e.g. 350 becomes -10, so
                         // pitch clamping works.
-                        _targetAngleY = _angleY = euler.y;
+                        _targetAngleY = _angleY = euler.y > 180f ? euler.y - 360f : euler.y;
                         _targetAngleX = _angleX = euler.x > 180f ? euler.x - 360f : euler.x;
                     }
 
