@@ -137,8 +137,9 @@ public class Module4_RayDiagram : MonoBehaviour
     // Incident Point -> Reflection Vertex -> Reflected Path intersection
     void DrawRay(LineRenderer lr, Vector3 start, Vector3 mid, Vector3 end)
     {
-        // The outgoing segment is aimed at the image tip and drawn 20 units past the mid point.
-        Vector3 dir = (end - mid).normalized;
+        // The outgoing segment is aimed at the image tip (or directly away from it when the image
+        // lies behind the mirror) and drawn 20 units past the mid point.
+        Vector3 dir = end.x > 0 ? (mid - end).normalized : (end - mid).normalized;
         lr.SetPosition(0, start);
         lr.SetPosition(1, mid);
         lr.SetPosition(2, mid + dir * 20f);
