@@ -412,6 +412,7 @@ public class MoleculeStateSim : MonoBehaviour
         // Start at the lattice sites at rest, so the scene opens as ice with no initial overlap.
         for (int i = 0; i < N; i++) { x[i] = homeX[i]; y[i] = homeY[i]; vx[i] = vy[i] = 0f; }
         BuildBonds();
+        SetLayerRecursive(simRoot);
         lastCount = particleCount;
         lastJarSize = jarSize;
     }
@@ -750,6 +751,7 @@ public class MoleculeStateSim : MonoBehaviour
         // released here. The jar frame material is not.
         if (lensRT != null) { lensRT.Release(); Destroy(lensRT); }
         if (bondMat != null) Destroy(bondMat);
+        if (lensCam != null) Destroy(lensCam.gameObject);
     }
 
     void OnDrawGizmosSelected()

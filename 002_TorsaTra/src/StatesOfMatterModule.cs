@@ -571,6 +571,12 @@ public class StatesOfMatterModule : MonoBehaviour
         lensCam.transform.position = new Vector3(w.x, w.y, -10f);
     }
 
+    // The lens camera has no parent, so it is not destroyed with this object.
+    void OnDestroy()
+    {
+        if (lensCam != null) Destroy(lensCam.gameObject);
+    }
+
     void BuildCandle()
     {
         // body
