@@ -71,10 +71,10 @@ public class Momentum : MonoBehaviour
 		if (!(rb == null))
 		{
 			rb.constraints = RigidbodyConstraints.None;
-			// Each assignment replaces the previous one, so only FreezePositionZ is left in
+			// The Z freeze is added to the Y freeze, so both stay in
 			// effect.
 			rb.constraints = RigidbodyConstraints.FreezePositionY;
-			rb.constraints = RigidbodyConstraints.FreezePositionZ;
+			rb.constraints |= RigidbodyConstraints.FreezePositionZ;
 			currentForce = initialForce;
 		}
 	}
