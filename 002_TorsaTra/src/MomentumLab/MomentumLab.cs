@@ -183,7 +183,7 @@ namespace MomentumLab
                         \therefore v = {Fmt(fv, 1)}\ \text{{ms}}^{{-1}}\\";
                     break;
                 case Method.Avg:
-                    rawFormula = $@"s = \frac{{u+v}}{{2}} - t \\
+                    rawFormula = $@"s = \frac{{u+v}}{{2}} \times t \\
                          \Rightarrow (v+u) t = 2s\\
                          \Rightarrow v+u = \frac{{2s}}{{t}}\\
                          \Rightarrow v = \frac{{2s}}{{t}} - u \\
