@@ -35,11 +35,10 @@ public class MouseScrewController : MonoBehaviour
 
     void Update()
     {
-        if (ignoreWhenOverUI && IsPointerOverUI())
+        if (ignoreWhenOverUI && IsPointerOverUI() && !Input.GetMouseButtonUp(0))
             return;
 
-        // Press and release are ignored while over UI, so releasing over UI can leave a drag
-        // running.
+        // Presses are ignored while over UI, but a release always ends the drag.
         if (Input.GetMouseButtonDown(0))
         {
             isDragging = true;
