@@ -8,6 +8,7 @@ public class NaturalRadioactivity : MonoBehaviour
     NucleusGenerator nucleusGenerator;
     [SerializeField] string defaultElement;
     PropertiesData currentElement;
+    int currentNeutrons;
     public Action<PropertiesData,float> OnRadioactivity;
 
     private void OnEnable()
@@ -21,6 +22,7 @@ public class NaturalRadioactivity : MonoBehaviour
     {
 
         currentElement = elementDataLoader.elements.Find(e => e.Name == defaultElement);
+        currentNeutrons = currentElement.NeutronNumber;
         // Radius R = r0 A^(1/3) in metres; A=238 gives about 7.4e-15.
         float r = GetNucleusRadius(currentElement.ProtonNumber + currentElement.NeutronNumber);
         // Converts to femtometres and adds 2 as a visual margin; 7.4e-15 becomes about 9.4.
@@ -32,10 +34,11 @@ public class NaturalRadioactivity : MonoBehaviour
     {
         // Alpha emission removes 2 protons and 2 neutrons, so A drops by 4.
         int newProtons = currentElement.ProtonNumber - 2;
-        int newNeutrons = currentElement.NeutronNumber - 2;
+        int newNeutrons = currentNeutrons - 2;
         float r = GetNucleusRadius(newProtons + newNeutrons);
         // Matches by proton number only, so the isotope data comes from the first matching entry.
         currentElement = elementDataLoader.elements.Find(e => Mathf.Approximately(e.ProtonNumber, newProtons));
+        currentNeutrons = newNeutrons;
         OnRadioactivity?.Invoke(currentElement, r);
         nucleusGenerator.DestroyNucleus();
         nucleusGenerator.GenerateNucleus(newProtons, newNeutrons, r * 1e+15f + 2f);
