@@ -468,6 +468,18 @@ namespace Tests
         }
 
         [Fact]
+        public void NewtonLabStartsASecondRunFromRestAndTimeZero()
+        {
+            var run = Run.Start(new[] { "--add", "NewtonianMechanicsSim" }.Concat(GraphLabels).ToArray());
+            run.Input("set sliderMass 10", "set sliderMu 0.5", "set sliderForce 100", "click simulateButton", "frames 60");
+            Assert.Contains("text=\"1.0 s\"", run.Show("liveTimeValueEN"));
+            // Simulate again without Restart: the clock and the block start over.
+            run.Input("click simulateButton");
+            Assert.Contains("text=\"0.0 s\"", run.Show("liveTimeValueEN"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void MomentumLabSolvesForMomentumAndRefusesWhatHasNoSolution()
         {
             var args = new List<string> { "--add", "MomentumSim", "--add", "_TALTANOR.Script.Physic.Chapter2Motion.CameraPiroritySetup@MomentumSim",

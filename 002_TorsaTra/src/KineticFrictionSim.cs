@@ -294,6 +294,8 @@ public class KineticFrictionSim : MonoBehaviour
     private void RunSimulation()
     {
         ResetObjectPosition(); 
+        _simTime = 0f;
+        _currentVelocity = 0f;
         // Text fields are read again before the run. Only interactable fields are parsed, so the
         // unknown field, showing "?", is skipped.
         ParseInputs(); 

@@ -123,7 +123,15 @@ public class NewtonianMechanicsSim : MonoBehaviour
             _currentAcceleration = acceleration;
             // Velocity is integrated before position, matching the graph point plotted for this
             // frame.
+            float prevVelocity = _currentVelocity;
             _currentVelocity += _currentAcceleration * dt;
+            // Crossing zero while static friction can hold the applied force brings the block to
+            // rest.
+            if (prevVelocity != 0f && Mathf.Sign(prevVelocity) != Mathf.Sign(_currentVelocity) && Mathf.Abs(_fApp) <= _mu * _m * _g)
+            {
+                _currentVelocity = 0f;
+                _currentAcceleration = 0f;
+            }
 
             float moveStep = _currentVelocity * dt;
             Vector3 moveDir = (moveStep >= 0) ? Vector3.right : Vector3.left;
@@ -301,6 +309,9 @@ public class NewtonianMechanicsSim : MonoBehaviour
     {
         // Position is reset before parsing so the raycast starts from the start point.
         ResetObjectPosition();
+        _simTime = 0f;
+        _currentVelocity = 0f;
+        _currentAcceleration = 0f;
         // Fields locked as the unknown are skipped, since they hold "?" rather than a number.
         ParseInputs();
         RecalculateUnknown();
@@ -474,8 +485,9 @@ public class NewtonianMechanicsSim : MonoBehaviour
 
     void ParseInputs()
     {
-        // TryParse writes 0 on failure, so a blank field becomes zero mass, force or μ.
-        if (inputMass.interactable) float.TryParse(inputMass.text, out _m);
+        // TryParse writes 0 on failure, so a blank field becomes zero force or μ; mass keeps its
+        // last positive value.
+        if (inputMass.interactable && float.TryParse(inputMass.text, out float parsedMass) && parsedMass > 0f) _m = parsedMass;
         if (inputForce.interactable) float.TryParse(inputForce.text, out _fApp);
         if (inputMu.interactable) float.TryParse(inputMu.text, out _mu);
     }
