@@ -252,10 +252,11 @@ public class NuclearEnergeticsController : MonoBehaviour
         // E_b = Δm · 931.494 MeV/u
         //
         // Everything is derived live from the current Z / N and the element's
-        // atomic mass. Without element data the proton mass is used and the
-        // summed constituent mass stands in for the atomic mass.
+        // atomic mass. Without element data whose mass matches A the proton mass
+        // is used and the summed constituent mass stands in for the atomic mass.
 
-        bool haveJsonMeta = currentElement != null && currentElement.AtomicMass > 0f;
+        bool haveJsonMeta = currentElement != null && currentElement.AtomicMass > 0f
+                            && Mathf.RoundToInt(currentElement.AtomicMass) == A;
 
         // With element data, Z hydrogen atoms are summed so that the electron masses cancel
         // against the atomic mass. Without it, the proton mass is used and Δm comes out as 0.
