@@ -171,6 +171,7 @@ public class NuclearFusionController : MonoBehaviour
         // Set from the electron coroutines' callback. It is a captured local, so every electron
         // launched by this chain writes the same flag.
         bool annihilated = false;
+        ParticleBody positron = null;
 
         try
         {
@@ -198,7 +199,7 @@ public class NuclearFusionController : MonoBehaviour
             if (deuterium == null) yield break;
 
             // ---------- STEP 2: d + p -> Tritium ----------
-            var positron = SpawnFree(Kind.Positron, p1 + Random.insideUnitSphere * 0.12f, Random.onUnitSphere * ejectSpeed);
+            positron = SpawnFree(Kind.Positron, p1 + Random.insideUnitSphere * 0.12f, Random.onUnitSphere * ejectSpeed);
             if (positron != null)
             {
                 // positron "reserved" so nothing weirdly cancels annihilation
@@ -295,6 +296,9 @@ public class NuclearFusionController : MonoBehaviour
             // StopAllCoroutines. Max keeps the count from going negative when this chain was
             // started directly from Start and never incremented it.
             _activeChains = Mathf.Max(0, _activeChains - 1);
+
+            if (!annihilated && positron != null && positron.gameObject.activeSelf)
+                positron.Reserved = false;
         }
     }
 
