@@ -507,13 +507,14 @@ namespace Tests
         public void OscillationChapterStretchesTheVerticalSpringByMgOverK()
         {
             var run = Chapter("PhysHscPart1Ch8UIDocManager", 14, "--add", "OscillationOfVerticalSpring@s7");
-            // The lowest point hangs m·g/k below the spring's rest: 5·9.81/50 = 0.98.
+            // The lowest point hangs twice m·g/k below the spring's rest: 2·5·9.81/50 = 1.96.
             run.Input(Tab(8), "set gSlider 50", "frames 1");
-            Assert.Contains("lowPoint pos=(0.00, -0.98, 0.00)", run.Show("s7"));
+            Assert.Contains("lowPoint pos=(0.00, -1.96, 0.00)", run.Show("s7"));
             Assert.Contains("kText text=\"k = 50\"", run.Show("s7"));
+            // The equilibrium, midway, is the static stretch m·g/k: 15·9.81/50 = 2.94.
             run.Input("set ySlider 15", "frames 1");
-            Assert.Contains("lowPoint pos=(0.00, -2.94, 0.00)", run.Show("s7"));
-            Assert.Contains("systemEquilibrium pos=(0.00, -1.47, 0.00)", run.Show("s7"));
+            Assert.Contains("lowPoint pos=(0.00, -5.89, 0.00)", run.Show("s7"));
+            Assert.Contains("systemEquilibrium pos=(0.00, -2.94, 0.00)", run.Show("s7"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

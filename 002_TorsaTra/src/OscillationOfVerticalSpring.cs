@@ -64,8 +64,8 @@ public class OscillationOfVerticalSpring : MonoBehaviour
 
     private float GetLowPoint()
     {
-        // Static stretch m·g/k; for m=5, k=20 it is 2.45 units.
-        return m*g/k;
+        // Twice the static stretch m·g/k; for m=5, k=20 it is 4.905 units.
+        return 2f*m*g/k;
     }
 
     public void UpdateM(float m)
