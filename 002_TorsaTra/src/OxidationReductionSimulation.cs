@@ -34,6 +34,7 @@ public class OxidationReductionSimulation : MonoBehaviour
 
     private bool isPlaying = false;
     private float timeElapsed = 0f;
+    private Vector3 transferDir = Vector3.zero;
 
     /// <summary>
     /// Builds both atoms' shells first, then wires up the buttons. Only Play is visible at start.
@@ -109,8 +110,10 @@ public class OxidationReductionSimulation : MonoBehaviour
 
             // The start and end points use the electron's current direction, scaled to the
             // outermost radius of each atom.
-            Vector3 startPos = nucleusA.position + transferred.transform.localPosition.normalized * shellRadiiA[shellRadiiA.Length - 1];
-            Vector3 endPos = nucleusB.position + transferred.transform.localPosition.normalized * shellRadiiB[shellRadiiB.Length - 1];
+            if (transferred.transform.parent != null)
+                transferDir = transferred.transform.localPosition.normalized;
+            Vector3 startPos = nucleusA.position + transferDir * shellRadiiA[shellRadiiA.Length - 1];
+            Vector3 endPos = nucleusB.position + transferDir * shellRadiiB[shellRadiiB.Length - 1];
 
             if (t > 0f && t < 1f)
             {
