@@ -140,13 +140,13 @@ public class ParallelPlateCapacitorController : MonoBehaviour
         float energyPercent = Mathf.Clamp01(storedEnergy / 1100f);
 
         // Higher τ → slower charge
-        int activeCount = Mathf.Max(5, Mathf.RoundToInt(maxArrows * energyPercent));
+        int activeCount = Mathf.Min(arrowGridData.Count, Mathf.Max(5, Mathf.RoundToInt(maxArrows * energyPercent)));
         // The duration is five time constants scaled to seconds; e.g. τ = 1e-9 gives 5e-9 × 1e6 =
         // 0.005 s, raised to minAnimationTime.
         float duration = Mathf.Max(minAnimationTime, 5*timeConstant * visualScaleFactor);
 
-        // activeCount can exceed the grid size when maxArrows is not a square number (e.g. 110
-        // gives a 10×10 grid), and then arrowGridData[i] runs past the end.
+        // activeCount is capped at the grid size, which can be smaller than maxArrows when
+        // maxArrows is not a square number (e.g. 110 gives a 10×10 grid).
         float delay = duration / activeCount;
         for (int i = 0; i < activeCount; i++)
         {
