@@ -79,6 +79,8 @@ public class ParallelSeriesCombinationCapacitorController : MonoBehaviour
             case 1:
                 sec7ConductorCapacitanceController.ReplacePoints(capacitorLines[0], currentCapacitor.capacitorLeftLeg.transform);
                 sec7ConductorCapacitanceController.ReplacePoints(capacitorLines[2], currentCapacitor.capacitorRightLeg.transform);
+                // Drops the joint to a second capacitor that was just taken out (case 2 keeps four points, the fourth that joint).
+                sec7ConductorCapacitanceController.RemoverAfter(currentCapacitor.capacitorRightLeg, Mathf.Min(3, currentCapacitor.capacitorRightLeg.GetCurrentList().Count));
                 break;
             case 2:
                 // The wire joins the previous capacitor's right leg to the new one's left leg,

@@ -83,6 +83,8 @@ public class ParallelSeriesCombinationResistorController : MonoBehaviour
             case 1:
                 sec10CombinationofResistorsController.ReplacePoints(resistorLines[0], currentResistor.capacitorLeftLeg.transform);
                 sec10CombinationofResistorsController.ReplacePoints(resistorLines[2], currentResistor.capacitorRightLeg.transform);
+                // Drops the joint to a second resistor that was just taken out; a leg line with no points is left as it is.
+                sec10CombinationofResistorsController.RemoverAfter(currentResistor.capacitorRightLeg, Mathf.Min(1, currentResistor.capacitorRightLeg.GetCurrentList().Count));
                 break;
 
             case 2:
