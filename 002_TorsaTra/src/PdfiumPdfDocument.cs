@@ -154,7 +154,9 @@ public sealed class PdfiumPdfDocument : IPdfDocument, IDisposable
         // about 20.7 MB.
         var width = Mathf.Clamp(pixelWidth, 64, 4096);
         var size = _pageSizes[pageIndex];
-        var height = Mathf.Max(1, Mathf.RoundToInt(width * size.y / size.x));
+        // The height is capped too: a taller page is drawn squeezed and stretched back to its
+        // aspect by the viewer, at the width asked for.
+        var height = Mathf.Max(1, Mathf.RoundToInt(Mathf.Min(4096f, width * size.y / size.x)));
         Post(() =>
         {
             // Checked again once the job runs, because a cancel may arrive while it is still
