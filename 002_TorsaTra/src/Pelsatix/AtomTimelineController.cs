@@ -136,8 +136,8 @@ namespace Pelsatix {
                 eraSlider.onValueChanged.AddListener(v => ApplyEra((int)v));
             }
 
-            // The buttons read the slider's index. Without a slider CurrentEraIndex is always 0,
-            // so prev and next lead only to eras 0 and 1.
+            // The buttons read the slider's index. Without a slider CurrentEraIndex returns the
+            // applied era, so prev and next step through all eras.
             if (prevButton) prevButton.onClick.AddListener(() => SetEra(CurrentEraIndex() - 1));
             if (nextButton) nextButton.onClick.AddListener(() => SetEra(CurrentEraIndex() + 1));
 
@@ -175,10 +175,10 @@ namespace Pelsatix {
         }
 
         /// <summary>
-        /// Returns 0 when there is no slider.
+        /// Returns the applied era when there is no slider.
         /// </summary>
         private int CurrentEraIndex() {
-            if (!eraSlider) return 0;
+            if (!eraSlider) return currentEra;
             return (int)eraSlider.value;
         }
 
