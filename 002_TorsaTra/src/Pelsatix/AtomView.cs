@@ -60,7 +60,7 @@ namespace Pelsatix
 
         private void RenderNucleus(int Z, int N)
         {
-            for (int i = 0; i < _nucleusDots.Count; i++) Destroy(_nucleusDots[i]);
+            for (int i = 0; i < _nucleusDots.Count; i++) DestroyDot(_nucleusDots[i]);
             _nucleusDots.Clear();
 
             int total = Z + N;
@@ -130,7 +130,7 @@ namespace Pelsatix
 
         private void RenderElectrons(int electrons)
         {
-            for (int i = 0; i < _electronDots.Count; i++) Destroy(_electronDots[i]);
+            for (int i = 0; i < _electronDots.Count; i++) DestroyDot(_electronDots[i]);
             _electronDots.Clear();
 
             // Electron dots equal Z up to the cap; Z=30 shows 18.
@@ -177,8 +177,17 @@ namespace Pelsatix
             if (!r) return;
             // The material is copied per dot so one dot's color does not change shared material
             // users.
-            r.material = new Material(r.material);
-            r.material.color = c;
+            var m = new Material(r.sharedMaterial);
+            m.color = c;
+            r.sharedMaterial = m;
+        }
+
+        private static void DestroyDot(GameObject go)
+        {
+            if (!go) return;
+            var r = go.GetComponent<Renderer>();
+            if (r && r.sharedMaterial) Destroy(r.sharedMaterial);
+            Destroy(go);
         }
     }
 }
