@@ -26,19 +26,19 @@ public class PeriodicManager : MonoBehaviour
             elements.Add(new Element(meltingPointCelsius: 1925, boilingPointCelsius: 4428, elementButton: buttons[77],  "Metal", "TransitionMetals", "D"));  // Iridium
             elements.Add(new Element(meltingPointCelsius: 1768.3f, boilingPointCelsius: 3825, elementButton: buttons[78],  "Metal", "TransitionMetals", "D"));  // Platinum
             elements.Add(new Element(meltingPointCelsius: 1064.18f, boilingPointCelsius: 2970, elementButton: buttons[79],  "Metal", "TransitionMetals", "D"));  // Gold
-            elements.Add(new Element(meltingPointCelsius: 321.07f, boilingPointCelsius: 767,  elementButton: buttons[80],  "Metal", "TransitionMetals", "D"));  // Mercury
-            elements.Add(new Element(meltingPointCelsius: 271.3f,  boilingPointCelsius: 904,  elementButton: buttons[81],  "Metal", "PostTransitionMetals", "P"));  // Thallium
-            elements.Add(new Element(meltingPointCelsius: 304,     boilingPointCelsius: 1746, elementButton: buttons[82],  "Metal", "PostTransitionMetals", "P")); // Lead
+            elements.Add(new Element(meltingPointCelsius: -38.83f, boilingPointCelsius: 356.73f,  elementButton: buttons[80],  "Metal", "TransitionMetals", "D"));  // Mercury
+            elements.Add(new Element(meltingPointCelsius: 304,  boilingPointCelsius: 1473,  elementButton: buttons[81],  "Metal", "PostTransitionMetals", "P"));  // Thallium
+            elements.Add(new Element(meltingPointCelsius: 327.46f, boilingPointCelsius: 1749, elementButton: buttons[82],  "Metal", "PostTransitionMetals", "P")); // Lead
             elements.Add(new Element(meltingPointCelsius: 271.4f,  boilingPointCelsius: 2022, elementButton: buttons[83], "Metal", "PostTransitionMetals", "P")); // Bismuth
             elements.Add(new Element(meltingPointCelsius: 600,  boilingPointCelsius: 1261, elementButton: buttons[84],  "Metalloid", "Metalloids", "P")); // Polonium
             elements.Add(new Element(meltingPointCelsius: 301.59f, boilingPointCelsius: 962,  elementButton: buttons[85],  "NonMetal", "ReactiveNonmetals", "P"));  // Astatine
-            elements.Add(new Element(meltingPointCelsius: -101.5f, boilingPointCelsius: 55.6f, elementButton: buttons[86],  "NonMetal", "NobleGases", "P"));  // Radon
+            elements.Add(new Element(meltingPointCelsius: -71f, boilingPointCelsius: -61.7f, elementButton: buttons[86],  "NonMetal", "NobleGases", "P"));  // Radon
             elements.Add(new Element(meltingPointCelsius: 39.32f,  boilingPointCelsius: 712,  elementButton: buttons[87],  "Metal", "AlkaliMetals", "S"));  // Francium
             elements.Add(new Element(meltingPointCelsius: 700,  boilingPointCelsius: 1730, elementButton: buttons[88],  "Metal", "AlkalineEarthMetals", "S")); // Radium
             
             // Actinides,f,14,7
             elements.Add(new Element(meltingPointCelsius: 1050, boilingPointCelsius: 3500, elementButton: buttons[89],  "Metal", "Actinides", "F"));  // Actinium
-            elements.Add(new Element(meltingPointCelsius: 1132, boilingPointCelsius: 1743, elementButton: buttons[90],  "Metal", "Actinides", "F")); // Thorium
+            elements.Add(new Element(meltingPointCelsius: 1750, boilingPointCelsius: 4788, elementButton: buttons[90],  "Metal", "Actinides", "F")); // Thorium
             elements.Add(new Element(meltingPointCelsius: 1597, boilingPointCelsius: 4027, elementButton: buttons[91],  "Metal", "Actinides", "F")); // Protactinium
             elements.Add(new Element(meltingPointCelsius: 1135, boilingPointCelsius: 4131, elementButton: buttons[92],  "Metal", "Actinides", "F")); // Uranium
             elements.Add(new Element(meltingPointCelsius: 1297, boilingPointCelsius: 3233, elementButton: buttons[93],  "Metal", "Actinides", "F")); // Neptunium
@@ -69,7 +69,7 @@ public class PeriodicManager : MonoBehaviour
             elements.Add(new Element(meltingPointCelsius: 400, boilingPointCelsius: float.NaN,  elementButton: buttons[114], "Metal", "PostTransitionMetals", "P"));  // Flerovium
             elements.Add(new Element(meltingPointCelsius: 500, boilingPointCelsius: float.NaN,  elementButton: buttons[115], "Metal", "PostTransitionMetals", "P"));  // Moscovium
             elements.Add(new Element(meltingPointCelsius: 550, boilingPointCelsius: float.NaN,  elementButton: buttons[116], "Metal", "PostTransitionMetals", "P"));  // Livermorium
-            elements.Add(new Element(meltingPointCelsius: 600, boilingPointCelsius: float.NaN,  elementButton: buttons[117], "NonMetal", "NobleGases", "P"));  // Tennessine
+            elements.Add(new Element(meltingPointCelsius: 600, boilingPointCelsius: float.NaN,  elementButton: buttons[117], "NonMetal", "ReactiveNonmetals", "P"));  // Tennessine
             
             //0 block
             elements.Add(new Element(meltingPointCelsius: -259.16f, boilingPointCelsius: -252.87f, elementButton: buttons[73], "NonMetal", "ReactiveNonmetals", "S")); // Hydrogen
@@ -149,9 +149,9 @@ public class PeriodicManager : MonoBehaviour
             elements.Add(new Element(meltingPointCelsius: 826, boilingPointCelsius: 1597, elementButton: buttons[5], "Metal", "Lanthanides", "F")); // Tm - Thulium
             elements.Add(new Element(meltingPointCelsius: 826, boilingPointCelsius: 1656, elementButton: buttons[4], "Metal", "Lanthanides", "F")); // Yb - Ytterbium
             elements.Add(new Element(meltingPointCelsius: 929, boilingPointCelsius: 3190, elementButton: buttons[3], "Metal", "Lanthanides", "F")); // Lu - Lutetium
-            elements.Add(new Element(meltingPointCelsius: 1047, boilingPointCelsius: 3007, elementButton: buttons[2], "Metal", "Actinides", "F"));  // Hf - Hafnium
-            elements.Add(new Element(meltingPointCelsius: 1132, boilingPointCelsius: 2011, elementButton: buttons[1], "Metal", "Actinides", "F")); // Ta - Tantalum
-            elements.Add(new Element(meltingPointCelsius: 1597, boilingPointCelsius: 1741, elementButton: buttons[0], "Metal", "Actinides", "F")); // W - Tungsten
+            elements.Add(new Element(meltingPointCelsius: 2233, boilingPointCelsius: 4603, elementButton: buttons[2], "Metal", "TransitionMetals", "D"));  // Hf - Hafnium
+            elements.Add(new Element(meltingPointCelsius: 3017, boilingPointCelsius: 5458, elementButton: buttons[1], "Metal", "TransitionMetals", "D")); // Ta - Tantalum
+            elements.Add(new Element(meltingPointCelsius: 3422, boilingPointCelsius: 5930, elementButton: buttons[0], "Metal", "TransitionMetals", "D")); // W - Tungsten
         }
     }
 
