@@ -2028,7 +2028,10 @@ namespace Tests
             Assert.Equal(5f * Mathf.Sin(1f), photon.transform.localPosition.x, 3);
             var graph = GameObject.Find("energyGraph").GetComponent<LineRenderer>();
             Assert.Equal(8, graph.positionCount);
-            Assert.Equal(new Vector3(-5, 0, 0), graph.GetPosition(0));
+            // 450 nm carries 1239.84 / 450 = 2.755 eV: the curve peaks at 3 × 2.755 in its middle; its 4th of 8 points is 5/7 left of it.
+            float u = -5f + 30f / 7f;
+            Assert.Equal(-5f, graph.GetPosition(0).x);
+            Assert.Equal(3f * 1239.84f / 450f * Mathf.Exp(-0.5f * u * u), graph.GetPosition(3).y, 2);
             Assert.Equal(new Color(0f, 0.2f, 1f), graph.startColor);
 
             // A press on the bar at 620 nm (its raycast, which the stand-in can't make), then one that a hidden view ignores.

@@ -55,6 +55,10 @@ public class PhotonEnergyView : MonoBehaviour
     private void HandleLambda(double lambdaMeters)
     {
         lambda = lambdaMeters;
+        // The spectrum gives nanometres, so 1e9 turns c / λ into Hz; 450 nm gives 2.76 eV.
+        freq = 299792458.0 / lambda * 1e9;
+        energyJ = 6.62607015e-34 * freq;
+        energyEV = energyJ / 1.602176634e-19;
         
         Color c = ColorUtil.WavelengthToColor(lambda);
 
