@@ -95,7 +95,7 @@ public class BinaryAdditionVisualizer : MonoBehaviour
             carry = s / 2;
 
             // log
-            stepLog.AppendLine($"Bit {i + 1}: {bitA} + {bitB} + (carry={(carry == 1 ? 1 : 0)}) => sum={s} → result bit: {resultBit}, new carry: {carry}");
+            stepLog.AppendLine($"Bit {i + 1}: {bitA} + {bitB} + (carry={s - bitA - bitB}) => sum={s} → result bit: {resultBit}, new carry: {carry}");
 
             // visual bits
             CreateBit(CarryRow, carry);
@@ -189,7 +189,7 @@ public class BinaryAdditionVisualizer : MonoBehaviour
 
             // LOG
             stepLog.AppendLine(
-                $"Bit {i + 1}: {bitA} - {bitB} - (borrow_in={(borrow == 1 && diff < 0 ? 1 : 0)}) => diff={diff} → result bit: {resultBit}, borrow_out: {borrow}");
+                $"Bit {i + 1}: {bitA} - {bitB} - (borrow_in={bitA - bitB - diff}) => diff={diff} → result bit: {resultBit}, borrow_out: {borrow}");
 
             // VISUAL
             CreateBit(CarryRow, borrow);
