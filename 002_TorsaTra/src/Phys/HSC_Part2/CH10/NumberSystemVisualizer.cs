@@ -53,9 +53,9 @@ namespace Phys.HSC_Part2.CH10
 
         void OnSliderChanged(float v)
         {
-            // The float max rounds up to 2^31, which RoundToInt can't represent exactly, so values
-            // at the slider's top may not come back as the expected int.
-            int n = Mathf.RoundToInt(v);
+            // The float max rounds up to 2^31, which int can't hold, so the rounded value is
+            // clamped to int.MaxValue before converting.
+            int n = (int)System.Math.Min(int.MaxValue, System.Math.Round((double)v));
             if (decimalInput != null)
                 decimalInput.text = n.ToString();
             UpdateDisplays(n);
