@@ -18,6 +18,7 @@ namespace Phys.HSC_Part2.CH10
         private Renderer _rend;
         private Material _scrollingInstance; 
         private Vector2 _currentOffset;
+        private bool _overlayAdded;
         [SerializeField]
         private Vector2 currentTiling;
         public bool isTitlingAvailable;
@@ -36,7 +37,7 @@ namespace Phys.HSC_Part2.CH10
             
             // On a second call the overlay added earlier is removed first; it is assumed to be at
             // index 1, which holds only when the renderer started with a single material.
-            if (_scrollingInstance != null)
+            if (_overlayAdded)
             {
                 List<Material> matList = new List<Material>(originalMaterials);
                 matList.RemoveAt(1); 
@@ -55,6 +56,7 @@ namespace Phys.HSC_Part2.CH10
                 // pass over the mesh.
                 newSharedMats[newSharedMats.Length - 1] = _scrollingInstance;
                 _rend.materials = newSharedMats;
+                _overlayAdded = true;
             }
             else
             {
