@@ -404,6 +404,24 @@ namespace Tests
         }
 
         [Fact]
+        public void BoatCrossesStraightOverInMinimumDistanceAndInWidthOverBoatSpeedInMinimumTime()
+        {
+            var run = Run.Start("--add", "Script.Audio.AudioManager", "--add", "Rigidbody", "--add", "Boat@Rigidbody", "--add", "PhysCh2BoatEquationController",
+                "--field", "PhysCh2BoatEquationController.boatGO=Rigidbody", "--field", "PhysCh2BoatEquationController.riverWidth=20");
+            var boat = (PhysCh2BoatEquationController)run.Player.Added["PhysCh2BoatEquationController"];
+            boat.SetBoatSpeed(4);
+            boat.SetCurrentSpeed(2);
+            // Heading upstream at acos(-vr/vb) = 120 degrees cancels the drift.
+            boat.SetMode(BoatMode.MinimumDistance);
+            Assert.Equal(0f, boat.netVelocity.x, 3);
+            // Heading straight across, the boat crosses 20 m at 4 m/s in 5 s.
+            boat.SetMode(BoatMode.MinimumTime);
+            boat.StartBoat();
+            Assert.Equal(5f, boat.crossingTime, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void VectorChapterTiltsTheUmbrellaAgainstTheRainRelativeToTheWalker()
         {
             var run = Chapter("PhysHscPart1Ch2UIDocManager", 16, "--add", "CircleRotation", "--add", "RainController",

@@ -90,8 +90,8 @@ public class PhysCh2BoatEquationController : MonoBehaviour
 
         if (followCamera != null)
         {
-            // Sets an all-zero quaternion rather than Quaternion.identity.
-            followCamera.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+            // Resets the rotation to Quaternion.identity.
+            followCamera.transform.localRotation = Quaternion.identity;
             followCamera.transform.localPosition = Vector3.zero;
             followCamera.enabled = false;
         }
@@ -190,9 +190,8 @@ public class PhysCh2BoatEquationController : MonoBehaviour
         Debug.Log($"Calculated crossing time: {crossingTime:0.00}s, perpendicular speed: {vPerp:0.00} m/s");
     }
     /// <summary>
-    /// Rescales netVelocity to magnitude riverWidth / crossingTime, which equals |vy|; the
-    /// direction is kept but the total speed shrinks, e.g. net (3,4) becomes (1.8,2.4) so vy drops
-    /// to 2.4 and the rigidbody no longer covers riverWidth in crossingTime.
+    /// Rescales netVelocity so its Y component has magnitude riverWidth / crossingTime; the
+    /// direction is kept, so the rigidbody covers riverWidth in crossingTime.
     /// </summary>
     void AdjustBoatVisualSpeed(float vPerp)
     {
@@ -203,7 +202,7 @@ public class PhysCh2BoatEquationController : MonoBehaviour
         Vector2 dir = netVelocity.normalized;
 
         // Calculate required visual speed along velocity to cross in crossingTime
-        float visualSpeedMag = riverWidth / crossingTime;
+        float visualSpeedMag = riverWidth / crossingTime / Mathf.Abs(dir.y);
 
         // Apply to netVelocity
         netVelocity = dir * visualSpeedMag;
@@ -244,11 +243,11 @@ public class PhysCh2BoatEquationController : MonoBehaviour
                 float vb = boat.speed;
                 float vr = currentSpeed;
 
-                // Drift can only be cancelled when vb > |vr|; acos(vr/vb) gives the heading, e.g.
-                // vr 2, vb 4 gives 60 degrees.
+                // Drift can only be cancelled when vb > |vr|; acos(-vr/vb) gives the heading, e.g.
+                // vr 2, vb 4 gives 120 degrees.
                 if (vb > Mathf.Abs(vr))
                 {
-                    float cosTheta = vr / vb;
+                    float cosTheta = -vr / vb;
                     currentAngle = Mathf.Acos(cosTheta) * Mathf.Rad2Deg;
                 }
                 else
@@ -258,10 +257,10 @@ public class PhysCh2BoatEquationController : MonoBehaviour
                     currentAngle = 90f;
                 }
                 break;
-            // The heading here is 0 degrees, which GetNetBoatVelocity treats as pointing
-            // downstream.
+            // The heading here is 90 degrees, which GetNetBoatVelocity treats as pointing
+            // straight across.
             case BoatMode.MinimumTime:
-                currentAngle = 0f;
+                currentAngle = 90f;
                 break;
             case BoatMode.Free:
                 break;
