@@ -38,6 +38,8 @@ public class PhysCh2RainEquationController : MonoBehaviour
         rainSpeed = speed;
         // Rain and wind values are divided by 100 before reaching RainController.
         rainController.OnRainChanged(speed / 100);
+        if (automaticMode)
+            UpdateUmbrellaAngle();
     }
 
     public void SetWindIntensity(float speed)
