@@ -107,7 +107,7 @@ public class ChapterInfoManager : MonoBehaviour
         }
     }
 
-    void OnEnable()
+    protected virtual void OnEnable()
     {
         if (DevMode)
             return;

@@ -45,6 +45,17 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
 
         // Sub-buttons and panels arrive later through this event. All of the section wiring
         // happens there.
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+        uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        if (uiManagerSubSectionHandler == null)
+            return;
+
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
         uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
     }
 

@@ -55,9 +55,20 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
         AssignSubSectionFunctions(CurrentSectionIndex());
         // All section configuration happens in this callback, after the handler reports its
         // buttons and panels.
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
         uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
 
     }
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        if (uiManagerSubSectionHandler == null)
+            return;
+
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+        uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
+    }
+
     private void OnDisable()
     {
         if (uiManagerSubSectionHandler == null)

@@ -58,6 +58,17 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         AssignSubSectionFunctions(CurrentSectionIndex());
         // Sections are wired only when the handler reports its buttons and panels, because every
         // ConfigSection method indexes into subButtons and subPanels.
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+        uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        if (uiManagerSubSectionHandler == null)
+            return;
+
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
         uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
     }
 
@@ -360,6 +371,7 @@ public class PhysHSCPart2Ch4UIDocManager : PhysSSCHSCChapterManager
         // WireType on UsageOfBiotSavatLaw. Both must be changed together to keep the view and the
         // calculation on the same shape.
         sec5ApplicationofBiotSavartLawController.SetWireType((int)BiotSavartLawWireType.StraightWire);
+        sec5ApplicationofBiotSavartLawController.UsageOfBiotSavatLaw.SetWireType(WireType.Straight);
         sec5ApplicationofBiotSavartLawController.SetTextField(simulationInfoText);
         startCurrentButton.SetButtonText("Switch On");
 

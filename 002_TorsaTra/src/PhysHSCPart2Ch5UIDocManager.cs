@@ -41,8 +41,18 @@ public class PhysHSCPart2Ch5UIDocManager : PhysSSCHSCChapterManager {
 
         // Sections are configured only once the handler reports its sub-buttons and panels, since
         // the lists start empty.
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
         uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
     }
+    protected override void OnEnable() {
+        base.OnEnable();
+        if (uiManagerSubSectionHandler == null)
+            return;
+
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+        uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
+    }
+
     /// <summary>
     /// Unsubscribe here to balance the subscription made in Start.
     /// </summary>

@@ -70,8 +70,19 @@ base.Start();
 
     AssignSubSectionFunctions(CurrentSectionIndex());
 
+    uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
     uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
 }
+protected override void OnEnable()
+{
+    base.OnEnable();
+    if (uiManagerSubSectionHandler == null)
+        return;
+
+    uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+    uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
+}
+
 /// <summary>
 /// The handler is unsubscribed unconditionally. If Start returned early because no handler was
 /// found, this dereferences null.

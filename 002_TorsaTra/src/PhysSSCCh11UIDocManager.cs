@@ -41,6 +41,17 @@ public class PhysSSCCh11UIDocManager : PhysSSCHSCChapterManager
         // At Start the sub button list is normally still empty, so this only caches the section
         // index.
         AssignSubSectionFunctions(CurrentSectionIndex());
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
+        uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        if (uiManagerSubSectionHandler == null)
+            return;
+
+        uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
         uiManagerSubSectionHandler.OnSubSectionAdded += UiManagerSubSectionHandler_OnSubSectionAdded;
     }
 
