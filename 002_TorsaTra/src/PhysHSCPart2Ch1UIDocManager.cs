@@ -43,7 +43,10 @@ public class PhysHSCPart2Ch1UIDocManager : ChapterUIDocManagerParent
         // Subscribing right after this assumes a manager was found.
         if (PhysSSCHSCChapterManager == null)
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
+    }
 
+    void OnEnable()
+    {
         // Section changes raised by the chapter manager are routed through SetASection_ByIndex, so
         // they get the same range check and repeat-selection guard as the button path.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;

@@ -48,8 +48,11 @@ public class PhysHSCPart2Ch6UIDocManager : ChapterUIDocManagerParent
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
         
-        // The subscription is made in Awake but removed in OnDisable, so enabling the object again
-        // after a disable does not subscribe again.
+    }
+
+    void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 

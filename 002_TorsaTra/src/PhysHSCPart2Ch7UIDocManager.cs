@@ -44,8 +44,11 @@ public class PhysHSCPart2Ch7UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
-        // This subscribes once in Awake and unsubscribes in OnDisable. After the component is
-        // disabled and enabled again, the subscription is not restored.
+    }
+
+    private void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 

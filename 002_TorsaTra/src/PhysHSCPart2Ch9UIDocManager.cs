@@ -39,7 +39,10 @@ public class PhysHSCPart2Ch9UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
+    }
 
+    private void OnEnable()
+    {
         // Section changes from the chapter manager drive section switching; the handler is removed
         // again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;

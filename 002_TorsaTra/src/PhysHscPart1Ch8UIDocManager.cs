@@ -36,7 +36,11 @@ public class PhysHscPart1Ch8UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
-        PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;   
+    }
+
+    private void OnEnable()
+    {
+        PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
     void OnSectionChanged(int sectionIndex)

@@ -36,8 +36,11 @@ public class PhysHscPart1Ch9UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
-        // Subscribes in Awake and unsubscribes in OnDisable; re-enabling the component does not
-        // subscribe again, because Awake runs only once.
+    }
+
+    void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
