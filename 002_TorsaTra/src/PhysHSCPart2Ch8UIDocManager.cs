@@ -50,8 +50,12 @@ public class PhysHSCPart2Ch8UIDocManager : ChapterUIDocManagerParent
     private void Awake()
     {
         // Falls back to a chapter manager on the same GameObject when none is assigned in the
-        // inspector. Subscribing on the next line needs a non-null manager.
+        // inspector. Subscribing in OnEnable needs a non-null manager.
         if (PhysSSCHSCChapterManager == null) PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
+    }
+
+    private void OnEnable()
+    {
         // Section changes raised by the chapter manager are routed here. OnDisable removes this
         // handler.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
@@ -688,6 +692,8 @@ public class PhysHSCPart2Ch8UIDocManager : ChapterUIDocManagerParent
         };
     }
 
+    Action electromagneticStartHandler;
+
     void ConfigElectromagneticForceUI(ToggleButtonGroup q1ToggleButtonGroup, ToggleButtonGroup q2ToggleButtonGroup)
     {
         ElectromagneticForceController electromagneticForceController = fundamentalForcesController.gameObject.GetComponentInChildren<ElectromagneticForceController>();
@@ -701,7 +707,8 @@ public class PhysHSCPart2Ch8UIDocManager : ChapterUIDocManagerParent
         Button startButton = root.Q<Button>("startButton");
         Button resetButton = root.Q<Button>("resetButton");
 
-        startButton.clicked += () =>
+        if (electromagneticStartHandler != null) startButton.clicked -= electromagneticStartHandler;
+        electromagneticStartHandler = () =>
         {
             // The button label doubles as the run state. "Start" starts the simulation and "Stop"
             // stops it; the label is flipped afterwards.
@@ -716,6 +723,7 @@ public class PhysHSCPart2Ch8UIDocManager : ChapterUIDocManagerParent
 
             startButton.text = startButton.text == "Start" ? "Stop" : "Start";
         };
+        startButton.clicked += electromagneticStartHandler;
         resetButton.clicked += () =>
         {
             // Reset always returns the label to "Start", matching the stopped simulation.
