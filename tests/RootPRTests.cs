@@ -404,6 +404,18 @@ namespace Tests
         }
 
         [Fact]
+        public void GasChapterPausesAndResumesThePerfectGasSection()
+        {
+            var run = Chapter("PhysHscPart1Ch10UIDocManager", 15, "--add", "ExpressionForPerfectGasController@s8");
+            run.Input(Tab(9));
+            run.Input("click pauseButton");
+            Assert.Equal(0f, Time.timeScale);
+            run.Input("click pauseButton");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void BoatCrossesStraightOverInMinimumDistanceAndInWidthOverBoatSpeedInMinimumTime()
         {
             var run = Run.Start("--add", "Script.Audio.AudioManager", "--add", "Rigidbody", "--add", "Boat@Rigidbody", "--add", "PhysCh2BoatEquationController",

@@ -44,8 +44,11 @@ public class PhysHscPart1Ch10UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
-        // Subscribed in Awake and removed in OnDisable, so each section change from the chapter
-        // manager loads the matching section through SetASection_ByIndex.
+    }
+
+    private void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
@@ -448,8 +451,8 @@ public class PhysHscPart1Ch10UIDocManager : ChapterUIDocManagerParent
 
     private void EnableSection9UI()
     {
-        // Definitions in this section come from the ExpressionForPerfectGasController, but the
-        // pause button drives the MeanVelocity component.
+        // Definitions and the pause button in this section both use the
+        // ExpressionForPerfectGasController.
         expressionForPerfectGas = contentSections[8].GetComponent<ExpressionForPerfectGasController>();
         var definitionLabel = root.Q<Label>("definitionLabel");
         var meanVelocityButton = root.Q<Button>("meanVelocityButton");
@@ -465,12 +468,12 @@ public class PhysHscPart1Ch10UIDocManager : ChapterUIDocManagerParent
             if (pauseButton.text == "Pause")
             {
                 pauseButton.text = "Resume";
-                meanVelocity.PauseSimulation();
+                expressionForPerfectGas.PauseSimulation();
             }
             else if (pauseButton.text == "Resume")
             {
                 pauseButton.text = "Pause";
-                meanVelocity.ResumeSimulation();
+                expressionForPerfectGas.ResumeSimulation();
             }
         };
     }
