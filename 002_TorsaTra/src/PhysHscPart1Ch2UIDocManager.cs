@@ -55,9 +55,11 @@ public class PhysHscPart1Ch2UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
+    }
 
-        // Subscribed in Awake but removed in OnDisable. After a disable and re-enable, section
-        // change events are no longer received.
+    void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
@@ -569,11 +571,9 @@ public class PhysHscPart1Ch2UIDocManager : ChapterUIDocManagerParent
         resetButton.clicked += () =>
         {
 
-            // Reset always goes back to the first definition in 1D and hides the definition text.
+            // Reset always goes back to the first definition in 3D and hides the definition text.
             activeDefinitionButton = definitionButtons[0];
-            vectorDefinitionDimension = new PhysicsVector1D();
-
-            OnDimensionChange(activeDefinitionButton);
+            vectorDefinitionDimension = new PhysicsVector3D();
 
             string buttonName = activeDefinitionButton.name;
             UpdateDefinitionButtonsColor(buttonName);
@@ -714,7 +714,7 @@ public class PhysHscPart1Ch2UIDocManager : ChapterUIDocManagerParent
 
             activeDefinitionButton = definitionButtons[0];
             vectorDefinitionDimension = new PhysicsVector1D();
-            OnDimensionChange(activeDefinitionButton);
+            section4Controller.Enable2DGraph();
 
             dimensionButtonGroup.SetValueWithoutNotify(ToggleButtonGroupState.CreateFromOptions(new List<bool>() { true, false, false }));
 
@@ -886,7 +886,7 @@ public class PhysHscPart1Ch2UIDocManager : ChapterUIDocManagerParent
             activeDefinitionButton = definitionButtons[0];
             vectorDefinitionDimension = new PhysicsVector1D();
 
-            OnDimensionChange(activeDefinitionButton);
+            OnAdditionSubtractionDimensionChange(activeDefinitionButton);
 
             dimensionButtonGroup.SetValueWithoutNotify(ToggleButtonGroupState.CreateFromOptions(new List<bool>() { true, false, false }));
 
@@ -1041,7 +1041,7 @@ public class PhysHscPart1Ch2UIDocManager : ChapterUIDocManagerParent
             activeDefinitionButton = definitionButtons[0];
             vectorDefinitionDimension = new PhysicsVector1D();
 
-            OnDimensionChange(activeDefinitionButton);
+            OnVectorAlgebraDimensionChange(activeDefinitionButton);
 
             dimensionButtonGroup.SetValueWithoutNotify(ToggleButtonGroupState.CreateFromOptions(new List<bool>() { true, false, false }));
 
@@ -1261,8 +1261,9 @@ public class PhysHscPart1Ch2UIDocManager : ChapterUIDocManagerParent
         c.gameObject.SetActive(false);
 
         int index = definitionButtons.IndexOf(button);
-        // Stored so that reset restores this definition. The value is -1 if the button is not in
-        // the list.
+        if (index < 0)
+            return;
+        // Stored so that reset restores this definition.
         selectedSubButtonIndex = index;
         switch (index)
         {
