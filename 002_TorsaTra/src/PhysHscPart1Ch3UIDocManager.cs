@@ -34,6 +34,11 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
 
     //Section6
     Section6Controller section6Controller;
+    EventCallback<ChangeEvent<float>> section6TCallback;
+    EventCallback<ChangeEvent<float>> section6VCallback;
+    EventCallback<ChangeEvent<float>> section6ACallback;
+    EventCallback<ChangeEvent<float>> section6XCallback;
+    Action section6ResetCallback;
 
     //Section7
     Section7Controller section7Controller;
@@ -66,7 +71,6 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
-        PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
     void OnSectionChanged(int sectionIndex)
@@ -115,6 +119,12 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
             return;
         }
         SetASection(sectionNames[buttonIndex]);
+    }
+
+    private void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
+        PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
     private void OnDisable()
@@ -1244,6 +1254,15 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         UpdateFirstMotionEquationGraph();
     }
 
+    private void UnregisterSection6Callbacks()
+    {
+        if (section6TCallback != null) root.Q<Slider>("tSlider").UnregisterCallback(section6TCallback);
+        if (section6VCallback != null) root.Q<Slider>("vSlider").UnregisterCallback(section6VCallback);
+        if (section6ACallback != null) root.Q<Slider>("aSlider").UnregisterCallback(section6ACallback);
+        if (section6XCallback != null) root.Q<Slider>("xSlider").UnregisterCallback(section6XCallback);
+        root.Q<Button>("resetButton").clicked -= section6ResetCallback;
+    }
+
     void UpdateFourthMotionEquationGraph()
     {
         Label tValue = root.Q<Label>("tValue");
@@ -1261,14 +1280,15 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
 
         // Each Update*EquationGraph registers its own handlers on the same shared sliders and
         // reset button every time its equation is selected.
-        tSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        UnregisterSection6Callbacks();
+        tSlider.RegisterCallback<ChangeEvent<float>>(section6TCallback = evt =>
         {
             float newValue = evt.newValue;
             tValue.text = newValue.ToString(PRECISION_TEMPLATE);
             section6Controller.UpdateFourthEquationGraph(newValue, vSlider.value, aSlider.value, xSlider.value);
         });
 
-        vSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        vSlider.RegisterCallback<ChangeEvent<float>>(section6VCallback = evt =>
         {
             float newValue = evt.newValue;
             // Uses two decimal places for speed, acceleration and displacement, and the shared
@@ -1277,14 +1297,14 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
             section6Controller.UpdateFourthEquationGraph(tSlider.value, newValue, aSlider.value, xSlider.value);
         });
 
-        aSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        aSlider.RegisterCallback<ChangeEvent<float>>(section6ACallback = evt =>
         {
             float newValue = evt.newValue;
             aValue.text = newValue.ToString("0.00");
             section6Controller.UpdateFourthEquationGraph(tSlider.value, vSlider.value, newValue, xSlider.value);
         });
 
-        xSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        xSlider.RegisterCallback<ChangeEvent<float>>(section6XCallback = evt =>
         {
             float newValue = evt.newValue;
             xValue.text = newValue.ToString("0.00");
@@ -1295,7 +1315,7 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
 
 
         Button resetButton = root.Q<Button>("resetButton");
-        resetButton.clicked += () =>
+        resetButton.clicked += section6ResetCallback = () =>
         {
             vSlider.value = 0;
             aSlider.value = 0;
@@ -1324,28 +1344,29 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         Slider xSlider = root.Q<Slider>("xSlider");
         xSlider.style.visibility = Visibility.Visible;
 
-        tSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        UnregisterSection6Callbacks();
+        tSlider.RegisterCallback<ChangeEvent<float>>(section6TCallback = evt =>
         {
             float newValue = evt.newValue;
             tValue.text = newValue.ToString(PRECISION_TEMPLATE);
             section6Controller.UpdateThirdEquationGraph(newValue, vSlider.value, aSlider.value, xSlider.value);
         });
 
-        vSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        vSlider.RegisterCallback<ChangeEvent<float>>(section6VCallback = evt =>
         {
             float newValue = evt.newValue;
             vValue.text = newValue.ToString("0.00");
             section6Controller.UpdateThirdEquationGraph(tSlider.value, newValue, aSlider.value, xSlider.value);
         });
 
-        aSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        aSlider.RegisterCallback<ChangeEvent<float>>(section6ACallback = evt =>
         {
             float newValue = evt.newValue;
             aValue.text = newValue.ToString("0.00");
             section6Controller.UpdateThirdEquationGraph(tSlider.value, vSlider.value, newValue, xSlider.value);
         });
 
-        xSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        xSlider.RegisterCallback<ChangeEvent<float>>(section6XCallback = evt =>
         {
             float newValue = evt.newValue;
             xValue.text = newValue.ToString("0.00");
@@ -1356,7 +1377,7 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
 
 
         Button resetButton = root.Q<Button>("resetButton");
-        resetButton.clicked += () =>
+        resetButton.clicked += section6ResetCallback = () =>
         {
             vSlider.value = 0;
             aSlider.value = 0;
@@ -1383,14 +1404,15 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         Slider xSlider = root.Q<Slider>("xSlider");
         xSlider.style.visibility = Visibility.Visible;
 
-        tSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        UnregisterSection6Callbacks();
+        tSlider.RegisterCallback<ChangeEvent<float>>(section6TCallback = evt =>
         {
             float newValue = evt.newValue;
             tValue.text = newValue.ToString(PRECISION_TEMPLATE);
             section6Controller.UpdateSecondEquationGraph(newValue, vSlider.value, aSlider.value, xSlider.value);
         });
 
-        vSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        vSlider.RegisterCallback<ChangeEvent<float>>(section6VCallback = evt =>
         {
             float newValue = evt.newValue;
             // Only the second equation converts its readouts to Bengali digits.
@@ -1398,14 +1420,14 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
             section6Controller.UpdateSecondEquationGraph(tSlider.value, newValue, aSlider.value, xSlider.value);
         });
 
-        aSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        aSlider.RegisterCallback<ChangeEvent<float>>(section6ACallback = evt =>
         {
             float newValue = evt.newValue;
             aValue.text = PhysicsUtils.GetEnToBnNum(newValue.ToString("0.00"));
             section6Controller.UpdateSecondEquationGraph(tSlider.value, vSlider.value, newValue, xSlider.value);
         });
 
-        xSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        xSlider.RegisterCallback<ChangeEvent<float>>(section6XCallback = evt =>
         {
             float newValue = evt.newValue;
             xValue.text = PhysicsUtils.GetEnToBnNum(newValue.ToString("0.00"));
@@ -1416,7 +1438,7 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
 
 
         Button resetButton = root.Q<Button>("resetButton");
-        resetButton.clicked += () =>
+        resetButton.clicked += section6ResetCallback = () =>
         {
             vSlider.value = 0;
             aSlider.value = 0;
@@ -1443,21 +1465,22 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         Slider aSlider = root.Q<Slider>("aSlider");
         root.Q<Slider>("xSlider").style.visibility = Visibility.Hidden;
 
-        tSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        UnregisterSection6Callbacks();
+        tSlider.RegisterCallback<ChangeEvent<float>>(section6TCallback = evt =>
         {
             float newValue = evt.newValue;
             tValue.text = newValue.ToString(PRECISION_TEMPLATE);
             section6Controller.UpdateGraph(newValue, vSlider.value, aSlider.value);
         });
 
-        vSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        vSlider.RegisterCallback<ChangeEvent<float>>(section6VCallback = evt =>
         {
             float newValue = evt.newValue;
             vValue.text = newValue.ToString(PRECISION_TEMPLATE);
             section6Controller.UpdateGraph(tSlider.value, newValue, aSlider.value);
         });
 
-        aSlider.RegisterCallback<ChangeEvent<float>>(evt =>
+        aSlider.RegisterCallback<ChangeEvent<float>>(section6ACallback = evt =>
         {
             float newValue = evt.newValue;
             aValue.text = newValue.ToString(PRECISION_TEMPLATE);
@@ -1465,7 +1488,7 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         });
 
         Button resetButton = root.Q<Button>("resetButton");
-        resetButton.clicked += () =>
+        resetButton.clicked += section6ResetCallback = () =>
         {
             vSlider.value = 0;
             aSlider.value = 0;
@@ -1757,12 +1780,12 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
             if (newValue == "Car 1")
             {
                 relatedDropdown.SetValueWithoutNotify("Car 2");
-                section4Controller.isCar2RelativeToCar1 = true;
+                section4Controller.isCar2RelativeToCar1 = false;
             }
             else if (newValue == "Car 2")
             {
                 relatedDropdown.SetValueWithoutNotify("Car 1");
-                section4Controller.isCar2RelativeToCar1 = false;
+                section4Controller.isCar2RelativeToCar1 = true;
             }
         });
 
@@ -1953,8 +1976,8 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
         
         section2StartCarButton.clicked += () =>
         {
-            // Applies the topic saved from the previous visit before each start or stop, so the
-            // choice holds across section reloads.
+            // Applies the saved topic before each start or stop, so the choice holds across
+            // section reloads.
             section2Controller.currentTopic = section2CurrentTopic;
             if (section2StartCarButton.text == "Start")
             {
@@ -1995,6 +2018,7 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
             // Each button shows its own definition, hides the other one and switches the
             // controller to velocity (true) or speed (false).
             section2Controller.SetVelocityOrSpeed(true);
+            section2CurrentTopic = section2Controller.currentTopic;
         };
 
         button2.clicked += () =>
@@ -2002,6 +2026,7 @@ public class PhysHscPart1Ch3UIDocManager : ChapterUIDocManagerParent
             ShowHideDefinition(definitionLabel2);
             definitionLabel1.style.visibility = Visibility.Hidden;
             section2Controller.SetVelocityOrSpeed(false);
+            section2CurrentTopic = section2Controller.currentTopic;
         };
     }
 
