@@ -38,7 +38,10 @@ public class PhysHscPart1Ch4UIDocManager : ChapterUIDocManagerParent
 		{
 			PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
 		}
+	}
 
+	private void OnEnable()
+	{
 		// Subscribe to onSectionChanged event
 		PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
 	}
@@ -965,6 +968,12 @@ public class PhysHscPart1Ch4UIDocManager : ChapterUIDocManagerParent
 			ShowHideDefinition(definitionLabel);
 			definitionLabel.text = newtonsLawOfMotionController.firstLaw;
 			newtonsLawOfMotionController.EnableFirstLaw();
+			startButton.text = "Start";
+			startButton.enabledSelf = true;
+			startButton.clicked -= SubscribeSecondLaw;
+			startButton.clicked -= UnSubscribeSecondLaw;
+			resetButton.clicked -= SubscribeResetSecondLaw;
+			resetButton.clicked -= UnSubscribeResetSecondLaw;
 		};
 
 		secondLawButton.clicked += () => 
@@ -1134,6 +1143,8 @@ public class PhysHscPart1Ch4UIDocManager : ChapterUIDocManagerParent
 		};
     }
 
+	System.Action electromagneticStartHandler;
+
 	private void ConfigElectromagneticForceUI(ToggleButtonGroup q1ToggleButtonGroup, ToggleButtonGroup q2ToggleButtonGroup)
     {
 		// The electromagnetic controller is found under the fundamental forces object, not in
@@ -1152,7 +1163,8 @@ public class PhysHscPart1Ch4UIDocManager : ChapterUIDocManagerParent
 		var startButton = root.Q<Button>("startButton");
 		var resetButton = root.Q<Button>("resetButton");
 
-		startButton.clicked += () =>
+		if (electromagneticStartHandler != null) startButton.clicked -= electromagneticStartHandler;
+		electromagneticStartHandler = () =>
 		{
 			if (startButton.text == "Start")
             {
@@ -1166,6 +1178,7 @@ public class PhysHscPart1Ch4UIDocManager : ChapterUIDocManagerParent
 			// becomes "Start".
 			startButton.text = startButton.text == "Start" ? "Stop" : "Start";
 		};
+		startButton.clicked += electromagneticStartHandler;
 		resetButton.clicked += () =>
         {
 			startButton.text = "Start";
