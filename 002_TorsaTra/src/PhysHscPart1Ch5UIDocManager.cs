@@ -44,8 +44,11 @@ public class PhysHscPart1Ch5UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
+    }
 
-        // The handler is added once, in Awake, and removed in OnDisable.
+    private void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
@@ -487,6 +490,9 @@ public class PhysHscPart1Ch5UIDocManager : ChapterUIDocManagerParent
             ShowHideDefinition(definitionaLabel);
             definitionaLabel.text = energyController.kineticEnergyDefinition;
             energyController.ShowKineticEnergy();
+            energyController.kineticEnergyController.carMass = (int)mSlider.value;
+            energyController.kineticEnergyController.boxFriction = (int)fSlider.value;
+            energyController.kineticEnergyController.carVelocity = (int)vSlider.value;
             graphButton.style.display = DisplayStyle.Flex;
 
         };
