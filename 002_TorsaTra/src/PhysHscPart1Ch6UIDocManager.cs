@@ -48,9 +48,11 @@ public class PhysHscPart1Ch6UIDocManager : ChapterUIDocManagerParent
     {
         // Falls back to a manager on the same GameObject when none is assigned in the Inspector.
         if (PhysSSCHSCChapterManager == null) PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
+    }
 
-        // Subscribed in Awake and removed in OnDisable, so the handler pairs with the component's
-        // enabled lifetime.
+    private void OnEnable()
+    {
+        // The subscription is made on every enable and removed again in OnDisable.
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
@@ -415,9 +417,9 @@ public class PhysHscPart1Ch6UIDocManager : ChapterUIDocManagerParent
             g = newG;
 
             // g is the latest value from the controller and R is fixed at 6400, so h must be in
-            // the same unit as R. For example, g = -9.81 and h = 64 give -9.81 × (1 - 0.01) =
-            // -9.7119, shown as "-9.71". The sign of g carries through to the readout.
-            float ghValu = g * (1f - h / R);
+            // the same unit as R. For example, g = -9.81 and h = 64 give -9.81 × (1 - 0.02) =
+            // -9.6138, shown as "-9.61". The sign of g carries through to the readout.
+            float ghValu = g * (1f - 2f * h / R);
 
             ghValue.text = string.Format("{0:F2}", ghValu);
         };
@@ -430,7 +432,7 @@ public class PhysHscPart1Ch6UIDocManager : ChapterUIDocManagerParent
             hInputField.value = h;
             g = newG;
 
-            // Same g(1 - h/R) readout as the above-surface case, but h here is the depth measured
+            // Below the surface the readout is g(1 - h/R), where h is the depth measured
             // from the second start position.
             float ghValu = g * (1f - h / R);
 
