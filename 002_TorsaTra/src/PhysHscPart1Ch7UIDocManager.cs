@@ -34,8 +34,12 @@ public class PhysHscPart1Ch7UIDocManager : ChapterUIDocManagerParent
         {
             PhysSSCHSCChapterManager = GetComponent<PhysSSCHSCChapterManager>();
         }
-        // The subscription is made in Awake and removed in OnDisable. Each enable after the first
-        // is not re-subscribed here.
+        // The subscription is made in OnEnable and removed in OnDisable, so each enable
+        // re-subscribes.
+    }
+
+    private void OnEnable()
+    {
         PhysSSCHSCChapterManager.onSectionChanged += OnSectionChanged;
     }
 
@@ -235,7 +239,7 @@ public class PhysHscPart1Ch7UIDocManager : ChapterUIDocManagerParent
             float c = v / 3.2f;
             cValue.text = string.Format("{0:F2}", c);
             float f = c * 0.00089f;
-            fValue.text = string.Format("{0:F2}", f);
+            fValue.text = string.Format("{0:G3}", f);
         };
 
         resetButton.clicked += () =>
@@ -426,15 +430,15 @@ public class PhysHscPart1Ch7UIDocManager : ChapterUIDocManagerParent
         Button frictionDefButton = root.Q<Button>("frictionDefButton");
         Button viscosityDefButton = root.Q<Button>("viscosityDefButton");
         Button resetButton = root.Q<Button>("resetButton");
+        System.Action resetAction = null;
 
         frictionDefButton.clicked += () =>
         {
             ShowHideDefinition(definitionLabel);
             definitionLabel.text = frictionAndViscosityController.frictionDefinition;
             frictionAndViscosityController.ShowFrictionContents();
-            // This reset handler is added inside the click, so each press of the definition button
-            // adds another one to the shared reset button.
-            resetButton.clicked += () =>
+            // The click chooses the friction reset as the one run by the shared reset button.
+            resetAction = () =>
             {
                 frictionAndViscosityController.ResetFriction();
             };
@@ -445,12 +449,16 @@ public class PhysHscPart1Ch7UIDocManager : ChapterUIDocManagerParent
             ShowHideDefinition(definitionLabel);
             definitionLabel.text = frictionAndViscosityController.viscosityDefinition;
             frictionAndViscosityController.ShowViscosityContents();
-            // This reset handler is also added per click, and it sits on the same button as the
-            // friction one.
-            resetButton.clicked += () =>
+            // The click chooses the viscosity reset for the same button as the friction one.
+            resetAction = () =>
             {
                 frictionAndViscosityController.ResetViscosity();
             };
+        };
+
+        resetButton.clicked += () =>
+        {
+            resetAction?.Invoke();
         };
     }
 
