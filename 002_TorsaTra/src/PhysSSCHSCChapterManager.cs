@@ -31,8 +31,9 @@ public class PhysSSCHSCChapterManager : ChapterInfoManager
         formulaSelector = FormulaSelectorInfoController.Instance;
         // Reuses a pool manager already on this object, otherwise adds one, so Initialize always
         // has a target.
-        uiElementPoolManager = GetComponent<UIElementPoolManager>() 
-            ?? gameObject.AddComponent<UIElementPoolManager>();
+        uiElementPoolManager = GetComponent<UIElementPoolManager>();
+        if (uiElementPoolManager == null)
+            uiElementPoolManager = gameObject.AddComponent<UIElementPoolManager>();
         uiElementPoolManager.Initialize(uIInteractionController, formulaSelector);
 
         

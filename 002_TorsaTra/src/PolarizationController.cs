@@ -56,9 +56,10 @@ public class PolarizationController : MonoBehaviour
             GameObject polarizerObj = Instantiate(polarizerPrefab, transform);
             polarizerObj.transform.localPosition = position;
             
-            // GetComponent returns a Unity null rather than a C# null, so the ?? fallback may not
-            // run when the prefab lacks a Polarizer.
-            Polarizer polarizer = polarizerObj.GetComponent<Polarizer>() ?? polarizerObj.AddComponent<Polarizer>();
+            // Unity's null check, not ??, so a prefab that lacks a Polarizer gets one added.
+            Polarizer polarizer = polarizerObj.GetComponent<Polarizer>();
+            if (polarizer == null)
+                polarizer = polarizerObj.AddComponent<Polarizer>();
             polarizers[i] = polarizer;
             
             // Set initial angles: alternating 0° and 90°

@@ -123,8 +123,8 @@ namespace BIO_CHA_2
                 {
                     // Fading needs a CanvasGroup, so one is added when missing and starts fully
                     // transparent.
-                    CanvasGroup cg = objectsToDisplay[i].GetComponent<CanvasGroup>() ?? 
-                                     objectsToDisplay[i].AddComponent<CanvasGroup>();
+                    CanvasGroup cg = objectsToDisplay[i].GetComponent<CanvasGroup>();
+                    if (cg == null) cg = objectsToDisplay[i].AddComponent<CanvasGroup>();
                     cg.alpha = 0f;
                 }
 
