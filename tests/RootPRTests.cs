@@ -265,6 +265,28 @@ namespace Tests
         // --- Chapter screens (UI Toolkit): the chapter's document, its section list and bottom tab, as its scene holds them ---
 
         // A chapter screen of COUNT sections s0.. (named S0..), with the section controllers and fields that MORE adds.
+        [Fact]
+        public void ThePhysicsOrbitCameraStopsWhenTheButtonIsLetGoOverASelectedVector()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=(0,0,-10)", "--add", "PhysicsCameraOrbitController");
+            var camera = ((PhysicsCameraOrbitController)run.Player.Added["PhysicsCameraOrbitController"]).virtualCamera.transform;
+            run.Input("frames 2");
+            UnityStandIn.Engine.PressKey(KeyCode.Mouse0);
+            UnityStandIn.InputState.Hold(KeyCode.Mouse0);
+            run.Input("frames 1");
+            // A vector is picked up during the drag and the button is let go over it.
+            PhysicsCameraOrbitController.isVectorSelected = true;
+            UnityStandIn.InputState.Release(KeyCode.Mouse0);
+            run.Input("frames 1");
+            PhysicsCameraOrbitController.isVectorSelected = false;
+
+            var before = camera.position;
+            UnityStandIn.InputState.PointerPosition += new Vector3(100, 0);
+            run.Input("frames 60");
+            Assert.Equal(before, camera.position);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         static Run Chapter(string manager, int count, params string[] more)
         {
             string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), names = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));

@@ -78,6 +78,10 @@ public class CameraOrbitController : MonoBehaviour
 
     private void Update()
     {
+        // A release ends the drag even when the rest of the input below is skipped.
+        if (Input.GetMouseButtonUp(0))
+            _isDragging = false;
+
         // Input over UI is dropped entirely, so clicks on buttons never orbit, zoom or pan the
         // view.
         if (IsPointerOverUI())

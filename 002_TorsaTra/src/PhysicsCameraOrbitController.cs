@@ -130,6 +130,10 @@ public class PhysicsCameraOrbitController : MonoBehaviour
 
     private void Update()
     {
+        // A release ends the drag even when the rest of the input below is skipped.
+        if (Input.GetMouseButtonUp(0))
+            _isDragging = false;
+
         // While a vector is being dragged, camera input is ignored, so the same drag cannot also
         // orbit the view.
         if (isVectorSelected)
