@@ -899,5 +899,19 @@ namespace Tests
             Assert.Contains("Complete: Ball x = 8m", run.Show("statusText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void EnergyLabHiddenMidRunRunsAgainWhenShown()
+        {
+            var run = Run.Start("--add", "PhysicsLab.Energy.EnergySimulationController");
+            run.Input("click playButton", "frames 10");
+            var lab = UnityPlayer.Find("EnergySimulationController");
+            lab.SetActive(false);
+            lab.SetActive(true);
+            run.Input("frames 400");
+            Assert.Contains("Complete: Ball x = 33.33m", run.Show("statusText"));
+            Assert.True(UnityPlayer.Find("playButton").GetComponent<Button>().interactable);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

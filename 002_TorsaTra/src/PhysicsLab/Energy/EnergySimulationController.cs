@@ -138,6 +138,12 @@ namespace PhysicsLab.Energy
             // Listeners are added in OnEnable and removed in OnDisable, so toggling the component
             // never adds the same listener twice.
             AddListeners();
+
+            // A run that OnDisable cut off starts again from the ground.
+            if (isSimulating)
+            {
+                simulationRoutine = StartCoroutine(SimulationSequence());
+            }
         }
 
         private void Start()
@@ -149,6 +155,13 @@ namespace PhysicsLab.Energy
         private void OnDisable()
         {
             RemoveListeners();
+
+            // Deactivating the object ends its coroutines; the run is stopped here and isSimulating
+            // kept, so OnEnable starts it again.
+            if (isSimulating && simulationRoutine != null)
+            {
+                StopCoroutine(simulationRoutine);
+            }
         }
 
         private void OnValidate()
@@ -458,7 +471,10 @@ namespace PhysicsLab.Energy
                 StopSimulationAndReset();
             }
 
-            multiplierN = ParsePositiveFloat(value, multiplierN, MinMultiplier);
+            if (value != FormatNumber(multiplierN) + "x")
+            {
+                multiplierN = ParsePositiveFloat(value, multiplierN, MinMultiplier);
+            }
             SyncUIWithoutNotify();
             RecalculateAndRefresh(resetBall: resetBallToGroundWhenInputChanges);
         }
