@@ -2097,6 +2097,18 @@ namespace Tests
         }
 
         [Fact]
+        public void HangingWeightShowsItsPotentialEnergyAlsoForAMassChangedAtRest()
+        {
+            var run = Run.Start("--add", "PhysicsLabController");
+            run.Input("set heightSlider 1.5", "frames 200");
+            Assert.Contains("text=\"Potential Energy = 14.69J\"", run.Show("infoText"));
+            // 20 kg × 9.8 × the eased height (just under 1.5 m), with the weight already at rest.
+            run.Input("set massSlider 20", "frames 1");
+            Assert.Contains("text=\"Potential Energy = 293.82J\"", run.Show("infoText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void PhotonFliesOnAndLosesComptonEnergyAtAnElectron()
         {
             var run = Run.Start("--add", "MeshRenderer@photon", "--add", "PhotonScript@photon",

@@ -106,8 +106,7 @@ public class PhysicsLabController : MonoBehaviour
             _currentSmoothHeight = Mathf.Lerp(_currentSmoothHeight, _targetHeight, Time.deltaTime * SmoothSpeed);
             UpdateObjectTransform();
             UpdateRope();
-            // Text only refreshes while moving, so a mass change at rest leaves the shown energy
-            // stale until the height moves.
+            // Text refreshes here while moving; a mass change at rest is shown by UpdateObjectMass.
             UpdateInfoText();
         }
     }
@@ -181,8 +180,12 @@ public class PhysicsLabController : MonoBehaviour
         // z.
         weightObject.localScale = new Vector3(_initialScale.x * scaleFactor, _initialScale.y, _initialScale.x * scaleFactor);
 
-        // When settled, Update no longer redraws the rope, so it is redrawn here.
-        if (Mathf.Abs(_currentSmoothHeight - _targetHeight) < 0.001f) UpdateRope();
+        // When settled, Update no longer redraws the rope or text, so they are redrawn here.
+        if (Mathf.Abs(_currentSmoothHeight - _targetHeight) < 0.001f)
+        {
+            UpdateRope();
+            UpdateInfoText();
+        }
     }
 
     void UpdateRope()
