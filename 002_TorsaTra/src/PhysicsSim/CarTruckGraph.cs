@@ -539,16 +539,15 @@ namespace PhysicsSim
 
             if (!_hasData) return;
             
-            // One decimal place is used only when the step is fractional, so ticks such as 2.5 or
-            // 0.5 are not rounded away.
-            string tFmt = _stepT < 1f ? "F1" : "F0";
+            // Decimal places follow the step, so ticks such as 2.5 or 0.25 are not rounded away.
+            string tFmt = _stepT < 1f ? "0.###" : "0.#";
             for (float t = 0f; t <= _maxT + 1e-3f; t += _stepT)
             {
                 Vector2 p = DataToLocal(t, 0f);
                 PlaceLabel(t.ToString(tFmt), new Vector2(p.x, p.y - 15f), tickFontSize, tickTextColor, TextAlignmentOptions.Center);
             }
 
-            string sFmt = _stepS < 1f ? "F1" : "F0";
+            string sFmt = _stepS < 1f ? "0.###" : "0.#";
             for (float s = 0f; s <= _maxS + 1e-3f; s += _stepS)
             {
                 Vector2 p = DataToLocal(0f, s);
