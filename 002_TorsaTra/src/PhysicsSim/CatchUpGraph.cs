@@ -404,9 +404,9 @@ namespace PhysicsSim
 
                 if (_hasData)
                 {
-                    // One decimal is shown only when the step is fractional, such as 0.5, so tick
+                    // Decimals are shown only as far as the step needs, such as 0.25 or 2.5, so tick
                     // labels stay distinct.
-                    string tFmt = _stepT < 1f ? "F1" : "F0";
+                    string tFmt = _stepT < 1f ? "0.###" : "0.#";
                     for (float t = 0f; t <= _maxT + 0.001f; t += _stepT)
                     {
                         Vector2 p = DataToLocal(t, 0f);
@@ -414,7 +414,7 @@ namespace PhysicsSim
                             tickFontSize, tickTextColor, TextAlignmentOptions.Center);
                     }
 
-                    string sFmt = _stepS < 1f ? "F1" : "F0";
+                    string sFmt = _stepS < 1f ? "0.###" : "0.#";
                     for (float s = 0f; s <= _maxS + 0.001f; s += _stepS)
                     {
                         Vector2 p = DataToLocal(0f, s);
