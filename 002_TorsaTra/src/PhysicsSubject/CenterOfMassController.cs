@@ -55,7 +55,9 @@ namespace PhysicsSubject
 
         public void ResetPosition()
         {
-            // Velocity is not reset; the body keeps any motion it had when moved.
+            // Velocity is cleared so the body rests at its start when moved.
+            mRigidBody.linearVelocity = Vector3.zero;
+            mRigidBody.angularVelocity = Vector3.zero;
             mRigidBody.transform.position = _initialPosition;
             mRigidBody.transform.rotation = Quaternion.identity;
         }
