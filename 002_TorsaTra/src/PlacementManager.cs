@@ -125,10 +125,11 @@ public class PlacementManager : MonoBehaviour
 
     private Vector2 GetPointerPosition()
     {
-        // Touch wins only while a finger is down; otherwise the mouse position is used, and with
-        // neither device the ray starts from screen origin.
+        // Touch wins while a finger is down or on the frame it lifts; otherwise the mouse position
+        // is used, and with neither device the ray starts from screen origin.
         if (UnityEngine.InputSystem.Touchscreen.current != null &&
-            UnityEngine.InputSystem.Touchscreen.current.primaryTouch.press.isPressed)
+            (UnityEngine.InputSystem.Touchscreen.current.primaryTouch.press.isPressed ||
+             UnityEngine.InputSystem.Touchscreen.current.primaryTouch.press.wasReleasedThisFrame))
             return UnityEngine.InputSystem.Touchscreen.current.primaryTouch.position.ReadValue();
 
         if (UnityEngine.InputSystem.Mouse.current != null)
