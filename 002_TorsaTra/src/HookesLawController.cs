@@ -16,6 +16,7 @@ public class HookesLawController : MonoBehaviour
     public Transform weightInitPosition;
 
     [SerializeField] List<GameObject> weights=new List<GameObject>();
+    HashSet<GameObject> landedWeights = new HashSet<GameObject>();
     GameObject weight;
 
     /// <summary>
@@ -36,6 +37,9 @@ public class HookesLawController : MonoBehaviour
     /// </summary>
     void SimulateHookesLaw(int direction)
     {
+        busketGO.transform.DOComplete();
+        arrowGO.transform.DOComplete();
+        springGO.transform.DOComplete();
         busketGO.transform.DOMoveY(busketGO.transform.position.y - direction, 1);
 
         static void SimulateWeights(int direction, List<GameObject> weights)
@@ -44,6 +48,7 @@ public class HookesLawController : MonoBehaviour
             {
                 if (weight != null)
                 {
+                    weight.transform.DOComplete();
                     weight.transform.DOMoveY(weight.transform.position.y - direction, 1);
                 }
             }
@@ -82,6 +87,8 @@ public class HookesLawController : MonoBehaviour
 
         weightController = weight.GetComponent<WeightController>();
         weightController.OnCollideWithBusket += OnWeightDroppedInBusket;
+        var added = weight;
+        weightController.OnCollideWithBusket += dropped => { if (dropped) landedWeights.Add(added); };
 
         weights.Add(weight);
     }
@@ -101,8 +108,9 @@ public class HookesLawController : MonoBehaviour
             
             Destroy( lastWeightControl.gameObject);
 
-            // The spring shortens even when the removed weight had not yet reached the basket.
-            SimulateHookesLaw(-1);
+            // The spring shortens only when the removed weight had reached the basket.
+            if (landedWeights.Remove(weight))
+                SimulateHookesLaw(-1);
         }
     }
 }

@@ -17,6 +17,7 @@ public class PoissonsRatioController : MonoBehaviour
     public Transform weightInitPosition;
     private GameObject weight;
     [SerializeField] private List<GameObject> weights = new List<GameObject>();
+    private HashSet<GameObject> landedWeights = new HashSet<GameObject>();
     public float poissonsRatio = 0.3f;
     private void OnWeightDroppedInBusket(bool dropped)
     {
@@ -32,11 +33,17 @@ public class PoissonsRatioController : MonoBehaviour
     /// </summary>
     private void SimulateHookesLaw(int direction)
     {
+        busketGO.transform.DOComplete();
+        arrowGO.transform.DOComplete();
+        springGO.transform.DOComplete();
         busketGO.transform.DOMoveY(busketGO.transform.position.y - direction, 1);
         foreach (GameObject w in weights)
         {
             if (w != null)
+            {
+                w.transform.DOComplete();
                 w.transform.DOMoveY(w.transform.position.y - direction, 1);
+            }
         }
 
         arrowGO.transform.DOMoveY(arrowGO.transform.position.y - direction, 1);
@@ -74,6 +81,8 @@ public class PoissonsRatioController : MonoBehaviour
         weightController = weight.GetComponent<WeightController>();
         // The spring is only stretched once the new weight first collides, not when it is spawned.
         weightController.OnCollideWithBusket += OnWeightDroppedInBusket;
+        var added = weight;
+        weightController.OnCollideWithBusket += dropped => { if (dropped) landedWeights.Add(added); };
         weights.Add(weight);
     }
 
@@ -90,7 +99,8 @@ public class PoissonsRatioController : MonoBehaviour
             weights.Remove(weight);
             Destroy(w.gameObject);
             // Removal undoes one step at once, with no collision wait.
-            SimulateHookesLaw(-1);
+            if (landedWeights.Remove(weight))
+                SimulateHookesLaw(-1);
         }
     }
 }

@@ -62,6 +62,7 @@ namespace DG.Tweening
         }
 
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+        public static int DOComplete(this Component target) => DOTween.Complete(target);
         public static int DOKill(this Material target, bool complete = false) => DOTween.Kill(target, complete);
 
         public static TweenerCore<Color> DOColor(this Material target, Color endValue, float duration) =>
