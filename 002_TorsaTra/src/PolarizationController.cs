@@ -183,7 +183,7 @@ public class PolarizationController : MonoBehaviour
 
     /// <summary>
     /// Called every frame while a polarizer is selected; the selection ends on the first frame with
-    /// no held mouse and no moving or stationary touch.
+    /// no held mouse and no beginning, moving or stationary touch.
     /// </summary>
     private void RotatePolarizer()
     {
@@ -194,7 +194,7 @@ public class PolarizationController : MonoBehaviour
         if (Input.touchCount > 0)
         {
             Touch touch = Input.GetTouch(0);
-            if (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary)
+            if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary)
             {
                 mousePosition = touch.position;
                 // Uses the polarizer's screen depth so ScreenToWorldPoint returns a point in its
