@@ -14,12 +14,16 @@ public class Polarizer : MonoBehaviour
 
     /// <summary>
     /// The angle set during SetupPolarizers runs before Start, so UpdateRotation runs again here
-    /// once initialRotation is captured.
+    /// with the initialRotation captured in Awake.
     /// </summary>
-    private void Start()
+    private void Awake()
     {
         // Store initial rotation
         initialRotation = transform.rotation;
+    }
+
+    private void Start()
+    {
         UpdateRotation();
         
         // Create angle indicator if not set in inspector
