@@ -1660,6 +1660,27 @@ namespace Tests
         }
 
         [Fact]
+        public void BoxLetGoOffTheCompressedSpringSlidesHalfKCompressionSquaredOverFrictionAndResetStopsIt()
+        {
+            // The spring rests 4 long (its end at the line x = 4); k = 1 N/m, f = 1 N.
+            var run = Run.Start("--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
+                "--add", "DragPositionControl@Box", "--field", "DragPositionControl.position=4.5,0,0", "--field", "DragPositionControl.dragAxis=1,0,0",
+                "--field", "DragPositionControl.dragOffsetMax=10,0,0", "--add", "MeshFilter@VLine", "--field", "MeshFilter.position=4,0,0",
+                "--add", "PotentialEnergyController", "--field", "PotentialEnergyController.springConstant=1", "--field", "PotentialEnergyController.floorFriction=1",
+                "--field", "PotentialEnergyController.boxInitPosition=4.5,0,0", "--field", "PotentialEnergyController.verticalLine=VLine",
+                "--field", "PotentialEnergyController.box=Box", "--field", "PotentialEnergyController.dragPositionControl=Box");
+            // Let go at x = 1.29, the spring 0.79 long: 3.21 compressed, the box slides ½·1·3.21²/1 = 5.14 on to x = 6.44.
+            run.Input("frames 2", "drag Box -300 0", "frames 150");
+            Assert.Contains("Box pos=(6.44, 0.00, 0.00)", run.Show("Box"));
+            // Reset while it slides puts the box back for good.
+            run.Input("drag Box -300 0", "frames 30");
+            ((PotentialEnergyController)run.Player.Added["PotentialEnergyController"]).reset = true;
+            run.Input("frames 150");
+            Assert.Contains("Box pos=(4.50, 0.00, 0.00)", run.Show("Box"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void PhotonSpawnerFiresPhotonsAtItsRateAndSpeed()
         {
             var run = Run.Start("--add", "PhotonController", "--add", "PhotonSpawner", "--field", "PhotonSpawner.photonPrefab=PhotonController");

@@ -58,7 +58,7 @@ public class PotentialEnergyController : MonoBehaviour
             return;
         
         // Slides the box over two seconds to the stopping point x = ½·k·ΔL²/f.
-        box.transform.DOMoveX(GetDistance(), 2);
+        box.transform.DOMoveX(box.transform.position.x + GetDistance(), 2);
     }
 
     void OnBoxDrag(Vector3 vector)
@@ -130,6 +130,8 @@ public class PotentialEnergyController : MonoBehaviour
 
     void ResetSimulation()
     {
+        box.transform.DOKill();
+        start = false;
         box.transform.position = boxInitPosition;
     }
 
@@ -139,7 +141,8 @@ public class PotentialEnergyController : MonoBehaviour
     float GetDistance()
     {
         //x = ½ * C * ∆L² / f
-        return (0.5f * springConstant * deformation * deformation / floorFriction);
+        float compression = initDistance - deformation;
+        return (0.5f * springConstant * compression * compression / floorFriction);
     }
     
 }
