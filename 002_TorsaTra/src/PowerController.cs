@@ -116,6 +116,7 @@ public class PowerController : MonoBehaviour
         rollerRb.angularVelocity = Vector3.zero;
         SetInitVelocity();
         roller.transform.position = rollerInitPosition;
+        rollerLastPosition = rollerInitPosition;
         forceArrow.transform.position = rollerInitPosition - offset;
     }
 
