@@ -613,7 +613,9 @@ public class PressureSim : MonoBehaviour
             if (float.TryParse(text, out float val))
             {
                 onValueChange(val);
+                _isUpdatingUI = true;
                 slider.value = val; 
+                _isUpdatingUI = false;
             }
         });
     }
