@@ -223,7 +223,7 @@ namespace Profiles
             using var request = UnityWebRequest.Get(url);
             request.timeout = 30;
             // Requests to the API host carry the account's bearer token.
-            if (url.StartsWith(ApiBaseUrl, StringComparison.OrdinalIgnoreCase))
+            if (url.StartsWith(ApiBaseUrl + "/", StringComparison.OrdinalIgnoreCase))
                 request.SetRequestHeader("Authorization", $"Bearer {ProfileApi.Token}");
 
             var operation = request.SendWebRequest();
