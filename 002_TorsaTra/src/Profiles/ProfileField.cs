@@ -31,14 +31,14 @@ namespace Profiles
         void Awake()
         {
             input.onValueChanged.AddListener(OnValueChanged);
-            input.onSelect.AddListener(OnFocusChanged);
+            input.onSelect.AddListener(OnSelected);
             input.onDeselect.AddListener(OnFocusChanged);
         }
 
         void OnDestroy()
         {
             input.onValueChanged.RemoveListener(OnValueChanged);
-            input.onSelect.RemoveListener(OnFocusChanged);
+            input.onSelect.RemoveListener(OnSelected);
             input.onDeselect.RemoveListener(OnFocusChanged);
         }
 
@@ -81,6 +81,12 @@ namespace Profiles
         void OnFocusChanged(string _)
         {
             RefreshSaved();
+        }
+
+        // Select fires before the input reports focus, so the saved Bangla is hidden directly.
+        void OnSelected(string _)
+        {
+            saved.enabled = false;
         }
 
         // The saved Bangla renders only when TMP is empty of typed text and is not focused.
