@@ -64,6 +64,7 @@ public class ProgressiveWaveSimDefinition : MonoBehaviour
                 Destroy(definitionObjectList[i].gameObject);
             }
             definitionObjectList.Clear();
+            countBar = 0;
             // Indicators are only removed when tracked bars exist; otherwise they stay.
             if (textIndicator != null) { Destroy(textIndicator?.gameObject); }
             if (textIndicatorF != null) { Destroy(textIndicatorF?.gameObject); }
