@@ -1648,14 +1648,14 @@ namespace Tests
         [Fact]
         public void ProjectedBallReadsItsEnergyFromItsHeight()
         {
-            // The ball held 2 m up and at rest: PE = ½·g·h with g = -9.81 as the code writes it, no KE.
+            // The ball of 1 kg held 2 m up and at rest: PE = m·g·h = 19.62, no KE.
             var run = Run.Start("--add", "Rigidbody", "--add", "ProjectedObject@Rigidbody", "--field", "ProjectedObject.position=0,2,0",
                 "--add", "ProjectedObjectController", "--field", "ProjectedObjectController.ball=Rigidbody");
             run.Input("frames 1");
             var readout = run.Show("ProjectedObjectController");
             Assert.Contains("keText text=\"0.000\"", readout);
-            Assert.Contains("peText text=\"-9.810\"", readout);
-            Assert.Contains("teText text=\"-9.810\"", readout);
+            Assert.Contains("peText text=\"19.620\"", readout);
+            Assert.Contains("teText text=\"19.620\"", readout);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -108,8 +108,8 @@ public class ProjectedObjectController : MonoBehaviour
     public float GetPotentialEnergy()
     {
         float height = ball.transform.position.y - initBallPosition.y;
-        // Gravity's y is negative in Unity, so this goes negative above the start height, and mass
-        // is left out.
-        return 0.5f * Physics.gravity.y * height; 
+        // Gravity's y is negative in Unity, so it is negated to keep this positive above the start
+        // height.
+        return ballRb.mass * -Physics.gravity.y * height; 
     }
 }
