@@ -27,7 +27,7 @@ public abstract class ProjectileMotion : MonoBehaviour
 
     protected float XPosition() => Vx() * t;
 
-    protected float YPosition() => Vy() * t - .5f * g * t * t;
+    protected float YPosition() => v * Mathf.Sin(Mathf.Deg2Rad * angleInDegrees) * t - .5f * g * t * t;
 
     /// <summary>
     /// Direction of travel in degrees; it turns negative once Vy is below zero.
