@@ -1622,12 +1622,30 @@ namespace Tests
             Assert.Contains("initialAtomsSliderValue text=\"5000\"", graph);
             Assert.Contains("range1 text=\"500\"", graph);
             Assert.Contains("range10 text=\"5000\"", graph);
-            // Under 500 atoms the step rounds down to nothing.
+            // Under 500 atoms the scale still tops at the count, as the curve does.
             run.Input("set Slider 400");
-            Assert.Contains("range10 text=\"0\"", run.Show("RadioactiveDecayGraph2"));
+            Assert.Contains("range10 text=\"400\"", run.Show("RadioactiveDecayGraph2"));
             run.Input("set decayProbabilitySlider 0.25");
             Assert.Contains("decayProbabilitySliderValue text=\"0.250\"", run.Show("RadioactiveDecayGraph2"));
             Assert.Equal(0.25f, GameObject.Find("RadioactiveDecayGraph2").GetComponent<RadioactiveDecayGraph2>().radioactiveDecay.decayProbability, 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ResumedDecayKeepsOnlyTheNucleonsThatRemain()
+        {
+            var run = Run.Start("--add", "TextMeshPro", "--add", "Slider", "--field", "Slider.m_MaxValue=10000", "--field", "Slider.m_WholeNumbers=true",
+                "--add", "RadioactiveDecayGraph2", "--field", "RadioactiveDecayGraph2.gridLabelPrefab=TextMeshPro",
+                "--field", "RadioactiveDecayGraph2.atomRangeTexts=" + string.Join(",", Enumerable.Range(0, 11).Select(i => "range" + i)),
+                "--add", "RadioactiveDecayUIController@RadioactiveDecayGraph2", "--field", "RadioactiveDecayUIController.initialAtomsSlider=Slider",
+                "--add", "Button@Start", "--field", "Button@Start.onClick=RadioactiveDecayGraph2.StartSimulation",
+                "--add", "Button@Pause", "--field", "Button@Pause.onClick=RadioactiveDecayGraph2.PauseSimulation");
+            // 100 atoms, a half-life of 1 s: paused after 2 s and resumed for 2 s more, 1 atom is left, and so is 1 nucleon.
+            run.Input("set Slider 100", "set halfLifeSlider 1", "set decayProbabilitySlider 1", "click Start", "frames 120",
+                "click Pause", "frames 5", "click Start", "frames 120");
+            var graph = run.Show("RadioactiveDecayGraph2");
+            Assert.Contains("remainingAtomsText text=\"1\"", graph);
+            Assert.Single(graph.Split('\n'), line => line.Contains("prefab(Clone)"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

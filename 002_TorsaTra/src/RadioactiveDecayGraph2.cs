@@ -167,15 +167,9 @@ public class RadioactiveDecayGraph2 : Formula<ElectricCurrent>
         
         // total atomsScale range should be 10. 11 atoms 
 
-        int atomsRange = initialAtomCount/10;
-        
-        // Rounds the step to whole hundreds: 5000 atoms gives steps of 500, while anything under
-        // 500 atoms gives a step of 0.
-        atomsRange = (int)Mathf.Round(atomsRange/100.0f) * 100;
-
         for (int i = 0; i <= 10; i++)
         {
-            atomsScale[i] = i * atomsRange;
+            atomsScale[i] = i * initialAtomCount / 10;
             atomRangeTexts[i].text = $"{atomsScale[i]}";
         }
 
@@ -211,13 +205,15 @@ public class RadioactiveDecayGraph2 : Formula<ElectricCurrent>
     }
 
     public void StartSimulation() {
+        bool resuming = pause;
         pause = false;
         start = true;
 
         // Undoes the freeze from pausing before the nucleus is rebuilt.
         Time.timeScale = 1;
 
-        UpdateAtoms(radioactiveDecay.initialAtoms);
+        if (!resuming)
+            UpdateAtoms(radioactiveDecay.initialAtoms);
     }
 
     public void ResetSimulation() {
