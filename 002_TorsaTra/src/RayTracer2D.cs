@@ -126,6 +126,9 @@ public class RayTracer2D : MonoBehaviour
     {
         tracedRays.Clear();
         
+        if (lensModel == null)
+            return;
+        
         // Create parallel ray bundle
         Vector2 rayDirection = Quaternion.Euler(0, 0, incomingAngle) * Vector2.right;
         
