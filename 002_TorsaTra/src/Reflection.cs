@@ -53,8 +53,9 @@ public class Reflection : MonoBehaviour
     /// <param name="rotationValue">The rotation value in degrees to set.</param>
     public void SetArcTransform(float rotationValue)
     {
-        // Build the rotation from the local rotation components, offsetting Z by the given value
-        arcTransform.eulerAngles = new Vector3(arcTransform.localRotation.x, arcTransform.localRotation.y, arcTransform.localRotation.z - rotationValue);
+        // Keep the current X and Y rotation and set Z from the given value
+        Vector3 currentEuler = arcTransform.eulerAngles;
+        arcTransform.eulerAngles = new Vector3(currentEuler.x, currentEuler.y, -rotationValue);
         
         ReflectionController.SetAngleZ(rotationValue);
     }

@@ -18,12 +18,11 @@ public class Sec1ReflectionofLightController : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets world Euler z to the quaternion component z minus rotationValue; localRotation.x, y and
-    /// z are quaternion parts, not angles.
+    /// Sets world Euler z to minus rotationValue, keeping the current x and y.
     /// </summary>
     public void SetArcTransform(float rotationValue)
     {
-        arcTransform.eulerAngles = new Vector3(arcTransform.localRotation.x, arcTransform.localRotation.y, arcTransform.localRotation.z - rotationValue);
+        arcTransform.eulerAngles = new Vector3(arcTransform.eulerAngles.x, arcTransform.eulerAngles.y, -rotationValue);
     }
 
 }
