@@ -75,17 +75,17 @@ public class ReflectionController : MonoBehaviour
 
     void Update()
     {
-        // Once timer reaches laserShootTime the lengths stay at maxLength; DrawLaser still runs
+        // Once each timer reaches laserShootTime its length stays at maxLength; DrawLaser still runs
         // every frame so moved mirrors are traced again.
+        if (isReflected && timerRe < laserShootTime)
+        {
+            // The reflected segment has its own timer that only starts after the first hit, so
+            // it grows from zero instead of appearing at full length.
+            timerRe += Time.deltaTime;
+            currentLengthRe = Mathf.Lerp(0f, this.maxLength, timerRe / laserShootTime);
+        }
         if (timer < laserShootTime)
         {
-            if (isReflected)
-            {
-                // The reflected segment has its own timer that only starts after the first hit, so
-                // it grows from zero instead of appearing at full length.
-                timerRe += Time.deltaTime;
-                currentLengthRe = Mathf.Lerp(0f, this.maxLength, timerRe / laserShootTime);
-            }
             timer += Time.deltaTime;
             // For example, with laserShootTime 10 and maxLength 100, after 2.5 s the ray reaches
             // 25 units.
