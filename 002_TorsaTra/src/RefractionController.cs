@@ -80,6 +80,10 @@ public class RefractionController : MonoBehaviour
                 refractedLineRenderer.positionCount = 0;
             }
         }
+        else
+        {
+            refractedLineRenderer.positionCount = 0;
+        }
     }
 
     bool Refract(Vector3 incident, Vector3 normal, float n1, float n2, out Vector3 refracted)
