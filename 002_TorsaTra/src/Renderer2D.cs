@@ -424,8 +424,7 @@ public class Renderer2D : MonoBehaviour
         bool drawDash = true;
         
         // Alternating dash and gap steps: each dash start adds a point, and each gap start closes
-        // the dash. One LineRenderer joins all points, so the gaps are drawn as well; the dash
-        // pattern only shapes where the points fall.
+        // the dash. Each pair of points is drawn by its own child line, so the gaps stay empty.
         while (accumulatedDistance < totalDistance)
         {
             float segmentLength = drawDash ? dashLength : gapLength;
@@ -447,12 +446,17 @@ public class Renderer2D : MonoBehaviour
             drawDash = !drawDash;
         }
         
-        // For a zero-length segment no points are produced, and the renderer keeps its default
-        // positions.
-        if (points.Count > 0)
+        // For a zero-length segment no points are produced, and no dashes are created.
+        if (points.Count % 2 == 1)
         {
-            line.positionCount = points.Count;
-            line.SetPositions(points.ToArray());
+            points.Add(new Vector3(end.x, end.y, 0));
+        }
+        line.positionCount = 0;
+        for (int i = 0; i + 1 < points.Count; i += 2)
+        {
+            GameObject dash = CreateLine(points[i], points[i + 1], color, width, name);
+            dash.GetComponent<LineRenderer>().material = dashedMaterial;
+            dash.transform.SetParent(lineObj.transform, true);
         }
         
         line.useWorldSpace = true;
