@@ -21,10 +21,16 @@ public class ResonanceController : MonoBehaviour
         listeningForkText.text = listeningFork.GetFrequency().ToString() + " Hz";
         hitAnimator.GetComponent<Animator>().enabled = false;
         listenAnimator.GetComponent<Animator>().enabled=false;
-        // The subscriptions to static events are never removed, so they keep this instance
-        // referenced after it is destroyed.
+        // The subscriptions to static events are removed in OnDestroy, so they do not keep this
+        // instance referenced after it is destroyed.
         ClickToStrike.OnForkHit += ClickToStrike_OnForkHit;
         ResonanceDetector.OnListeningResonance += ResonanceDetector_OnListeningResonance;
+    }
+
+    private void OnDestroy()
+    {
+        ClickToStrike.OnForkHit -= ClickToStrike_OnForkHit;
+        ResonanceDetector.OnListeningResonance -= ResonanceDetector_OnListeningResonance;
     }
 
     private void ResonanceDetector_OnListeningResonance(object sender, System.EventArgs e)
