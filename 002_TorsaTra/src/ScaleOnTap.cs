@@ -12,6 +12,13 @@ public class ScaleOnTap : MonoBehaviour
 
     public event System.Action<float> OnTap;
 
+    private float startScale;
+
+    void Awake()
+    {
+        startScale = scale;
+    }
+
     // Update is called once per frame
     void Update()
     {
@@ -20,14 +27,15 @@ public class ScaleOnTap : MonoBehaviour
             transform.localScale += scale * scaleSpeed * Time.deltaTime * Vector3.one;
             // The scale rises by scaleStep every frame, so growth and reported strength depend on
             // frame rate.
-            scale += scaleStep;
+            scale = Mathf.Min(scale + scaleStep, maxScale);
         }
         
         if (Input.GetMouseButtonUp(0))
         {
             OnTap?.Invoke(scale);
-            // The visual size goes back to one on release, but the scale counter is never reset.
+            // The visual size goes back to one on release, and the scale counter returns to its starting value.
             transform.localScale = Vector3.one;
+            scale = startScale;
         }
     }
 }
