@@ -92,9 +92,9 @@ namespace Script.AllSubject
             // Show Loading UI (Panel + Slider)
             if (loadingUI != null)
                 loadingUI.SetActive(true);
-            // This line throws if loadingUI is unassigned, even though the lines before it check
-            // for null.
-            print(loadingUI.activeSelf);
+            // Logs the panel state when a loading panel is assigned.
+            if (loadingUI != null)
+                print(loadingUI.activeSelf);
             // Initialize Async Load
             AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(sceneName);
             // With activation held back, progress stops at 0.9. The loop below releases it.
