@@ -167,7 +167,7 @@ namespace Script.LoginFolder
         {
             if (PlayerPrefs.HasKey("SavedUsername") && PlayerPrefs.HasKey("SavedPassword"))
                 return (PlayerPrefs.GetString("SavedUsername"), PlayerPrefs.GetString("SavedPassword"), true);
-            return ("", "", true);
+            return ("", "", false);
         }
 
         public void OpenForgotPasswordPage() => Application.OpenURL(forgotWebsitePage);
