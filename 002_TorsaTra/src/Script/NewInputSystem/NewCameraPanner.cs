@@ -103,6 +103,11 @@ public class NewCameraPanner : MonoBehaviour
         // decaying and the zoom keeps easing.
         if (!IsPointerOverUI())
             HandleInput();
+        else
+        {
+            _isDragging = false;
+            _targetRotationVelocity = Vector2.zero;
+        }
 
         ApplyPhysics();
         ApplyToCamera();
@@ -171,6 +176,7 @@ public class NewCameraPanner : MonoBehaviour
             else
             {
                 _prevSingleTouch = null;
+                _prevTouch0 = null; _prevTouch1 = null;
             }
         }
         else if (_inputMode == InputMode.Mouse)
