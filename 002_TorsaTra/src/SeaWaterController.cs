@@ -264,7 +264,7 @@ public class SeaWaterController : MonoBehaviour
         Vector3 tangentZ = new Vector3(0f, (hForward - hBack), 2.0f * offset);
 
         // Unit length; flat water gives a purely vertical normal.
-        Vector3 normal = Vector3.Cross(tangentX, tangentZ).normalized;
+        Vector3 normal = Vector3.Cross(tangentZ, tangentX).normalized;
         return normal;
     }
 }
