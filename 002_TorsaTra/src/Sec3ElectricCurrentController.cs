@@ -61,7 +61,7 @@ public class Sec3ElectricCurrentController : Formula<ElectricCurrent>
         // A zero current is not stored, so turning flow back on resumes the previous speed instead
         // of a frozen wire.
         if (currentFlow != 0f)
-            lastNonZeroSpeed = currentFlow;
+            lastNonZeroSpeed = Mathf.Lerp(1, 10, Mathf.InverseLerp(0.1f, 20, currentFlow));
 
         // Maps current 0.1..20 onto scroll speed 1..10; InverseLerp clamps, so 20 or more gives 10
         // and 0.1 or less gives 1. Example: 10.05 gives 5.5.
