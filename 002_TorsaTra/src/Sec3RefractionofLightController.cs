@@ -15,7 +15,7 @@ public class Sec3RefractionofLightController : MonoBehaviour
 
     public void SetArcTransform(float rotationValue)
     {
-        arcTransform.localEulerAngles = new Vector3(arcTransform.localRotation.x, arcTransform.localRotation.y - rotationValue, arcTransform.localRotation.z);
+        arcTransform.localEulerAngles = new Vector3(arcTransform.localEulerAngles.x, -rotationValue, arcTransform.localEulerAngles.z);
     }
     /// <summary>
     /// Negated because SetArcTransform subtracts rotationValue; localEulerAngles returns 0 to 360,
