@@ -34,6 +34,7 @@ public class Sec4BiotSavartLawController : MonoBehaviour
 
     private Vector3 cableOriginalScale;
     private Vector3 selectivePieceOriginalScale;
+    private Coroutine animationRoutine;
 
     private void Awake()
     {
@@ -57,6 +58,13 @@ public class Sec4BiotSavartLawController : MonoBehaviour
 
     void SetWire()
     {
+        if (animationRoutine != null)
+        {
+            StopCoroutine(animationRoutine);
+            if (wireTransform != null)
+                wireTransform.localScale = cableOriginalScale;
+        }
+
         // Every wire is hidden; only the chosen one reappears in AnimationSequence.
         foreach (var w in wireTypeTransforms)
             w.gameObject.SetActive(false);
@@ -86,8 +94,8 @@ public class Sec4BiotSavartLawController : MonoBehaviour
         dBPositionTransform.localPosition = dbStartPosition;
         dBPositionTransform.gameObject.SetActive(false);
 
-        // An earlier sequence is not stopped, so a fast switch can run two sequences at once.
-        StartCoroutine(AnimationSequence());
+        // An earlier sequence is stopped first, so only one sequence runs at a time.
+        animationRoutine = StartCoroutine(AnimationSequence());
     }
 
     private IEnumerator AnimationSequence()
