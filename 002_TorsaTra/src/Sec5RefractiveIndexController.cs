@@ -14,7 +14,7 @@ public class Sec5RefractiveIndexController : MonoBehaviour
 
     public void SetArcTransform(float rotationValue)
     {
-        arcTransform.localEulerAngles = new Vector3(arcTransform.localRotation.x, arcTransform.localRotation.y - rotationValue, arcTransform.localRotation.z);
+        arcTransform.localEulerAngles = new Vector3(arcTransform.localEulerAngles.x, -rotationValue, arcTransform.localEulerAngles.z);
     }
 
     /// <summary>
