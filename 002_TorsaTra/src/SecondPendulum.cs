@@ -16,12 +16,11 @@ public class SecondPendulum : MonoBehaviour
     {
         //attach bob as child and set anchor rotation.
         bob.transform.parent = anchor;
-        // Starts at -angle; adding 2·angle would reach +angle, but the tween adds only angle, so
-        // it swings from -angle to 0.
+        // Starts at -angle; the tween adds 2·angle, so it swings from -angle to +angle.
         anchor.localRotation = Quaternion.Euler(0, 0, -angle);
         // A loop count of -1 means infinite; Yoyo with InOutSine gives a smooth back-and-forth
         // every second.
-        anchor.DORotate(new Vector3(0, 0, angle),1f, RotateMode.WorldAxisAdd).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.InOutSine);
+        anchor.DORotate(new Vector3(0, 0, angle * 2),1f, RotateMode.WorldAxisAdd).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.InOutSine);
     }
 
     // Update is called once per frame
