@@ -211,8 +211,8 @@ public class Section5Controller : MonoBehaviour
 
     internal void ResetPlanePosition()
     {
-        // Resets the car, not the plane, to the stored plane position.
-        car.transform.position = planeInitPosition;
+        // Moves the plane back to its stored start position.
+        plane.transform.position = planeInitPosition;
         car.transform.rotation = Quaternion.Euler(initialRotation);
     }
 }
