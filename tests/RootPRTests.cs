@@ -487,6 +487,17 @@ namespace Tests
         }
 
         [Fact]
+        public void CircularMotionResetShowsNoAngularVelocity()
+        {
+            var run = Chapter("PhysHscPart1Ch3UIDocManager", 11, "--add", "Section1Controller@s0", "--add", "Utilities.ObjectRotatorAuto", "--add", "LineRenderer", "--add", "GraphLine@LineRenderer",
+                "--add", "LineRenderer@circles/c", "--add", "PhysicsCircle@circles/c", "--add", "Section9Controller@s8", "--field", "Section9Controller.linePrefab=LineRenderer", "--field", "Section9Controller.circle=circles/c");
+            // Reset places the car with a step of no time: the angular velocity shown is 0, not 0/0.
+            run.Input(Tab(9), "click startCarButton", "frames 30", "click resetButton");
+            Assert.Contains("text=\" \u03C9 = 0 rad/s\"", run.Show("UIDocument"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void RotationChapterKeepsTheAngularMomentumAsThePersonMovesOnTheTurntable()
         {
             var run = RotationChapter("--add", "AngularMomentumController@s5");

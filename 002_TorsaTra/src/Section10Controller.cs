@@ -53,7 +53,7 @@ public class Section10Controller : MonoBehaviour
 
         // Position the object at the initial angle
         carGO.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
-        // With dt = 0 the car is put at angle 0, but w becomes 0/0 (NaN) and is sent to OnUpdateW.
+        // With dt = 0 the car is put at angle 0, and w is sent to OnUpdateW as 0.
         MoveCar(0);
 
         // Initialize the lines
@@ -150,7 +150,7 @@ public class Section10Controller : MonoBehaviour
         dTheta = Mathf.DeltaAngle((float)prevAngle, (float)angle);
         dT = dt;
 
-        var w = (float)dTheta / (float)dT;
+        var w = dT > 0 ? (float)dTheta / (float)dT : 0f;
         if (OnUpdateW != null)
             OnUpdateW(w);
 

@@ -61,8 +61,7 @@ public class Section11Controller : MonoBehaviour
 
         // Position the object at the initial angle
         carGO.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
-        // This step leaves omega at NaN because dt is zero, so the first alpha also comes out as
-        // NaN.
+        // With dt zero this step reports omega as 0.
         MoveCar(0);
 
         // Initialize the lines
@@ -173,7 +172,7 @@ public class Section11Controller : MonoBehaviour
         dTheta = Mathf.DeltaAngle((float)prevAngle, (float)angle);
         dT = dt;
 
-        omega = (float)dTheta / (float)dT;
+        omega = dT > 0 ? (float)dTheta / (float)dT : 0f;
         if (OnUpdateW != null)
             OnUpdateW(omega);
 

@@ -120,11 +120,11 @@ public class Section9Controller : MonoBehaviour
         // ω = v / r: 1 m/s on a 2 m radius gives 0.5 rad/s.
         float w = moveSpeed / radius;
         angle += w * dt;
-        // DeltaAngle expects degrees while the angle here is in radians; a dt of zero gives 0/0
-        // for omega.
+        // DeltaAngle expects degrees while the angle here is in radians; a dt of zero reports
+        // an omega of 0.
         dTheta = Mathf.DeltaAngle((float)initAngle, (float)angle);
         dT = dt;
-        float currentOmega = (float)dTheta / (float)dT; // angular velocity
+        float currentOmega = dT > 0 ? (float)dTheta / (float)dT : 0f; // angular velocity
         OnUpdateW?.Invoke(currentOmega);
         Debug.Log(currentOmega.ToString() + " delta");
 
