@@ -109,7 +109,7 @@ public class SectionFadeManager : MonoBehaviour
     {
         // Already clear: the overlay is left alone and the callback runs at once, and the new
         // targets are not taken up.
-        if (_currentAlpha < 0.01f)
+        if (_currentAlpha < 0.01f && (_tween == null || !_tween.IsActive()))
         {
             onComplete?.Invoke();
             return;
@@ -129,7 +129,7 @@ public class SectionFadeManager : MonoBehaviour
     /// <summary>Fades in: overlay goes from current alpha back to 0; overlay deactivated when done.</summary>
     public void FadeIn(float duration = -1f, Action onComplete = null)
     {
-        if (_currentAlpha < 0.01f)
+        if (_currentAlpha < 0.01f && (_tween == null || !_tween.IsActive()))
         {
             onComplete?.Invoke();
             return;
