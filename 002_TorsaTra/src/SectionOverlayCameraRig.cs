@@ -113,10 +113,10 @@ public class SectionOverlayCameraRig : MonoBehaviour
     {
         if (data == null) return -1;
 
-        // Uses the default pipeline asset and falls back to the quality-level one; only URP assets
+        // Uses the quality-level pipeline asset and falls back to the default one; only URP assets
         // are searched.
-        var pipelineAsset = UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline as UniversalRenderPipelineAsset
-                            ?? QualitySettings.renderPipeline as UniversalRenderPipelineAsset;
+        var pipelineAsset = QualitySettings.renderPipeline as UniversalRenderPipelineAsset
+                            ?? UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline as UniversalRenderPipelineAsset;
         if (pipelineAsset == null) return -1;
 
         // The renderer list is private in URP, so it is read by reflection; if the field is
