@@ -39,7 +39,9 @@ public class ShapeVolumeCalculator : MonoBehaviour
         sphereModel.gameObject.SetActive(currentShape == Shape.Sphere);
 
         // Recalculate based on new shape structure
-        CalculateDensity();
+        if (currentShape == Shape.RectangularBlock) UpdateDimensions(length, width, height, currentMass);
+        else if (currentShape == Shape.Cylinder) UpdateDimensions(radius, height, 0f, currentMass);
+        else UpdateDimensions(radius, 0f, 0f, currentMass);
     }
 
     // This is called by the Sliders
