@@ -48,6 +48,8 @@ public class ShearingStrainController : StrainController
         // Restores the serialized mesh asset; the next drag still shears from the vertices saved
         // on enable.
         meshFilter.mesh = originalMesh;
+        shearX = 0;
+        shear = 0;
     }
 
     private void ApplyShear()
