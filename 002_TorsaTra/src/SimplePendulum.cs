@@ -39,6 +39,7 @@ public class SimplePendulum : MonoBehaviour
     public TextMeshProUGUI dragText;
     float time;
     float previousX;
+    float previousDx;
     void Start()
     {
         dragPositionControl=bob.GetComponent<DragPositionControl>();
@@ -56,6 +57,7 @@ public class SimplePendulum : MonoBehaviour
     private void OnBobDragStop()
     {
         previousX=bob.transform.position.x;
+        previousDx = 0;
         time = 0;
         // The spring is turned back on only 3 s after release, so the swing starts free.
         StartCoroutine(SetSpringAfterAWhile());
@@ -131,13 +133,13 @@ public class SimplePendulum : MonoBehaviour
 
     private void UpdateTimePeriod()
     {
-        // For a release on the left the bob first moves right, so a count is taken whenever x
-        // increases; a release on the right counts when x decreases. Since this fires on every
-        // frame of that motion, the shown time is the time since the previous frame rather than a
-        // full period.
+        // For a release on the left the bob first moves right, so a count is taken when x
+        // starts increasing again after decreasing; a release on the right counts when x starts
+        // decreasing again after increasing. The shown time is one full period.
+        float dx = bob.transform.position.x - previousX;
         if (startAngle < 0)
         {
-            if (previousX < bob.transform.position.x)
+            if (dx > 0 && previousDx < 0)
             {
                 ShowTimePeriod(time);
                 time = 0;
@@ -145,13 +147,15 @@ public class SimplePendulum : MonoBehaviour
         }
         else
         {
-            if (previousX > bob.transform.position.x)
+            if (dx < 0 && previousDx > 0)
             {
                 ShowTimePeriod(time);
                 time = 0;
             }
         }
 
+        if (dx != 0)
+            previousDx = dx;
         previousX = bob.transform.position.x;
     }
 
@@ -159,8 +163,7 @@ public class SimplePendulum : MonoBehaviour
     {
         bobMass = mass;
         bobRb.mass = bobMass;
-        // Truncates for display: 0.5 shows as 0.
-        ShowMass((int)mass);
+        ShowMass(mass);
     }
 
     public void UpdateDrag(float drag)
@@ -201,10 +204,10 @@ public class SimplePendulum : MonoBehaviour
         if(gravityText!=null)
         gravityText.text=$"(g): {(gravity):F2}";
     }
-    private void ShowMass(int mass)
+    private void ShowMass(float mass)
     {
         if(massText!=null)
-        massText.text=$"(m): {(mass)}";
+        massText.text=$"(m): {(mass):F2}";
     }
     private void ShowFriction(float friction)
     {
