@@ -126,9 +126,9 @@ public class SimplePendulumController : MonoBehaviour
 
     float GetKineticEnergy()
     {
-        float h = GetH();
-        // Labelled kinetic, but it is m·g·L·cosθ taken from the geometry, not from the velocity.
-        return bobMass * g * h;
+        // ½·m·v² from the bob's current velocity.
+        float v = bobRb.linearVelocity.magnitude;
+        return 0.5f * bobMass * v * v;
     }
 
     float GetPotentialEnergy()
