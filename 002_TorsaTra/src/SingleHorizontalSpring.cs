@@ -67,9 +67,8 @@ public class SingleHorizontalSpring : MonoBehaviour
     void YoYo()
     {
         float springBaseDistanceToBox = Vector3.Distance(spring.transform.position, x0.transform.position);
-        // The tween duration grows with k and with the span; for k = 20, speed 10 and span 6 it is
-        // 1200 s.
-        box.transform.DOMoveX(xMaxLeft.transform.position.x, animationSpeed * springConstant * Vector3.Distance(xMaxLeft.transform.position, xMaxRight.transform.position)).SetEase(Ease.InOutSine).SetLoops(-1,LoopType.Yoyo).OnUpdate(()=>
+        // The tween duration is the half period π√(m/k), shortened by the animation speed.
+        box.transform.DOMoveX(xMaxLeft.transform.position.x, Mathf.PI * Mathf.Sqrt(boxMass / springConstant) / animationSpeed).SetEase(Ease.InOutSine).SetLoops(-1,LoopType.Yoyo).OnUpdate(()=>
         {
             UpdateSpring(springBaseDistanceToBox);
         });
@@ -196,6 +195,7 @@ public class SingleHorizontalSpring : MonoBehaviour
     {
         this.amplitude = amplitude;
         DOTween.KillAll();
+        start = false;
         UpdateBoxPosition();
         UpdateSpring(Vector3.Distance(spring.transform.position,x0.transform.position));
     }
@@ -203,6 +203,7 @@ public class SingleHorizontalSpring : MonoBehaviour
     public void UpdateSpringConstant(float springConstant)
     {
         DOTween.KillAll();
+        start = false;
         this.springConstant = springConstant;
         UpdateBoxPosition();
         UpdateSpring(Vector3.Distance(spring.transform.position,x0.transform.position));
