@@ -20,6 +20,7 @@ public class SlidingPanelEffectController : MonoBehaviour
     public bool IsOpen => !isAtRest;
 
     [SerializeField] private bool allowOnEnableToggle = false;
+    private bool hasRestPosition;
     private void Start()
     {
         InitPosition();
@@ -27,7 +28,7 @@ public class SlidingPanelEffectController : MonoBehaviour
 
 
     /// <summary>
-    /// With the toggle on, each enable takes the current spot as rest and slides away from it.
+    /// With the toggle on, the first enable takes the current spot as rest, and each enable toggles the panel.
     /// </summary>
     private void OnEnable()
     {
@@ -40,9 +41,13 @@ public class SlidingPanelEffectController : MonoBehaviour
 
     private void InitPosition()
     {
-        // The rest position is the one held when this runs; later changes to the layout are not
+        // The rest position is the one held the first time this runs; later changes to the layout are not
         // picked up.
-        if (panel != null) originalPosition = panel.anchoredPosition;
+        if (panel != null && !hasRestPosition)
+        {
+            originalPosition = panel.anchoredPosition;
+            hasRestPosition = true;
+        }
     }
     [ContextMenu("Totggle")]
     public void TogglePanel()
