@@ -194,6 +194,7 @@ public class SmokePathFlow : MonoBehaviour
 
 	private void LateUpdate()
 	{
+		if (!HasBakedPath && Application.isPlaying && guideMesh != null && guideMesh.sharedMesh != null) BakePath();
 		if (!HasBakedPath) return;
 
 		float dt = Time.deltaTime;
@@ -705,7 +706,7 @@ public class SmokePathFlow : MonoBehaviour
 
 	/// <summary>
 	/// Any inspector change clears the path. LateUpdate then does nothing until a rebake, which
-	/// OnDrawGizmosSelected performs in the editor.
+	/// OnDrawGizmosSelected performs in edit mode and LateUpdate performs in play mode.
 	/// </summary>
 	private void OnValidate() { points = null; }
 
