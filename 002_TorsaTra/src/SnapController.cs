@@ -79,13 +79,14 @@ public class SnapController : MonoBehaviour
                     // AddDraggableObject fills the first empty slot, which may differ from slot i,
                     // and it repositions the object and sets up the button itself.
                     AddDraggableObject(draggableObject);
-                    SnapToPosition(draggableObject, snapPoints[i], i);
+                    int slot = snappedObjects.IndexOf(draggableObject);
+                    SnapToPosition(draggableObject, snapPoints[slot], slot);
 
-                    GameObject childButton = snapPoints[i].transform.GetChild(0).gameObject;
+                    GameObject childButton = snapPoints[slot].transform.GetChild(0).gameObject;
                     if (childButton != null)
                     {
-                        ConfigureButton(childButton, draggableObject.gameObject, i);
-                        Debug.Log($"Configured button for draggable object at snap point {i}");
+                        ConfigureButton(childButton, draggableObject.gameObject, slot);
+                        Debug.Log($"Configured button for draggable object at snap point {slot}");
                     }
 
                     isNewObject = true;
