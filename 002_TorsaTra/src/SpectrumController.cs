@@ -90,6 +90,9 @@ public class SpectrumController : MonoBehaviour
         if (!enableAutoParticles) return;
 
         if (uvParticlePrefab != null && _uvParticles == null)
+            _uvParticles = FindExistingParticles("UV_Particles_Auto");
+
+        if (uvParticlePrefab != null && _uvParticles == null)
         {
             _uvParticles = Instantiate(uvParticlePrefab, particleParent != null ? particleParent : transform);
             _uvParticles.gameObject.name = "UV_Particles_Auto";
@@ -97,11 +100,20 @@ public class SpectrumController : MonoBehaviour
         }
 
         if (irParticlePrefab != null && _irParticles == null)
+            _irParticles = FindExistingParticles("IR_Particles_Auto");
+
+        if (irParticlePrefab != null && _irParticles == null)
         {
             _irParticles = Instantiate(irParticlePrefab, particleParent != null ? particleParent : transform);
             _irParticles.gameObject.name = "IR_Particles_Auto";
             _irParticles.Stop();
         }
+    }
+
+    private ParticleSystem FindExistingParticles(string childName)
+    {
+        Transform existing = (particleParent != null ? particleParent : transform).Find(childName);
+        return existing != null ? existing.GetComponent<ParticleSystem>() : null;
     }
 
     private void ApplyAllToMaterial()
