@@ -47,10 +47,11 @@ public class SpectrumControllerRE : MonoBehaviour
     {
         if (newBand == currentBand) return;
         
-        currentBand = newBand;
-        // Array.Find returns null when no setting matches the band; the code after this
-        // dereferences setting without checking.
+        // Array.Find returns null when no setting matches the band; nothing changes in that
+        // case.
         SpectrumSettings setting = System.Array.Find(settings, s => s.band == newBand);
+        if (setting == null) return;
+        currentBand = newBand;
         
         // Update skybox
         RenderSettings.skybox = setting.skyboxMaterial;
