@@ -32,9 +32,9 @@ public class SpectrumControllerTe : MonoBehaviour
                 if (hit.collider.gameObject == gameObject)
                 {
                     Vector3 localPos = transform.InverseTransformPoint(hit.point);
-                    // Divides by localScale.x even though localPos is already in unit local space,
-                    // so t is only exact when the scale is 1.
-                    float t = Mathf.Clamp01((localPos.x + 0.5f) / transform.localScale.x);
+                    // localPos is already in unit local space,
+                    // so t does not depend on the scale.
+                    float t = Mathf.Clamp01(localPos.x + 0.5f);
                     
                     // Logaritmični prikaz valovnih dolžin
                     float logMin = Mathf.Log10(minWavelength);
