@@ -615,8 +615,9 @@ public class StatesOfMatterModule : MonoBehaviour
 
         // Touch targets for the quest scene.
         var solid = body.gameObject.AddComponent<BoxCollider2D>();
-        solid.size = new Vector2(1f, 0.95f);
-        solid.offset = new Vector2(0f, -0.025f);
+        Vector2 bodySpriteSize = body.sprite.bounds.size;
+        solid.size = Vector2.Scale(new Vector2(1f, 0.95f), bodySpriteSize);
+        solid.offset = Vector2.Scale(new Vector2(0f, -0.025f), bodySpriteSize);
         hitZones["solid"] = solid;
 
         var liquid = pool.gameObject.AddComponent<BoxCollider2D>();
