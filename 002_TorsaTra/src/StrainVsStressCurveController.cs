@@ -15,6 +15,9 @@ public class StrainVsStressCurveController : MonoBehaviour
 
     private void OnEnable()
     {
+        // The graph is made once, so showing it again keeps the curve of the weights still hanging.
+        if (graph != null)
+            return;
         graph = Instantiate(graphLineGO, transform);
         graphLine = graph.GetComponent<GraphLine>();
         // The origin is the first point, so a decrease can never remove it.
@@ -28,7 +31,7 @@ public class StrainVsStressCurveController : MonoBehaviour
         if (direction == 1)
         {
             Vector3 graphPoint =
-                new Vector3(initPosition.position.x + strain / 5, initPosition.position.y + strain / 5,
+                new Vector3(initPosition.position.x + strain / 5, initPosition.position.y + stress / 5,
                     initPosition.position.z);
             graphPoints.Add(graphPoint);
         }
