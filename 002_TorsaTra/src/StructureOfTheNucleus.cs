@@ -133,7 +133,7 @@ public class StructureOfTheNucleus : MonoBehaviour
     float GetNucleusVolume()
     {
         var r = GetNucleusRadius(currentElement.AtomicMass);
-        return 4f * Mathf.PI * r * r * r * currentElement.AtomicMass / 3f; // in m^3
+        return 4f * Mathf.PI * r * r * r / 3f; // in m^3
     }
 
 }
