@@ -57,8 +57,8 @@ public class SubAmplitudeSimDefition : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Countdown runs even while arrows are hidden, so the next hide can come early.
-        elapsedTime -= Time.deltaTime;
+        // Countdown runs only while arrows are active or pending hide.
+        if (isDeactivated) elapsedTime -= Time.deltaTime;
         if (upArrow != null) BarTextTransformation(upArrow);
         if (downArrow != null) BarTextTransformation(downArrow);
     }
@@ -66,10 +66,11 @@ public class SubAmplitudeSimDefition : MonoBehaviour
     private void BarTextTransformation(Transform transform)
     {
         transform.Translate(Vector3.right * translateSpeed * Time.deltaTime);
-        // Only the first arrow processed hides when time runs out; the flag flip stops the second.
+        // Both arrows hide together when time runs out.
         if (elapsedTime <= 0 && isDeactivated == true)
         {
-            transform.gameObject.SetActive(false);
+            if (upArrow != null) upArrow.gameObject.SetActive(false);
+            if (downArrow != null) downArrow.gameObject.SetActive(false);
             isDeactivated = false;
             // Resets to 3.5 regardless of the inspector value.
             elapsedTime = 3.5f;
