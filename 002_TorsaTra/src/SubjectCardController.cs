@@ -97,6 +97,13 @@ public class SubjectCardController : MonoBehaviour
 
     void OnEnable()
     {
+        // The cycle restarts at the first message, so whatever was showing when the card was
+        // disabled is hidden first.
+        if (_messages.Count > 0)
+        {
+            HideDetailLabels();
+        }
+
         StartCycle();
     }
 
