@@ -67,7 +67,7 @@ public class SurfaceSegment
 
         float sqrtDiscriminant = Mathf.Sqrt(discriminant);
         // Since a > 0, t1 <= t2, so t1 is the nearer root and is preferred when it lies ahead of
-        // the origin.
+        // the origin and on the drawn half of the circle.
         float t1 = (-b - sqrtDiscriminant) / (2 * a);
         float t2 = (-b + sqrtDiscriminant) / (2 * a);
 
@@ -75,13 +75,13 @@ public class SurfaceSegment
         float closestT = float.MaxValue;
         // The 0.0001 margin stops a ray that starts on this surface from hitting it again at t ≈
         // 0; if only t2 is ahead, the origin is inside the circle.
-        if (t1 > 0.0001f) closestT = t1;
-        else if (t2 > 0.0001f) closestT = t2;
+        if (t1 > 0.0001f && ((ray.origin + t1 * ray.direction).x - center.x) * radius <= 0) closestT = t1;
+        else if (t2 > 0.0001f && ((ray.origin + t2 * ray.direction).x - center.x) * radius <= 0) closestT = t2;
         else return false;
 
         // Check if intersection is within aperture
         point = ray.origin + closestT * ray.direction;
-        // Only the nearer root is tested against the aperture; if it falls outside, the farther
+        // Only the chosen root is tested against the aperture; if it falls outside, the other
         // root is not tried and the call reports a miss.
         if (Mathf.Abs(point.y - center.y) > aperture)
             return false;
