@@ -78,8 +78,8 @@ public class TemperatureController : MonoBehaviour
             else if (tempControl.transform.position.y < neutralPosition.position.y)
             {   
                 percentMove = Vector3.Distance(neutralPosition.position, tempControl.transform.position) / Vector3.Distance(neutralPosition.position, coolPosition.position);
-                // The cool image's Y is based on hotPosition, not coolPosition.
-                coolImage.transform.position = new Vector3(coolImage.transform.position.x, hotPosition.position.y + percentMove, coolImage.transform.position.z);
+                // The cool image's Y is based on coolPosition.
+                coolImage.transform.position = new Vector3(coolImage.transform.position.x, coolPosition.position.y + percentMove, coolImage.transform.position.z);
                 hotImage.transform.DOMoveY(neutralPosition.position.y, controlReturnSpeed);
                 OnTemperatureUpdate?.Invoke(true, TemperatureType.COOL, percentMove);
 
