@@ -22,6 +22,7 @@ public class TestAddrassable : MonoBehaviour
     private AsyncOperationHandle<SceneInstance>? _currentSceneHandle;
     public string assetKey;
     private static TestAddrassable _instance;
+    private bool _setupDone;
 
     private string pdfApiEndpoint = "https://api.learning.example/chaptertopics/list/withindex/by/chapterId?chapterId";
     public string pdfApiAuthToken = "YOUR_API_AUTH_TOKEN";
@@ -50,12 +51,13 @@ public class TestAddrassable : MonoBehaviour
 
     void Start()
     {
-        InitializeSetup();
+        if (!_setupDone) InitializeSetup();
     }
 
     //WebGL
     void OnEnable()
     {
+        _setupDone = true;
         InitializeSetup();
     }
 
@@ -343,7 +345,7 @@ public class TestAddrassable : MonoBehaviour
     {
         Resources.UnloadUnusedAssets();
         GC.Collect();
-        KillProcess(Process.GetCurrentProcess());
+        if (_instance == this) KillProcess(Process.GetCurrentProcess());
     }
 
     void OnApplicationQuit()
