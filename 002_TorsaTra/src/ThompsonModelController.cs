@@ -137,6 +137,14 @@ public class ThompsonModelController : MonoBehaviour
         }
         else
         {
+            if (paused)
+            {
+                paused = false;
+                Time.timeScale = 1;
+                stepButton.enabled = false;
+                resumeImage.gameObject.SetActive(false);
+                pauseImage.gameObject.SetActive(true);
+            }
             StartCoroutine(AnimateBeamOff());
         }
     }
