@@ -64,16 +64,18 @@ public class TimePeriod : MonoBehaviour
             {
                 frequencyCount = true;
                 f++;
-                // f starts at 1, so the count shown is f-1; dividing by f therefore never divides
-                // by zero.
+                // f starts at 1, so the count shown is f-1; the start itself is counted, so f-2 is
+                // the number of whole oscillations.
                 frequencyText.text = $"K¤cbmsL¨v = {(f-1)}";
+                // The period is read at each return, from the whole oscillations so far.
+                if (f > 2)
+                    timePeriodText.text = $"T = {(time/(f-2)):F3}";
             }
             else if (Mathf.Abs(-startY - sphere.transform.position.y) <= threshold)
             {
                 frequencyCount = false;
             }
             timeText.text = $"t = {(time):F3}s";
-            timePeriodText.text = $"T = {(time/f):F3}";
 
         }
     }
@@ -102,6 +104,7 @@ public class TimePeriod : MonoBehaviour
         started = false;
         time = 0;
         f = 1;
+        frequencyCount = false;
         // Stops the step coroutine; otherwise it would go on moving the sphere after the reset.
         StopAllCoroutines();
         start = false;
