@@ -79,7 +79,7 @@ public class TorqueController : MonoBehaviour
         forceText.text = $"Force = {newForce:F2}";
 
         // With useWorldSpace off, this position is taken in this object's local space.
-        lineRenderer.SetPosition(1, arrowRightGO.transform.position);
+        lineRenderer.SetPosition(1, transform.InverseTransformPoint(arrowRightGO.transform.position));
     }
 
     private void OnDisable()
