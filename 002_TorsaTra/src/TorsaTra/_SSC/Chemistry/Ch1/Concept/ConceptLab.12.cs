@@ -591,6 +591,8 @@ namespace TelriRix.UI
 
         private void OnDisable()
         {
+            if (formulaSelectionDropdown != null)
+                formulaSelectionDropdown.onValueChanged.RemoveListener(OnFormulaSelected);
             if (!_isInitialized) return;
             ResetMathFormulas();
             
