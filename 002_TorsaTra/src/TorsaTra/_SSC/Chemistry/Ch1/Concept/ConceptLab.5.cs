@@ -251,7 +251,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
           d = SdCircle(p, new Vector2(-0.08f, -0.14f), 0.17f);
           for (int i = 0; i < 7; i++) // Rays around it
           {
-            var ang = Mathf.Deg2Rad * (20f + i * RoomTemp);
+            var ang = Mathf.Deg2Rad * (20f + i * (360f / 7f));
             var dir = new Vector2(Mathf.Cos(ang), Mathf.Sin(ang));
             d = Mathf.Min(d, SdSeg(p, new Vector2(0.05f, 0f) + dir * 0.16f, new Vector2(0.05f, 0f) + dir * (0.3f + 0.05f * (i % 2)), 0.028f));
           }
