@@ -151,7 +151,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             }
             // The blush is hidden until r passes 0.45, then fades in smoothly to alpha 0.45 at
             // full ripeness.
-            if (_mgBlush) TintColor(_mgBlush, new Color(CBlush.r, CBlush.g, CBlush.b, 0.45f * Mathf.SmoothStep(0.45f, 1f, r)));
+            if (_mgBlush) TintColor(_mgBlush, new Color(CBlush.r, CBlush.g, CBlush.b, 0.45f * Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.45f, 1f, r))));
             if (_mgLeaf) _mgLeaf.localRotation = Quaternion.Euler(0f, 20f, -62f + 6f * Mathf.Sin(t * 1.3f));
 
             // inside bits
