@@ -48,6 +48,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ACastAlloyLeavesNoMoltenPoolInTheCrucible()
+        {
+            var run = Concept(2);
+            run.Input("click \"Metal Buttons/Button#1\"", "click \"Metal Buttons/Button#2\"", "set \"Alchemy Panel/Slider\" 1200",
+                "frames 200", "click \"Alchemy Actions/Button\"", "frames 120");
+
+            var stage = run.Show();
+            Assert.Contains("Ingot pos=", stage);
+            Assert.DoesNotContain("Molten Pool", stage);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void ResearchMovesToItsNextStep()
         {
             var run = Concept(3);

@@ -380,8 +380,8 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         {
             int a = AlloyOf(_alSel);
             _alResult = a;
-            // Setting _alCastT back below zero ends the fly-over and lets the pool logic in
-            // UpdateAlchemy run again.
+            // Setting _alCastT back below zero ends the fly-over. The pool logic in UpdateAlchemy
+            // stays off while a result is shown.
             _alCastT = -1f;
             if (_alPool) _alPool.gameObject.SetActive(false);
             if (_alIngot)
@@ -512,7 +512,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                 amount += _alChunks[i].melt;
                 mixC += MetalCol[i] * _alChunks[i].melt;
             }
-            if (_alPool && _alCastT < 0f)
+            if (_alPool && _alCastT < 0f && _alResult < 0)
             {
                 bool show = amount > 0.02f;
                 _alPool.gameObject.SetActive(show);
