@@ -166,6 +166,19 @@ namespace Tests
         }
 
         [Fact]
+        public void MakeAgainCastsTheAlloyOnceMore()
+        {
+            var run = Lab(Mineral, 4);
+            run.Input("click \"Alloys Panel/Button\"", "frames 300");
+            Assert.Contains("Button [button]", run.Show("Alloys Panel/Button"));
+
+            run.Input("click \"Alloys Panel/Button\"", "frames 30");
+
+            Assert.Contains("Button [button disabled]", run.Show("Alloys Panel/Button"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void AfterAWeekOnlyTheTubeWithAirAndWaterRusts()
         {
             var run = Lab(Mineral, 5);

@@ -420,8 +420,9 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
 
         void AlloysCast()
         {
-            // Repeated presses during a cast are ignored. After phase 3 the pair or slider
-            // handlers call AlloysRestart to return to phase 0.
+            // Repeated presses during a cast are ignored. After phase 3 a press restarts the
+            // run and casts again; the pair or slider handlers also call AlloysRestart.
+            if (_alPhase == 3) AlloysRestart();
             if (_alPhase != 0) return;
             Done("a_cast");
             _alPhase = 1;
@@ -466,7 +467,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
 
             SetText(_alPctT, pair.bName + " " + MineralContent.Num(_alPct, 2) + "%");
             // The cast button is locked during melting and pouring. In phase 3 it becomes "make
-            // again"; pressing it calls AlloysCast, which only acts in phase 0.
+            // again"; pressing it calls AlloysCast, which restarts and casts again.
             SetPillDisabled(_alCast, _alPhase == 1 || _alPhase == 2);
             SetPillText(_alCast, _alPhase == 3 ? "আবার বানান" : "গলিয়ে ছাঁচে ঢালুন");
             // This re-enables the button in phase 3 after the line above. Keep it after that line.
