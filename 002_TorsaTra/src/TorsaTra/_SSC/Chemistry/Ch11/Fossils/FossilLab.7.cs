@@ -70,8 +70,9 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
                 btn.targetGraphic = img;
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
-            // The listener is added on every call, so rebuilding an existing row adds another copy
-            // of onClick to the same Button.
+            // Earlier listeners are cleared before adding, so rebuilding an existing row keeps a
+            // single copy of onClick on the Button.
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
 
             var s = new SwitchRow { track = tImg, knob = knob, state = state };
