@@ -506,7 +506,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             // (kind 6) only 60 % of the slots ever show, because only the ammonium chloride half
             // rises. Example: 46 deposits at k = 1 gives 46 for a pure solid and RoundToInt(27.6)
             // = 28 for the mixture.
-            int dep = subl ? Mathf.RoundToInt(_sbDeposit.Count * Mathf.SmoothStep(0.1f, 1f, k) * (_sbKind == 6 ? 0.6f : 1f)) : 0;
+            int dep = subl ? Mathf.RoundToInt(_sbDeposit.Count * Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.1f, 1f, k)) * (_sbKind == 6 ? 0.6f : 1f)) : 0;
             for (int i = 0; i < _sbDeposit.Count; i++) _sbDeposit[i].gameObject.SetActive(i < dep);
 
             // The result is recorded once per pick, at 70 % heating, not at 100 %. _sbNoted keeps
