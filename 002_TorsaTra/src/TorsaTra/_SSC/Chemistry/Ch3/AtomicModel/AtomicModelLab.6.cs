@@ -450,6 +450,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
         void EmitPhoton()
         {
             var dir = new Vector3(Mathf.Cos(_bang), 0f, Mathf.Sin(_bang));
+            Kill(ref _outPhoton);
             _outPhoton = MakePhoton(_groupC, _ci.color, 1f);
             _outPhoton.root.localPosition = dir * _br;
             _outPhoton.dir = dir; Orient(_outPhoton, dir);
