@@ -186,6 +186,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3
         {
             ClearVisual();
             _cur++;
+            _now.Clear();
             _tapped = false;
             _hidden = 0;
             _scrolled = false;
