@@ -432,6 +432,16 @@ namespace Tests
         }
 
         [Fact]
+        public void PlayingTheChartNamesOneSFirst()
+        {
+            var run = ElectronConfig(2);
+            run.Input("click \"Order Panel/Mode Row/Mode Card#1\"", "frames 2");
+
+            Assert.Contains("1s: n + l = 1 + 0 = 1", run.Show("Cell Info"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void ChromiumMovesAFourSElectronToHalfFillThreeD()
         {
             var run = ElectronConfig(3);

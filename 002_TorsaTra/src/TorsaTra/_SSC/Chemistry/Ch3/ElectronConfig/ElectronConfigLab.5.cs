@@ -51,7 +51,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
             foreach (ChartCell x in _cells) if (x.state == 2) x.state = 1;
             ChartCell s = _seq[_chI]; s.state = 2; _chI++;
             SetText(_seqText, SeqString(_chI, " < "));
-            SetText(_cellInfo, s.n + "spdf"[s.l] + ": n + l = " + s.n + " + " + s.l + " = " + (s.n + s.l));
+            SetText(_cellInfo, s.n + "spdf"[s.l].ToString() + ": n + l = " + s.n + " + " + s.l + " = " + (s.n + s.l));
             PaintCells();
         }
 
@@ -69,7 +69,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
             {
                 // IndexOf returns -1 for a cell not in the sequence, which would show as rank 0.
                 int rank = _seq.IndexOf(g) + 1;
-                SetText(_cellInfo, g.n + "spdf"[g.l] + ": n + l = " + g.n + " + " + g.l + " = " + (g.n + g.l)
+                SetText(_cellInfo, g.n + "spdf"[g.l].ToString() + ": n + l = " + g.n + " + " + g.l + " = " + (g.n + g.l)
                     + " · ইলেকট্রন ঢোকার ক্রমে " + ElectronConfigContent.Bn(rank) + " নম্বর");
                 return;
             }
@@ -412,7 +412,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 
                 // every subshell of the level, named for what it is
                 og.label.transform.localPosition = new Vector3(left, 0f, 0f);
-                SetLabel(og.label, _shellN + "spdf"[l] + "  ·  " + ElectronConfigContent.Bn(cells) + "টি ঘর",
+                SetLabel(og.label, _shellN + "spdf"[l].ToString() + "  ·  " + ElectronConfigContent.Bn(cells) + "টি ঘর",
                     LCol[l]);
             }
 
