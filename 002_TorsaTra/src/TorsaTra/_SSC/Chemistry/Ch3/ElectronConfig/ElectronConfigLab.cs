@@ -164,10 +164,10 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                 // rather than piling on the surface; a single nucleon sits at the centre.
                 float rr = total == 1 ? 0f : r * Mathf.Pow((i + 0.5f) / total, 1f / 3f);
                 n.transform.localPosition = rr * new Vector3(Mathf.Sin(phi) * Mathf.Cos(th), Mathf.Cos(phi), Mathf.Sin(phi) * Mathf.Sin(th));
-                // Stepping by 7 modulo total scatters protons through the sphere instead of
-                // packing them in the first slots. Example: total 13, protons 6 puts protons at i
-                // = 0, 1, 2, 4, 5, 6.
-                n.sharedMaterial = i * 7 % total < protons ? _protonMat : _neutronMat;
+                // Stepping by 7 (by 11 when total is a multiple of 7) modulo total scatters protons
+                // through the sphere instead of packing them in the first slots. Example: total 13,
+                // protons 6 puts protons at i = 0, 1, 2, 4, 5, 6.
+                n.sharedMaterial = i * (total % 7 == 0 ? 11 : 7) % total < protons ? _protonMat : _neutronMat;
             }
             if (_symLabel) _symLabel.transform.localPosition = new Vector3(0f, r + 0.85f, 0f);
         }
