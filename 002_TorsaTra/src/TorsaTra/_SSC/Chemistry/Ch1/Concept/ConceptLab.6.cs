@@ -492,7 +492,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                 Vector3 nrm;
                 // The tangent crossed with up gives the outward direction in the XZ plane, which
                 // is used for the tube cross-section.
-                t = Vector3.Cross(t.normalized, Vector3.up);
+                t = Vector3.Cross(Vector3.up, t.normalized);
                 nrm = t.normalized;
                 for (int s = 0; s < sides; s++)
                 {

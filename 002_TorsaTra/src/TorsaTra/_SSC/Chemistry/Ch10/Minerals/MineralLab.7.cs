@@ -515,7 +515,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
                 // ring repeats the first and closes the seam with its own vertices.
                 Vector3 center = new Vector3(rx * Mathf.Cos(a), 0f, rz * Mathf.Sin(a));
                 Vector3 tangent = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a)).normalized;
-                Vector3 axis = Vector3.Cross(tangent, Vector3.up).normalized;
+                Vector3 axis = Vector3.Cross(Vector3.up, tangent).normalized;
                 for (int j = 0; j < sides; j++)
                 {
                     float b = (j / (float)sides) * Mathf.PI * 2f;

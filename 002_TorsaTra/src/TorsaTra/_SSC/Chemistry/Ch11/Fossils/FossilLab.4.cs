@@ -357,7 +357,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
                 var tang = new Vector3(-rx * Mathf.Sin(th), 0f, rz * Mathf.Cos(th));
                 // The cross with up turns the path tangent into the outward direction in the
                 // plane, which stays correct on an ellipse where the radius direction does not.
-                tang = Vector3.Cross(tang.normalized, Vector3.up); // outward
+                tang = Vector3.Cross(Vector3.up, tang.normalized); // outward
                 var side = tang.normalized;
                 for (int k = 0; k < sides; k++)
                 {

@@ -556,7 +556,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
                 float th = s / (float)seg * Mathf.PI * 2f;
                 var centre = new Vector3(rx * Mathf.Cos(th), 0f, rz * Mathf.Sin(th));
                 var tang = new Vector3(-rx * Mathf.Sin(th), 0f, rz * Mathf.Cos(th));
-                tang = Vector3.Cross(tang.normalized, Vector3.up);
+                tang = Vector3.Cross(Vector3.up, tang.normalized);
                 var side = tang.normalized;
                 for (int k = 0; k < sides; k++)
                 {

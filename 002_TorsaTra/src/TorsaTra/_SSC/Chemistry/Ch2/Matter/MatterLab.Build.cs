@@ -483,7 +483,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                 // The tangent is the derivative of the ellipse. It stays valid when rx ≠ rz, where
                 // a circular tangent would not.
                 var tangent = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a)).normalized;
-                var side = Vector3.Cross(tangent, Vector3.up).normalized;
+                var side = Vector3.Cross(Vector3.up, tangent).normalized;
                 for (int s = 0; s < sides; s++)
                 {
                     float sa = s / (float)sides * Mathf.PI * 2f;

@@ -47,7 +47,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
                 arc[s] = s == 0 ? 0f : arc[s - 1] + (c - prev).magnitude;
                 prev = c;
                 Vector3 tan = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
-                Vector3 right = Vector3.Cross(tan.normalized, Vector3.up).normalized;
+                Vector3 right = Vector3.Cross(Vector3.up, tan.normalized).normalized;
                 for (int k = 0; k < sides; k++)
                 {
                     float b = k / (float)sides * Mathf.PI * 2f;

@@ -552,7 +552,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                 var tng = new Vector3(-rx * Mathf.Sin(t), 0f, rz * Mathf.Cos(t));
                 // The loop tangent crossed with up gives the outward side vector. Rings are built
                 // from up and side, so the tube cross-section stays circular even on an ellipse.
-                tng = Vector3.Cross(tng.normalized, Vector3.up);
+                tng = Vector3.Cross(Vector3.up, tng.normalized);
                 var s = tng.normalized;
                 for (int j = 0; j < sides; j++)
                 {

@@ -581,7 +581,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                 Vector3 tangent = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
                 // The radial direction lies in the XZ plane pointing along the curve's outward
                 // normal, so each tube circle stands upright across the ellipse.
-                Vector3 radial = Vector3.Cross(tangent.normalized, Vector3.up).normalized;
+                Vector3 radial = Vector3.Cross(Vector3.up, tangent.normalized).normalized;
                 for (int j = 0; j < sides; j++)
                 {
                     float th = (float)j / sides * Mathf.PI * 2f;

@@ -374,7 +374,7 @@ public partial class IsotopeLab : MonoBehaviour
                 Vector3 r = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
                 // The horizontal vector is perpendicular to the ellipse tangent; on an ellipse
                 // that differs from the radial direction.
-                r = Vector3.Cross(r.normalized, Vector3.up);
+                r = Vector3.Cross(Vector3.up, r.normalized);
                 Vector3 u = r.normalized;
                 for (int j = 0; j < sides; j++)
                 {

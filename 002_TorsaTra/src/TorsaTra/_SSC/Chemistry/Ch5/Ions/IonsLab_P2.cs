@@ -257,7 +257,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
                 Vector3 tangent = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
                 // The side axis lies in the ring's plane at right angles to the path, so the
                 // cross-section stays circular even on an ellipse.
-                Vector3 side = Vector3.Cross(tangent.normalized, Vector3.up).normalized;
+                Vector3 side = Vector3.Cross(Vector3.up, tangent.normalized).normalized;
                 for (int j = 0; j < sides; j++)
                 {
                     float b = (float)j / sides * Mathf.PI * 2f;

@@ -127,7 +127,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 Vector3 tangent = new Vector3(-rx * Mathf.Sin(a), 0, rz * Mathf.Cos(a));
                 // The in-plane outward direction also holds for elliptical rings, where rx differs
                 // from rz.
-                Vector3 outward = Vector3.Cross(tangent.normalized, Vector3.up).normalized;
+                Vector3 outward = Vector3.Cross(Vector3.up, tangent.normalized).normalized;
                 for (int k = 0; k < sides; k++)
                 {
                     float ba = k / (float)sides * Mathf.PI * 2f;

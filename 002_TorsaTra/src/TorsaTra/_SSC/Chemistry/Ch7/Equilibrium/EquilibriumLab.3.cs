@@ -408,7 +408,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 float a = j / (float)seg * Mathf.PI * 2f;
                 var center = new Vector3(rx * Mathf.Cos(a), 0f, rz * Mathf.Sin(a));
                 var tang = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
-                tang = Vector3.Cross(tang.normalized, Vector3.up); var tG = tang.normalized;
+                tang = Vector3.Cross(Vector3.up, tang.normalized); var tG = tang.normalized;
                 for (int i = 0; i < sides; i++)
                 {
                     float b = i / (float)sides * Mathf.PI * 2f;

@@ -125,7 +125,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 var tg = new Vector3(-rx * Mathf.Sin(a), 0, rz * Mathf.Cos(a));
                 // The side direction lies horizontally, perpendicular to the ellipse tangent, so
                 // each cross-section circle is spanned by up and side.
-                var side = Vector3.Cross(tg.normalized, Vector3.up).normalized;
+                var side = Vector3.Cross(Vector3.up, tg.normalized).normalized;
                 for (var k = 0; k < sides; k++)
                 {
                     var ang = k / (float)sides * Mathf.PI * 2f;
