@@ -99,6 +99,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 // Captures this atom's symbol for the click handler, so each button adds its own
                 // atom.
                 string sym2 = a.sym;
+                btn.onClick.RemoveAllListeners();
                 btn.onClick.AddListener(() => AddAtom(sym2, 1));
                 Get<AtomicCardFX>(p.gameObject);
             }
