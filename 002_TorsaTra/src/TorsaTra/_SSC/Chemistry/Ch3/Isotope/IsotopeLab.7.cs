@@ -79,13 +79,16 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 button.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
-            // The listener is added on every call, including when the button is reused, so
-            // building the same button twice adds TogglePause twice and one click toggles twice.
+            // Any earlier TogglePause listener is removed first, so a reused button keeps a single
+            // listener and one click toggles once.
+            button.onClick.RemoveListener(TogglePause);
             button.onClick.AddListener(TogglePause);
             Get<AtomicFX>(btn.gameObject);
-            // Every pause button built is kept in _pauseBtns so that one toggle updates the icon
-            // and label on all of them.
-            _pauseBtns.Add(new PauseButton { icon = iconImg, label = iconLabel });
+            // Every pause button built is kept in _pauseBtns once so that one toggle updates the
+            // icon and label on all of them.
+            bool listed = false;
+            foreach (var pb in _pauseBtns) if (pb.icon == iconImg) listed = true;
+            if (!listed) _pauseBtns.Add(new PauseButton { icon = iconImg, label = iconLabel });
         }
 
         void TogglePause()
@@ -178,6 +181,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 button.targetGraphic = img;
                 button.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            button.onClick.RemoveAllListeners();
             button.onClick.AddListener(onClick);
             var s = new SwitchRow { track = trackImg, knob = knob, state = stateText };
             // Every new row starts in the off state no matter what the caller's state is.
