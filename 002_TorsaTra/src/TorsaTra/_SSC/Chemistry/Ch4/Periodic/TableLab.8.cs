@@ -554,7 +554,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 var tangent = new Vector3(-rx * Mathf.Sin(ang), 0f, rz * Mathf.Cos(ang));
                 // Crossing with up turns the ellipse tangent into an outward in-plane normal for
                 // the tube cross-section.
-                tangent = Vector3.Cross(tangent.normalized, Vector3.up);
+                tangent = Vector3.Cross(Vector3.up, tangent.normalized);
                 Vector3 right = tangent.normalized;
 
                 for (int r = 0; r < sides; r++)
