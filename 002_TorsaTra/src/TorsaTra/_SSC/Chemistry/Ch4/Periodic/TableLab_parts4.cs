@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -170,7 +171,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         {
             // Sorts the configuration terms by their leading shell digit. This reads only one
             // character, so it holds for shells 1–9.
-            var order = new List<string>(TableContent.ConfText(z, null).Split(' ')); order.Sort((a, b) => (a[0] - '0').CompareTo(b[0] - '0')); return string.Join(" ", order);
+            var order = new List<string>(TableContent.ConfText(z, null).Split(' ')); return string.Join(" ", order.OrderBy(a => a[0] - '0'));
         }
         // The detail card: big element card, fact rows, shell counts, configuration and the Bohr diagram.
         private void PxDetail(int z)
