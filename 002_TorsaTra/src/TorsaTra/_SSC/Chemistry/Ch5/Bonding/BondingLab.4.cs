@@ -327,7 +327,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                 Vector3 tangent = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
                 // The outward direction is perpendicular to the tangent in the XZ plane, so the
                 // cross-section stays circular on an ellipse.
-                Vector3 normal = Vector3.Cross(tangent.normalized, Vector3.up).normalized;
+                Vector3 normal = Vector3.Cross(Vector3.up, tangent.normalized).normalized;
                 Vector3 bn = normal;
                 for (int j = 0; j < sides; j++)
                 {
