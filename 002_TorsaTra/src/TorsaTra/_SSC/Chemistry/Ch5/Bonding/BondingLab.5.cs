@@ -252,6 +252,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             }
             // The click handler only flips the shared paused state and refreshes every registered
             // pause button, so several pause buttons stay in step.
+            btn.onClick.RemoveListener(TogglePause);
             btn.onClick.AddListener(TogglePause);
             Get<AtomicCardFX>(pb.gameObject);
             // The pause button is registered on every build, with no de-duplication, so the list
@@ -332,6 +333,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             }
             Button btn = Get<Button>(row.gameObject);
             if (f) { btn.targetGraphic = bg; btn.navigation = new Navigation { mode = Navigation.Mode.None }; }
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
 
             SwitchRow s = new SwitchRow { track = track, knob = kr, state = state };
