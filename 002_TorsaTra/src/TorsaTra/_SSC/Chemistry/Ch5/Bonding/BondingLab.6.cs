@@ -574,6 +574,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                 // slider.
                 sr.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            sr.onValueChanged.RemoveAllListeners();
             sr.onValueChanged.AddListener(onChange);
             return sr;
         }
