@@ -608,6 +608,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             }
             // Runs on every pass, not only fresh ones, so the callback is attached even when the
             // slider is reused.
+            slider.onValueChanged.RemoveAllListeners();
             slider.onValueChanged.AddListener(onChange); // every pass, fresh frames included
             return slider;
         }
