@@ -408,9 +408,9 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
                     break;
                 case "SO3":            // pyramid
                     A("S", Vector3.zero);
-                    foreach (Vector3 s in PYR) { A("O", s * 1.45f); }
-                    // Only the three lower PYR points are bonded; PYR[0] still places an oxygen at
-                    // index 1, and its bond is skipped because the loop stops at 3.
+                    for (int k = 1; k < PYR.Length; k++) { A("O", PYR[k] * 1.45f); }
+                    // Only the three lower PYR points get an oxygen; PYR[0] marks the apex and
+                    // places no atom, so indices 1 to 3 are the bonded oxygens.
                     for (int i = 1; i <= 3; i++) { B(0, i); }
                     break;
                 case "NO3":            // flat triangle
