@@ -118,6 +118,15 @@ namespace Tests
             Assert.Contains("= CO</font>", run.Show("Preview"));
         }
 
+        [Fact]
+        public void HydrogenAndOxidePreviewThePickedCountsNotWater()
+        {
+            var run = Valency(3);
+            run.Input("frames 2", "click \"Positive Buttons/Button#1\"", "click \"Negative Buttons/Button#5\"", "frames 1");
+
+            Assert.Contains("= HO</font>", run.Show("Preview"));
+        }
+
         // The mole lab (chapter 6): one topic a part, 0 to 6.
         static Run Mole(int part) => Run.Start("--add", "TorsaTra._SSC.Chemistry.Ch6.Mole.MoleLab",
             "--field", "MoleLab.part=" + part);

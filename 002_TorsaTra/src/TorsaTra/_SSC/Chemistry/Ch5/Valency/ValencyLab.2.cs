@@ -397,12 +397,12 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             return "(" + ValencyContent.Sub(x.s) + ")<sub>" + c + "</sub>";
         }
 
-        // water is always written as H2O
+        // water (two H, one O) is always written as H2O
         string FStr(int a, int b)
         {
             // This is a special case. The cross-multiplied string would otherwise be built from
             // the ion symbols.
-            if (PIon.key == "H" && NIon.key == "O") return "H<sub>2</sub>O";
+            if (PIon.key == "H" && NIon.key == "O" && a == 2 && b == 1) return "H<sub>2</sub>O";
             return PartStr(PIon, a) + PartStr(NIon, b);
         }
 
