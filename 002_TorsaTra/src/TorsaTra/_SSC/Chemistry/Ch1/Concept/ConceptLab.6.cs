@@ -155,7 +155,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             // The mesh key includes both colours, so changing a colour builds and caches a new
             // dome instead of recolouring the shared one.
             dmf.sharedMesh = Persist("mesh_dome_" + Key(dTop) + "_" + Key(dBottom), () => GradientDome(dTop, dBottom));
-            if (!showBackdrop) domeGo.SetActive(false);
+            domeGo.SetActive(showBackdrop);
 
             // ---- star field: one mesh, two size classes, per-star twinkle ----
             GameObject starsGo = Node("Stars", parent, true);
@@ -170,7 +170,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             // The star mesh is rebuilt on every call, even when the stars object already exists.
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) starsGo.SetActive(false);
+            starsGo.SetActive(showStars);
         }
 
         /// <summary>650 star quads, ~8% large. Vertex colours are animated every tick.</summary>

@@ -153,7 +153,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             // picks up the matching mesh.
             mf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom),
                 () => GradientDome(top, bottom));
-            if (!showBackdrop) dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
             var stars = Node("Stars", parent, true);
             bool sFresh = _fresh;
@@ -171,7 +171,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
             // reused.
             BuildStarMesh();
             sf.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -25,7 +25,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
             // The cache key holds both colours, so changing either colour builds a new dome mesh
             // and matching colours reuse the stored one.
             mf.sharedMesh = Persist(("mesh_dome_" + Key(top) + "_" + Key(bot)), () => GradientDome(top, bot));
-            if (!showBackdrop) go.SetActive(false);
+            go.SetActive(showBackdrop);
 
             // Twinkling starfield — one small inward-facing quad per star,
             // vertex colours carrying each star's current twinkle.
@@ -38,7 +38,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
             // The star mesh is rebuilt on every call, even when the node already exists.
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         void BuildStarMesh()

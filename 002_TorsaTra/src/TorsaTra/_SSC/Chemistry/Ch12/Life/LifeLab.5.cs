@@ -450,7 +450,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             // The dome mesh is keyed by both gradient colours, so changing either one builds and
             // caches a new mesh while old ones stay cached.
             mf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () => GradientDome(top, bottom));
-            if (!showBackdrop) go.SetActive(false);
+            go.SetActive(showBackdrop);
 
             // Stars — one procedural quad mesh whose colours twinkle in place.
             var sg = Node("Stars", parent, true);
@@ -466,7 +466,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
             }
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) sg.SetActive(false);
+            sg.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -150,7 +150,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             // The mesh key comes from both colours, so each colour pair gets its own persisted
             // dome, and a pair used before reuses the stored mesh.
             dmf.sharedMesh = this.Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () => GradientDome(top, bottom));
-            if (!showBackdrop) dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
             // starfield — a mesh of camera-facing quads
             var go = Node("Stars", parent, true);
@@ -166,7 +166,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             // twinkle arrays it fills are not persisted.
             BuildStarMesh();
             mf.sharedMesh = _starMesh;
-            if (!showStars) go.SetActive(false);
+            go.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -102,8 +102,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                 dr.shadowCastingMode = ShadowCastingMode.Off;
                 dr.receiveShadows = false;
             }
-            if (!showBackdrop)
-                dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
             var stars = Node("Stars", parent, true);
             bool freshStars = _fresh;
@@ -124,8 +123,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
             // so the same sky comes back each time.
             BuildStarMesh();
             sf.sharedMesh = _starMesh;
-            if (!showStars)
-                stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         /// <summary>

@@ -233,7 +233,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             // dome.
             mf.sharedMesh = this.Persist<Mesh>("mesh_dome_" + Key(topC) + "_" + Key(botC),
                 () => GradientDome(topC, botC));
-            if (!showBackdrop) dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
             GameObject starsGo = Node("Stars", parent, true);
             // Read again after the second Node because _fresh now refers to the Stars node.
@@ -250,7 +250,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             // Rebuilt on every call; the fixed seed gives the same layout each time.
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) starsGo.SetActive(false);
+            starsGo.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -32,7 +32,7 @@ public partial class IsotopeLab : MonoBehaviour
             // The persisted mesh is keyed by both colours, so changing backgroundTop or
             // backgroundBottom produces a new gradient mesh instead of reusing the old one.
             mf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () => GradientDome(top, bottom));
-            if (!showBackdrop) g.SetActive(false);
+            g.SetActive(showBackdrop);
 
             GameObject g2 = Node("Stars", parent);
             bool created2 = _fresh;
@@ -51,7 +51,7 @@ public partial class IsotopeLab : MonoBehaviour
             // One quad per star keeps all star pixels in ONE mesh.
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) g2.SetActive(false);
+            g2.SetActive(showStars);
         }
 
         /// <summary>All stars in ONE mesh = ONE draw call for the whole sky.

@@ -219,7 +219,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             // The mesh is recomputed every build and cached by color pair, so a changed color
             // yields a new mesh.
             domeMf.sharedMesh = Persist($"mesh_dome_{Key(dTop)}_{Key(dBot)}", () => GradientDome(dTop, dBot));
-            if (!showBackdrop) dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
 
             var stars = Node("Stars", parent, true);          // keep across LevelSlot rebuild
@@ -233,7 +233,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             }
             BuildStarMesh();                                    // one mesh for all ~650 dots
             smf.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         /// <summary>~650 small billboard quads on a shell, phases/speeds fixed at build so the brightness

@@ -630,7 +630,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             // the object is fresh.
             mf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom),
                                     () => GradientDome(top, bottom));
-            if (!showBackdrop) sky.SetActive(false);
+            sky.SetActive(showBackdrop);
             // Stars are drawn with the soft glow texture.
             var stars = Node("Stars", parent);
             bool freshStars = _fresh;
@@ -647,7 +647,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             // object is new.
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
         #endregion
     }

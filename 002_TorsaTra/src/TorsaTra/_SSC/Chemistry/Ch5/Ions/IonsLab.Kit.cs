@@ -426,7 +426,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             }
             Color top = backgroundTop, bottom = backgroundBottom;
             mf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () => GradientDome(top, bottom));
-            if (!showBackdrop) g.SetActive(false);
+            g.SetActive(showBackdrop);
 
             GameObject g2 = Node("Stars", parent);
             bool created2 = _fresh;
@@ -441,7 +441,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             }
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) g2.SetActive(false);
+            g2.SetActive(showStars);
         }
 
         // All stars in one mesh, one quad a star facing the centre; a fixed seed gives the same sky.

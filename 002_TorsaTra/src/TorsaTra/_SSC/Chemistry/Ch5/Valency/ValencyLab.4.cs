@@ -420,7 +420,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             // stores a new mesh.
             mf.sharedMesh = Persist("mesh_dome_" + Key(skyTop) + "_" + Key(skyBottom),
                 () => GradientDome(skyTop, skyBottom));
-            if (!showBackdrop) sky.SetActive(false);
+            sky.SetActive(showBackdrop);
 
             var nebula = Node("Stars", parent);
             bool fresh2 = _fresh;
@@ -435,7 +435,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             }
             BuildStarMesh();
             mf2.sharedMesh = _starMesh;
-            if (!showStars) nebula.SetActive(false);
+            nebula.SetActive(showStars);
         }
 
         void BuildStarMesh()

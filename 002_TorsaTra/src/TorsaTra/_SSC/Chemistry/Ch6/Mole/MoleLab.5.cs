@@ -346,7 +346,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             // The mesh is assigned on every build, not only fresh ones, so a change to the
             // background colours takes effect on reuse.
             mfDome.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () => GradientDome(top, bottom));
-            if (!showBackdrop) back.SetActive(false);
+            back.SetActive(showBackdrop);
 
             var stars = Node("Stars", parent);
             var freshStars = _fresh;
@@ -360,7 +360,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             }
             BuildStarMesh();
             mfS.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -143,7 +143,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             // The dome mesh is cached by its two colours and looked up again on every build, so
             // changing either colour picks a new mesh.
             mf.sharedMesh = Persist("mesh_dome_" + Key(topC) + "_" + Key(botC), () => GradientDome(topC, botC));
-            if (!showBackdrop) bg.SetActive(false);
+            bg.SetActive(showBackdrop);
 
             var starsGo = Node("Stars", parent, keep: true); bool starsFresh = _fresh;
             var smf = Get<MeshFilter>(starsGo); var smr = Get<MeshRenderer>(starsGo);
@@ -155,7 +155,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             // The star mesh is rebuilt on every call; it is not cached like the dome.
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) starsGo.SetActive(false);
+            starsGo.SetActive(showStars);
         }
 
         void BuildStarMesh()

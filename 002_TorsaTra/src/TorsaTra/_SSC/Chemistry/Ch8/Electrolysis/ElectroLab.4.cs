@@ -358,7 +358,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             // The dome mesh is keyed by both colours, so changing either one persists a new dome
             // instead of editing a shared one.
             mf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () => GradientDome(top, bottom));
-            if (!showBackdrop) backdrop.SetActive(false);
+            backdrop.SetActive(showBackdrop);
             var stars = Node("Stars", parent);
             var sfresh = _fresh;
             var sfilter = Get<MeshFilter>(stars);
@@ -370,7 +370,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             }
             BuildStarMesh();
             sfilter.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         private void BuildStarMesh()

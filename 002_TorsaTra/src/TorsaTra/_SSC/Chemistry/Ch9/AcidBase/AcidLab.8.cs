@@ -415,7 +415,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             smf.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom), () =>
                 GradientDome(top, bottom));
 
-            if (!showBackdrop) sky.SetActive(false);
+            sky.SetActive(showBackdrop);
 
             // ---- starfield: one mesh (a small quad per star, random phase and speed),
             // twinkled by rewriting its vertex colours.
@@ -434,7 +434,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             // layout each time.
             BuildStarMesh();
             starMF.sharedMesh = _starMesh;
-            if (!showStars) starsGo.SetActive(false);
+            starsGo.SetActive(showStars);
         }
 
         /// Deterministic sphere of stars + per-star twinkle state, in one mesh.

@@ -466,7 +466,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // The dome mesh is keyed by both gradient colours, so changing either one builds and
             // caches a new mesh.
             mf.sharedMesh = Persist("mesh_dome_" + Key(bt) + "_" + Key(bb), () => GradientDome(bt, bb));
-            if (!showBackdrop) dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
             GameObject stars = Node("Stars", parent);
             bool starsMade = _fresh;
@@ -481,7 +481,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             }
             BuildStarMesh();
             smf.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -119,7 +119,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             // The mesh is looked up on every build, keyed by both colors, so changing a color
             // gives a new dome without regenerating existing ones.
             bFilter.sharedMesh = Persist("mesh_dome_" + Key(dTop) + "_" + Key(dBottom), () => GradientDome(dTop, dBottom));
-            if (!showBackdrop) badge.SetActive(false);
+            badge.SetActive(showBackdrop);
             
             GameObject starBadge = Node("Stars", parent, true);
             bool sFresh = _fresh;
@@ -138,7 +138,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             // The star mesh is rebuilt on every call and is not taken from the cache.
             BuildStarMesh(); // 650 điểm, đã nhấp nháy theo thời gian
             sFilter.sharedMesh = _starMesh;
-            if (!showStars) starBadge.SetActive(false);
+            starBadge.SetActive(showStars);
         }
 
         void BuildStarMesh()

@@ -49,7 +49,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             // The mesh key includes both colours, so changing either one builds and stores a
             // separate dome mesh rather than reusing the old one.
             domeF.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bot), () => GradientDome(top, bot));
-            if (!showBackdrop) dome.SetActive(false);
+            dome.SetActive(showBackdrop);
 
             var sky = Node("Stars", parent, true);
             bool starFresh = _fresh;
@@ -63,7 +63,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             }
             BuildStarMesh();
             skyF.sharedMesh = _starMesh;
-            if (!showStars) sky.SetActive(false);
+            sky.SetActive(showStars);
         }
 
         /// <summary>
