@@ -193,8 +193,9 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 b.colors = c;
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
-            // The listener is added on every build, even when the card is not fresh, so a reused
-            // card can collect one more listener per build.
+            // The listener is added on every build, even when the card is not fresh; earlier ones
+            // are cleared first, so a reused card keeps one.
+            b.onClick.RemoveAllListeners();
             b.onClick.AddListener(onClick);
             Get<AtomicCardFX>(card.gameObject);
             var tcd = new TabCard { bg = bg, stroke = stroke, glow = gImg, tagBg = tg.GetComponent<Image>(),
@@ -303,6 +304,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 button.colors = cb;
                 button.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            button.onClick.RemoveAllListeners();
             button.onClick.AddListener(onClick);
             Get<AtomicCardFX>(card.gameObject);
             // Style 3 is not 0 or 1, so mode cards take the dark-tab branch in SetPillOn.
@@ -354,6 +356,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 button.navigation = new Navigation { mode = Navigation.Mode.None };
             }
             // A null onClick is allowed here, unlike in ModeCard and MakeTabCard.
+            button.onClick.RemoveAllListeners();
             if (onClick != null) button.onClick.AddListener(onClick);
             Get<AtomicCardFX>(rt.gameObject);
             var pill = new Pill { button = button, fill = fill, stroke = stroke, label = label, group = Get<CanvasGroup>(rt.gameObject), style = style };
@@ -438,6 +441,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 b.colors = c;
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            b.onClick.RemoveListener(TogglePause);
             b.onClick.AddListener(TogglePause);
             Get<AtomicCardFX>(btn.gameObject);
             // This list is appended to on every build, so rebuilding adds more entries.

@@ -81,8 +81,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency {
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
-            // A listener is added every time this runs, even when the row is reused, so each call
-            // adds the callback once more.
+            // Earlier runtime listeners are cleared first, so a reused row runs only this callback.
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
 
             var sw = new SwitchRow { track = trackImg, knob = knob, state = stateTxt };

@@ -197,6 +197,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency {
                 // Keyboard/controller focus must never carry a slider's colour elsewhere.
                 s.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            s.onValueChanged.RemoveAllListeners();
             s.onValueChanged.AddListener(onChange);
             return s;
         }

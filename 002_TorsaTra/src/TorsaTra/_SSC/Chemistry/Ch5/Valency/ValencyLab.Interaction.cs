@@ -283,6 +283,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 }
                 // Added outside the fresh check, so on a reused row the listener is added again on
                 // every build.
+                b.onClick.RemoveAllListeners();
                 b.onClick.AddListener(click);
             }
             list = new List<TextMeshProUGUI>();
