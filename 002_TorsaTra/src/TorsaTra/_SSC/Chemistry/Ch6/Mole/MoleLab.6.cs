@@ -124,7 +124,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 Vector3 d = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
                 // The ellipse tangent crossed with up gives the horizontal outward direction at
                 // this point. The ring's tube cross-section is swept around it.
-                d = Vector3.Cross(d.normalized, Vector3.up);
+                d = Vector3.Cross(Vector3.up, d.normalized);
                 Vector3 outward = d.normalized;
 
                 for (int j = 0; j < sides; j++)
