@@ -77,6 +77,7 @@ public partial class MoleLab : MonoBehaviour
             // Navigation is off so keyboard or gamepad focus cannot move the slider.
             s.navigation = new Navigation { mode = Navigation.Mode.None };
         }
+        s.onValueChanged.RemoveAllListeners();
         s.onValueChanged.AddListener(onChange);
         return s;
     }

@@ -104,8 +104,9 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
-            // AddListener runs on every call, even when the card is reused. If the same card is
-            // built twice, onClick is added twice.
+            // AddListener runs on every call, even when the card is reused, so earlier listeners
+            // are cleared first and onClick stays registered once.
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(go.gameObject);
             var card = new TabCard { bg = bg, stroke = stroke, glow = glow,
@@ -237,6 +238,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 btn.colors = bc;
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(go.gameObject);
             var pill = new Pill { button = btn, fill = fill, stroke = stroke, label = label,
@@ -289,6 +291,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
             // A null onClick is allowed here, for pills whose only job is to show state.
+            btn.onClick.RemoveAllListeners();
             if (onClick != null) btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(go.gameObject);
             var pill = new Pill { button = btn, fill = fill, stroke = stroke, label = label,
@@ -383,6 +386,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 btn.colors = bc;
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            btn.onClick.RemoveListener(TogglePause);
             btn.onClick.AddListener(TogglePause);
             Get<AtomicCardFX>(go.gameObject);
             // Every pause button is recorded so that UpdatePauseUI can keep all of them in step
@@ -472,6 +476,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 btn.targetGraphic = fill;
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             var row = new SwitchRow { track = track, knob = knobGo, state = state };
             SetSwitch(row, false);

@@ -48,6 +48,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                     btn.colors = cb;
                 }
                 // The listener is added on every call, outside the fresh-only block.
+                btn.onClick.RemoveAllListeners();
                 btn.onClick.AddListener(click);
             }
             list = new List<TextMeshProUGUI>();
