@@ -382,6 +382,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 				// Keyboard and gamepad navigation is off, so cards change only on a direct tap.
 				button.navigation = new Navigation { mode = Navigation.Mode.None };
 			}
+			button.onClick.RemoveAllListeners();
 			button.onClick.AddListener(onClick);
 			// the shared card press feedback
 			Get<AtomicCardFX>(rt.gameObject);

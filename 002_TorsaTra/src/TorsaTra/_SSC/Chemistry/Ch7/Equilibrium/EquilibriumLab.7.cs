@@ -1036,8 +1036,9 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 
             }
 
-            // The listener is added on every call, not just when fresh, so calling this again on
-            // an existing slider stacks another copy of onChange on the same event.
+            // Runtime listeners are cleared before onChange is added, so calling this again on
+            // an existing slider leaves a single copy of onChange on the event.
+            sl.onValueChanged.RemoveAllListeners();
             sl.onValueChanged.AddListener(onChange);
 
             return sl;

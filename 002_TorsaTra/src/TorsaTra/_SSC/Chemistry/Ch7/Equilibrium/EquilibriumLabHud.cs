@@ -139,6 +139,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 // controls.
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            b.onClick.RemoveAllListeners();
             b.onClick.AddListener(onClick);
             Get<AtomicCardFX>(pill.gameObject);
 
@@ -205,6 +206,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
             // A null action is allowed here, which leaves the button with no click handler.
+            b.onClick.RemoveAllListeners();
             if (onClick != null) b.onClick.AddListener(onClick);
             Get<AtomicCardFX>(pill.gameObject);
 
@@ -310,6 +312,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             }
             // Every pause button shares the single _paused flag, so pressing any one flips all of
             // them.
+            b.onClick.RemoveListener(TogglePause);
             b.onClick.AddListener(TogglePause);
             Get<AtomicCardFX>(pill.gameObject);
 
@@ -411,6 +414,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 pill_btn.targetGraphic = bg;
                 pill_btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            pill_btn.onClick.RemoveAllListeners();
             pill_btn.onClick.AddListener(onClick);
 
             var sw = new SwitchRow { track = tr, knob = knob, state = state };

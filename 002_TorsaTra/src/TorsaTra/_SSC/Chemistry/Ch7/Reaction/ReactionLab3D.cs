@@ -296,6 +296,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             }
             // The listener is added outside the fresh check and runs on every build, including one
             // that reuses an existing slider.
+            s.onValueChanged.RemoveAllListeners();
             s.onValueChanged.AddListener(onChange);
             return s;
         }

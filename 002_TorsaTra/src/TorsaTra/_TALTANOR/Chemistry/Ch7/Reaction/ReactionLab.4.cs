@@ -439,6 +439,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(rt.gameObject);
 
@@ -602,6 +603,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(rt.gameObject);
             Pill p = new Pill
@@ -669,6 +671,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             }
 
             // A null handler is allowed. It leaves a button that does nothing on click.
+            btn.onClick.RemoveAllListeners();
             if (onClick != null)
             {
                 btn.onClick.AddListener(onClick);
