@@ -66,7 +66,8 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 cc.colorMultiplier = 1.3f; cc.fadeDuration = 0.12f; b.colors = cc;
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
-            // Added outside the fresh check, so this runs on every build of the button.
+            // Any earlier TogglePause is taken off first, so a reused button keeps a single listener.
+            b.onClick.RemoveListener(TogglePause);
             b.onClick.AddListener(TogglePause);
             Get<Ch3.AtomicModel.AtomicCardFX>(btn.gameObject);
 
@@ -174,6 +175,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 b.targetGraphic = cardImg;
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
+            b.onClick.RemoveAllListeners();
             b.onClick.AddListener(onClick);
 
             SwitchRow sw = new SwitchRow { track = trackImg, knob = knob, state = status };
