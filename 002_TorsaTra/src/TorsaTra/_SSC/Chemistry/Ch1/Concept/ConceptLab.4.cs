@@ -136,7 +136,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept {
         float theta = Mathf.Acos(1f - 2f * (i + 0.5f) / a), phi = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
         // The cube-root radial falloff fills the ball evenly by volume rather than crowding the
         // centre. A single nucleon sits at the origin.
-        float d = a == 1 ? 0 : rr * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+        float d = a == 1 ? 0 : rr * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
         s.Add(d * new Vector3(Mathf.Sin(theta) * Mathf.Cos(phi), Mathf.Cos(theta), Mathf.Sin(theta) * Mathf.Sin(phi)));
       }
       return s;

@@ -227,9 +227,9 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
                 // This is a golden-angle turn, π·(1+√5) per index, so no two consecutive points
                 // line up in longitude.
                 float th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
-                // The radius grows with the cube root of (i+0.5)/n, which gives each point an
+                // The radius grows with the cube root of a golden-ratio step of i, which gives each point an
                 // equal share of volume. A single ball sits at the centre.
-                float q = n == 1 ? 0f : scale * Mathf.Pow((i + 0.5f) / n, 1f / 3f);
+                float q = n == 1 ? 0f : scale * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(q * new Vector3(Mathf.Sin(ph) * Mathf.Cos(th), Mathf.Cos(ph), Mathf.Sin(ph) * Mathf.Sin(th)));
             }
             return s;

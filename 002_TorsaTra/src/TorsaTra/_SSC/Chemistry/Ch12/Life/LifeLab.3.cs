@@ -526,7 +526,7 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
 				// The radius grows as the cube root of the slot fraction, so the points fill the
 				// ball evenly by volume rather than crowding the centre. A single nucleon sits at
 				// the origin.
-				float rad = count == 1 ? 0f : R * Mathf.Pow((i + 0.5f) / count, 1f / 3f);
+				float rad = count == 1 ? 0f : R * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
 				pts.Add(rad * new Vector3(Mathf.Sin(polar) * Mathf.Cos(th), Mathf.Cos(polar), Mathf.Sin(polar) * Mathf.Sin(th)));
 			}
 			return pts;

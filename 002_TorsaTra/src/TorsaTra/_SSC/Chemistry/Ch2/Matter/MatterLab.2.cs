@@ -218,7 +218,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
 				float th = Mathf.PI * (1 + Mathf.Sqrt(5f)) * i;
 				// Cube-root radius keeps volume density even: half of the slots fall inside about
 				// 0.79 of maxR. A single slot sits at the centre.
-				float rr = n == 1 ? 0f : maxR * Mathf.Pow((i + .5f) / n, 1f / 3f);
+				float rr = n == 1 ? 0f : maxR * Mathf.Pow(Mathf.Repeat((i + .5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
 				v.Add(rr * new Vector3(Mathf.Sin(phi) * Mathf.Cos(th), Mathf.Cos(phi), Mathf.Sin(phi) * Mathf.Sin(th)));
 			}
 			return v;

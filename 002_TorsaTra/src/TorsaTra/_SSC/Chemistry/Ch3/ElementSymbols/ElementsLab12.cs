@@ -20,10 +20,10 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                 // turns each point by pi(1 + sqrt5), roughly 5.08 rad, so neighbours never line up
                 // in rows.
                 float th = Mathf.Acos(1 - 2f * (i + .5f) / n), ph = Mathf.PI * (1 + Mathf.Sqrt(5)) * i;
-                // Taking the cube root of (i + .5)/n fills the ball by volume rather than by
+                // Taking the cube root of a golden-ratio step of i fills the ball by volume rather than by
                 // radius; a single atom stays at the centre because the formula would place it at
                 // 0.79 of the radius.
-                float rm = n == 1 ? 0 : vg * Mathf.Pow((i + .5f) / n, 1f / 3f);
+                float rm = n == 1 ? 0 : vg * Mathf.Pow(Mathf.Repeat((i + .5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 p.Add(rm * new Vector3(Mathf.Sin(th) * Mathf.Cos(ph), Mathf.Cos(th), Mathf.Sin(th) * Mathf.Sin(ph)));
             }
             return p;
@@ -409,7 +409,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             for (int i = 0; i < a; i++)
             {
                 float th = Mathf.Acos(1 - 2f * (i + .5f) / a), ph = Mathf.PI * (1 + Mathf.Sqrt(5)) * i;
-                float rr = a == 1 ? 0 : R * Mathf.Pow((i + .5f) / a, 1f / 3f);
+                float rr = a == 1 ? 0 : R * Mathf.Pow(Mathf.Repeat((i + .5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 r.Add(rr * new Vector3(Mathf.Sin(th) * Mathf.Cos(ph), Mathf.Cos(th), Mathf.Sin(th) * Mathf.Sin(ph)));
             }
             return r;

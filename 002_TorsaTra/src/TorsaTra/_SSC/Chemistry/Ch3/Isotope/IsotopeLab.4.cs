@@ -348,10 +348,10 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 // PI*(1+sqrt5) is 2π times the golden ratio, giving a golden-angle spiral so
                 // neighbouring indices never line up.
                 float th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
-                // Shell radius grows with the cube root of the index fraction, so points fill the
-                // ball with even density instead of crowding the centre. A single nucleon sits
-                // exactly at the centre.
-                float pr = a == 1 ? 0f : R * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                // Shell radius grows with the cube root of a golden-ratio step of the index, so
+                // points fill the ball with even density, not in latitude order or crowding the
+                // centre. A single nucleon sits exactly at the centre.
+                float pr = a == 1 ? 0f : R * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(pr * new Vector3(
                     Mathf.Sin(ph) * Mathf.Cos(th),
                     Mathf.Cos(ph),

@@ -378,9 +378,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 // (i+0.5)/a, and the azimuth steps by π(1+√5) per index, so points never line up
                 // in rows.
                 float f = Mathf.Acos(1f - 2f * (i + 0.5f) / a), th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
-                // The cube root of (i+0.5)/a makes the points fill the ball at even density rather
+                // The cube root of a golden-ratio step of i makes the points fill the ball at even density rather
                 // than crowding the centre. A single nucleon (a == 1) sits at the origin.
-                float d = a == 1 ? 0f : Rr * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                float d = a == 1 ? 0f : Rr * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 list.Add(d * new Vector3(Mathf.Sin(f) * Mathf.Cos(th), Mathf.Cos(f), Mathf.Sin(f) * Mathf.Sin(th)));
             }
             return list;

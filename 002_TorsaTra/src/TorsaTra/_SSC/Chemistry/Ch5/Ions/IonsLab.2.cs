@@ -144,7 +144,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
                 // A single nucleon sits at the centre.
                 float z = 1f - 2f * (i + .5f) / a, th = Mathf.Acos(z),
                     ph = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i,
-                    rr = a == 1 ? 0f : outer * Mathf.Pow((i + .5f) / a, 1f / 3f);
+                    rr = a == 1 ? 0f : outer * Mathf.Pow(Mathf.Repeat((i + .5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(rr * new Vector3(Mathf.Sin(th) * Mathf.Cos(ph), Mathf.Cos(th), Mathf.Sin(th) * Mathf.Sin(ph)));
             }
             return s;

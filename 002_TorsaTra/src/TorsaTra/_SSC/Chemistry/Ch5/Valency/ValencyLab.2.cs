@@ -25,9 +25,9 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                 // spiral.
                 float t = Mathf.Acos(1f - 2f * (i + 0.5f) / a);
                 float p = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
-                // The radius follows the cube root of (i+0.5)/a, so points fill the ball at even
+                // The radius follows the cube root of a golden-ratio step of i, so points fill the ball at even
                 // density. A single nucleon sits at the centre.
-                float rr = a == 1 ? 0 : R * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                float rr = a == 1 ? 0 : R * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(rr * new Vector3(Mathf.Sin(t) * Mathf.Cos(p), Mathf.Cos(t), Mathf.Sin(t) * Mathf.Sin(p)));
             }
             return s;

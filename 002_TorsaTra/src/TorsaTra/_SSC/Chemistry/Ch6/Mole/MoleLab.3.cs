@@ -365,7 +365,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 float phi = Mathf.Acos(1f - 2f * (i + 0.5f) / a), th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
                 // The cube-root radius fills the ball by volume, not just the surface; a single
                 // nucleon sits at the centre.
-                float rr = a == 1 ? 0 : r * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                float rr = a == 1 ? 0 : r * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(rr * new Vector3(Mathf.Sin(phi) * Mathf.Cos(th), Mathf.Cos(phi), Mathf.Sin(phi) * Mathf.Sin(th)));
             }
             return s;

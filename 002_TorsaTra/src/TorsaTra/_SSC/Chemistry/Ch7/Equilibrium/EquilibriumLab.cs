@@ -383,7 +383,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 float o = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
                 // A cube-root radius gives an even density through the whole ball, not just over
                 // its shell. A single nucleon sits at the centre.
-                float rr = a == 1 ? 0f : R * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                float rr = a == 1 ? 0f : R * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 p.Add(rr * new Vector3(Mathf.Sin(t) * Mathf.Cos(o), Mathf.Cos(t), Mathf.Sin(t) * Mathf.Sin(o)));
             }
             return p;

@@ -569,7 +569,9 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 var th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
                 // Cube-root radius keeps equal volume per nucleon; a linear radius would crowd the
                 // centre. A single nucleon (a == 1) sits at the origin.
-                var u = a == 1 ? 0f : scale * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                // The radius fraction steps by the golden ratio conjugate, so it does not follow
+                // the latitude order.
+                var u = a == 1 ? 0f : scale * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(u * new Vector3(Mathf.Sin(phi) * Mathf.Cos(th), Mathf.Cos(phi), Mathf.Sin(phi) * Mathf.Sin(th)));
             }
             return s;

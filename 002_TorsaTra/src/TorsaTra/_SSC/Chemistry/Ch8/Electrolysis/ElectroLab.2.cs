@@ -545,7 +545,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                 // The cube root of the index fraction fills the volume evenly rather than crowding
                 // the centre. A single nucleon sits at the origin, and count = 0 returns an empty
                 // list.
-                float d = count == 1 ? 0f : radius * Mathf.Pow((i + 0.5f) / count, 1f / 3f);
+                float d = count == 1 ? 0f : radius * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 list.Add(d * new Vector3(Mathf.Sin(theta) * Mathf.Cos(phi), Mathf.Cos(theta), Mathf.Sin(theta) * Mathf.Sin(phi)));
             }
             return list;

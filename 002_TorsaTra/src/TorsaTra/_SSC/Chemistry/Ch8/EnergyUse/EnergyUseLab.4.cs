@@ -28,7 +28,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
                 float theta = Mathf.Acos(1f - 2f * (i + 0.5f) / a); // polar angle, pole to pole, no clumping
                 float azim = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i; // golden-angle azimuth spiral
                 // r^3 proportional to i gives each slot an equal volume; a single particle sits at the centre.
-                float radius = a == 1 ? 0f : scale * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                float radius = a == 1 ? 0f : scale * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 v.Add(radius * new Vector3(Mathf.Sin(theta) * Mathf.Cos(azim), Mathf.Cos(theta),
                                             Mathf.Sin(theta) * Mathf.Sin(azim)));
             }

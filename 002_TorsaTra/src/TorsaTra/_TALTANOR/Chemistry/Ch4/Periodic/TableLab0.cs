@@ -456,7 +456,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 float th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
                 // Cube-root radial spacing fills the ball evenly, from the centre outward; a
                 // single nucleon sits at the centre.
-                float rr = a == 1 ? 0f : R * Mathf.Pow((i + 0.5f) / a, 1f / 3f);
+                float rr = a == 1 ? 0f : R * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 v.Add(rr * new Vector3(Mathf.Sin(phi) * Mathf.Cos(th), Mathf.Cos(phi), Mathf.Sin(phi) * Mathf.Sin(th)));
             }
             return v;

@@ -378,7 +378,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 float f = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
                 // Radius follows the cube root of the index fraction so slots fill the ball evenly
                 // by volume; a single nucleon sits at the centre.
-                float rr = a == 1 ? 0f : R * Mathf.Pow((i + .5f) / a, 1f / 3f);
+                float rr = a == 1 ? 0f : R * Mathf.Pow(Mathf.Repeat((i + .5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 s.Add(rr * new Vector3(Mathf.Sin(t) * Mathf.Cos(f), Mathf.Cos(t), Mathf.Sin(t) * Mathf.Sin(f)));
             }
             return s;

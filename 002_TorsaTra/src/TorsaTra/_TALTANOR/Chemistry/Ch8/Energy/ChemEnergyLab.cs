@@ -315,7 +315,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
                 float th = Mathf.PI * (1f + Mathf.Sqrt(5f)) * i;
                 // Radius grows with the cube root of rank, so the points fill the ball at even
                 // density instead of sitting on its shell; a single nucleon sits at the centre.
-                float rr = n == 1 ? 0f : R * Mathf.Pow((i + 0.5f) / n, 1f / 3f);
+                float rr = n == 1 ? 0f : R * Mathf.Pow(Mathf.Repeat((i + 0.5f) * (Mathf.Sqrt(5f) - 1f) * 0.5f, 1f), 1f / 3f);
                 slots.Add(rr * new Vector3(Mathf.Sin(phi) * Mathf.Cos(th), Mathf.Cos(phi), Mathf.Sin(phi) * Mathf.Sin(th)));
             }
             return slots;
