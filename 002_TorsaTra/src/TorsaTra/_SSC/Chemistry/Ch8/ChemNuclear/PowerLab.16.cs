@@ -470,7 +470,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 // Navigation is turned off so keyboard or pad focus does not move between cards.
                 btn.navigation = new Navigation { mode = Navigation.Mode.None };
             }
-            // Added outside the _fresh check, so each call adds one more listener to this button.
+            // Added outside the _fresh check, after the earlier one is cleared, so the button keeps one listener.
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(root.gameObject);
 

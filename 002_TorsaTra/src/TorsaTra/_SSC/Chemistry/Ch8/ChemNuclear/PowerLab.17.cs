@@ -166,6 +166,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
+            b.onClick.RemoveAllListeners();
             b.onClick.AddListener(onClick);
             Get<AtomicCardFX>(root.gameObject);
 
@@ -228,6 +229,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             }
 
             // A null callback makes a pill that only displays, with no listener added.
+            b.onClick.RemoveAllListeners();
             if (onClick != null)
             {
                 b.onClick.AddListener(onClick);
@@ -346,6 +348,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
+            b.onClick.RemoveListener(TogglePause);
             b.onClick.AddListener(TogglePause);
             Get<AtomicCardFX>(root.gameObject);
             // Every pause button is registered, so a single toggle updates all of them at once.
@@ -449,6 +452,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }
 
+            b.onClick.RemoveAllListeners();
             b.onClick.AddListener(onClick);
 
             SwitchRow row = new SwitchRow { track = trackImg, knob = knob, state = state };

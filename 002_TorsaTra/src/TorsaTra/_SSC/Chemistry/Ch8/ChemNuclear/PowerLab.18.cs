@@ -562,8 +562,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 // Navigation is off so keyboard or gamepad focus never moves this slider.
                 s.navigation = new Navigation { mode = Navigation.Mode.None };
             }
-            // The listener is added on every call, including rebuilds, so a slider that is built
-            // again gets its callback added again.
+            // Earlier runtime listeners are cleared on every call, including rebuilds, so a slider
+            // that is built again keeps only the current callback.
+            s.onValueChanged.RemoveAllListeners();
             s.onValueChanged.AddListener(onChange);
             return s;
         }
