@@ -420,6 +420,18 @@ namespace Tests
         }
 
         [Fact]
+        public void PowerLabGlucoseMeterCountsEveryElectronOfItsMolecules()
+        {
+            var run = PowerPart(2);
+
+            run.Input("frames 2", "click \"Applications Panel/Mode Row/Mode Card#2\"", "frames 2",
+                "set \"Glucose Controls/Slider\" 120", "click \"Action Bar/Button\"", "frames 900");
+
+            // 120 mg/dL drops three glucose molecules on the strip, and each gives two electrons.
+            Assert.Matches("Row\\s+Cell text=\"120\"\\s+Cell text=\"6\"", run.Show("Readings"));
+        }
+
+        [Fact]
         public void PowerLabSlowNeutronMakesUraniumUnstable()
         {
             var run = PowerPart(3);

@@ -171,9 +171,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                         _glHex.Add(new GlHex { t = ht, vy = Rnd(.45f, .65f) });
                     }
                     // The result waits for both the 5 s countdown and every molecule landing.
-                    // Electrons still in flight may arrive after GlResult, so the count shown can
-                    // be lower than the final count.
-                    if (_glT >= 5f && _glHexLeft == 0 && _glHex.TrueForAll(x => x.done)) GlResult();   // গোনা শেষ
+                    // It also waits until every electron has been counted, so the count shown is
+                    // the final count.
+                    if (_glT >= 5f && _glHexLeft == 0 && _glHex.TrueForAll(x => x.done) && _glEs.Count == 0) GlResult();   // গোনা শেষ
                     break;
             }
             for (int i = _glHex.Count - 1; i >= 0; i--) {   // গ্লুকোজ স্ট্রিপে পড়ে ইলেকট্রন দেয়
