@@ -593,8 +593,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             // new mesh and doesn't edit the shared one.
             f.sharedMesh = Persist("mesh_dome_" + Key(top) + "_" + Key(bottom),
                 () => GradientDome(top, bottom));
-            if (!showBackdrop)
-                go.SetActive(false);
+            if (go.activeSelf != showBackdrop)
+                go.SetActive(showBackdrop);
 
             var so = Node("Stars", parent, true);
             bool freshS = _fresh;
@@ -615,8 +615,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             // instance.
             BuildStarMesh();
             sf.sharedMesh = _starMesh;
-            if (!showStars)
-                so.SetActive(false);
+            if (so.activeSelf != showStars)
+                so.SetActive(showStars);
         }
 
         void BuildStarMesh()
