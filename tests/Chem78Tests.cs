@@ -330,6 +330,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ElectroLabRoundLeftMidRaceTakesItsGuessAgainOnReturn()
+        {
+            var run = ElectroPart(2);
+
+            run.Input("frames 2", "click \"Water Panel/Mode Row/Mode Card#2\"", "frames 2",
+                "click \"Water Panel/Ask Card/Options/Button#2\"", "frames 10", "click \"Examples/Button#2\"", "frames 2",
+                "click \"Examples/Button#1\"", "frames 2", "click \"Water Panel/Ask Card/Options/Button#2\"", "frames 400");
+
+            Assert.Contains(Shown("ঠিক"), run.Show("Water Panel/Note Card"));
+        }
+
+        [Fact]
         public void ElectroLabAcidifiedWaterGivesMoreHydrogenThanOxygen()
         {
             var run = ElectroPart(2);

@@ -512,6 +512,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             _seConc = r.conc;
             SeHighlight();
             SePlate(r.cat);
+            foreach (var p in _seRounds) if (!p.done) p.pick = -1;
             SeClearRace();
             SeAskUI();
             Note(_waMsg, r.done ? r.x : "ওপরের দুই বোতামের একটি বেছে অনুমান করুন, তারপর দৌড় শুরু হবে।");
