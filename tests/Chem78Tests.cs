@@ -356,6 +356,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ElectroLabDiluteBrineGivesTwoHydrogenForEachOxygen()
+        {
+            var run = ElectroPart(1);
+
+            run.Input("frames 2", "click \"Salt Panel/Mode Row/Mode Card#2\"", "frames 2", "set \"Brine Inputs/Slider\" 0",
+                "click \"Action Bar/Button\"", "frames 900");
+
+            // The tip counts H2, Cl2 and O2: four OH- discharges (four electrons) make one O2, two H+ one H2.
+            int[] gas = Regex.Matches(run.Show("Tip"), "</font>(\\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            int h2 = gas[0], o2 = gas[2];
+            Assert.True(o2 > 1);
+            Assert.InRange(h2, 2 * o2 - 3, 2 * o2 + 3);
+        }
+
+        [Fact]
         public void ElectroLabSpoonAsCathodeIsPlatedFromTheSilverPlate()
         {
             var run = ElectroPart(3);

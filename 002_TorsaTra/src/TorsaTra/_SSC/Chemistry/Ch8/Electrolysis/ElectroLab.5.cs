@@ -605,7 +605,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                     CellEvent(c, 0, at, "4OH<sup>−</sup> → O<sub>2</sub> + 2H<sub>2</sub>O + 4e<sup>−</sup>");
                     Recycle(c, m);
                     _brOhP++;
-                    if (_brOhP >= 2)
+                    if (_brOhP >= 4)
                     {
                         _brOhP = 0;
                         Bubble(c, 0, Hex("e7f5ff"), 0.09f, p => { _brO2++; });
