@@ -67,7 +67,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis {
                 S("ClI", N("Cl"));
                 S("NH4I", N("N", N("H"), N("H"), N("H"), N("H")));
                 d["NH4Cl"] = new Sp { parts = new[] { N("N", N("H"), N("H"), N("H"), N("H")), N("Cl") }, offs = new[] { new Vector3(-0.6f, 0, 0), new Vector3(0.95f, 0, 0) } };
-                d["CuSO45"] = new Sp { parts = new[] { N("Cu", N("O", N("S", N("O"), N("O"), N("O")), N("O", N("H"), N("H")), N("O", N("H"), N("H")), N("O", N("H"), N("H")), N("O", N("H"), N("H"))), N("O", N("H"), N("H"))), N("O", N("H"), N("H")) }, offs = new[] { Vector3.zero, new Vector3(0, -1.9f, 0.6f) } };
+                d["CuSO45"] = new Sp { parts = new[] { N("Cu", N("O", N("S", N("O"), N("O"), N("O"))), N("O", N("H"), N("H")), N("O", N("H"), N("H")), N("O", N("H"), N("H")), N("O", N("H"), N("H")), N("O", N("H"), N("H"))), N("O", N("H"), N("H")) }, offs = new[] { Vector3.zero, new Vector3(0, -1.9f, 0.6f) } };
                 d["NH4CNO"] = new Sp { parts = new[] { N("N", N("H"), N("H"), N("H"), N("H")), N("C", N("N"), N("O")) }, offs = new[] { new Vector3(-0.75f, 0, 0), new Vector3(0.85f, 0, 0) } };
                 d["POLY"] = new Sp { poly = true };
                 _spec = d;
