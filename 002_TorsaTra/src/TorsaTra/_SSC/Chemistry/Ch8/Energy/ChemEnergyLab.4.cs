@@ -448,7 +448,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             // The dome mesh is keyed by both colours, so changing either colour builds and caches
             // a new mesh, while an unchanged pair reuses the old one.
             bf.sharedMesh = Persist<Mesh>("mesh_dome_" + Key(top) + "_" + Key(bot), () => GradientDome(top, bot));
-            if (!showBackdrop) bg.SetActive(false);
+            bg.SetActive(showBackdrop);
             // soft points around the lab that slowly twinkle
             var st = Node("Stars", parent);
             bool fresh2 = _fresh;
@@ -468,7 +468,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             // sizes and twinkle values each rebuild.
             BuildStarMesh();
             sf.sharedMesh = _starMesh;
-            if (!showStars) st.SetActive(false);
+            st.SetActive(showStars);
         }
 
         // Stars live on a shell around the lab and twinkle with a per-star brightness.
