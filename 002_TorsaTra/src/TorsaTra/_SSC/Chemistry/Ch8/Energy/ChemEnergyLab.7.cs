@@ -59,8 +59,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             // Navigation is turned off so that keyboard or gamepad focus cannot jump between
             // switch rows.
             if (n) { btn.targetGraphic = bg; btn.navigation = new Navigation { mode = Navigation.Mode.None }; }
-            // The listener is added on every call, including passes that reuse an existing row, so
-            // calling again on the same row stacks handlers.
+            // Earlier runtime listeners are cleared first, so a reused row holds only this call's
+            // handler.
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
 
             var s = new SwitchRow { track = track, knob = knobR, state = state };

@@ -265,6 +265,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             }
             // The listener is added even when the slider is not fresh, because listeners on
             // persistent calls are not rebuilt from saved data.
+            sl.onValueChanged.RemoveAllListeners();
             sl.onValueChanged.AddListener(onChange);
             return sl;
         }

@@ -234,7 +234,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 				b.navigation = new Navigation { mode = Navigation.Mode.None };
 			}
 			// The listener is added on every call, including calls on an object that already
-			// existed. Repeated builds on the same object stack up handlers.
+			// existed. Earlier handlers are cleared first, so repeated builds keep one.
+			b.onClick.RemoveAllListeners();
 			b.onClick.AddListener(onClick);
 			Get<AtomicCardFX>(rt.gameObject);
 
@@ -363,6 +364,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 				btn.colors = col;
 				btn.navigation = new Navigation { mode = Navigation.Mode.None };
 			}
+			btn.onClick.RemoveAllListeners();
 			btn.onClick.AddListener(onClick);
 			Get<AtomicCardFX>(rt.gameObject);
 			var p = new Pill {
@@ -423,6 +425,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 				btn.navigation = new Navigation { mode = Navigation.Mode.None };
 			}
 			// A null onClick is allowed here, unlike in ModeCard and MakeTabCard.
+			btn.onClick.RemoveAllListeners();
 			if (onClick != null) btn.onClick.AddListener(onClick);
 			Get<AtomicCardFX>(rt.gameObject);
 
@@ -523,6 +526,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 				btn.colors = col;
 				btn.navigation = new Navigation { mode = Navigation.Mode.None };
 			}
+			btn.onClick.RemoveListener(TogglePause);
 			btn.onClick.AddListener(TogglePause);
 			Get<AtomicCardFX>(rt.gameObject);
 			// Every built pause control is tracked, so one toggle updates all of them together.
