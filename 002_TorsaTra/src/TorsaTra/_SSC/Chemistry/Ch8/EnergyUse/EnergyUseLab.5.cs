@@ -318,7 +318,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             }
             Color bt = backgroundTop, bb = backgroundBottom;
             smf.sharedMesh = Persist("mesh_dome_" + Key(bt) + "_" + Key(bb), () => GradientDome(bt, bb));
-            if (!showBackdrop) sky.SetActive(false);
+            sky.SetActive(showBackdrop);
 
             var stars = Node("Stars", parent, true);
             bool starNew = _fresh;
@@ -331,7 +331,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             }
             BuildStarMesh();
             tmf.sharedMesh = _starMesh;
-            if (!showStars) stars.SetActive(false);
+            stars.SetActive(showStars);
         }
         void BuildStarMesh()
         {
