@@ -531,8 +531,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                     for (int x = 0; x < seg; x++)
                     {
                         int i0 = b + yy * (seg + 1) + x;
-                        t.Add(i0); t.Add(i0 + 1); t.Add(i0 + seg + 1);
-                        t.Add(i0 + 1); t.Add(i0 + seg + 2); t.Add(i0 + seg + 1);
+                        t.Add(i0); t.Add(i0 + seg + 1); t.Add(i0 + 1);
+                        t.Add(i0 + 1); t.Add(i0 + seg + 1); t.Add(i0 + seg + 2);
                     }
             }
             // Six 25×25 grids give 3750 vertices; UInt32 leaves room if seg grows past the 65535

@@ -512,8 +512,8 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                     for (int x = 0; x < seg; x++)
                     {
                         int i = start + y * (seg + 1) + x;
-                        tris.Add(i); tris.Add(i + 1); tris.Add(i + seg + 1);
-                        tris.Add(i + 1); tris.Add(i + seg + 2); tris.Add(i + seg + 1);
+                        tris.Add(i); tris.Add(i + seg + 1); tris.Add(i + 1);
+                        tris.Add(i + 1); tris.Add(i + seg + 1); tris.Add(i + seg + 2);
                     }
             }
             // 32-bit indices are needed: 6 faces of 25×25 vertices is 3750, but the mesh also

@@ -280,8 +280,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                     for (int x = 0; x < div; x++)
                     {
                         int p = vi + y * (div + 1) + x;
-                        tris.Add(p); tris.Add(p + 1); tris.Add(p + div + 1);
-                        tris.Add(p + 1); tris.Add(p + div + 2); tris.Add(p + div + 1);
+                        tris.Add(p); tris.Add(p + div + 1); tris.Add(p + 1);
+                        tris.Add(p + 1); tris.Add(p + div + 1); tris.Add(p + div + 2);
                     }
             }
             // UInt32 indices are needed because 6 faces of 25x25 grids hold 3750 vertices, and the

@@ -203,8 +203,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
                     for (int j = 0; j < res; j++)
                     {
                         int k = start + i * (res + 1) + j;
-                        tris.Add(k); tris.Add(k + 1); tris.Add(k + res + 1);
-                        tris.Add(k + 1); tris.Add(k + res + 2); tris.Add(k + res + 1);
+                        tris.Add(k); tris.Add(k + res + 1); tris.Add(k + 1);
+                        tris.Add(k + 1); tris.Add(k + res + 1); tris.Add(k + res + 2);
                     }
                 }
             }

@@ -60,11 +60,11 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                     {
                         int a = start + j * (res + 1) + i;
                         tris.Add(a);
-                        tris.Add(a + 1);
                         tris.Add(a + res + 1);
                         tris.Add(a + 1);
+                        tris.Add(a + 1);
+                        tris.Add(a + res + 1);
                         tris.Add(a + res + 2);
-                        tris.Add(a + res + 1);
                     }
                 }
             }

@@ -98,11 +98,11 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                         // in the next row.
                         var a = i0 + i * (div + 1) + j;
                         tris.Add(a);
-                        tris.Add(a + 1);
                         tris.Add(a + div + 1);
                         tris.Add(a + 1);
+                        tris.Add(a + 1);
+                        tris.Add(a + div + 1);
                         tris.Add(a + div + 2);
-                        tris.Add(a + div + 1);
                     }
                 }
             }
@@ -159,9 +159,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                 var a = (float)i / seg * Mathf.PI * 2f;
                 var pos = new Vector3(rx * Mathf.Cos(a), 0f, rz * Mathf.Sin(a));
                 var t = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
-                // Tangent × up lies in the XZ plane and is perpendicular to the ellipse, so each
+                // Up × tangent lies in the XZ plane and points out of the ellipse, so each
                 // cross-section circle spans up and this in-plane normal.
-                var n0 = Vector3.Cross(t.normalized, Vector3.up);
+                var n0 = Vector3.Cross(Vector3.up, t.normalized);
                 var n = n0.normalized;
                 for (var j = 0; j < sides; j++)
                 {

@@ -79,8 +79,8 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     for (int b = 0; b < seg; b++)
                     {
                         int v0 = i0 + a * (seg + 1) + b;
-                        tri.Add(v0); tri.Add(v0 + 1); tri.Add(v0 + seg + 1);
-                        tri.Add(v0 + 1); tri.Add(v0 + seg + 2); tri.Add(v0 + seg + 1);
+                        tri.Add(v0); tri.Add(v0 + seg + 1); tri.Add(v0 + 1);
+                        tri.Add(v0 + 1); tri.Add(v0 + seg + 1); tri.Add(v0 + seg + 2);
                     }
             }
             var mesh = new Mesh { name = "IsoGlassBox", indexFormat = IndexFormat.UInt32 };
@@ -119,9 +119,9 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 float th = i / (float)seg * Mathf.PI * 2f;
                 var c = new Vector3(rx * Mathf.Cos(th), 0, rz * Mathf.Sin(th));
                 var tdir = new Vector3(-rx * Mathf.Sin(th), 0, rz * Mathf.Cos(th));
-                // Crossing the tangent with world up gives the outward direction in the ring
+                // Crossing world up with the tangent gives the outward direction in the ring
                 // plane. The cross-section circle is built from up and that direction.
-                tdir = Vector3.Cross(tdir.normalized, Vector3.up);
+                tdir = Vector3.Cross(Vector3.up, tdir.normalized);
                 var bin = tdir.normalized;                       // local ring frame: world-up ⊥ tangent
                 for (int s = 0; s < sides; s++)
                 {
