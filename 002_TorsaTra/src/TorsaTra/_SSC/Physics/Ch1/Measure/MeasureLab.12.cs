@@ -467,6 +467,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             }
 
             // The listener is added on every call, not only when the slider is new.
+            s.onValueChanged.RemoveAllListeners();
             s.onValueChanged.AddListener(onChange);
             return s;
         }

@@ -391,6 +391,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             TextMeshProUGUI lbl = Txt(rt, text, 17f, CInk, FontStyles.Bold, TextAlignmentOptions.Center, "Text");
             Button btn = Get<Button>(rt.gameObject);
             if (fresh) { btn.targetGraphic = bg; btn.navigation = new Navigation { mode = Navigation.Mode.None }; }
+            btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(onClick);
             Get<AtomicCardFX>(rt.gameObject);
             Pill p = new Pill { button = btn, fill = bg, stroke = stroke, label = lbl, group = Get<CanvasGroup>(rt.gameObject), style = 3 };

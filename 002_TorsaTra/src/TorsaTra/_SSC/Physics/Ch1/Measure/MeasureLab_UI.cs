@@ -68,8 +68,9 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 // it stuck highlighted.
                 button.navigation = new Navigation { mode = Navigation.Mode.None };
             }
-            // The listener is added on every call, even when the object is reused. Each rebuild on
-            // the same object adds one more listener.
+            // Earlier runtime listeners are cleared first, so a reused object keeps only the
+            // current callback.
+            button.onClick.RemoveAllListeners();
             if (onClick != null) button.onClick.AddListener(onClick);
             Get<AtomicCardFX>(go.gameObject);
 
@@ -164,9 +165,12 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             }
             // The added button is recorded so that UpdatePauseUI can keep every pause button in
             // step, wherever it lives.
+            button.onClick.RemoveListener(TogglePause);
             button.onClick.AddListener(TogglePause);
             Get<AtomicCardFX>(go.gameObject);
-            _pauseBtns.Add(new PauseButton { icon = icon, label = label });
+            bool known = false;
+            foreach (PauseButton b in _pauseBtns) if (b.icon == icon) known = true;
+            if (!known) _pauseBtns.Add(new PauseButton { icon = icon, label = label });
         }
 
         void TogglePause() {
@@ -248,6 +252,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             }
             // Unlike MakePill, there is no null check: a null onClick is passed straight to
             // AddListener.
+            button.onClick.RemoveAllListeners();
             button.onClick.AddListener(onClick);
             SwitchRow r = new SwitchRow { track = track, knob = knobGo, state = state };
             SetSwitch(r, false);
