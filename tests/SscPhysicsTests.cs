@@ -312,6 +312,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CapacitorLabStartsAProblemFromItsOwnValues()
+        {
+            // The row's slider stands at 0, below the first problem's 10..500 V range.
+            var run = Run.Start("--add", "RectTransform@Lab/Rows", "--add", "UnityEngine.UI.VerticalLayoutGroup@Lab/Rows",
+                "--add", "RectTransform@Lab/Rows/row", "--add", "UnityEngine.UI.Slider@Lab/Rows/row", "--add", "TMPro.TMP_InputField@Lab/Rows/row",
+                "--add", Ns + "Chapter10.New.CapacitorLab@Lab");
+            run.Input("frames 2");
+
+            Assert.Contains("[slider 200 of 10..500]", run.Show("row"));
+            Assert.Contains(" 200V ", run.Show("exampleLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void OhmLabShowsTheCurrentWhenPlayEnds()
         {
             var run = Run.Start("--add", Ns + "Chapter11.OhmLab");

@@ -464,6 +464,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
                 row.slider.wholeNumbers = c.choices != null;
                 row.slider.minValue = c.min;
                 row.slider.maxValue = c.max;
+                // A range change can clamp the slider and fire its listener, so the book value is
+                // restored here.
+                _v[i] = c.book;
                 row.slider.SetValueWithoutNotify(SliderValue(c, _v[i]));
                 SetInput(row.input, _v[i]);
             }

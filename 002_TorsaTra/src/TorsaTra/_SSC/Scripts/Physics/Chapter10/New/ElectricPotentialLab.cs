@@ -499,6 +499,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
                 row.slider.wholeNumbers = false;
                 row.slider.minValue = ctrl.min;
                 row.slider.maxValue = ctrl.max;
+                // A range change can clamp the slider and fire its listener, so the book value is
+                // restored here.
+                _v[i] = ctrl.book;
                 row.slider.SetValueWithoutNotify((float)_v[i]);
                 SetInput(row.input, _v[i]);
             }
