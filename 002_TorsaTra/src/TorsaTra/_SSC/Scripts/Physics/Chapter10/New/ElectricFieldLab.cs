@@ -163,6 +163,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
         private float _rise;
         private float _riseVelocity;
         private int _activeMode = -1;
+        private bool _applyingRow;
 
         [Header("Play Durations (seconds)")]
         public float forceDuration = 4.2f;
@@ -1088,6 +1089,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             {
                 slider.onValueChanged.AddListener(raw =>
                 {
+                    // Range changes while a row is being loaded clamp the slider; those events are ignored.
+                    if (_applyingRow) return;
                     // Rows are looked up by the current mode on every event, because one set of
                     // widgets serves every problem type.
                     RowDef def = RowDefs(Mode)[rowIndex];
@@ -1136,9 +1139,11 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             if (label) label.text = MultiLangText.Process(def.label);
             if (slider)
             {
+                _applyingRow = true;
                 slider.minValue = def.min;
                 slider.maxValue = def.max;
                 slider.wholeNumbers = false;
+                _applyingRow = false;
                 slider.SetValueWithoutNotify((float)GetValue(def.index));
             }
             SetInput(input, GetValue(def.index));
