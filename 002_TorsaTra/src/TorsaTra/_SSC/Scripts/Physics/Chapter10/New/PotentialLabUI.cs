@@ -225,7 +225,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
         public void SetRow(int i, string label, float min, float max, float step, float value, Action<float> onChange)
         {
             SetRowVisible(i, true);
-            _rowChanged[i] = onChange;
+            _rowChanged[i] = null;
             _rowStep[i] = step;
 
             if (rowLabels[i]) rowLabels[i].text = MultiLangText.Process(label);
@@ -239,6 +239,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             }
             if (rowInputs[i])
                 rowInputs[i].SetTextWithoutNotify(InputText(value));
+            _rowChanged[i] = onChange;
         }
 
         /// <summary>Hides row <paramref name="i"/> without firing its callback.</summary>
