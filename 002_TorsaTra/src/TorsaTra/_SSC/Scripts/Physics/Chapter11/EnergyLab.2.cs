@@ -47,7 +47,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             // The camera position in stage-local space decides which room shell faces are drawn. A
             // wall between the camera and the room is skipped so it does not block the view.
             Vector3 camSt = _stage.InverseTransformPoint(_cam.transform.position);
-            Boolean frontView = -camSt.z > -3.1f;
+            Boolean frontView = camSt.z > -3.1f;
             Boolean rightView = camSt.x > -5.1f;
 
             if (!sketch)
