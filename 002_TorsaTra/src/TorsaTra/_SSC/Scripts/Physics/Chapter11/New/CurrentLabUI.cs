@@ -719,7 +719,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11.New
             float next = Mathf.Clamp(polar - delta.y * orbitSpeed, minPolar, maxPolar);
             // Rotating about the camera's own right axis changes only the polar angle. The clamp
             // keeps it between minPolar and maxPolar.
-            cam.RotateAround(target, cam.right, next - polar);
+            cam.RotateAround(target, cam.right, polar - next);
             // LookAt removes roll drift left by the two rotations.
             cam.LookAt(target);
         }
