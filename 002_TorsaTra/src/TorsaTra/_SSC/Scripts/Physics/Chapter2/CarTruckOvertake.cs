@@ -358,7 +358,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2 {
                 onValueChange(val);
                 // Setting slider.value here fires the slider listener, so onValueChange runs a
                 // second time with the same value.
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
             });
             input.onEndEdit.AddListener(text =>
             {
