@@ -502,7 +502,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
                 // The flag stops the slider's own listener from firing when its value is set here.
                 // Otherwise the text would be rewritten while the user is still typing.
                 _suppressUI = true;
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
                 _suppressUI = false;
                 onValueChange(val);
             });
