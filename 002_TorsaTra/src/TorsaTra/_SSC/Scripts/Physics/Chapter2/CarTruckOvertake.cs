@@ -80,11 +80,11 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2 {
             SetupSliderRange(truckSliderA,  0f,   20f);
             SetupSliderRange(truckSliderD,  0f,  200f);
 
-            // Changing a value during a run only updates the stored parameter; the animation keeps
-            // going and the UI refresh is deferred until the simulation is idle.
-            SetupBidirectional(carInputV,   carSliderV,   val => { _v = val; if (!_isSimulating) { RefreshUI(); PlaceBothAtStart(); } });
-            SetupBidirectional(truckInputA, truckSliderA, val => { _a = val; if (!_isSimulating) { RefreshUI(); PlaceBothAtStart(); } });
-            SetupBidirectional(truckInputD, truckSliderD, val => { _d = val; if (!_isSimulating) { RefreshUI(); PlaceBothAtStart(); } });
+            // Changing a value during a run resets it, since Update would mix the new value with the
+            // run's old meeting times; while idle the UI is refreshed at once.
+            SetupBidirectional(carInputV,   carSliderV,   val => { _v = val; if (_isSimulating) ResetSimulation(); else { RefreshUI(); PlaceBothAtStart(); } });
+            SetupBidirectional(truckInputA, truckSliderA, val => { _a = val; if (_isSimulating) ResetSimulation(); else { RefreshUI(); PlaceBothAtStart(); } });
+            SetupBidirectional(truckInputD, truckSliderD, val => { _d = val; if (_isSimulating) ResetSimulation(); else { RefreshUI(); PlaceBothAtStart(); } });
 
             // These starting values give a real solution: 21² − 2·2·80 = 121, so t1 = 5 s and t2 =
             // 16 s.

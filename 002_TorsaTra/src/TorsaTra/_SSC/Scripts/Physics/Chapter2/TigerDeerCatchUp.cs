@@ -120,17 +120,20 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
             SetupBidirectional(tigerInputA, tigerSliderA, val =>
             {
                 _a = val;
-                if (!_isSimulating) RefreshIdlePreview();
+                _isSimulating = false;
+                RefreshIdlePreview();
             });
             SetupBidirectional(deerInputV, deerSliderV, val =>
             {
                 _V = val;
-                if (!_isSimulating) RefreshIdlePreview();
+                _isSimulating = false;
+                RefreshIdlePreview();
             });
             SetupBidirectional(deerInputD, deerSliderD, val =>
             {
                 _d = val;
-                if (!_isSimulating) RefreshIdlePreview();
+                _isSimulating = false;
+                RefreshIdlePreview();
             });
 
             ApplyDefaults();

@@ -161,10 +161,10 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
             SetupSliderRange(bus2SliderU, 0f, 100f);
             SetupSliderRange(bus2SliderA, 0f, 20f);
 
-            SetupBidirectional(bus1InputU, bus1SliderU, val => { _u1 = val; if (!_isSimulating) { UpdateResultText(); RefreshIdlePreview(); } });
-            SetupBidirectional(bus1InputA, bus1SliderA, val => { _a1 = val; if (!_isSimulating) { UpdateResultText(); RefreshIdlePreview(); } });
-            SetupBidirectional(bus2InputU, bus2SliderU, val => { _u2 = val; if (!_isSimulating) { UpdateResultText(); RefreshIdlePreview(); } });
-            SetupBidirectional(bus2InputA, bus2SliderA, val => { _a2 = val; if (!_isSimulating) { UpdateResultText(); RefreshIdlePreview(); } });
+            SetupBidirectional(bus1InputU, bus1SliderU, val => { _u1 = val; if (_isSimulating) { _isSimulating = false; PlaceBothAtStart(); } UpdateResultText(); RefreshIdlePreview(); });
+            SetupBidirectional(bus1InputA, bus1SliderA, val => { _a1 = val; if (_isSimulating) { _isSimulating = false; PlaceBothAtStart(); } UpdateResultText(); RefreshIdlePreview(); });
+            SetupBidirectional(bus2InputU, bus2SliderU, val => { _u2 = val; if (_isSimulating) { _isSimulating = false; PlaceBothAtStart(); } UpdateResultText(); RefreshIdlePreview(); });
+            SetupBidirectional(bus2InputA, bus2SliderA, val => { _a2 = val; if (_isSimulating) { _isSimulating = false; PlaceBothAtStart(); } UpdateResultText(); RefreshIdlePreview(); });
 
             ApplyDefaults();
             ResetSimulation();
@@ -589,7 +589,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
                 if (float.TryParse(text, out float val) && !float.IsNaN(val) && !float.IsInfinity(val))
                 {
                     onValueChange(val);
-                    SetInputAndSlider(input, slider, val);
+                    SetInputAndSlider(null, slider, val);
                 }
             });
 
