@@ -686,7 +686,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
                 // The flag is raised while the slider is moved so that the slider's own listener
                 // does not call onValueChange a second time and reformat the text mid-typing.
                 _suppressUI = true;
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
                 _suppressUI = false;
                 onValueChange(val);
             });
