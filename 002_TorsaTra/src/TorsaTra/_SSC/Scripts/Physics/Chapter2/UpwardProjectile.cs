@@ -825,7 +825,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter2
                 // its handler; otherwise the value would be applied twice and the field text
                 // rewritten while the user is still typing.
                 _suppressUI = true;
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
                 _suppressUI = false;
                 onValueChange(val);
             });
