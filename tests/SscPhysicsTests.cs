@@ -154,6 +154,20 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void PotentialEnergyUpwardsPastThePeakShowsTheEnergyOfTheEquations()
+        {
+            var run = Run.Start("--add", Ns + "Chapter4.PotentialEnergyUpwards",
+                "--field", "PotentialEnergyUpwards.inputV=gV/inputV", "--field", "PotentialEnergyUpwards.sliderV=gV/sliderV",
+                "--field", "PotentialEnergyUpwards.inputH=gH/inputH", "--field", "PotentialEnergyUpwards.sliderH=gH/sliderH");
+            run.Input("type inputM 2", "type inputU 40", "type inputT 5", "click simulateButton", "frames 400");
+
+            // Past the peak (4.08 s) the ball is on its way down: h = 200 − 122.5 = 77.5 m, Ep = 1519 J.
+            Assert.Contains("E_p = 1519", run.Show("eq2ResultTxt"));
+            Assert.Contains("E<sub>p</sub> = 1519 J", run.Show("epLabel"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Chapters 10 and 11: static and current electricity ---
 
         private static readonly string[] Rows3 = { "--field", "X.rowInputs=row0/input0,row1/input1,row2/input2",

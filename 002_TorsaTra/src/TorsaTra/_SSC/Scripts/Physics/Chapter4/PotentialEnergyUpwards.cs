@@ -288,11 +288,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter4
             switch (_activeMode)
             {
                 case 0:
-                    float tUpMax = _u / G;
-                    float t0 = Mathf.Min(_t, tUpMax);
-                    // Clamping t0 to the time of the peak stops the formula from following the
-                    // fall. For example u = 40 and t = 5 gives t0 = 40 / 9.8 ≈ 4.08 s, so h is the
-                    // peak height ≈ 81.6 m rather than the falling-side value of 77.5 m.
+                    float t0 = _t;
+                    // t0 is the time as typed, so past the peak the formula follows the fall.
+                    // For example u = 40 and t = 5 gives h = 200 − 122.5 = 77.5 m on the way down.
                     _physicsMeasureH = Mathf.Max(_u * t0 - 0.5f * G * t0 * t0, 0f);
                     _physicsTimeToMeasure = t0;
                     break;
@@ -384,7 +382,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter4
             switch (_activeMode)
             {
                 case 0:
-                    float t = Mathf.Min(_t, _u / G);
+                    float t = _t;
                     return Mathf.Max(_u * t - 0.5f * G * t * t, 0f);
                 case 1: return maxH;
                 case 2: return maxH * 0.5f;
@@ -497,8 +495,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter4
             switch (_activeMode)
             {
                 case 0:
-                    // Here t is used as typed, without the peak-time clamp that RunSimulation
-                    // applies.
+                    // Here t is used as typed, the same as in RunSimulation.
                     float hMode0 = Mathf.Max(_u * _t - 0.5f * G * _t * _t, 0f);
                     float epMode0 = _m * G * hMode0;
                     string resStr6 = Var(ColResult, hMode0);
