@@ -441,8 +441,8 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                     for (int x = 0; x < ringDiv; x++)
                     {
                         int a = baseIx + y * (ringDiv + 1) + x;
-                        t.Add(a); t.Add(a + 1); t.Add(a + ringDiv + 1);
-                        t.Add(a + 1); t.Add(a + ringDiv + 2); t.Add(a + ringDiv + 1);
+                        t.Add(a); t.Add(a + ringDiv + 1); t.Add(a + 1);
+                        t.Add(a + 1); t.Add(a + ringDiv + 1); t.Add(a + ringDiv + 2);
                     }
                 }
             }
@@ -490,7 +490,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                 Vector3 c = new Vector3(rx * Mathf.Cos(a), 0f, rz * Mathf.Sin(a));
                 Vector3 t = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
                 Vector3 nrm;
-                // The tangent crossed with up gives the outward direction in the XZ plane, which
+                // Up crossed with the tangent gives the outward direction in the XZ plane, which
                 // is used for the tube cross-section.
                 t = Vector3.Cross(Vector3.up, t.normalized);
                 nrm = t.normalized;

@@ -470,8 +470,8 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
                     for (int i = 0; i < segs; i++)
                     {
                         int a = baseIdx + j * (segs + 1) + i;
-                        t.Add(a); t.Add(a + 1); t.Add(a + segs + 1);
-                        t.Add(a + 1); t.Add(a + segs + 2); t.Add(a + segs + 1);
+                        t.Add(a); t.Add(a + segs + 1); t.Add(a + 1);
+                        t.Add(a + 1); t.Add(a + segs + 1); t.Add(a + segs + 2);
                     }
             }
             // Six faces of 25×25 vertices come to 3750, fewer than 65535; the 32-bit index format

@@ -313,8 +313,8 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
                     for (int j = 0; j < seg; j++)
                     {
                         int a = b0 + i * (seg + 1) + j;
-                        t.Add(a); t.Add(a + 1); t.Add(a + seg + 1);
-                        t.Add(a + 1); t.Add(a + seg + 2); t.Add(a + seg + 1);
+                        t.Add(a); t.Add(a + seg + 1); t.Add(a + 1);
+                        t.Add(a + 1); t.Add(a + seg + 1); t.Add(a + seg + 2);
                     }
             }
             // 32-bit indices are set because six 25 by 25 grids come to 3750 vertices, and the

@@ -520,8 +520,8 @@ namespace TorsaTra._SSC.Chemistry.Ch12.Life
                     for (int j = 0; j < seg; j++)
                     {
                         int a = b0 + i * (seg + 1) + j;
-                        t.Add(a); t.Add(a + 1); t.Add(a + seg + 1);
-                        t.Add(a + 1); t.Add(a + seg + 2); t.Add(a + seg + 1);
+                        t.Add(a); t.Add(a + seg + 1); t.Add(a + 1);
+                        t.Add(a + 1); t.Add(a + seg + 1); t.Add(a + seg + 2);
                     }
             }
             var m = new Mesh { name = "IsoGlassBox", indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };

@@ -428,8 +428,8 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                     for (int x = 0; x < seg; x++)
                     {
                         int i = start + y * (seg + 1) + x;
-                        tris.Add(i); tris.Add(i + 1); tris.Add(i + seg + 1);
-                        tris.Add(i + 1); tris.Add(i + seg + 2); tris.Add(i + seg + 1);
+                        tris.Add(i); tris.Add(i + seg + 1); tris.Add(i + 1);
+                        tris.Add(i + 1); tris.Add(i + seg + 1); tris.Add(i + seg + 2);
                     }
             }
             // 32-bit indices are used here.

@@ -484,8 +484,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                     for (int ay = 0; ay < seg; ay++)
                     {
                         int i = baseIdx + ax * (seg + 1) + ay;
-                        tris.Add(i); tris.Add(i + 1); tris.Add(i + seg + 1);
-                        tris.Add(i + 1); tris.Add(i + seg + 2); tris.Add(i + seg + 1);
+                        tris.Add(i); tris.Add(i + seg + 1); tris.Add(i + 1);
+                        tris.Add(i + 1); tris.Add(i + seg + 1); tris.Add(i + seg + 2);
                     }
             }
             var m = new Mesh
@@ -548,7 +548,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
                 // the loop's XZ tangent
                 var o = new Vector3(rx * Mathf.Cos(t), 0f, rz * Mathf.Sin(t));
                 var tng = new Vector3(-rx * Mathf.Sin(t), 0f, rz * Mathf.Cos(t));
-                // The loop tangent crossed with up gives the outward side vector. Rings are built
+                // Up crossed with the loop tangent gives the outward side vector. Rings are built
                 // from up and side, so the tube cross-section stays circular even on an ellipse.
                 tng = Vector3.Cross(Vector3.up, tng.normalized);
                 var s = tng.normalized;

@@ -325,8 +325,8 @@ public partial class IsotopeLab : MonoBehaviour
                     for (int i = 0; i < res; i++)
                     {
                         int a = start + j * (res + 1) + i;
-                        tris.Add(a); tris.Add(a + 1); tris.Add(a + res + 1);
-                        tris.Add(a + 1); tris.Add(a + res + 2); tris.Add(a + res + 1);
+                        tris.Add(a); tris.Add(a + res + 1); tris.Add(a + 1);
+                        tris.Add(a + 1); tris.Add(a + res + 1); tris.Add(a + res + 2);
                     }
             }
             // UInt32 indices allow more than 65535 vertices when the subdivision count is large.

@@ -79,8 +79,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
                     for (int i = 0; i < res; i++)
                     {
                         int a = start + j * (res + 1) + i;
-                        tris.Add(a); tris.Add(a + 1); tris.Add(a + res + 1);
-                        tris.Add(a + 1); tris.Add(a + res + 2); tris.Add(a + res + 1);
+                        tris.Add(a); tris.Add(a + res + 1); tris.Add(a + 1);
+                        tris.Add(a + 1); tris.Add(a + res + 1); tris.Add(a + res + 2);
                     }
             }
             // 32-bit indices are needed because six faces of 25×25 vertices make 3750 vertices.

@@ -368,8 +368,8 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 for (int j = 0; j < seg; j++) for (int i = 0; i < seg; i++)
                     {
                         int r0 = baseIdx + j * (seg + 1) + i;
-                        tris.Add(r0); tris.Add(r0 + 1); tris.Add(r0 + seg + 1);
-                        tris.Add(r0 + 1); tris.Add(r0 + seg + 2); tris.Add(r0 + seg + 1);
+                        tris.Add(r0); tris.Add(r0 + seg + 1); tris.Add(r0 + 1);
+                        tris.Add(r0 + 1); tris.Add(r0 + seg + 1); tris.Add(r0 + seg + 2);
                     }
             }
             var mesh = new Mesh { name = "IsoGlassBox", indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };

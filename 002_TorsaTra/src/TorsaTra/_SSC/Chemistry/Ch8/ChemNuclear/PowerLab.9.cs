@@ -79,8 +79,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                         // Vertices are laid out per face as (seg+1)×(seg+1) rows, so i+seg+1 is
                         // the same column in the next row. Each cell gives two triangles.
                         var i = start + u * (seg + 1) + v;
-                        triangles.Add(i); triangles.Add(i + 1); triangles.Add(i + seg + 1);
-                        triangles.Add(i + 1); triangles.Add(i + seg + 2); triangles.Add(i + seg + 1);
+                        triangles.Add(i); triangles.Add(i + seg + 1); triangles.Add(i + 1);
+                        triangles.Add(i + 1); triangles.Add(i + seg + 1); triangles.Add(i + seg + 2);
                     }
                 }
             }

@@ -430,8 +430,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                     for (int j = 0; j < seg; j++)
                     {
                         int idx = baseIdx + i * (seg + 1) + j;
-                        tris.Add(idx); tris.Add(idx + 1); tris.Add(idx + seg + 1);
-                        tris.Add(idx + 1); tris.Add(idx + seg + 2); tris.Add(idx + seg + 1);
+                        tris.Add(idx); tris.Add(idx + seg + 1); tris.Add(idx + 1);
+                        tris.Add(idx + 1); tris.Add(idx + seg + 1); tris.Add(idx + seg + 2);
                     }
             }
             // Six faces of 25×25 vertices give 3750 vertices. UInt32 indices leave room beyond the
@@ -478,7 +478,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 float a = i / (float)seg * Mathf.PI * 2f;
                 Vector3 center = new Vector3(rx * Mathf.Cos(a), 0, rz * Mathf.Sin(a));
                 Vector3 dir = new Vector3(-rx * Mathf.Sin(a), 0, rz * Mathf.Cos(a));
-                Vector3 side = Vector3.Cross(dir.normalized, Vector3.up);
+                Vector3 side = Vector3.Cross(Vector3.up, dir.normalized);
                 Vector3 y = side.normalized;
                 for (int j = 0; j < sides; j++)
                 {

@@ -325,8 +325,8 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                     for (int x = 0; x < segs; x++)
                     {
                         int i = b + y * (segs + 1) + x;
-                        tris.Add(i); tris.Add(i + 1); tris.Add(i + segs + 1);
-                        tris.Add(i + 1); tris.Add(i + segs + 2); tris.Add(i + segs + 1);
+                        tris.Add(i); tris.Add(i + segs + 1); tris.Add(i + 1);
+                        tris.Add(i + 1); tris.Add(i + segs + 1); tris.Add(i + segs + 2);
                     }
             }
             var m = new Mesh { name = "IsoGlassBox", indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
@@ -370,7 +370,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 Vector3 tang = new Vector3(-rx * Mathf.Sin(a), 0, rz * Mathf.Cos(a));
                 // This normal is the in-plane direction pointing out from the ellipse, which the
                 // tube's cross-section circle is built around.
-                Vector3 nrm = Vector3.Cross(tang.normalized, Vector3.up).normalized;
+                Vector3 nrm = Vector3.Cross(Vector3.up, tang.normalized).normalized;
                 for (int s = 0; s < sides; s++)
                 {
                     float b = s / (float)sides * Mathf.PI * 2f;
