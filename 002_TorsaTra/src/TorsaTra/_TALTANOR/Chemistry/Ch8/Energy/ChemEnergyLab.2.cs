@@ -59,7 +59,7 @@ public partial class ChemEnergyLab
                  // The offset is zero only when r is 0, and then the face axis serves as the
                  // normal.
                  Vector3 nn=ou-cl; var dir=nn.sqrMagnitude>1e-8f? nn.normalized: a; v.Add(cl+dir*r); n.Add(dir);}
-             for(int i=0;i<seg;i++)for(int j=0;j<seg;j++){int q=bo+i*(seg+1)+j;t.Add(q);t.Add(q+1);t.Add(q+seg+1);t.Add(q+1);t.Add(q+seg+2);t.Add(q+seg+1);}}
+             for(int i=0;i<seg;i++)for(int j=0;j<seg;j++){int q=bo+i*(seg+1)+j;t.Add(q);t.Add(q+seg+1);t.Add(q+1);t.Add(q+1);t.Add(q+seg+1);t.Add(q+seg+2);}}
           var m=new Mesh{name="IsoGlassBox",indexFormat=UnityEngine.Rendering.IndexFormat.UInt32};m.SetVertices(v);m.SetNormals(n);m.SetTriangles(t,0);m.RecalculateBounds();return m; }
 
         /// <summary>Texture radial trắng, độ trong suốt mờ dần từ tâm ra rìa (glow).</summary>
@@ -89,7 +89,7 @@ public partial class ChemEnergyLab
             for(int i=0;i<seg;i++)
                 for(int j=0;j<sides;j++)
                 {int a=i*sides+j,b=i*sides+(j+1)%sides,c=a+sides,d=b+sides;
-                    tris.Add(a);tris.Add(c);tris.Add(b);tris.Add(b);tris.Add(c);tris.Add(d);}
+                    tris.Add(a);tris.Add(b);tris.Add(c);tris.Add(b);tris.Add(d);tris.Add(c);}
             var m=new Mesh{name="IsoRing",vertices=verts,normals=nrm};m.SetTriangles(tris,0);m.RecalculateBounds();return m;
         }
     }
