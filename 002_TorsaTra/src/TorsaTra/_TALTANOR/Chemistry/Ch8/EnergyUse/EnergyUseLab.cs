@@ -85,8 +85,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
                         // Rows hold grid + 1 vertices, so i0 + grid + 1 is the vertex directly
                         // above i0.
                         int i0 = baseIdx + yi * (grid + 1) + xi;
-                        tris.Add(i0); tris.Add(i0 + 1); tris.Add(i0 + grid + 1);
-                        tris.Add(i0 + 1); tris.Add(i0 + grid + 2); tris.Add(i0 + grid + 1);
+                        tris.Add(i0); tris.Add(i0 + grid + 1); tris.Add(i0 + 1);
+                        tris.Add(i0 + 1); tris.Add(i0 + grid + 1); tris.Add(i0 + grid + 2);
                     }
                 }
             }
@@ -132,9 +132,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
                 float a = i / (float)seg * Mathf.PI * 2f;
                 var c = new Vector3(rx * Mathf.Cos(a), 0f, rz * Mathf.Sin(a));
                 var tangent = new Vector3(-rx * Mathf.Sin(a), 0f, rz * Mathf.Cos(a));
-                // Crossing the tangent with up gives the outward horizontal direction in the XZ
+                // Crossing up with the tangent gives the outward horizontal direction in the XZ
                 // plane, which with up spans the tube cross-section.
-                tangent = Vector3.Cross(tangent.normalized, Vector3.up);
+                tangent = Vector3.Cross(Vector3.up, tangent.normalized);
                 var n = tangent.normalized;
                 for (int j = 0; j < sides; j++) {
                     float p = j / (float)sides * Mathf.PI * 2f;
