@@ -147,8 +147,8 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                     for (int i = 0; i < n; i++)
                     {
                         int a = baseIndex + j * (n + 1) + i;
-                        tris.Add(a); tris.Add(a + 1); tris.Add(a + n + 1);
-                        tris.Add(a + 1); tris.Add(a + n + 2); tris.Add(a + n + 1);
+                        tris.Add(a); tris.Add(a + n + 1); tris.Add(a + 1);
+                        tris.Add(a + 1); tris.Add(a + n + 1); tris.Add(a + n + 2);
                     }
             }
             // Six faces of 25 by 25 vertices give 3750 vertices. 32-bit indices leave room if n is
@@ -200,7 +200,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 Vector3 tangent = new Vector3(-rx * Mathf.Sin(ang), 0f, rz * Mathf.Cos(ang));
                 // This direction lies in the XZ plane at right angles to the ellipse tangent, so
                 // the tube cross-section stays upright on a stretched ring.
-                Vector3 outward = Vector3.Cross(tangent.normalized, Vector3.up).normalized;
+                Vector3 outward = Vector3.Cross(Vector3.up, tangent.normalized).normalized;
                 for (int k = 0; k < sides; k++)
                 {
                     float around = (float)k / sides * Mathf.PI * 2f;
