@@ -211,10 +211,10 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 
         private static int AxisExponent(double max)
         {
-            // Maxima from 0.01 up to just under 1000 print plain tick values; outside that range
+            // Maxima from 0.05 up to just under 1000 print plain tick values; outside that range
             // the title carries a power-of-ten factor and ticks are divided by it, e.g. max 5000
             // gives exponent 3 and ticks 1, 2, 3, 4, 5.
-            if (max >= 0.01 && max < 1000) return 0;
+            if (max >= 0.05 && max < 1000) return 0;
             return (int)Math.Floor(Math.Log10(max));
         }
 
