@@ -515,9 +515,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 {
                     int nextSide = (k + 1) % sides;
                     int a = s * sides + k;
-                    int b = nextSegment * sides + k;
+                    int b = s * sides + nextSide;
                     int c = nextSegment * sides + nextSide;
-                    int d = s * sides + nextSide;
+                    int d = nextSegment * sides + k;
                     tris.Add(a);
                     tris.Add(b);
                     tris.Add(c);
