@@ -1797,8 +1797,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 {
                     int j2 = (j + 1) % sides;
                     int a = i * sides + j, b = i2 * sides + j, c = i2 * sides + j2, d = i * sides + j2;
-                    tris.Add(a); tris.Add(b); tris.Add(c);
-                    tris.Add(a); tris.Add(c); tris.Add(d);
+                    tris.Add(a); tris.Add(c); tris.Add(b);
+                    tris.Add(a); tris.Add(d); tris.Add(c);
                 }
             }
             Mesh m = new Mesh { name = "OhmRing" };

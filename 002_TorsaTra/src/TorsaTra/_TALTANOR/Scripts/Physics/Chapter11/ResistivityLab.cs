@@ -548,8 +548,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                     int b = sNext * sides + k;
                     int c = sNext * sides + kNext;
                     int d = s * sides + kNext;
-                    tris.Add(a); tris.Add(b); tris.Add(c);
-                    tris.Add(a); tris.Add(c); tris.Add(d);
+                    tris.Add(a); tris.Add(c); tris.Add(b);
+                    tris.Add(a); tris.Add(d); tris.Add(c);
                 }
             }
             var mesh = new Mesh { name = "LabRing" };

@@ -482,8 +482,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11 {
                     var b = ni * sides + j;
                     var c = ni * sides + nj;
                     var d = i * sides + nj;
-                    tris.Add(a); tris.Add(b); tris.Add(c);
-                    tris.Add(a); tris.Add(c); tris.Add(d);
+                    tris.Add(a); tris.Add(c); tris.Add(b);
+                    tris.Add(a); tris.Add(d); tris.Add(c);
                 }
             }
 
