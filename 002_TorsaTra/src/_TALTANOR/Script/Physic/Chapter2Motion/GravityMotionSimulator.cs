@@ -283,7 +283,7 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
                 if (!float.TryParse(text, out float val)) return;
 
                 onValueChange(val); 
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
             });
             input.onEndEdit.AddListener(text =>
             {

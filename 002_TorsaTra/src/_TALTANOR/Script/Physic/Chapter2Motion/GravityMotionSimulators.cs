@@ -736,7 +736,7 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
                 // Suppressed so moving the slider doesn't call back and reformat the text while
                 // the user is typing.
                 _suppressUI = true;
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
                 _suppressUI = false;
 
                 onValueChange(val);

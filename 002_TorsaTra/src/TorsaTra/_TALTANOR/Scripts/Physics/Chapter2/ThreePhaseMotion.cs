@@ -83,6 +83,12 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
         private readonly List<SegmentResult> _graphSegments = new(3);
 
         // ============================================================
+        private void Awake()
+        {
+            if (vehicleTransform != null)
+                _startZ = vehicleTransform.position.z;
+        }
+
         private void OnEnable() => ResetSimulation();
 
         private void Start()
@@ -164,7 +170,7 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
                 // Setting slider.value here fires the slider listener too, so onValueChange runs
                 // twice for one edit. The focus check above stops the slider from rewriting the
                 // field being typed in.
-                SetInputAndSlider(input, slider, val);
+                SetInputAndSlider(null, slider, val);
             });
 
             input.onEndEdit.AddListener(text =>
