@@ -133,15 +133,17 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
             SetupBidirectional(busInputV, busSliderV, val =>
             {
                 _V = val;
+                if (_isSimulating) { _catchTime = 2f * _V / _a; _catchDist = _V * _catchTime; BuildGraph(); }
                 UpdatePanelTexts();
-                if (!_isSimulating) UpdateResultText();
+                UpdateResultText();
             });
 
             SetupBidirectional(trainInputA, trainSliderA, val =>
             {
                 _a = val;
+                if (_isSimulating) { _catchTime = 2f * _V / _a; _catchDist = _V * _catchTime; BuildGraph(); }
                 UpdatePanelTexts();
-                if (!_isSimulating) UpdateResultText();
+                UpdateResultText();
             });
 
             ApplyDefaults();
@@ -551,10 +553,11 @@ namespace TorsaTra._TALTANOR.Scripts.Physics.Chapter2
                 if (!IsFinite(val)) return;
 
                 onValueChange(val);
-                // Reformats the field to two decimals on every parsed keystroke; the guard in
-                // SetupBidirectional's slider listener and _suppressUI are not set here, so the
-                // slider's own listener will run once more with the same value.
-                SetInputAndSlider(input, slider, val);
+                // The slider follows the typed value without rewriting the text or firing its own
+                // listener; normalising the text waits for onEndEdit.
+                if (val > slider.maxValue) slider.maxValue = val;
+                if (val < slider.minValue) slider.minValue = val;
+                slider.SetValueWithoutNotify(val);
             });
 
             // On leaving the field the text is normalised to two decimals; unparsable text is left
