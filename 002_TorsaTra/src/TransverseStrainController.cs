@@ -16,9 +16,9 @@ public class TransverseStrainController : StrainController
 
     protected override void  OnDrag(Vector3 mousePosition)
     {
-        // The scale is 1-0.5/drop, clamped to between 0 and 1; a drop of 1 gives 0.5, and a drop
-        // of 0.5 or less gives 0.
-        float X = Mathf.Clamp(1f - (0.5f / (initMousePosition.y - mousePosition.y)), 0f, 1f);
+        // The scale is 0.5/drop, clamped to between 0 and 1; a drop of 1 gives 0.5, and any drop
+        // of 0.5 or less gives 1.
+        float X = Mathf.Clamp(0.5f / Mathf.Max(initMousePosition.y - mousePosition.y, 0.5f), 0f, 1f);
 
         opaqueGO.transform.localScale = new Vector3(X, opaqueGO.transform.localScale.y, opaqueGO.transform.localScale.z);
 
