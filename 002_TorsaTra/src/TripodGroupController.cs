@@ -29,8 +29,8 @@ public class TripodGroupController : MonoBehaviour
 
         foreach (Collider col in forkColliders)
         {
-            // Each non-fork collider checked before a fork is found stops the audio and resets the
-            // group's position.
+            // When no fork is among the colliders, the audio is stopped and the group's position
+            // is reset.
             if (col.tag == "Fork")
             {
                 fork = col.gameObject;
@@ -58,10 +58,10 @@ public class TripodGroupController : MonoBehaviour
                         }
                         break;
                     }
-                    else
+                    else if (!System.Array.Exists(tripodColliders, c => c.tag == "Tripod"))
                     {
-                        // Every non-tripod collider met before a tripod is found stops the sound
-                        // and resets the group's position.
+                        // When no tripod is among the colliders, the sound stops and the group's
+                        // position is reset.
                         audioSource.Stop();
                         audioSource.clip = null;
                         tripodGroup.localPosition = originalPosition;
@@ -70,7 +70,7 @@ public class TripodGroupController : MonoBehaviour
 
                 break;
             }
-            else
+            else if (!System.Array.Exists(forkColliders, c => c.tag == "Fork"))
             {
                 audioSource.Stop();
                 audioSource.clip = null;
