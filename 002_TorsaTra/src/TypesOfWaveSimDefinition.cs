@@ -43,6 +43,13 @@ public class TypesOfWaveSimDefinition : MonoBehaviour
         definitionObjectList.Clear();
     }
 
+    private void OnDestroy()
+    {
+        TransverseWaveEdge.OnFirstPointReachedTop -= TransverseWaveEdge_OnFirstPointReachedTop;
+        TransverseWaveEdge.OnFirstPointReachedBottom -= TransverseWaveEdge_OnFirstPointReachedBottom;
+        TransverseWaveEdge.OnFirstPointReachedElse -= TransverseWaveEdge_OnFirstPointReachedElse;
+    }
+
     private void TransverseWaveEdge_OnFirstPointReachedElse(object sender, TransverseWaveEdge.OnFirstPointReachedTopEventArgs e)
     {
         if (this.gameObject.activeInHierarchy)

@@ -36,6 +36,12 @@ public class WaveFrontSimDefiinition : MonoBehaviour
         definitionObjectList.Clear();
     }
 
+    private void OnDestroy()
+    {
+        TransverseWaveEdge.OnFirstPointReachedTop -= TransverseWaveEdge_OnFirstPointReachedTop;
+        TransverseWaveEdge.OnFirstPointReachedBottom -= TransverseWaveEdge_OnFirstPointReachedBottom;
+    }
+
     private void TransverseWaveEdge_OnFirstPointReachedBottom(object sender, TransverseWaveEdge.OnFirstPointReachedTopEventArgs e)
     {
         if(this.gameObject.activeInHierarchy)
