@@ -555,7 +555,7 @@ public class UIController1 : MonoBehaviour
             thicknessInput.text = lensModel.d.ToString("F4");
         
         if (r1Slider != null)
-            r1Slider.value = lensModel.R1;
+            r1Slider.SetValueWithoutNotify(lensModel.R1);
         if (r1Input != null)
             r1Input.text = lensModel.R1.ToString("F3");
         
@@ -606,7 +606,7 @@ public class UIController1 : MonoBehaviour
             
             // Update focal length controls to show computed value
             if (focalLengthSlider != null)
-                focalLengthSlider.value = f;
+                focalLengthSlider.SetValueWithoutNotify(f);
             if (focalLengthInput != null)
                 focalLengthInput.text = f.ToString("F4");
             
