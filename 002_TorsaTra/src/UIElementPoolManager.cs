@@ -66,7 +66,7 @@ public class UIElementPoolManager : MonoBehaviour
     public void InitializeCalculationResultFields()
     {
         // Runs once only; OnDestroy clears the flag.
-        if (calcResultInitialized) return;
+        if (calcResultInitialized || formulaSelector == null) return;
         for (int i = 0; i < calcResultFieldsCount; i++)
         {
             var field = Object.Instantiate(
