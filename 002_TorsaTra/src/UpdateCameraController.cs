@@ -32,7 +32,7 @@ public class UpdateCameraController : MonoBehaviour
         if (Input.touchCount > 0)
         {
             inputDeflection =  Input.GetTouch(0).deltaPosition;
-        } else if (Input.GetMouseButtonDown(0))
+        } else if (Input.GetMouseButton(0))
         {
             inputDeflection = new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"));
         }
