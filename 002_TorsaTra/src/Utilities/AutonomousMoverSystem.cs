@@ -25,6 +25,7 @@ namespace Utilities
         private NativeArray<MoverData> _data;
         private TransformAccessArray _transforms;
         private bool _dirty;
+        private AutonomousMover[] _dataMovers = System.Array.Empty<AutonomousMover>();
 
         /// <summary>
         /// Clears the static instance when play starts so a run without a domain reload does not
@@ -147,11 +148,11 @@ namespace Utilities
             var savedTimeProgress = new System.Collections.Generic.Dictionary<AutonomousMover, float>(_movers.Count);
             if (_data.IsCreated)
             {
-                // Bounded by both lengths because _movers has already changed since _data was
-                // built.
-                int limit = math.min(_movers.Count, _data.Length);
+                // Read through the mover order _data was built with, because _movers has already
+                // changed since then.
+                int limit = math.min(_dataMovers.Length, _data.Length);
                 for (int i = 0; i < limit; i++)
-                    savedTimeProgress[_movers[i]] = _data[i].timeProgress;
+                    savedTimeProgress[_dataMovers[i]] = _data[i].timeProgress;
                 _data.Dispose();
             }
             if (_transforms.isCreated) _transforms.Dispose();
@@ -168,6 +169,7 @@ namespace Utilities
 
             var transformArray = new Transform[count];
             _data = new NativeArray<MoverData>(count, Allocator.Persistent);
+            _dataMovers = _movers.ToArray();
 
             for (int i = 0; i < count; i++)
             {
