@@ -1889,6 +1889,18 @@ namespace Tests
             Assert.Equal(new Vector3(0, 1, -3), camera.position);
         }
 
+        // With the default damping the camera, set above and behind its target, tilts down to look at it.
+        [Fact]
+        public void TheDampedCameraLooksDownAtItsTarget()
+        {
+            var run = Run.Start("--add", "Camera", "--field", "Camera.position=(0,1,-3)",
+                "--add", "Utilities.CameraFollowTarget", "--field", "Utilities.CameraFollowTarget.referenceCamera=Camera");
+            var camera = GameObject.Find("Camera").transform;
+            run.Input("frames 120");
+            // From (0, 5, -10) the target at the origin lies atan(5 / 10) = 26.57 degrees below the horizon.
+            Assert.Equal(26.57f, camera.eulerAngles.x, 1);
+        }
+
         // A continuous pulse scales the object with time; a one-off effect (boom) plays and sets it back.
         [Fact]
         public void TheObjectAnimatorPulsesAndPlaysItsEffects()

@@ -185,25 +185,21 @@ namespace Utilities
             float deltaTime
         )
         {
-            // Only yaw is smoothed; pitch and roll stay at the camera's current values, and the
-            // result is then halved toward the current rotation.
-            float currentAngle = current.eulerAngles.y;
-            float targetAngle = target.eulerAngles.y;
+            // The remaining angle between current and target is smoothed toward zero, and the
+            // rotation is turned toward the target by the angle covered this step.
+            float currentAngle = Quaternion.Angle(current, target);
 
             float newAngle =
-                Mathf.SmoothDampAngle(
+                Mathf.SmoothDamp(
                     currentAngle,
-                    targetAngle,
+                    0f,
                     ref velocity,
                     smoothTime,
                     maxSpeed,
                     deltaTime
                 );
 
-            Vector3 euler = current.eulerAngles;
-            Quaternion newRotation = Quaternion.Euler(euler.x, newAngle, euler.z);
-
-            return Quaternion.Slerp(current, newRotation, 0.5f);
+            return Quaternion.RotateTowards(current, target, Mathf.Max(0f, currentAngle - newAngle));
         }
 
         void OnDrawGizmosSelected()
