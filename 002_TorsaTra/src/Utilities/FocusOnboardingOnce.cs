@@ -115,8 +115,9 @@ namespace Utilities
             if (!rootCanvas) rootCanvas = GetComponentInChildren<Canvas>(true);
 
             // The panel starts hidden and is only activated by Show, so it never flashes for a
-            // frame before the seen check runs.
-            panelRoot.SetActive(false);
+            // frame before the seen check runs. When this component lives on the panel itself it
+            // stays active, so OnEnable can run the delayed check.
+            if (!transform.IsChildOf(panelRoot.transform)) panelRoot.SetActive(false);
             
             // 사용하는 Canvas가 count=0인 경우 다른 Canvas에 덮일수 있어서 이곳에 Canvas를 겹치게 해준다.
             if (rootCanvas && overrideSorting)
