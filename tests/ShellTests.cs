@@ -1972,6 +1972,20 @@ namespace Tests
             Assert.False(hint.activeSelf);
         }
 
+        // With auto-disable on, the hint goes only after its set number of swings back through the centre.
+        [Fact]
+        public void TheGestureHintDisablesAfterItsSwings()
+        {
+            var run = Run.Start("--add", "SpriteRenderer", "--add", "Utilities.GestureOnboadingController@SpriteRenderer",
+                "--field", "GestureOnboadingController.onboardingGestureSprites=swipe", "--field", "GestureOnboadingController.enableAutoDisable=true");
+            var hint = GameObject.Find("SpriteRenderer");
+            // sin t is back at the centre at t = π, 2π and 3π: the third return is at about 9.4 s.
+            run.Input("frames 480");
+            Assert.True(hint.activeSelf);
+            run.Input("frames 120");
+            Assert.False(hint.activeSelf);
+        }
+
         // The focus onboarding opens once a scene: a tap on the shade closes it and marks it seen, so it stays closed next time.
         [Fact]
         public void TheFocusOnboardingShowsOnceAndATapClosesIt()

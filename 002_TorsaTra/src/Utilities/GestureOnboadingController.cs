@@ -95,8 +95,8 @@ namespace Utilities
             xTime += Time.deltaTime;
             float value = GetValue(xTime, xSpeed, xDistance);
             SetPosition(startPosition + Vector3.right * value);
-            // A cycle is counted on every frame the value is within 0.02 of centre, so one slow
-            // pass through the centre can count several times.
+            // A cycle is counted each time the value comes back within 0.02 of centre after
+            // having left it.
             CheckCycleCompletion(value);
         }
 
@@ -118,7 +118,7 @@ namespace Utilities
                 SetPosition(startPosition);
 
                 // After the pause the axis flips and only the new axis's time resets, so it starts
-                // from the centre (sin 0, or -distance for PingPong).
+                // from the centre (sin 0, or the PingPong midpoint).
                 if (pauseTimer >= centerPauseTime)
                 {
                     pauseTimer = 0f;
@@ -128,8 +128,8 @@ namespace Utilities
                     horizontalPhase = !horizontalPhase;
 
                     // 새 축 진입 시 시간 초기화 (중앙에서 시작하도록)
-                    if (horizontalPhase) xTime = 0f;
-                    else yTime = 0f;
+                    if (horizontalPhase) xTime = CenterTime(xSpeed, xDistance);
+                    else yTime = CenterTime(ySpeed, yDistance);
                 }
 
                 return;
@@ -178,6 +178,13 @@ namespace Utilities
                 return Mathf.PingPong(time * speed, distance * 2f) - distance;
         }
 
+        float CenterTime(float speed, float distance)
+        {
+            if (motionType == MotionType.PingPong && speed != 0f)
+                return distance / speed;
+            return 0f;
+        }
+
         bool IsAtCenter(float value)
         {
             // At high speed a frame can skip across this 0.02 band, so the centre may be missed
@@ -194,8 +201,13 @@ namespace Utilities
 
         void CheckCycleCompletion(float value)
         {
-            if (IsAtCenter(value))
+            if (!IsAtCenter(value))
             {
+                leftCenter = true;
+            }
+            else if (leftCenter)
+            {
+                leftCenter = false;
                 completedCycles++;
                 CheckAutoDisable();
             }
@@ -219,18 +231,19 @@ namespace Utilities
 
         void OnMouseDown()
         {
+            if (!disableOnClick) return;
             DisableSelf();
         }
 
         public void OnPointerClick(PointerEventData eventData)
         {
+            if (!disableOnClick) return;
             DisableSelf();
         }
 
         void DisableSelf()
         {
-            // Clicks also go through DisableSelf, so with enableAutoDisable on, clicking hides the
-            // sprite even when disableOnClick is off.
+            // Clicks reach DisableSelf only when disableOnClick is on.
             if (!disableOnClick && !enableAutoDisable) return;
             gameObject.SetActive(false);
         }
