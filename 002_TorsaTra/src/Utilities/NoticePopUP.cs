@@ -30,6 +30,7 @@ namespace Utilities
         [Tooltip("For Bangla Use ANSII V2 Text")][TextArea][SerializeField] private string titleField;
         [Tooltip("For Bangla Use ANSII V2 Text")][TextArea][SerializeField] private string infoField;
         [Tooltip("For Bangla Use ANSII V2 Text")][TextArea][SerializeField] private string infoField2;
+        private string titleOverride, infoOverride, info2Override;
         [Tooltip("For Bangla Use ANSII V2 Text")][SerializeField] private string leftButtonText;
         [Tooltip("For Bangla Use ANSII V2 Text")][SerializeField] private string middleButtonText;
         [Tooltip("For Bangla Use ANSII V2 Text")][SerializeField] private string rightButtonText;
@@ -86,17 +87,17 @@ namespace Utilities
         {
             if (title != null)
             {
-                title.text = titleField;
+                title.text = titleOverride ?? titleField;
             }
 
             if (info != null)
             {
-                info.text = infoField;
+                info.text = infoOverride ?? infoField;
             }
           
             if (info2 != null)
             {
-                info2.text = infoField2;
+                info2.text = info2Override ?? infoField2;
             }
 
             if (leftButton != null)
@@ -159,6 +160,10 @@ namespace Utilities
             showRightButton = rightButtonText != null;
             if (rightButtonText != null) this.rightButtonText = rightButtonText;
 
+            titleOverride = title;
+            infoOverride = info;
+            info2Override = info2;
+
             // Apply settings from fields (now updated by API) to UI
             ApplySettings();
 
@@ -174,8 +179,8 @@ namespace Utilities
                 });
             }
           
-            // These are written after ApplySettings, which would otherwise overwrite them with the
-            // field values. They are lost again the next time the popup is enabled.
+            // These are also written after ApplySettings. They are kept so that enabling the popup
+            // reapplies them.
             if (title != null && this.title != null)
             {
                 this.title.text = title;
