@@ -109,7 +109,10 @@ namespace Utilities
 
                     case TouchPhase.Ended:
                     case TouchPhase.Canceled:
-                        StopDragging();
+                        if (isDragging)
+                        {
+                            StopDragging();
+                        }
                         break;
                 }
             }
@@ -142,14 +145,13 @@ namespace Utilities
 
             if (hasRigidbody && useRigidbodyIfAvailable)
             {
-                // Gravity is turned back on after every drag, whatever useGravity was set to.
-                rb.useGravity = true;
+                // Gravity is restored to the configured useGravity setting after every drag.
+                rb.useGravity = useGravity;
                 if (isKinematicWhileIdle)
                     rb.isKinematic = true;
             }
 
-            // Both end events fire even when no drag was active, for example when a touch ends
-            // anywhere on screen.
+            // Both end events fire whenever this method runs, even when no drag was active.
             OnDragEnd?.Invoke(transform);
             OnDragEnded?.Invoke();
         }
