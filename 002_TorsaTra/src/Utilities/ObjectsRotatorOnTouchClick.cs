@@ -62,7 +62,11 @@ namespace Utilities
             }
 
 
-            if (!isMouseHeld) return;
+            if (!isMouseHeld)
+            {
+                transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * rotationFollowSpeed);
+                return;
+            }
 
             Vector2 mouseDelta = Vector2.zero;
             mouseDelta.x = Input.GetAxis("Mouse X");
