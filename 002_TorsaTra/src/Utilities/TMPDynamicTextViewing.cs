@@ -263,6 +263,7 @@ namespace Utilities
         private System.Collections.IEnumerator RevealRoutine(bool byWord) 
         { 
             int count = BuildStops(byWord); 
+            int[] stops = this.stops.ToArray(); 
             tmpText.maxVisibleCharacters = 0; 
             int shown = 0; 
             float elapsed = 0f; 
@@ -291,6 +292,7 @@ namespace Utilities
         private System.Collections.IEnumerator EraseRoutine() 
         { 
             int count = BuildStops(byWord: false); 
+            int[] stops = this.stops.ToArray(); 
             float step = eraseSpeed > 0f ? eraseSpeed : typingSpeed; 
             int erased = 0; 
             float elapsed = 0f; 
