@@ -2219,6 +2219,16 @@ namespace Tests
             Assert.Equal("Zcy ivq co–b", System.Text.RegularExpressions.Regex.Replace(shown, "</?font[^>]*>", ""));
         }
 
+        // Conjuncts keep all their letters: চ্চ is half ca and ca, স্তু is not স্থ.
+        [Fact]
+        public void BanglaConjunctsKeepTheirLetters()
+        {
+            Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", "Utilities.TextRenderSystem.MultiLangTextAdapterAttachment@TextMeshProUGUI",
+                "--field", "MultiLangTextAdapterAttachment._unicodeSource=উচ্চ স্তুপ");
+            string shown = GameObject.Find("TextMeshProUGUI").GetComponent<TMPro.TMP_Text>().text;
+            Assert.Equal("D\u201DP \u00AF\u2018c", System.Text.RegularExpressions.Regex.Replace(shown, "</?font[^>]*>", ""));
+        }
+
         // A HUD caption shows its key's line from the registered table in English, and its Bangla source otherwise;
         // the table is in use while its registrar is.
         [Fact]

@@ -130,7 +130,7 @@ namespace Utilities.TextRenderSystem
             {"স্ক্র", "¯Œ"},
             {"ষ্ক্র", "®Œ"},
             {"ঙ্ক্ষ", "•¶"},
-            {"চ্ছ্ব", "Q¡"},
+            {"চ্ছ্ব", "”Q¡"},
             {"জ্জ্ব", "¾¡"},
             {"ত্ত্ব", "Ë¡"},
             {"ন্ত্ব", "šÍ¡"},
@@ -187,7 +187,7 @@ namespace Utilities.TextRenderSystem
             {"ঙ্গ", "½"},
             {"ঙ্গু", "½y"},
             {"ঙ্ঘ", "•N"},
-            {"চ্চ", "P"},
+            {"চ্চ", "”P"},
             {"চ্ছ", "”Q"},
             {"চ্ঞ", "T"},
             {"জ্জ", "¾"},
@@ -300,7 +300,7 @@ namespace Utilities.TextRenderSystem
             {"স্ট", "÷"},
             {"স্খ", "ö"},
             {"স্ত", "¯Í"},
-            {"স্তু", "¯’"},
+            {"স্তু", "¯‘"},
             {"স্থ", "¯’"},
             {"স্ন", "mœ"},
             {"স্প", "¯ú"},
@@ -432,10 +432,9 @@ namespace Utilities.TextRenderSystem
             if (matraMatch.Success)
             {
                 string mv = matraMatch.Value;
-                // Only the last phala is captured here. If a cluster has several phalas, the
-                // earlier ones are neither in group 3 nor in this value, so they do not appear in
-                // the output of this branch.
-                string shiftYaPhalaUp = m.Groups[4].Value;
+                // Every phala after the cluster is taken here, in written order, so a cluster with
+                // several phalas keeps all of them in the output of this branch.
+                string shiftYaPhalaUp = m.Groups[2].Value.Substring(m.Groups[3].Length);
                 string newBase = "";
                 string leadingCluster = m.Groups[3].Value;
 
@@ -450,7 +449,7 @@ namespace Utilities.TextRenderSystem
                     // cannot enter this branch again.
                     leadingConverted = _rx.Replace(leadingCluster, _eval);
                     if (!string.IsNullOrEmpty(shiftYaPhalaUp))
-                        if (!_map.TryGetValue(shiftYaPhalaUp, out newBase)) newBase = shiftYaPhalaUp;
+                        if (!_map.TryGetValue(shiftYaPhalaUp, out newBase)) newBase = ConvertPhalas(m.Groups[4]);
                 }
 
                 // The phala goes after the converted cluster and before any post-base sign. For
@@ -478,9 +477,9 @@ namespace Utilities.TextRenderSystem
                 // The leading cluster is converted on its own. Its result may end in the reph sign
                 // "©" from a reph entry.
                 string lead = _rx.Replace(m.Groups[3].Value, _eval);
-                string exp = m.Groups[4].Value;
+                string exp = m.Groups[2].Value.Substring(m.Groups[3].Length);
                 // When a phala has no mapping, it is copied through unchanged.
-                string dec = _map.TryGetValue(exp, out string p) ? p : exp;
+                string dec = _map.TryGetValue(exp, out string p) ? p : ConvertPhalas(m.Groups[4]);
                 // A trailing reph sign moves after the phala
                 if (lead.Length > 0 && lead[lead.Length - 1] == '©')
                     return lead.Substring(0, lead.Length - 1) + dec + '©';
@@ -508,6 +507,14 @@ namespace Utilities.TextRenderSystem
             // A single character with no mapping, such as a space or a Latin letter, passes
             // through unchanged.
             return unicode;
+        }
+
+        static string ConvertPhalas(Group g)
+        {
+            var sb = new StringBuilder();
+            foreach (Capture c in g.Captures)
+                sb.Append(_map.TryGetValue(c.Value, out string p) ? p : c.Value);
+            return sb.ToString();
         }
     }
 }
