@@ -96,7 +96,7 @@ namespace Utilities
             else
             {
                 // ถ้าไม่ใช้ overlay material ใช้ material[0] เดิม
-                overlayIndex = 0;
+                overlayIndex = -1;
                 // Fails if the renderer has no materials.
                 scrollingInstance = materials[0];
             }
