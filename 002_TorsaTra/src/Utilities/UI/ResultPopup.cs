@@ -137,7 +137,7 @@ namespace Utilities.UI
 
             // Re-applies the exact base pose and alpha, so any overshoot from OutBack or the punch
             // can't leave the popup slightly off.
-            _seq.OnComplete(() =>
+            _seq.AppendCallback(() =>
             {
                 CurrentState = State.Visible;
                 _group.alpha = 1f;
@@ -147,9 +147,8 @@ namespace Utilities.UI
                 onShowComplete?.Invoke();
             });
 
-            // This is appended after OnComplete is set, so OnComplete fires only once the whole
-            // sequence ends, including the auto-hide wait. The state stays Showing until Hide is
-            // called.
+            // This is appended after the landing callback, so the popup is Visible and
+            // onShowComplete has fired before the auto-hide wait starts.
             if (autoHideAfter > 0f)
                 _seq.AppendInterval(autoHideAfter).AppendCallback(Hide);
 
