@@ -56,8 +56,8 @@ public class PolarVectorDefinition : VectorDefinition
                 if (instance == null || instance.physicsVector == null)
                 {
                     // The instance is cached for the whole process lifetime. Calling this again
-                    // with a new prefab or dimension is ignored, even after a scene reload
-                    // destroys its vector.
+                    // with a new prefab or dimension is ignored, unless a scene reload has
+                    // destroyed its vector, in which case a new instance is created.
                     instance = new PolarVectorDefinition(dimension, physicsVectorPrefab);
                 }
             }
