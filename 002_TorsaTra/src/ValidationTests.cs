@@ -199,11 +199,11 @@ public class ValidationTests : MonoBehaviour
         
         // Construct a test ray: 30 degree angle incident upon surface normal going into a higher n medium
         float incidentAngle = 30f * Mathf.Deg2Rad;
-        // (cos 30°, -sin 30°) makes a 60° angle with the normal (0, 1), so the incidence that
-        // enters the vector formula is 60°, not 30°.
+        // (sin 30°, -cos 30°) makes a 30° angle with the normal (0, 1), so the incidence that
+        // enters the vector formula is 30°.
         Vector2 incident = new Vector2(
-            Mathf.Cos(incidentAngle), 
-            -Mathf.Sin(incidentAngle)
+            Mathf.Sin(incidentAngle), 
+            -Mathf.Cos(incidentAngle)
         );
         
         // Normal pointing up into air
@@ -227,7 +227,7 @@ public class ValidationTests : MonoBehaviour
         Vector2 refracted = eta * incident + (eta * cosI - cosT) * normal;
         
         // Verify angle between refracted vector and transmitted axis equals expected angle
-        float actualRefractedAngle = Mathf.Acos(Vector2.Dot(refracted, Vector2.right));
+        float actualRefractedAngle = Mathf.Acos(Vector2.Dot(refracted, -normal));
         
         bool passed = Mathf.Abs(actualRefractedAngle - expectedRefractedAngle) < 0.001f;
         
