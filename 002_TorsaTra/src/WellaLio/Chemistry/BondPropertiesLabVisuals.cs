@@ -332,6 +332,12 @@ namespace WellaLio.Chemistry
                 material.SetFloat(binding.zWriteProperty, 0f);
             }
 
+            if (material.HasProperty("_SrcBlend"))
+                material.SetFloat("_SrcBlend", (float)UnityEngine.Rendering.BlendMode.SrcAlpha);
+
+            if (material.HasProperty("_DstBlend"))
+                material.SetFloat("_DstBlend", (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+
             if (!string.IsNullOrWhiteSpace(binding.transparentKeyword))
                 material.EnableKeyword(binding.transparentKeyword);
 
@@ -382,9 +388,9 @@ namespace WellaLio.Chemistry
         {
             EnsureBuilt();
 
-            // Ignores a request for the already-shown station. Requests during a running
-            // transition are not blocked and can start a second coroutine.
-            if (hasCurrentStation && currentStation == station)
+            // Ignores a request for the already-shown station, and any request while a
+            // transition or experiment is running.
+            if (isBusy || (hasCurrentStation && currentStation == station))
                 return;
 
             StartCoroutine(SwitchStationRoutine(station, animate));
