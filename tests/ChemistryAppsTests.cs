@@ -1611,6 +1611,20 @@ namespace Tests
         }
 
         [Fact]
+        public void LabViewportShortDragsAddUpOnThePhLabsWholeDilutionSteps()
+        {
+            var run = Run.Start("--add", Nine + "PHLab", "--field", "PHLab.samples=s0,s1,s2", "--field", "PHLab.sampleLabels=sl0,sl1,sl2",
+                "--field", "PHLab.answers=a0,a1,a2", "--field", "PHLab.answerLabels=al0,al1,al2",
+                "--add", Nine + "LabViewport", "--field", "LabViewport.lab=PHLab");
+            // 700 pixels span the six dilutions, so each 40-pixel drag is about a third of one.
+            run.Input("click LabViewport", "drag LabViewport 40 0", "drag LabViewport 40 0", "drag LabViewport 40 0");
+
+            Assert.Contains("[slider 1 of 0..6]", run.Show("control"));
+            Assert.Contains("pH = 3.00", run.Show("notebook"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void DropZoneAddsTheDroppedCardsMaterial()
         {
             var run = Run.Start("--add", "WellaLio.Chemistry.ExperimentController", "--field", "ExperimentController.stepUI=stepUI",

@@ -110,7 +110,7 @@ protected Vector3 markerTarget;protected void Marker(Vector3 position){markerTar
 /// <summary>
 /// A drag of 700 pixels spans the full slider range. Clicks that end a drag do not advance.
 /// </summary>
-public sealed class LabViewport:MonoBehaviour,UnityEngine.EventSystems.IPointerClickHandler,UnityEngine.EventSystems.IDragHandler{public LabModule lab;public void OnPointerClick(UnityEngine.EventSystems.PointerEventData e){if(!e.dragging&&lab.action.interactable)lab.Advance();}public void OnDrag(UnityEngine.EventSystems.PointerEventData e){if(lab.control.interactable)lab.control.value+=e.delta.x*(lab.control.maxValue-lab.control.minValue)/700;}}
+public sealed class LabViewport:MonoBehaviour,UnityEngine.EventSystems.IPointerClickHandler,UnityEngine.EventSystems.IDragHandler{public LabModule lab;float pending;public void OnPointerClick(UnityEngine.EventSystems.PointerEventData e){if(!e.dragging&&lab.action.interactable)lab.Advance();}public void OnDrag(UnityEngine.EventSystems.PointerEventData e){if(!lab.control.interactable)return;float before=lab.control.value;pending=Mathf.Clamp(before+pending+e.delta.x*(lab.control.maxValue-lab.control.minValue)/700,lab.control.minValue,lab.control.maxValue)-before;lab.control.value=before+pending;pending-=lab.control.value-before;}}
 public sealed class NeutralisationLab:LabModule{[SerializeField]State state;[SerializeField]double baseMl;public enum State{AcidReady,BuretteReady,Dosing,Endpoint,Recorded}protected override string[] Names=>new[]{"HCl / এক H⁺","H₂SO₄ / দুই H⁺"};
 public override void Restart(){baseMl=0;state=State.AcidReady;Setup("০৩ / প্রশমনের ভারসাম্য",.1f,5,1);Refresh();}
 /// <summary>
