@@ -22,7 +22,7 @@ LoadPhase(StoichiometryPhase.Balancing);}
 public void LoadPhase(StoichiometryPhase phase){currentPhase=phase;panelBalancing.SetActive(phase==StoichiometryPhase.Balancing);panelLimiting.SetActive(phase==StoichiometryPhase.LimitingReactant);panelYield.SetActive(phase==StoichiometryPhase.PercentYield);
 // Re-entering Balancing always resets both coefficients to 1 and redraws the beam.
 if(phase==StoichiometryPhase.Balancing){txtPhaseTitle.text=MultiLangText.Process("সমতাকরণ (Balancing)");txtInstruction.text=MultiLangText.Process("দাঁড়িপাল্লা সমান করতে সমীকরণটির সমতা বিধান করো।");coeffA=1;coeffB=1;UpdateSeesaw();}
-else if(phase==StoichiometryPhase.LimitingReactant){txtPhaseTitle.text=MultiLangText.Process("লিমিটিং বিক্রিয়ক (Limiting Reactant)");txtInstruction.text=MultiLangText.Process("পাত্রে ৪টি Mg এবং ২টি O₂ অণু আছে। 'React' বাটনে চাপ দাও।");SetupLimitingVisuals();}
+else if(phase==StoichiometryPhase.LimitingReactant){txtPhaseTitle.text=MultiLangText.Process("লিমিটিং বিক্রিয়ক (Limiting Reactant)");txtInstruction.text=MultiLangText.Process("পাত্রে ৫টি Mg এবং ২টি O₂ অণু আছে। 'React' বাটনে চাপ দাও।");SetupLimitingVisuals();}
 else if(phase==StoichiometryPhase.PercentYield){txtPhaseTitle.text=MultiLangText.Process("শতকরা উৎপাদ (Percentage Yield)");txtInstruction.text=MultiLangText.Process("বিক্রিয়ায় কিছু গ্যাস উড়ে গেছে! প্রকৃত উৎপাদ ৭৫ গ্রাম। শতকরা উৎপাদ কত?");SetupYieldVisuals();}}
 void UpdateSeesaw(){txtCoeffA.text=coeffA>1?coeffA.ToString():"";txtCoeffB.text=coeffB>1?coeffB.ToString():"";
 // Left mass is 24 per Mg plus 36.5 per HCl, so 1 Mg and 2 HCl give 24 + 73 = 97, which matches the
@@ -34,8 +34,8 @@ float left=coeffA*24f+coeffB*36.5f;float tilt=Mathf.Clamp((97f-left)*0.5f,-15f,1
 if(coeffA==1&&coeffB==2){txtInstruction.text=MultiLangText.Process("<color=#57D785>চমৎকার! সমীকরণটি সমতাকৃত হয়েছে।</color>");WriteNotebookMath("\\mathbf{Balanced:}\\\\Mg + 2HCl \\rightarrow MgCl_2 + H_2\\\\ \\\\m_{left} = 97g\\\\m_{right} = 97g");PlaySound(sfxSuccess);Invoke("GoToPhase2",3f);return;}
 WriteNotebookMath(string.Format("Mg + HCl \\rightarrow MgCl_2 + H_2\\\\ \\\\m_{{left}} = {0:F1}g\\\\m_{{right}} = 97.0g",left));}
 void GoToPhase2(){LoadPhase(StoichiometryPhase.LimitingReactant);}
-void SetupLimitingVisuals(){ClearParticles();for(int i=0;i<4;i++)SpawnParticle(atomPrefabMg);for(int i=0;i<2;i++)SpawnParticle(moleculePrefabO2);btnReact.gameObject.SetActive(true);txtLimitingFeedback.text="";
-WriteNotebookMath("\\mathbf{Reaction:}\\\\2Mg + O_2 \\rightarrow 2MgO\\\\ \\\\ \\text{Given:}\\\\Mg = 4 \\text{ atoms}\\\\O_2 = 2 \\text{ molecules}");}
+void SetupLimitingVisuals(){ClearParticles();for(int i=0;i<5;i++)SpawnParticle(atomPrefabMg);for(int i=0;i<2;i++)SpawnParticle(moleculePrefabO2);btnReact.gameObject.SetActive(true);txtLimitingFeedback.text="";
+WriteNotebookMath("\\mathbf{Reaction:}\\\\2Mg + O_2 \\rightarrow 2MgO\\\\ \\\\ \\text{Given:}\\\\Mg = 5 \\text{ atoms}\\\\O_2 = 2 \\text{ molecules}");}
 void RunLimitingReaction(){btnReact.gameObject.SetActive(false);PlaySound(sfxReact);StartCoroutine(AnimateReaction());}
 /// <summary>
 /// The chamber's contents are replaced before the product particles appear. The wait runs after the
