@@ -545,6 +545,9 @@ namespace WellaLio.Chemistry
 
         IEnumerator PlayAllRoutine()
         {
+            isAnimating = true;
+            UpdateControls();
+
             // Three timed increments take the step from 0 to 3, so the sharing animation plays
             // while the "electron sharing" stage is showing. After that the loop runs from 4 to 6.
             for (int i = 0; i < 3; i++)
@@ -557,6 +560,8 @@ namespace WellaLio.Chemistry
             }
 
             yield return AnimateSharing();
+            isAnimating = true;
+            UpdateControls();
 
             while (currentStep < 6)
             {
@@ -566,6 +571,9 @@ namespace WellaLio.Chemistry
                 BuildCurrentState();
                 RefreshUI();
             }
+
+            isAnimating = false;
+            RefreshUI();
         }
 
         /// <summary>

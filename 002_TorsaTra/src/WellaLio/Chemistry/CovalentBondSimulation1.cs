@@ -2517,6 +2517,8 @@ namespace WellaLio.Chemistry
         private IEnumerator PlayAllRoutine()
         {
             ResetSimulation();
+            isAnimating = true;
+            RefreshUI();
             // Short pause after the rebuild so the separated layout is visible before step 1.
             yield return new WaitForSeconds(0.6f);
 
@@ -2529,10 +2531,16 @@ namespace WellaLio.Chemistry
                     true
                 );
 
+                isAnimating = true;
+                RefreshUI();
+
                 yield return new WaitForSeconds(
                     0.75f
                 );
             }
+
+            isAnimating = false;
+            RefreshUI();
         }
 
         /// <summary>
