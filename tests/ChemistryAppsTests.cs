@@ -1645,5 +1645,19 @@ namespace Tests
             Assert.NotEqual(steps.activeColor, steps.stepCircles[2].color);
             Assert.Equal(0, run.ScriptExceptions);
         }
+
+        [Fact]
+        public void ExperimentPlaysTheRecipeOfBothAddedMaterialsNotOneNeedingTheAcidTwice()
+        {
+            const string E = "ExperimentController.recipes", M = "WellaLio.Chemistry.MaterialCardUI";
+            var run = Run.Start("--add", "WellaLio.Chemistry.ExperimentController", "--field", E + "[0].materialA=HCl", "--field", E + "[0].materialB=HCl",
+                "--field", E + "[0].endTemperature=45", "--field", E + "[1].materialA=Mg", "--field", E + "[1].materialB=HCl",
+                "--field", E + "[1].endTemperature=38", "--add", M + "@mg", "--field", M + "@mg.materialId=Mg", "--add", M + "@hcl",
+                "--field", M + "@hcl.materialId=HCl", "--field", "MaterialCardUI.controller=ExperimentController");
+            run.Input("click mg", "click hcl", "frames 240");
+
+            Assert.Contains("\"38.0°C\"", run.Show("temperatureText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
     }
 }

@@ -119,8 +119,10 @@ namespace WellaLio.Chemistry
             foreach (var recipe in recipes)
             {
                 if (
-                    (selectedMaterials.Contains(recipe.materialA) &&
-                     selectedMaterials.Contains(recipe.materialB))
+                    (selectedMaterials[0] == recipe.materialA &&
+                     selectedMaterials[1] == recipe.materialB) ||
+                    (selectedMaterials[0] == recipe.materialB &&
+                     selectedMaterials[1] == recipe.materialA)
                 )
                 {
                     return recipe;
