@@ -281,6 +281,20 @@ namespace Tests
         }
 
         [Fact]
+        public void IonicBondPlayAllTransfersOnceWhenNextIsPressedInItsPause()
+        {
+            var run = StartLab("WellaLio.Chemistry.IonicBondSimulation", "electronTransferDuration=0.5", "redistributionDuration=0.1",
+                "ionMovementDuration=0.1", "shellFadeDuration=0.1");
+            // Play All rests 0.75 s after each step: Next is pressed in the rest after step 2, and its
+            // transfer of 1.3 s outlasts the rest.
+            run.Input("click magnesiumOxideButton", "click playAllButton", "frames 90", "click nextStepButton", "frames 400");
+
+            Assert.Contains("[slider 5 of 0..5]", run.Show("progressSlider"));
+            Assert.Equal(10, run.Show("Mg_Atom").Split("Electron").Length - 1);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void CovalentBondCarbonDioxideSharesFourElectronPairs()
         {
             var run = StartLab("WellaLio.Chemistry.CovalentBondSimulation");

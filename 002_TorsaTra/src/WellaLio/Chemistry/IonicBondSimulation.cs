@@ -761,13 +761,20 @@ namespace WellaLio.Chemistry
         private IEnumerator PlayAllRoutine()
         {
             ResetSimulation();
+            isAnimating = true;
+            RefreshUI();
             yield return new WaitForSeconds(0.6f);
 
             for (int target = 1; target <= 5; target++)
             {
                 yield return MoveToStep(target, true);
+                isAnimating = true;
+                RefreshUI();
                 yield return new WaitForSeconds(0.75f);
             }
+
+            isAnimating = false;
+            RefreshUI();
         }
 
         /// <summary>
