@@ -22,8 +22,8 @@ public class WorkByElasticForceController : MonoBehaviour
         lineRenderer = GetComponent<LineRenderer>();
         pullController = pullGO.GetComponent<ObjectPullController>();
         pullController.OnPositionChange += UpdateDistance;
-        // At start the end marker is placed at xi − xf, not at its own current x.
-        UpdateDistance(xiGO.transform.position.x - xfGO.transform.position.x);
+        // At start the end marker stays at its own current x.
+        UpdateDistance(xfGO.transform.position.x);
     }
 
     void UpdateDistance(float x)
