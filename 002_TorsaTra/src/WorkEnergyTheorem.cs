@@ -67,21 +67,20 @@ public class WorkEnergyTheorem : MonoBehaviour
         currentForce = initForce + force;
         ApplyForce();
 
-        // This reads the speed before the new force is integrated, so v2 shows the speed at the
-        // moment of the tap.
-        v2Text.text = $"v<sub>2</sub> = {rollerRb.linearVelocity.x:F2}";       
+        // The speed is read after the next physics step, so v2 shows the speed after the new force
+        // is integrated.
+        StartCoroutine(ShowNewVelocity());
     }
 
     private void SetInitVelocity()
     {
-        // Dividing by elapsed time gives x speed per second of run time; at time zero this is 0
-        // divided by 0 in float, which gives NaN.
-        previousVelocity = rollerRb.linearVelocity.x / timeStarted;
+        // Stores the x speed before the force changes.
+        previousVelocity = rollerRb.linearVelocity.x;
     }
 
     private IEnumerator ShowNewVelocity()
     {
-        yield return new WaitForEndOfFrame();
+        yield return new WaitForFixedUpdate();
         v2Text.text = $"v<sub>2</sub> = {rollerRb.linearVelocity.x:F2}";
     }
 
