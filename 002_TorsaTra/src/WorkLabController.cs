@@ -158,9 +158,9 @@ public class WorkLabController : MonoBehaviour
         public void Set(float v, bool writeToUI)
         {
             // This change test runs before value is overwritten; when the new value is within
-            // 0.0001 of the old, the input text is left alone so reformatting does not rewrite
-            // what is shown.
-            bool flag = Mathf.Abs(v - value) < 0.0001f;
+            // 0.0001 of the old and the shown text already reads as that value, the input text is
+            // left alone so reformatting does not rewrite what is shown.
+            bool flag = Mathf.Abs(v - value) < 0.0001f && (!input || (TryParse(input.text, out var shown) && Mathf.Abs(shown - v) < 0.0001f));
             value = v;
             if (!writeToUI)
             {
@@ -1523,15 +1523,15 @@ public class WorkLabController : MonoBehaviour
         case Unknown.W:
             return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow W = " + str + " \\times " + str2 + " \\times \\cos " + str3 + "^{\\circ} \\\\ \\quad \\Rightarrow W = " + str + " \\times " + str2 + " \\times " + str5 + " \\\\ ";
         case Unknown.s:
-            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{S = \\dfrac{W}{F\\cos\\theta}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + str4 + "} \\times {" + str + " \\times \\cos " + str3 + "^{\\circ}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + str4 + "} \\times {" + str + " \\times " + str5 + "} \\\\ ";
+            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{S = \\dfrac{W}{F\\cos\\theta}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + str4 + "}{" + str + " \\times \\cos " + str3 + "^{\\circ}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + str4 + "}{" + str + " \\times " + str5 + "} \\\\ ";
         case Unknown.F:
-            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{F = \\dfrac{W}{S\\cos\\theta}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + str4 + "}\\times {" + str2 + " \\times \\cos " + str3 + "^{\\circ}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + str4 + "}\\times {" + str2 + " \\times " + str5 + "} \\\\";
+            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{F = \\dfrac{W}{S\\cos\\theta}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + str4 + "}{" + str2 + " \\times \\cos " + str3 + "^{\\circ}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + str4 + "}{" + str2 + " \\times " + str5 + "} \\\\";
         default:
             {
                 // The ratio is displayed unclamped, though Recalculate clamps it before Acos. It
                 // shows 0 when F s is about zero.
                 float num = (Mathf.Abs(F * s) < 1E-06f ? 0f : (W / (F * s)));
-                return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{\\cos\\theta = \\dfrac{W}{FS}} \\\\ \\quad \\Rightarrow \\cos\\theta = \\dfrac{" + str4 + "} \\times {" + str + " \\times " + str2 + "} \\\\ " + string.Format("\\quad \\Rightarrow \\cos\\theta = {0:F3} \\\\ ", num) + string.Format("\\quad \\Rightarrow \\theta = \\cos^{{-1}}({0:F3}) \\\\ ", num);
+                return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{\\cos\\theta = \\dfrac{W}{FS}} \\\\ \\quad \\Rightarrow \\cos\\theta = \\dfrac{" + str4 + "}{" + str + " \\times " + str2 + "} \\\\ " + string.Format("\\quad \\Rightarrow \\cos\\theta = {0:F3} \\\\ ", num) + string.Format("\\quad \\Rightarrow \\theta = \\cos^{{-1}}({0:F3}) \\\\ ", num);
             }
         }
     }
