@@ -315,6 +315,9 @@ public class YoungModuleSim : MonoBehaviour
         isUpdatingUI = true;
         // Shows the force derived from the hung mass, since its input group is locked.
         if (isWeightAttached) SetVal(sl_Force, in_Force, F);
+        // A is rebuilt from r outside the radius solve, and stress mode also refreshes dL.
+        if (target != FIND_RADIUS) SetVal(sl_Area, in_Area, A);
+        if (target == FIND_STRESS) SetVal(sl_DeltaL, in_DeltaL, dL);
         switch (target)
         {
             case FIND_YOUNG:   SetVal(sl_Young,   in_Young,   Y); break;
@@ -391,7 +394,8 @@ public class YoungModuleSim : MonoBehaviour
         });
         i.onEndEdit.AddListener((string str) => {
             // Unparseable text is ignored, so the previous value stays in force.
-            if (!isUpdatingUI && float.TryParse(str, out float val)) { setter(val); s.value=val; UpdatePhysics(); }
+            // A value above the slider's range widens it, as SetVal does, so the slider keeps it.
+            if (!isUpdatingUI && float.TryParse(str, out float val)) { setter(val); if (val > s.maxValue) s.maxValue = val * 1.5f; s.value=val; UpdatePhysics(); }
         });
     }
 

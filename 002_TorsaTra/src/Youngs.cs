@@ -352,6 +352,9 @@ private void GenerateFeedback(int target)
         // Force is written back whenever a weight hangs, because UpdatePhysics replaced it with m
         // × g.
         if (isWeightAttached) SetVal(sl_Force, in_Force, F);
+        // A is rebuilt from r outside the radius solve, and stress mode also refreshes dL.
+        if (target != 3) SetVal(sl_Area, in_Area, A);
+        if (target == 0) SetVal(sl_DeltaL, in_DeltaL, dL);
         
         if (target == 1) SetVal(sl_Young, in_Young, Y);
         
@@ -448,6 +451,8 @@ private void GenerateFeedback(int target)
             if (!isUpdatingUI && float.TryParse(str, out float v)) 
             { 
                 act(v); 
+                // A value above the slider's range widens it, as SetVal does, so the slider keeps it.
+                if (v > s.maxValue) s.maxValue = v * 1.5f;
                 s.value = v; 
                 UpdatePhysics(); 
             } 
