@@ -360,7 +360,7 @@ public class YoungModuleSim : MonoBehaviour
     void OnMaterialChanged(int index)
     {
         // An out-of-range index leaves Y unchanged, which covers an empty materials array.
-        if (index < materials.Length) { Y = materials[index].E_value_Pa; UpdatePhysics(); }
+        if (index < materials.Length) { Y = materials[index].E_value_Pa; isUpdatingUI = true; SetVal(sl_Young, in_Young, Y); isUpdatingUI = false; UpdatePhysics(); }
     }
 
     void SyncAllInputs()

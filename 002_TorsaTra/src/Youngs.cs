@@ -413,6 +413,9 @@ private void GenerateFeedback(int target)
         if (index < materials.Length) 
         {
             Y = materials[index].E_value_Pa;
+            isUpdatingUI = true;
+            SetVal(sl_Young, in_Young, Y);
+            isUpdatingUI = false;
             UpdatePhysics(); 
         }
     }
