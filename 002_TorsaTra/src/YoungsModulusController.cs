@@ -15,8 +15,8 @@ public class YoungsModulusController : MonoBehaviour
     {
         // The compressive result's Y and Z are copied from the tensile object's current Y and Z.
         resultCompressiveStressGO.transform.localScale = new Vector3(1-transverseStrainController.GetTransverseStrain(), resultTensileStressGO.transform.localScale.y, resultTensileStressGO.transform.localScale.z);
-        // The tensile result's width is set to the transverse strain and its height to one minus
-        // the longitudinal strain.
-        resultTensileStressGO.transform.localScale = new Vector3(transverseStrainController.GetTransverseStrain(), 1 - longitudinalStrainController.GetLongitudinalStrain(), resultCompressiveStressGO.transform.localScale.z);
+        // Both strains are positive fractions, so the tensile result thins to one minus the
+        // transverse strain and stretches to one plus the longitudinal strain.
+        resultTensileStressGO.transform.localScale = new Vector3(1 - transverseStrainController.GetTransverseStrain(), 1 + longitudinalStrainController.GetLongitudinalStrain(), resultCompressiveStressGO.transform.localScale.z);
     }
 }
