@@ -2029,6 +2029,18 @@ namespace Tests
             Assert.DoesNotContain("successPanel", forge);
         }
 
+        [Fact]
+        public void ForgeLocksTheUnknownMetalFromTheStart()
+        {
+            const string M = "_SSC.Script.Chemistry.Module2.";
+            var run = Run.Start("--add", M + "AlchemistUIController", "--field", "AlchemistUIController.unknownMetalSlot=Unknown",
+                "--add", "UnityEngine.UI.Image@Unknown", "--field", "DraggableMetalUI.forgeController=AlchemistUIController");
+            run.Input("frames 1", "click Unknown", "frames 1");
+
+            Assert.DoesNotContain("slot1Image", run.Show("AlchemistUIController"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         [Theory]
         [InlineData("_SSC.Script.Chemistry.Ch3.MatterMaster", "tabM2", "panelM2", "panelM1")]
         [InlineData("_SSC.Script.Chemistry.Ch5_BondProperties.BondPropertiesMaster", "btnStation2", "station2Solubility", "station1Melting")]

@@ -83,6 +83,8 @@ namespace _SSC.Script.Chemistry.Module2
         public void SetLocked(bool locked)
         {
             isLocked = locked;
+            // The forge may lock this tile in its own Start, before this tile's Start has run.
+            if (canvasGroup == null) canvasGroup = GetComponent<CanvasGroup>();
             // Locked tiles are dimmed to 0.3 alpha; unlocking restores full opacity.
             canvasGroup.alpha = locked ? 0.3f : 1f;
             canvasGroup.interactable = !locked;
