@@ -49,11 +49,16 @@ namespace _SSC.Script.Chemistry.Module2
             isDragging = false;
 
             // The ray goes from the camera through the release point, and the first collider it
-            // hits decides the drop.
+            // hits, other than this object's own, decides the drop.
             Ray ray = mainCamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
 
-            if (Physics.Raycast(ray, out hit))
+            Collider ownCollider = GetComponent<Collider>();
+            ownCollider.enabled = false;
+            bool hasHit = Physics.Raycast(ray, out hit);
+            ownCollider.enabled = true;
+
+            if (hasHit)
             {
                 // On a valid drop the forge takes ownership and destroys this object, so the
                 // method must return before resetting its position.
