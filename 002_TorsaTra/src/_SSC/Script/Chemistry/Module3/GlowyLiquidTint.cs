@@ -20,10 +20,10 @@ namespace _SSC.Script.Chemistry.Module3
         [Range(0f, 1f)] [SerializeField] private float bottomDarken = 0.55f;  // নিচের অংশ
         [Range(1f, 3f)] [SerializeField] private float glowBrighten = 1.6f;    // গ্লোয়িং আভা
         /// <summary>
-        /// The Range attribute starts at 1 but the default is 0.55; any inspector edit snaps it to
-        /// at least 1, and Lerp clamps t, so a value of 1 or more turns the meniscus fully white.
+        /// Fraction of the blend from the base color toward white, from 0 to 1; a value of 1 turns
+        /// the meniscus fully white.
         /// </summary>
-        [Range(1f, 3f)] [SerializeField] private float meniscusWhiten = 0.55f; // বাঁকা কিনারা
+        [Range(0f, 1f)] [SerializeField] private float meniscusWhiten = 0.55f; // বাঁকা কিনারা
         [Range(1f, 3f)] [SerializeField] private float fresnelBrighten = 1.4f; // পাশের কিনারা
         [SerializeField] private bool applyOnValidate = true;
 
