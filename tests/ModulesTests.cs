@@ -257,6 +257,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondAntacidAfterNeutralisingKeepsTheStomachSafe()
+        {
+            var run = StartAntacid();
+            run.Input("click card1", "frames 150", "click card3", "frames 2");
+
+            Assert.Contains("text=\"SAFE\"", run.Show("stateBadgeText"));
+        }
+
+        [Fact]
         public void AntacidCardsPageToTheFourthAntacid()
         {
             var run = StartAntacid();

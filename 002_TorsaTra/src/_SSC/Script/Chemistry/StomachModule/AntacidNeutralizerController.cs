@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DalnoTo;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Utilities.TextRenderSystem;
 
@@ -170,6 +171,8 @@ namespace _SSC.Script.Chemistry.StomachModule
         private float _currentPH;
         private Coroutine _neutralizeRoutine;
         private readonly HashSet<int> _triedIndices = new HashSet<int>();
+        private readonly List<UnityAction> _cardListeners = new List<UnityAction>();
+        private float _currentBlend;
 
         private void OnEnable()
         {
@@ -177,15 +180,17 @@ namespace _SSC.Script.Chemistry.StomachModule
             if (nextAntacidPageButton) nextAntacidPageButton.onClick.AddListener(NextAntacidPage);
             if (prevAntacidPageButton) prevAntacidPageButton.onClick.AddListener(PrevAntacidPage);
 
-            // Card listeners are added here but not removed in OnDisable, so each extra enable
-            // adds another handler to every card button.
+            // Card listeners are added here and kept in _cardListeners so that OnDisable can
+            // remove them again.
             for (int i = 0; i < antacidCardButtons.Count; i++)
             {
                 // Copying the loop index gives each lambda its own slot number; capturing i
                 // directly would make every button use the final value of i.
                 int capturedSlot = i;
+                UnityAction cardAction = () => SelectAntacidBySlot(capturedSlot);
+                _cardListeners.Add(cardAction);
                 if (antacidCardButtons[i])
-                    antacidCardButtons[i].onClick.AddListener(() => SelectAntacidBySlot(capturedSlot));
+                    antacidCardButtons[i].onClick.AddListener(cardAction);
             }
 
             // Static panels are filled before the page and the reset so that ResetSimulation's
@@ -204,6 +209,9 @@ namespace _SSC.Script.Chemistry.StomachModule
             if (resetButton) resetButton.onClick.RemoveListener(OnResetButtonPressed);
             if (nextAntacidPageButton) nextAntacidPageButton.onClick.RemoveListener(NextAntacidPage);
             if (prevAntacidPageButton) prevAntacidPageButton.onClick.RemoveListener(PrevAntacidPage);
+            for (int i = 0; i < _cardListeners.Count && i < antacidCardButtons.Count; i++)
+                if (antacidCardButtons[i]) antacidCardButtons[i].onClick.RemoveListener(_cardListeners[i]);
+            _cardListeners.Clear();
             if (_neutralizeRoutine != null) { StopCoroutine(_neutralizeRoutine); _neutralizeRoutine = null; }
         }
 
@@ -372,6 +380,7 @@ namespace _SSC.Script.Chemistry.StomachModule
             // mid-animation continue from wherever the marker currently is, with no jump back to
             // danger.
             float startPH = _currentPH;
+            float startBlend = _currentBlend;
             float elapsed = 0f;
             // A floor of 0.35 s keeps the transition visible, and keeps the division by duration
             // below away from zero, if transitionSeconds is set to zero or a negative value.
@@ -387,7 +396,7 @@ namespace _SSC.Script.Chemistry.StomachModule
                 // Clamping guards the last frame, where elapsed overshoots duration; without it
                 // the lerp would run past targetPH.
                 float t = Mathf.Clamp01(elapsed / duration);
-                ApplyPHState(Mathf.Lerp(startPH, targetPH, t), immediate: false, blend: t);
+                ApplyPHState(Mathf.Lerp(startPH, targetPH, t), immediate: false, blend: Mathf.Lerp(startBlend, 1f, t));
                 yield return null;
             }
 
@@ -414,6 +423,7 @@ namespace _SSC.Script.Chemistry.StomachModule
             // (blend stays -1) the colours snap to fully danger or fully safe by the threshold, so
             // there is no half-coloured resting state.
             float lerpT = blend >= 0f ? blend : (ph > dangerThreshold ? 1f : 0f);
+            _currentBlend = lerpT;
             // While animating, the badge text flips to safe only on the last frame, when t reaches
             // 1, even if the pH passed the threshold earlier, so the wording changes together with
             // the final colour.
