@@ -51,6 +51,15 @@ namespace Tests
         }
 
         [Fact]
+        public void TemperatureLabShowsTheKelvinWorkingWithTheConstantItConvertsBy()
+        {
+            var run = Run.Start("--add", Heat + "TemperatureLab");
+            run.Input("type inputK 300", "frames 2");
+
+            Assert.Contains("= 300.00 - 273.15 = 26.85°C", run.Show("mathText"));
+        }
+
+        [Fact]
         public void TemperatureLabKeepsTheLastWorkingWhenTheInputIsNoNumber()
         {
             var run = Run.Start("--add", Heat + "TemperatureLab");

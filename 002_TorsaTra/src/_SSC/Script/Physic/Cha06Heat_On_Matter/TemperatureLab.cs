@@ -145,8 +145,7 @@ namespace _SSC.Script.Physic.Cha06Heat_On_Matter
         }
 
         /// <summary>
-        /// The steps display 273 while the conversion uses 273.15, so the shown sums differ from
-        /// the result by 0.15.
+        /// The steps display 273.15, the same constant the conversion uses.
         /// </summary>
         private void GenerateBanglaMath(string source, float c, float f, float k)
         {
@@ -157,20 +156,20 @@ namespace _SSC.Script.Physic.Cha06Heat_On_Matter
                     result = $"C = {c:F2}°\n" +
                              $"F = 9/5(C) + 32\n" +
                              $"   = 9/5({c:F2}) + 32 = {f:F2}°F\n" +
-                             $"K = C + 273\n" +
-                             $"  = {c:F2} + 273 = {k:F2}K";
+                             $"K = C + 273.15\n" +
+                             $"  = {c:F2} + 273.15 = {k:F2}K";
                     break;
                 case "F":
                     result = $"F = {f:F2}°\n" +
                              $"C = 5/9(F - 32)\n" +
                              $"   = 5/9({f:F2} - 32) = {c:F2}°C\n" +
-                             $"K = C + 273\n" +
-                             $"   = {c:F2} + 273 = {k:F2}K";
+                             $"K = C + 273.15\n" +
+                             $"   = {c:F2} + 273.15 = {k:F2}K";
                     break;
                 case "K":
                     result = $"K = {k:F2}\n" +
-                             $"C = K - 273\n" +
-                             $"   = {k:F2} - 273 = {c:F2}°C\n" +
+                             $"C = K - 273.15\n" +
+                             $"   = {k:F2} - 273.15 = {c:F2}°C\n" +
                              $"F = 9/5(C) + 32\n" +
                              $"   = 9/5({c:F2}) + 32 = {f:F2}°F";
                     break;
