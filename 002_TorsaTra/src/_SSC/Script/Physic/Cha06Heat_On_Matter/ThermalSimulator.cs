@@ -379,7 +379,7 @@ namespace _SSC.Script.Physic.Cha06Heat_On_Matter
                     string l1N = $"{_l1:F4}";
                     // \frac{l_2 - l_1}{l_1 \alpha}
                     _resultText =
-                        $"$=\\frac{{{{\\left({_l2:F4} - {_l1:F4})\\right}}}} {{{_alphaStr} × {l1N}}}$";
+                        $"$=\\frac{{{{\\left({_l2:F4} - {_l1:F4}\\right)}}}} {{{_alphaStr} × {l1N}}}$";
                     _totalText = $"Δθ = {_dt:F4}" + "^\\circ \\mathrm{C}";
                     _fontsize = 30;
                     break;
@@ -387,7 +387,7 @@ namespace _SSC.Script.Physic.Cha06Heat_On_Matter
                 case CalcMode.Find_T2:
                     string l1T2 = $"{_l1:F4}";
                     _resultText =
-                        $"$=\\frac{{{{\\left({_l2:F4} - {_l1:F4})\\right}}}} {{{_alphaStr} × {l1T2}}}+ {_t1:F2}$";
+                        $"$=\\frac{{{{\\left({_l2:F4} - {_l1:F4}\\right)}}}} {{{_alphaStr} × {l1T2}}}+ {_t1:F2}$";
                     _totalText = $"\\theta_2 = {_t2:F2}" + "^\\circ \\mathrm{C}";
                     _fontsize = 30;
                     break;
@@ -395,7 +395,7 @@ namespace _SSC.Script.Physic.Cha06Heat_On_Matter
                 case CalcMode.Find_T1:
                     string l1T1 = $"{_l1:F4}";
                     _resultText =
-                        $"$={_t2:F2} -\\frac{{{{\\left({_l2:F4} - {_l1:F4})\\right}}}} {{{_alphaStr} × {l1T1}}}$";
+                        $"$={_t2:F2} -\\frac{{{{\\left({_l2:F4} - {_l1:F4}\\right)}}}} {{{_alphaStr} × {l1T1}}}$";
                     _totalText = $"\\theta_1 = {_t1:F2}" + "^\\circ \\mathrm{C}";
                     _fontsize = 30;
                     break;
