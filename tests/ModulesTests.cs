@@ -1485,6 +1485,19 @@ namespace Tests
         }
 
         [Fact]
+        public void RunPressedAgainStartsTheBallOverFromItsStart()
+        {
+            var run = Run.Start("--add", "UnityEngine.UI.Slider", "--field", "Slider.m_MaxValue=10",
+                "--add", Work + "WorkEnergyDerivation", "--field", "WorkEnergyDerivation.sliderForce=Slider");
+            run.Input("type lblForce 4", "click btnRun", "frames 30", "click btnRun", "frames 30");
+            var final = run.Show("eqFinal");
+            var work = System.Text.RegularExpressions.Regex.Match(final, @"Calc Work: <b>([\d.]+) J").Groups[1].Value;
+            var kinetic = System.Text.RegularExpressions.Regex.Match(final, @"Kinetic Energy: <b>([\d.]+) J").Groups[1].Value;
+            Assert.Equal(double.Parse(work, System.Globalization.CultureInfo.InvariantCulture), double.Parse(kinetic, System.Globalization.CultureInfo.InvariantCulture), 0);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void TappingAnObjectGlidesTheCamerasTargetOntoIt()
         {
             var run = Run.Start("--add", "Unity.Cinemachine.CinemachineCamera", "--field", "CinemachineCamera.Target.TrackingTarget=Focus",

@@ -260,6 +260,8 @@ namespace _SSC.Script.Physic.Chapter4Work_Energy_Power
             // Recalc Physics on Start
             _acceleration = _force / _mass;
             _currentV = _v0;
+            _currentS = 0f;
+            ball.position = _startPos;
 
             // Dissable button while running
             ToggleInteractivity(false);
