@@ -338,7 +338,7 @@ namespace _SSC.Script.Physic.Chapter9
             UpdateFocusPoints();
 
             // --- Draw the object ---
-            DrawObject();
+            if (!float.IsInfinity(_u)) DrawObject();
 
             // --- Draw the image ---
             if (float.IsInfinity(_v) || float.IsInfinity(_u) || float.IsNaN(_v))
