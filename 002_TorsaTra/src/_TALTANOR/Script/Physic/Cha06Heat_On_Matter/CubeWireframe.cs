@@ -12,6 +12,8 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter
 
         private Color lineColor = Color.white;
 
+        private Material lineMaterial;
+
         private void Start()
         {
             // This overrides any serialized meshFilter with the one on this object. Drawing needs
@@ -23,7 +25,8 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter
         private void OnRenderObject()
         {
             //สร้า้ง material ขึ้นมาเพื่อวาดด้วย GL
-            var lineMaterial = new Material(Shader.Find("Hidden/Internal-Colored"));
+            if (lineMaterial == null)
+                lineMaterial = new Material(Shader.Find("Hidden/Internal-Colored"));
             lineMaterial.SetPass(0);
             GL.PushMatrix();
             GL.MultMatrix(transform.localToWorldMatrix);
@@ -46,6 +49,12 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter
 
             GL.End();
             GL.PopMatrix();
+        }
+
+        private void OnDestroy()
+        {
+            if (lineMaterial != null)
+                Destroy(lineMaterial);
         }
     }
 }
