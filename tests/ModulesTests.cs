@@ -1060,7 +1060,7 @@ namespace Tests
             run.Input("set modeDropdown 4", "frames 2");
             Assert.Contains("= 20.000", run.Show("totalText"));
             run.Input("set modeDropdown 5", "frames 2");
-            Assert.Contains("(102.6040 - 100.0000)", run.Show("mathText"));
+            Assert.Contains("(102.6040 - 100.0000\\\\right)}}", run.Show("mathText"));
             Assert.Contains("= 99.9999^", run.Show("totalText"));
             Assert.Equal(0, run.ScriptExceptions);
         }

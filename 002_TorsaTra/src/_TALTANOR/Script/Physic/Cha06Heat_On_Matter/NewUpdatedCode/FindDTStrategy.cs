@@ -11,6 +11,7 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
             float deltaL = data.L2 - data.L1;
             float denominator = data.L1 * data.Alpha;
             _deltaTemperature = deltaL / denominator;
+            data.DT = _deltaTemperature;
         }
 
         public void UpdateUIState(ThermalUIManager ui)
@@ -23,7 +24,7 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
         public string GetFormulaString(ThermalData d)
         {
             string l1 = $"{d.L1:F4}";
-            return $@"$=\frac{{{{\left({d.L2:F4} - {d.L1:F4})\right}}}} {{{d.Alpha} × {l1}}}$";
+            return $@"$=\frac{{{{\left({d.L2:F4} - {d.L1:F4}\right)}}}} {{{d.Alpha} × {l1}}}$";
         }
 
         public string GetResultString(ThermalData d)
