@@ -11,6 +11,7 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
             float tempDiff = data.T2 - data.T1;
             float delta = data.Alpha * data.L1 * tempDiff;
             _deltal = delta;
+            data.DL = _deltal;
         }
 
         public void UpdateUIState(ThermalUIManager ui)

@@ -13,6 +13,7 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
             float coefficient = 1 + (data.Alpha * tempDiff);
             
             _length1 = data.L2 / coefficient;
+            data.L1 = _length1;
         }
 
         public void UpdateUIState(ThermalUIManager ui)
