@@ -1058,10 +1058,27 @@ namespace Tests
             run.Input("set modeDropdown 3", "frames 2");
             Assert.Contains("= 120.00^", run.Show("totalText"));
             run.Input("set modeDropdown 4", "frames 2");
-            Assert.Contains("= 20.000", run.Show("totalText"));
+            Assert.Contains("= 20^", run.Show("totalText"));
             run.Input("set modeDropdown 5", "frames 2");
             Assert.Contains("(102.6040 - 100.0000\\\\right)}}", run.Show("mathText"));
             Assert.Contains("= 99.9999^", run.Show("totalText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void ThermalRodWritesTheValueEachModeSolvesBackIntoItsField()
+        {
+            var run = StartThermal("LengthVisualizer");
+            run.Input("set modeDropdown 2", "type input_L2 102.604", "type input_T2 120", "frames 2");
+            Assert.Contains("[input \"100.0000\" disabled]", run.Show("input_L1"));
+            run.Input("set modeDropdown 3", "type input_L2 50.651", "type input_L1 50", "frames 2");
+            Assert.Contains("[input \"70.00\" disabled]", run.Show("input_T2"));
+            run.Input("set modeDropdown 4", "type input_T2 100", "frames 2");
+            Assert.Contains("[input \"50.00\" disabled]", run.Show("input_T1"));
+            run.Input("set modeDropdown 5", "frames 2");
+            Assert.Contains("[input \"50.00\" disabled]", run.Show("input_dT"));
+            run.Input("set modeDropdown 1", "frames 2");
+            Assert.Contains("[input \"0.65100\" disabled]", run.Show("input_dL"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -10,6 +10,7 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
         {
             float calc1 = (data.L2 - data.L1) / (data.Alpha * data.L1);
             _temparature2 = calc1 + data.T1;
+            data.T2 = _temparature2;
         }
 
         public void UpdateUIState(ThermalUIManager ui)
@@ -22,7 +23,7 @@ namespace _TALTANOR.Script.Physic.Cha06Heat_On_Matter.NewUpdatedCode
         public string GetFormulaString(ThermalData d)
         {
             string l1 = $"{d.L1:F4}";
-            return $@"$=\frac{{{{\left({d.L2:F4} - {d.L1:F4})\right}}}} {{{d.Alpha} × {l1}}}+ {d.T1:F2}$";
+            return $@"$=\frac{{{{\left({d.L2:F4} - {d.L1:F4}\right)}}}} {{{d.Alpha} × {l1}}}+ {d.T1:F2}$";
         }
 
         public string GetResultString(ThermalData d)
