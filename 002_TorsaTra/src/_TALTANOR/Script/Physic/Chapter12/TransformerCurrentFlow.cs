@@ -33,13 +33,13 @@ namespace _TALTANOR.Script.Physic.Chapter12
             _baseScrollPrimary = new float[primaryElectricityLines.Length];
             for (var i = 0; i < primaryElectricityLines.Length; i++)
             {
-                _baseScrollPrimary[i] = primaryElectricityLines[i].scrollSpeedY;
+                _baseScrollPrimary[i] = primaryElectricityLines[i] != null ? primaryElectricityLines[i].scrollSpeedY : 0f;
             }
 
             _baseScrollSecondary = new float[secondaryElectricityLines.Length];
             for (var i = 0; i < secondaryElectricityLines.Length; i++)
             {
-                _baseScrollSecondary[i] = secondaryElectricityLines[i].scrollSpeedY;
+                _baseScrollSecondary[i] = secondaryElectricityLines[i] != null ? secondaryElectricityLines[i].scrollSpeedY : 0f;
             }
 
             // Without a manager the lines keep their inspector speeds.
