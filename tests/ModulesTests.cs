@@ -851,6 +851,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SimulatedDistanceCarRestartsAtItsOwnHundredAndFiftyMetres()
+        {
+            // The defaults agree: (10 + 20) / 2 * 10 = 150, so solving u from them gives 10 back.
+            var run = StartGraphedCar(Motion + "EducationCarDistancePhysic");
+            run.Input("set problemMode 1", "type inputS 200", "click restartButton", "click simulateButton", "frames 2");
+            Assert.Contains("Initial Vel u: 10.00 m/s", run.Show("feedbackText"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SimulatedDistanceTimeCarSolvesItsOtherUnknownsAndTheTimeWithAndWithoutAcceleration()
         {
             var run = StartGraphedCar(Motion + "EducationCarDistanceTimePhysic");

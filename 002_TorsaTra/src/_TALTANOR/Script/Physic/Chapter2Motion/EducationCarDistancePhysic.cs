@@ -363,8 +363,8 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
 
             if (sliderU) sliderU.value = 10f;
             if (sliderV) sliderV.value = 20f;
-            // The s slider starts at 0 although _s is 150; its change event sets _s to 0 here.
-            if (sliderS) sliderS.value = 0f;
+            // The s slider starts at 150 so its change event keeps _s at 150.
+            if (sliderS) sliderS.value = 150f;
             if (sliderT) sliderT.value = 10f;
 
             feedbackText.text = "Result...";
