@@ -894,6 +894,19 @@ namespace Tests
         }
 
         [Fact]
+        public void StoneStartsAndRestartsWhereTheSceneHoldsIt()
+        {
+            var run = Run.Start("--add", "TMPro.TextMeshProUGUI", "--add", Motion + "VelocityGraphUI", "--field", "VelocityGraphUI.labelTemplateX=TextMeshProUGUI",
+                "--field", "VelocityGraphUI.labelTemplateY=TextMeshProUGUI", "--add", Motion + "GravityMotionSimulator",
+                "--field", "GravityMotionSimulator.velocityGraph=VelocityGraphUI", "--field", "GravityMotionSimulator.objectTransform.position=0,10,0");
+            Assert.Contains("objectTransform pos=(0.00, 10.00, 0.00)", run.Show("objectTransform"));
+
+            run.Input("click simulateButton", "frames 30", "click restartButton");
+            Assert.Contains("objectTransform pos=(0.00, 10.00, 0.00)", run.Show("objectTransform"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void SecondLawFindsTheForceAndTheTimeToStopOnlyWhenTheyOpposeTheMotion()
         {
             var run = StartGraphedCar(Motion + "SecondLawSim", quantities: new[] { "M", "U", "V", "A", "S", "T", "F" });

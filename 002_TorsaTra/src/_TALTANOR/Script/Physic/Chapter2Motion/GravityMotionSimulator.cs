@@ -47,6 +47,11 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
         private float _currentTime;
         private bool _isSimulating;
         private Vector3 _initialPosition;
+        private void Awake()
+        {
+            _initialPosition = objectTransform.position;
+        }
+
         private void OnEnable()
         {
             ResetSimulation();
