@@ -61,16 +61,17 @@ namespace _TALTANOR.Script.Physic.Chapter4Work_Energy_Power
 
         void Awake()
         {
-            // Runs before Start, so _initialCarPos is still zero here and the car is placed at the
-            // world origin; the slider writes that follow fire their handlers, which write the
+            // Runs before Start, so the scene position is recorded here before the car is reset to
+            // it; the slider writes that follow fire their handlers, which write the
             // input field texts.
+            _initialCarPos = carParent.position;
             ResetSimulation();
         }
 
         void Start()
         {
-            // Captured after Awake has already reset the car, so this is normally the origin
-            // rather than the position set in the scene.
+            // Captured after Awake has already reset the car, so this is the same position that
+            // was set in the scene.
             _initialCarPos = carParent.position;
             btnStart.onClick.AddListener(StartSimulation);
             btnReset.onClick.AddListener(ResetSimulation);
