@@ -198,11 +198,12 @@ namespace _TALTANOR.Script.Physic.Chapter7
                             _v = velocitySlider.value;
                         }
 
-                        // Echoing the value back normalises both controls. Assigning a slider
+                        // Echoing the value back normalises the controls, except a focused field,
+                        // which keeps the text being typed. Assigning a slider
                         // clamps to its range, while the field keeps the unclamped value, so typed
                         // values outside the slider range still take part in the calculation.
                         velocitySlider.value = _v;
-                        inputVelocity.text = _v.ToString("F2");
+                        if (!inputVelocity.isFocused) inputVelocity.text = _v.ToString("F2");
                     }
 
                     break;
@@ -219,7 +220,7 @@ namespace _TALTANOR.Script.Physic.Chapter7
                         }
 
                         freqSlider.value = _f;
-                        inputFrequency.text = _f.ToString("F2");
+                        if (!inputFrequency.isFocused) inputFrequency.text = _f.ToString("F2");
                     }
 
                     break;
@@ -236,7 +237,7 @@ namespace _TALTANOR.Script.Physic.Chapter7
                         }
 
                         wlenSlider.value = _lambda;
-                        inputWavelength.text = _lambda.ToString("F2");
+                        if (!inputWavelength.isFocused) inputWavelength.text = _lambda.ToString("F2");
                     }
 
                     break;
