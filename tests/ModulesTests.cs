@@ -1145,6 +1145,17 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        [Fact]
+        public void SpringBlockHangsAtTheGraphsEquilibriumBelowARaisedAnchor()
+        {
+            // Anchor at 8 and the offset of 6 put the equilibrium at 2; the block starts at x = A = 1 above it.
+            const string Shm = "_TALTANOR.Script.Physic.chapter09SoundAndWave.SHMSimulation";
+            var run = Run.Start("--add", Shm, "--add", "SHMSimulation/toggleButton/TMPro.TextMeshProUGUI", "--add", "SHMSimulation/toggleButton/UnityEngine.UI.Image",
+                "--field", "SHMSimulation.spring.position=0,8,0");
+            Assert.Contains("massBlock pos=(0.00, 3.00, 0.00)", run.Show("massBlock"));
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         private const string Waves = "_TALTANOR.Script.Physic.Chapter7.";
 
         // The two waves each draw on their own line, in their own panel.

@@ -143,7 +143,7 @@ namespace _TALTANOR.Script.Physic.chapter09SoundAndWave
         void ApplyPhysicsVisuals(float displacement, bool snapMassScale = false)
         {
             // 1. Calculate (Calculate Raw Y first)
-            float yPos = -spring.position.y - equilibriumOffset + displacement;
+            float yPos = spring.position.y - equilibriumOffset + displacement;
             
             // 2. Clamp (Stop before hitting the block)
             if (yPos > spring.position.y - 0.5f)
