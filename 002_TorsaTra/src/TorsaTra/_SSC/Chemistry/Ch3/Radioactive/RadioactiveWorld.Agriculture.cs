@@ -491,8 +491,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         private void UpdateDecay(float dt, float raw)
         {
             var now = Time.time;
-            // 57.29578 converts radians to degrees, so the nucleus spins at 0.25 rad per second.
-            if (_dNuc) _dNuc.Rotate(0f, dt * 0.25f * 57.29578f, 0f, Space.Self);
+            // Mathf.Rad2Deg converts radians to degrees, so the nucleus spins at 0.25 rad per second.
+            if (_dNuc) _dNuc.Rotate(0f, dt * 0.25f * Mathf.Rad2Deg, 0f, Space.Self);
             JiggleNucleus(_dParts, now, 0.035f, dt);
             if (_coreDim > 0f) _coreDim = Mathf.Max(0f, _coreDim - dt);
             if (_dCore)
