@@ -124,16 +124,14 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             _anPills = PillFlow(root, "Antacid Buttons", ConceptContent.AntFormula.Length, 1, 17,
                 i => { _anKind = i; Done("a_pick"); AntacidUI(); });
             for (int k = 0; k < _anPills.Count; k++) SetPillText(_anPills[k], ConceptContent.AntFormula[k]);
-            // AcidStart is also used as the card padding, so changing the starting acid changes
-            // this layout too.
-            var card = Card(root, "Antacid Card", CPanelCard, 12, new RectOffset(AcidStart, AcidStart, 10, AcidStart), 6);
+            var card = Card(root, "Antacid Card", CPanelCard, 12, new RectOffset(12, 12, 10, 12), 6);
             _anName = InfoText(card, "", 16, CMuted, "Name");
             _anEq = InfoText(card, "", 18, CInk, "Equation");
             var row = HBox(root, 8, TextAnchor.MiddleLeft, "Antacid Actions");
             _anGo = MakePill(row, "একটি ট্যাবলেট দিন", 0, AntacidDrop, 17);
             _anAgain = MakePill(row, "আবার শুরু", 1, () => { AntacidRestart(); Done("a_again"); }, 16);
             Section(root, "পাকস্থলীর pH");
-            var phCard = Card(root, "pH Card", CPanelCard, 12, new RectOffset(AcidStart, AcidStart, 10, AcidStart), 6);
+            var phCard = Card(root, "pH Card", CPanelCard, 12, new RectOffset(12, 12, 10, 12), 6);
             _anPh = MakeMeter(phCard, "pH (০–৯)", Hex("e03131"));
             _anState = InfoText(phCard, "", 16, CInk, "State");
             _anAsk = MakeAsk(root, "Antacid Ask", ConceptContent.AQuiz, null);
@@ -291,9 +289,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                             o.target.on = false; o.target.t.gameObject.SetActive(false);
                             o.on = false; o.t.gameObject.SetActive(false);
                             var wdb = _anWater.Find(x => !x.t.gameObject.activeSelf);
-                            // PhLow is reused as the lifetime of the water molecule in seconds, so
-                            // changing the pH band also changes how long the water rises.
-                            if (wdb != null) { wdb.t.gameObject.SetActive(true); wdb.t.localPosition = o.t.localPosition; wdb.life = PhLow; }
+                            if (wdb != null) { wdb.t.gameObject.SetActive(true); wdb.t.localPosition = o.t.localPosition; wdb.life = 1.6f; }
                             Burst(o.t.localPosition, Hex("e7f5ff"), 5, 0.8f, 0.1f, 0.4f);
                         }
                     }

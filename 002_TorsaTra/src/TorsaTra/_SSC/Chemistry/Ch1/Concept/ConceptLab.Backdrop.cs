@@ -63,7 +63,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             // 1.25 and thick 0.02 give "1250_200". Values closer together than that share one
             // mesh.
             string key = Mathf.RoundToInt(r * 1000f) + "_" + Mathf.RoundToInt(thick * 10000f);
-            mf.sharedMesh = Persist("mesh_tube_" + key, () => TubeMesh(r, r, thick, 360, AcidStart));
+            mf.sharedMesh = Persist("mesh_tube_" + key, () => TubeMesh(r, r, thick, 360, 12));
             mr.sharedMaterial = RingMat(c);
             mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             mr.receiveShadows = false;
@@ -549,10 +549,10 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             _mgBlush.transform.localScale = new Vector3(1.75f, 1.9f, 1.62f);
             _mgBlush.transform.localPosition = new Vector3(0.18f, 0.28f, -0.08f);
             Cyl(_mgFruit, "Stem", new Vector3(0f, 1.42f, 0f), 0.07f, 0.40f, Hex("6b4f2a", 1f), default);
-            var leaf = MeshObj(_mgFruit, "Leaf", Persist("mesh_mango_leaf", () => LeafMesh(PhLow, 0.5f, 0.25f, 18)),
+            var leaf = MeshObj(_mgFruit, "Leaf", Persist("mesh_mango_leaf", () => LeafMesh(1.6f, 0.5f, 0.25f, 18)),
                 TwoSided("mango_leaf", Hex("2b8a3e", 1f), 0.5f, Color.black), Vector3.one, false);
             _mgLeaf = leaf.transform;
-            _mgLeaf.localPosition = new Vector3(0.05f, PhLow, 0f);
+            _mgLeaf.localPosition = new Vector3(0.05f, 1.6f, 0f);
             _mgLeaf.localRotation = Quaternion.Euler(0f, 20f, -62f);
             // orbs for the five kinds of compound
             for (int b = 0; b < 30; b++)

@@ -107,7 +107,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept {
           p.v.y = Mathf.Lerp(p.v.y, -_cfTerminal, 1f - Mathf.Exp(-dt * 5f));
         // 2) The flutter: a small sinusoidal lateral velocity, never saturated,
         //    scaled by how fast the leaf is falling.
-        p.phase += dt * (2.6f + p.sway * PhLow);
+        p.phase += dt * (2.6f + p.sway * 1.6f);
         Vector3 sway = new Vector3(Mathf.Cos(p.phase), 0f, Mathf.Sin(p.phase * 0.8f)) * (p.sway * _cfFlutter);
         // The sway is scaled by the fall speed as a fraction of terminal (0 to 1), so a leaf still
         // rising or hovering does not drift sideways.
@@ -407,7 +407,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept {
       // placed.
       _gTag.pivot = new Vector2(0.5f, 0f); _gTag.anchorMin = _gTag.anchorMax = new Vector2(0.5f, 0f);
       var layout = Get<HorizontalLayoutGroup>(_gTag.gameObject);
-      layout.padding = new RectOffset(AcidStart, AcidStart, 2, 4);
+      layout.padding = new RectOffset(12, 12, 2, 4);
       layout.childControlWidth = true; layout.childControlHeight = false;
       layout.childForceExpandWidth = layout.childForceExpandHeight = false;
       layout.childAlignment = TextAnchor.MiddleCenter;

@@ -54,7 +54,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         Ask MakeAsk(Transform parent, string objName, ConceptContent.Quiz[] list, Action<int, bool> onAnswer = null)
         {
             var a = new Ask { list = list, onAnswer = onAnswer, key = objName };
-            a.card = Card(parent, objName, CAccentSoft, 12f, new RectOffset(AcidStart, AcidStart, 10, AcidStart), 8f);
+            a.card = Card(parent, objName, CAccentSoft, 12f, new RectOffset(12, 12, 10, 12), 8f);
             var head = HBox(a.card, 8f, TextAnchor.MiddleLeft, "Ask Header");
             var eye = Txt(head, "প্রশ্ন", 14f, CAccent, FontStyles.Bold, TextAlignmentOptions.Left, "Eyebrow");
             if (_fresh) Flex(eye.gameObject, 1);

@@ -183,7 +183,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                         if (!g.gameObject.activeSelf)
                         {
                             g.gameObject.SetActive(true);
-                            g.localPosition = new Vector3(-3.4f, Random.Range(-1.2f, PhLow), Random.Range(-0.6f, 0.6f));
+                            g.localPosition = new Vector3(-3.4f, Random.Range(-1.2f, 1.6f), Random.Range(-0.6f, 0.6f));
                             break;
                         }
                 }

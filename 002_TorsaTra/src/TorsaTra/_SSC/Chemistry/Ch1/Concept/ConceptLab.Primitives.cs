@@ -442,7 +442,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
                 float d = Mathf.Sqrt(Mathf.Max(qx, 0f) * Mathf.Max(qx, 0f) + Mathf.Max(qy, 0f) * Mathf.Max(qy, 0f))
                           + Mathf.Min(Mathf.Max(qx, qy), 0f) - 14f;
                 float a = Mathf.Clamp01(0.5f - d);
-                float low = Mathf.Pow(1f - x / 255f, PhLow);
+                float low = Mathf.Pow(1f - x / 255f, 1.6f);
                 px[y * W + x] = new Color(1, 1, 1, a * low * 0.32f);
             }
             tex.SetPixels(px);

@@ -223,7 +223,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         private void BuildSafetyStage()
         {
             _sfRoot = Node("Safety Model", _view).transform;
-            BenchTop(_sfRoot, new Vector3(2.3f, -0.55f, 0), new Vector3(2.6f, 0.16f, PhLow));
+            BenchTop(_sfRoot, new Vector3(2.3f, -0.55f, 0), new Vector3(2.6f, 0.16f, 1.6f));
             Box(_sfRoot, "Bench Leg", new Vector3(2.3f, -1.75f, 0), new Vector3(2.3f, 2.2f, 1.3f), Hex("1f2d52"));
 
             var flask = Part3D(_sfRoot, "Flask", FlaskMesh, GlassMat, new Vector3(2.0f, -0.47f, 0), new Vector3(0.7f, 0.95f, 0.7f), CGlassTint);
@@ -241,8 +241,8 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
             // stretch it.
             Box(kit.transform.parent, "Cross H", new Vector3(3.15f, -0.25f, -0.08f), new Vector3(0.34f, 0.1f, 0.02f), Hex("e03131"));
             Box(kit.transform.parent, "Cross V", new Vector3(3.15f, -0.25f, -0.08f), new Vector3(0.1f, 0.34f, 0.02f), Hex("e03131"));
-            Cyl(_sfRoot, "Extinguisher", new Vector3(PhHigh, -2.2f, 0.4f), 0.22f, 1.1f, Hex("e03131"));
-            Cyl(_sfRoot, "Extinguisher Top", new Vector3(PhHigh, -1.55f, 0.4f), 0.09f, 0.22f, Hex("343a40"));
+            Cyl(_sfRoot, "Extinguisher", new Vector3(3.6f, -2.2f, 0.4f), 0.22f, 1.1f, Hex("e03131"));
+            Cyl(_sfRoot, "Extinguisher Top", new Vector3(3.6f, -1.55f, 0.4f), 0.09f, 0.22f, Hex("343a40"));
 
             // The student node and each gear group are created with false, so the gear stays
             // hidden until switched on.

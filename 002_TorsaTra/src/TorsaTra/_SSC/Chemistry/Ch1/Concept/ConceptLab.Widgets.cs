@@ -108,8 +108,8 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
       if (fresh)
       {
         var h = Get<HorizontalLayoutGroup>(t.gameObject);
-        // Style 0 has fixed padding. Other styles use AcidStart on both sides.
-        h.padding = style == 0 ? new RectOffset(16, 16, 9, 10) : new RectOffset(AcidStart, AcidStart, 8, 9);
+        // Style 0 has fixed padding. Other styles use 12 on both sides.
+        h.padding = style == 0 ? new RectOffset(16, 16, 9, 10) : new RectOffset(12, 12, 8, 9);
         h.childAlignment = TextAnchor.MiddleCenter;
         h.childControlWidth = h.childControlHeight = true; h.childForceExpandWidth = h.childForceExpandHeight = false;
       }
@@ -308,7 +308,7 @@ namespace TorsaTra._SSC.Chemistry.Ch1.Concept
         {
           bg.sprite = Round; bg.type = Image.Type.Sliced; bg.pixelsPerUnitMultiplier = 8f / 3f; bg.color = CInfoCard;
           var h = Get<HorizontalLayoutGroup>(t.gameObject);
-          h.padding = new RectOffset(AcidStart, 14, AcidStart, AcidStart); h.spacing = 12; h.childAlignment = TextAnchor.UpperLeft;
+          h.padding = new RectOffset(12, 14, 12, 12); h.spacing = 12; h.childAlignment = TextAnchor.UpperLeft;
           h.childControlWidth = h.childControlHeight = true; h.childForceExpandWidth = h.childForceExpandHeight = false;
           Depth(bg, 1);
         }
