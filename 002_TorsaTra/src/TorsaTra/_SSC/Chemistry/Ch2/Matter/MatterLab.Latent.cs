@@ -28,7 +28,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             for (int i = 0; i < 7; i++)
             {
                 var cube = Part3D(_lhRoot, "Ice " + (i + 1), BoxMesh, GlassMat,
-                    a + new Vector3(-0.4f + (i % 3) * 0.38f, 0.25f + (i / 3) * 0.32f, -0.15f + (i % 2) * 0.3f), Vector3.one * TubeR,
+                    a + new Vector3(-0.4f + (i % 3) * 0.38f, 0.25f + (i / 3) * 0.32f, -0.15f + (i % 2) * 0.3f), Vector3.one * 0.34f,
                     Hex("e7f5ff", 0.75f));
                 // Each ice cube gets a random tilt so the cubes do not look identical. The tilt is
                 // chosen only once, when the stage is built.
@@ -250,7 +250,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                 // melted, and cubes 4 to 6 have a share of 0 and are hidden.
                 float left = Mathf.Clamp01(ice * _lhIce.Count - i);
                 cube.gameObject.SetActive(left > 0.02f);
-                cube.localScale = Vector3.one * (TubeR * Mathf.Lerp(0.3f, 1, left));
+                cube.localScale = Vector3.one * (0.34f * Mathf.Lerp(0.3f, 1, left));
             }
 
             // The beaker level rises with water and, more slightly, with ice. It has a floor of
@@ -331,9 +331,9 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             {
                 var ball = Orb(_ptRoot, "Particle " + (i + 1), Vector3.zero, 0.15f, Hex("4dabf7"), Hex("1c7ed6") * 0.5f);
                 // Particle slots form a grid 6 across and 2 deep. Each further group of 12
-                // particles starts a new layer one TubeR higher.
+                // particles starts a new layer 0.34 higher.
                 int cx = i % cols, cz = (i / cols) % rows, cy = i / (cols * rows);
-                var slot = new Vector3(-0.9f + cx * 0.36f, -PtBox.y + 0.2f + cy * TubeR, -0.18f + cz * 0.36f);
+                var slot = new Vector3(-0.9f + cx * 0.36f, -PtBox.y + 0.2f + cy * 0.34f, -0.18f + cz * 0.36f);
                 _ptList.Add(new Particle { t = ball.transform, r = ball, slot = slot, p = slot, ph = i * 1.37f, v = UnityEngine.Random.onUnitSphere });
             }
 
@@ -476,7 +476,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                     case 0:
                         {
                             float amp = 0.02f + 0.06f * Mathf.InverseLerp(-20, 0, _ptTemp);
-                            var vib = new Vector3(Mathf.Sin(time * 23 + pt.ph), Mathf.Sin(time * 19 + pt.ph * 2), Mathf.Sin(time * AirMass + pt.ph * 3)) * amp;
+                            var vib = new Vector3(Mathf.Sin(time * 23 + pt.ph), Mathf.Sin(time * 19 + pt.ph * 2), Mathf.Sin(time * 29 + pt.ph * 3)) * amp;
                             // Solid particles are drawn back toward their fixed slots and made to
                             // vibrate. The vibration is zero when dt is 0, so a paused model stays
                             // still. The vibration grows as the temperature nears 0°C.

@@ -127,7 +127,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                         new Vector2(0f, 0f), new Vector2(0.46f, 0f), new Vector2(0.50f, 0.05f),
                         new Vector2(0.50f, 0.66f), new Vector2(0.42f, 0.78f), new Vector2(0.20f, 0.86f),
                         new Vector2(0.18f, 0.97f), new Vector2(0.20f, 1f), new Vector2(0f, 1f),
-                    }, PtCount);
+                    }, 48);
                 });
             }
         }
@@ -141,7 +141,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                     return Lathe("BenchFunnel", new Vector2[] {
                         new Vector2(0.07f, 0f), new Vector2(0.07f, 0.45f),
                         new Vector2(0.50f, 1f), new Vector2(0.52f, 1.02f),
-                    }, PtCount);
+                    }, 48);
                 });
             }
         }
@@ -156,7 +156,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                         new Vector2(0f, 0f), new Vector2(0.46f, 0f), new Vector2(0.50f, 0.06f),
                         new Vector2(0.20f, 0.72f), new Vector2(0.17f, 0.78f), new Vector2(0.17f, 1f),
                         new Vector2(0.20f, 1.02f),
-                    }, PtCount);
+                    }, 48);
                 });
             }
         }

@@ -316,7 +316,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                         // The highlight is a sharp rim term (decay length 3.5 px) plus a faint
                         // broad wash of 0.08 (decay length 14 px), both faded toward the vertical
                         // middle by SmoothStep.
-                        float w = TubeR * Mathf.Exp(-inset / 3.5f) + 0.08f * Mathf.Exp(-inset / 14f);
+                        float w = 0.34f * Mathf.Exp(-inset / 3.5f) + 0.08f * Mathf.Exp(-inset / 14f);
                         col = new Color(1, 1, 1, w * Mathf.SmoothStep(0, 1, top) * cover);
                     }
                     else

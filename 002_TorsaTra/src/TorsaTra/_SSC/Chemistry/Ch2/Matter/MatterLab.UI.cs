@@ -242,7 +242,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter {
 
                 badgeImage.type = Image.Type.Sliced;
 
-                badgeImage.pixelsPerUnitMultiplier = TubeHalf;
+                badgeImage.pixelsPerUnitMultiplier = 3.2f;
 
                 badgeImage.color = new Color(1f, 1f, 1f, 0.06f);
 
@@ -642,7 +642,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter {
 
             grad.topLight = kind == 2 ? 0.30f : (kind == 0 ? 0.10f : 0.14f);
 
-            grad.bottomDark = kind == 2 ? 0.30f : (kind == 0 ? 0.45f : TubeR);
+            grad.bottomDark = kind == 2 ? 0.30f : (kind == 0 ? 0.45f : 0.34f);
 
             if (img.GetComponent<Shadow>() == null)
 

@@ -31,7 +31,7 @@ RectTransform SmallTag(Transform parent, string text, Color fg, Color bg)
             bool fresh  = _fresh;
 
             var bg2 = Get<Image>(tag.gameObject);
-            if (fresh) { bg2.sprite = Round; bg2.type = Image.Type.Sliced; bg2.pixelsPerUnitMultiplier = TubeHalf; bg2.color = bg; bg2.raycastTarget = false;
+            if (fresh) { bg2.sprite = Round; bg2.type = Image.Type.Sliced; bg2.pixelsPerUnitMultiplier = 3.2f; bg2.color = bg; bg2.raycastTarget = false;
                 var hl = Get<HorizontalLayoutGroup>(tag.gameObject);
                 // flexibleWidth 0 keeps the chip from stretching in a flexible row, so an eyebrow
                 // beside it can take the spare width.

@@ -55,7 +55,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
             Image img = Get<Image>(r.gameObject);
             if (_fresh)
             {
-                img.sprite = Round; img.type = Image.Type.Sliced; img.pixelsPerUnitMultiplier = TubeHalf;
+                img.sprite = Round; img.type = Image.Type.Sliced; img.pixelsPerUnitMultiplier = 3.2f;
                 img.color = new Color(1f, 1f, 1f, 0.05f); img.raycastTarget = false;
                 VLayout(r, 2f, new RectOffset(10, 8, 8, 8)).childAlignment = TextAnchor.UpperLeft;
                 Flex(r.gameObject, 1f);
