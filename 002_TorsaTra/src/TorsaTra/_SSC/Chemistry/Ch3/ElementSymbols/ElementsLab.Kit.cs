@@ -143,7 +143,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             // Radius and thickness are rounded to 1/1000 and 1/10000 for the mesh key, so r 1.2345
             // and thick 0.0125 give "1235_125"; rings within that rounding share one mesh.
             string k = Mathf.RoundToInt(r * 1000f) + "_" + Mathf.RoundToInt(thick * 10000f);
-            mf.sharedMesh = this.Persist<Mesh>("mesh_tube_" + k, () => TubeMesh(r, r, thick, 360, LetterPool));
+            mf.sharedMesh = this.Persist<Mesh>("mesh_tube_" + k, () => TubeMesh(r, r, thick, 360, 12));
             tr.sharedMaterial = RingMat(c);
             tr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; tr.receiveShadows = false;
             // The haze tube is 4.5 times as thick with only 10 sides, and its key has a different

@@ -129,8 +129,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             {
                 PoolSet(_matPool, i, list[i], _broken ? gd[i] : dest[i], ElementsContent.Rad[list[i]] * ElementsContent.Px, snap);
                 // Atoms set off in a staggered wave, every 0.025 s, with the pattern repeating
-                // every LetterPool atoms; snap moves them all at once.
-                _matPool.delay[i] = snap ? 0 : (i % LetterPool) * .025f;
+                // every 12 atoms; snap moves them all at once.
+                _matPool.delay[i] = snap ? 0 : (i % 12) * .025f;
             }
             PoolCount(_matPool, list.Count);
             if (_broken)
@@ -269,7 +269,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             _subPills.Clear();
             var subs = PillFlow(panel, "Substances", ElementsContent.Subs.Length, 1, 17f, PickSubstance);
             for (int i = 0; i < subs.Count; i++) { SetPillText(subs[i], ElementsContent.Subs[i].name); _subPills.Add(subs[i]); }
-            var g1 = Card(panel, "Guess Card", CPanelCard, 12f, new RectOffset(MaxN, MaxN, LetterPool, MaxN), 8f);
+            var g1 = Card(panel, "Guess Card", CPanelCard, 12f, new RectOffset(14, 14, 12, 14), 8f);
             _askCard = g1.gameObject;
             _bq = InfoText(g1, "", 18f, CInk, "Question");
             var gb = Flow(g1, 7, 7, "Guess Buttons");
@@ -386,7 +386,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                 // Bead n sits at column n % 13 and layer n / 156, so each layer holds 156 beads
                 // (13 wide by 12 high when the row wrap is 12); with 1840 beads that fills about
                 // 11.8 layers, and the offsets 6 and 5.5 centre the grid on the origin.
-                int x = n % 13, y = (n / 13) % LetterPool, z = n / 156;
+                int x = n % 13, y = (n / 13) % 12, z = n / 156;
                 var c = new Vector3((x - 6f) * .27f, (y - 5.5f) * .27f, (z - 5.5f) * .27f);
                 int b = v.Count;
                 foreach (var d in dir) { v.Add(c + d * .085f); nr.Add(d); }

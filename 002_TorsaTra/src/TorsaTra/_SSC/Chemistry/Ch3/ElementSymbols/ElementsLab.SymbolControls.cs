@@ -322,7 +322,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
                 bi.sprite = Round; bi.type = Image.Type.Sliced; bi.pixelsPerUnitMultiplier = 3.2f;
                 bi.color = new Color(1f, 1f, 1f, 0.06f); bi.raycastTarget = false;
                 var hl = Get<HorizontalLayoutGroup>(badge.gameObject);
-                hl.padding = new RectOffset(LetterPool, LetterPool, 6, 6); hl.childAlignment = TextAnchor.MiddleLeft;
+                hl.padding = new RectOffset(12, 12, 6, 6); hl.childAlignment = TextAnchor.MiddleLeft;
                 hl.childControlWidth = hl.childControlHeight = true;
                 hl.childForceExpandWidth = true; hl.childForceExpandHeight = false;
                 Get<LayoutElement>(badge.gameObject).minHeight = 40f;

@@ -116,7 +116,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElementSymbols
             if (!img) return;
             AtomicGradient grad = Get<AtomicGradient>(img.gameObject);
             grad.topLight = kind == 2 ? 0.30f : (kind == 0 ? 0.10f : 0.14f);
-            grad.bottomDark = kind == 2 ? 0.30f : (kind == 0 ? 0.45f : NR);
+            grad.bottomDark = kind == 2 ? 0.30f : (kind == 0 ? 0.45f : 0.34f);
 
             // The shadows are added only if none exist, so repeated builds do not stack extra
             // shadows.
