@@ -261,9 +261,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                     int sc = f[j] * 10;
                     if (js != s) sc += 6;
                     if (s == "O" && js == "O") sc -= 40; // no O-O termini in these molecules
-                    // MaxWeights outranks every other score term, so a new C attaches to the C
+                    // A bonus of 60 outranks every other score term, so a new C attaches to the C
                     // placed just before it whenever that C still has free valence.
-                    if (s == "C" && j == lastC) sc += MaxWeights; // chain runs in reading order
+                    if (s == "C" && j == lastC) sc += 60; // chain runs in reading order
                     if (sc > bestScore) { bestScore = sc; best = j; }
                 }
                 // Every skeleton atom already placed has used up its valence, so this atom cannot

@@ -44,7 +44,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 {
                     im.sprite = Round;
                     im.type = Image.Type.Sliced;
-                    im.pixelsPerUnitMultiplier = BeamHalf;
+                    im.pixelsPerUnitMultiplier = 3.2f;
                     im.color = CardIdle;
                     Depth(im, 2);
                 }
@@ -234,7 +234,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
 
             NoteCard(root, out _mReal);
 
-            RectTransform ch = Card(root, "Challenge Card", CInfoCard, 14f, new RectOffset(TickPool, TickPool, 14, TickPool), 8f);
+            RectTransform ch = Card(root, "Challenge Card", CInfoCard, 14f, new RectOffset(16, 16, 14, 16), 8f);
             _chalCard = ch.gameObject;
             // The stroke child is optional; the reference stays null when the card has none.
             _chalStroke = ch.Find("Stroke") ? ch.Find("Stroke").GetComponent<Image>() : null;
@@ -296,7 +296,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 n.r.gameObject.SetActive(false);
                 _neutrons.Add(n);
             }
-            Glow(_nucG, Hex("ff7a8a", 0.3f), BeamHalf, "Nucleus Glow");
+            Glow(_nucG, Hex("ff7a8a", 0.3f), 3.2f, "Nucleus Glow");
             for (int i = 1; i <= 3; i++)
             {
                 _isoRings[i] = Ring(_single, "Shell " + i, ShellR[i], 0.025f, Hex("9fb3ff", 0.6f));
@@ -572,7 +572,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                     + e.name + "। শুধু ভর সংখ্যা " + IsotopeContent.Bn(pz + pn) + " থেকে " + IsotopeContent.Bn(a)
                     + " হলো। এরা একে অপরের আইসোটোপ।");
                 if (Application.isPlaying)
-                    ShowFlash("নতুন আইসোটোপ: " + e.name + "-" + IsotopeContent.Bn(a), "মৌল একই, ভর আলাদা", BeamHalf);
+                    ShowFlash("নতুন আইসোটোপ: " + e.name + "-" + IsotopeContent.Bn(a), "মৌল একই, ভর আলাদা", 3.2f);
             }
             else if (why == 2 && pz != _z)
             {
@@ -580,7 +580,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 SetText(_isoMsg, "প্রোটন " + (_z > pz ? "বাড়ালে" : "কমালে") + " মৌলই বদলে যায়! " + IsotopeContent.Bn(pz) + "টি প্রোটন মানে " + pe.name + ", "
                     + IsotopeContent.Bn(_z) + "টি প্রোটন মানে " + e.name + "। এরা আইসোটোপ নয়, একদম আলাদা মৌল।");
                 if (Application.isPlaying)
-                    ShowFlash("মৌল বদলে গেল: " + pe.sym + " → " + e.sym, "প্রোটন সংখ্যাই মৌলের পরিচয়", BeamHalf);
+                    ShowFlash("মৌল বদলে গেল: " + pe.sym + " → " + e.sym, "প্রোটন সংখ্যাই মৌলের পরিচয়", 3.2f);
             }
             if (_tab == 0) UpdateBadge();
         }

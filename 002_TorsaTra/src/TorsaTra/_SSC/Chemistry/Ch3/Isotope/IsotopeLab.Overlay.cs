@@ -75,7 +75,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                 tipImg.color = Hex("0a0e1e", 0.9f);
                 tipImg.raycastTarget = false;
                 var tipLay = Get<VerticalLayoutGroup>(tipGo.gameObject);
-                tipLay.padding = new RectOffset(TickPool, TickPool, 10, 12);
+                tipLay.padding = new RectOffset(16, 16, 10, 12);
                 tipLay.childControlWidth = tipLay.childControlHeight = true;
                 tipLay.childForceExpandWidth = true;
                 tipLay.childForceExpandHeight = false;
@@ -171,9 +171,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             if (!img) return;
             var ag = Get<AtomicGradient>(img.gameObject);
             // Kind 2 gives an even 0.3/0.3 gradient. Kind 0 gives 0.1 top and 0.45 bottom. Kind 1
-            // gives 0.14 top with NR at the bottom.
+            // gives 0.14 top with 0.34 at the bottom.
             ag.topLight = kind == 2 ? 0.3f : (kind == 0 ? 0.1f : 0.14f);
-            ag.bottomDark = kind == 2 ? 0.3f : (kind == 0 ? 0.45f : NR);
+            ag.bottomDark = kind == 2 ? 0.3f : (kind == 0 ? 0.45f : 0.34f);
             // Shadows are added only the first time. Calling again on the same image never adds
             // another pair.
             if (!img.GetComponent<Shadow>())
@@ -255,7 +255,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
         private RectTransform InfoBlock(Transform parent, string objName)
         {
             return Card(parent, objName, CInfoCard, 14f,
-                new RectOffset(TickPool, TickPool, 14, TickPool), 9f);
+                new RectOffset(16, 16, 14, 16), 9f);
         }
 
         // A card subtitle.
@@ -382,9 +382,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             {
                 img.sprite = Round;
                 img.type = Image.Type.Sliced;
-                // The multiplier here comes straight from BeamHalf, unlike the 32 / radius used by
-                // the other cards.
-                img.pixelsPerUnitMultiplier = BeamHalf;
+                // The multiplier here is a fixed 3.2, unlike the 32 / radius used by the other
+                // cards.
+                img.pixelsPerUnitMultiplier = 3.2f;
                 img.color = bg;
                 img.raycastTarget = false;
                 var lay = Get<HorizontalLayoutGroup>(rt.gameObject);
@@ -509,7 +509,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             {
                 var lay = Get<HorizontalLayoutGroup>(go.gameObject);
                 lay.padding = style == 0
-                    ? new RectOffset(TickPool, TickPool, 9, 10)
+                    ? new RectOffset(16, 16, 9, 10)
                     : new RectOffset(12, 12, 8, 9);
                 lay.childAlignment = TextAnchor.MiddleCenter;
                 lay.childControlWidth = lay.childControlHeight = true;

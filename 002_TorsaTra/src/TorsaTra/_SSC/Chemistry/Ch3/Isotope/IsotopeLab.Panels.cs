@@ -372,7 +372,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             return PersistSprite("sprite_stroke_" + key, () => RoundTexture(32, Mathf.Min(12f, 1.5f * mult)), 34f);
         }
 
-        Sprite IconSprite(int id) => PersistSprite("sprite_icon_" + id, () => IsotopeIcons.Paint(id, CInk, BondPool), 0f);
+        Sprite IconSprite(int id) => PersistSprite("sprite_icon_" + id, () => IsotopeIcons.Paint(id, CInk, 96), 0f);
 
         #endregion
 
@@ -432,14 +432,14 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             Ch3Layout.PlacePanel(panel, 60f);
             StrokeChild(panel, Fade(CRim, 1.5f), 16f);
 
-            var body = MakeScroll(panel, out _inputScroll, new RectOffset(TickPool, TickPool, TickPool, 18), 12f);
+            var body = MakeScroll(panel, out _inputScroll, new RectOffset(16, 16, 16, 18), 12f);
             var badge = UiRect("Badge", body, true);
             var badgeImg = Get<Image>(badge.gameObject);
             if (_fresh)
             {
                 badgeImg.sprite = Round;
                 badgeImg.type = Image.Type.Sliced;
-                badgeImg.pixelsPerUnitMultiplier = BeamHalf;
+                badgeImg.pixelsPerUnitMultiplier = 3.2f;
                 badgeImg.color = new Color(1f, 1f, 1f, 0.06f);
                 badgeImg.raycastTarget = false;
                 var h = Get<HorizontalLayoutGroup>(badge.gameObject);

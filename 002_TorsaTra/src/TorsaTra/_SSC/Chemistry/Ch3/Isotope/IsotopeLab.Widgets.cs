@@ -101,8 +101,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
         {
             // Both sprites are fetched on each update; PersistSprite is keyed by name, and the
             // lambda paints the icon in white so the Image colour can tint it.
-            var pauseSprite = PersistSprite("sprite_icon_pause", () => IsotopeIcons.Paint(IsotopeIcons.Pause, Color.white, BondPool), 0f);
-            var playSprite = PersistSprite("sprite_icon_play", () => IsotopeIcons.Paint(IsotopeIcons.Play, Color.white, BondPool), 0f);
+            var pauseSprite = PersistSprite("sprite_icon_pause", () => IsotopeIcons.Paint(IsotopeIcons.Pause, Color.white, 96), 0f);
+            var playSprite = PersistSprite("sprite_icon_play", () => IsotopeIcons.Paint(IsotopeIcons.Play, Color.white, 96), 0f);
             foreach (var pb in _pauseBtns)
             {
                 // Unity's overloaded bool test skips entries whose objects were destroyed but are

@@ -148,7 +148,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
                     // dark shade. SmoothStep weakens both toward the middle row, where n is 0.
                     if (n > 0f)
                     {
-                        float light = NR * Mathf.Exp(-depth / 3.5f) + 0.08f * Mathf.Exp(-depth / 14f);
+                        float light = 0.34f * Mathf.Exp(-depth / 3.5f) + 0.08f * Mathf.Exp(-depth / 14f);
                         col = new Color(1f, 1f, 1f, light * Mathf.SmoothStep(0f, 1f, n) * a);
                     }
                     else
@@ -424,7 +424,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             {
                 img.sprite = Round;
                 img.type = Image.Type.Sliced;
-                img.pixelsPerUnitMultiplier = BeamHalf;
+                img.pixelsPerUnitMultiplier = 3.2f;
                 img.color = new Color(1f, 1f, 1f, 0.05f);
                 img.raycastTarget = false;
                 VerticalLayoutGroup v = VLayout(rt, 2f, new RectOffset(10, 8, 8, 8));
@@ -769,7 +769,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             if (addStageLights)
             {
                 AddLight(_view, "Key Light", new Vector3(8f, 12f, -10f), Color.white, 1.1f);
-                AddLight(_view, "Rim Light", new Vector3(-10f, -6f, 8f), Hex("88aaff"), DotGap);
+                AddLight(_view, "Rim Light", new Vector3(-10f, -6f, 8f), Hex("88aaff"), 0.55f);
                 AddLight(_view, "Fill Light", new Vector3(0f, 3f, -14f), Hex("ffe8d6"), 0.4f);
             }
 

@@ -165,7 +165,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             _avgPtr = Node("Average Pointer", _avgRoot, true).transform;
             var head = MeshObj(_avgPtr, "Cone", ConeMesh,
                 Lit("avg_pointer", CAccent, 0.85f, 0.1f, CAccent * 0.6f),
-                new Vector3(0.42f, DotGap, 0.42f), keep: true);
+                new Vector3(0.42f, 0.55f, 0.42f), keep: true);
             if (_fresh)
             {
                 head.transform.localRotation = Quaternion.Euler(180f, 0, 0);
@@ -173,7 +173,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             }
             var glow = Glow(_avgPtr, Fade(CAccent, 0.5f), 1.4f, "Glow", keep: true);
             glow.localPosition = new Vector3(0f, 0.5f, 0f);
-            _ptrLabel = Label(_avgPtr, "", Hex("f8a5c8", 1f), LineHalf, "Label", keep: true);
+            _ptrLabel = Label(_avgPtr, "", Hex("f8a5c8", 1f), 4.4f, "Label", keep: true);
             if (_fresh) _ptrLabel.transform.localPosition = new Vector3(0f, 1.25f, 0f);
         }
 

@@ -81,7 +81,7 @@ public partial class IsotopeLab : MonoBehaviour
                 Vector3 right = Vector3.Cross(n2, Mathf.Abs(n2.y) < 0.9f ? Vector3.up : Vector3.right).normalized;
                 Vector3 up = Vector3.Cross(n2, right);
                 // Mostly pinpricks, with a sparse population of larger soft glows.
-                float half = rng.NextDouble() < 0.08 ? DotGap + (float)rng.NextDouble() * 0.35f : 0.18f + (float)rng.NextDouble() * 0.22f;
+                float half = rng.NextDouble() < 0.08 ? 0.55f + (float)rng.NextDouble() * 0.35f : 0.18f + (float)rng.NextDouble() * 0.22f;
                 verts[i * 4]     = p - right * half - up * half;
                 verts[i * 4 + 1] = p - right * half + up * half;
                 verts[i * 4 + 2] = p + right * half + up * half;
@@ -228,7 +228,7 @@ public partial class IsotopeLab : MonoBehaviour
 
         static Mesh GradientDome(Color top, Color bottom)
         {
-            Mesh m = BuildSphere(AtomPool, 32, true);
+            Mesh m = BuildSphere(48, 32, true);
             var v = m.vertices;
             var c = new Color[v.Length];
             for (int i = 0; i < v.Length; i++)
@@ -259,7 +259,7 @@ public partial class IsotopeLab : MonoBehaviour
         /// <summary>Unit cone: base radius 0.5 at y=0, apex at y=1.</summary>
         static Mesh BuildCone()
         {
-            const int seg = NeutronPool;
+            const int seg = 24;
             var v = new List<Vector3>();
             var t = new List<int>();
             for (int i = 0; i < seg; i++)
@@ -300,7 +300,7 @@ public partial class IsotopeLab : MonoBehaviour
             // half-extents of the inner box the faces are projected onto
             Vector3 inner = new Vector3(w * .5f - r, h * .5f - r, d * .5f - r);
             Vector3[] faces = { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
-            int res = NeutronPool; // per-face subdivision
+            int res = 24; // per-face subdivision
             foreach (Vector3 n in faces)
             {
                 Vector3 u = new Vector3(n.y, n.z, n.x), v = Vector3.Cross(n, u);

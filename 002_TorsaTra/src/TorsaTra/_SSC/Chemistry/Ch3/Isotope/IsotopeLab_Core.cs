@@ -259,8 +259,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope
             switch (_tab)
             {
                 case 0:
-                    if (_cmp >= 0) { hw = 5.4f; hh = BeamHalf; }       // side-by-side comparison
-                    else { hw = 5.6f; hh = LineHalf; }                 // isotope
+                    if (_cmp >= 0) { hw = 5.4f; hh = 3.2f; }       // side-by-side comparison
+                    else { hw = 5.6f; hh = 4.4f; }                 // isotope
                     break;
                 case 1: hw = 6.2f; hh = 4.6f; break;                   // balance
                 case 2: hw = 5.2f; hh = 4.8f; break;                   // average mass
