@@ -89,7 +89,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.ElectronConfig
 
         // ---------- procedural meshes (built once and reused)
 
-        private Mesh SphereMesh { get { return Persist("mesh_sphere", () => BuildSphere(NucleonMax, 40)); } }
+        private Mesh SphereMesh { get { return Persist("mesh_sphere", () => BuildSphere(64, 40)); } }
         /// <summary>
         /// The third argument is taken as true here, giving a different shape from the sphere under
         /// its own key.
