@@ -24,14 +24,14 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             var prof = new[]
             {
                 new Vector2(0, 0), new Vector2(0.36f, 0.02f), new Vector2(0.44f, 0.22f), new Vector2(0.46f, 0.55f),
-                new Vector2(0.42f, WallX), new Vector2(0.45f, 1.2f), new Vector2(0.56f, 1.5f), new Vector2(0.60f, 1.7f),
+                new Vector2(0.42f, 0.9f), new Vector2(0.45f, 1.2f), new Vector2(0.56f, 1.5f), new Vector2(0.60f, 1.7f),
                 new Vector2(0.50f, 1.88f), new Vector2(0.20f, 1.98f), new Vector2(0.12f, 2.02f),
             };
             var torsoMesh = Persist("mesh_torso", () => Lathe("RadTorso", prof, 48));
             // Z scale 0.58 flattens the lathed round torso front-to-back; Alive rescales around
             // these same base values.
             _torsoT = Solid(torso, "Torso", torsoMesh, glass, Vector3.zero, new Vector3(1, 1, 0.58f), Quaternion.identity).transform;
-            Solid(torso, "Neck", CylMesh, glass, new Vector3(0, 2.12f, 0), new Vector3(0.23f, DecayR, 0.23f), Quaternion.identity);
+            Solid(torso, "Neck", CylMesh, glass, new Vector3(0, 2.12f, 0), new Vector3(0.23f, 0.3f, 0.23f), Quaternion.identity);
             Solid(torso, "Head", SphereMesh, glass, new Vector3(0, 2.55f, 0), new Vector3(0.68f, 0.84f, 0.74f), Quaternion.identity);
             for (var s = -1; s <= 1; s += 2)
             {
@@ -66,14 +66,14 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 
             _gantry = Node("Cobalt Machine", med, true).transform;
             if (_fresh) _gantry.localPosition = BodyOff + TargetPos[2];
-            var gm = Lit("machine", Hex("dee2e6", 1), 0.7f, DecayR, Color.black);
+            var gm = Lit("machine", Hex("dee2e6", 1), 0.7f, 0.3f, Color.black);
             Solid(_gantry, "Head", BoxMesh, gm, new Vector3(0, 0, 1.65f), new Vector3(0.6f, 0.5f, 0.55f), Quaternion.identity);
             Solid(_gantry, "Collimator", CylMesh, Lit("collimator", Hex("495057", 1), 0.6f, 0.8f, Color.black), new Vector3(0, 0, 1.32f), new Vector3(0.22f, 0.16f, 0.22f), Quaternion.Euler(90, 0, 0));
             _beamR = Solid(_gantry, "Beam", ConeMesh, BeamMat(), Vector3.zero, new Vector3(0.24f, 1.30f, 0.24f), Quaternion.FromToRotation(Vector3.up, Vector3.forward));
             var ring = Ring(_gantry, "Gantry Ring", 1.65f, 0.02f, Hex("9fb3ff", 0.5f));
             if (_fresh) ring.transform.localPosition = Vector3.zero;
 
-            _seed = Solid(med, "Iridium Seed", CylMesh, Lit("iridium", Hex("ffd43b", 1), DnaRad, WallX, Hex("664400", 1)), Vector3.zero, new Vector3(0.03f, 0.12f, 0.03f), Quaternion.identity).transform;
+            _seed = Solid(med, "Iridium Seed", CylMesh, Lit("iridium", Hex("ffd43b", 1), 0.85f, 0.9f, Hex("664400", 1)), Vector3.zero, new Vector3(0.03f, 0.12f, 0.03f), Quaternion.identity).transform;
 
             _tumor = Node("Cancer Cells", _body, true).transform;
             var cellMat = Lit("cancer", Hex("5c0a1e", 1), 0.25f, 0.05f, Hex("2b0008", 1));
@@ -85,11 +85,11 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 // Initial loop phases 0, 1/14, and so on; BuildCells re-randomizes them.
                 _cellU.Add(i / 14f);
             }
-            _tglow = Glow(_body, Hex("8ce99a", WallX), 0.5f, "Target Glow");
+            _tglow = Glow(_body, Hex("8ce99a", 0.9f), 0.5f, "Target Glow");
             _tglowR = _tglow.GetComponent<MeshRenderer>();
             for (var i = 0; i < 5; i++)
             {
-                var mk = Glow(_body, Hex("f06aa8", WallX), 0.25f, "Zone " + i);
+                var mk = Glow(_body, Hex("f06aa8", 0.9f), 0.25f, "Zone " + i);
                 if (_fresh) mk.localPosition = ZonePos[i];
                 _marks.Add(mk);
                 var ml = Label(_body, RadioactiveContent.Zones[i], Hex("ffd6e2", 1), 1.5f, "Zone Label " + i);
@@ -205,8 +205,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             var target = m.key != "diag";
             if (_tumor) _tumor.localPosition = TargetPos[m.zone];
             // p32 always uses all 14 cells, placed on the loop by UpdateMed; other therapies use
-            // RootCount cells at random offsets around the tumor.
-            var nActive = m.key == "p32" ? 14 : RootCount;
+            // 10 cells at random offsets around the tumor.
+            var nActive = m.key == "p32" ? 14 : 10;
             for (var i = 0; i < _cells.Count; i++)
             {
                 var c = _cells[i];
@@ -361,7 +361,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             {
                 Vector3[] path;
                 if (m.key == "thy")
-                    path = _mouth ?? (_mouth = new[] { new Vector3(0, 2.42f, DecayR), new Vector3(0, 2.35f, 0.12f), new Vector3(0, 2.2f, 0.08f), TargetPos[1] });
+                    path = _mouth ?? (_mouth = new[] { new Vector3(0, 2.42f, 0.3f), new Vector3(0, 2.35f, 0.12f), new Vector3(0, 2.2f, 0.08f), TargetPos[1] });
                 else if (m.key == "p32")
                     path = ArmPath;
                 else
@@ -429,17 +429,17 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             if (_tglow)
             {
                 _tglow.localPosition = target;
-                var a = Mathf.Min(1, f * 1.2f) * (m.zone == 4 ? DecayR : 1);
+                var a = Mathf.Min(1, f * 1.2f) * (m.zone == 4 ? 0.3f : 1);
                 TintColor(_tglowR, new Color(col.r, col.g, col.b, a * glowStrength));
-                _tglow.localScale = Vector3.one * (m.key == "diag" ? WallX * f + 0.05f : (0.35f + 0.1f * Mathf.Sin(t * 6)) * f + 0.01f);
+                _tglow.localScale = Vector3.one * (m.key == "diag" ? 0.9f * f + 0.05f : (0.35f + 0.1f * Mathf.Sin(t * 6)) * f + 0.01f);
             }
             if (m.key == "diag")
             {
                 for (var i = 0; i < _spine.Count; i++)
-                    Tint(_spine[i], Hex("e9ecef", 1), Hex("2b8a3e", 1) * (f * (i % 4 == 2 ? 2.5f : WallX)));
+                    Tint(_spine[i], Hex("e9ecef", 1), Hex("2b8a3e", 1) * (f * (i % 4 == 2 ? 2.5f : 0.9f)));
                 if (f > 0.05f && dt > 0 && UnityEngine.Random.value < dt * 20 * f)
                 {
-                    var from = BodyOff + new Vector3(UnityEngine.Random.Range(-0.05f, 0.05f), UnityEngine.Random.Range(0.4f, DnaX), -0.12f);
+                    var from = BodyOff + new Vector3(UnityEngine.Random.Range(-0.05f, 0.05f), UnityEngine.Random.Range(0.4f, 1.6f), -0.12f);
                     var dir = new Vector3(UnityEngine.Random.Range(-0.15f, 0.15f), UnityEngine.Random.Range(-0.1f, 0.1f), -1).normalized;
                     Spawn(MedRot * from, MedRot * dir * 3.5f, CGamma, 0.09f, 0.45f, 1);
                     if (UnityEngine.Random.value < 0.6f) GcDot();
@@ -458,7 +458,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 _cure = Mathf.Max(0, _cure - dt * 0.06f * f);
                 UpdateCure();
                 if (dt > 0 && UnityEngine.Random.value < dt * 12 * f)
-                    Spawn(MedRot * (BodyOff + target), UnityEngine.Random.onUnitSphere * (m.ray == 1 ? 0.5f : 1.2f), col, 0.06f, 0.35f, WallX);
+                    Spawn(MedRot * (BodyOff + target), UnityEngine.Random.onUnitSphere * (m.ray == 1 ? 0.5f : 1.2f), col, 0.06f, 0.35f, 0.9f);
                 if (_cure <= 0)
                 {
                     _mRun = false;
@@ -486,7 +486,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 c.localScale = Vector3.one * (_cellSize[i] * Mathf.Max(0.001f, _cure));
                 // Therapy modes hide every cell once the cure passes 0.02. Diagnosis leaves the
                 // visibility set by BuildCells.
-                if (m.key != "diag") c.gameObject.SetActive(_cure > 0.02f && i < (m.key == "p32" ? 14 : RootCount));
+                if (m.key != "diag") c.gameObject.SetActive(_cure > 0.02f && i < (m.key == "p32" ? 14 : 10));
             }
             var tp = 0.25f + 0.06f * Mathf.Sin(t * 5);
             foreach (var mk in _marks) if (mk && mk.gameObject.activeSelf) mk.localScale = Vector3.one * tp;
@@ -505,7 +505,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             if (_heartT) _heartT.localScale = new Vector3(0.24f, 0.28f, 0.20f) * (1 + 0.12f * hb);
             if (_heartGlowR) TintColor(_heartGlowR, new Color(1f, 0.42f, 0.42f, (0.15f + 0.45f * hb) * glowStrength));
             // Breathing: the torso works in and out with each breath.
-            var br = Mathf.Sin(t * DnaX);
+            var br = Mathf.Sin(t * 1.6f);
             if (_torsoT) _torsoT.localScale = new Vector3(1 + 0.012f * br, 1, 0.58f * (1 + 0.03f * br));
             // Circulation: blood cells march along the loop.
             if (!_paused) _bloodU += Mathf.Min(Time.deltaTime, 0.05f) * (0.03f + 0.06f * hb);

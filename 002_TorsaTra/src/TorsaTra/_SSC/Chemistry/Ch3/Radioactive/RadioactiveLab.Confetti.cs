@@ -31,7 +31,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             _tWallPills = PillFlow(test, "Wall Buttons", 3, 1, 17f, PickWall);
             for (int i = 0; i < 3; i++) SetPillText(_tWallPills[i], RadioactiveContent.WallNames[i]);
 
-            _askCard = Card(test, "Ask Card", CAccentSoft, 12f, new RectOffset(12, 12, RootCount, 12), 8f);
+            _askCard = Card(test, "Ask Card", CAccentSoft, 12f, new RectOffset(12, 12, 10, 12), 8f);
             InfoText(_askCard, "<b>৩. আগে অনুমান করুন:</b> রশ্মিটি কি দেয়াল পার হবে?", 16f, CInk, "Question");
             RectTransform g = HBox(_askCard, 8f, TextAnchor.MiddleLeft, "Guess Buttons");
             _gStop = MakePill(g, "আটকে যাবে", 0, () => Guess(true), 17f);
@@ -219,7 +219,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 float ph = t * m.sp + m.ph;
                 // The y axis runs at 0.7× with a phase offset and z uses a different frequency, so
                 // each mote traces a non-repeating drift instead of a circle.
-                m.t.localPosition = m.home + new Vector3(Mathf.Sin(ph) * m.amp.x, Mathf.Sin(ph * 0.7f + 1.3f) * m.amp.y, Mathf.Cos(ph * WallX) * m.amp.z);
+                m.t.localPosition = m.home + new Vector3(Mathf.Sin(ph) * m.amp.x, Mathf.Sin(ph * 0.7f + 1.3f) * m.amp.y, Mathf.Cos(ph * 0.9f) * m.amp.z);
                 float pulse = 0.55f + 0.45f * Mathf.Sin(ph * 3.1f);
                 TintColor(m.r, new Color(m.c.r, m.c.g, m.c.b, m.a * pulse * glowStrength));
             }
@@ -345,7 +345,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             }
             // Glints are flagged spark and take the short-lived burst path in Celebrate and
             // StepConfetti.
-            for (int i = 0; i < RootCount; i++)
+            for (int i = 0; i < 10; i++)
             {
                 Color base_ = (i % 3 == 0) ? Hex("ffe9a8", 1f) : Color.white;
                 var dot = MeshObj(_confettiRoot, "Glint", QuadMesh, Halo(base_), Vector3.one, false);

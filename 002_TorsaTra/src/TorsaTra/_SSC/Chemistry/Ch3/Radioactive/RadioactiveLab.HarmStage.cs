@@ -367,7 +367,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             MeshObj(_dna, "Strand A", Persist("mesh_dna_a", () => TubeAlong(s1, 0.045f, 0.045f, 156, 8, false)), back, Vector3.one, true);
             MeshObj(_dna, "Strand B", Persist("mesh_dna_b", () => TubeAlong(s2, 0.045f, 0.045f, 156, 8, false)), back, Vector3.one, true);
             // কোষের নিউক্লিয়াস: স্বচ্ছ আবরণী, ভেতরে DNA
-            Solid(_hRoot, "Cell Nucleus", SphereMesh, Glass("cell_membrane", Hex("74c0fc", 0.07f), 0.92f, Hex("0b2340", 1f) * DecayR),
+            Solid(_hRoot, "Cell Nucleus", SphereMesh, Glass("cell_membrane", Hex("74c0fc", 0.07f), 0.92f, Hex("0b2340", 1f) * 0.3f),
                 new Vector3(DnaX, 0f, 0f), new Vector3(3.3f, 9.4f, 3.3f), Quaternion.identity);
             TextMeshPro cl = Label(_hRoot, "কোষের নিউক্লিয়াস", Hex("a5d8ff", 1f), 2.4f, "Cell Label", true);
             if (_fresh)

@@ -22,7 +22,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 f.pivot = new Vector2(0.5f, 1f);
                 f.anchoredPosition = new Vector2(0f, -24f);
                 fi.sprite = Round; fi.type = Image.Type.Sliced; fi.pixelsPerUnitMultiplier = 32f / 14f;
-                fi.color = Hex("0a0e1e", WallX); fi.raycastTarget = false;
+                fi.color = Hex("0a0e1e", 0.9f); fi.raycastTarget = false;
                 var vg = Get<VerticalLayoutGroup>(f.gameObject);
                 vg.padding = new RectOffset(22, 22, 12, 14); vg.childAlignment = TextAnchor.MiddleCenter;
                 vg.childControlWidth = vg.childControlHeight = true; vg.childForceExpandWidth = vg.childForceExpandHeight = false;
@@ -126,9 +126,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             if (!img) return;
             var gradient = Get<AtomicGradient>(img.gameObject);
             // Panels get less top light (0.1) and a darker bottom (0.45) than cards and buttons
-            // (0.14 and 0.34). Boundary lines use DecayR for both.
-            gradient.topLight = kind == 0 ? 0.1f : kind == 2 ? DecayR : 0.14f;
-            gradient.bottomDark = kind == 0 ? 0.45f : kind == 2 ? DecayR : 0.34f;
+            // (0.14 and 0.34). Boundary lines use 0.3 for both.
+            gradient.topLight = kind == 0 ? 0.1f : kind == 2 ? 0.3f : 0.14f;
+            gradient.bottomDark = kind == 0 ? 0.45f : kind == 2 ? 0.3f : 0.34f;
             // Shadows are added only when none exist yet, so calling Depth again never stacks more
             // shadows. It also means a later call with a different kind keeps the first shadow
             // settings.
@@ -261,7 +261,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 ColorBlock cb = b.colors;
                 // A highlighted colour above 1, combined with a colour multiplier of 1.4,
                 // brightens the card on hover instead of tinting it.
-                cb.highlightedColor = new Color(1.12f, 1.12f, 1.15f); cb.pressedColor = new Color(DnaRad, DnaRad, WallX);
+                cb.highlightedColor = new Color(1.12f, 1.12f, 1.15f); cb.pressedColor = new Color(0.85f, 0.85f, 0.9f);
                 cb.colorMultiplier = 1.4f; cb.fadeDuration = 0.15f; b.colors = cb;
                 b.navigation = new Navigation { mode = Navigation.Mode.None };         // 키보드 내비게이션은 켜지 않는다
             }
@@ -374,7 +374,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             {
                 b.targetGraphic = fill;
                 ColorBlock cb = b.colors;
-                cb.highlightedColor = new Color(1.1f, 1.1f, 1.15f); cb.pressedColor = new Color(DnaRad, DnaRad, WallX);
+                cb.highlightedColor = new Color(1.1f, 1.1f, 1.15f); cb.pressedColor = new Color(0.85f, 0.85f, 0.9f);
                 cb.colorMultiplier = 1.3f; cb.fadeDuration = 0.15f; b.colors = cb;
                 b.navigation = new Navigation { mode = Navigation.Mode.None };
             }

@@ -22,9 +22,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 return;
             }
 
-            // In slow mode the fission clock runs at DecayR of real time; every position and fade
+            // In slow mode the fission clock runs at 0.3 of real time; every position and fade
             // below uses this scaled step, so slow mode slows all of them evenly.
-            float day = dt * (_slow ? DecayR : 1f);
+            float day = dt * (_slow ? 0.3f : 1f);
             float t = Time.time;
             _fT += day;
 
@@ -82,7 +82,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                     if (_uLabel) _uLabel.gameObject.SetActive(false);
                     ShowFlash("ফিশন!", "নিউক্লিয়াস দুই টুকরো, সাথে প্রচুর তাপ", 2.6f);
                     Burst(Vector3.zero, Hex("ffe066", 1f), 70, 5f, 0.5f, 1.2f);
-                    Burst(Vector3.zero, Hex("ff922b", 1f), 50, 3f, 0.4f, DnaX);
+                    Burst(Vector3.zero, Hex("ff922b", 1f), 50, 3f, 0.4f, 1.6f);
                     // Three new neutrons leave in random directions around the centre at speed 5,
                     // matching the two or three neutrons the tip text names.
                     for (int i = 0; i < 3; i++)
@@ -100,10 +100,10 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 for (int i = 0; i < _uParts.Count; i++)
                 {
                     // _uBase is kept apart from the drawn position so each half drifts sideways by
-                    // _uSide at DnaX per unit of time, while the drawn x is scaled by 1.55 to
+                    // _uSide at 1.6 per unit of time, while the drawn x is scaled by 1.55 to
                     // continue from the fully stretched shape.
                     Vector3 b = _uBase[i];
-                    b.x += _uSide[i] * day * DnaX;
+                    b.x += _uSide[i] * day * 1.6f;
                     _uBase[i] = b;
                     Vector3 h = _uParts[i].home;
                     _uParts[i].r.transform.localPosition = new Vector3(b.x * 1.55f, h.y * .75f, h.z * .8f);
@@ -219,14 +219,14 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             // Only the fifth stage icon, the electricity output, pulses, and only if that many
             // icons exist.
             if (_stageImgs.Count > 4 && _stageImgs[4])
-                _stageImgs[4].color = new Color(1f, DnaRad + 0.15f * pulse, 0.4f + DecayR * pulse, 1f);
+                _stageImgs[4].color = new Color(1f, 0.85f + 0.15f * pulse, 0.4f + 0.3f * pulse, 1f);
         }
 
         void PlantStrip()
         {
             for (int i = 0; i < _stageImgs.Count; i++)
                 if (_stageImgs[i])
-                    _stageImgs[i].color = (_plantRun || i < _orderI) ? UnityEngine.Color.white : new Color(1f, 1f, 1f, DecayR);
+                    _stageImgs[i].color = (_plantRun || i < _orderI) ? UnityEngine.Color.white : new Color(1f, 1f, 1f, 0.3f);
             if (_plantRun) return;
             // When the plant is not running the spin is reset, so a new game does not start with
             // the icons tilted.
@@ -294,14 +294,14 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             // built hierarchy are kept.
             if (_fresh) { var le = Get<LayoutElement>(gTrack.gameObject); le.minHeight = le.preferredHeight = 22f; }
             var zc = new[] { Hex("4dabf7", 1f), Hex("51cf66", 1f), Hex("ff6b6b", 1f) };
-            // The gauge zones cover 0 to DecayR in blue, DecayR to 0.65 in green and 0.65 to 1 in
+            // The gauge zones cover 0 to 0.3 in blue, 0.3 to 0.65 in green and 0.65 to 1 in
             // red, as fractions of the track width.
-            float[] zs = { 0f, DecayR, .65f, 1f };
+            float[] zs = { 0f, 0.3f, .65f, 1f };
             for (int i = 0; i < 3; i++)
             {
                 var z = UiRect("Zone " + i, gTrack, true);
                 var img = Get<Image>(z.gameObject);
-                if (_fresh) { z.anchorMin = new Vector2(zs[i], .15f); z.anchorMax = new Vector2(zs[i + 1], DnaRad); z.offsetMin = z.offsetMax = Vector2.zero; img.color = zc[i]; img.raycastTarget = false; }
+                if (_fresh) { z.anchorMin = new Vector2(zs[i], .15f); z.anchorMax = new Vector2(zs[i + 1], 0.85f); z.offsetMin = z.offsetMax = Vector2.zero; img.color = zc[i]; img.raycastTarget = false; }
             }
             _needle = UiRect("Needle", gTrack, true);
             var nimg = Get<Image>(_needle.gameObject);

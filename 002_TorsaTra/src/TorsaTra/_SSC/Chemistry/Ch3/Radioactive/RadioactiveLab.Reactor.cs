@@ -18,7 +18,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             if (_gcPx == null) return;
             var bg = new Color32(4, 6, 12, 255);
             for (int i = 0; i < _gcPx.Length; i++) _gcPx[i] = bg;
-            var wire = new Color(0.47f, 0.63f, 1f, DecayR);
+            var wire = new Color(0.47f, 0.63f, 1f, 0.3f);
             GcEllipse(56, 19, 10, 13, wire);             // skull
             GcLine(50, 32, 32, 42, wire); GcLine(32, 42, 29, 88, wire); GcLine(62, 32, 80, 42, wire); GcLine(80, 42, 83, 88, wire);  // arms
             GcLine(38, 42, 40, 90, wire); GcLine(40, 90, 45, 140, wire); GcLine(74, 42, 72, 90, wire); GcLine(72, 90, 67, 140, wire);// legs / feet
@@ -192,7 +192,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                     // Leaves out the four corners of the 5x5 grid (|a|+|b| = 4), which leaves 21
                     // fuel rods.
                     if (Mathf.Abs(a) + Mathf.Abs(b) > 3) continue;
-                    _fuel.Add(Solid(_rx, "Fuel Rod", CylMesh, fuelMat, new Vector3(a * 0.68f, -0.6f, b * 0.68f), new Vector3(FisR, 2.2f, FisR), Quaternion.identity, true));
+                    _fuel.Add(Solid(_rx, "Fuel Rod", CylMesh, fuelMat, new Vector3(a * 0.68f, -0.6f, b * 0.68f), new Vector3(0.26f, 2.2f, 0.26f), Quaternion.identity, true));
                 }
             var cMat = Lit("control_rod", Hex("212529"), 0.7f, 0.7f, Color.black);
             // The ±0.34 and ±1.02 offsets are odd multiples of half the 0.68 fuel pitch, which
@@ -366,7 +366,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 _rxN *= Mathf.Pow(0.6f, d);
                 _rxT += (0f - _rxT) * Mathf.Min(1f, d * 0.5f);
             }
-            foreach (var r in _fuel) Tint(r, Hex("6c757d"), Hex("ff6a00") * (_rxT * DnaX));
+            foreach (var r in _fuel) Tint(r, Hex("6c757d"), Hex("ff6a00") * (_rxT * 1.6f));
             if (_cherR) { TintColor(_cherR, new Color(0.3f, 0.67f, 0.97f, Mathf.Min(0.9f, _rxN * 0.8f) * glowStrength)); _cher.localScale = Vector3.one * (4f + _rxN * 1.5f); }
             // neutron streaks moving around
             if (d > 0 && UnityEngine.Random.value < d * _rxN * 40f && _fuel.Count > 0) { var f = _fuel[UnityEngine.Random.Range(0, _fuel.Count)]; Spawn(f.transform.localPosition + new Vector3(UnityEngine.Random.Range(-0.2f, 0.2f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-0.2f, 0.2f)), UnityEngine.Random.insideUnitSphere * 1.5f, Hex("bfe3ff"), 0.12f, 0.35f, 0.96f); }

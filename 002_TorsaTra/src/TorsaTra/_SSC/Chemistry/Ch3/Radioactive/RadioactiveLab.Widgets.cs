@@ -68,7 +68,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         private void UpdatePauseUI()
         {
             var pauseIcon = PersistSprite("sprite_icon_pause",
-                () => RadioactiveIcons.Paint(RootCount, Color.white, 96), 0f);
+                () => RadioactiveIcons.Paint(10, Color.white, 96), 0f);
             var playIcon = PersistSprite("sprite_icon_play",
                 () => RadioactiveIcons.Paint(11, Color.white, 96), 0f);
             foreach (var p in _pauseBtns)

@@ -159,8 +159,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                     float rim = Mathf.Clamp01(0.5f - d);
                     // 1 at x = 0 and 0 at the last column. The exponent shapes how fast the glow
                     // fades across the card.
-                    float top = Mathf.Pow(1f - x / (float)(W - 1), DnaX);
-                    px[y * W + x] = new Color(1f, 1f, 1f, rim * top * DnaPitch);
+                    float top = Mathf.Pow(1f - x / (float)(W - 1), 1.6f);
+                    px[y * W + x] = new Color(1f, 1f, 1f, rim * top * 0.32f);
                 }
             t.SetPixels(px); t.Apply(false, false);
             return t;
@@ -338,7 +338,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 bg.pixelsPerUnitMultiplier = 16f / 5f;
                 bg.color = new Color(1f, 1f, 1f, 0.05f);
                 bg.raycastTarget = false;
-                VerticalLayoutGroup l = VLayout(f, 2f, new RectOffset(RootCount, 8, 8, 8));
+                VerticalLayoutGroup l = VLayout(f, 2f, new RectOffset(10, 8, 8, 8));
                 l.childAlignment = TextAnchor.UpperLeft;
                 Flex(f.gameObject, 1f);
             }
@@ -631,9 +631,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         {
             switch (Part)
             {
-                case 0: BuildMotes(46, new Vector3(6.2f, 2.4f, DnaX), new Vector3(0f, 0f, 0f), Hex("ffb4a2", 1f)); break;
+                case 0: BuildMotes(46, new Vector3(6.2f, 2.4f, 1.6f), new Vector3(0f, 0f, 0f), Hex("ffb4a2", 1f)); break;
                 case 1: BuildMotes(30, new Vector3(1.8f, 2.6f, 1.2f), new Vector3(0f, 0.6f, 0f), Hex("a5d8ff", 1f)); break;
-                case 2: BuildMotes(GranCount, new Vector3(2.2f, 1.2f, 1.4f), new Vector3(0f, 1.1f, 0f), Hex("fff3bf", 1f)); break;
+                case 2: BuildMotes(34, new Vector3(2.2f, 1.2f, 1.4f), new Vector3(0f, 1.1f, 0f), Hex("fff3bf", 1f)); break;
                 case 3: BuildMotes(40, new Vector3(5f, 2.3f, 1.8f), Vector3.zero, Hex("ffd8a8", 1f)); break;
                 default: BuildMotes(44, new Vector3(4.2f, 4.2f, 1.8f), new Vector3(1.25f, 0f, 0f), Hex("ffe066", 1f)); break;
             }

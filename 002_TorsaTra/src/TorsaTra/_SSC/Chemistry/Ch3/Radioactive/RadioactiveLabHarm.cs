@@ -118,9 +118,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 if (r.on) continue;
                 r.on = true;
                 r.target = UnityEngine.Random.Range(0, _pairs.Count);
-                // WallX is used as a probability here, so only a fraction of rays are blocked even
-                // with the shield on.
-                r.blocked = _hSh && UnityEngine.Random.value < WallX;
+                // Only a fraction (0.9) of rays are blocked, even with the shield on.
+                r.blocked = _hSh && UnityEngine.Random.value < 0.9f;
                 // Rays start at the source when there is one, otherwise at the local origin.
                 r.t.localPosition = _src ? _src.localPosition : Vector3.zero;
                 r.t.gameObject.SetActive(true);

@@ -12,7 +12,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         private void AgriAlive(float t, float dt)
         {
             if (_waterR)
-                Tint(_waterR, Hex("4dabf7", DnaPitch + 0.05f * Mathf.Sin(t * 1.7f)),
+                Tint(_waterR, Hex("4dabf7", 0.32f + 0.05f * Mathf.Sin(t * 1.7f)),
                     Hex("0b2340", 1) * 0.4f + Hex("74c0fc", 1) * (0.08f + 0.06f * Mathf.Sin(t * 2.3f)));
             for (var i = 0; i < _bugs.Count; i++)
             {
@@ -22,9 +22,9 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 // in lockstep.
                 var u = t * (0.35f + i * 0.07f) + i * 1.9f;
                 var p = new Vector3(
-                    Mathf.Sin(u) * (WallX + 0.2f * i) + Mathf.Sin(u * 2.3f) * 0.15f,
+                    Mathf.Sin(u) * (0.9f + 0.2f * i) + Mathf.Sin(u * 2.3f) * 0.15f,
                     1.2f + 0.5f * Mathf.Sin(u * 0.8f + i) + 0.1f * Mathf.Sin(u * 5f),
-                    Mathf.Cos(u * WallX) * (0.7f + 0.15f * i));
+                    Mathf.Cos(u * 0.9f) * (0.7f + 0.15f * i));
                 // The heading comes from this frame's displacement, not from the path's
                 // derivative.
                 var d = p - b.localPosition;
@@ -56,7 +56,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             else
             {
                 var li = Random.Range(0, _leaves.Count);
-                var h = Random.Range(0.8f, DnaX);
+                var h = Random.Range(0.8f, 1.6f);
                 top = Quaternion.Euler(0f, _leafAngle[li], 0f) * Vector3.forward * (0.15f * h) +
                       Vector3.up * h;
             }
@@ -65,7 +65,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             var path = new[]
             {
                 gr.transform.localPosition, root[3], root[2], root[1],
-                new Vector3(0f, 0.2f, 0f), new Vector3(0.02f, WallX, 0f), top
+                new Vector3(0f, 0.2f, 0f), new Vector3(0.02f, 0.9f, 0f), top
             };
             // The first idle tracer is used. If all tracers are busy, the flow is dropped.
             foreach (var tr in _flows)
@@ -116,7 +116,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             // ml about 0.943, and at 45 ml about 0.953. The 0.95 mark is first met at 45.
             var kill = 1f / (1f + Mathf.Exp(-(d - 30f) / 5f));
             // Beneficial-insect loss grows linearly with dose and is capped at 1.
-            var lossB = Mathf.Min(1f, d / 100f * WallX);
+            var lossB = Mathf.Min(1f, d / 100f * 0.9f);
             SetText(_pzVal, RadioactiveContent.Bn(d) + " মিলি");
             SetMeter(_pk, kill, BnPct(kill));
             SetMeter(_pb, lossB, BnPct(lossB));
@@ -149,7 +149,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             _timePill = MakePill(row, "সময় চালান", 0, ToggleTime);
             MakePill(row, "আবার শুরু", 1, ResetAgri);
             var card = InfoCard(v, "গাইগার মুলার কাউন্টার");
-            var cnt = Card(card, "Counter Display", Hex("10151f", 1f), 12f, new RectOffset(14, 14, 8, RootCount), 0f);
+            var cnt = Card(card, "Counter Display", Hex("10151f", 1f), 12f, new RectOffset(14, 14, 8, 10), 0f);
             Txt(cnt, "প্রতি সেকেন্ডে গণনা", 14f, Hex("9cff9c", 0.7f), FontStyles.Normal,
                 TextAlignmentOptions.TopLeft, "Label");
             _gm = Txt(cnt, "0", 44f, Hex("9cff9c", 1f), FontStyles.Bold, TextAlignmentOptions.MidlineRight, "Reading");
@@ -223,7 +223,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             var baseMat = Lit("lead", Hex("5c6370"), 0.55f, 0.8f, Color.black);
             Solid(holder, "Base", CylMesh, baseMat, new Vector3(0f, -1.75f, 0f),
                 new Vector3(1.7f, 0.35f, 1.7f), Quaternion.identity, true);
-            Solid(holder, "Stem", CylMesh, Lit("steel", Hex("adb5bd"), 0.8f, WallX, Color.black),
+            Solid(holder, "Stem", CylMesh, Lit("steel", Hex("adb5bd"), 0.8f, 0.9f, Color.black),
                 new Vector3(0f, -1.3f, 0f), new Vector3(0.14f, 0.6f, 0.14f), Quaternion.identity, true);
             Solid(holder, "Bench", BoxMesh, Lit("bench", Hex("243049"), 0.35f, 0.15f, Color.black),
                 new Vector3(5.2f, -2.05f, 0f), new Vector3(12.8f, 0.24f, 3.2f), Quaternion.identity, true);
@@ -279,11 +279,11 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                 else if (r == 1)
                 {
                     Ball(sh.root, "Electron", 0.09f, () => Unlit("beta_core", Hex("d0ebff")), false);
-                    Glow(sh.root, Fade(CBeta, WallX), DnaRad, "Glow", false);
+                    Glow(sh.root, Fade(CBeta, 0.9f), 0.85f, "Glow", false);
                 }
                 else
                 {
-                    Glow(sh.root, Fade(CGamma, 0.95f), WallX, "Glow", false);
+                    Glow(sh.root, Fade(CGamma, 0.95f), 0.9f, "Glow", false);
                     // Only gamma shots get a wave line. Other code tests s.line to tell gamma
                     // apart.
                     sh.line = Line(shr, "Wave", CGamma, 0.06f, false);
@@ -528,7 +528,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                         var amp = 0.2f * (1f - i / 60f) * (s.dim && u > WallX ? 0.4f : 1f);
                         s.line.SetPosition(i, new Vector3(u, Mathf.Sin(u * 6f - now * 20f) * amp, 0f));
                     }
-                    var alph = s.dim ? DecayR : 0.95f;
+                    var alph = s.dim ? 0.3f : 0.95f;
                     s.line.startColor = new Color(CGamma.r, CGamma.g, CGamma.b, alph);
                     s.line.endColor = new Color(CGamma.r, CGamma.g, CGamma.b, 0f);
                 }
@@ -548,7 +548,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
                     }
                     else if (blocked)
                     {
-                        Burst(pos, RayCol[s.ray], 40, 2.2f, FisR, 0.8f);
+                        Burst(pos, RayCol[s.ray], 40, 2.2f, 0.26f, 0.8f);
                         WallHit(RayCol[s.ray], 1f);
                         // The shot is killed before OnHit runs. OnHit reads only ray, test and
                         // done, so it still records the result.
@@ -603,7 +603,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
             var from = new Vector3(NucX, 0f, 0f) + dir * 1.1f;
             var col = RayCol[Random.Range(0, 3)];
             Spawn(from, dir * Random.Range(1.5f, 3f), col, 0.16f, 0.5f, 0.97f);
-            Spawn(from, dir * DecayR, Color.white, DecayR, 0.25f, WallX);
+            Spawn(from, dir * 0.3f, Color.white, 0.3f, 0.25f, 0.9f);
             _coreDim = Mathf.Max(_coreDim, 0.08f);
         }
 
