@@ -26,7 +26,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                 // The icon is fixed at 26 units square, so it does not grow with the title row's
                 // height.
                 le.preferredWidth = le.minWidth = le.preferredHeight = le.minHeight = 26;
-                iconImg.sprite = IconSprite(IconWron.Bulb);
+                iconImg.sprite = IconSprite(IconId.Bulb);
                 iconImg.preserveAspect = true; iconImg.raycastTarget = false;
             }
             var t = Txt(head, "বাস্তব জীবনে মিলিয়ে দেখুন", 19, CInk, FontStyles.Bold, TextAlignmentOptions.Left, "Title");

@@ -2,12 +2,12 @@ using UnityEngine;
 
 namespace TorsaTra._SSC.Chemistry.Ch2.Matter
 {
-    // The diffusion topic's frame step, which its table names and none held: once started, the
+    // The diffusion topic's frame step: once started, the
     // partition lifts and the motes wander and mix (diffusion), or both balloons leak through
     // their pinholes (effusion), each at Graham's rate 1/√M, faster when warmer.
     public partial class MatterLab
     {
-        static class IconWron { public const int Bulb = 9; }
+        static class IconId { public const int Bulb = 9; }
 
         void UpdateSpread(float dt, float raw)
         {
