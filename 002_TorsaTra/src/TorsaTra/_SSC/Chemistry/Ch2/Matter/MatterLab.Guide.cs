@@ -4,8 +4,7 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch2.Matter
 {
-  // The guidance overlay (tag, halos, enlarged pills) that the lab's topics call and none held;
-  // written as the chapter's other labs hold theirs.
+  // The guidance overlay (tag, halos, enlarged pills) that the lab's topics call.
   public partial class MatterLab
   {
     // ------------------------------------------------------------------

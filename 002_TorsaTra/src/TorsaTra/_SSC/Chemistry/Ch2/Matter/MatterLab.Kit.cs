@@ -8,8 +8,7 @@ using UnityEngine.UI;
 namespace TorsaTra._SSC.Chemistry.Ch2.Matter
 {
     // The lab's scene kit (owned assets, colours, text pass, cached meshes and materials, named
-    // nodes, balls and glows), which its files call and none held; written as the chapter's
-    // other labs hold theirs.
+    // nodes, balls and glows).
     public partial class MatterLab
     {
         private T Own<T>(T obj) where T : UnityEngine.Object

@@ -7,8 +7,7 @@ using UnityEngine.Rendering;
 namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
 {
     // The scene kit the lab's files call: named nodes adopted or made, cached assets, materials,
-    // balls, glows, rings, labels, electrons, photons, stars and lights, as the other chapter labs
-    // build them.
+    // balls, glows, rings, labels, electrons, photons, stars and lights.
     public partial class AtomicModelLab
     {
         #region Scene nodes

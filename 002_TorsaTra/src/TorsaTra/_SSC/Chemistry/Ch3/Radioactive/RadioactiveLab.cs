@@ -475,7 +475,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
     }
 
     // A float in [min, max) from a seeded System.Random, as the crop model's layout draws its
-    // values; no file held it.
+    // values.
     static class RandomRange
     {
         public static float Range(this System.Random rnd, float min, float max) => min + (float)rnd.NextDouble() * (max - min);
