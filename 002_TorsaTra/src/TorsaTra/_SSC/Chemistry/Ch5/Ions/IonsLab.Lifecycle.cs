@@ -266,7 +266,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             ClearIonRefs();
             ClearGuideRefs();
             // Five slots, one per part, matching Part's 0–4 clamp.
-            for (int i = 0; i < 5; i++) { _ctrlRoots[i] = null; _panes[i] = null; }
+            for (int i = 0; i < TabCount; i++) { _ctrlRoots[i] = null; _panes[i] = null; }
         }
 
         void EnsureBuilt()

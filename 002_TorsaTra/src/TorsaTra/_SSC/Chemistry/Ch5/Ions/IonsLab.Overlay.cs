@@ -258,7 +258,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
         {
             // The count of five is fixed. _ctrlRoots and _panes need at least five entries, and an
             // m outside 0 to 4 hides every mode.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < TabCount; i++)
             {
                 if (_ctrlRoots[i]) _ctrlRoots[i].SetActive(i == m);
                 if (_panes[i]) _panes[i].SetActive(i == m);

@@ -189,8 +189,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
         /// <summary>
         /// One control root and one pane for each of the five lesson sections, indexed by section.
         /// </summary>
-        readonly GameObject[] _ctrlRoots = new GameObject[5];
-        readonly GameObject[] _panes = new GameObject[5];
+        readonly GameObject[] _ctrlRoots = new GameObject[TabCount];
+        readonly GameObject[] _panes = new GameObject[TabCount];
         string _tipText = "";
 
         public IonsLab() { }
