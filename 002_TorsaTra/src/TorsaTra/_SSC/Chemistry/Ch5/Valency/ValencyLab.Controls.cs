@@ -43,7 +43,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             // The lab has exactly four modes. Index m is the only control root, pane and tab
             // switched on, and any m outside 0–3 hides them all. Tabs beyond the count of built
             // cards are skipped.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < TabCount; i++)
             {
                 if (_ctrlRoots[i]) _ctrlRoots[i].SetActive(i == m);
                 if (_panes[i]) _panes[i].SetActive(i == m);

@@ -385,7 +385,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency {
             ClearShellRefs(); ClearHandRefs(); ClearGuideRefs();
             ClearRadRefs(); ClearFormulaRefs();
             // Four slots, one per part.
-            for (int i = 0; i < 4; i++) { _ctrlRoots[i] = null; _panes[i] = null; }
+            for (int i = 0; i < TabCount; i++) { _ctrlRoots[i] = null; _panes[i] = null; }
         }
 
         private void EnsureBuilt() {

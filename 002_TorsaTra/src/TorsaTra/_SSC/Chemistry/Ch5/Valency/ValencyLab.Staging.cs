@@ -400,8 +400,8 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
 
         private readonly List<TabCard> _tabCards = new List<TabCard>();
         private readonly List<PauseButton> _pauseBtns = new List<PauseButton>();
-        private readonly GameObject[] _ctrlRoots = new GameObject[4];
-        private readonly GameObject[] _panes = new GameObject[4];
+        private readonly GameObject[] _ctrlRoots = new GameObject[TabCount];
+        private readonly GameObject[] _panes = new GameObject[TabCount];
         private readonly Dictionary<RectTransform, Canvas> _gFront = new Dictionary<RectTransform, Canvas>();
         private readonly HashSet<string> _gDone = new HashSet<string>();
         private readonly List<Pill> _gOn = new List<Pill>();
