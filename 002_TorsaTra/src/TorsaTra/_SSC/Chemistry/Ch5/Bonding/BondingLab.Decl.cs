@@ -274,8 +274,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
         {
             get
             {
-                var m = Unlit("spark_white", Color.white, true, GlowTex, true);
-                return m;
+                return Unlit("spark_white", Color.white, true, GlowTex, true);
             }
         }
 

@@ -449,8 +449,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
         {
             get
             {
-                var m = Unlit("spark_white", Color.white, true, GlowTex, true);
-                return m;
+                return Unlit("spark_white", Color.white, true, GlowTex, true);
             }
         }
 
