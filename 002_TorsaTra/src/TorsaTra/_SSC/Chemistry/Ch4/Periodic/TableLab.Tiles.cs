@@ -296,8 +296,8 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                     // Twelve facts are laid out in two columns of six rows, each 27 high; e.g. k=5
                     // gives column 1, row 2, spanning -81 to -54.
                     int cl = k % 2, rw = k / 2;
-                    row.anchorMin = new Vector2((float)cl * 0.5f, 1f);
-                    row.anchorMax = new Vector2((float)cl * 0.5f + 0.5f, 1f);
+                    row.anchorMin = new Vector2(cl * 0.5f, 1f);
+                    row.anchorMax = new Vector2(cl * 0.5f + 0.5f, 1f);
                     row.pivot = new Vector2(0.5f, 1f);
                     row.offsetMin = new Vector2(cl == 0 ? 0f : 10f, -(rw + 1) * 27f);
                     row.offsetMax = new Vector2(cl == 0 ? -10f : 0f, -rw * 27f);

@@ -214,7 +214,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             // Pixels-per-unit from a 32 base: radius 12 gives 2.67 and 14 gives 2.29. These equal
             // the 64/24 and 64/28 multipliers on the cards, so the ring's corners follow the
             // card's corners.
-            float ppu = (float)32 / radius;
+            float ppu = 32f / radius;
             img.sprite = StrokeSprite(ppu);
             img.type = Image.Type.Sliced; img.pixelsPerUnitMultiplier = ppu;
             img.color = c; img.raycastTarget = false;

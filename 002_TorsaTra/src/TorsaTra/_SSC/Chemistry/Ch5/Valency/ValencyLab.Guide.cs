@@ -328,7 +328,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             _rvOpts = PillFlow(qR, "Answer Buttons", 6, 0, 18f, i => RevAnswer(i + 1));
             for (int i = 0; i < 6; i++) SetPillText(_rvOpts[i], ValencyContent.Bn(i + 1));
             NoteCard((RectTransform)_fRevRoot.transform, out _rvMsg);
-            Pause((RectTransform)col);
+            Pause(col);
             // Slot 3 of _ctrlRoots is this page's control column.
             _ctrlRoots[3] = col.gameObject;
         }
@@ -476,7 +476,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             if (t)
             {
                 if (t.GetComponent<Button>()) t.localScale = Vector3.one;
-                if (_gHalos.TryGetValue(t, out var halo) && (bool)halo) halo.gameObject.SetActive(false);
+                if (_gHalos.TryGetValue(t, out var halo) && halo) halo.gameObject.SetActive(false);
                 // This restores normal sorting for the control's canvas, which AddTarget lifted.
                 if (_gFront.TryGetValue(t, out var c) && c) c.overrideSorting = false;
             }
