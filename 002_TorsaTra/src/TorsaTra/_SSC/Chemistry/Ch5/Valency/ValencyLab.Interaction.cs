@@ -189,14 +189,14 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Valency
             RectTransform col = VBox(content, 10f, "Valence Panel");
             Section(col, "মৌল বাছুন (১ থেকে ২০)");
             // Pill index 0 to 19 maps to atomic numbers 1 to 20.
-            _zPills = PillFlow(col, "Element Buttons", 20, 1, 17f, (System.Action<int>)(i => { _gDone.Add("z"); LoadZ(i + 1); }));
+            _zPills = PillFlow(col, "Element Buttons", 20, 1, 17f, i => { _gDone.Add("z"); LoadZ(i + 1); });
             for (int i = 0; i < 20; i++) SetPillText(_zPills[i], ValencyContent.Sym[i + 1]);
 
             // প্রশ্ন ১: সর্বশেষ কক্ষপথে কয়টি ইলেকট্রন।
             RectTransform ask = Card(col, "Ask Card", CAccentSoft, 12f, new RectOffset(12, 12, 10, 12), 8f);
             _v1Q = InfoText(ask, "", 16f, CInk, "Question");
             // Count buttons give answers 1 to 8, the possible outer counts.
-            _v1Pills = PillFlow(ask, "Count Buttons", 8, 0, 18f, (System.Action<int>)(i => ShellAnswer(i + 1)));
+            _v1Pills = PillFlow(ask, "Count Buttons", 8, 0, 18f, i => ShellAnswer(i + 1));
             for (int i = 0; i < 8; i++) SetPillText(_v1Pills[i], ValencyContent.Bn(i + 1));
             NoteCard(col, out _v1Msg);
 
