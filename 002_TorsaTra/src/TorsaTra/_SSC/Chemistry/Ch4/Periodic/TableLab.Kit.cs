@@ -11,8 +11,7 @@ using Object = UnityEngine.Object;
 namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 {
     // The TableLab settings, constants, fields and the scene, material and UI helpers that its
-    // pieces call; helpers of the same shape as the sibling chapter labs (IonsLab, BondingLab,
-    // AcidLab) have.
+    // pieces call.
     public partial class TableLab
     {
         // ─── Part selector and scene settings ───────────────────────────────

@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
 {
-    // The pieces of the covalent, properties and metal parts that their callers name: the
-    // beaker they share with the virtual lab, the panels, the per-frame steps and the badges.
+    // The pieces of the covalent, properties and metal parts: the beaker they share with the
+    // virtual lab, the panels, the per-frame steps and the badges.
     public partial class BondingLab
     {
         // ---------------------------------------------------------- beaker
