@@ -93,14 +93,14 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             get
             {
                 if (_spec != null) return _spec;
-                var a = new bhf { d = new Dictionary<string, Sp>() };
-                mks("N2", N("N", N("N")), false, false, ref a);
-                mks("H2", N("H", N("H")), false, false, ref a);
-                mks("I2", N("I", N("I")), false, false, ref a);
-                mks("HI", N("I", N("H")), false, false, ref a);
-                mks("NH3", N("N", N("H"), N("H"), N("H")), false, true, ref a);
-                mks("NO2", N("N", N("O"), N("O")), true, false, ref a);
-                mks("N2O4", N("N", N("O"), N("O"), N("N", N("O"), N("O"))), false, false, ref a);
+                var a = new SpecTable { d = new Dictionary<string, Sp>() };
+                AddSpec("N2", N("N", N("N")), false, false, ref a);
+                AddSpec("H2", N("H", N("H")), false, false, ref a);
+                AddSpec("I2", N("I", N("I")), false, false, ref a);
+                AddSpec("HI", N("I", N("H")), false, false, ref a);
+                AddSpec("NH3", N("N", N("H"), N("H"), N("H")), false, true, ref a);
+                AddSpec("NO2", N("N", N("O"), N("O")), true, false, ref a);
+                AddSpec("N2O4", N("N", N("O"), N("O"), N("N", N("O"), N("O"))), false, false, ref a);
                 _spec = a.d;
                 return _spec;
             }

@@ -125,7 +125,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 
         class Ball3 { public Transform root; public MeshRenderer body, glowR; public Transform glow; public float size; }
 
-        struct bhf { public Dictionary<string, Sp> d; }
+        struct SpecTable { public Dictionary<string, Sp> d; }
 
         class Nd
         {
@@ -414,6 +414,6 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
         /// Stores a species shape under key k in a.d, replacing any earlier entry with the same
         /// key; parts and offs are left null. bent and pyr default to false when omitted.
         /// </summary>
-        static void mks(string k, Nd t, [Optional, DefaultParameterValue(false)] bool bent, [Optional, DefaultParameterValue(false)] bool pyr, ref bhf a) { a.d[k] = new Sp { t = t, bent = bent, pyr = pyr }; }
+        static void AddSpec(string k, Nd t, [Optional, DefaultParameterValue(false)] bool bent, [Optional, DefaultParameterValue(false)] bool pyr, ref SpecTable a) { a.d[k] = new Sp { t = t, bent = bent, pyr = pyr }; }
     }
 }

@@ -29,7 +29,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
         /// </summary>
         class Sp { public Nd t; public bool bent, pyr, poly; public Nd[] parts; public Vector3[] offs; }
         [StructLayout(LayoutKind.Auto)]
-        struct bdt { public Dictionary<string, Sp> d; }
+        struct SpecTable { public Dictionary<string, Sp> d; }
 
         class Mol
         {

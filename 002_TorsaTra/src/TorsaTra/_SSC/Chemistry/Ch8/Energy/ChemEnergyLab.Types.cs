@@ -23,7 +23,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
         /// Registers a shape under key k, replacing any entry already stored with the same key;
         /// parts and offs stay unset here.
         /// </summary>
-        static void mgy(Dictionary<string, Sp> bg, string k, Nd t, bool bent = false, bool pyr = false) { bg[k] = new Sp { t = t, bent = bent, pyr = pyr }; }
+        static void AddSpec(Dictionary<string, Sp> specs, string k, Nd t, bool bent = false, bool pyr = false) { specs[k] = new Sp { t = t, bent = bent, pyr = pyr }; }
 
         struct CalcRx { public string eq, re, pr; public bool book; public float meas; public bool nh3; }
         struct HeatEx { public string name, eq, re, pr, why; public float dh; public float tt; public bool lab; }
