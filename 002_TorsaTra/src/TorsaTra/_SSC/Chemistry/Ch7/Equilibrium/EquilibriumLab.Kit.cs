@@ -313,7 +313,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
             var card = Card(_mid, "Guide Card", Hex("141a3a", 0.96f), 12f, new RectOffset(12, 12, 10, 12), 6f);
             _gCard = card.gameObject;
             _gTitle = Txt(card, "এখন কী করবেন", 17f, CGold, FontStyles.Bold, TextAlignmentOptions.MidlineLeft, "Title");
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < GuideRows; i++)
             {
                 var row = HBox(card, 10f, TextAnchor.MiddleLeft, "Step");
                 var bg = Get<Image>(row.gameObject);

@@ -61,7 +61,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
                 btn.onClick.AddListener(CloseGuide);
             }
 
-            for (int s = 0; s < 5; s++)
+            for (int s = 0; s < GuideRows; s++)
             {
                 RectTransform row = UiRect("Step", card, true);
                 bool fresh = _fresh; Image bg = Get<Image>(row.gameObject);
