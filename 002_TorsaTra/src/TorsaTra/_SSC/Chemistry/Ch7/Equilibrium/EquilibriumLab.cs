@@ -410,7 +410,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
         }
         #endregion
 
-        // ------------------------------------------------------------------ guided tour (#04)
+        // ------------------------------------------------------------------ guided tour
         const int GuideRows = 5;
         RectTransform _gTag;
         TextMeshProUGUI _gTagText;

@@ -525,7 +525,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy {
 			g.PinLabel(t.rectTransform, n, offset);
 		}
 
-		// ---------------- SP-08: a simulated real experiment ————————
+		// ---------------- a simulated real experiment ————————
 
 		Mesh BeakerMesh => Persist("mesh_beaker_thick", () => Lathe
 		("RxBeaker", new[] { new Vector2(0, 0), new Vector2(1.72f, 0), new Vector2(1.8f, 3.2f),
