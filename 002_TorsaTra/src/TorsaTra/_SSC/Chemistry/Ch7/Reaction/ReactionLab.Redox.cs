@@ -355,7 +355,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             Vector3 cen = Vector3.zero;
             foreach (var a in l) cen += a.p;
             // An empty layout divides by 1 instead of 0.
-            cen /= (float)Mathf.Max(1, l.Count);
+            cen /= Mathf.Max(1, l.Count);
             for (int i = 0; i < l.Count; i++) { var a = l[i]; a.p -= cen; l[i] = a; }
             return l;
         }
