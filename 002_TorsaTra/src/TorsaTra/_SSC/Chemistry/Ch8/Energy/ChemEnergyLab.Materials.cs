@@ -438,8 +438,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
                 br.sharedMaterial = Persist<Material>("mat_backdrop_gradient", () =>
                 {
                     // Queue 2990 draws just before the transparent queue, behind glows and glass.
-                    var m = new Material(LabShaders.Find("Sprites/Default")) { name = "IsoBackdropGradient", color = Color.white, renderQueue = 2990 };
-                    return m;
+                    return new Material(LabShaders.Find("Sprites/Default")) { name = "IsoBackdropGradient", color = Color.white, renderQueue = 2990 };
                 });
                 br.shadowCastingMode = ShadowCastingMode.Off;
                 br.receiveShadows = false;
@@ -458,8 +457,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             {
                 sr.sharedMaterial = Persist<Material>("mat_stars", () =>
                 {
-                    var m = new Material(LabShaders.Find("Sprites/Default")) { name = "IsoStars", mainTexture = GlowTex };
-                    return m;
+                    return new Material(LabShaders.Find("Sprites/Default")) { name = "IsoStars", mainTexture = GlowTex };
                 });
                 sr.shadowCastingMode = ShadowCastingMode.Off;
                 sr.receiveShadows = false;

@@ -311,8 +311,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
                 {
                     // Queue 2990 is just below Transparent (3000), so the sky draws before all
                     // transparent lab objects.
-                    var m = new Material(LabShaders.Find("Sprites/Default")) { name = "IsoBackdropGradient", color = Color.white, renderQueue = 2990 };
-                    return m;
+                    return new Material(LabShaders.Find("Sprites/Default")) { name = "IsoBackdropGradient", color = Color.white, renderQueue = 2990 };
                 });
                 smr.shadowCastingMode = ShadowCastingMode.Off; smr.receiveShadows = false;
             }
