@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
 {
     /// <summary>
-    /// The lab's shared helpers and tables that its other pieces call and no piece holds: solids,
+    /// The lab's shared helpers and tables that its other pieces call: solids,
     /// notes, meters, slider rows, the guide card and pointers, molecules, the reactions and the
     /// colour values.
     /// </summary>

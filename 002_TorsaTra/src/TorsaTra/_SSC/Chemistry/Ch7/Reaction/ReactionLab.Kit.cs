@@ -11,9 +11,8 @@ using Random = UnityEngine.Random;
 namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 {
     /// <summary>
-    /// The fields, tables and helpers that the lab's pieces use and no piece declares, typed from
-    /// what the pieces assign and read, and the change stage (part 0) and the rate update (part 5)
-    /// that the pieces call, written from the lab's own fields and content.
+    /// The fields, tables and helpers that the lab's pieces use, and the change stage (part 0) and
+    /// the rate update (part 5) that the pieces call.
     /// </summary>
     public partial class ReactionLab
     {

@@ -7,8 +7,7 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 {
-    // The fields and values that the lab's pieces use and no piece declares, typed from what
-    // the pieces assign and read.
+    // The fields and values that the lab's pieces use.
     public partial class PowerLab
     {
         // Which of the four parts this lab shows (the menu sets it on the component).

@@ -11,8 +11,7 @@ using Random = UnityEngine.Random;
 
 namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
 {
-    // The fields and helpers that the lab's pieces use and no piece declares, typed from what
-    // the pieces assign and read.
+    // The fields and helpers that the lab's pieces use.
     public partial class ElectroLab
     {
         // Which of the four parts this lab shows (the Electrolysis menu sets it on the component).

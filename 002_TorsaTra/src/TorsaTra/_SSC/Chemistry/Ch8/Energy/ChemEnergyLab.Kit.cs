@@ -10,8 +10,7 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch8.Energy
 {
-    // The fields, tables and helpers that the lab's pieces use and no piece declares, typed from
-    // what the pieces assign and read.
+    // The fields, tables and helpers that the lab's pieces use.
     public partial class ChemEnergyLab
     {
         // Which of the four parts this lab shows (the Energy menu sets it on the component).

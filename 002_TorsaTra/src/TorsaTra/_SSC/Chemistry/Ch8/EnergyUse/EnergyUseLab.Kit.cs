@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 {
-    // Helpers that the lab's pieces call and no piece holds.
+    // Helpers that the lab's pieces call.
     public partial class EnergyUseLab
     {
         // The values of the static fields that the pieces declare and read but never set.
