@@ -282,17 +282,17 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 // This is a strong acid with water's own ions included. [H+] solves H² − cH − Kw =
                 // 0, so at extreme dilution the pH levels off near 7 instead of crossing it. For
                 // example, c = 1e-8 gives H ≈ 1.05e-7 and pH ≈ 6.98.
-                case 0: H = c / 2.0 + Math.Sqrt(c * c / 4.0 + 1e-14f); break;
+                case 0: H = c / 2.0 + Math.Sqrt(c * c / 4.0 + Kw); break;
                 // For a weak acid, r is the dissociated amount from r²/(c − r) = k, taken as the
                 // positive quadratic root. It is then fed through the same water correction as a
                 // strong acid.
-                case 1: { double r = (-b.k + Math.Sqrt(b.k * b.k + 4 * b.k * c)) / 2.0; H = r / 2.0 + Math.Sqrt(r * r / 4.0 + 1e-14f); break; }
+                case 1: { double r = (-b.k + Math.Sqrt(b.k * b.k + 4 * b.k * c)) / 2.0; H = r / 2.0 + Math.Sqrt(r * r / 4.0 + Kw); break; }
                 // A weak base mirrors case 1. Here r is the [OH−] from the base and the corrected
                 // hydroxide, and [H+] is Kw divided by that hydroxide.
-                case 3: { double r = (-b.k + Math.Sqrt(b.k * b.k + 4 * b.k * c)) / 2.0; H = 1e-14f / (r / 2.0 + Math.Sqrt(r * r / 4.0 + 1e-14f)); break; }
+                case 3: { double r = (-b.k + Math.Sqrt(b.k * b.k + 4 * b.k * c)) / 2.0; H = Kw / (r / 2.0 + Math.Sqrt(r * r / 4.0 + Kw)); break; }
                 // For a strong base, w is [OH−] with water's contribution included, and [H+] = Kw
                 // / w. As a result, dilution drifts the pH down towards 7 and never below it.
-                case 4: { double w = c / 2.0 + Math.Sqrt(c * c / 4.0 + 1e-14f); H = 1e-14f / w; break; }
+                case 4: { double w = c / 2.0 + Math.Sqrt(c * c / 4.0 + Kw); H = Kw / w; break; }
             }
             return (float)-Math.Log10(H);
         }

@@ -151,15 +151,15 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 // Solving h = excess + Kw/h includes water's own ions, so pH moves smoothly
                 // through 7. At exactly zero excess, h = sqrt(1e-14), which is 1e-7, giving pH 7.
                 // With 1 mmol left in a larger volume, the excess term dominates.
-                h = excess / 2d + System.Math.Sqrt(excess * excess / 4d + 1e-14f);
+                h = excess / 2d + System.Math.Sqrt(excess * excess / 4d + Kw);
             }
             else
             {
                 // Past equivalence the same quadratic is solved for OH−, then converted with h =
                 // Kw/oh.
                 double extra = -excess;
-                double oh = extra / 2d + System.Math.Sqrt(extra * extra / 4d + 1e-14f);
-                h = 1e-14f / oh;
+                double oh = extra / 2d + System.Math.Sqrt(extra * extra / 4d + Kw);
+                h = Kw / oh;
             }
             return (float)(-System.Math.Log10(h));
         }
