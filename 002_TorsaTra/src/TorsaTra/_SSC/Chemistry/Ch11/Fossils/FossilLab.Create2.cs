@@ -654,7 +654,7 @@ namespace TorsaTra._SSC.Chemistry.Ch11.Fossils
         {
             // Trays are 0.5 apart with fraction 0 at the top. For example, with five fractions, i
             // = 0 sits at ColBottom + 2.
-            return ColBottom + (FossilContent.Fractions.Length - 1 - i) * 0.5f;
+            return ColBottom + (FossilContent.Fractions.Length - 1 - i) * ColPitch;
         }
 
         // --------------------------------------------------------- distill stage
