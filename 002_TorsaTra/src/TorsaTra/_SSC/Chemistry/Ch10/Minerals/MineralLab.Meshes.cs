@@ -200,10 +200,9 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
                 // The quad is built across the direction back to the centre, so each star faces
                 // the middle of the dome.
                 var away = -p.normalized;
-                var away1 = away;
                 // Near the vertical the cross product with up would collapse toward zero, so right
                 // is used as the reference axis there.
-                Vector3 u = Vector3.Cross(away1, Mathf.Abs(away1.y) < 0.9f ? Vector3.up : Vector3.right).normalized;
+                Vector3 u = Vector3.Cross(away, Mathf.Abs(away.y) < 0.9f ? Vector3.up : Vector3.right).normalized;
                 Vector3 w = Vector3.Cross(away, u);
                 // A few stars are noticeably larger than the rest.
                 float size = rng.NextDouble() < 0.08 ? 0.55f + (float)rng.NextDouble() * 0.35f
