@@ -3,8 +3,8 @@ using UnityEngine;
 
 namespace TorsaTra._SSC.Chemistry.Ch12.Life
 {
-    // Topic 0, salt and baking powder: the members that the topic table calls and no file held,
-    // written from the table, the topic's fields (_bk*) and LifeContent's B* texts.
+    // Topic 0, salt and baking powder: the stage, panels and steps behind the topic's fields
+    // (_bk*) and LifeContent's B* texts.
     // Salt mode: the sun dries a salt bed over the days; dry enough, the salt is harvested.
     // Cake mode: three cake pans (baking powder, yeast, nothing) go into the oven together.
     public partial class LifeLab

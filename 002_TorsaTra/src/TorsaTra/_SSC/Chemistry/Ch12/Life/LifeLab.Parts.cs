@@ -6,8 +6,8 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Chemistry.Ch12.Life
 {
-    // The lab's shared helpers that its files call and no file held: model bounds, quiz cards,
-    // tables, bench parts, element colours and the built meshes (as the sibling chapter labs hold them).
+    // The lab's shared helpers: model bounds, quiz cards, tables, bench parts, element colours
+    // and the built meshes.
     public partial class LifeLab
     {
         private bool MeasureModel(out Vector3 centre, out Vector2 half)

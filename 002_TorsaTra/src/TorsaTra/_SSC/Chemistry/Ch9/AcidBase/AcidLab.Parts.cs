@@ -7,8 +7,7 @@ using Object = UnityEngine.Object;
 
 namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 {
-    // The lab's nested types, fields and helpers that its files call and no file held, written
-    // from their callers (in the form the sibling chapter labs hold them).
+    // The lab's nested types, fields and helpers that its other files share.
     public partial class AcidLab
     {
         class Flask
