@@ -17,7 +17,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             var rack = RetortStand(R, new Vector3(GsTubeA.x + 0.5f - 1f, 0f, GsTubeA.z - 0.25f), 4.2f);
             Clamp(rack, 2.4f, 1f);
 
-            _gsA = MakeTube(R, "Reaction Tube", FkNeck, Hex("eef6ff", 0.25f));
+            _gsA = MakeTube(R, "Reaction Tube", 0.32f, Hex("eef6ff", 0.25f));
             _gsA.g.localPosition = GsTubeA;
             _gsA.g.localScale = Vector3.one * 0.6f;
             // The mouth is derived from the tube's height at 0.6 scale. The stopper, delivery
@@ -39,12 +39,12 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
             _gsDelivery = Node("Delivery Tube", R, false).transform;
             Solid(_gsDelivery, "Stopper", Persist("mesh_stopper", () => Lathe("Stopper",
-                new[] { new Vector2(0, 0), new Vector2(0.21f, 0), new Vector2(0.26f, FkNeck), new Vector2(0, FkNeck) }, 32)),
+                new[] { new Vector2(0, 0), new Vector2(0.21f, 0), new Vector2(0.26f, 0.32f), new Vector2(0, 0.32f) }, 32)),
                 Rubber, _gsMouth + new Vector3(0f, -0.12f, 0f));
             var gls = Glass("delivery_glass", Hex("ffffff", 0.35f), 0.9f);
             // The delivery tube bends over from the reaction tube's mouth and runs down into the
             // limewater tube at GsTubeB.
-            Cable(_gsDelivery, gls, FkWall,
+            Cable(_gsDelivery, gls, 0.035f,
                 _gsMouth + new Vector3(0f, 0.1f, 0f),
                 _gsMouth + new Vector3(0f, 0.75f, 0f),
                 new Vector3(GsTubeB.x, _gsMouth.y + 0.75f, GsTubeB.z),
@@ -61,7 +61,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             spareB.g.localScale = Vector3.one * 0.6f;
             spareB.liquid.gameObject.SetActive(false);
             _gsFizzB = MakeFizz(_gsB.g, 24, 0.06f);
-            _gsFizzB.origin = new Vector3(0f, NtBz, 0f);
+            _gsFizzB.origin = new Vector3(0f, 0.55f, 0f);
             _gsFizzB.radius = 0.06f;
             _gsFizzB.top = 1.536f;
 
@@ -80,7 +80,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 new Vector3(0.75f, 0, 0), new Vector3(1.5f, 0.05f, 0.05f));
             Box(_gsSplint, "Char", Lit("splint_char", Hex("2b2b2b", 1f), 0.1f, 0f, Color.black),
                 new Vector3(0.06f, 0, 0), new Vector3(0.12f, 0.055f, 0.055f));
-            _gsSplintFlame = MakeFlame(_gsSplint, "Splint Flame", new Vector3(-0.02f, 0.05f, 0f), FkNeck);
+            _gsSplintFlame = MakeFlame(_gsSplint, "Splint Flame", new Vector3(-0.02f, 0.05f, 0f), 0.32f);
             _gsSplintFlame.target = 1f;
             _gsSplintHome = burnerPos + new Vector3(-0.15f, 1.35f, -0.05f);
             _gsSplint.localPosition = _gsSplintHome;
@@ -97,20 +97,20 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 Vector3.zero, Quaternion.identity).transform;
 
             var watch = Persist("mesh_watch_glass", () => Lathe("WatchGlass",
-                new[] { new Vector2(0, 0), new Vector2(0.2f, 0.01f), new Vector2(SwBkS, 0.06f),
+                new[] { new Vector2(0, 0), new Vector2(0.2f, 0.01f), new Vector2(0.38f, 0.06f),
                         new Vector2(0.4f, 0.09f), new Vector2(0.37f, 0.08f), new Vector2(0.19f, 0.03f), new Vector2(0, 0.02f) }, 40));
             for (int k = 0; k < 5; k++)
             {
                 // The spacing of the watch glasses is repeated in GsChoose for the selection ring.
                 var wg = new Vector3(-4.2f + k * 0.85f, 0.02f, -1.35f);
                 Solid(R, "Watch Glass", watch, Glass("watch_glass", Hex("ffffff", 0.35f), 0.9f), wg, Vector3.one, Quaternion.identity);
-                var piece = GsMakePiece(R, k, NtBz);
+                var piece = GsMakePiece(R, k, 0.55f);
                 piece.localPosition = wg + new Vector3(0f, 0.06f, 0f);
                 // Invisible hotspot nodes are what GsClick picks against, so their index order
                 // must match GsShort and the piece order.
                 _gsHot[k] = Node("Hot " + k, R, false).transform;
                 _gsHot[k].localPosition = wg + new Vector3(0f, 0.15f, 0f);
-                var lab = Tag3D(R, GsShort[k], Hex("e9ecef", 1f), 1.8f, wg + new Vector3(0f, NtBz, -0.05f));
+                var lab = Tag3D(R, GsShort[k], Hex("e9ecef", 1f), 1.8f, wg + new Vector3(0f, 0.55f, -0.05f));
                 lab.fontStyle = FontStyles.Bold;
             }
             Realize(R);
@@ -129,14 +129,14 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     var mg = Lit("magnesium", Hex("c9ced6", 1f), 0.62f, 0.85f, Color.black);
                     for (int i = 0; i < 3; i++)
                         Solid(t, "Ribbon", BoxMesh, mg, new Vector3((i - 1) * 0.11f * s, 0.06f * s, 0f),
-                            new Vector3(0.05f * s, 0.012f * s, FkNeck * s), Quaternion.Euler(0f, i * 35f, 0f));
+                            new Vector3(0.05f * s, 0.012f * s, 0.32f * s), Quaternion.Euler(0f, i * 35f, 0f));
                     break;
                 case 1:
                     var zn = Lit("zinc", Hex("9aa1a9", 1f), 0.48f, 0.8f, Color.black);
                     for (int i = 0; i < 4; i++)
                     {
                         var b = Ball(t, "Granule", 0.075f * s, () => zn);
-                        b.transform.localPosition = new Vector3(Mathf.Cos(i * FkCone) * 0.1f * s, 0.07f * s, Mathf.Sin(i * FkCone) * 0.1f * s);
+                        b.transform.localPosition = new Vector3(Mathf.Cos(i * 1.7f) * 0.1f * s, 0.07f * s, Mathf.Sin(i * 1.7f) * 0.1f * s);
                         b.transform.localScale = new Vector3(0.17f, 0.12f, 0.15f) * s;
                     }
                     break;

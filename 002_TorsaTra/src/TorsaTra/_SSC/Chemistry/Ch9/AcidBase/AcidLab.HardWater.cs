@@ -71,7 +71,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             Tag3D(bench, HwTag[i], Hex("e9ecef", 1f), 2.2f, tube.home + new Vector3(0f, 2.55f, -0.1f)).fontStyle = FontStyles.Bold;
          }
 
-         _hwSel = Torus(bench, "Selected", HwLevel, 0.025f,
+         _hwSel = Torus(bench, "Selected", 0.36f, 0.025f,
             Lit("hw_select_glow", Hex("ffd43b", 1f), 0.3f, 0f, Hex("ffd43b", 1f) * 0.9f),
             Vector3.zero, Quaternion.identity).transform;
 
@@ -628,13 +628,13 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
          switch (s)
          {
             case 0:
-               return Hex("fff3bf", NtBz);
+               return Hex("fff3bf", 0.55f);
             case 1:
                return Hex("fff9db", 0.35f);
             case 2:
                return Hex("e7f5ff", 0.22f);
             case 3:
-               return Hex("f8f9fa", NtFlaskScale);
+               return Hex("f8f9fa", 0.72f);
             default:
                return Hex("f1f3f5", 0.42f);
          }

@@ -25,9 +25,9 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 MeshRenderer m = Ball(parent, (isP ? "Proton " : "Neutron ") + (i+1).ToString("00"), r,
                     () => isP ? _pMat : _nMat, true);
                 m.transform.localPosition = p[i];
-                // Each nucleon's jiggle phase is its index times FkCone, so neighbouring nucleons
+                // Each nucleon's jiggle phase is its index times 1.7, so neighbouring nucleons
                 // start at different points of the motion.
-                list.Add(new Nucleon { r = m, home = p[i], p = isP, ph = i * FkCone });
+                list.Add(new Nucleon { r = m, home = p[i], p = isP, ph = i * 1.7f });
             }
             return list;
         }

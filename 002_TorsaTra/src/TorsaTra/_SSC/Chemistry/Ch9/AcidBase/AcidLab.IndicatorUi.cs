@@ -244,7 +244,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         Mesh PanMesh => Persist("mesh_pan", () => Lathe("IsoPan", new[]
         {
             new Vector2(0, 0), new Vector2(.30f, .015f), new Vector2(.44f, .09f), new Vector2(.50f, .20f),
-            new Vector2(.47f, .205f), new Vector2(.41f, .11f), new Vector2(.28f, .05f), new Vector2(0f, FkWall)
+            new Vector2(.47f, .205f), new Vector2(.41f, .11f), new Vector2(.28f, .05f), new Vector2(0f, 0.035f)
         }, 64));
 
         static Mesh Lathe(string meshName, Vector2[] prof, int seg)
@@ -326,7 +326,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
         static float Matte(float smooth, float metal)
         {
-            return metal > 0.5f ? Mathf.Min(smooth * 0.62f, 0.52f) : Mathf.Min(smooth * 0.5f, SwBkS);
+            return metal > 0.5f ? Mathf.Min(smooth * 0.62f, 0.52f) : Mathf.Min(smooth * 0.5f, 0.38f);
         }
 
         static float GlassSmooth(float smooth) => Mathf.Min(smooth, 0.80f);

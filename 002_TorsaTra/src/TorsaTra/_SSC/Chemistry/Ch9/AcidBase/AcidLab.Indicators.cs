@@ -58,12 +58,12 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             for (int i = 0; i < 5; i++)
             {
                 float x = -3.6f + i * 1.8f;
-                _idBk[i] = MakeBeaker(lab, "Beaker " + IdSamples[i], 0.42f, NtBz, IdBase(i));
+                _idBk[i] = MakeBeaker(lab, "Beaker " + IdSamples[i], 0.42f, 0.55f, IdBase(i));
                 _idBk[i].g.localPosition = new Vector3(x, 0, -0.35f);
                 ShadowBlob(lab, new Vector3(x, 0.005f, -0.35f), 1.1f, 1.1f);
                 _idHot[i] = Node("Hot " + i, lab, false).transform;
                 _idHot[i].localPosition = new Vector3(x, 0.7f, -0.35f);
-                TextMeshPro cap = Tag3D(lab, IdSamples[i], Hex("e9ecef", 1f), NtFifty, new Vector3(x, 1.75f, -0.35f));
+                TextMeshPro cap = Tag3D(lab, IdSamples[i], Hex("e9ecef", 1f), 2.60f, new Vector3(x, 1.75f, -0.35f));
                 cap.fontStyle = FontStyles.Bold;
                 Box(lab, "Spot Tile", PlasticWhite, new Vector3(x, 0.02f, -1.55f), new Vector3(1.3f, 0.04f, 0.6f));
             }
@@ -87,14 +87,14 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             ReagentBottle(lab, "Distilled Water Bottle", "পাতিত পানি", Hex("e7f5ff", 0.2f), sh + new Vector3(-0.4f, 0.16f, 0.05f), 0.8f);
 
             _idPip = Pipette(lab, "Pipette", Hex("ffffff", 0.3f));
-            _idPipHome = sh + new Vector3(2.3f, NtTip, 0);
+            _idPipHome = sh + new Vector3(2.3f, 1.90f, 0);
             _idPip.localPosition = _idPipHome;
             _idPip.gameObject.SetActive(false);
 
             _idStripG = Node("Litmus Strip", lab, false).transform;
             Material paper = Lit("litmus_paper", Color.white, 0.12f, 0, Color.black);
-            _idStripDry = Box(_idStripG, "Dry", paper, new Vector3(0, FkNeck, 0), new Vector3(0.16f, 0.64f, 0.02f));
-            _idStripWet = Box(_idStripG, "Wet", paper, new Vector3(0, -FkNeck, 0), new Vector3(0.16f, 0.64f, 0.02f));
+            _idStripDry = Box(_idStripG, "Dry", paper, new Vector3(0, 0.32f, 0), new Vector3(0.16f, 0.64f, 0.02f));
+            _idStripWet = Box(_idStripG, "Wet", paper, new Vector3(0, -0.32f, 0), new Vector3(0.16f, 0.64f, 0.02f));
             _idStripG.gameObject.SetActive(false);
 
             _idDrops = MakeDrops(lab, 6, 0.045f);
@@ -120,35 +120,35 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
                 for (int s = -1; s <= 1; s += 2)
                 {
-                    Cyl(z, "Electrode", Graphite, new Vector3(x + s * SwBkS, 1.55f, -0.3f),
-                        new Vector3(0.14f, NtFifty, 0.14f), Quaternion.identity);
+                    Cyl(z, "Electrode", Graphite, new Vector3(x + s * 0.38f, 1.55f, -0.3f),
+                        new Vector3(0.14f, 2.60f, 0.14f), Quaternion.identity);
                 }
 
                 float bx = k == 0 ? -4.05f : 4.05f;
                 Box(z, "Bulb Board", Wood, new Vector3(bx, 0.08f, 0.4f), new Vector3(1f, 0.16f, 0.9f));
-                Cyl(z, "Bulb Holder", PlasticDark, new Vector3(bx, NtBz - 0.2f, 0.4f), new Vector3(HwLevel, 0.4f, HwLevel), Quaternion.identity);
-                Vector3 bulbP = new Vector3(bx, NtBz + 0.3f, 0.4f);
+                Cyl(z, "Bulb Holder", PlasticDark, new Vector3(bx, 0.55f - 0.2f, 0.4f), new Vector3(0.36f, 0.4f, 0.36f), Quaternion.identity);
+                Vector3 bulbP = new Vector3(bx, 0.55f + 0.3f, 0.4f);
                 _isBulb[k] = Ball(z, "Bulb", 0.3f, () => Glass("bulb_glass", Hex("fff3bf", 0.35f), 0.9f, Color.black), false);
                 _isBulb[k].transform.localPosition = bulbP;
                 _isFil[k] = Torus(z, "Filament", 0.08f, 0.014f, Lit("filament", Hex("5c5f66", 1f), 0.4f, 0.6f, Color.black),
                     bulbP, Quaternion.Euler(90, 0, 0));
-                _isGlow[k] = Glow(z, Hex("ffd43b", 1f), NtFifty, "Bulb Glow", false);
+                _isGlow[k] = Glow(z, Hex("ffd43b", 1f), 2.60f, "Bulb Glow", false);
                 _isGlow[k].localPosition = bulbP;
                 int kk = k;
                 // The light is on only while tab 0 and the strong/weak mode are active, so a
                 // hidden bench gives off no light. kk copies k so that each lambda keeps its own
                 // bench index.
                 AddFxLight(z, bulbP + new Vector3(0, 0.2f, -0.4f), 5f,
-                    () => _tab == 0 && _idMode == 1 ? NtFifty * IsBright(kk) : 0f,
+                    () => _tab == 0 && _idMode == 1 ? 2.60f * IsBright(kk) : 0f,
                     () => Hex("ffd98a", 1f));
 
                 // The electrode ends are mirrored between the two benches, so each bench's red
                 // lead goes to the electrode on its outer side.
-                Vector3 eA = new Vector3(x + (k == 0 ? -SwBkS * 1f : SwBkS), 1.55f + NtFifty * 0.5f, -0.3f);
-                Vector3 eB = new Vector3(x + (k == 0 ? SwBkS : -SwBkS), 1.55f + NtFifty * 0.5f, -0.3f);
-                Cable(z, WireRed, FkWall, new[] { eA, eA + new Vector3(0, 0.5f, 0.2f), new Vector3(bx, 2.2f, 0.4f), bulbP + new Vector3(0, 0.35f, 0) });
-                Cable(z, WireBlack, FkWall, new[] { new Vector3(bx, NtBz - 0.2f, 0.4f + 0.45f), new Vector3(bx * 0.6f, 0.1f, 1.3f), new Vector3(k == 0 ? -0.35f : 0.35f, 0.65f, 1.25f) });
-                Cable(z, WireBlack, FkWall, new[] { eB, eB + new Vector3(0, 0.7f, 0.3f), new Vector3(k == 0 ? -0.25f : 0.25f, 2.1f, 1.1f), new Vector3(k == 0 ? -0.2f : 0.2f, 0.65f + 0.4f, 1.25f) });
+                Vector3 eA = new Vector3(x + (k == 0 ? -0.38f * 1f : 0.38f), 1.55f + 2.60f * 0.5f, -0.3f);
+                Vector3 eB = new Vector3(x + (k == 0 ? 0.38f : -0.38f), 1.55f + 2.60f * 0.5f, -0.3f);
+                Cable(z, WireRed, 0.035f, new[] { eA, eA + new Vector3(0, 0.5f, 0.2f), new Vector3(bx, 2.2f, 0.4f), bulbP + new Vector3(0, 0.35f, 0) });
+                Cable(z, WireBlack, 0.035f, new[] { new Vector3(bx, 0.55f - 0.2f, 0.4f + 0.45f), new Vector3(bx * 0.6f, 0.1f, 1.3f), new Vector3(k == 0 ? -0.35f : 0.35f, 0.65f, 1.25f) });
+                Cable(z, WireBlack, 0.035f, new[] { eB, eB + new Vector3(0, 0.7f, 0.3f), new Vector3(k == 0 ? -0.25f : 0.25f, 2.1f, 1.1f), new Vector3(k == 0 ? -0.2f : 0.2f, 0.65f + 0.4f, 1.25f) });
 
                 Transform zt = Node("Zoom " + k, z, false).transform;
                 zt.localPosition = new Vector3(x, 4.25f, -0.3f);
@@ -167,7 +167,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 _isZoomG[k] = zt;
             }
 
-            Box(z, "Battery", Lit("battery_body", Hex("212529", 1f), 0.4f, 0, Color.black), new Vector3(0, NtBz, 1.25f), new Vector3(1.1f, 1.1f, 0.7f));
+            Box(z, "Battery", Lit("battery_body", Hex("212529", 1f), 0.4f, 0, Color.black), new Vector3(0, 0.55f, 1.25f), new Vector3(1.1f, 1.1f, 0.7f));
             Box(z, "Battery Band", Lit("battery_band", Hex("e8590c", 1f), 0.4f, 0, Color.black), new Vector3(0, 0.75f, 0.89f), new Vector3(1.1f, 0.35f, 0.02f));
             Tag3D(z, "6 V", Hex("ffffff", 1f), 3f, new Vector3(0, 0.75f, 0.86f)).fontStyle = FontStyles.Bold;
             Box(z, "Switch Base", PlasticDark, new Vector3(0, 1.16f, 1.25f), new Vector3(0.5f, 0.1f, 0.3f));

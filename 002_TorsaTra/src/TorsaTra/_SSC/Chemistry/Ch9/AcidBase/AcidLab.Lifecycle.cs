@@ -556,7 +556,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             if (addStageLights)
             {
                 AddLight(_view, "Key Light", new Vector3(8f, 12f, -10f), Color.white, 1.1f);
-                AddLight(_view, "Rim Light", new Vector3(-10f, -6f, 8f), Hex("c4b5fd", 1f), NtBz);
+                AddLight(_view, "Rim Light", new Vector3(-10f, -6f, 8f), Hex("c4b5fd", 1f), 0.55f);
                 AddLight(_view, "Fill Light", new Vector3(0f, 3f, -14f), Hex("ffe8c2", 1f), 0.4f);
             }
             BuildConfetti();

@@ -228,7 +228,7 @@ public partial class AcidLab : MonoBehaviour
         }
         _resultStroke = StrokeChild(_resultBox, CAccent, 14f);
         LowerCaption(_resultBox);
-        _result = Txt(_resultBox, "", NtAcidMl, CInk, FontStyles.Normal, TextAlignmentOptions.Top, "Text");
+        _result = Txt(_resultBox, "", 20f, CInk, FontStyles.Normal, TextAlignmentOptions.Top, "Text");
         if (rf)
         {
             _result.lineSpacing = 12f;
@@ -262,7 +262,7 @@ public partial class AcidLab : MonoBehaviour
             arow.childForceExpandWidth = false;
             arow.childForceExpandHeight = false;
         }
-        StrokeChild(_actionBar, CRim, NtAcidMl);
+        StrokeChild(_actionBar, CRim, 20f);
 
         // ── tip caption card ───────────────────────────────────────────────
         var tip = UiRect("Tip", _mid, true);

@@ -74,7 +74,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 }
                 case 3:
                 {
-                    Vector3 cup = new Vector3(-3.4f, NtTip, 1.25f);
+                    Vector3 cup = new Vector3(-3.4f, 1.90f, 1.25f);
                     Vector3 th = top + new Vector3(0f, 1.25f, 0f);
                     if (_phT < 0.8f)
                         _phPip.localPosition = Vector3.Lerp(cup, th, Smooth(_phT / 0.8f)) + Vector3.up * Mathf.Sin(_phT / 0.8f * Mathf.PI) * 0.5f;
@@ -82,7 +82,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     {
                         _phPip.localPosition = th;
                         _phDrops.from = th + new Vector3(0f, -0.95f, 0f);
-                        _phDrops.floor = _phBk[k].g.localPosition.y + 0.62f * NtBz * 3.2f;
+                        _phDrops.floor = _phBk[k].g.localPosition.y + 0.62f * 0.55f * 3.2f;
                         // Each drop fires once, on the single frame where _phT crosses its
                         // threshold, so a frame-rate change cannot double or skip it.
                         if (_phT >= 0.85f && _phT - dt < 0.85f) DropOne(_phDrops, Hex("40c057", 0.85f));
@@ -130,7 +130,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                         _phPip.localPosition = Vector3.Lerp(into, above, Smooth((_phT - 1.1f) / 0.4f));
                     else if (_phT < 2.2f)
                         _phPip.localPosition = Vector3.Lerp(above, into2, Smooth((_phT - 1.5f) / 0.7f));
-                    else if (_phT < NtFifty)
+                    else if (_phT < 2.60f)
                     {
                         _phPip.localPosition = into2;
                         _phBk[o].liquid.gameObject.SetActive(true);
@@ -141,22 +141,22 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     }
                     else if (_phT < 3.0f)
                     {
-                        _phPip.localPosition = Vector3.Lerp(into2, _phPipHome, Smooth((_phT - NtFifty) / 0.4f));
+                        _phPip.localPosition = Vector3.Lerp(into2, _phPipHome, Smooth((_phT - 2.60f) / 0.4f));
                         // The old beaker drains from full to empty in the same 0.4 s as the
                         // pipette returns.
-                        SetLevel(_phBk[k], Mathf.Lerp(0.62f, 0f, (_phT - NtFifty) / 0.4f));
+                        SetLevel(_phBk[k], Mathf.Lerp(0.62f, 0f, (_phT - 2.60f) / 0.4f));
                     }
                     else if (_phT < 4.4f)
                     {
                         _phPip.gameObject.SetActive(false);
                         _phBk[k].liquid.gameObject.SetActive(false);
                         float r = (_phT - 3.0f) / 1.4f;
-                        Vector3 cock = _phWash.localPosition + new Vector3(0.6f, NtCock, 0f);
+                        Vector3 cock = _phWash.localPosition + new Vector3(0.6f, 2.25f, 0f);
                         Vector3 mouth = PhTop(o);
                         // The stream ends at the rising liquid surface. 0.062 to 0.62 is the fill
-                        // from 10 mL to 100 mL, scaled by the same NtBz·3.2 factor used for the
+                        // from 10 mL to 100 mL, scaled by the same 0.55·3.2 factor used for the
                         // drop floor.
-                        mouth.y = _phBk[o].g.localPosition.y + 0.08f + Mathf.Lerp(0.062f, 0.62f, r) * NtBz * 3.2f;
+                        mouth.y = _phBk[o].g.localPosition.y + 0.08f + Mathf.Lerp(0.062f, 0.62f, r) * 0.55f * 3.2f;
                         _phWash.localRotation = Quaternion.Euler(0f, 0f, -18f * Mathf.Sin(Mathf.Clamp01(r) * Mathf.PI));
                         _phStream.gameObject.SetActive(true);
                         Vector3 bot = new Vector3(mouth.x - 0.25f, 0f, mouth.z);

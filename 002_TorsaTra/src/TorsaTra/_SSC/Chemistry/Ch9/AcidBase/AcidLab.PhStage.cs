@@ -207,13 +207,13 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             c.localPosition = top;
             for (int side = -1; side <= 1; side += 2)
             {
-                var jaw = Box(c, "Jaw", metal, new Vector3(0, -.05f, side * .13f), new Vector3(HwLevel, .30f, .05f));
+                var jaw = Box(c, "Jaw", metal, new Vector3(0, -.05f, side * .13f), new Vector3(0.36f, .30f, .05f));
                 jaw.transform.localRotation = Quaternion.Euler(side * 8f, 0, 0);
                 for (int t = 0; t < 4; t++)                     // grip teeth facing inward
                     Box(c, "Tooth", metal, new Vector3(-.12f + t * .08f, -.2f, side * .10f), new Vector3(.03f, .05f, .03f));
             }
             Cyl(c, "Spring", Lit("spring_steel", Hex("868e96", 1f), .7f, .9f, Color.black),
-                new Vector3(0, .12f, 0), new Vector3(.08f, FkNeck, .08f), Quaternion.Euler(90, 0, 0));
+                new Vector3(0, .12f, 0), new Vector3(.08f, 0.32f, .08f), Quaternion.Euler(90, 0, 0));
             Cyl(c, "Sleeve", cover, new Vector3(0, .26f, 0), new Vector3(.24f, .3f, .24f), Quaternion.identity);
         }
 
@@ -230,10 +230,10 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 // longer and labelled i × 50, giving 100, 200, 300 and 400.
                 float level = 0.08f + v.h * 0.1f * i;
                 bool marked = i % 2 == 0;
-                float w = (marked ? FkNeck : 0.18f) * scale;
+                float w = (marked ? 0.32f : 0.18f) * scale;
                 Solid(v.g, "Graduation", BoxMesh, mark, new Vector3(Mathf.Sin(-.42f) * R, level, -Mathf.Cos(-.42f) * R),
                     new Vector3(w, .016f, .006f), tiltL, false);
-                if (marked) Tag3D(v.g, AcidContent.Bn(i * 50), Hex("ffffff", .8f), NtTip * scale, new Vector3(Mathf.Sin(-.42f) * R + FkNeck * scale, level, -Mathf.Cos(-.42f) * R - .02f));
+                if (marked) Tag3D(v.g, AcidContent.Bn(i * 50), Hex("ffffff", .8f), 1.90f * scale, new Vector3(Mathf.Sin(-.42f) * R + 0.32f * scale, level, -Mathf.Cos(-.42f) * R - .02f));
             }
             Tag3D(v.g, "mL", Hex("ffffff", .8f), 2.0f * scale, new Vector3(Mathf.Sin(-.42f) * R + .25f * scale, .08f + v.h * .92f, -Mathf.Cos(-.42f) * R - .02f));
             v.top = Solid(v.g, "Meniscus", CylMesh, Glass("liquid_surface", Hex("ffffff", .16f)), Vector3.zero, Vector3.one, Quaternion.identity, false);
@@ -315,7 +315,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             // Two beakers: the analyte (A) and the diluted solution (B).
             for (int i = 0; i < 2; i++)
             {
-                _phBk[i] = MakeBeaker(R, i == 0 ? "Beaker A" : "Beaker B", NtBz, 0f, Hex("e7f5ff", .2f));
+                _phBk[i] = MakeBeaker(R, i == 0 ? "Beaker A" : "Beaker B", 0.55f, 0f, Hex("e7f5ff", .2f));
                 _phBk[i].g.localPosition = new Vector3(PhBkX[i], 0f, -.4f);
                 ShadowBlob(R, new Vector3(_phBk[i].g.localPosition.x, .005f, -.4f), 1.4f, 1.4f);
                 Tag3D(R, i == 0 ? "বিকার ক" : "বিকার খ", Hex("e9ecef", 1f), 2.8f, new Vector3(_phBk[i].g.localPosition.x, .45f, -1.75f));
@@ -329,7 +329,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             Cable(R, cableMat, 0.03f, new Vector3(3.3f, .6f, .2f), new Vector3(2.9f, 2.9f, .4f), new Vector3(2.2f, 3.6f, 0f));
 
             // The universal-indicator colour strip on two legs, with a pointer.
-            _phChart = PhChart(R, new Vector3(-.4f, NtFifty, 1.75f), 6.6f, out var tiles);
+            _phChart = PhChart(R, new Vector3(-.4f, 2.60f, 1.75f), 6.6f, out var tiles);
             _phTiles.AddRange(tiles);
             for (int side = -1; side <= 1; side += 2)
                 Cyl(R, "Chart Leg", Chrome, new Vector3(-.4f + side * 3.2f, 1.1f, 1.8f), new Vector3(.06f, 2.2f, .06f), Quaternion.identity);
@@ -344,7 +344,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 dot.gameObject.SetActive(false);
                 _phDots.Add(dot);
             }
-            Tag3D(R, "সার্বজনীন নির্দেশকের রং", Hex("ced4da", 1f), NtFifty, new Vector3(-.4f, 3.3f, FkCone));
+            Tag3D(R, "সার্বজনীন নির্দেশকের রং", Hex("ced4da", 1f), 2.60f, new Vector3(-.4f, 3.3f, 1.7f));
 
             // Distilled water — the bottle and a pouring stream.
             _phWash = Node("Wash Bottle", R, false).transform;
@@ -354,12 +354,12 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 new Vector2(.30f, 1.55f), new Vector2(.15f, 1.62f), new Vector2(0, 1.62f) }, 40)),
                 Lit("wash_bottle", Hex("f1f3f5", 1f), 0.4f), Vector3.zero, Vector3.one, Quaternion.identity, false);
             var wname = RealWater;
-            var spout = Solid(_phWash, "Water", CylMesh, wname, new Vector3(0, NtBz, 0), new Vector3(.82f, 1, .82f), Quaternion.identity, false);
+            var spout = Solid(_phWash, "Water", CylMesh, wname, new Vector3(0, 0.55f, 0), new Vector3(.82f, 1, .82f), Quaternion.identity, false);
             TintColor(spout, Hex("e7f5ff", .25f));
-            Solid(_phWash, "Cap", CylMesh, Lit("wash_cap", Hex("1971c2", 1f), 0.4f), new Vector3(0, FkCone, 0), new Vector3(0.34f, 0.2f, 0.34f), Quaternion.identity, false);
+            Solid(_phWash, "Cap", CylMesh, Lit("wash_cap", Hex("1971c2", 1f), 0.4f), new Vector3(0, 1.7f, 0), new Vector3(0.34f, 0.2f, 0.34f), Quaternion.identity, false);
             Cable(_phWash, Lit("wash_nozzle", Hex("e9ecef", 1f), 0.4f), 0.025f,
-                new Vector3(0, 1.78f, 0), new Vector3(.05f, 2.2f, 0), new Vector3(.35f, 2.4f, 0), new Vector3(.6f, NtCock, 0));
-            Tag3D(R, "পাতিত পানি", Hex("e9ecef", 1f), NtFifty, new Vector3(-4.1f, .45f, -1.5f));
+                new Vector3(0, 1.78f, 0), new Vector3(.05f, 2.2f, 0), new Vector3(.35f, 2.4f, 0), new Vector3(.6f, 2.25f, 0));
+            Tag3D(R, "পাতিত পানি", Hex("e9ecef", 1f), 2.60f, new Vector3(-4.1f, .45f, -1.5f));
             DropperBottle(R, "Universal Indicator", "সার্বজনীন নির্দেশক", Hex("40c057", .8f), new Vector3(-3.4f, 0, 1.25f));
 
             // A small stream of the distilled water, hidden until poured.
@@ -373,7 +373,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             // The pipette may have no child named Liquid, and callers check for null before
             // tinting it.
             _phPipLiq = _phPip.Find("Liquid") ? _phPip.Find("Liquid").GetComponent<MeshRenderer>() : null;
-            _phPipHome = new Vector3(-1.1f, NtFifty, -1.1f);
+            _phPipHome = new Vector3(-1.1f, 2.60f, -1.1f);
             _phPip.localPosition = _phPipHome;
             _phPip.gameObject.SetActive(false);
 
@@ -460,7 +460,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             _phAnim = 3; _phT = 0;
             // The pipette starts over the indicator dropper bottle, which sits at the same bench
             // coordinates.
-            _phPip.localPosition = new Vector3(-3.4f, NtTip, 1.25f);
+            _phPip.localPosition = new Vector3(-3.4f, 1.90f, 1.25f);
             _phPip.gameObject.SetActive(true);
             if (_phPipLiq) TintColor(_phPipLiq, Hex("40c057", .8f));
             PhUI();

@@ -55,7 +55,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             // _swUnit stays null.
             var unit = _swLcd ? _swLcd.transform.parent.Find("Unit") : null;
             _swUnit = unit ? unit.GetComponent<TextMeshPro>() : null;
-            _swProbeHome = new Vector3(0.85f, NtTip, -0.2f);
+            _swProbeHome = new Vector3(0.85f, 1.90f, -0.2f);
             _swProbe.localPosition = _swProbeHome;
             Cable(ls, Lit("probe_cable", Hex("212529"), 0.4f), 0.022f,
                   new Vector3(1.55f, 0.6f, -0.1f), new Vector3(1.3f, 1.5f, 0.2f),
@@ -105,7 +105,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 new Vector3(0.1f, 0.3f, 0.1f), Quaternion.identity);
             Cyl(scope, "Tube", blackM, new Vector3(0, 1.5f, 0.05f),
                 new Vector3(0.2f, 0.7f, 0.2f), Quaternion.Euler(-20f, 0, 0));
-            Cyl(scope, "Eyepiece", blackM, new Vector3(0, NtTip, 0.2f),
+            Cyl(scope, "Eyepiece", blackM, new Vector3(0, 1.90f, 0.2f),
                 new Vector3(0.14f, 0.25f, 0.14f), Quaternion.Euler(-20f, 0, 0));
             Cyl(scope, "Focus Knob", blackM, new Vector3(0.15f, 0.9f, 0.35f),
                 new Vector3(0.22f, 0.06f, 0.22f),
@@ -115,7 +115,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             _swZoom.localPosition = new Vector3(3.55f, 3f, -0.6f);
             Solid(_swZoom, "Field", CylMesh,
                 Unlit("scope_field", Hex("e8f0d8", 0.96f), false, null, true),
-                Vector3.zero, new Vector3(NtTip, 0.02f, NtTip),
+                Vector3.zero, new Vector3(1.90f, 0.02f, 1.90f),
                 Quaternion.Euler(90, 0, 0), false);
             Torus(_swZoom, "Field Rim", 0.97f, 0.06f, blackM, Vector3.zero,
                   Quaternion.Euler(90, 0, 0));
@@ -139,7 +139,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
             // ── back wall: alum, chlorine, and a treatment device ──
             Box(ls, "Back Shelf", Wood, new Vector3(-1.8f, 0.08f, 1.5f),
-                new Vector3(NtZero, 0.16f, 0.8f));
+                new Vector3(5.60f, 0.16f, 0.8f));
             ReagentBottle(ls, "Alum Jar", "ফিটকিরি", Hex("f1f3f5", 0.5f),
                 new Vector3(-4f, 0.16f, 1.55f), 0.8f);
             DropperBottle(ls, "Chlorine", "ক্লোরিন", Hex("d8f5a2", 0.4f),

@@ -206,8 +206,8 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             if (Application.isPlaying)
             {
                 Ch3Layout.KeepCaptions(_mid);
-                Ch3Layout.KeepInFree(_resultBox, _mid, NtAcidMl);
-                Ch3Layout.KeepInFree(_titleBlock, _mid, NtAcidMl);
+                Ch3Layout.KeepInFree(_resultBox, _mid, 20f);
+                Ch3Layout.KeepInFree(_titleBlock, _mid, 20f);
             }
             MirrorTitle();
             if (_sky && _stage) _sky.position = _stage.position;
@@ -324,7 +324,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             float topRail = topReserve * (_uiRoot ? Mathf.Max(0.1f, _uiRoot.lossyScale.x) : 1f);
             // Both sizes are floored at 50 px so a tiny or covered free area still yields a
             // finite, positive fit.
-            float availH = Mathf.Max(50f, top - bottom - rail - topRail - NtAcidMl);
+            float availH = Mathf.Max(50f, top - bottom - rail - topRail - 20f);
             // For a perspective camera this is the tangent of half the FOV; for an orthographic
             // one the size is divided by depth so that multiplying by depth below gives
             // orthographicSize back.
@@ -364,9 +364,9 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             float scale = _uiRoot ? Mathf.Max(0.1f, _uiRoot.lossyScale.x) : 1f;
             float bottom = free.yMin + bottomReserve * scale;
             float top = free.yMax - topReserve * scale;
-            // If the reserves leave less than NtAcidMl of height, they are ignored and the whole
+            // If the reserves leave less than 20 of height, they are ignored and the whole
             // free rect is used.
-            if (top - bottom < NtAcidMl) { bottom = free.yMin; top = free.yMax; }
+            if (top - bottom < 20f) { bottom = free.yMin; top = free.yMax; }
             float cx = free.center.x;
             float cy = (bottom + top) * 0.5f;
             // Composer screen position is measured from the screen centre, with y pointing down,

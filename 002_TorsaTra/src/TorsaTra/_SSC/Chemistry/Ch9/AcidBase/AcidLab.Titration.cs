@@ -34,16 +34,16 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 RealGlass, Vector3.zero);
             Cyl(burette, "Stopcock Barrel",
                 Glass("stopcock_glass", Hex("f1f3f5", 0.5f), 0.8f, Color.black),
-                new Vector3(0f, NtCock, 0f), new Vector3(0.16f, HwLevel, 0.16f),
+                new Vector3(0f, NtCock, 0f), new Vector3(0.16f, 0.36f, 0.16f),
                 Quaternion.Euler(0f, 0f, 90f));
             _ntKey = Node("Stopcock Key", burette).transform;
             _ntKey.localPosition = new Vector3(0.22f, NtCock, 0f);
             Box(_ntKey, "Key",
                 Lit("ptfe_blue", Hex("1c7ed6", 1f), 0.35f, 0f, Color.black),
-                Vector3.zero, new Vector3(0.06f, HwLevel, 0.10f));
+                Vector3.zero, new Vector3(0.06f, 0.36f, 0.10f));
             _ntBurLiq = Solid(burette, "Burette Liquid", CylMesh, RealWater,
                 Vector3.zero).transform;
-            TintColor(_ntBurLiq.GetComponent<MeshRenderer>(), Hex("eef6ff", FkNeck));
+            TintColor(_ntBurLiq.GetComponent<MeshRenderer>(), Hex("eef6ff", 0.32f));
             Solid(burette, "Burette Tip Liquid", CylMesh, RealWater,
                 new Vector3(0f, 2.075f, 0f),
                 new Vector3(0.04f, 0.33f, 0.04f));
@@ -62,7 +62,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     new Vector3(0f, f, -0.122f),
                     new Vector3(big ? 0.14f : 0.07f, 0.008f, 0.004f));
                 if (v % 10 == 0) NoOutline(Flat(Tag3D(burette, AcidContent.Bn(v),
-                    Hex("212529", 1f), FkCone, new Vector3(-0.2f, f, -0.13f))));
+                    Hex("212529", 1f), 1.7f, new Vector3(-0.2f, f, -0.13f))));
             }
             Solid(burette, "Funnel",
                 Persist("mesh_small_funnel", () => Lathe("Funnel",
@@ -70,7 +70,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                     {
                         new Vector2(0.06f, 0f), new Vector2(0.08f, 0f),
                         new Vector2(0.08f, 0.2f),
-                        new Vector2(FkNeck, 0.5f), new Vector2(0.3f, 0.5f),
+                        new Vector2(0.32f, 0.5f), new Vector2(0.3f, 0.5f),
                         new Vector2(0.06f, 0.21f)
                     }, 32)),
                 Glass("funnel_glass", Hex("ffffff", 0.3f), 0.85f, Color.black),
@@ -119,18 +119,18 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             NoOutline(Flat(Tag3D(_ntGraphRoot, "pH", Hex("ced4da", 1f), 2f, new Vector3(-0.18f, 1.55f, 0f))));
             NoOutline(Flat(Tag3D(_ntGraphRoot, "NaOH (mL)", Hex("ced4da", 1f), 1.8f, new Vector3(2f, -0.16f, 0f))));
             NoOutline(Flat(Tag3D(_ntGraphRoot, "৭", Hex("8ce99a", 1f), 1.8f, new Vector3(-0.12f, 0.8f, 0f))));
-            _ntPh3D = Flat(Tag3D(logger, "", Hex("ffe066", 1f), NtFifty, new Vector3(0.8f, 2.95f, -0.04f)));
+            _ntPh3D = Flat(Tag3D(logger, "", Hex("ffe066", 1f), 2.60f, new Vector3(0.8f, 2.95f, -0.04f)));
             NoOutline(_ntPh3D);
             NoOutline(Flat(Tag3D(logger, "ডেটা লগার", Hex("ced4da", 1f), 2.2f, new Vector3(-0.8f, 2.95f, -0.04f))));
             Vector3 probeTop = new Vector3(0.28f, 2.4f, 0.5f);
             Cyl(r, "Flask Probe", Lit("probe_body", Hex("212529", 1f), 0.4f, 0f, Color.black),
-                new Vector3(0.22f, 1.25f, 0.5f), new Vector3(0.06f, NtTip, 0.06f),
+                new Vector3(0.22f, 1.25f, 0.5f), new Vector3(0.06f, 1.90f, 0.06f),
                 Quaternion.Euler(0f, 0f, -4f));
             Cable(r, Lit("probe_cable", Hex("212529", 1f), 0.4f, 0f, Color.black), 0.025f,
                 new Vector3[]
                 {
                     probeTop, new Vector3(1.4f, 2.9f, 0.1f),
-                    new Vector3(NtFifty, 1.6f, 0.5f), new Vector3(3.35f, 1f, 0.6f)
+                    new Vector3(2.60f, 1.6f, 0.5f), new Vector3(3.35f, 1f, 0.6f)
                 });
             Realize(r);
         }
@@ -170,7 +170,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             // The phenolphthalein colour starts at pH 8.2 and reaches full strength at 11.0, since
             // 8.2 + 2.8 = 11.0. A recent flash can tint the liquid pink even below 8.2, and the
             // stronger of the two is used.
-            float pink = Mathf.Max(ph < 8.2f ? 0f : Mathf.Clamp01((ph - 8.2f) / 2.8f), _ntFlash * NtBz);
+            float pink = Mathf.Max(ph < 8.2f ? 0f : Mathf.Clamp01((ph - 8.2f) / 2.8f), _ntFlash * 0.55f);
             if (pink <= 0.001f) return Hex("eef6ff", 0.25f);
             return Color.Lerp(Hex("fbe4ee", 0.45f), Hex("d6336c", 0.85f), pink);
         }
@@ -307,7 +307,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
                 _ntBurLiq.localScale = new Vector3(0.2f, height, 0.2f);
             }
             if (_ntFlask != null)
-                SetFlask(_ntFlask, FkNeck + (NtAcidMl + _ntVb) / 80f * 0.75f, NtLiquid());
+                SetFlask(_ntFlask, 0.32f + (NtAcidMl + _ntVb) / 80f * 0.75f, NtLiquid());
             if (_ntKey)
                 _ntKey.localRotation = Quaternion.Euler(_ntOpen || _ntQueue > 0 ? 90f : 0f, 0f, 0f);
             float ph = NtPh(_ntVb);

@@ -24,11 +24,11 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         // ---- Ion models, for the tester's readout --------
         static readonly Dictionary<string, IonDef> Ions = new()
         {
-            ["hp"] = Ion("H⁺", CPink, FkR, 0.020f, "hp"),
-            ["oh"] = Ion("OH⁻", CNeg, FkR, 0.21f, "oh"),
-            ["cl"] = Ion("Cl⁻", CPos, FkR, 0.13f, "cl"),
-            ["na"] = Ion("Na⁺", CLeaf, FkR, 0.17f, "na"),
-            ["ca"] = Ion("Ca²⁺", new Color(1, .85f, .25f), FkR, 0.12f, "ca"),
+            ["hp"] = Ion("H⁺", CPink, 1f, 0.020f, "hp"),
+            ["oh"] = Ion("OH⁻", CNeg, 1f, 0.21f, "oh"),
+            ["cl"] = Ion("Cl⁻", CPos, 1f, 0.13f, "cl"),
+            ["na"] = Ion("Na⁺", CLeaf, 1f, 0.17f, "na"),
+            ["ca"] = Ion("Ca²⁺", new Color(1, .85f, .25f), 1f, 0.12f, "ca"),
         };
 
         // ---- Particle tools --------------------------------------------

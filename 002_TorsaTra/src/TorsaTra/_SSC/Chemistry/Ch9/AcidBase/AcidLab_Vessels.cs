@@ -322,7 +322,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
         {
             if (th == null || !th.merc) return;
             th.value = v;
-            const float span = NtFifty;
+            const float span = 2.60f;
             // Mercury height scales linearly with the reading against 80 °C at full span, with
             // 0.05 kept so the column never vanishes.
             float top = Mathf.Max(0.05f, (v / 80f) * span);
@@ -341,7 +341,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             Solid(root, "Tip", ConeMesh, Glass("dropper_glass", Hex("ffffff", 0.3f), 0.95f), new Vector3(0, -0.8f, 0), new Vector3(0.14f, 0.25f, 0.14f), Quaternion.Euler(180, 0, 0));
             var bulb = Ball(root, "Bulb", 0.2f, () => Lit("rubber", Hex("343a40"), 0.35f));
             bulb.transform.localPosition = new Vector3(0, 0.95f, 0);
-            bulb.transform.localScale = new Vector3(HwLevel, 0.5f, HwLevel);
+            bulb.transform.localScale = new Vector3(0.36f, 0.5f, 0.36f);
             return root;
         }
 
