@@ -19,7 +19,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
             _gsA = MakeTube(R, "Reaction Tube", 0.32f, Hex("eef6ff", 0.25f));
             _gsA.g.localPosition = GsTubeA;
-            _gsA.g.localScale = Vector3.one * 0.6f;
+            _gsA.g.localScale = Vector3.one * GsTubeS;
             // The mouth is derived from the tube's height at 0.6 scale. The stopper, delivery
             // tube, splint target and pop label all use it.
             _gsMouth = GsTubeA + new Vector3(0f, 2.07f, 0f);
@@ -55,10 +55,10 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
 
             _gsB = MakeTube(R, "Limewater Tube", 0.48f, GsLime(0f));
             _gsB.g.localPosition = GsTubeB;
-            _gsB.g.localScale = Vector3.one * 0.6f;
+            _gsB.g.localScale = Vector3.one * GsTubeS;
             var spareB = MakeTube(R, "Spare Tube", 0f, Hex("ffffff", 0f));
             spareB.g.localPosition = GsTubeB + new Vector3(0.6f, 0f, 0f);
-            spareB.g.localScale = Vector3.one * 0.6f;
+            spareB.g.localScale = Vector3.one * GsTubeS;
             spareB.liquid.gameObject.SetActive(false);
             _gsFizzB = MakeFizz(_gsB.g, 24, 0.06f);
             _gsFizzB.origin = new Vector3(0f, 0.55f, 0f);

@@ -24,7 +24,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             HwTube tube = new HwTube { home = new Vector3(-2.4f + i * 1f, 0.12f, 0.3f) };
             tube.v = MakeTube(bench, "Tube " + HwNames[i], HwLevel, HwWater(i));
             tube.v.g.localPosition = tube.home;
-            tube.v.g.localScale = Vector3.one * 0.6f;
+            tube.v.g.localScale = Vector3.one * HwTubeS;
             float top = 1.192f;
 
             tube.foam = Node("Foam", tube.v.g, false).transform;

@@ -26,7 +26,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             {
                 Vector3 o = new Vector3(SwX(i), 0, -0.3f);
                 _swBk[i] = MakeBeaker(ls, "Glass " + SwShort[i], SwBkS,
-                                      0.6f, Color.white);
+                                      SwBkLevel, Color.white);
                 _swBk[i].g.localPosition = o;
                 ShadowBlob(ls, o + new Vector3(0, 0.005f, 0),
                            1.05f, 1.05f);

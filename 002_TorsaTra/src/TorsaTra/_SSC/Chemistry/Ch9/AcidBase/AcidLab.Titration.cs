@@ -18,7 +18,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             Clamp(st, 4.7f, 1.0f);
             Clamp(st, 3f, 1.0f);
             Transform burette = Node("Burette", r).transform;
-            burette.localPosition = new Vector3(0.1f, 0f, NtBz);
+            burette.localPosition = new Vector3(NtBx, 0f, NtBz);
             List<Vector2> prof = new List<Vector2>
             {
                 new Vector2(0.012f, NtTip),
@@ -78,14 +78,14 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             _ntRead3D = Tag3D(r, "", Hex("ffe066", 1f), 3.2f, new Vector3(-1.05f, 5.5f, NtBz));
             _ntRead3D.fontStyle = TMPro.FontStyles.Bold;
             Box(r, "White Tile", PlasticWhite,
-                new Vector3(0.1f, 0.02f, NtBz), new Vector3(1.8f, 0.04f, 1.8f));
-            _ntFlask = MakeFlask(r, "Conical Flask", new Vector3(0.1f, 0.04f, NtBz),
+                new Vector3(NtBx, 0.02f, NtBz), new Vector3(1.8f, 0.04f, 1.8f));
+            _ntFlask = MakeFlask(r, "Conical Flask", new Vector3(NtBx, 0.04f, NtBz),
                 NtFlaskScale, Hex("eef6ff", .25f));
-            ShadowBlob(r, new Vector3(0.1f, 0.045f, NtBz), 1.6f, 1.6f);
+            ShadowBlob(r, new Vector3(NtBx, 0.045f, NtBz), 1.6f, 1.6f);
             // The burette volume advances only when a drop lands, through NtLand, not when it is
             // released. Drops still in the air when the tap closes are counted later.
             _ntDrops = MakeDrops(r, 14, 0.04f);
-            _ntDrops.from = new Vector3(0.1f, 1.86f, NtBz);
+            _ntDrops.from = new Vector3(NtBx, 1.86f, NtBz);
             _ntDrops.land = NtLand;
             ReagentBottle(r, "HCl Bottle", "HCl", Hex("eef6ff", 0.25f), new Vector3(-4.1f, 0f, 1.3f), 0.85f);
             ReagentBottle(r, "H2SO4 Bottle", "H₂SO₄", Hex("eef6ff", 0.25f), new Vector3(-3.2f, 0f, 1.3f), 0.85f);
@@ -140,7 +140,7 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             // The acid is counted in mmol of H+: 2 for HCl and 4 for H2SO4, because it gives two
             // H+. NaOH adds 0.1 mmol per mL, so neutralisation needs 20 mL or 40 mL.
             float acid = 2f * (_ntAcid == 0 ? 1f : 2f);
-            float added = vb * 0.1f;
+            float added = vb * NtConc;
             float volume = NtAcidMl + vb;
             // Excess H+ in mmol per mL of total liquid equals mol/L. It is positive before
             // equivalence and negative after.
@@ -317,11 +317,11 @@ namespace TorsaTra._SSC.Chemistry.Ch9.AcidBase
             float acid = 2f * (_ntAcid == 0 ? 1f : 2f);
             // The leftover acid display is floored at 0. The overshoot appears only in pH, not as
             // negative mmol.
-            float left = Mathf.Max(0f, acid - _ntVb * 0.1f);
+            float left = Mathf.Max(0f, acid - _ntVb * NtConc);
             SetMeter(_ntMH, left / acid, AcidContent.B2(left) + " mmol");
             SetMeter(_ntMPh, ph / 14f, AcidContent.B2(ph));
             SetText(_ntCalc, "এসিড থেকে H<sup>+</sup> = " + AcidContent.B1(acid)
-                + " mmol\nযোগ হওয়া OH<sup>−</sup> = " + AcidContent.B2(_ntVb * 0.1f)
+                + " mmol\nযোগ হওয়া OH<sup>−</sup> = " + AcidContent.B2(_ntVb * NtConc)
                 + " mmol\nবাকি H<sup>+</sup> = " + AcidContent.B2(left) + " mmol");
         }
 
