@@ -50,7 +50,7 @@ namespace TorsaTra._SSC.Chemistry.Ch10.Minerals
         }
         // -------------------- তড়িৎ বিশ্লেষণ --------------------
 
-        private bool ElMolten { get { return _elTemp >= (_elCryoOn ? 900f : 2050f); } }
+        private bool ElMolten { get { return _elTemp >= (_elCryoOn ? MineralContent.AlMeltCryo : MineralContent.AlMelt); } }
 
         private void ClearElectroRefs()
         {
