@@ -198,7 +198,7 @@ namespace DalnoTo
                 if (orbitPathPrefab != null)
                 {
                     path = Instantiate(orbitPathPrefab, transform);
-                    if (!((Component)path).gameObject.activeSelf) ((Component)path).gameObject.SetActive(true);
+                    if (!path.gameObject.activeSelf) path.gameObject.SetActive(true);
                     path.transform.localPosition = Vector3.zero;
                     path.transform.localRotation = ShellLayout3D.TiltFor(s, shellTiltOverrides);
                     // Example: with radius 1.3 and spacing 0.75 the radii are 1.3, 2.05 and 2.8
