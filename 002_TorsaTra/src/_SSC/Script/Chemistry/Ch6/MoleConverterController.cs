@@ -180,7 +180,7 @@ namespace _SSC.Script.Chemistry.Ch6
             if (dropdownElement) dropdownElement.value = 2; // CO2
             
             // 1 L CO2 = 1 / 22.4 moles
-            float targetMoles = 1.0f / 22.4f;
+            float targetMoles = 1.0f / MOLAR_VOLUME;
             SyncUniverseFromMoles(targetMoles, "V_Ch1");
 
             string problem = "<b>চ্যালেঞ্জ ১:</b> আদর্শ তাপমাত্রা ও চাপে ১ লিটার CO₂ গ্যাসে কতটি অণু থাকে?";
