@@ -117,7 +117,7 @@ namespace Ixlatia.ChemSpeedrun.M01
             if (spec.IsGas)
             {
                 // A balloon on the pan.
-                result.Gas = _kit.Devices.Balloon(pan, "Balloon", new Vector3(0f, 0.20f, 0f), 0.30f, 22.4f,
+                result.Gas = _kit.Devices.Balloon(pan, "Balloon", new Vector3(0f, 0.20f, 0f), 0.30f, ChemConstants.MolarVolumeStpLitres,
                                                   art.balloonMesh);
                 // The gas branch leaves Vessel null and the solid branch leaves Gas null;
                 // ApplyToStations checks each for null and so drives only the one that exists.
@@ -224,7 +224,7 @@ namespace Ixlatia.ChemSpeedrun.M01
                 if (s.Vessel != null) s.Vessel.SetFillFraction(s.Spec.FillAtOneMole * Moles, false);
                 // At 0.5 mol the balloon asks for 11.2 L, matching the 22.4 passed when the
                 // balloon was built.
-                if (s.Gas != null) s.Gas.SetVolumeLitres(22.4f * Moles, false);   // 1 mol ideal gas ≈ 22.4 L (STP)
+                if (s.Gas != null) s.Gas.SetVolumeLitres(ChemConstants.MolarVolumeStpLitres * Moles, false);   // 1 mol ideal gas ≈ 22.4 L (STP)
             }
         }
 

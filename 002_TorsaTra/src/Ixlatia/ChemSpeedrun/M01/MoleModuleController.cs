@@ -381,7 +381,7 @@ namespace Ixlatia.ChemSpeedrun.M01
         {
             if (Notebook != null)
             {
-                Notebook.SetData("p1.atoms", ChemLoc.T("m01.p1.data.atoms"), BnNum.Scientific(6.023e23, 3), ChemLoc.T("unit.atoms"));
+                Notebook.SetData("p1.atoms", ChemLoc.T("m01.p1.data.atoms"), BnNum.Scientific(ChemConstants.AvogadroNumber, 3), ChemLoc.T("unit.atoms"));
                 Notebook.Write(ChemLoc.T("m01.p1.obs.mole"), EntryStyle.Body);
                 // A mole of carbon: 6.023 × 10^23 atoms, with a mass of 12 g.
                 Notebook.WriteMath(@"1\ mol\ C\ =\ 6.023 \times 10^{23}\ atoms\ =\ 12\ g");
@@ -498,7 +498,7 @@ namespace Ixlatia.ChemSpeedrun.M01
             if (Notebook != null)
             {
                 Notebook.SetData("p3.v_stp", ChemLoc.T("m01.p3.data.v_stp"),
-                    BnNum.Fixed(22.4f, 1), ChemLoc.T("unit.l"));
+                    BnNum.Fixed(ChemConstants.MolarVolumeStpLitres, 1), ChemLoc.T("unit.l"));
                 Notebook.Write(ChemLoc.T("m01.p3.obs.stp"), EntryStyle.Body);
             }
             Complete(StepReadVol);
