@@ -357,7 +357,7 @@ namespace FrictionLab
             if (readFr) SimUi.SetText(readFr, "f = " + FrictionCore.FmtFix(core.FrictionOut, 0, 3) + " N");
             if (readN)  SimUi.SetText(readN,  "R = " + FrictionCore.FmtFix(core.Normal, 0, 3) + " N");
             // ★ W = mg readout from core.m
-            float wgt = core.m * 9.8f;  // weight = mass × g
+            float wgt = core.m * FrictionCore.G;  // weight = mass × g
             if (readW)  SimUi.SetText(readW,  "W = mg = " + wgt + " N");
 
             // plank scroll follows displacement
