@@ -414,7 +414,7 @@ public class FreeFallingKineticEnergy : MonoBehaviour
             case 0:
                 // The entered speed is clamped to the ground-impact speed, so the derived fall
                 // distance never exceeds h.
-                float maxV = Mathf.Sqrt(2f * 9.8f * _h);
+                float maxV = Mathf.Sqrt(2f * G * _h);
                 float v = Mathf.Clamp(_v, 0f, maxV);
                 // v²/(2g) is the distance fallen to reach speed v. For v = 20 this is 400/19.6 ≈
                 // 20.41 m, which leaves about 79.59 m of 100.
