@@ -93,7 +93,7 @@ public class ComptonController : MonoBehaviour
         // Scattered photon direction in local frame: axis rotated by θ about local X:
         // local direction d_local = cos(θ)*localX + sin(θ) * (cos(phi)*localY + sin(phi)*localZ)
         Vector3 scatteredDirLocal = (float)Math.Cos(angleRad) * localX
-                                   + (float)Math.Sin(angleRad) * ((Mathf.Cos((float)phi) * localY) + (Mathf.Sin((float)phi) * localZ));
+                                   + (float)Math.Sin(angleRad) * ((Mathf.Cos(phi) * localY) + (Mathf.Sin(phi) * localZ));
         Vector3 scatteredDir = scatteredDirLocal.normalized;
 
         // 7) Compute ejected electron momentum (conservation)
@@ -101,7 +101,7 @@ public class ComptonController : MonoBehaviour
         Vector3 Pin_vec = (float)p_in * incomingDir; // direction ~ incoming
         Vector3 Pout_vec = (float)p_out * scatteredDir;
         // In units of the incoming momentum: SI momenta (~1e-22) fall under the 1e-5 below which
-        // normalized returns zero, which left the electron without a direction.
+        // normalized returns zero, which would leave the electron without a direction.
         Vector3 P_e_vec = (Pin_vec - Pout_vec) / (float)p_in; // electron momentum direction
 
         // Electron momentum magnitude from its kinetic energy (relativistic): (pc)^2 = (T + mc^2)^2 - (mc^2)^2
@@ -124,7 +124,7 @@ public class ComptonController : MonoBehaviour
         double v_e_m = p_mag * c / Math.Sqrt((electronMass * c) * (electronMass * c) + p_mag * p_mag);
         // Convert m/s into simulation units surrogate: v_unity = v_real * (simulationScale) * visualSpeedMultiplier
         // where simulationScale maps 1 meter -> 1 unity unit in simulation
-        float photonVelocityMag = (float)(2.99792458e8 * simulationScale * visualSpeedMultiplier); // approximate photon speed in Unity units (scaled)
+        float photonVelocityMag = (float)(c * simulationScale * visualSpeedMultiplier); // approximate photon speed in Unity units (scaled)
         float electronVelocityMag = (float)(v_e_m * simulationScale * visualSpeedMultiplier);
 
         // 10) Spawn scattered photon and set its velocity
