@@ -92,8 +92,7 @@ public class BohrsAtomModel : MonoBehaviour
 
     public float GetRadius(int n)
     {
-        float r = (n * n) * n1;
-        return r;
+        return (n * n) * n1;
     }
 
     public float GetSpeed(int n)
