@@ -59,7 +59,7 @@ public sealed class PdfViewer : MonoBehaviour
     private RectTransform Content => _chrome.Content;
 
     public static PdfViewer Create(RectTransform parent, HudPanelSkin skin, string url, string title,
-                                   bool pribevex, System.Action onClose)
+                                   bool handnote, System.Action onClose)
     {
         GameObject go = new GameObject("PdfViewer", typeof(RectTransform)) { layer = parent.gameObject.layer };
         RectTransform rt = (RectTransform)go.transform;
@@ -67,7 +67,7 @@ public sealed class PdfViewer : MonoBehaviour
 
         PdfViewer viewer = go.AddComponent<PdfViewer>();
         viewer._canvas = parent.GetComponentInParent<Canvas>()?.rootCanvas;
-        viewer._chrome = new PdfViewerChrome(skin, rt, title, pribevex);
+        viewer._chrome = new PdfViewerChrome(skin, rt, title, handnote);
         viewer.Wire(onClose);
         viewer.Open(url);
         return viewer;
