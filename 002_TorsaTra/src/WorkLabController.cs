@@ -160,7 +160,7 @@ public class WorkLabController : MonoBehaviour
             // This change test runs before value is overwritten; when the new value is within
             // 0.0001 of the old and the shown text already reads as that value, the input text is
             // left alone so reformatting does not rewrite what is shown.
-            bool flag = Mathf.Abs(v - value) < 0.0001f && (!input || (TryParse(input.text, out var shown) && Mathf.Abs(shown - v) < 0.0001f));
+            bool textUpToDate = Mathf.Abs(v - value) < 0.0001f && (!input || (TryParse(input.text, out var shown) && Mathf.Abs(shown - v) < 0.0001f));
             value = v;
             if (!writeToUI)
             {
@@ -173,7 +173,7 @@ public class WorkLabController : MonoBehaviour
                 slider.SetValueWithoutNotify(Mathf.Clamp(v, slider.minValue, slider.maxValue));
             }
 
-            if ((bool)input && !input.isFocused && !flag)
+            if ((bool)input && !input.isFocused && !textUpToDate)
             {
                 input.SetTextWithoutNotify(Fmt(v, decimals));
             }
@@ -210,11 +210,11 @@ public class WorkLabController : MonoBehaviour
                 return;
             }
 
-            bool flag = !isAnswer;
-            if (_activeState != flag)
+            bool active = !isAnswer;
+            if (_activeState != active)
             {
-                _activeState = flag;
-                root.SetActive(flag);
+                _activeState = active;
+                root.SetActive(active);
             }
         }
 
@@ -1099,11 +1099,11 @@ public class WorkLabController : MonoBehaviour
         workField.SetAsAnswer(solveFor == Unknown.W, "");
         // Only W and θ modes allow angles past 89°. When solving for s or F, cos θ at 90° is zero
         // and the rearranged formula divides by it, so the slider stops at 89.
-        bool flag = solveFor == Unknown.W || solveFor == Unknown.theta;
-        angleField.SetRange(0f, flag ? 180f : 89f);
+        bool allowObtuse = solveFor == Unknown.W || solveFor == Unknown.theta;
+        angleField.SetRange(0f, allowObtuse ? 180f : 89f);
         // Clamps the stored angle as well as the slider range, because SetRange does not move the
         // value.
-        if (!flag && theta > 89f)
+        if (!allowObtuse && theta > 89f)
         {
             theta = 89f;
         }
@@ -1148,11 +1148,11 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     private static bool Differs(float a, float b)
     {
-        bool flag = float.IsNaN(a);
-        bool flag2 = float.IsNaN(b);
-        if (flag || flag2)
+        bool aNaN = float.IsNaN(a);
+        bool bNaN = float.IsNaN(b);
+        if (aNaN || bNaN)
         {
-            return flag != flag2;
+            return aNaN != bNaN;
         }
 
         return Mathf.Abs(a - b) > 0.0002f;
@@ -1168,14 +1168,14 @@ public class WorkLabController : MonoBehaviour
     {
         float path = PathUnits(s);
         float target = (float.IsNaN(theta) ? _vTheta : theta);
-        float num = ((float.IsNaN(F) || float.IsInfinity(F)) ? _vForce : Mathf.Abs(F));
+        float force = ((float.IsNaN(F) || float.IsInfinity(F)) ? _vForce : Mathf.Abs(F));
         // The first call snaps every displayed value to its target, so the scene never animates in
         // from zero at boot.
         if (!_primed)
         {
             _vPath = path;
             _vTheta = target;
-            _vForce = num;
+            _vForce = force;
             _vTravel = _travel;
             _primed = true;
             return true;
@@ -1183,36 +1183,36 @@ public class WorkLabController : MonoBehaviour
 
         if (!smoothMotion || dt <= 0f)
         {
-            bool result = Differs(_vPath, path) || Differs(_vTheta, target) || Differs(_vForce, num) || Differs(_vTravel, _travel);
+            bool result = Differs(_vPath, path) || Differs(_vTheta, target) || Differs(_vForce, force) || Differs(_vTravel, _travel);
             _vPath = path;
             _vTheta = target;
-            _vForce = num;
+            _vForce = force;
             _vTravel = _travel;
             return result;
         }
 
-        float num2 = Mathf.Max(0.02f, smoothTime);
-        float num3 = Mathf.SmoothDamp(_vPath, path, ref _sdPath, num2, float.PositiveInfinity, dt);
-        float num4 = Mathf.SmoothDampAngle(_vTheta, target, ref _sdTheta, num2, float.PositiveInfinity, dt);
-        float num5 = Mathf.SmoothDamp(_vForce, num, ref _sdForce, num2, float.PositiveInfinity, dt);
+        float smooth = Mathf.Max(0.02f, smoothTime);
+        float nextPath = Mathf.SmoothDamp(_vPath, path, ref _sdPath, smooth, float.PositiveInfinity, dt);
+        float nextTheta = Mathf.SmoothDampAngle(_vTheta, target, ref _sdTheta, smooth, float.PositiveInfinity, dt);
+        float nextForce = Mathf.SmoothDamp(_vForce, force, ref _sdForce, smooth, float.PositiveInfinity, dt);
         // During playback travel follows the coroutine directly; damping it there would make the
         // bag lag behind the timed run and never reach the end on time.
-        float num6 = (_running ? _travel : Mathf.SmoothDamp(_vTravel, _travel, ref _sdTravel, num2 * 0.6f, float.PositiveInfinity, dt));
+        float nextTravel = (_running ? _travel : Mathf.SmoothDamp(_vTravel, _travel, ref _sdTravel, smooth * 0.6f, float.PositiveInfinity, dt));
         // Once every step moves less than the Differs tolerance, the values snap exactly to target
         // and the velocities are zeroed, so the next frame reports no change and Update stops
         // redrawing.
-        if (Differs(num3, _vPath) || Differs(num4, _vTheta) || Differs(num5, _vForce) || Differs(num6, _vTravel))
+        if (Differs(nextPath, _vPath) || Differs(nextTheta, _vTheta) || Differs(nextForce, _vForce) || Differs(nextTravel, _vTravel))
         {
-            _vPath = num3;
-            _vTheta = num4;
-            _vForce = num5;
-            _vTravel = num6;
+            _vPath = nextPath;
+            _vTheta = nextTheta;
+            _vForce = nextForce;
+            _vTravel = nextTravel;
             return true;
         }
 
         _vPath = path;
         _vTheta = target;
-        _vForce = num;
+        _vForce = force;
         _vTravel = _travel;
         _sdPath = (_sdTheta = (_sdForce = (_sdTravel = 0f)));
         return false;
@@ -1224,47 +1224,47 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     private void UpdateScene()
     {
-        float num = _vTheta * ((float)Math.PI / 180f);
-        float num2 = Mathf.Cos(num);
-        float num3 = Mathf.Sin(num);
+        float rad = _vTheta * ((float)Math.PI / 180f);
+        float cos = Mathf.Cos(rad);
+        float sin = Mathf.Sin(rad);
         Vector3 right = _tr.right;
         Vector3 up = _tr.up;
-        float num4 = _vPath;
+        float path = _vPath;
         if ((bool)bag)
         {
-            bag.position = _startPos + (right * (num4 * Mathf.Clamp01(_vTravel)));
+            bag.position = _startPos + (right * (path * Mathf.Clamp01(_vTravel)));
         }
 
-        Vector3 vector = (bag ? bag.TransformPoint(_anchorLocal) : (_startPos + up * 0.9f));
-        anchorPoint = vector;
-        float num5 = Mathf.Max(0.0001f, newtonsPerUnit);
-        Vector3 vector2 = (right * num2 + up * num3).normalized;
+        Vector3 anchor = (bag ? bag.TransformPoint(_anchorLocal) : (_startPos + up * 0.9f));
+        anchorPoint = anchor;
+        float perUnit = Mathf.Max(0.0001f, newtonsPerUnit);
+        Vector3 forceDir = (right * cos + up * sin).normalized;
         // Force arrow length is |F| / newtonsPerUnit * arrowLengthScale, but never shorter than
         // minForceArrowUnits. Example: F 40, 20 N per unit, scale 2.5 gives 5 units.
-        float num6 = Mathf.Max(minForceArrowUnits, _vForce / num5 * Mathf.Max(0.01f, arrowLengthScale));
-        forceDirection = vector2;
+        float forceLength = Mathf.Max(minForceArrowUnits, _vForce / perUnit * Mathf.Max(0.01f, arrowLengthScale));
+        forceDirection = forceDir;
         displacementDirection = right;
         perpendicularDirection = up;
-        forceArrow.Show(vector, vector2, num6);
+        forceArrow.Show(anchor, forceDir, forceLength);
         // The cos component flips to -right past 90°, and its length uses the absolute value, so
         // Show never gets a negative length.
-        cosArrow.Show(vector, right * ((num2 < 0f) ? (-1f) : 1f), Mathf.Abs(num6 * num2));
-        sinArrow.Show(vector, up, Mathf.Abs(num6 * num3));
+        cosArrow.Show(anchor, right * ((cos < 0f) ? (-1f) : 1f), Mathf.Abs(forceLength * cos));
+        sinArrow.Show(anchor, up, Mathf.Abs(forceLength * sin));
         // While playing, the displacement arrow grows with travel; at rest it shows the full path.
-        float num7 = (_running ? Mathf.Clamp01(_vTravel) : 1f);
-        float num8 = num4 * Mathf.Max(0.01f, dispArrowLengthScale) * num7;
+        float travel = (_running ? Mathf.Clamp01(_vTravel) : 1f);
+        float dispLength = path * Mathf.Max(0.01f, dispArrowLengthScale) * travel;
         // In X-only mode the tip moves along world X from the captured base position, not along
         // the controller's right axis.
         if (dispArrowXOnly && _dispBaseReady)
         {
             dispStartPoint = _dispBasePos;
-            Vector3 tipPoint = new Vector3(_dispBasePos.x + num8, _dispBasePos.y, _dispBasePos.z);
+            Vector3 tipPoint = new Vector3(_dispBasePos.x + dispLength, _dispBasePos.y, _dispBasePos.z);
             dispArrow.ShowBetween(dispStartPoint, tipPoint, applyRotation: false);
         }
         else
         {
             dispStartPoint = _startPos + _tr.TransformVector(dispArrowOffset);
-            dispArrow.Show(dispStartPoint, right, num8);
+            dispArrow.Show(dispStartPoint, right, dispLength);
         }
 
         if (rotateHandleToForce && handleVisual != null)
@@ -1284,8 +1284,8 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     private void UpdateSceneLabels()
     {
-        float num = Mathf.Cos(theta * ((float)Math.PI / 180f));
-        float num2 = Mathf.Sin(theta * ((float)Math.PI / 180f));
+        float cos = Mathf.Cos(theta * ((float)Math.PI / 180f));
+        float sin = Mathf.Sin(theta * ((float)Math.PI / 180f));
         if ((bool)fLabel && Differs(_lblF, F))
         {
             _lblF = F;
@@ -1294,21 +1294,21 @@ public class WorkLabController : MonoBehaviour
 
         if ((bool)fCosLabel)
         {
-            float num3 = F * num;
-            if (Differs(_lblCos, num3))
+            float fCos = F * cos;
+            if (Differs(_lblCos, fCos))
             {
-                _lblCos = num3;
-                fCosLabel.text = "F cos θ = " + N(num3) + " N";
+                _lblCos = fCos;
+                fCosLabel.text = "F cos θ = " + N(fCos) + " N";
             }
         }
 
         if ((bool)fSinLabel)
         {
-            float num4 = F * num2;
-            if (Differs(_lblSin, num4))
+            float fSin = F * sin;
+            if (Differs(_lblSin, fSin))
             {
-                _lblSin = num4;
-                fSinLabel.text = "F sin θ = " + N(num4) + " N";
+                _lblSin = fSin;
+                fSinLabel.text = "F sin θ = " + N(fSin) + " N";
             }
         }
 
@@ -1336,34 +1336,34 @@ public class WorkLabController : MonoBehaviour
             return;
         }
 
-        bool flag = !float.IsNaN(ang) && ang >= minArcAngle;
-        if (_arcOn != flag)
+        bool show = !float.IsNaN(ang) && ang >= minArcAngle;
+        if (_arcOn != show)
         {
-            _arcOn = flag;
-            arcLine.enabled = flag;
+            _arcOn = show;
+            arcLine.enabled = show;
         }
 
-        if (!flag)
+        if (!show)
         {
             return;
         }
 
-        int num = Mathf.Max(4, arcSegments);
-        if (_arcPts == null || _arcCount != num)
+        int segments = Mathf.Max(4, arcSegments);
+        if (_arcPts == null || _arcCount != segments)
         {
-            _arcPts = new Vector3[num];
-            _arcCount = num;
-            arcLine.positionCount = num;
+            _arcPts = new Vector3[segments];
+            _arcCount = segments;
+            arcLine.positionCount = segments;
             arcLine.useWorldSpace = true;
             _arcAngle = float.NaN;
         }
 
-        Vector3 vector = (arcPivot ? arcPivot.position : anchorPoint);
-        float num2 = 1f / (float)(num - 1);
-        for (int i = 0; i < num; i++)
+        Vector3 pivot = (arcPivot ? arcPivot.position : anchorPoint);
+        float step = 1f / (float)(segments - 1);
+        for (int i = 0; i < segments; i++)
         {
-            float f = ang * (float)i * num2 * ((float)Math.PI / 180f);
-            _arcPts[i] = vector + (forward * Mathf.Cos(f) + up * Mathf.Sin(f)) * arcRadius;
+            float f = ang * (float)i * step * ((float)Math.PI / 180f);
+            _arcPts[i] = pivot + (forward * Mathf.Cos(f) + up * Mathf.Sin(f)) * arcRadius;
         }
 
         _arcAngle = ang;
@@ -1511,27 +1511,27 @@ public class WorkLabController : MonoBehaviour
 
     private string BuildSteps()
     {
-        string str = Val("#38BDF8", F);
-        string str2 = Val("#DFFF00", s);
-        string str3 = Val("#F97316", theta);
-        string str4 = Val("#22C35D", W);
+        string fVal = Val("#38BDF8", F);
+        string sVal = Val("#DFFF00", s);
+        string thetaVal = Val("#F97316", theta);
+        string wVal = Val("#22C35D", W);
         // The cosine is printed with F1, so small values round. For example, cos 89° shows as 0.0
         // in the steps while the answer uses the true value.
-        string str5 = Val("#FFFFFF", Mathf.Cos(theta * ((float)Math.PI / 180f)));
+        string cosVal = Val("#FFFFFF", Mathf.Cos(theta * ((float)Math.PI / 180f)));
         switch (solveFor)
         {
         case Unknown.W:
-            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow W = " + str + " \\times " + str2 + " \\times \\cos " + str3 + "^{\\circ} \\\\ \\quad \\Rightarrow W = " + str + " \\times " + str2 + " \\times " + str5 + " \\\\ ";
+            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow W = " + fVal + " \\times " + sVal + " \\times \\cos " + thetaVal + "^{\\circ} \\\\ \\quad \\Rightarrow W = " + fVal + " \\times " + sVal + " \\times " + cosVal + " \\\\ ";
         case Unknown.s:
-            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{S = \\dfrac{W}{F\\cos\\theta}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + str4 + "}{" + str + " \\times \\cos " + str3 + "^{\\circ}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + str4 + "}{" + str + " \\times " + str5 + "} \\\\ ";
+            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{S = \\dfrac{W}{F\\cos\\theta}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + wVal + "}{" + fVal + " \\times \\cos " + thetaVal + "^{\\circ}} \\\\ \\quad \\Rightarrow S = \\dfrac{" + wVal + "}{" + fVal + " \\times " + cosVal + "} \\\\ ";
         case Unknown.F:
-            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{F = \\dfrac{W}{S\\cos\\theta}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + str4 + "}{" + str2 + " \\times \\cos " + str3 + "^{\\circ}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + str4 + "}{" + str2 + " \\times " + str5 + "} \\\\";
+            return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{F = \\dfrac{W}{S\\cos\\theta}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + wVal + "}{" + sVal + " \\times \\cos " + thetaVal + "^{\\circ}} \\\\ \\quad \\Rightarrow F = \\dfrac{" + wVal + "}{" + sVal + " \\times " + cosVal + "} \\\\";
         default:
             {
                 // The ratio is displayed unclamped, though Recalculate clamps it before Acos. It
                 // shows 0 when F s is about zero.
                 float num = (Mathf.Abs(F * s) < 1E-06f ? 0f : (W / (F * s)));
-                return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{\\cos\\theta = \\dfrac{W}{FS}} \\\\ \\quad \\Rightarrow \\cos\\theta = \\dfrac{" + str4 + "}{" + str + " \\times " + str2 + "} \\\\ " + string.Format("\\quad \\Rightarrow \\cos\\theta = {0:F3} \\\\ ", num) + string.Format("\\quad \\Rightarrow \\theta = \\cos^{{-1}}({0:F3}) \\\\ ", num);
+                return "\\quad \\mathbf{W = F S \\cos\\theta} \\\\ \\quad \\Rightarrow \\mathbf{\\cos\\theta = \\dfrac{W}{FS}} \\\\ \\quad \\Rightarrow \\cos\\theta = \\dfrac{" + wVal + "}{" + fVal + " \\times " + sVal + "} \\\\ " + string.Format("\\quad \\Rightarrow \\cos\\theta = {0:F3} \\\\ ", num) + string.Format("\\quad \\Rightarrow \\theta = \\cos^{{-1}}({0:F3}) \\\\ ", num);
             }
         }
     }
@@ -1754,16 +1754,16 @@ public class WorkLabController : MonoBehaviour
             return 0;
         }
 
-        float num = (float.IsNaN(_vTheta) ? 0f : _vTheta) * ((float)Math.PI / 180f);
-        int num2 = buffer.Length;
-        float num3 = 1f / (float)(num2 - 1);
-        for (int i = 0; i < num2; i++)
+        float rad = (float.IsNaN(_vTheta) ? 0f : _vTheta) * ((float)Math.PI / 180f);
+        int count = buffer.Length;
+        float step = 1f / (float)(count - 1);
+        for (int i = 0; i < count; i++)
         {
-            float f = num * (float)i * num3;
+            float f = rad * (float)i * step;
             buffer[i] = anchorPoint + (displacementDirection * Mathf.Cos(f) + perpendicularDirection * Mathf.Sin(f)) * radius;
         }
 
-        return num2;
+        return count;
     }
 
     /// <summary>
