@@ -87,7 +87,7 @@ public class PhysicsUtils
     public static float GetVelocityInMeterPerSecond(float velocityInKmPerHour)
     {
         // 1 km/h = 1000/3600 m/s, so 36 km/h gives about 10 m/s.
-        return (float)velocityInKmPerHour * 0.277778f;
+        return velocityInKmPerHour * 0.277778f;
     }
     #endregion
 

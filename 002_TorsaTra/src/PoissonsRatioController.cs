@@ -51,7 +51,7 @@ public class PoissonsRatioController : MonoBehaviour
         float scaleY = springGO.transform.localScale.y + 0.18f * direction;
         // Sideways shrink is poissonsRatio times the Y change: with 0.3 and a step of 0.18, X
         // scale falls by 0.054 (and grows by 0.054 on removal).
-        float scaleX = (float)(poissonsRatio * (scaleY - springGO.transform.localScale.y));
+        float scaleX = poissonsRatio * (scaleY - springGO.transform.localScale.y);
         springGO.transform.DOScaleY(scaleY, 1);
         springGO.transform.DOScaleX(springGO.transform.localScale.x - scaleX, 1);
         // The spawn point follows the basket down so new weights still fall onto it.

@@ -147,7 +147,7 @@ public class Section10Controller : MonoBehaviour
         angle += angularSpeed * dt;
         // Mathf.DeltaAngle treats its inputs as degrees, but these angles are in radians. The
         // result is only correct for small steps.
-        dTheta = Mathf.DeltaAngle((float)prevAngle, (float)angle);
+        dTheta = Mathf.DeltaAngle(prevAngle, (float)angle);
         dT = dt;
 
         var w = dT > 0 ? (float)dTheta / (float)dT : 0f;

@@ -169,7 +169,7 @@ public class Section11Controller : MonoBehaviour
 
         // Increment the angle based on speed and time
         angle += angularSpeed * dt;
-        dTheta = Mathf.DeltaAngle((float)prevAngle, (float)angle);
+        dTheta = Mathf.DeltaAngle(prevAngle, (float)angle);
         dT = dt;
 
         omega = dT > 0 ? (float)dTheta / (float)dT : 0f;

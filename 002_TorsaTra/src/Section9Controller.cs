@@ -122,7 +122,7 @@ public class Section9Controller : MonoBehaviour
         angle += w * dt;
         // DeltaAngle expects degrees while the angle here is in radians; a dt of zero reports
         // an omega of 0.
-        dTheta = Mathf.DeltaAngle((float)initAngle, (float)angle);
+        dTheta = Mathf.DeltaAngle(initAngle, (float)angle);
         dT = dt;
         float currentOmega = dT > 0 ? (float)dTheta / (float)dT : 0f; // angular velocity
         OnUpdateW?.Invoke(currentOmega);

@@ -1359,10 +1359,10 @@ public class WorkLabController : MonoBehaviour
         }
 
         Vector3 pivot = (arcPivot ? arcPivot.position : anchorPoint);
-        float step = 1f / (float)(segments - 1);
+        float step = 1f / (segments - 1);
         for (int i = 0; i < segments; i++)
         {
-            float f = ang * (float)i * step * ((float)Math.PI / 180f);
+            float f = ang * i * step * ((float)Math.PI / 180f);
             _arcPts[i] = pivot + (forward * Mathf.Cos(f) + up * Mathf.Sin(f)) * arcRadius;
         }
 
@@ -1756,10 +1756,10 @@ public class WorkLabController : MonoBehaviour
 
         float rad = (float.IsNaN(_vTheta) ? 0f : _vTheta) * ((float)Math.PI / 180f);
         int count = buffer.Length;
-        float step = 1f / (float)(count - 1);
+        float step = 1f / (count - 1);
         for (int i = 0; i < count; i++)
         {
-            float f = rad * (float)i * step;
+            float f = rad * i * step;
             buffer[i] = anchorPoint + (displacementDirection * Mathf.Cos(f) + perpendicularDirection * Mathf.Sin(f)) * radius;
         }
 
