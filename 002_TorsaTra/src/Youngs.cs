@@ -92,44 +92,44 @@ public class Youngs : MonoBehaviour
         if (isUpdatingUI) return;
         // With a weight hanging, force always comes from mass (m × 9.81) except when mass itself
         // is the unknown, where F is derived below instead.
-        if (isWeightAttached && calcTargetDropdown.value != 2)
+        if (isWeightAttached && calcTargetDropdown.value != FIND_MASS)
             F = m * G;
 
         // Area is recomputed from radius unless radius is the unknown; then A is solved first and
         // r is taken from it.
-        if (calcTargetDropdown.value != 3)
+        if (calcTargetDropdown.value != FIND_RADIUS)
             A = Mathf.PI * r * r;
 
         int target = calcTargetDropdown.value;
 
         switch (target)
         {
-            case 0:   // FIND_STRESS
+            case FIND_STRESS:
                 // Each division is guarded so a zero input leaves the old value in place rather
                 // than producing Infinity or NaN.
                 if (A > 0)  stress = F / A;
                 if (Y * A > 0) dL = (F * L0) / (A * Y);
                 break;
-            case 1:   // FIND_YOUNG
+            case FIND_YOUNG:
                 if (A * dL > 0) Y = (F * L0) / (A * dL);
                 break;
-            case 2:   // FIND_MASS
+            case FIND_MASS:
                 if (L0 > 0) F = (Y * A * dL) / L0;
                 // Mass is recomputed even if the force guard skipped, so m then follows the
                 // previous F.
                 m = F / G;
                 break;
-            case 3:   // FIND_RADIUS
+            case FIND_RADIUS:
                 if (Y * dL > 0)
                 {
                     A = (F * L0) / (Y * dL);
                     r = Mathf.Sqrt(A / Mathf.PI);
                 }
                 break;
-            case 4:   // FIND_LENGTH
+            case FIND_LENGTH:
                 if (F > 0) L0 = (Y * A * dL) / F;
                 break;
-            case 5:   // FIND_DELTA
+            case FIND_DELTA:
                 if (Y * A > 0) dL = (F * L0) / (Y * A);
                 break;
         }
@@ -151,12 +151,12 @@ private void GenerateFeedback(int target)
 
         switch (target)
         {
-            case 0: BuildStressTex(); break;
-            case 1: BuildYoungTex(); break;
-            case 2: BuildMassTex(); break;
-            case 3: BuildRadiusTex(); break;
-            case 4: BuildLengthTex(); break;
-            case 5: BuildDeltaTex(); break;
+            case FIND_STRESS: BuildStressTex(); break;
+            case FIND_YOUNG: BuildYoungTex(); break;
+            case FIND_MASS: BuildMassTex(); break;
+            case FIND_RADIUS: BuildRadiusTex(); break;
+            case FIND_LENGTH: BuildLengthTex(); break;
+            case FIND_DELTA: BuildDeltaTex(); break;
         }
 
         texDrawBox.text = _sb.ToString();
@@ -325,11 +325,11 @@ private void GenerateFeedback(int target)
         materialDropdown.interactable = true;
 
         // ล็อค UI ตาม Target (เลือกคำนวณอะไร ช่องนั้นจะล็อค เพราะเป็นค่าที่เราต้องการหา)
-        if (target == 1) { SetGroup(groupYoung, false); materialDropdown.interactable = false; }
-        if (target == 2) SetGroup(groupMass, false);
-        if (target == 3) { SetGroup(groupRad, false); SetGroup(groupArea, false); }
-        if (target == 4) SetGroup(groupLen, false);
-        if (target == 5) SetGroup(groupDelta, false);
+        if (target == FIND_YOUNG) { SetGroup(groupYoung, false); materialDropdown.interactable = false; }
+        if (target == FIND_MASS) SetGroup(groupMass, false);
+        if (target == FIND_RADIUS) { SetGroup(groupRad, false); SetGroup(groupArea, false); }
+        if (target == FIND_LENGTH) SetGroup(groupLen, false);
+        if (target == FIND_DELTA) SetGroup(groupDelta, false);
 
         // 🧠 ถ้าแขวนน้ำหนัก Force จะถูกล็อค เพราะแรงคือน้ำหนัก (m x 9.81) เสมอ
         if (isWeightAttached)
@@ -339,7 +339,7 @@ private void GenerateFeedback(int target)
         else
         {
             // 🧠 ถ้าไม่แขวน และยังไม่ใช่ Target หา Mass ช่อง Mass จะถูกล็อค
-            if (target != 2) SetGroup(groupMass, false); 
+            if (target != FIND_MASS) SetGroup(groupMass, false); 
         }
 
         isUpdatingUI = false;
@@ -353,25 +353,25 @@ private void GenerateFeedback(int target)
         // × g.
         if (isWeightAttached) SetVal(sl_Force, in_Force, F);
         // A is rebuilt from r outside the radius solve, and stress mode also refreshes dL.
-        if (target != 3) SetVal(sl_Area, in_Area, A);
-        if (target == 0) SetVal(sl_DeltaL, in_DeltaL, dL);
+        if (target != FIND_RADIUS) SetVal(sl_Area, in_Area, A);
+        if (target == FIND_STRESS) SetVal(sl_DeltaL, in_DeltaL, dL);
         
-        if (target == 1) SetVal(sl_Young, in_Young, Y);
+        if (target == FIND_YOUNG) SetVal(sl_Young, in_Young, Y);
         
-        if (target == 2) 
+        if (target == FIND_MASS) 
         {
             SetVal(sl_Mass, in_Mass, m);
             SetVal(sl_Force, in_Force, F);
         }
 
-        if (target == 3) 
+        if (target == FIND_RADIUS) 
         {
             SetVal(sl_Radius, in_Radius, r);
             SetVal(sl_Area, in_Area, A);
         }
 
-        if (target == 4) SetVal(sl_LenOrig, in_LenOrig, L0);
-        if (target == 5) SetVal(sl_DeltaL, in_DeltaL, dL);
+        if (target == FIND_LENGTH) SetVal(sl_LenOrig, in_LenOrig, L0);
+        if (target == FIND_DELTA) SetVal(sl_DeltaL, in_DeltaL, dL);
 
         isUpdatingUI = false;
     }
@@ -396,7 +396,7 @@ private void GenerateFeedback(int target)
 
         // Changing the dropdown value can fire its listener, which recalculates with the reset
         // values.
-        calcTargetDropdown.value = 5; // 🧠 ค่าเริ่มต้น ให้เป็น "หาระยะยืด (ของจริง)"
+        calcTargetDropdown.value = FIND_DELTA; // 🧠 ค่าเริ่มต้น ให้เป็น "หาระยะยืด (ของจริง)"
         materialDropdown.value   = 0;
 
         OnMaterialChanged(0);
