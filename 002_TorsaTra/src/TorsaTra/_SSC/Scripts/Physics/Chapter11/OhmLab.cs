@@ -741,7 +741,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 // read once, from the one that is still laid out the way it was authored
                 _labelBase = first.label.fontSize;
                 _labelColor = first.label.color;
-                _labelTop = rowRt.rect.yMax - ((RectTransform)first.label.rectTransform).localPosition.y;
+                _labelTop = rowRt.rect.yMax - first.label.rectTransform.localPosition.y;
             }
 
             float size = _labelBase;
@@ -860,8 +860,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             if (compact && row.label)
             {
                 // how far down from the row's top the label reaches
-                float labelTop = (_labelTop > 0 ? _labelTop : _rowHeight * 0.5f - ((RectTransform)row.label.rectTransform).localPosition.y)
-                               + (_labelBase > 0 ? _labelBase * 0.65f : ((RectTransform)row.label.rectTransform).rect.height * 0.5f);
+                float labelTop = (_labelTop > 0 ? _labelTop : _rowHeight * 0.5f - row.label.rectTransform.localPosition.y)
+                               + (_labelBase > 0 ? _labelBase * 0.65f : row.label.rectTransform.rect.height * 0.5f);
                 // the input box's top and bottom, measured down from the row's top
                 float inTop = -_rowY[inRt] - inRt.rect.height * 0.5f;
                 float inBot = -_rowY[inRt] + inRt.rect.height * 0.5f;

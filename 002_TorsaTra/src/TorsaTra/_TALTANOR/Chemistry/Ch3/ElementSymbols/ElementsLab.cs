@@ -159,7 +159,7 @@ public partial class ElementsLab : MonoBehaviour {
         // This tests the column's own fresh state, which VBox has just set.
         if (_fresh) {
             Flex(col.gameObject, 1f);
-            ((LayoutGroup)col.GetComponent<VerticalLayoutGroup>()).childAlignment = TextAnchor.MiddleCenter;
+            col.GetComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
         }
         TextMeshProUGUI lab = Txt(col, label, 16f, CMuted, FontStyles.Normal, TextAlignmentOptions.Center, "Label");
         if (_fresh) lab.lineSpacing = 0f;
@@ -248,7 +248,7 @@ public partial class ElementsLab : MonoBehaviour {
         // Negative spacing pulls the mass and atomic numbers together so the stack stays close to
         // the symbol's height.
         RectTransform nums = VBox(row, -size * 0.12f, "Numbers");
-        if (_fresh) ((LayoutGroup)nums.GetComponent<VerticalLayoutGroup>()).childAlignment = TextAnchor.MiddleRight;
+        if (_fresh) nums.GetComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleRight;
         TextMeshProUGUI A = Txt(nums, "1", size * 0.42f, CAccent, FontStyles.Bold, TextAlignmentOptions.MidlineRight, "Mass Number");
         TextMeshProUGUI Z = Txt(nums, "1", size * 0.42f, CProton, FontStyles.Bold, TextAlignmentOptions.MidlineRight, "Atomic Number");
         TextMeshProUGUI sym = Txt(row, "H", size, Color.white, FontStyles.Bold, TextAlignmentOptions.MidlineLeft, "Symbol");

@@ -295,7 +295,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Energy
             // Click slop is 8 px at 1080 p and scales with screen height, so a release more than
             // that from the press counts as a drag. Only tabs 1 and 3 take clicks.
             float slop = 8f * Screen.height / 1080f;
-            if ((pos - (Vector2)_downPos).sqrMagnitude > slop * slop) return;
+            if ((pos - _downPos).sqrMagnitude > slop * slop) return;
 
             switch (_tab)
             {

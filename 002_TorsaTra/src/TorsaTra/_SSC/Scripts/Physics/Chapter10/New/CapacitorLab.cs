@@ -1169,10 +1169,10 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             if (mat.HasProperty("_Surface")) mat.SetFloat("_Surface", 1f);            // Transparent
             if (mat.HasProperty("_Blend")) mat.SetFloat("_Blend", additive ? 2f : 0f); // Additive / Alpha
             mat.SetOverrideTag("RenderType", "Transparent");
-            if (mat.HasProperty("_SrcBlend")) mat.SetFloat("_SrcBlend", (float)5); // SrcAlpha
+            if (mat.HasProperty("_SrcBlend")) mat.SetFloat("_SrcBlend", 5f); // SrcAlpha
             if (mat.HasProperty("_DstBlend")) mat.SetFloat("_DstBlend", additive ? 1 : 10); // One : OneMinusSrcAlpha
             if (mat.HasProperty("_SrcBlendAlpha")) mat.SetFloat("_SrcBlendAlpha", 1f); // One
-            if (mat.HasProperty("_DstBlendAlpha")) mat.SetFloat("_DstBlendAlpha", (float)10);
+            if (mat.HasProperty("_DstBlendAlpha")) mat.SetFloat("_DstBlendAlpha", 10f);
             if (mat.HasProperty("_ZWrite")) mat.SetFloat("_ZWrite", 0f);
             mat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
             mat.DisableKeyword("_ALPHATEST_ON");
@@ -1183,7 +1183,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
         private Material GlassMaterial(Color c, float smooth = 0.95f)
         {
             Material mat = SolidMaterial(c, 0f, smooth);
-            if (mat.HasProperty("_Cull")) mat.SetFloat("_Cull", (float)0);
+            if (mat.HasProperty("_Cull")) mat.SetFloat("_Cull", 0f);
             MakeTransparent(mat, false);
             return mat;
         }

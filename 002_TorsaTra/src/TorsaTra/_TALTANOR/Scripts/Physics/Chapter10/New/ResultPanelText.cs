@@ -44,9 +44,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
         // so the same frame is built with these settings.
         static void Prepare(TextMeshProUGUI t)
         {
-            var c = ((Graphic)t).color;
+            var c = t.color;
             // Only alpha is forced to 1; the label keeps its own RGB.
-            if (c.a < 1f) ((Graphic)t).color = new Color(c.r, c.g, c.b, 1f);
+            if (c.a < 1f) t.color = new Color(c.r, c.g, c.b, 1f);
             t.textWrappingMode = TextWrappingModes.NoWrap;
             t.overflowMode = TextOverflowModes.Overflow;
             // Auto-sizing may shrink the text to 10 at most, so long values stay visible while
