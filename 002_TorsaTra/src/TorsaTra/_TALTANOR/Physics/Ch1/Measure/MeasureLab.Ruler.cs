@@ -103,8 +103,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // Smoothstep weights remove visible creases at cell borders.
             fx = fx * fx * (3 - 2 * fx); fy = fy * fy * (3 - 2 * fy);
             float h(int a, int b) => Hash(W(ix + a, px), W(iy + b, py), seed);
-            var v = Mathf.Lerp(Mathf.Lerp(h(0, 0), h(1, 0), fx), Mathf.Lerp(h(0, 1), h(1, 1), fx), fy);
-            return v;
+            return Mathf.Lerp(Mathf.Lerp(h(0, 0), h(1, 0), fx), Mathf.Lerp(h(0, 1), h(1, 1), fx), fy);
         }
 
         static float Fbm(float u, float v, int fx, int fy, int seed)
