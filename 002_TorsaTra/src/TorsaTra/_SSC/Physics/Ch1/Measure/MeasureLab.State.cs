@@ -9,8 +9,7 @@ using UnityEngine.UI;
 
 namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
-    // The lab's inspector settings, state and UI helpers that its files use and no file holds,
-    // written from their callers.
+    // The lab's inspector settings, state and UI helpers.
     public partial class MeasureLab
     {
         #region Inspector settings

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace TorsaTra._SSC.Physics.Ch1.Measure
 {
-    // The lab's nested state types that its files use and no file holds, written from their callers.
+    // The lab's nested state types.
     public partial class MeasureLab
     {
         class Flask { public Transform g; public MeshRenderer liquid; public MeshFilter liquidMf; public Mesh mesh; public Color col; public float h = -1; }
