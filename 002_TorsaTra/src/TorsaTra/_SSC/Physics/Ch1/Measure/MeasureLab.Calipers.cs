@@ -23,8 +23,8 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 new Vector3(0.06f, 1.0f, 0.06f), Quaternion.Euler(0, 0, 90));
             Cyl(stand, "Clamp Neck", Chrome, new Vector3(0.505f, 3.0f, -0.1f),
                 new Vector3(0.06f, 0.7f, 0.06f), Quaternion.Euler(90, 0, 0));
-            Box(stand, "Clamp Pad Front", BlackRubber, new Vector3(0.505f, 3.12f, -0.67f), new Vector3(0.12f, SiTlGap, 0.05f));
-            Box(stand, "Clamp Pad Back", BlackRubber, new Vector3(0.505f, 3.12f, -0.43f), new Vector3(0.12f, SiTlGap, 0.05f));
+            Box(stand, "Clamp Pad Front", BlackRubber, new Vector3(0.505f, 3.12f, -0.67f), new Vector3(0.12f, 0.62f, 0.05f));
+            Box(stand, "Clamp Pad Back", BlackRubber, new Vector3(0.505f, 3.12f, -0.43f), new Vector3(0.12f, 0.62f, 0.05f));
             Box(stand, "Clamp Bridge", IronStand, new Vector3(0.505f, 3.45f, -0.55f), new Vector3(0.12f, 0.05f, 0.3f));
 
             _caCal = Node("Caliper", root).transform;
@@ -40,11 +40,11 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             Part3(cal, "Main Scale", CaMainScaleMesh, Engrave);
             // The precision feature of a caliper: digits every cm, but ticks every 1 mm.
             for (int i = 0; i <= 15; i++)
-                Print(cal, i.ToString(), engraveColor, 26, new Vector3(i * ActionGap, 14.2f, -2.05f), TextAlignmentOptions.Center, "Digit");
-            Print(cal, "mm", engraveColor, 20, new Vector3(15 * ActionGap + 8.5f, 14.2f, -2.05f), TextAlignmentOptions.Center, "Print");
+                Print(cal, i.ToString(), engraveColor, 26, new Vector3(i * 10f, 14.2f, -2.05f), TextAlignmentOptions.Center, "Digit");
+            Print(cal, "mm", engraveColor, 20, new Vector3(15 * 10f + 8.5f, 14.2f, -2.05f), TextAlignmentOptions.Center, "Print");
             Print(cal, "0-150 x 0.1 mm", Hex("3d434b"), 15, new Vector3(120, 2.8f, -2.05f), TextAlignmentOptions.Center, "Print");
             Print(cal, "STAINLESS HARDENED", Hex("3d434b"), 13, new Vector3(64, 2.8f, -2.05f), TextAlignmentOptions.Center, "Print");
-            _caHintM = Box(cal, "Hint Main", HintMat, new Vector3(ActionGap, 8.9f, -2.12f), new Vector3(0.34f, SgThimbleR, 0.05f)).transform;
+            _caHintM = Box(cal, "Hint Main", HintMat, new Vector3(10f, 8.9f, -2.12f), new Vector3(0.34f, 5.6f, 0.05f)).transform;
 
             _caSlider = Node("Slider", cal).transform;
             var sl = _caSlider;
@@ -65,9 +65,9 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             _caRoller = Part3(sl, "Thumb Roller", this.Persist("mesh_ca_roller", () => Knurl("Calipers Roller", 3.2f, -2.4f, 2.4f, 26)),
                 DarkSteel, new Vector3(25.0f, -12.4f, 0), Quaternion.Euler(0, 90, 0)).transform;
             Part3(sl, "Lock Screw Stem", this.Persist("mesh_ca_screw_stem", () => XCyl("Calipers Screw Stem", 0.9f, 0f, 1.6f, 20, true)),
-                DarkSteel, new Vector3(ActionPad, 21f, 0), Quaternion.Euler(0, 0, 90));
+                DarkSteel, new Vector3(14f, 21f, 0), Quaternion.Euler(0, 0, 90));
             Part3(sl, "Lock Screw", this.Persist("mesh_ca_screw", () => Knurl("Calipers Screw", 2.4f, 0f, 3f, 18)),
-                DarkSteel, new Vector3(ActionPad, 22.6f, 0), Quaternion.Euler(0, 0, 90));
+                DarkSteel, new Vector3(14f, 22.6f, 0), Quaternion.Euler(0, 0, 90));
             Print(sl, "0.1mm", engraveColor, 15, new Vector3(13.6f, -7.2f, -2.64f), TextAlignmentOptions.Center, "Print");
 
             _caMarks = Node("Vernier Marks", sl).transform;
@@ -81,13 +81,13 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             if (_fresh) _caGrip.localPosition = new Vector3(9, -4, -3);
 
             var specs = Node("Specimens", cal).transform;
-            _caPed = Box(specs, "Rest Block", Wood, new Vector3(20, -50, 0), new Vector3(ActionGap, ActionGap, ActionGap)).transform;
+            _caPed = Box(specs, "Rest Block", Wood, new Vector3(20, -50, 0), new Vector3(10f, 10f, 10f)).transform;
 
             // The four everyday objects an exam asks you to dimension.
             var mb = Node("Matchbox", specs).transform; _caObjs[0] = mb;
             _caBoxBody = Box(mb, "Sleeve", Lit("matchbox_sleeve", Hex("c92a2a"), 0.18f), Vector3.zero, Vector3.one).transform;
             _caBoxFace = Box(mb, "Label", Lit("matchbox_label", Hex("ffd43b"), 0.2f), Vector3.zero, Vector3.one).transform;
-            _caBrand = Print(mb, "দিয়াশলাই", Hex("c92a2a"), ActionCell, Vector3.zero, TextAlignmentOptions.Center, "Brand");
+            _caBrand = Print(mb, "দিয়াশলাই", Hex("c92a2a"), 52f, Vector3.zero, TextAlignmentOptions.Center, "Brand");
             _caBrandSub = Print(mb, "৫০টি কাঠি", Hex("343a40"), 26, Vector3.zero, TextAlignmentOptions.Center, "Brand Note");
 
             var coin = Node("Coin", specs).transform; _caObjs[1] = coin;
@@ -137,7 +137,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         /// would be 0; FloorDiv(25, 10) is 2.
         /// </summary>
         static int FloorDiv(int a, int b) => a >= 0 ? a / b : -((-a + b - 1) / b);
-        int CaMax10 => Mathf.RoundToInt(caliperMaxOpen * ActionGap);
+        int CaMax10 => Mathf.RoundToInt(caliperMaxOpen * 10f);
         /// <summary>
         /// The jaws touch the object once the gap is no wider than its size. CaSetJ never lets the
         /// gap go below that size.
@@ -147,7 +147,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         /// <summary>
         /// Formats tenths of a mm as mm with one decimal, for example 123 becomes 12.3.
         /// </summary>
-        static string Mm(int tenths) => MeasureContent.Bn(tenths / ActionGap, "0.0");
+        static string Mm(int tenths) => MeasureContent.Bn(tenths / 10f, "0.0");
 
         void CaPlace()
         {
@@ -156,15 +156,15 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 if (_caObjs[i]) _caObjs[i].gameObject.SetActive(i == _caObjI);
             // The object's left edge sits at the fixed jaw (x = 0), so its center is half its
             // width along the beam.
-            float w = CaD10() / ActionGap, bottom, depth, z;
+            float w = CaD10() / 10f, bottom, depth, z;
             switch (_caObjI)
             {
                 case 0:
                 {
                     float tall, deep;
-                    if (_caDim == 0) { tall = _caH / ActionGap; deep = _caW / ActionGap; }
-                    else if (_caDim == 1) { tall = _caH / ActionGap; deep = _caL / ActionGap; }
-                    else { tall = _caW / ActionGap; deep = _caL / ActionGap; }
+                    if (_caDim == 0) { tall = _caH / 10f; deep = _caW / 10f; }
+                    else if (_caDim == 1) { tall = _caH / 10f; deep = _caL / 10f; }
+                    else { tall = _caW / 10f; deep = _caL / 10f; }
                     // The matchbox is turned so the measured side lies between the jaws. The other
                     // two sides set its height and its depth, and its back face stays at z = -5.
                     z = deep * 0.5f - 5f;
@@ -175,10 +175,10 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                     // The brand text is sized to fit the visible face, within limits. The small
                     // note is hidden on faces too short to hold it.
                     float fit = Mathf.Min(w, tall * 2.2f);
-                    _caBrand.fontSize = Mathf.Clamp(fit * 1.05f, ActionPad, 60f);
-                    _caBrand.transform.localPosition = new Vector3(0, tall * 0.08f, -deep * 0.5f - FkNeck);
+                    _caBrand.fontSize = Mathf.Clamp(fit * 1.05f, 14f, 60f);
+                    _caBrand.transform.localPosition = new Vector3(0, tall * 0.08f, -deep * 0.5f - 0.32f);
                     _caBrandSub.fontSize = _caBrand.fontSize * 0.45f;
-                    _caBrandSub.transform.localPosition = new Vector3(0, -tall * 0.24f, -deep * 0.5f - FkNeck);
+                    _caBrandSub.transform.localPosition = new Vector3(0, -tall * 0.24f, -deep * 0.5f - 0.32f);
                     _caBrandSub.gameObject.SetActive(tall > 20f);
                     bottom = CaObjY - tall * 0.5f; depth = deep;
                     break;
@@ -215,11 +215,11 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         {
             // Sizes are drawn in mm and stored as whole tenths of a mm, so a reading always falls
             // exactly on a vernier division.
-            int R(float a, float b) => Mathf.RoundToInt(Random.Range(a, b) * ActionGap);
+            int R(float a, float b) => Mathf.RoundToInt(Random.Range(a, b) * 10f);
             // A new matchbox invalidates all three stored box dimensions. -1 marks each one as not
             // yet measured.
             if (all || _caObjI == 0) { _caL = R(48, 56); _caW = R(34, 38); _caH = R(13, 17); _caBox[0] = _caBox[1] = _caBox[2] = -1; }
-            if (all || _caObjI == 1) _caCoin = R(SgMax, 27f);
+            if (all || _caObjI == 1) _caCoin = R(22f, 27f);
             if (all || _caObjI == 2) _caBall = R(13, 19f);
             if (all || _caObjI == 3) _caPencil = R(7f, 8f);
         }
@@ -276,7 +276,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // moves then add up instead of each being rounded away.
             if (!_caDragOn) { _caDragOn = true; _caDragJ0 = _caJ10; _caDragAcc = 0f; }
             _caDragAcc += AlongAxis(_caCal, new Vector3(_caShown, 0, 0), Vector3.right, from, to);
-            CaSetJ(_caDragJ0 + Mathf.RoundToInt(_caDragAcc * ActionGap));
+            CaSetJ(_caDragJ0 + Mathf.RoundToInt(_caDragAcc * 10f));
         }
         void CaDragEnd() { _caDragOn = false; }
 
@@ -329,7 +329,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // 28080 mm³, which is 28.1 cm³.
             if (_caObjI == 0 && _caBox[0] > 0 && _caBox[1] > 0 && _caBox[2] > 0)
             {
-                float vol = _caBox[0] / ActionGap * (_caBox[1] / ActionGap) * (_caBox[2] / ActionGap);
+                float vol = _caBox[0] / 10f * (_caBox[1] / 10f) * (_caBox[2] / 10f);
                 msg += "\n<b>আয়তন = L × W × H = " + MeasureContent.Bn(vol / 1000f, "0.0") + " cm³</b>";
                 Celebrate(new Vector3(0, 1.2f, 0));
             }
@@ -363,7 +363,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 string s = "V = L × W × H = " + Dim(0) + " × " + Dim(1) + " × " + Dim(2) + " mm³";
                 if (full)
                 {
-                    float vol = _caBox[0] / ActionGap * (_caBox[1] / ActionGap) * (_caBox[2] / ActionGap);
+                    float vol = _caBox[0] / 10f * (_caBox[1] / 10f) * (_caBox[2] / 10f);
                     s += "\n= " + MeasureContent.Bn(vol, "0") + " mm³ = <b>" + MeasureContent.Bn(vol / 1000f, "0.0") + " cm³</b>";
                 }
                 SetText(_caVol, s);
@@ -395,7 +395,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 // list is empty. A result of zero is forced to 0.2 mm so switching it on always
                 // shows an error.
                 float[] pool = caliperZeroErrors != null && caliperZeroErrors.Length != 0 ? caliperZeroErrors : new[] { 0.3f };
-                _caE10 = Mathf.RoundToInt(pool[Random.Range(0, pool.Length)] * ActionGap);
+                _caE10 = Mathf.RoundToInt(pool[Random.Range(0, pool.Length)] * 10f);
                 if (_caE10 == 0) _caE10 = 2;
             }
             SetSwitch(_caZeroSw, _caZero);

@@ -24,7 +24,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             CaOpenUp();
             // The shown position is snapped to the jaw target so the slider does not glide in from
             // wherever the previous session left it.
-            _caShown = _caJ10 / ActionGap;
+            _caShown = _caJ10 / 10f;
             // The slider must be placed before the table is filled, so the first row reflects the
             // new object sizes.
             CaPlace(); CaFillTable();
@@ -53,9 +53,9 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         {
             if (!_caRoot) return;
             QTick(_caQ, dt);
-            // Jaw opening is kept in tenths of a millimetre; dividing by ActionGap converts it to
+            // Jaw opening is kept in tenths of a millimetre; dividing by 10 converts it to
             // local slider units.
-            float target = _caJ10 / ActionGap;
+            float target = _caJ10 / 10f;
             float prevShown = _caShown;
             // Exponential easing that does not depend on frame rate, with a rate of 16 per second.
             // Within 0.005 of the target it snaps, so the value lands exactly on the target
@@ -73,7 +73,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             if (_caRoller)
                 _caRoller.localRotation = Quaternion.Euler(0, 90, 0)
                                           * Quaternion.AngleAxis(-(_caShown / 3.2f) * Mathf.Rad2Deg, Vector3.right);
-            if (_caMarks) { var lm = _caMarks.localPosition; _caMarks.localPosition = new Vector3(CaE10 / ActionGap, lm.y, lm.z); }
+            if (_caMarks) { var lm = _caMarks.localPosition; _caMarks.localPosition = new Vector3(CaE10 / 10f, lm.y, lm.z); }
 
             // both-scales hint marks
             int cr10 = CaR10, Mc = FloorDiv(cr10, 10), vernc = cr10 - Mc * 10;
@@ -92,7 +92,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // magnifier aimed at where V and M line up
             if (_caCal)
             {
-                var focus = _caCal.TransformPoint(new Vector3(_caShown + CaE10 / ActionGap + 4.5f, 7f, -2.6f));
+                var focus = _caCal.TransformPoint(new Vector3(_caShown + CaE10 / 10f + 4.5f, 7f, -2.6f));
                 AimMagnifier(focus, -_caCal.forward, _caCal.up, _caCal.lossyScale.y * 19f,
                              "আতশ কাচ · প্রধান স্কেল ও ভার্নিয়ার");
             }

@@ -78,8 +78,8 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             int best = -1;
             float bestDist = float.MaxValue;
             // The extra grab margin scales with screen height against a 1080-pixel reference, so
-            // at 2160 pixels tall the box grows by twice SgMax on every side.
-            float grip = SgMax * Screen.height / 1080f;
+            // at 2160 pixels tall the box grows by twice 22 on every side.
+            float grip = 22f * Screen.height / 1080f;
             for (int i = 0; i < _dragHandles.Count; i++)
             {
                 var t = _dragHandles[i];
@@ -397,7 +397,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 var bhl = Get<HorizontalLayoutGroup>(badge.gameObject);
                 bhl.padding = new RectOffset(12, 12, 6, 6); bhl.childAlignment = TextAnchor.MiddleLeft;
                 bhl.childControlWidth = bhl.childControlHeight = true; bhl.childForceExpandWidth = true; bhl.childForceExpandHeight = false;
-                Get<LayoutElement>(badge.gameObject).minHeight = SgZ0;
+                Get<LayoutElement>(badge.gameObject).minHeight = 40f;
             }
             _badge = Txt(badge, "", 17f, CStageInk, FontStyles.Normal, TextAlignmentOptions.MidlineLeft, "Text");
 
@@ -446,7 +446,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 Get<ContentSizeFitter>(_titleBlock.gameObject).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             }
             _titleLine = Txt(_titleBlock, "", 34f, CLabel, FontStyles.Bold, TextAlignmentOptions.Top, "Title");
-            _resultLine = Txt(_titleBlock, "", SgMax, CGood, FontStyles.Bold, TextAlignmentOptions.Top, "Result");
+            _resultLine = Txt(_titleBlock, "", 22f, CGood, FontStyles.Bold, TextAlignmentOptions.Top, "Result");
             if (_fresh) _resultLine.lineSpacing = ActionGap;
             _resultLine.gameObject.SetActive(false);
 
@@ -469,7 +469,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 var ff = Get<ContentSizeFitter>(flash.gameObject); ff.horizontalFit = ff.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             }
             StrokeChild(flash, CAccent, ActionPad);
-            _flash = Txt(flash, "", SgMax, CInk, FontStyles.Normal, TextAlignmentOptions.Center, "Text");
+            _flash = Txt(flash, "", 22f, CInk, FontStyles.Normal, TextAlignmentOptions.Center, "Text");
             if (fresh) _flash.textWrappingMode = TextWrappingModes.NoWrap;
             flash.gameObject.SetActive(false);
 

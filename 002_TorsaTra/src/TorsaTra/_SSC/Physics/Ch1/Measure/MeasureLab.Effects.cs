@@ -86,14 +86,14 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             bool flow = c.I > 0.02f;
             for (int i = 0; i < c.dots.Count; i++)
             {
-                c.dotS[i] += dt * FkCone * c.I * dir;
+                c.dotS[i] += dt * 1.7f * c.I * dir;
                 c.dots[i].transform.localPosition = Along(c.wire, c.dotS[i], out _);
                 c.dots[i].gameObject.SetActive(flow);
             }
             if (c.eLab)
             {
                 c.eLab.gameObject.SetActive(flow);
-                c.eLab.transform.localPosition = new Vector3(-c.ex - FkNeck, (c.ET + c.BY) * 0.5f, 0f);
+                c.eLab.transform.localPosition = new Vector3(-c.ex - 0.32f, (c.ET + c.BY) * 0.5f, 0f);
             }
             float AX = c.AX, CX = c.CX;
             float walkR = c.R * 0.82f;

@@ -52,7 +52,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 d.liqTop = 1.61f;
                 // Melt is centred halfway between the floor at 0.1 and liqTop, with height liqTop
                 // - 0.1, so it fills exactly that band.
-                d.melt = Solid(g, "Molten Salt", CylMesh, Glass("molten_salt", Hex("ff922b", SiTlGap), .92f, Hex("ff6b00") * .9f),
+                d.melt = Solid(g, "Molten Salt", CylMesh, Glass("molten_salt", Hex("ff922b", 0.62f), .92f, Hex("ff6b00") * .9f),
                           new Vector3(0f, 0.1f + (d.liqTop - 0.1f) * 0.5f, 0f),
                           new Vector3(R * 1.66f, d.liqTop - 0.1f, R * 1.66f));
                 Glow(g, Hex("ff922b", .6f), 3.6f, "Melt Glow").localPosition = new Vector3(0f, d.liqTop * 0.7f, 0.4f);
@@ -81,7 +81,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             d.battery = Node("Battery", g).transform;
             d.battery.localPosition = new Vector3(0f, d.BY, 0f);
             var dark = Lit("battery_case", Hex("1d2a44"), .55f, .2f);
-            Box(d.battery, "Case", dark, Vector3.zero, new Vector3(1.30f, SiTlGap, SiTlGap));
+            Box(d.battery, "Case", dark, Vector3.zero, new Vector3(1.30f, 0.62f, 0.62f));
             Box(d.battery, "Band", Lit("battery_band", Hex("e8b923"), .7f, .6f), new Vector3(0f, 0f, 0f), new Vector3(.42f, .64f, .64f));
             Tag3D(d.battery, "৯V", Hex("1d2a44"), 2.6f, new Vector3(0f, 0f, -.34f));
             for (int s = 0; s < 2; s++)
@@ -217,7 +217,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             {
                 MeshRenderer atom = Ball(g, "Atom", 0.09f, () => mat);
                 MeshFilter mf = atom.GetComponent<MeshFilter>(); if (mf) mf.sharedMesh = AtomMesh;
-                atom.transform.localPosition = new Vector3(Mathf.Cos(i * 2.4f) * 0.10f, Mathf.Sin(i * FkCone) * 0.08f,
+                atom.transform.localPosition = new Vector3(Mathf.Cos(i * 2.4f) * 0.10f, Mathf.Sin(i * 1.7f) * 0.08f,
                                                            Mathf.Sin(i * 2.4f) * 0.10f);
             }
             Label(g, text, Hex("ced4da"), labelSize, "Molecule Label").transform.localPosition = new Vector3(0, 0.27f, 0);

@@ -408,7 +408,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         UnityEngine.Mesh PanMesh    => Persist("mesh_pan", () => Lathe("IsoPan", new[]{
             new Vector2(0f,0f), new Vector2(.30f,.015f), new Vector2(.44f,.090f), new Vector2(.50f,.200f),
             new Vector2(.47f,.205f), new Vector2(.41f,.110f),
-            new Vector2(.28f,.050f), new Vector2(0f,FkWall) }, 64));
+            new Vector2(.28f,.050f), new Vector2(0f,0.035f) }, 64));
         // A lathe built point-by-point in code — no mesh ASSET has to ship in the build.
         static UnityEngine.Mesh Lathe(string meshName, Vector2[] prof, int seg)
         {

@@ -434,7 +434,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             Material mercMat = Lit("mercury", Hex("e03131"), 0.8f, 0.2f, Hex("e03131") * 0.4f);
             Ball(th.g, "Bulb", 0.24f, () => mercMat).transform.localPosition = new Vector3(0f, -1.6f, 0f);
             th.merc = Solid(th.g, "Mercury", CylMesh, mercMat, Vector3.zero, new Vector3(0.13f, 1f, 0.13f), Quaternion.identity).transform;
-            th.label = Label(th.g, "", Color.white, SgSleeveR, "Reading");
+            th.label = Label(th.g, "", Color.white, 4.2f, "Reading");
             th.label.fontStyle = FontStyles.Bold;
             th.label.transform.localPosition = new Vector3(0f, 1.95f, 0f);
             SetThermo(th, 25f);
@@ -539,7 +539,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             _siWheel = Node("Unit Wheel", R, false).transform;
             Transform W = _siWheel;
             Solid(W, "Stand Foot", Persist<Mesh>("mesh_si_foot", () => Lathe("SI Foot", new Vector2[]{new Vector2(0f, 0f), new Vector2(0.9f, 0f), new Vector2(0.9f, 0.08f), new Vector2(0.55f, 0.2f), new Vector2(0f, 0.2f)}, 56)), DarkSteel, Vector3.zero, Vector3.one, Quaternion.identity);
-            Cyl(W, "Stand Post", Chrome, new Vector3(0f, SiTlGap, 0.24f), new Vector3(0.12f, 0.9f, 0.12f), Quaternion.identity);
+            Cyl(W, "Stand Post", Chrome, new Vector3(0f, 0.62f, 0.24f), new Vector3(0.12f, 0.9f, 0.12f), Quaternion.identity);
 
             Transform disc = Node("Disc", W, false).transform;
             if (_fresh)
@@ -577,7 +577,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 // The mesh is cached per index, so a cached wedge is reused with the shape it was
                 // first built with.
                 Solid(seg, "Segment", Persist<Mesh>("mesh_si_wedge_" + i, () => Prism("SI Wedge " + idx, pts.ToArray(), -0.09f, 0.09f)),
-                    Lit("si_unit_" + u.col, Hex(u.col), SiTlGap, 0.15f, Hex(u.col) * 0.08f), Vector3.zero, Vector3.one, Quaternion.identity);
+                    Lit("si_unit_" + u.col, Hex(u.col), 0.62f, 0.15f, Hex(u.col) * 0.08f), Vector3.zero, Vector3.one, Quaternion.identity);
                 Vector3 along = new Vector3(Mathf.Cos(rr), Mathf.Sin(rr), 0f);
                 TextMeshPro sym = Print(seg, u.sym, Color.white, 4.4f, along * 1.18f + new Vector3(0f, 80f / 1000f, -0.1f), TextAlignmentOptions.Center, "Symbol");
                 sym.fontStyle = FontStyles.Bold;

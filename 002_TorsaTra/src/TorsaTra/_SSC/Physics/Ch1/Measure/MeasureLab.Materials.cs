@@ -14,8 +14,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             if (mat.HasProperty("_SrcBlend")) mat.SetFloat("_SrcBlend", (float)UnityEngine.Rendering.BlendMode.SrcAlpha);
             if (mat.HasProperty("_DstBlend")) mat.SetFloat("_DstBlend", additive ? (float)UnityEngine.Rendering.BlendMode.One : (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
             if (mat.HasProperty("_SrcBlendAlpha")) mat.SetFloat("_SrcBlendAlpha", 1f);
-            // ActionGap is used here as the destination alpha blend factor.
-            if (mat.HasProperty("_DstBlendAlpha")) mat.SetFloat("_DstBlendAlpha", ActionGap);
+            if (mat.HasProperty("_DstBlendAlpha")) mat.SetFloat("_DstBlendAlpha", (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
             if (mat.HasProperty("_ZWrite")) mat.SetFloat("_ZWrite", 0f);
             mat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
             mat.DisableKeyword("_ALPHATEST_ON");
@@ -27,7 +26,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
         {
             // Metallic surfaces keep up to 0.52 smoothness, others are halved and capped at 0.38,
             // keeping highlights soft.
-            return metal > 0.5f ? Mathf.Min(smooth * SiTlGap, 0.52f) : Mathf.Min(smooth * 0.5f, 0.38f);
+            return metal > 0.5f ? Mathf.Min(smooth * 0.62f, 0.52f) : Mathf.Min(smooth * 0.5f, 0.38f);
         }
 
         static float GlassSmooth(float smooth)

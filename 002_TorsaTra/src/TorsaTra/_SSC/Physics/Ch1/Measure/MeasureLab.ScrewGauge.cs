@@ -152,9 +152,9 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             var gauge = _sgGauge;
 
             // ---- frame ------------------------------------------------------------------
-            var frame = new List<Vector2> { new Vector2(-14, 6), new Vector2(-14, CaObjY) };
-            Arc(frame, new Vector2(-2f, CaObjY), 12f, 180f, 270f, 10);
-            Arc(frame, new Vector2(26f, CaObjY), 12f, 270f, 360f, 10);
+            var frame = new List<Vector2> { new Vector2(-14, 6), new Vector2(-14, -28f) };
+            Arc(frame, new Vector2(-2f, -28f), 12f, 180f, 270f, 10);
+            Arc(frame, new Vector2(26f, -28f), 12f, 270f, 360f, 10);
             frame.Add(new Vector2(38, 6));
             frame.Add(new Vector2(26, 6));
             Arc(frame, new Vector2(20f, -23f), 6f, 360f, 270f, 10);
@@ -164,9 +164,9 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                   FrameEnamel, default, default);
 
             // ---- insulator plate --------------------------------------------------------
-            var plate = new List<Vector2> { new Vector2(-11, -12), new Vector2(-11, CaObjY) };
-            Arc(plate, new Vector2(-2f, CaObjY), 9f, 180f, 270f, 10);
-            Arc(plate, new Vector2(26f, CaObjY), 9f, 270f, 360f, 10);
+            var plate = new List<Vector2> { new Vector2(-11, -12), new Vector2(-11, -28f) };
+            Arc(plate, new Vector2(-2f, -28f), 9f, 180f, 270f, 10);
+            Arc(plate, new Vector2(26f, -28f), 9f, 270f, 360f, 10);
             plate.Add(new Vector2(35, -12));
             plate.Add(new Vector2(29, -12));
             Arc(plate, new Vector2(20f, -23f), 9f, 360f, 270f, 10);
@@ -288,7 +288,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             switch (_sgObjI)
             {
                 case 0: obj.localPosition = new Vector3(cx, 0f, 0); _sgWire.localScale = new Vector3(x, 46f, x); break;
-                case 1: obj.localPosition = new Vector3(cx, -6f, 0); _sgPaper.localScale = new Vector3(x, SgMax, 24f); break;
+                case 1: obj.localPosition = new Vector3(cx, -6f, 0); _sgPaper.localScale = new Vector3(x, 22f, 24f); break;
                 case 2: obj.localPosition = new Vector3(cx, -5f, 0); _sgCoin.localScale = new Vector3(24f, x, 24f); break;
                 // The ball mesh takes a scale equal to the diameter, with radius x/2.
                 default: obj.localPosition = new Vector3(cx, 0f, 0); _sgBall.localScale = Vector3.one * x; break; // r = d/2 = x/2
@@ -351,7 +351,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 _sgG100 = g100;
                 _sgCheckedOk = false;
                 if (first) Click(ratchet ? 1.2f : 1.6f, ratchet ? 1.4f : 0.7f);
-                else if (stepCross > 0 || Mathf.Abs(read100 - g100) == 0) Click(0.25f, FkCone);
+                else if (stepCross > 0 || Mathf.Abs(read100 - g100) == 0) Click(0.25f, 1.7f);
                 if (first && !ratchet) ShowResult("স্পিন্ডল বস্তুতে লেগেছে। আরও ঘোরালে চাপ বেশি পড়বে — শেষটুকু সবসময় র\u200D্যাচেট দিয়ে ঘোরান।", 0);
                 SgUI();
             }

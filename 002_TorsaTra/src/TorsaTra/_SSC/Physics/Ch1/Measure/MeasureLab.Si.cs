@@ -45,7 +45,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 Box(st, "Block", Lit("si_step_" + i, col, 0.5f, 0.05f, Color.black), new Vector3(0f, h / 2f, 0f), new Vector3(0.58f, h, 0.7f));
                 var sym = Print(st, p.sym == "" ? "–" : p.sym, Hex("212529"), 3.4f, new Vector3(0f, h - 0.22f, -0.36f), TextAlignmentOptions.Center, "Symbol");
                 sym.fontStyle = FontStyles.Bold;
-                Print(st, Pow(p.exp), Hex("212529"), FkCone, new Vector3(0f, h - 0.5f, -0.36f), TextAlignmentOptions.Center, "Power");
+                Print(st, Pow(p.exp), Hex("212529"), 1.7f, new Vector3(0f, h - 0.5f, -0.36f), TextAlignmentOptions.Center, "Power");
                 Print(st, p.name, Hex("343a40"), 1.15f, new Vector3(0f, 0.16f, -0.36f), TextAlignmentOptions.Center, "Name");
                 // The "Top" child sits just above the block. Picking in SiClick and the arrow
                 // endpoints in UpdateSi both find it by this name, so renaming it breaks both.
@@ -301,7 +301,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             switch (_siMode)
             {
                 case 0:
-                    SetExtents(2.6f, FkTop);
+                    SetExtents(2.6f, 2.45f);
                     Note(_siMsg, "চাকার যেকোনো রঙিন অংশে চাপ দিন: সেই মৌলিক এককের সংজ্ঞা আর ধ্রুবক দেখাবে।");
                     break;
                 case 1:
@@ -400,7 +400,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                     float ar = (90f - wedgeArc * (i + 0.5f)) * Mathf.Deg2Rad;
                     var t = i == _siUnit ? new Vector3(Mathf.Cos(ar) * 0.16f, Mathf.Sin(ar) * 0.16f, -0.14f) : Vector3.zero;
                     // An exponential ease keeps the slide speed independent of frame rate.
-                    w.localPosition = Vector3.Lerp(w.localPosition, t, 1f - Mathf.Exp(-dt * ActionGap));
+                    w.localPosition = Vector3.Lerp(w.localPosition, t, 1f - Mathf.Exp(-dt * 10f));
                 }
                 return;
             }

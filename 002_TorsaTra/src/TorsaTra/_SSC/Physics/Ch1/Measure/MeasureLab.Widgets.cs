@@ -311,7 +311,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                     // Fades from left to right: full at x = 0, about 0.33 at the middle, 0 at x =
                     // 255.
                     float falloff = Mathf.Pow(1f - x / (float)(w - 1), 1.6f);
-                    px[y * w + x] = new Color(1, 1, 1, aa * falloff * FkNeck);
+                    px[y * w + x] = new Color(1, 1, 1, aa * falloff * 0.32f);
                 }
             }
 
@@ -382,7 +382,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             if (fresh)
             {
                 LayoutElement le = Get<LayoutElement>(r.gameObject);
-                le.minHeight = le.preferredHeight = SgZ0;
+                le.minHeight = le.preferredHeight = 40f;
             }
 
             RectTransform track = UiRect("Background", r);
@@ -522,7 +522,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             }
 
             StrokeChild(r, CRim, ActionGap);
-            TextMeshProUGUI wordT = Txt(r, label, ActionPad, CMuted, FontStyles.Normal, TextAlignmentOptions.TopLeft,
+            TextMeshProUGUI wordT = Txt(r, label, 14f, CMuted, FontStyles.Normal, TextAlignmentOptions.TopLeft,
                 "Label");
             // Line spacing is also set when _upgrade is on, so older labels get it too.
             if (_fresh || _upgrade) wordT.lineSpacing = 6;

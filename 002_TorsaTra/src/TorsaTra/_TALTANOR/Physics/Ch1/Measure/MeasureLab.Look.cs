@@ -340,7 +340,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 for (int t = 0; t < 4; t++)
                     Box(clip, "Tooth", steel, new Vector3(-0.12f + t * 0.08f, -0.2f, side * 0.1f), new Vector3(0.03f, 0.05f, 0.03f));
             }
-            Cyl(clip, "Spring", Lit("spring_steel", Hex("868e96", 1f), 0.7f, 0.9f, Color.black), new Vector3(0f, 0.12f, 0f), new Vector3(0.08f, FkNeck, 0.08f), Quaternion.Euler(90f, 0f, 0f));
+            Cyl(clip, "Spring", Lit("spring_steel", Hex("868e96", 1f), 0.7f, 0.9f, Color.black), new Vector3(0f, 0.12f, 0f), new Vector3(0.08f, 0.32f, 0.08f), Quaternion.Euler(90f, 0f, 0f));
             Cyl(clip, "Sleeve", sleeve, new Vector3(0f, 0.26f, 0f), new Vector3(0.24f, 0.3f, 0.24f), Quaternion.identity);
         }
 
@@ -359,11 +359,11 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 // i are major marks and are labelled with i * 50, so from 100 to 400.
                 float y = 0.08f + v.h * 0.1f * i;
                 bool major = i % 2 == 0;
-                float len = (major ? FkNeck : 0.18f) * scale;
+                float len = (major ? 0.32f : 0.18f) * scale;
                 // All marks share one spot around the rim, at -0.42 rad.
                 Solid(v.g, "Graduation", BoxMesh, mark, new Vector3(Mathf.Sin(-0.42f) * rr, y, -Mathf.Cos(-0.42f) * rr), new Vector3(len, 0.016f, 0.006f), rot, false);
                 if (major)
-                    Tag3D(v.g, MeasureContent.Bn(i * 50), Hex("ffffff", 0.8f), 1.9f * scale, new Vector3(Mathf.Sin(-0.42f) * rr + FkNeck * scale, y, -Mathf.Cos(-0.42f) * rr - 0.02f));
+                    Tag3D(v.g, MeasureContent.Bn(i * 50), Hex("ffffff", 0.8f), 1.9f * scale, new Vector3(Mathf.Sin(-0.42f) * rr + 0.32f * scale, y, -Mathf.Cos(-0.42f) * rr - 0.02f));
             }
             Tag3D(v.g, "mL", Hex("ffffff", 0.8f), 2f * scale, new Vector3(Mathf.Sin(-0.42f) * rr + 0.25f * scale, 0.08f + v.h * 0.92f, -Mathf.Cos(-0.42f) * rr - 0.02f));
             v.top = Solid(v.g, "Meniscus", CylMesh, Glass("liquid_surface", Hex("ffffff", 0.16f), 0.98f, Color.black), Vector3.zero, Vector3.one, Quaternion.identity, false);
@@ -483,7 +483,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             _tableLight = null;
         }
 
-        Texture2D WoodTex => this.Persist<Texture2D>("tex_wood", () => NoiseTexture("Wood", 256, 5, 2, 18, 1f, new Color(1f, 0.86f, 0.7f), new Color(SiTlGap, 0.45f, 0.3f), true));
+        Texture2D WoodTex => this.Persist<Texture2D>("tex_wood", () => NoiseTexture("Wood", 256, 5, 2, 18, 1f, new Color(1f, 0.86f, 0.7f), new Color(0.62f, 0.45f, 0.3f), true));
 
         Texture2D SlateTex => this.Persist<Texture2D>("tex_slate", () => NoiseTexture("Slate", 256, 3, 8, 8, 0.35f, new Color(1f, 1f, 1f), new Color(0.72f, 0.74f, 0.78f), false));
 

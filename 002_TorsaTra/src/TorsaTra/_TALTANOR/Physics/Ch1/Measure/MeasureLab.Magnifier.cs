@@ -635,11 +635,11 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             // 0.77 away.
             float pxH = Mathf.Max(1e-4f, span * 3f / Mathf.Max(1, magnifierZoom));
             float dist = pxH / Mathf.Tan(hFov * 0.5f);
-            _magCam.fieldOfView = SgMax;
+            _magCam.fieldOfView = 22f;
             // The near plane is scaled to the distance, at 5%, so very close shots keep depth
             // precision.
             _magCam.nearClipPlane = dist * 0.05f;
-            _magCam.farClipPlane = dist * SgZ0;
+            _magCam.farClipPlane = dist * 40f;
             // The camera sits on the normal of the surface and looks back along it. `up` keeps the
             // scale upright in the view.
             _magCam.transform.position = focus + normal.normalized * dist;

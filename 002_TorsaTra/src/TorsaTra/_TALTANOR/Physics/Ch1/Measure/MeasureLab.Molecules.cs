@@ -11,7 +11,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure {
             "H" => 0.17f, "C" => 0.27f, "N" => 0.26f,
             "O" => 0.25f, "Cl" => 0.33f, "I" => 0.40f, "Na" => 0.36f,
             "Mg" => 0.33f, "Ca" or "Ba" => 0.38f, "Ag" => 0.34f,
-            _ => FkNeck
+            _ => 0.32f
         };
 
         // ==================== 分子佈局（以「根」描述；共價看角度，離子型看三軸） ====================
@@ -239,10 +239,10 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure {
             int cols = Mathf.CeilToInt(Mathf.Sqrt(n)), rows = Mathf.CeilToInt((float)n / cols);
             float rad = 0; foreach (var m in list) rad = Mathf.Max(rad, m.rad);
             float sp = 2 * rad + 0.5f;
-            // Scale shrinks the grid so its width fits within SgSleeveR and its height within 3.8,
+            // Scale shrinks the grid so its width fits within 4.2 and its height within 3.8,
             // and never enlarges beyond 1.5. Example: rad 0.6 gives spacing 1.7; with 2 rows,
             // height limits fit to 3.8 / 3.4 ≈ 1.12.
-            float fit = Mathf.Min(1.5f, Mathf.Min(SgSleeveR / (cols * sp), 3.8f / (rows * sp)));
+            float fit = Mathf.Min(1.5f, Mathf.Min(4.2f / (cols * sp), 3.8f / (rows * sp)));
             for (int i = 0; i < n; i++) {
                 int c = i % cols, rr = i / cols; var m = list[i];
                 m.g.localPosition = new Vector3(x0 + (c - (cols - 1) / 2f) * sp * fit,

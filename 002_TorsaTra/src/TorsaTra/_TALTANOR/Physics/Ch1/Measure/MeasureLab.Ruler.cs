@@ -20,13 +20,13 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             for (var k = 0; k < doors; k++)
             {
                 var cx = at.x - cw * 0.5f + dw * (k + 0.5f);
-                if (k > 0) Box(R, "Door Gap", Plinth, new Vector3(cx - dw * 0.5f, at.y + -1.73f + 0.1f, fz - 0.006f), new Vector3(0.025f, h - FkNeck, 0.01f));
+                if (k > 0) Box(R, "Door Gap", Plinth, new Vector3(cx - dw * 0.5f, at.y + -1.73f + 0.1f, fz - 0.006f), new Vector3(0.025f, h - 0.32f, 0.01f));
                 // Handles alternate sides, so neighbouring doors have their handles in mirrored
                 // positions.
                 var hx = cx + (k % 2 == 0 ? dw * 0.36f : -dw * 0.36f);
                 Box(R, "Handle", Handle, new Vector3(hx, at.y + -0.36f - 0.42f, fz - 0.06f), new Vector3(0.05f, 0.5f, 0.05f));
                 Box(R, "Handle Foot", Handle, new Vector3(hx, at.y + -0.36f - 0.22f, fz - 0.03f), new Vector3(0.04f, 0.04f, 0.06f));
-                Box(R, "Handle Foot", Handle, new Vector3(hx, at.y + -0.36f - SiTlGap, fz - 0.03f), new Vector3(0.04f, 0.04f, 0.06f));
+                Box(R, "Handle Foot", Handle, new Vector3(hx, at.y + -0.36f - 0.62f, fz - 0.03f), new Vector3(0.04f, 0.04f, 0.06f));
             }
             ShadowBlob(R, at + new Vector3(0f, -3.096f, 0.10f), w * 1.08f, d * 1.20f);
         }
@@ -64,13 +64,13 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             showBackdrop = true;
             starBrightness = 0.75f;
             ambientSky = new Color(0.60f, 0.66f, 0.80f, 1f);   // #99A8CC
-            ambientEquator = new Color(FkNeck, 0.33f, 0.40f, 1f);   // #4D5566
+            ambientEquator = new Color(0.32f, 0.33f, 0.40f, 1f);   // #4D5566
             ambientGround = new Color(0.10f, 0.063f, 0.125f, 1f);   // #1A1020
         }
 
         private void NaturalLook()
         {
-            ambientSky = new Color(0.56f, 0.58f, SiTlGap, 1f);
+            ambientSky = new Color(0.56f, 0.58f, 0.62f, 1f);
             ambientEquator = new Color(0.36f, 0.36f, 0.37f, 1f);
             ambientGround = new Color(0.18f, 0.15f, 0.13f, 1f);
             reflectionStrength = 0.75f;
@@ -160,7 +160,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             _ruSpin = null;
             _ruTeachSw = _ruMagSw = null; _ruAsk = null; _ruQ = null;
         }
-        private Material RulerWood => LitTex("ruler_wood", Hex("e9c48a"), FkNeck, WoodTex, new Vector2(4, 0.4f));
+        private Material RulerWood => LitTex("ruler_wood", Hex("e9c48a"), 0.32f, WoodTex, new Vector2(4, 0.4f));
         private Material BoardWood => LitTex("reading_board", Hex("8a5a33"), 0.30f, WoodTex, new Vector2(3, 1));
         private Material RodPaint => Lit("rod_red_paint", Hex("d9480f"), 0.55f, 0f);
         private Mesh RuMmMesh => Persist("mesh_ru_mm_marks", () =>
@@ -187,25 +187,25 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             _ruRoot = Node("Scale Model", _view).transform;
             _ruRoot.localPosition = new Vector3(0, -0.95f, 0);
             var R = _ruRoot;
-            WoodTable(R, ActionGap, SgSleeveR);
+            WoodTable(R, 10f, 4.2f);
 
             // --- the scale, fixed on the table ---
             _ruRuler = Node("Ruler", R).transform;
             // Placement is set only on a fresh build, so a rebuilt scene keeps any saved
             // transform.
-            if (_fresh) { _ruRuler.localPosition = new Vector3(-4.2f, FkNeck, -0.9f); _ruRuler.localRotation = Quaternion.Euler(rulerTilt, 0, 0); _ruRuler.localScale = Vector3.one * 0.028f; }
+            if (_fresh) { _ruRuler.localPosition = new Vector3(-4.2f, 0.32f, -0.9f); _ruRuler.localRotation = Quaternion.Euler(rulerTilt, 0, 0); _ruRuler.localScale = Vector3.one * 0.028f; }
             var sc = _ruRuler;
             Part3(sc, "Board", CaMesh("ru_board", RectPoly(-22, -9, 322, 44), 1.5f, 7f), BoardWood);
             Part3(sc, "Board Lip", CaMesh("ru_lip", RectPoly(-22, -9, 322, -6.3f), -7f, 1.5f), BoardWood);
             for (var k = 0; k < 2; k++) Box(R, "Board Prop", BoardWood,
-                new Vector3(k == 0 ? -3.5f : 3.6f, 0.43f, FkNeck), new Vector3(0.35f, 0.86f, 0.28f));
+                new Vector3(k == 0 ? -3.5f : 3.6f, 0.43f, 0.32f), new Vector3(0.35f, 0.86f, 0.28f));
             Part3(sc, "Scale Body", CaMesh("ru_scale", new[] { new Vector2(-9, 0.2f), new Vector2(309, 0.2f), new Vector2(309, 30f), new Vector2(-9, 30f) }, -1.5f, 1.5f), RulerWood);
             Part3(sc, "Scale Edge", CaMesh("ru_edge", RectPoly(-9, -0.6f, 309, 0.2f), -1.2f, 1.5f), Lit("ruler_edge", Hex("c99a5b"), 0.3f, 0)); // straight datum edge
             _ruMmMarks = Part3(sc, "mm Marks", RuMmMesh, Engrave).transform;
             _ruCmMarks = Part3(sc, "cm Marks", RuCmMesh, Engrave).transform;
             for (var cm = 0; cm <= 30; cm++) Print(sc, cm.ToString(), engraveColor, 42, new Vector3(cm * ActionGap, 11.6f, -1.55f), TextAlignmentOptions.Center, "Digit");
-            _ruUnit = Print(sc, "cm", engraveColor, 36, new Vector3(150, SgMax, -1.55f), TextAlignmentOptions.Center, "Unit");
-            Print(sc, "30 cm SCALE", Hex("7a5a33"), 26, new Vector3(250, SgMax, -1.55f), TextAlignmentOptions.Center, "Print");
+            _ruUnit = Print(sc, "cm", engraveColor, 36, new Vector3(150, 22f, -1.55f), TextAlignmentOptions.Center, "Unit");
+            Print(sc, "30 cm SCALE", Hex("7a5a33"), 26, new Vector3(250, 22f, -1.55f), TextAlignmentOptions.Center, "Print");
 
             // --- the rod lying along the scale; it can be dragged left or right ---
             _ruRod = Node("Rod", sc).transform;

@@ -81,7 +81,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             {
                 AddLight(_view, "Key Light", new Vector3(8f, 12f, -10f), Color.white, 1.1f);
                 AddLight(_view, "Rim Light", new Vector3(-10f, 6f, 8f), Hex("dce6ff"), 0.28f);
-                AddLight(_view, "Fill Light", new Vector3(-6f, 4f, -14f), Hex("fff4e6"), FkNeck);
+                AddLight(_view, "Fill Light", new Vector3(-6f, 4f, -14f), Hex("fff4e6"), 0.32f);
             }
             BuildConfetti();
             BuildSparks();
@@ -517,7 +517,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
             list = new List<TextMeshProUGUI>();
             for (int i = 0; i < cells.Length; i++)
             {
-                var cell = Txt(row, cells[i], header ? 13f : i == 0 ? 15f : ActionPad,
+                var cell = Txt(row, cells[i], header ? 13f : i == 0 ? 15f : 14f,
                                header ? CMuted : i == 0 ? Color.white : CStageInk,
                                header || i == 0 ? FontStyles.Bold : FontStyles.Normal,
                                TextAlignmentOptions.Midline, "Cell");
