@@ -474,7 +474,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 bool isP = Mathf.FloorToInt((i + 1f) * protons / count) > Mathf.FloorToInt((float)i * protons / count);
                 var mr = Ball(parent, (isP ? "Proton " : "Neutron ") + (i + 1).ToString("00"), r, () => isP ? _pMat : _nMat, true);
                 mr.transform.localPosition = slots[i];
-                list.Add(new Nucleon { r = mr, home = slots[i], p = isP, ph = i * FkCone });
+                list.Add(new Nucleon { r = mr, home = slots[i], p = isP, ph = i * 2.2f });
             }
             return list;
         }

@@ -81,7 +81,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         {
             "H" => 0.17f, "C" => 0.27f, "N" => 0.26f, "O" => 0.25f, "Cl" => 0.33f,
             "I" => 0.40f, "Na" => 0.36f, "Mg" => 0.33f, "Ca" or "Ba" => 0.38f, "Ag" => 0.34f,
-            _ => FkNeck,
+            _ => 0.35f,
         };
         /// <summary>Base slot directions: angle & lone-pair logic reshape the radial fan.</summary>
         static Vector3[] RootDirs(int n, Sp d) => n switch

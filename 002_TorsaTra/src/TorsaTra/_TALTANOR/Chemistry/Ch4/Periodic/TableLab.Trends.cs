@@ -151,7 +151,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                     Vector3 at = PpAt(i, p);
                     Box(R, "Pad", pad, at + new Vector3(0, 0.005f, 0), new Vector3(0.96f, 0.02f, 0.92f));
                     var c = new PpCell { z = z, at = at };
-                    var m = Lit("trend_cell", Color.white, FkNeck, 0.05f, Color.black);
+                    var m = Lit("trend_cell", Color.white, 0.35f, 0.05f, Color.black);
                     c.barR = Solid(R, "Bar " + TableContent.Sym[z - 1], BoxMesh, m, at, new Vector3(0.78f, 0.3f, 0.78f));
                     c.bar = c.barR.transform;
                     c.ballR = Ball(R, "Ball " + TableContent.Sym[z - 1], 0.5f, () => m, false);
@@ -172,9 +172,9 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             var yellow = Lit("arrow_yellow", Hex("ffd43b"), 0.3f, 0, Hex("ffd43b") * 0.25f);
             var orange = Lit("arrow_orange", Hex("ff922b"), 0.3f, 0, Hex("ff922b") * 0.25f);
             Cyl(_ppArrows, "Row Shaft", yellow, new Vector3(0, 0.06f, -4.75f), new Vector3(0.09f, 9f, 0.09f), Quaternion.Euler(0, 0, -90));
-            Solid(_ppArrows, "Row Head", ConeMesh, yellow, new Vector3(4.75f, 0.06f, -4.75f), new Vector3(FkNeck, 0.5f, FkNeck), Quaternion.Euler(0, 0, -90));
+            Solid(_ppArrows, "Row Head", ConeMesh, yellow, new Vector3(4.75f, 0.06f, -4.75f), new Vector3(0.35f, 0.5f, 0.35f), Quaternion.Euler(0, 0, -90));
             Cyl(_ppArrows, "Column Shaft", orange, new Vector3(5.6f, 0.06f, 0.2f), new Vector3(0.09f, 7.6f, 0.09f), Quaternion.Euler(-90, 0, 0));
-            Solid(_ppArrows, "Column Head", ConeMesh, orange, new Vector3(5.6f, 0.06f, -3.7f), new Vector3(FkNeck, 0.5f, FkNeck), Quaternion.Euler(-90, 0, 0));
+            Solid(_ppArrows, "Column Head", ConeMesh, orange, new Vector3(5.6f, 0.06f, -3.7f), new Vector3(0.35f, 0.5f, 0.35f), Quaternion.Euler(-90, 0, 0));
             _ppRowTag = Label(_ppArrows, "", Hex("ffe066"), 3.4f, "Row Tag", false);
             _ppRowTag.transform.localPosition = new Vector3(0, 0.7f, -5.2f);
             _ppColTag = Label(_ppArrows, "", Hex("ffc078"), 3.4f, "Column Tag", false);
@@ -321,7 +321,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 if (_ppProp != 0) { c.bar.localScale = new Vector3(0.78f, c.h, 0.78f); c.bar.localPosition = c.at + new Vector3(0, c.h * 0.5f, 0); }
                 else { c.ball.localScale = Vector3.one * (c.r * 2f); c.ball.localPosition = c.at + new Vector3(0, c.r, 0); }
                 float top = _ppProp == 0 ? c.r * 2f : c.h;
-                c.label.transform.localPosition = c.at + new Vector3(0, top + FkNeck, 0);
+                c.label.transform.localPosition = c.at + new Vector3(0, top + 0.35f, 0);
                 // The selected cell gets a new pulsing tint every frame, which overrides the
                 // colour that PpApply set.
                 if (c.z == _ppSel) TintColor(_ppProp == 0 ? c.ballR : c.barR, Color.Lerp(CatColor(c.z), Color.white, 0.25f + 0.25f * Mathf.Sin(_clock * 6f)));

@@ -152,8 +152,8 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             b.localPosition = at;
             Vector2[] prof = new[]
             {
-                new Vector2(0f, 0f), new Vector2(0.30f, 0f), new Vector2(FkNeck, 0.06f),
-                new Vector2(FkNeck, 0.8f),
+                new Vector2(0f, 0f), new Vector2(0.30f, 0f), new Vector2(0.35f, 0.06f),
+                new Vector2(0.35f, 0.8f),
                 new Vector2(0.14f, 1.02f), new Vector2(0.12f, 1.1f),
                 new Vector2(0.10f, 1.1f), new Vector2(0.10f, 1.02f),
                 new Vector2(0.28f, 0.8f), new Vector2(0.28f, 0.08f), new Vector2(0f, 0.08f),
@@ -258,7 +258,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                     Quaternion.FromToRotation(Vector3.up, t0 - b0);
             }
             // the ring is a torus
-            Torus(t, "Ring", 0.72f, FkWall, IronStand, new Vector3(0f, h, 0f), Quaternion.identity);
+            Torus(t, "Ring", 0.72f, 0.05f, IronStand, new Vector3(0f, h, 0f), Quaternion.identity);
             // two-tone gauze: a dark plane across the ring and a smaller pale centre on it
             Box(t, "Gauze", Lit("gauze", Hex("6c757d", 1f), 0.4f, 0.6f, Color.black),
                 new Vector3(0f, h + 0.04f, 0f), new Vector3(1.6f, 0.02f, 1.6f));
