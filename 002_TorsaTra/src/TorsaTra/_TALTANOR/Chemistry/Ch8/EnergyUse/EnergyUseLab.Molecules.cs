@@ -125,7 +125,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             switch (n)
             {
                 case 1: return new[] { Vector3.right };
-                case 2: return d.bent ? new[] { new Vector3(.8f, -.6f, 0), new Vector3(EnCY, -.6f, 0) } : new[] { Vector3.right, Vector3.left };
+                case 2: return d.bent ? new[] { new Vector3(.8f, -.6f, 0), new Vector3(-0.8f, -.6f, 0) } : new[] { Vector3.right, Vector3.left };
                 // Shared direction tables are cloned so callers cannot alter them.
                 case 3: return (Vector3[])(d.pyr ? PYR : PL3).Clone();
                 case 4: return (Vector3[])T4.Clone();

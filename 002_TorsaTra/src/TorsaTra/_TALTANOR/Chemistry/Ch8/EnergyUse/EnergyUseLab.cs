@@ -403,7 +403,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
                 float hot = Mathf.Clamp01((_fuAir - 25f) / 55f);
                 // The two sine products make an irregular flicker of up to fifteen percent around
                 // the base brightness.
-                return (GrER + 1.4f * hot) * (0.85f + 0.15f * Mathf.Sin(_clock * 21f)
+                return (1.6f + 1.4f * hot) * (0.85f + 0.15f * Mathf.Sin(_clock * 21f)
                         * Mathf.Sin(_clock * 7.7f));
             }, () => {
                 float hot = Mathf.Clamp01((_fuAir - 25f) / 55f);
@@ -462,15 +462,15 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
                     Quaternion.Euler(0f, 0f, 45f), false);
             }
 
-            // 远山：横向按 GrER 拉伸的岩体网格
+            // 远山：横向按 1.6 拉伸的岩体网格
             var mMBHill = Lit("hill", Hex("2f6b3a", 1f), 0.1f, 0f, Color.black);
             float[,] hills = { { -4.5f, 3.2f }, { 0.5f, 4.2f }, { 5f, 2.8f } };
             for (int k = 0; k < hills.GetLength(0); k++) {
                 var mk = Ball(g, "Hill", 0.5f, () => mMBHill, false);
                 SetMesh(mk, RockMesh(60 + k, 0.12f));
                 mk.transform.localPosition = new Vector3(hills[k, 0], -0.3f, -3.6f);
-                // Only the width follows GrER; height and depth stay fixed per hill.
-                mk.transform.localScale = new Vector3(hills[k, 1] * GrER, hills[k, 1] * 0.7f, 2.2f);
+                // Only the width is stretched by 1.6; height and depth stay fixed per hill.
+                mk.transform.localScale = new Vector3(hills[k, 1] * 1.6f, hills[k, 1] * 0.7f, 2.2f);
             }
 
             // 小车车轮
@@ -558,9 +558,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse {
                 // This is a per-frame probability, so large frame times above about 0.11 seconds
                 // for coal spawn at most one spark per frame.
                 if (Random.value < dt * rate)
-                    Spawn(FuOff + new Vector3(Random.Range(-0.4f, 0.4f) * (fu.k == "coal" ? GrER : 0.3f),
+                    Spawn(FuOff + new Vector3(Random.Range(-0.4f, 0.4f) * (fu.k == "coal" ? 1.6f : 0.3f),
                         fu.y + 0.5f, Random.Range(-0.3f, 0.3f)),
-                        new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(0.8f, GrER), 0f),
+                        new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(0.8f, 1.6f), 0f),
                         Hex("ffa94d", 1f), 0.07f, 1.1f, 0.985f);
             }
         }
