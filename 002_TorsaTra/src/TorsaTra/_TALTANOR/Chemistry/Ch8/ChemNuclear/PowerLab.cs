@@ -300,9 +300,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                     p.spin = UnityEngine.Random.Range(240f, 620f) * (UnityEngine.Random.value < 0.5f ? -1f : 1f);
                     p.phase = UnityEngine.Random.value * 6.283f;
                     p.sway = 0.5f + UnityEngine.Random.value;
-                    // Paper lifetime starts at ChW and adds up to 1.2 seconds, so pieces do not
+                    // Paper lifetime starts at 3.4 and adds up to 1.2 seconds, so pieces do not
                     // all vanish together.
-                    p.max = p.life = ChW + UnityEngine.Random.value * 1.2f;
+                    p.max = p.life = 3.4f + UnityEngine.Random.value * 1.2f;
                     float side = size * (0.024f + UnityEngine.Random.value * 0.012f);
                     p.size = new Vector3(side, side * (0.5f + UnityEngine.Random.value * 0.2f), 1f);
                     p.rot = UnityEngine.Random.rotation;
@@ -359,7 +359,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 
         void NucleonMats()
         {
-            _pMat = Lit("proton", CProton, FcCaX, 0.08f, Hex("5a0012") * 0.6f);
+            _pMat = Lit("proton", CProton, 0.62f, 0.08f, Hex("5a0012") * 0.6f);
             _nMat = Lit("neutron", CNeutron, 0.58f, 0.1f, Hex("101420") * 0.6f);
         }
 
