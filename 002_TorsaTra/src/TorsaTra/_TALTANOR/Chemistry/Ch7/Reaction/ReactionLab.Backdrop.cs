@@ -105,7 +105,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 tri[i * 6 + 0] = i * 4; tri[i * 6 + 1] = i * 4 + 1; tri[i * 6 + 2] = i * 4 + 2;
                 tri[i * 6 + 3] = i * 4; tri[i * 6 + 4] = i * 4 + 2; tri[i * 6 + 5] = i * 4 + 3;
                 _starPhase[i] = (float)rnd.NextDouble() * Mathf.PI * 2f;
-                _starSpeed[i] = 0.6f + (float)rnd.NextDouble() * BD;
+                _starSpeed[i] = 0.6f + (float)rnd.NextDouble() * 2.6f;
                 _starBase[i] = 0.35f + (float)rnd.NextDouble() * 0.65f;
             }
             _starMesh = Own(new Mesh { name = "IsoStars" });
@@ -516,7 +516,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 
             // Each mode sets its own view extents and restores its own timeline before prompting.
             if (m == 0) { SetExtents(5f, 2.3f); SetDay(_lfDay, false); Note(_lfMsg, "আগে অনুমান করুন, তারপর দিন বাড়ান।"); }
-            else { SetExtents(2.7f, BD); AReset(); Note(_lfMsg, "আগে অনুমান করুন, তারপর একটু একটু করে দিন।"); }
+            else { SetExtents(2.7f, 2.6f); AReset(); Note(_lfMsg, "আগে অনুমান করুন, তারপর একটু একটু করে দিন।"); }
 
             LfAsk();
             LifeUI();

@@ -117,7 +117,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             _rdO = Node("Balance", _rdRoot, false).transform;
 
             var dark = Lit("balance_dark", Hex("495057"), 0.65f, 0.7f);
-            Solid(_rdO, "Stand", CylMesh, Steel, new Vector3(0, -1.1f, 0), new Vector3(0.18f, BD, 0.18f), Quaternion.identity);
+            Solid(_rdO, "Stand", CylMesh, Steel, new Vector3(0, -1.1f, 0), new Vector3(0.18f, 2.6f, 0.18f), Quaternion.identity);
             Solid(_rdO, "Foot", CylMesh, dark, new Vector3(0, -2.42f, 0), new Vector3(1.8f, 0.15f, 1.8f), Quaternion.identity);
             Ball(_rdO, "Pivot", 0.16f, () => Lit("brass", Hex("d9a441"), 0.8f, 0.85f)).transform.localPosition = new Vector3(0, 0.2f, 0);
             _rdBeam = Node("Beam", _rdO, false).transform;

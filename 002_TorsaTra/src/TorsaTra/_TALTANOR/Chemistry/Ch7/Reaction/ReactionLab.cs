@@ -363,7 +363,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                     var barImg = Get<Image>(bar.gameObject);
                     bar.anchorMin = bar.anchorMax = new Vector2(0.5f, 0.5f);
                     bar.pivot = new Vector2(0.5f, 0.5f);
-                    bar.sizeDelta = new Vector2(16f, BD);
+                    bar.sizeDelta = new Vector2(16f, 2.6f);
                     bar.anchoredPosition = Vector2.zero;
                     bar.localRotation = Quaternion.Euler(0f, 0f, k == 0 ? 45f : -45f);
                     barImg.color = CInk; barImg.raycastTarget = false;
