@@ -64,7 +64,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 }
 
                 Box(_rug, L(-0.4f, 0.006f, 0.6f), new Vector3(3.8f, 0.012f, 2.4f), Quaternion.identity);
-                Box(_rugInner, L(-0.4f, 0.013f, 0.6f), new Vector3(RY, 0.004f, 1.9f), Quaternion.identity);
+                Box(_rugInner, L(-0.4f, 0.013f, 0.6f), new Vector3(3.3f, 0.004f, 1.9f), Quaternion.identity);
 
                 if (mode != "cur")
                 {
@@ -410,7 +410,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             String hud = HudText();
             if (hud != null)
             {
-                ShowLabel("hud", hud, L(0f, RailX, -2.6f), Ink, 0.9f, true);
+                ShowLabel("hud", hud, L(0f, 4.6f, -2.6f), Ink, 0.9f, true);
             }
 
             if (_playing)
