@@ -209,9 +209,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             _graph.xAxisTitle = src.xAxisTitle;
             _graph.yAxisTitle = src.yAxisTitle;
             _graph.labelPrefab = src.xAxisTitle;
-            // Font size follows the source axis title scaled by BatR, with a floor of 12 px so
+            // Font size follows the source axis title scaled by 0.8, with a floor of 12 px so
             // labels stay readable.
-            if (src.xAxisTitle) _graph.labelFontSize = Mathf.Max(12f, src.xAxisTitle.fontSize * BatR);
+            if (src.xAxisTitle) _graph.labelFontSize = Mathf.Max(12f, src.xAxisTitle.fontSize * 0.8f);
             // The title is cloned from the x-axis title, so without one the graph is left
             // untitled.
             if (!src.xAxisTitle) return;

@@ -53,7 +53,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         }
         void PlaceNode(string id, float x, float z, bool probe, bool pick) {
             var Nd = GetNode(id);
-            bool lit = probe || pick; var c = lit ? Purple * BatR : Color.black;
+            bool lit = probe || pick; var c = lit ? Purple * 0.8f : Color.black;
             SetEmission(Nd.mat, c);
             Seg(Nd.post, L(x, 0, z), L(x, 0.32f, z), 0.09f);
             float pulse = pick ? 1.5f + 0.2f * Mathf.Sin(Time.time * 8f) : (lit ? 1.25f : 1f);
@@ -254,7 +254,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                     for (int k = 0; k < _sparks.count; k++) {
                         // Spark positions orbit the fuse centre with per-spark phase offsets;
                         // sparks in the off part of the blink get size 0.
-                        float ph = k * BatR + ts;
+                        float ph = k * 0.8f + ts;
                         bool on = Mathf.Sin(Time.time * 20f + k * 2.3f) > -0.2f;
                         SetDot(_sparks, k, L(FuseX + Mathf.Cos(ph) * 0.18f, 0.2f + Mathf.Sin(ph * 1.3f) * 0.12f, _zb + Mathf.Sin(ph) * 0.12f), on ? 0.03f : 0f);
                     }

@@ -150,7 +150,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11{
 
 	        // The note's position and height are set per open from its wrapped text, so the values
 	        // here are placeholders for layout only.
-	        _popNote = UIText(UIBox("Note", _popRt, pad, 0f, popW - pad * 2, popH, null), font, popFont * BatR, TextAlignmentOptions.TopLeft);
+	        _popNote = UIText(UIBox("Note", _popRt, pad, 0f, popW - pad * 2, popH, null), font, popFont * 0.8f, TextAlignmentOptions.TopLeft);
 	        _popNote.textWrappingMode = TextWrappingModes.Normal;
 	        _popNote.overflowMode = TextOverflowModes.Overflow;
 	        _popNote.color = Muted;
@@ -360,7 +360,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11{
 	        _ohmScreen = Prim(PrimitiveType.Cube, "OhmmeterScreen", Glow(new Color32(13, 59, 54, 255), 1f));
 
 	        // switch
-	        var metalMat = Shiny(new Color32(201, 212, 227, 255), 1f, BatR);
+	        var metalMat = Shiny(new Color32(201, 212, 227, 255), 1f, 0.8f);
 	        _swBase = Prim(PrimitiveType.Cube, "SwitchBase", Solid(new Color32(29, 44, 69, 255)));
 	        _swPostA = Prim(PrimitiveType.Cylinder, "SwitchPostA", metalMat);
 	        _swPostB = Prim(PrimitiveType.Cylinder, "SwitchPostB", metalMat);
@@ -372,7 +372,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11{
 	        _fuseGlass = Prim(PrimitiveType.Cylinder, "FuseGlass", Glass(new Color(0.81f, 0.91f, 1f, 0.3f), 0.95f));
 	        _fuseCapA = Prim(PrimitiveType.Cylinder, "FuseCapA", metalMat);
 	        _fuseCapB = Prim(PrimitiveType.Cylinder, "FuseCapB", metalMat);
-	        _fuseWireMat = Glow(Force, BatR);
+	        _fuseWireMat = Glow(Force, 0.8f);
 	        _fuseWire = Prim(PrimitiveType.Cylinder, "FuseWire", _fuseWireMat);
 	        var scorched = Solid(new Color32(51, 51, 51, 255));
 	        _fuseBrokenA = Prim(PrimitiveType.Cylinder, "FuseBrokenA", scorched);
@@ -391,7 +391,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11{
 	        _gnd[3] = Prim(PrimitiveType.Cylinder, "GroundWire", wireMat);
 
 	        // open-circuit terminal ring
-	        _openRing = MeshPartOf("OpenEnd", _thinTorus, Shiny(Ink, 0.6f, BatR));
+	        _openRing = MeshPartOf("OpenEnd", _thinTorus, Shiny(Ink, 0.6f, 0.8f));
 
 	        // flow
 	        _electrons = MakeDots(180, Glow(ElectronGlow, glowStrength), Halo(new Color(0.18f, 0.7f, 1f, 0.25f)), 1.8f);
@@ -477,8 +477,8 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11{
 	        var elW = _net.Select(e => e.r != null ? 1.0f : e.p.Max(b => b.Count) + 0.7f).ToList();
 	        // Gaps of 0.55 sit before, between and after the elements, hence count plus one.
 	        float total = elW.Sum() + 0.55f * (_net.Count + 1);
-	        // Scale fits the total width to the span but never exceeds FuseX.
-	        _sc = Mathf.Min(FuseX, (_xr - _xl) / total);
+	        // Scale fits the total width to the span but never exceeds 1.7.
+	        _sc = Mathf.Min(1.7f, (_xr - _xl) / total);
 	        // Leftover span is split evenly so the row is centred.
 	        float used = total * _sc, pad = (_xr - _xl - used) / 2f;
 	        float x = _xl + pad + 0.55f * _sc;
