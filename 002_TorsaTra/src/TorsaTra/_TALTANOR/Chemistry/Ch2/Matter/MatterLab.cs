@@ -221,7 +221,7 @@ namespace TorsaTra._SSC.Chemistry.Ch2.Matter
                 // it never reaches zero. With height 2 and f = .5, l = .92 and the centre sits at
                 // y = .48.
                 float l = Mathf.Max(.001f, height * .92f * f);
-                liquid.transform.localScale = new Vector3(radius * GraphY1, l, radius * GraphY1);
+                liquid.transform.localScale = new Vector3(radius * 1.9f, l, radius * 1.9f);
                 // The liquid is offset by half its height so it rises from the base, plus .02 so
                 // it sits just above the glass bottom.
                 liquid.transform.localPosition = new Vector3(0, l * .5f + .02f, 0);

@@ -466,8 +466,8 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope {
             }
             // The body never goes fully black: bright 0 still gives 25% of c, and bright 1 gives c
             // itself.
-            Tint(b.body, Color.Lerp(Color.black, c, Mathf.Clamp01(0.25f + 0.75f * bright)), c * (DotGap * bright * glowStrength));
-            TintColor(b.glowR, new Color(c.r, c.g, c.b, Mathf.Clamp01(DotGap * bright * glowStrength)));
+            Tint(b.body, Color.Lerp(Color.black, c, Mathf.Clamp01(0.25f + 0.75f * bright)), c * (0.55f * bright * glowStrength));
+            TintColor(b.glowR, new Color(c.r, c.g, c.b, Mathf.Clamp01(0.55f * bright * glowStrength)));
         }
 
         // A billboarded Bangla label, set up once. Only the text and colour change after that.

@@ -96,8 +96,8 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         // One shared material per kind.
         Material SolidMat => Lit("bench_solid", Color.white, 0.55f, 0.05f);
         Material MetalMat => Lit("bench_metal", Color.white, 0.8f, 0.85f);
-        Material GlassMat => Glass("bench_glass", CGlassTint, FlaskR, Color.black);
-        Material LiquidMat => Glass("bench_liquid", CWater, LrBatch, Color.black);
+        Material GlassMat => Glass("bench_glass", CGlassTint, 0.95f, Color.black);
+        Material LiquidMat => Glass("bench_liquid", CWater, 0.9f, Color.black);
         Material GlowMat => Unlit("bench_glow", Color.white, true, GlowTex, true);
 
         MeshRenderer Part3D(Transform parent, string objName, Mesh mesh, Material mat, Vector3 pos, Vector3 scale, Color c, Color emission = default)

@@ -190,9 +190,9 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 // or highest point. When min equals max it returns 0.
                 float t = Mathf.InverseLerp(min, max, celsius);
                 // At the bottom of the range the column keeps 8% of the length showing, and
-                // LrBatch sets how much more it grows across the range. The 0.01 floor keeps the
+                // 0.9 sets how much more it grows across the range. The 0.01 floor keeps the
                 // scale non-zero.
-                float h = Mathf.Max(0.01f, length * (0.08f + LrBatch * t));
+                float h = Mathf.Max(0.01f, length * (0.08f + 0.9f * t));
                 column.localScale = new Vector3(0.05f, h, 0.05f);
                 // The column grows upward from its base because it is shifted up by half its
                 // height.
