@@ -234,7 +234,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                     f.acc -= 1f;
                     f.on[i] = true;
                     // Start spread across the surface, not stacked at the middle.
-                    float ang = Rnd(0f, 6.2831855f);
+                    float ang = Rnd(0f, Mathf.PI * 2f);
                     // Taking the square root of a uniform value makes the start points uniform
                     // over the disc's area. A plain uniform radius would crowd them toward the
                     // centre.

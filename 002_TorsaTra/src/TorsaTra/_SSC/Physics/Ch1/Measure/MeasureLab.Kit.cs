@@ -153,9 +153,9 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 m.g.localPosition = lp;
                 return;
             }
-            // 57.29578 converts radians to degrees, so spinSpeed is read as radians per second
+            // Rad2Deg converts radians to degrees, so spinSpeed is read as radians per second
             // because Rotate takes degrees.
-            m.g.Rotate(0f, dt * spinSpeed * 57.29578f, 0f, Space.Self);
+            m.g.Rotate(0f, dt * spinSpeed * Mathf.Rad2Deg, 0f, Space.Self);
         }
 
         Ask MakeAsk(Transform parent, string objName, int count, Action<int> pick)

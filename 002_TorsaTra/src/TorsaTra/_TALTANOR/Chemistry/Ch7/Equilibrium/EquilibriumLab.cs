@@ -98,7 +98,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Equilibrium
                 // the whole gap so a long frame never overshoots.
                 Vector3 p = m.g.localPosition; p.y += (m.fy - p.y) * Mathf.Min(1f, dt * 1.5f); m.g.localPosition = p;
             }
-            else m.g.Rotate(0f, dt * spinSpeed * 57.29578f, 0f, Space.Self);
+            else m.g.Rotate(0f, dt * spinSpeed * Mathf.Rad2Deg, 0f, Space.Self);
         }
         Ask MakeAsk(Transform parent, string objName, int count, Action<int> pick)
         {
