@@ -158,10 +158,6 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         /// texts. Change all three together.
         /// </summary>
         private const double E = 1.6e-19;   // ইলেকট্রনের চার্জ
-        /// <summary>
-        /// YW is also the fraction of the run given to the series switch (SeriesSwitch), so
-        /// changing the wire height also changes that timing.
-        /// </summary>
         private const float YW = 0.15f;      // wire height. Every conducting part uses it so they meet.
 
         /// <summary>
@@ -1047,7 +1043,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         private float TimeK() => !_playing ? 1f : Mathf.Clamp01((_p - 0.1f) / 0.82f);
 
         // series timing: the switch first, then one voltage drop per resistor
-        private float SeriesSwitch() => !_switchOn ? 0f : !_playing ? 1f : Smooth(_p / YW);
+        private float SeriesSwitch() => !_switchOn ? 0f : !_playing ? 1f : Smooth(_p / 0.15f);
         /// <summary>
         /// Resistor i drops its voltage in its own slice of fractions 0.20 to 0.92. For example,
         /// with n = 2 the first slice is 0.20–0.56 and the second 0.56–0.92.

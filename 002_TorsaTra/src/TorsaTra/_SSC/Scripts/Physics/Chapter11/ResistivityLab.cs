@@ -28,7 +28,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             _meterBody = Prim(PrimitiveType.Cube, "Ohmmeter", Shiny(new Color32(245, 179, 1, 255), 0f, 0.4f));
             _meterScreen = Prim(PrimitiveType.Cube, "OhmmeterScreen", Glow(new Color32(11, 74, 64, 255), 1.2f));
             _meterKnob = Prim(PrimitiveType.Cylinder, "OhmmeterKnob", Shiny(new Color32(34, 34, 34, 255), .3f, .5f));
-            _leads[0] = Prim(PrimitiveType.Cylinder, "LeadRed", Shiny(new Color32(200, 30, 30, 255), 0f, WY));
+            _leads[0] = Prim(PrimitiveType.Cylinder, "LeadRed", Shiny(new Color32(200, 30, 30, 255), 0f, 0.55f));
             _leads[1] = Prim(PrimitiveType.Cylinder, "LeadBlack", Shiny(new Color32(22, 22, 24, 255), 0f, .5f));
 
             // ---- অণুবীক্ষণ দৃশ্য ----

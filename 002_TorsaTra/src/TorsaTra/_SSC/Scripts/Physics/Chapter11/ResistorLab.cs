@@ -65,7 +65,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             // The depth is z0 − z1 because the callers pass z0 above z1 (top rail plus margin,
             // lowest branch minus margin), which keeps the size positive.
             Box(b.fill, L(cx, 0.48f, cz), new Vector3(x1 - x0, 0.96f, z0 - z1), Quaternion.identity);
-            SetColor(b.fillMat, new Color(0.043f, 0.086f, YW, 0.55f * alpha));
+            SetColor(b.fillMat, new Color(0.043f, 0.086f, 0.15f, 0.55f * alpha));
             SetColor(b.edgeMat, new Color(1f, 0.78f, 0.34f, alpha));
             // Edge slots are filled in this order: 8 horizontal edges for the bottom and top
             // faces, then 4 vertical posts, so b.edges needs at least 12 entries.

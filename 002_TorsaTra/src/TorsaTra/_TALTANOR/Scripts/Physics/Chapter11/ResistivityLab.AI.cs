@@ -433,9 +433,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
                 // 240/300 = 19.2; the narrowest ratio over all rows wins.
                 if (need > width && need > 0f) fontMin = Mathf.Min(fontMin, _labelBase * width / need);  //最寬的一行決定統一字號
             }
-            // 2% more is taken off for rounding slack, then the size is floored at _labelBase × WY
+            // 2% more is taken off for rounding slack, then the size is floored at _labelBase × 0.55
             // so narrow panels keep labels readable; text still too wide ends in an ellipsis.
-            fontMin = Mathf.Max(fontMin * 0.98f, _labelBase * WY);  //統一字號，再保一條下界：太窄的欄不把標籤壓得過小
+            fontMin = Mathf.Max(fontMin * 0.98f, _labelBase * 0.55f);  //統一字號，再保一條下界：太窄的欄不把標籤壓得過小
             for (int i = 0; i < _rows.Count && i < _ctrls.Count; i++)   //套用統一字號
                 if (_rows[i].label) _rows[i].label.fontSize = fontMin;
         }

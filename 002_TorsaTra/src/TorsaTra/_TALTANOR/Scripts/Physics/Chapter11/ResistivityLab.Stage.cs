@@ -97,7 +97,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
             PrLive(out _, out var reading, out var over3);
             // The 100 cm of wire maps onto stage x from −3 to 3, so L = 50 gives x = 0.
             var rodX = -3f + 6f * (float)Val("L") / 100f;
-            Box(_rule, L(0, 0.33f, 0.1f), new Vector3(6.3f, 0.06f, WY), Quaternion.identity);
+            Box(_rule, L(0, 0.33f, 0.1f), new Vector3(6.3f, 0.06f, 0.55f), Quaternion.identity);
             for (var i = 0; i < _ticks.Length; i++) Box(_ticks[i], L(-3f + 0.6f * i, 0.365f, -0.08f), new Vector3(0.015f, 0.005f, i % 5 == 0 ? 0.22f : 0.12f), Quaternion.identity);
             var t = Use(_jockeyTip);
             t.localPosition = L(rodX, 0.67f, 0.1f);

@@ -402,7 +402,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11{
 	        for (int b = 0; b < _boxes.Length; b++)
 	        {
 	            var g = new Box3();
-	            g.fillMat = Glass(new Color(0.043f, 0.086f, YW, 0.5f), 0.6f);
+	            g.fillMat = Glass(new Color(0.043f, 0.086f, 0.15f, 0.5f), 0.6f);
 	            // Each box gets its own materials so boxes can be tinted or faded independently.
 	            g.edgeMat = Halo(new Color(1f, 0.78f, 0.34f, 1f)); // amber edges — the standard box colour
 	            g.fill = Prim(PrimitiveType.Cube, "SimplifyBox" + b, g.fillMat);
