@@ -1457,13 +1457,13 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             var plate = SolidMaterial(Color.white);
             var wire = SolidMaterial(new Color32(200, 30, 30, 255), 0, 0.55f);  // web Pt: #C81E1E
             var wireBack = SolidMaterial(new Color32(24, 24, 27, 255), 0, 0.5f); // web Cu: #18181B
-            var stand = SolidMaterial(standColor, BW, 0.7f);
+            var stand = SolidMaterial(standColor, 0.75f, 0.7f);
             var chrome = SolidMaterial(Color.white, 0.9f, 0.78f);
             for (int i = 0; i < 7; i++)
                 _wires[i] = Primitive(PrimitiveType.Cylinder, "Wire" + i, i == 1 || i == 5 || i == 6 ? wireBack : wire);
             for (int i = 0; i < 6; i++)
                 _joints[i] = Primitive(PrimitiveType.Sphere, "Joint" + i,
-                    SolidMaterial(new Color32(201, 212, 227, 255), 0.9f, BW));
+                    SolidMaterial(new Color32(201, 212, 227, 255), 0.9f, 0.75f));
             _lever = Primitive(PrimitiveType.Cylinder, "Switch", SolidMaterial(Ink, 0.9f, 0.8f));
             _plateL = Primitive(PrimitiveType.Cube, "PlatePlus", chrome);
             _plateR = Primitive(PrimitiveType.Cube, "PlateMinus", chrome);
@@ -2076,12 +2076,12 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 
             // Static charges follow the fill.
             int n = Mathf.RoundToInt(fill * 20);
-            float colOff = .065f * Mathf.Min(1f, YB + .3f * pan) * stageScale; // world radius
+            float colOff = .065f * Mathf.Min(1f, 0.45f + .3f * pan) * stageScale; // world radius
             for (int i = 0; i < 20; i++)
             {
                 int row = i / 4, col = i % 4;
                 float y = YC + (row / 4f - .5f) * pan * .8f;
-                float at = (col / 3f - .5f) * len * BW;
+                float at = (col / 3f - .5f) * len * 0.75f;
                 // 7 shares no factor with 20, so (i·7)%20 visits every value from 0 to 19 once.
                 // Exactly n dots are lit, and they are scattered over the plate.
                 bool on = (i * 7) % 20 < n;
@@ -2151,7 +2151,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
 
             ShowValue(Tag.PlusQ, "+Q = ", q, " C", W(-pu - .85f, cy + .3f), positiveColor, 0);
             ShowLabel(Tag.MinusQ, "−Q", W(pu + .3f, cy + .3f), negativeColor, 0);
-            ShowValue(Tag.Volt, "V = ", v, " V", W(0f, cy + BW), Ink, 0);
+            ShowValue(Tag.Volt, "V = ", v, " V", W(0f, cy + 0.75f), Ink, 0);
             float side = Mathf.Max(1.95f, pu + 1.25f);
             ShowValue(Tag.Cap, Current.emphC && fill > .02f ? "C = Q/V = " : "C = ", _c, " F", W(side, 2.7f), Ink, 0);
             ShowValue(Tag.Energy, discharge ? "জমা শক্তি W = " : "সঞ্চিত শক্তি W = ", w, " J",
@@ -2252,7 +2252,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             // Lit charges follow bk. 37 shares no factor with 72, so (i·37)%72 is a permutation
             // and exactly n dots light, scattered over the sphere.
             int n = Mathf.RoundToInt(bk * _sphereDirs.Length);
-            float dotRadius = .065f * (YB + .4f * unit) * stageScale;
+            float dotRadius = .065f * (0.45f + .4f * unit) * stageScale;
             for (int i = 0; i < _sphereDirs.Length; i++)
             {
                 bool on = (i * 37 % _sphereDirs.Length) < n;
@@ -2279,14 +2279,14 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             double cc = K * _q / Math.Min(_r, _rc);
             float level = Mathf.Clamp01((float)(v / cc));
             Cylinder(_tube, W(3.4f, 1f), W(3.4f, 3.4f), .22f * stageScale);
-            Cylinder(_fill, W(3.4f, 1f), W(3.4f, 1f + Mathf.Max(.02f, YC * level)), .17f * stageScale);
+            Cylinder(_fill, W(3.4f, 1f), W(3.4f, 1f + Mathf.Max(.02f, 2.4f * level)), .17f * stageScale);
 
             float rowTop = 2f - unit - .28f;
             Segment(_dim, 0.6f, rowTop, 0.6f + unit, rowTop, .02f);
             Segment(_tick1, 0.6f, rowTop - .11f, 0.6f, rowTop + .11f, .02f);
             Segment(_tick2, 0.6f + unit, rowTop - .11f, 0.6f + unit, rowTop + .11f, .02f);
             ShowLabel(Tag.Source, "চার্জ উৎস", W(-3.6f, 2.7f), Muted, 0);
-            ShowValue(Tag.SphereQ, "Q = ", q * 1e9, " nC", W(0.6f, 2f + unit + YB), positiveColor, 0);
+            ShowValue(Tag.SphereQ, "Q = ", q * 1e9, " nC", W(0.6f, 2f + unit + 0.45f), positiveColor, 0);
             ShowValue(Tag.Radius, "r = ", _v[0], " cm", W(0.6f + unit / 2, rowTop - .3f), Muted, 0);
             ShowValue(Tag.GaugeV, "V = ", v, " V", W(3.4f, 3.75f), Ink, 0);
             ShowLabel(Tag.GaugeName, "বিভব", W(3.4f, .65f), Muted, 0);
