@@ -300,7 +300,7 @@ public partial class ElementsLab : MonoBehaviour {
 
     RectTransform NoteCard(Transform parent, out TextMeshProUGUI text) {
         RectTransform card = Card(parent, "Note Card", CAccentSoft, 12f,
-            new RectOffset(MaxN, MaxN, LetterPool, MaxN), 6f);
+            new RectOffset(14, 14, 12, 14), 6f);
         text = InfoText(card, "", 18f, CInk, "Note");
         return card;
     }

@@ -120,11 +120,11 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope {
         // ---- meshes and materials ---- //
 
         private Mesh SphereMesh => Persist("mesh_sphere", () => BuildSphere(64, 40, false));
-        private Mesh DomeMesh => Persist("mesh_dome", () => BuildSphere(AtomPool, NeutronPool, true));
+        private Mesh DomeMesh => Persist("mesh_dome", () => BuildSphere(48, 24, true));
         private Mesh QuadMesh => Persist("mesh_quad", BuildQuad);
         private Mesh ConeMesh => Persist("mesh_cone", BuildCone);
         private Mesh BoxMesh => Persist("mesh_glassbox", () => RoundBox(1f, 1f, 1f, 0.12f));
-        private Mesh CylMesh => Persist("mesh_cyl", () => Lathe("IsoCylinder", new Vector2[] { new Vector2(0f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(0f, 0.5f) }, AtomPool));
+        private Mesh CylMesh => Persist("mesh_cyl", () => Lathe("IsoCylinder", new Vector2[] { new Vector2(0f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(0f, 0.5f) }, 48));
         private Mesh PanMesh => Persist("mesh_pan", () => Lathe("IsoPan", new Vector2[] { new Vector2(0f, 0f), new Vector2(0.3f, 0.015f), new Vector2(0.44f, 0.09f), new Vector2(0.5f, 0.2f), new Vector2(0.47f, 0.205f), new Vector2(0.41f, 0.11f), new Vector2(0.28f, 0.05f), new Vector2(0f, 0.035f) }, 64));
         /// <summary>
         /// Sweeps a 2D profile (x = radius, y = height) around the Y axis. Each profile segment
@@ -172,7 +172,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Isotope {
             return m;
         }
 
-        private Texture2D GlowTex => Persist("tex_glow", () => BuildGlowTexture(BondPool));
+        private Texture2D GlowTex => Persist("tex_glow", () => BuildGlowTexture(96));
         private Material LineMat => Persist("mat_line", () => new Material(LabShaders.Find("Sprites/Default")) { name = "IsoLine" });
 
         private static Material LitBase() {

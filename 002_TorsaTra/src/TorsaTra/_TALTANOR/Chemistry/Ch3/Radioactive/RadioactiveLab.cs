@@ -32,7 +32,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
 
             // The glow tube is 4.5 times thicker than the core tube, with its own cache key prefix
             // so the two never collide.
-            glowFilter.sharedMesh = Persist("mesh_tubeglow_" + key, () => TubeMesh(r, r, thick * 4.5f, 360, RootCount));
+            glowFilter.sharedMesh = Persist("mesh_tubeglow_" + key, () => TubeMesh(r, r, thick * 4.5f, 360, 10));
             // Base glow alpha is 0.16 times glowStrength, clamped so strengths above 6.25 stay at
             // full alpha.
             glowRenderer.sharedMaterial = RingGlowMat(new Color(c.r, c.g, c.b, Mathf.Clamp01(0.16f * glowStrength)));
