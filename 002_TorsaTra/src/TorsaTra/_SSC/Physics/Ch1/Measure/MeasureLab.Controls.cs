@@ -464,7 +464,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 flashImg.sprite = Round; flashImg.type = Image.Type.Sliced; flashImg.pixelsPerUnitMultiplier = 32f / 14f;
                 flashImg.color = Hex("0a1120", 0.9f); flashImg.raycastTarget = false;
                 var fv = Get<VerticalLayoutGroup>(flash.gameObject);
-                fv.padding = new RectOffset(BuildVersion, BuildVersion, 12, 14); fv.childAlignment = TextAnchor.MiddleCenter;
+                fv.padding = new RectOffset(22, 22, 12, 14); fv.childAlignment = TextAnchor.MiddleCenter;
                 fv.childControlWidth = fv.childControlHeight = true; fv.childForceExpandWidth = fv.childForceExpandHeight = false;
                 var ff = Get<ContentSizeFitter>(flash.gameObject); ff.horizontalFit = ff.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             }
@@ -490,7 +490,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                 // through it to the model and a drag can start under it.
                 _resultGroup.blocksRaycasts = false; _resultGroup.interactable = false;
                 var rvl = Get<VerticalLayoutGroup>(_resultBox.gameObject);
-                rvl.padding = new RectOffset(BuildVersion, BuildVersion, 14, 16);
+                rvl.padding = new RectOffset(22, 22, 14, 16);
                 rvl.childControlWidth = rvl.childControlHeight = true; rvl.childForceExpandWidth = true; rvl.childForceExpandHeight = false;
                 Get<ContentSizeFitter>(_resultBox.gameObject).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             }

@@ -158,7 +158,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 new Vector2(0.10f, 1.1f), new Vector2(0.10f, 1.02f),
                 new Vector2(0.28f, 0.8f), new Vector2(0.28f, 0.08f), new Vector2(0f, 0.08f),
             };
-            Solid(b, "Glass", Persist("mesh_dropper_bottle", () => Lathe("DropperBottle", prof, CfPool)),
+            Solid(b, "Glass", Persist("mesh_dropper_bottle", () => Lathe("DropperBottle", prof, 36)),
                 Glass("brown_glass", Hex("8a5a2b", 0.55f), LbBulb, Color.black), Vector3.zero, Vector3.one, Quaternion.identity, false);
             MeshRenderer liqR = Solid(b, "Liquid", CylMesh, RealWater, new Vector3(0f, 0.38f, 0f), new Vector3(0.54f, 0.6f, 0.54f), Quaternion.identity, false);
             TintColor(liqR, liq);
@@ -235,7 +235,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             {
                 new Vector2(0f, 0f), new Vector2(0.42f, 0f), new Vector2(0.42f, 0.06f),
                 new Vector2(0.18f, 0.16f), new Vector2(0f, 0.16f),
-            }, CfPool)), IronStand, Vector3.zero, Vector3.one, Quaternion.identity, false);
+            }, 36)), IronStand, Vector3.zero, Vector3.one, Quaternion.identity, false);
             Cyl(b, "Burner Tube", Chrome, new Vector3(0f, 0.6f, 0f), new Vector3(0.14f, 0.9f, 0.14f), Quaternion.identity);
             Cyl(b, "Air Collar", IronStand, new Vector3(0f, 0.30f, 0f), new Vector3(0.18f, 0.12f, 0.18f), Quaternion.identity);
             return MakeFlame(b, "Flame", new Vector3(0f, 1.08f, 0f), 0.75f);

@@ -169,7 +169,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             k.root = Node(objName, parent).transform;
             k.root.localPosition = pos;
             Cyl(k.root, "Base", new Vector3(0f, 0.06f, 0f), 0.42f, 0.12f, Hex("343A40"));
-            Cyl(k.root, "Stem", new Vector3(0f, 0.42f, 0f), McPerBall, 0.62f, Hex("868E96"));
+            Cyl(k.root, "Stem", new Vector3(0f, 0.42f, 0f), 0.1f, 0.62f, Hex("868E96"));
             k.flameR = Part3D(k.root, "Flame", ConeMesh, Unlit("bench_flame", Color.white, true, null, true), new Vector3(0f, 0.95f, 0f),
                 new Vector3(0.22f, 0.50f, 0.22f), Hex("4DABF7", 0.8f));
             k.flame = k.flameR.transform;

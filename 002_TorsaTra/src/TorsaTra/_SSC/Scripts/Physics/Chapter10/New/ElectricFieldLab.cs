@@ -594,9 +594,9 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter10.New
             float halfH = _cam.orthographic
                 ? _cam.orthographicSize
                 : depth * Mathf.Tan(_cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
-            // LineStart is 0.1 and serves here as the font factor. Example: halfH 5, labelSize
+            // The font factor is 0.1. Example: halfH 5, labelSize
             // 0.016 and font 22 give 10 × 0.016 / 2.2 ≈ 0.073.
-            return halfH * 2f * labelSize / Mathf.Max(fontSize * LineStart, 0.0001f);
+            return halfH * 2f * labelSize / Mathf.Max(fontSize * 0.1f, 0.0001f);
         }
 
         private void ShowLabel(Tag tag, string text, Vector3 pos, Color color, int anchor = 0)
