@@ -59,7 +59,7 @@ public class WorkLabController : MonoBehaviour
         public void Init(float startValue, Action<float> onChanged)
         {
             _onChanged = onChanged;
-            if ((bool)slider)
+            if (slider)
             {
                 slider.wholeNumbers = false;
                 slider.minValue = min;
@@ -68,7 +68,7 @@ public class WorkLabController : MonoBehaviour
                 slider.onValueChanged.AddListener(OnSlider);
             }
 
-            if ((bool)input)
+            if (input)
             {
                 input.contentType = TMP_InputField.ContentType.DecimalNumber;
                 input.onValueChanged.RemoveListener(OnTyping);
@@ -111,7 +111,7 @@ public class WorkLabController : MonoBehaviour
 
             value = Mathf.Clamp(num, min, max);
             _guard = true;
-            if ((bool)slider)
+            if (slider)
             {
                 slider.SetValueWithoutNotify(value);
             }
@@ -168,12 +168,12 @@ public class WorkLabController : MonoBehaviour
             }
 
             this._guard = true;
-            if ((bool)slider && !float.IsNaN(v) && !float.IsInfinity(v))
+            if (slider && !float.IsNaN(v) && !float.IsInfinity(v))
             {
                 slider.SetValueWithoutNotify(Mathf.Clamp(v, slider.minValue, slider.maxValue));
             }
 
-            if ((bool)input && !input.isFocused && !textUpToDate)
+            if (input && !input.isFocused && !textUpToDate)
             {
                 input.SetTextWithoutNotify(Fmt(v, decimals));
             }
@@ -185,7 +185,7 @@ public class WorkLabController : MonoBehaviour
         {
             min = newMin;
             max = newMax;
-            if ((bool)slider)
+            if (slider)
             {
                 _guard = true;
                 slider.minValue = newMin;
@@ -200,7 +200,7 @@ public class WorkLabController : MonoBehaviour
         /// </summary>
         public void SetAsAnswer(bool isAnswer, string mark)
         {
-            if ((bool)input && isAnswer && input.isFocused)
+            if (input && isAnswer && input.isFocused)
             {
                 input.DeactivateInputField();
             }
@@ -275,7 +275,7 @@ public class WorkLabController : MonoBehaviour
                 return;
             }
 
-            if ((bool)newParent && target.parent != newParent)
+            if (newParent && target.parent != newParent)
             {
                 target.SetParent(newParent, true);
             }
@@ -406,7 +406,7 @@ public class WorkLabController : MonoBehaviour
                 _visState = on;
                 for (int i = 0; i < _rends.Length; i++)
                 {
-                    if ((bool)_rends[i])
+                    if (_rends[i])
                     {
                         _rends[i].enabled = on;
                     }
@@ -766,13 +766,13 @@ public class WorkLabController : MonoBehaviour
     {
         SetupDropdown();
         SetupFields();
-        if ((bool)playButton)
+        if (playButton)
         {
             playButton.onClick.RemoveListener(Play);
             playButton.onClick.AddListener(Play);
         }
 
-        if ((bool)resetButton)
+        if (resetButton)
         {
             resetButton.onClick.RemoveListener(ResetRun);
             resetButton.onClick.AddListener(ResetRun);
@@ -792,7 +792,7 @@ public class WorkLabController : MonoBehaviour
             solveFor = dropdownOrder[0];
         }
 
-        if ((bool)solveForDropdown)
+        if (solveForDropdown)
         {
             solveForDropdown.SetValueWithoutNotify(0);
         }
@@ -850,7 +850,7 @@ public class WorkLabController : MonoBehaviour
     [ContextMenu("Set Start Here")]
     public void SetStartHere()
     {
-        if ((bool)bag)
+        if (bag)
         {
             _startPos = bag.position;
         }
@@ -868,16 +868,16 @@ public class WorkLabController : MonoBehaviour
 
         // A start marker under the bag would move with the bag and feed back into its own
         // position, so the bag's position is used instead.
-        if ((bool)startMarker && (bool)bag && startMarker.IsChildOf(bag))
+        if (startMarker && bag && startMarker.IsChildOf(bag))
         {
             Debug.LogWarning("[WorkLab] Start Marker '" + startMarker.name + "' is a child of the bag, so it moves with the bag and breaks the maths. Using the bag's current position as the start instead. Fix: put an empty GameObject OUTSIDE the bag and assign it to Start Marker.", this);
             _startPos = bag.position;
         }
-        else if ((bool)startMarker)
+        else if (startMarker)
         {
             _startPos = startMarker.position;
         }
-        else if ((bool)bag)
+        else if (bag)
         {
             _startPos = bag.position;
         }
@@ -886,7 +886,7 @@ public class WorkLabController : MonoBehaviour
             _startPos = _tr.position;
         }
 
-        if ((bool)bag && (bool)ropeAnchor)
+        if (bag && ropeAnchor)
         {
             _anchorLocal = bag.InverseTransformPoint(ropeAnchor.position);
         }
@@ -1034,17 +1034,17 @@ public class WorkLabController : MonoBehaviour
 
         // theta is in degrees. Each branch rearranges W = F s cos θ. A divisor near zero gives NaN
         // rather than a huge number; the texts and hint read NaN as "no solution".
-        float num = Mathf.Cos(theta * ((float)Math.PI / 180f));
+        float cos = Mathf.Cos(theta * Mathf.Deg2Rad);
         switch (solveFor)
         {
         case Unknown.W:
-            W = F * s * num;
+            W = F * s * cos;
             break;
         case Unknown.s:
-            s = ((Mathf.Abs(num) < 1E-06f || Mathf.Abs(F) < 1E-06f) ? float.NaN : (W / (F * num)));
+            s = ((Mathf.Abs(cos) < 1E-06f || Mathf.Abs(F) < 1E-06f) ? float.NaN : (W / (F * cos)));
             break;
         case Unknown.F:
-            F = ((Mathf.Abs(num) < 1E-06f || Mathf.Abs(s) < 1E-06f) ? float.NaN : (W / (s * num)));
+            F = ((Mathf.Abs(cos) < 1E-06f || Mathf.Abs(s) < 1E-06f) ? float.NaN : (W / (s * cos)));
             break;
         default:
             // W / (F s) is clamped to [-1, 1] before Acos, so an impossible ratio gives 0° or 180°
@@ -1224,13 +1224,13 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     private void UpdateScene()
     {
-        float rad = _vTheta * ((float)Math.PI / 180f);
+        float rad = _vTheta * Mathf.Deg2Rad;
         float cos = Mathf.Cos(rad);
         float sin = Mathf.Sin(rad);
         Vector3 right = _tr.right;
         Vector3 up = _tr.up;
         float path = _vPath;
-        if ((bool)bag)
+        if (bag)
         {
             bag.position = _startPos + (right * (path * Mathf.Clamp01(_vTravel)));
         }
@@ -1284,15 +1284,15 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     private void UpdateSceneLabels()
     {
-        float cos = Mathf.Cos(theta * ((float)Math.PI / 180f));
-        float sin = Mathf.Sin(theta * ((float)Math.PI / 180f));
-        if ((bool)fLabel && Differs(_lblF, F))
+        float cos = Mathf.Cos(theta * Mathf.Deg2Rad);
+        float sin = Mathf.Sin(theta * Mathf.Deg2Rad);
+        if (fLabel && Differs(_lblF, F))
         {
             _lblF = F;
             fLabel.text = "F = " + N(F) + " N";
         }
 
-        if ((bool)fCosLabel)
+        if (fCosLabel)
         {
             float fCos = F * cos;
             if (Differs(_lblCos, fCos))
@@ -1302,7 +1302,7 @@ public class WorkLabController : MonoBehaviour
             }
         }
 
-        if ((bool)fSinLabel)
+        if (fSinLabel)
         {
             float fSin = F * sin;
             if (Differs(_lblSin, fSin))
@@ -1312,13 +1312,13 @@ public class WorkLabController : MonoBehaviour
             }
         }
 
-        if ((bool)thetaLabel && Differs(_lblTheta, theta))
+        if (thetaLabel && Differs(_lblTheta, theta))
         {
             _lblTheta = theta;
             thetaLabel.text = "θ = " + N(theta, 1) + "°";
         }
 
-        if ((bool)sLabel && Differs(_lblS, s))
+        if (sLabel && Differs(_lblS, s))
         {
             _lblS = s;
             sLabel.text = "s = " + N(s) + " m";
@@ -1362,7 +1362,7 @@ public class WorkLabController : MonoBehaviour
         float step = 1f / (segments - 1);
         for (int i = 0; i < segments; i++)
         {
-            float f = ang * i * step * ((float)Math.PI / 180f);
+            float f = ang * i * step * Mathf.Deg2Rad;
             _arcPts[i] = pivot + (forward * Mathf.Cos(f) + up * Mathf.Sin(f)) * arcRadius;
         }
 
@@ -1381,19 +1381,19 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     private void UpdateTexts()
     {
-        float num = Mathf.Cos(theta * ((float)Math.PI / 180f));
-        float num2 = Mathf.Sin(theta * ((float)Math.PI / 180f));
-        if ((bool)componentText)
+        float cos = Mathf.Cos(theta * Mathf.Deg2Rad);
+        float sin = Mathf.Sin(theta * Mathf.Deg2Rad);
+        if (componentText)
         {
-            componentText.text = MultiLangText.Process("F cos θ = " + N(F * num) + " N   (কাজে লাগে)\nF sin θ = " + N(F * num2) + " N   (কাজ করে না)");
+            componentText.text = MultiLangText.Process("F cos θ = " + N(F * cos) + " N   (কাজে লাগে)\nF sin θ = " + N(F * sin) + " N   (কাজ করে না)");
         }
 
-        if ((bool)hintText)
+        if (hintText)
         {
             hintText.text = MultiLangText.Process(Hint());
         }
 
-        if ((bool)givenText)
+        if (givenText)
         {
             givenText.text = MultiLangText.Process(BuildGiven());
         }
@@ -1517,7 +1517,7 @@ public class WorkLabController : MonoBehaviour
         string wVal = Val("#22C35D", W);
         // The cosine is printed with F1, so small values round. For example, cos 89° shows as 0.0
         // in the steps while the answer uses the true value.
-        string cosVal = Val("#FFFFFF", Mathf.Cos(theta * ((float)Math.PI / 180f)));
+        string cosVal = Val("#FFFFFF", Mathf.Cos(theta * Mathf.Deg2Rad));
         switch (solveFor)
         {
         case Unknown.W:
@@ -1553,7 +1553,7 @@ public class WorkLabController : MonoBehaviour
 
     private void CacheResultPanel()
     {
-        if ((bool)resultPanel)
+        if (resultPanel)
         {
             _resultRt = resultPanel.rectTransform;
             _resultCg = resultPanel.GetComponent<CanvasGroup>();
@@ -1576,7 +1576,7 @@ public class WorkLabController : MonoBehaviour
             resultLabel.text = string.Empty;
         }
 
-        if ((bool)_resultCg)
+        if (_resultCg)
         {
             _resultCg.alpha = 0f;
             _resultCg.blocksRaycasts = false;
@@ -1705,7 +1705,7 @@ public class WorkLabController : MonoBehaviour
         s = preset.s;
         theta = preset.theta;
         W = preset.W;
-        if ((bool)solveForDropdown)
+        if (solveForDropdown)
         {
             int num = Array.IndexOf(dropdownOrder, solveFor);
             if (num >= 0)
@@ -1754,7 +1754,7 @@ public class WorkLabController : MonoBehaviour
             return 0;
         }
 
-        float rad = (float.IsNaN(_vTheta) ? 0f : _vTheta) * ((float)Math.PI / 180f);
+        float rad = (float.IsNaN(_vTheta) ? 0f : _vTheta) * Mathf.Deg2Rad;
         int count = buffer.Length;
         float step = 1f / (count - 1);
         for (int i = 0; i < count; i++)
@@ -1771,7 +1771,7 @@ public class WorkLabController : MonoBehaviour
     /// </summary>
     public Vector3 GetAngleLabelPoint(float radius)
     {
-        float num = (float.IsNaN(_vTheta) ? 0f : _vTheta) * 0.5f * ((float)Math.PI / 180f);
-        return anchorPoint + (displacementDirection * Mathf.Cos(num) + perpendicularDirection * Mathf.Sin(num)) * (radius * 1.25f);
+        float halfRad = (float.IsNaN(_vTheta) ? 0f : _vTheta) * 0.5f * Mathf.Deg2Rad;
+        return anchorPoint + (displacementDirection * Mathf.Cos(halfRad) + perpendicularDirection * Mathf.Sin(halfRad)) * (radius * 1.25f);
     }
 }
