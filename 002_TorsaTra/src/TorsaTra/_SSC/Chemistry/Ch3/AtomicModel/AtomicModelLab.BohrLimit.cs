@@ -301,7 +301,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
                 float f = Mathf.Min(_dsT / 1.0f, 1f);
                 var target = new Vector3(_dsR * Mathf.Cos(_dsAng), 0, _dsR * Mathf.Sin(_dsAng));
 
-                if (_dsIn != null && (bool)_dsIn.root)
+                if (_dsIn != null && _dsIn.root)
                 {
                     _dsIn.root.localPosition = Vector3.Lerp(_dsStart, target, f);
                     Orient(_dsIn, (target - _dsStart).normalized);
@@ -334,7 +334,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.AtomicModel
 
             if (_dsOut != null)// outgoing photon — moves outward until it expires
             {
-                _dsOut.life += dt; if ((bool)_dsOut.root)
+                _dsOut.life += dt; if (_dsOut.root)
                 {
                     _dsOut.root.localPosition += _dsOut.dir * (dt * 5f);
                 }

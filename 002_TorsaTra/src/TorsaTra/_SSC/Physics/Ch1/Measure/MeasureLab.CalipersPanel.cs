@@ -245,7 +245,7 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure
                     how = "\"শূন্য ত্রুটি\" চালু করে একটি সঠিক পাঠ ছকে বসান।",
                     chk = () => _caZeroRecorded,
                     dock = () => new[] { _caCheckedOk ? _caRecordBtn : _caCheckBtn },
-                    panel = () => _caZeroSw != null && (bool)_caZeroSw.track
+                    panel = () => _caZeroSw != null && _caZeroSw.track
                         ? new RectTransform[] { (RectTransform)_caZeroSw.track.transform.parent } : null,
                     ex = "প্রকৃত মান = পাঠ − (শূন্য ত্রুটি)। ত্রুটি +০.৩ হলে বাদ দিই, −০.২ হলে "
                          + "আসলে ০.২ যোগ হয়।" });
