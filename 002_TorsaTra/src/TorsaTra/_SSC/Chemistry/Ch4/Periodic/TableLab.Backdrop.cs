@@ -425,9 +425,9 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             const float simmer = 0.55f;
             for (int i = 0; i < v.Length; i++)
             {
-                // r maps local height -0.5..0.5 to 0..1 when LbBulb is 1; s is the smootherstep
+                // r maps local height -0.5..0.5 to 0.05..0.95; s is the smootherstep
                 // 6r^5-15r^4+10r^3, which flattens the blend near the poles.
-                float r = Mathf.Clamp01(v[i].y * LbBulb + 0.5f), s = r * r * r * (r * (r * 6f - 15f) + 10f);
+                float r = Mathf.Clamp01(v[i].y * 0.9f + 0.5f), s = r * r * r * (r * (r * 6f - 15f) + 10f);
                 // The mid tone sits 55% of the way toward top and is lifted by 8%, giving a
                 // brighter band around the horizon.
                 var eq = Color.Lerp(bottom, top, simmer) * 1.08f;

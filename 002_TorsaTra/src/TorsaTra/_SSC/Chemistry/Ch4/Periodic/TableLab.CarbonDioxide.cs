@@ -55,7 +55,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                     new Vector3(Mathf.Cos(i * 2.1f) * 0.16f * (i % 3), 0.12f, Mathf.Sin(i * 2.1f) * 0.15f * (i % 3)),
                     new Vector3(0.18f, 0.13f, 0.16f), Quaternion.Euler(i * 23f, i * 41f, i * 17f), false);
             // the CO2 that erupts when acid hits
-            _lbFizz = MakeFizz(flask.transform, CfPool, 0.05f);
+            _lbFizz = MakeFizz(flask.transform, 36, 0.05f);
             // Bubbles start just above the chips and spread no wider than the bulb.
             _lbFizz.origin = new Vector3(0, 0.15f, 0);
             _lbFizz.radius = 0.35f;
@@ -72,9 +72,9 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             float Fk = LbFlask.x - 0.08f;
             Cyl(_lbCork, "Funnel Stem", neckGlass, new Vector3(Fk, LbFlask.y + 2.1f, LbFlask.z), new Vector3(0.07f, 3.6f, 0.07f));
             Solid(_lbCork, "Funnel Cup", Persist("mesh_thistle", () => Lathe("Thistle", new[] {
-                new Vector2(0.04f, 0f), new Vector2(0.18f, 0.12f), new Vector2(0.24f, FkNeck), new Vector2(0.17f, 0.5f),
-                new Vector2(0.3f, PxTilt), new Vector2(0.27f, 0.64f), new Vector2(0.14f, 0.52f),
-                new Vector2(0.2f, FkNeck), new Vector2(0.14f, 0.14f), new Vector2(0.02f, 0.04f)}, CfPool)),
+                new Vector2(0.04f, 0f), new Vector2(0.18f, 0.12f), new Vector2(0.24f, 0.35f), new Vector2(0.17f, 0.5f),
+                new Vector2(0.3f, 0.6f), new Vector2(0.27f, 0.64f), new Vector2(0.14f, 0.52f),
+                new Vector2(0.2f, 0.35f), new Vector2(0.14f, 0.14f), new Vector2(0.02f, 0.04f)}, 36)),
                 neckGlass, new Vector3(Fk, LbFlask.y + 3.9f, LbFlask.z));
             // stem -> L-turn delivery tube down into the jar
             Cable(_lbCork, neckGlass, 0.04f, new[] {

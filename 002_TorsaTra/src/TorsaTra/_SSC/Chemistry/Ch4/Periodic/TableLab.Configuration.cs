@@ -81,7 +81,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
                 _cfRings[k] = Ring(atom, "Shell " + (k + 1), CfRing[k], 0.014f, Hex("5c7cfa"));
                 FaceRing(_cfRings[k]);
                 _cfShellL[k] = Flat(Label(atom, "", Hex("a5d8ff"), 1.9f, "Shell Label " + (k + 1)));
-                _cfShellL[k].transform.localPosition = new Vector3(CfRing[k] + FkNeck, -0.2f, 0);
+                _cfShellL[k].transform.localPosition = new Vector3(CfRing[k] + 0.35f, -0.2f, 0);
             }
             for (int k = 0; k < CfPool; k++)
             {

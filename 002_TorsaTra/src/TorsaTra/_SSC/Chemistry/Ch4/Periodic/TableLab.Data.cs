@@ -67,10 +67,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 
         #region Static data — configuration and position
         static readonly Vector3 CfOff = new Vector3(0, 0.1f, 0), CfAtomAt = new Vector3(-4.6f, -0.1f, 0);
-        /// <summary>
-        /// The outermost ring radius reuses FkTop instead of a literal.
-        /// </summary>
-        static readonly float[] CfRing = { 0.95f, 1.45f, 1.95f, FkTop };
+        static readonly float[] CfRing = { 0.95f, 1.45f, 1.95f, 2.45f };
         /// <summary>
         /// Atomic numbers used as practice elements.
         /// </summary>
@@ -246,7 +243,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         /// </summary>
         static readonly HashSet<UnityEngine.Object> s_newAssets = new HashSet<UnityEngine.Object>();
         static readonly Dictionary<int, KeyValuePair<string, string>> s_lastText = new Dictionary<int, KeyValuePair<string, string>>();
-        static readonly Color[] StarTints = { new Color(0.533f, 0.6f, 0.8f), new Color(PxTilt, 0.68f, 0.86f), new Color(0.75f, 0.8f, 0.95f) };
+        static readonly Color[] StarTints = { new Color(0.533f, 0.6f, 0.8f), new Color(0.6f, 0.68f, 0.86f), new Color(0.75f, 0.8f, 0.95f) };
         static readonly Vector3 KeySpotPos = new Vector3(2.6f, 9.5f, -7.5f);
         #endregion
 

@@ -328,14 +328,14 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             _flFlame = Burner(L, Vector3.zero);
             _flFlame.target = 1f; _flFlame.size = .95f;
             // The HCl beaker the wire is cleaned in
-            MakeBeaker(L, "HCl Beaker", FkNeck, .55f, Hex("eef6ff", .3f)).g.localPosition =
+            MakeBeaker(L, "HCl Beaker", 0.35f, .55f, Hex("eef6ff", .3f)).g.localPosition =
                 new Vector3(FlAcidAt.x, 0f, FlAcidAt.z);
             Tag3D(L, "গাঢ় HCl", Hex("e9ecef"), 2.2f, new Vector3(FlAcidAt.x, 1.55f, FlAcidAt.z - .3f)).fontStyle = FontStyles.Bold;
             var mWatch = Persist("mesh_watch_glass", () => Lathe("WatchGlass",
                 new[] {
                     new Vector2(0f, 0f), new Vector2(.20f, .010f), new Vector2(.38f, .06f), new Vector2(.40f, .09f),
                     new Vector2(.37f, .08f), new Vector2(.19f, .03f), new Vector2(0f, .020f)
-                }, CfPool));
+                }, 36));
             var mHeap = Persist("mesh_powder_heap", () => Lathe("Heap",      // a small pinch (r .24, h .125, no vertical side)
                 new[] { new Vector2(0f, 0f), new Vector2(.24f, 0f), new Vector2(.16f, .07f), new Vector2(.05f, .12f), new Vector2(0f, .125f) }, 32));
             // There are nine dishes. Indices 0 to 6 are single salts, 7 is the KCl+NaCl mix and 8
@@ -358,17 +358,17 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             _flSel = Torus(L, "Selected", .44f, .025f, Lit("flame_select", Hex("ffd43b"), .3f, 0f, Hex("ffd43b") * .9f), Vector3.zero, Quaternion.identity).transform;
             // Nichrome wire on a glass handle, both tilted 56°
             _flWire = Node("Nichrome Wire", L).transform;
-            Cyl(_flWire, "Wire", Lit("nichrome", Hex("adb5bd"), .55f, LbBulb, Color.black),
+            Cyl(_flWire, "Wire", Lit("nichrome", Hex("adb5bd"), .55f, .9f, Color.black),
                 new Vector3(.45f, .3f, 0f), new Vector3(.02f, 1.1f, .02f), Quaternion.Euler(0f, 0f, -56f));
             Cyl(_flWire, "Handle", Glass("wire_handle", Hex("e7f5ff", .45f), .8f, Color.black),
-                new Vector3(1.25f, LbBulb, 0f), new Vector3(.09f, 1f, .09f), Quaternion.Euler(0f, 0f, -56f));
+                new Vector3(1.25f, .9f, 0f), new Vector3(.09f, 1f, .09f), Quaternion.Euler(0f, 0f, -56f));
             _flTip = Node("Loop", _flWire).transform;                                         // the loop at the tip
-            _flTipR = Torus(_flTip, "Loop Ring", .06f, .012f, Lit("nichrome", Hex("adb5bd"), .55f, LbBulb, Color.black),
+            _flTipR = Torus(_flTip, "Loop Ring", .06f, .012f, Lit("nichrome", Hex("adb5bd"), .55f, .9f, Color.black),
                 Vector3.zero, Quaternion.Euler(90f, 0f, 0f));
             _flWire.localPosition = FlWireHome;
             // The cobalt glass on its foot and post, in front of the burner
             _flCobaltGlass = Node("Cobalt Glass", L).transform;
-            Box(_flCobaltGlass, "Glass", Glass("cobalt_glass", new Color(.12f, .2f, LbBulb, .55f), .8f, Color.black), new Vector3(0f, 1.6f, 0f), new Vector3(1.4f, 1.3f, .04f));
+            Box(_flCobaltGlass, "Glass", Glass("cobalt_glass", new Color(.12f, .2f, .9f, .55f), .8f, Color.black), new Vector3(0f, 1.6f, 0f), new Vector3(1.4f, 1.3f, .04f));
             Box(_flCobaltGlass, "Foot", IronStand, new Vector3(0f, .04f, 0f), new Vector3(.6f, .08f, .3f));
             Cyl(_flCobaltGlass, "Post", Chrome, new Vector3(0f, .5f, 0f), new Vector3(.05f, .9f, .05f), Quaternion.identity);
             _flCobaltGlass.localPosition = new Vector3(0f, 0f, -1f);

@@ -72,7 +72,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 
             // Flame colour (cobalt glass hides sodium's yellow mask).
             Color c = FlFlameColor();
-            StepTintFlame(_flFlame, dt, _clock, c, Color.Lerp(new Color(0.7f, LbBulb, 1f, 0.7f), new Color(1f, 1f, 1f, 0.9f), _flHeat * 0.5f));
+            StepTintFlame(_flFlame, dt, _clock, c, Color.Lerp(new Color(0.7f, 0.9f, 1f, 0.7f), new Color(1f, 1f, 1f, 0.9f), _flHeat * 0.5f));
             if (_flFlame?.outer) _flFlame.outer.localScale *= 1f + _flHeat * 0.35f;
             if (inFlame) TintColor(_flTipR, Color.Lerp(Hex("adb5bd"), Hex("ff922b"), 0.7f + 0.3f * Mathf.Sin(_clock * 9f)));
 

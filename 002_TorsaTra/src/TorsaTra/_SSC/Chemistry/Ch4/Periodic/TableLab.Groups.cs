@@ -20,7 +20,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
             // together.
             for (int i=0;i<3;i++){
                 float bx=i*3f-3f;
-                _grBk[i]=MakeBeaker(g0,"Beaker "+GrAlk[i],0.5f,PxTilt,Hex("d0ebff",0.35f)); _grBk[i].g.localPosition=new Vector3(bx,0,0);
+                _grBk[i]=MakeBeaker(g0,"Beaker "+GrAlk[i],0.5f,0.6f,Hex("d0ebff",0.35f)); _grBk[i].g.localPosition=new Vector3(bx,0,0);
                 // Water surface height must be read after the beaker exists, since GrWaterY falls
                 // back to 1 when the beaker slot is still null.
                 float wy=GrWaterY(i);
@@ -30,7 +30,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
                 // Bubbles start just under the water surface and are capped 0.3 above it so they
                 // appear to break at the top.
                 _grFizz[i]=MakeFizz(g0,30,0.05f); _grFizz[i].origin=new Vector3(bx,wy-0.05f,0); _grFizz[i].radius=0.12f; _grFizz[i].top=wy+0.3f;
-                var l=Tag3D(g0,GrAlk[i]+" + পানি",Hex("e9ecef",1),2.6f,new Vector3(bx,LbNeckTop,-0.1f)); l.fontStyle=FontStyles.Bold;
+                var l=Tag3D(g0,GrAlk[i]+" + পানি",Hex("e9ecef",1),2.6f,new Vector3(bx,1.9f,-0.1f)); l.fontStyle=FontStyles.Bold;
                 ReagentBottle(g0,"Bottle "+GrAlk[i],GrAlk[i]+" (কেরোসিনে)",Hex("fff3bf",0.3f),new Vector3(-4.6f+i*0.75f,0,1.6f),0.7f);
             }
             _grKFlame=MakeFlame(g0,"Potassium Flame",Vector3.zero,0.55f);
@@ -69,7 +69,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
             _grWaterFizz=MakeFizz(g1,30,0.05f); _grWaterFizz.origin=new Vector3(3.6f,0.15f,0); _grWaterFizz.radius=0.5f; _grWaterFizz.top=1.0f;
             _grChips=Node("Limestone",g1).transform;
             var cm=Lit("marble_chip",Hex("eceae4",1),0.28f); for (int i=0;i<5;i++) Solid(_grChips,"Chip",BoxMesh,cm,new Vector3((i-2)*0.13f,0,(i%2)*0.1f),new Vector3(0.13f,0.10f,0.12f),Quaternion.Euler(i*25,i*40,i*15),false);
-            var l1=Tag3D(g1,"পানি + নীল লিটমাস",Hex("e9ecef",1),2.4f,new Vector3(3.6f,LbNeckTop,-0.2f)); l1.fontStyle=FontStyles.Bold;
+            var l1=Tag3D(g1,"পানি + নীল লিটমাস",Hex("e9ecef",1),2.4f,new Vector3(3.6f,1.9f,-0.2f)); l1.fontStyle=FontStyles.Bold;
             var l2=Tag3D(g1,"H<sub>2</sub> + X<sub>2</sub>",Hex("e9ecef",1),2.4f,new Vector3(1.4f,3.2f,0.2f)); l2.fontStyle=FontStyles.Bold;
             ReagentBottle(g1,"CaCO3 Jar","CaCO<sub>3</sub>",Hex("f1f3f5",0.9f),new Vector3(4.8f,0,1.4f),0.75f);
 
@@ -85,21 +85,21 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
                 _grCore[i]=Cyl(tube,"Core",noble,Vector3.zero,new Vector3(0.22f,2.0f,0.22f));
                 _grTubeGlow[i]=Glow(tube,Hex(GrNobleHex[i],1),2.4f,"Tube Glow",false);
                 var lb=Tag3D(g2,GrNoble[i],Color.white,3.0f,new Vector3(tx,3.6f,1.1f)); lb.fontStyle=FontStyles.Bold;
-                Tag3D(g2,GrNobleConf[i],Hex("ced4da",1),2.0f,new Vector3(tx,PxTilt,1.1f));
+                Tag3D(g2,GrNobleConf[i],Hex("ced4da",1),2.0f,new Vector3(tx,0.6f,1.1f));
             }
             Cable(g2,Rubber,0.04f,new Vector3[]{new Vector3(-3,3.35f,1.3f),new Vector3(-0.4f,3.7f,1.4f),new Vector3(2.2f,3.35f,1.3f)});
             // মুদ্রা ধাতু: তামা, রূপা, সোনা
             for (int i=0;i<3;i++){
                 var cp=new Vector3(-4.3f+i*1.0f,0.06f,-1.1f);
-                _grCoinR[i]=Cyl(g2,"Coin "+GrCoin[i],Lit("coin_"+GrCoin[i],Hex(GrCoinHex[i],1),0.55f,LbBulb),cp,new Vector3(0.8f,0.07f,0.8f),Quaternion.Euler(-12,0,0));
+                _grCoinR[i]=Cyl(g2,"Coin "+GrCoin[i],Lit("coin_"+GrCoin[i],Hex(GrCoinHex[i],1),0.55f,0.9f),cp,new Vector3(0.8f,0.07f,0.8f),Quaternion.Euler(-12,0,0));
                 var lb=Tag3D(g2,GrCoin[i],Color.white,2.6f,cp+new Vector3(0,0.6f,0)); lb.fontStyle=FontStyles.Bold;
             }
             Tag3D(g2,"মুদ্রা ধাতু (গ্রুপ ১১)",Hex("ffe066",1),2.4f,new Vector3(-3.3f,1.2f,-1.1f));
             // অবস্থান্তর ধাতুর রঙিন যৌগ (৬টি)
             TubeRack(g2,new Vector3(3f,0,-0.9f),6,0.48f);
             for (int i=0;i<6;i++){
-                var t=MakeTube(g2,"Salt "+i,0.55f,Hex(GrSaltHex[i],LbBulb)); t.g.localPosition=new Vector3(1.8f+i*0.48f,0.15f,-0.9f); t.g.localScale=Vector3.one*0.42f;
-                Tag3D(g2,GrSalt[i],Hex("dee2e6",1),FkCone,new Vector3(1.8f+i*0.48f,i%2==0?1.85f:2.15f,-1f));
+                var t=MakeTube(g2,"Salt "+i,0.55f,Hex(GrSaltHex[i],0.9f)); t.g.localPosition=new Vector3(1.8f+i*0.48f,0.15f,-0.9f); t.g.localScale=Vector3.one*0.42f;
+                Tag3D(g2,GrSalt[i],Hex("dee2e6",1),2.2f,new Vector3(1.8f+i*0.48f,i%2==0?1.85f:2.15f,-1f));
             }
             Tag3D(g2,"অবস্থান্তর ধাতুর রঙিন যৌগ",Hex("ffe066",1),2.4f,new Vector3(3f,2.6f,-1f));
 
@@ -183,7 +183,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
                 }
             }
             // Potassium-এর বেগুনি শিখা
-            StepTintFlame(_grKFlame,dt,_clock,new Color(0.78f,0.49f,1f,LbBulb),new Color(0.95f,LbBulb,1f,0.9f));
+            StepTintFlame(_grKFlame,dt,_clock,new Color(0.78f,0.49f,1f,0.9f),new Color(0.95f,0.9f,1f,0.9f));
         }
 
         // ----- হ্যালোজেন -----
@@ -247,7 +247,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic {
             for (int i=0;i<5;i++){
                 // The fast sine adds flicker, and its phase offset per tube keeps the tubes from
                 // pulsing in step.
-                var c=Hex(GrNobleHex[i],1); float p=_grPowT*(LbBulb+0.15f*Mathf.Sin(_clock*37+i));
+                var c=Hex(GrNobleHex[i],1); float p=_grPowT*(0.9f+0.15f*Mathf.Sin(_clock*37+i));
                 TintColor(_grCore[i],new Color(c.r,c.g,c.b,0.9f*p));
                 if (_grTubeGlow[i]) TintColor(_grTubeGlow[i].GetComponent<MeshRenderer>(),new Color(c.r,c.g,c.b,0.45f*p*glowStrength));
                 // Cores are hidden once power is almost fully off, so no faint glow is left

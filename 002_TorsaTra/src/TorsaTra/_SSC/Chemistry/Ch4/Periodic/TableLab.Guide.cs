@@ -387,7 +387,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 row.bg.color = current ? Hex("2e2463", 1f) : new Color(1f, 1f, 1f, done ? 0.03f : 0f);
                 row.badge.color = done ? CGood : current ? CGold : Hex("343a66", 1f);
                 row.num.color = done || current ? Hex("0b0f22", 1f) : CMuted;
-                row.text.color = current ? Color.white : done ? Fade(CGood, LbBulb) : CMuted;
+                row.text.color = current ? Color.white : done ? Fade(CGood, 0.9f) : CMuted;
                 row.text.fontStyle = current ? FontStyles.Bold : FontStyles.Normal;
             }
 

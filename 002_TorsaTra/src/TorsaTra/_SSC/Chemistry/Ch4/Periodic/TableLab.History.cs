@@ -51,9 +51,9 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 t.gameObject.AddComponent<GraphicRaycaster>();
             }
             canvas.overrideSorting = true;
-            // Override sorting lifts the guided control above the normal canvas order by CfPool,
+            // Override sorting lifts the guided control above the normal canvas order by 36,
             // so it shows above any dimming layer drawn under that order.
-            canvas.sortingOrder = canvasSortingOrder + CfPool;
+            canvas.sortingOrder = canvasSortingOrder + 36;
         }
 
         void ScrollTargetsIntoView()
@@ -207,7 +207,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             string[] pred = { "একা-অ্যালুমিনিয়াম", "একা-সিলিকন" };
             for (int b = 0; b < 2; b++)
             {
-                AxisLabel(b4, b == 0 ? "গ্রুপ III" : "গ্রুপ IV", Hex("74c0fc", 1f), 2.8f, new Vector3(-1.6f + b * 3.2f, FkTop, -0.05f));
+                AxisLabel(b4, b == 0 ? "গ্রুপ III" : "গ্রুপ IV", Hex("74c0fc", 1f), 2.8f, new Vector3(-1.6f + b * 3.2f, 2.45f, -0.05f));
                 for (int i = 0; i < 3; i++)
                 {
                     int z = en[b][i];

@@ -74,7 +74,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         const string SkyName = "Table Sky";
         const int SparkCount = 220;
         const float CaptionY = 124f;
-        // Electron pool of the configuration model (Z up to 36), also a lathe and fizz count.
+        // Electron pool of the configuration model (Z up to 36).
         const int CfPool = 36;
         // Conical flask: cone height, neck radius (of a unit base), top ring, wall thickness.
         const float FkCone = 2.2f, FkNeck = 0.35f, FkTop = 2.45f, FkWall = 0.05f;

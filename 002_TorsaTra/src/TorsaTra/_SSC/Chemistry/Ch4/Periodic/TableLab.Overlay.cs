@@ -298,7 +298,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             }
             // The box is captured locally so the delayed callback acts on this box.
             var box = _resultBox;
-            box.DOScale(LbBulb, 0.2f).SetEase(Ease.InBack);
+            box.DOScale(0.9f, 0.2f).SetEase(Ease.InBack);
             if (_resultGroup != null) _resultGroup.DOFade(0f, 0.2f);
             // The 0.2s delay matches the scale and fade tweens. Targeting the box lets a later
             // DOKill on it cancel this callback.
@@ -458,7 +458,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         private void Section(Transform parent, string title)
         {
             // 16px bold muted caption
-            Txt(parent, title, 16f, Fade(CStageInk, PxTilt), FontStyles.Bold, TextAlignmentOptions.TopLeft, "Heading");
+            Txt(parent, title, 16f, Fade(CStageInk, 0.6f), FontStyles.Bold, TextAlignmentOptions.TopLeft, "Heading");
         }
     }
 }

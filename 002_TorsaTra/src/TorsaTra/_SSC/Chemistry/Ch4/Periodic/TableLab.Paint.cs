@@ -291,7 +291,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         private Mesh TileMesh => Persist("mesh_element_tile", () => RoundBox(0.9f, 0.9f, 0.16f, 0.07f));
         private Material TileMat => Lit("element_tile", Color.white, 0.3f, 0f, Color.black);
         private Material Slate => LitTex("slate_board_chalk", Hex("2a2f37", 1f), 0.18f, SlateTex, new Vector2(2f, 1f));
-        private Material Alu => Lit("brushed_alu", Hex("aab2bd", 1f), 0.55f, LbBulb, Color.black);
+        private Material Alu => Lit("brushed_alu", Hex("aab2bd", 1f), 0.55f, 0.9f, Color.black);
         private void ClearTileRefs() { }
 
         private static Color CatColor(int z) { return Hex(TableContent.CatHex[TableContent.Cat(z)], 1f); }

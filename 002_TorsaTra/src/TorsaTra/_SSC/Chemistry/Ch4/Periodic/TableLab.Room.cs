@@ -22,7 +22,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             CastShadow(Solid(parent, "Cable", tube, mat, Vector3.zero, Vector3.one, Quaternion.identity));
             List<Vector3> dense = new List<Vector3>();
             for (int i = 0; i <= 30; i++) dense.Add(Spline(pts, i / 30f));
-            Material plug = Lit("plug_steel", Hex("ced4da"), LbBulb, 0.9f);
+            Material plug = Lit("plug_steel", Hex("ced4da"), 0.9f, 0.9f);
             foreach (Vector3 end in new[] { pts[0], pts[pts.Length - 1] })
                 Ball(parent, "Cable End", radius * 1.5f, () => plug).transform.localPosition = end;
             return dense;
@@ -30,7 +30,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
 
         void Clip(Transform parent, Vector3 top, bool red)
         {
-            Material steel = Lit("clip_steel", Hex("ced4da"), LbBulb, 0.9f);
+            Material steel = Lit("clip_steel", Hex("ced4da"), 0.9f, 0.9f);
             Material sleeve = Lit(red ? "sleeve_red" : "sleeve_black",
                 red ? Hex("c92a2a") : Hex("212529"), 0.45f, 0f);
             Transform clip = Node("Crocodile Clip", parent).transform;
@@ -160,14 +160,14 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
         }
 
         Texture2D WoodTex => Persist("tex_wood", () => NoiseTexture("Wood", 256, 5, 2, 18, 1f,
-            new Color(1f, 0.86f, 0.7f), new Color(PxTilt, 0.45f, 0.3f), true));
+            new Color(1f, 0.86f, 0.7f), new Color(0.6f, 0.45f, 0.3f), true));
         Texture2D SlateTex => Persist("tex_slate", () => NoiseTexture("Slate", 256, 3, 8, 8, 0.35f,
             new Color(1f, 1f, 1f), new Color(0.72f, 0.74f, 0.78f), false));
         Texture2D SpeckleTex => Persist("tex_speckle", () => NoiseTexture("Speckle", 256, 17, 24, 24, 0.12f,
             Color.white, new Color(0.86f, 0.86f, 0.86f), false));
         Material CabinetMat => LitTex("lab_cabinet", Hex("cfd4da"), 0.40f, SpeckleTex, Vector2.one);
         Material Plinth => Lit("cabinet_plinth", Hex("2b2d31"), 0.25f, 0f);
-        Material Handle => Lit("cabinet_handle", Hex("b8bec6"), 0.7f, LbBulb, Color.black);
+        Material Handle => Lit("cabinet_handle", Hex("b8bec6"), 0.7f, 0.9f, Color.black);
 
         Material LitTex(string key, Color c, float smooth, Texture2D tex, Vector2 tiling)
         {

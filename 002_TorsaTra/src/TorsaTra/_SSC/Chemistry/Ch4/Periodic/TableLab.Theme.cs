@@ -89,7 +89,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 // Channels above 1 work together with colorMultiplier to brighten the idle or
                 // active fill on hover, where normal tints only darken.
                 colors.highlightedColor = new Color(1.12f, 1.12f, 1.15f);
-                colors.pressedColor = new Color(LbBulb, LbBulb, 0.90f);
+                colors.pressedColor = new Color(0.90f, 0.90f, 0.90f);
                 colors.colorMultiplier = 1.4f;
                 colors.fadeDuration = 0.15f;
                 b.colors = colors;
@@ -231,7 +231,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 b.targetGraphic = bg;
                 ColorBlock colors = b.colors;
                 colors.highlightedColor = new Color(1.10f, 1.10f, 1.15f);
-                colors.pressedColor = new Color(LbBulb, LbBulb, 0.90f);
+                colors.pressedColor = new Color(0.90f, 0.90f, 0.90f);
                 colors.colorMultiplier = 1.3f;
                 colors.fadeDuration = 0.15f;
                 b.colors = colors;

@@ -442,7 +442,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                     // Horizontal falloff: 1 at the left column, 0 at the right column (x = W-1),
                     // curved by the 1.6 exponent, e.g. the middle column is about 0.33.
                     float fall = Mathf.Pow(1f - x / (float)(W - 1), 1.6f);
-                    px[y * W + x] = new Color(1f, 1f, 1f, inside * fall * FkNeck);
+                    px[y * W + x] = new Color(1f, 1f, 1f, inside * fall * 0.35f);
                 }
             tex.SetPixels(px); tex.Apply(false, false);
             return tex;

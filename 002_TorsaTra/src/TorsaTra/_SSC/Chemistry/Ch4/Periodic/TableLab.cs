@@ -20,7 +20,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 c.liqTop = 1.61f;
                 // The melt cylinder spans from y 0.1 up to liqTop, so its centre sits halfway
                 // between them.
-                c.melt = Solid(g, "Molten Salt", CylMesh, Glass("molten_salt", Hex("ff922b", PxTilt), 0.92f, Hex("ff6b00", 1f) * 0.9f), new Vector3(0f, 0.1f + (c.liqTop - 0.1f) * 0.5f, 0f), new Vector3(R * 1.66f, c.liqTop - 0.1f, R * 1.66f));
+                c.melt = Solid(g, "Molten Salt", CylMesh, Glass("molten_salt", Hex("ff922b", 0.6f), 0.92f, Hex("ff6b00", 1f) * 0.9f), new Vector3(0f, 0.1f + (c.liqTop - 0.1f) * 0.5f, 0f), new Vector3(R * 1.66f, c.liqTop - 0.1f, R * 1.66f));
                 Glow(g, Hex("ff922b", 0.6f), 3.6f, "Melt Glow").localPosition = new Vector3(0f, c.liqTop * 0.7f, 0.4f);
             }
             else
@@ -45,7 +45,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
             }
             Transform bt = c.battery = Node("Battery", g).transform;
             bt.localPosition = new Vector3(0f, c.BY, 0f);
-            Box(bt, "Case", Lit("battery_case", Hex("1d2a44", 1f), 0.55f, 0.2f, Color.black), Vector3.zero, new Vector3(1.3f, PxTilt, PxTilt));
+            Box(bt, "Case", Lit("battery_case", Hex("1d2a44", 1f), 0.55f, 0.2f, Color.black), Vector3.zero, new Vector3(1.3f, 0.6f, 0.6f));
             Box(bt, "Band", Lit("battery_band", Hex("e8b923", 1f), 0.7f, 0.6f, Color.black), new Vector3(0f, 0f, 0f), new Vector3(0.42f, 0.64f, 0.64f));
             Tag3D(bt, "৯V", Hex("1d2a44", 1f), 2.6f, new Vector3(0f, 0f, -0.34f));
             for (int k = 0; k < 2; k++)
@@ -176,7 +176,7 @@ namespace TorsaTra._SSC.Chemistry.Ch4.Periodic
                 var ball = Ball(root, "Atom", 0.09f, () => mat);
                 var mf = ball.GetComponent<MeshFilter>();
                 if (mf) mf.sharedMesh = AtomMesh;
-                ball.transform.localPosition = new Vector3(Mathf.Cos(k * 2.4f) * 0.1f, Mathf.Sin(k * FkCone) * 0.08f, Mathf.Sin(k * 2.4f) * 0.1f);
+                ball.transform.localPosition = new Vector3(Mathf.Cos(k * 2.4f) * 0.1f, Mathf.Sin(k * 2.2f) * 0.08f, Mathf.Sin(k * 2.4f) * 0.1f);
             }
             Label(root, text, Hex("ced4da", 1f), labelSize, "Molecule Label").transform.localPosition = new Vector3(0f, 0.27f, 0f);
             return new EIon { t = root, k = "M", q = 0, r = 0.15f };
