@@ -55,9 +55,9 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
                 a.spin = UnityEngine.Random.Range(240f, 620f) * (UnityEngine.Random.value < 0.5f ? -1f : 1f);
                 a.phase = UnityEngine.Random.value * 6.283f;   // flutter seed (an angle)
                 a.sway = 0.5f + UnityEngine.Random.value;
-                // Flakes live RMax plus up to 1.2 extra seconds, so they do not all vanish
+                // Flakes live 3.4 to 4.6 seconds, so they do not all vanish
                 // together.
-                a.max = a.life = RMax + UnityEngine.Random.value * 1.2f;
+                a.max = a.life = 3.4f + UnityEngine.Random.value * 1.2f;
                 float rr = R * (0.024f + UnityEngine.Random.value * 0.012f);
                 // The flake is flat: x and z are scaled by rr, while y is only half to 0.7 of rr.
                 a.size = new Vector3(rr, rr * (0.5f + UnityEngine.Random.value * 0.2f), 1f);

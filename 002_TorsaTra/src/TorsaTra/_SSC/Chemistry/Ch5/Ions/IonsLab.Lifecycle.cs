@@ -341,7 +341,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             switch (Part)
             {
                 case 0:  // electron structure: soft blue bloom
-                    BuildMotes(36, new Vector3(4f, RMax, 1.6f), Vector3.zero, Hex("a5d8ff", 1f));
+                    BuildMotes(36, new Vector3(4f, 3.4f, 1.6f), Vector3.zero, Hex("a5d8ff", 1f));
                     BuildStructStage();
                     break;
                 case 1:  // octet: soft pink valence bloom
@@ -600,7 +600,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
                 case 1:  // octet
                     hw = 4.2f; hh = 3.9f; break;
                 case 2:  // noble gas
-                    hw = RMax; hh = 3.0f; break;
+                    hw = 3.4f; hh = 3.0f; break;
                 case 3:  // bond
                     hw = 4.4f; hh = 2.6f; break;
                 default:  // ion

@@ -485,7 +485,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Ions
             b.nuc = Ball(b.atom, "Nucleus", 0.45f, () => Lit("nucleus",
                          Hex("e8365a"), 0.72f, 0.10f, Hex("a0102a") * 0.9f));
             b.nucGlow = Glow(b.atom, Hex("ff6b6b", 0.55f), 1.9f, "Nucleus Glow");
-            b.zLabel = Label(b.atom, "", Color.white, RMax, "Charge Label");
+            b.zLabel = Label(b.atom, "", Color.white, 3.4f, "Charge Label");
             b.zLabel.fontStyle = FontStyles.Bold;
             _letters.Add(new(b.zLabel, b.nuc.transform));
 
