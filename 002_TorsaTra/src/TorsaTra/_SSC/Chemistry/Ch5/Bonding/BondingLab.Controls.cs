@@ -144,7 +144,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
                 // Press/hover feedback: highlight brighten + pressed tint.
                 ColorBlock cb = btn.colors;
                 cb.highlightedColor = new Color(0.92f, 0.92f, 0.95f);
-                cb.pressedColor = new Color(SP, SP, 0.82f);
+                cb.pressedColor = new Color(0.75f, 0.75f, 0.82f);
                 // The disabled tint is plain white, so a disabled pill keeps its colours. The
                 // dimming comes from the CanvasGroup alpha in SetPillDisabled.
                 cb.disabledColor = Color.white;

@@ -40,7 +40,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
         static readonly Color WaterBase = Hex("74c0fc", 0.16f);
         static readonly string[] ConfettiCols = { "ff8fab", "ffd43b", "51cf66", "4dabf7", "b197fc", "ff922b" };
 
-        // Lattice spacing of the copper model (also its smoothness), hammer-slab spacing (also a fade),
+        // Lattice spacing of the copper model, hammer-slab spacing,
         // and the half-box the free electrons drift in.
         const float SP = 0.75f, HS = 0.55f;
         const float BX = 3f * SP, BY = SP + 0.3f, BZ = SP + 0.3f;

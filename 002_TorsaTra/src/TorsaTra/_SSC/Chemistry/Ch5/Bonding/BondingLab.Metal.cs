@@ -363,7 +363,7 @@ namespace TorsaTra._SSC.Chemistry.Ch5.Bonding
             _mtBatBtn = _mtHeatBtn = _mtHamBtn = null;
         }
 
-        private Material CopperMat => Lit("copper_kernel", Hex("d9773a", 1f), SP, 0.7f, Color.black);
+        private Material CopperMat => Lit("copper_kernel", Hex("d9773a", 1f), 0.75f, 0.7f, Color.black);
 
         private void BuildMetalStage()
         {

@@ -453,7 +453,7 @@ public partial class BondingLab : MonoBehaviour
     /// A section heading inside the panel.
     void Section(Transform parent, string title)
     {
-        Txt(parent, title, 16f, Fade(CStageInk, HS), FontStyles.Bold,
+        Txt(parent, title, 16f, Fade(CStageInk, 0.55f), FontStyles.Bold,
             TextAlignmentOptions.TopLeft, "Heading");
     }
 
