@@ -71,7 +71,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 Hex("dee2e6"), default);
             Box(scale, "Display", new Vector3(0, 0.17f, -0.76f),
                 new Vector3(1.2f, 0.22f, 0.03f), Hex("0b1f12"), Hex("2b8a3e") * 0.4f);
-            _mcScale = Label(scale, "", Hex("8ce99a"), YdBarH, "Scale Reading", false);
+            _mcScale = Label(scale, "", Hex("8ce99a"), 2.4f, "Scale Reading", false);
             _mcScale.transform.localPosition = new Vector3(0, 0.17f, -0.82f);
             Cyl(scale, "Pan Stem", new Vector3(0, 0.38f, 0), 0.08f, 0.12f, Hex("adb5bd"), default);
             _mcPan = Cyl(scale, "Pan", new Vector3(0, 0.46f, 0), 0.85f, 0.05f,
@@ -97,10 +97,10 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 _mcGas.Add(new GasDot { t = d.transform, p = Random.insideUnitSphere * 0.4f,
                     v = Random.onUnitSphere });
             }
-            _mcVol = Label(_mcRoot, "", Hex("a5d8ff"), YdBarH, "Volume Label", false);
+            _mcVol = Label(_mcRoot, "", Hex("a5d8ff"), 2.4f, "Volume Label", false);
 
             // — the floating READOUT · particle count + name
-            _mcCount = Label(_mcRoot, "", Hex("ffe066"), TowerH, "Count Label", false);
+            _mcCount = Label(_mcRoot, "", Hex("ffe066"), 2.6f, "Count Label", false);
             _mcCount.transform.localPosition = new Vector3(0, 1.45f, 0);
             _mcTitle = Label(_mcRoot, "", CLabel, 3.4f, "Name Label", false);
             _mcTitle.transform.localPosition = new Vector3(0, 2.3f, 0);
@@ -114,7 +114,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             if (_mcRoot == null) return;
             var atoms = McCur.atoms;
             // Shrink a big molecule to fit the bench, capped at 2.2×.
-            float scl = Mathf.Min(2.2f, LrBatch / Mathf.Max(0.35f, MolSize(atoms)));
+            float scl = Mathf.Min(2.2f, 0.9f / Mathf.Max(0.35f, MolSize(atoms)));
             _mcMol = Molecule(_mcRoot, "Molecule " + McCur.f, atoms, scl,
                 new Vector3(0, 0.45f, 0));
         }
@@ -146,7 +146,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             SetPillText(_mcQuick[2], "২ মোল");
 
             var card2 = Card(card, "Mole Readout", CPanelCard, 12f,
-                new RectOffset(12, 12, LrMax, 12), 6);
+                new RectOffset(12, 12, 10, 12), 6);
             SectionHeader(card2, "হিসাব", "N<sub>A</sub> = ৬.০২৩ × ১০<sup>২৩</sup>");
             _mcMass = InfoRow(card2, Hex("dee2e6"), "ভর (m = n × M)", "", CInk);
             _mcN = InfoRow(card2, Hex("ffe066"), "কণার সংখ্যা", "", CInk);
@@ -227,7 +227,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         {
             float now = Time.time;
             // The shown amount eases toward the target and each new grain swells in from nothing.
-            _mcShown = Mathf.MoveTowards(_mcShown, _mcMoles, raw * BeamHalf);
+            _mcShown = Mathf.MoveTowards(_mcShown, _mcMoles, raw * 2.5f);
             // Each grain stands for McPerBall moles, so the tally is the number of grains,
             // fractional part included, for the eased amount.
             float tally = _mcShown / McPerBall;                // fractional grains on the pan
@@ -245,7 +245,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 // grains the top heap.
                 int ring = i < 8 ? 0 : i < 18 ? 1 : 2;         // base · middle · top
                 int step = ring == 0 ? i : ring == 1 ? i - 8 : i - 18;
-                int cap = ring == 0 ? 8 : ring == 1 ? LrMax : 12;
+                int cap = ring == 0 ? 8 : ring == 1 ? 10 : 12;
                 // Each ring is turned 0.4 rad further than the one below, so grains in one ring do
                 // not sit directly over those in the ring below.
                 float a = step * Mathf.PI * 2f / cap + ring * 0.4f;
@@ -347,7 +347,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             Box(_mpRoot, "Frame", Vector3.zero, new Vector3(6.7f, 4f, 0.14f),
                 Hex("8d5a2b"), default);                                  // wooden frame
             Box(_mpRoot, "Board", new Vector3(0, 0, -0.04f),
-                new Vector3(BoardW, BoardH, McPerBall), Hex("2f6b55"), default);
+                new Vector3(BoardW, BoardH, 0.1f), Hex("2f6b55"), default);
             Box(_mpRoot, "Chalk Tray", new Vector3(0, -2.05f, -0.18f),
                 new Vector3(4.48f, 0.08f, 0.3f), Hex("a0703c"), default);
             // chalk in working colours + a duster
@@ -364,13 +364,13 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             Box(_mpRoot, "Duster", new Vector3(1.7f, -1.95f, -0.2f),
                 new Vector3(0.6f, 0.14f, 0.22f), Hex("495057"), default);
 
-            _mpGiven = BoardLine(_mpRoot, "Given Line", 1.43f, TowerH, Hex("ffe066"));
+            _mpGiven = BoardLine(_mpRoot, "Given Line", 1.43f, 2.6f, Hex("ffe066"));
             Box(_mpRoot, "Rule", new Vector3(0, 1.13f, -0.1f),
                 new Vector3(5.8f, 0.015f, 0.01f), Hex("f8f9fa", 0.5f), default);
             for (int i = 0; i < 5; i++)
                 _mpLines.Add(BoardLine(_mpRoot, "Step Line " + (i + 1),
-                    0.8f - i * 0.48f, YdBarH, Hex("f1f3f5")));
-            _mpAnswer = BoardLine(_mpRoot, "Answer Line", -1.53f, TowerH, Hex("8ce99a"));
+                    0.8f - i * 0.48f, 2.4f, Hex("f1f3f5")));
+            _mpAnswer = BoardLine(_mpRoot, "Answer Line", -1.53f, 2.6f, Hex("8ce99a"));
 
             var st = Ring(_mpRoot, "Solved Stamp", 0.42f, 0.06f, CGood, false);  // the ✓
             _mpStamp = st.transform;
@@ -393,7 +393,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 SetPillText(_mpCats[i], MoleContent.MCats[i]);
 
             var qc = Card(card, "Problem Card", CPanelCard, 12f,
-                new RectOffset(12, 12, LrMax, 12), 8);
+                new RectOffset(12, 12, 10, 12), 8);
             var head = HBox(qc, 8f, TextAnchor.MiddleLeft, "Problem Header");
             _mpCount = Txt(head, "", 14f, CAccent, FontStyles.Bold,
                 TextAlignmentOptions.MidlineLeft, "Count"); if (_fresh) Flex(_mpCount.gameObject, 1f);
@@ -412,7 +412,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             NoteCard(card, out _mpMsg);
 
             var card2 = Card(card, "Solution Card", CPanelCard, 12f,
-                new RectOffset(12, 12, LrMax, 12), 8);
+                new RectOffset(12, 12, 10, 12), 8);
             SectionHeader(card2, "সমাধান", "বোর্ডে দেখুন");
             _mpSteps = InfoText(card2, "", 16f, CStageInk, "Steps");
             var act = HBox(card2, 8f, TextAnchor.MiddleLeft, "Solution Actions");

@@ -240,7 +240,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 mr.gameObject.SetActive(false);
                 _confetti.Add(new Piece { t = mr.transform, r = mr, c = c });
             }
-            for (int i = 0; i < LrMax; i++)
+            for (int i = 0; i < 10; i++)
             {
                 Color c = i % 3 == 0 ? Hex("ffe9a8") : Color.white;
                 var mr = MeshObj(_confettiRoot, "Glint", QuadMesh, Halo(c), Vector3.one, false);
@@ -263,7 +263,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _cfGravity = hd * 1.1f;
             _cfTerminal = hd * 0.42f;
             _cfFlutter = hw * 0.06f;
-            var mark = new Vector3(0, hd * MarkY, 0);
+            var mark = new Vector3(0, hd * 0.82f, 0);
             foreach (var p in _confetti)
             {
                 p.t.gameObject.SetActive(true);
@@ -276,10 +276,9 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                     p.t.localScale = p.size;
                     continue;
                 }
-                // The upward speed is Range(0.15, LrBatch)·hd·LrBatch; Unity's Range swaps its
-                // bounds if LrBatch is below 0.15.
+                // The upward speed is Range(0.15, 0.9)·hd·0.9.
                 p.v = new Vector3(UnityEngine.Random.Range(-1f, 1f) * hw * 1.05f,
-                                  UnityEngine.Random.Range(0.15f, LrBatch) * hd * LrBatch,
+                                  UnityEngine.Random.Range(0.15f, 0.9f) * hd * 0.9f,
                                   UnityEngine.Random.Range(-0.4f, 0.4f) * span * 0.2f);
                 p.axis = UnityEngine.Random.onUnitSphere;
                 p.spin = UnityEngine.Random.Range(240f, 620f) * (UnityEngine.Random.value < 0.5f ? -1f : 1f);
@@ -320,7 +319,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 // approaches the limit smoothly.
                 if (p.v.y < -_cfTerminal)
                     p.v.y = Mathf.Lerp(p.v.y, -_cfTerminal, 1f - Mathf.Exp(-dt * 5f));
-                p.phase += dt * (TowerH + p.sway * 1.6f);
+                p.phase += dt * (2.6f + p.sway * 1.6f);
                 var osc = new Vector3(Mathf.Cos(p.phase), 0f, Mathf.Sin(p.phase * 0.8f)) * (p.sway * _cfFlutter);
                 // Flutter builds up only while falling, reaching full strength at terminal speed,
                 // so rising pieces do not sway.
@@ -349,7 +348,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         void NucleonMats()
         {
             _pMat = Lit("proton", CProton, 0.62f, 0.08f, Hex("5a0012") * 0.6f);
-            _nMat = Lit("neutron", CNeutron, 0.58f, McPerBall, Hex("101420") * 0.6f);
+            _nMat = Lit("neutron", CNeutron, 0.58f, 0.1f, Hex("101420") * 0.6f);
         }
 
         static List<Vector3> Slots(int a, float r0)

@@ -118,7 +118,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             // The spacing grows with the square root of one unit's atom count, which keeps bigger
             // units from overlapping. It widens by up to about 1.48× (1.45 / 0.98) as the units
             // split apart.
-            float spacing = (0.3f * Mathf.CeilToInt(Mathf.Sqrt(atoms)) + McPerBall) * Mathf.Lerp(0.98f, 1.45f, _cpSplit);
+            float spacing = (0.3f * Mathf.CeilToInt(Mathf.Sqrt(atoms)) + 0.1f) * Mathf.Lerp(0.98f, 1.45f, _cpSplit);
             // Sets the units per row by count. Up to 3 go in one row. 4 goes as 2×2. 5–6 go in
             // rows of 3. Anything larger goes in rows of 4.
             int per = k <= 3 ? k : k <= 4 ? 2 : k <= 6 ? 3 : 4;
@@ -139,8 +139,8 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 int lines = Mathf.CeilToInt(k / (float)Mathf.Max(1, per));
                 float width = Mathf.Max(per, lines) * spacing;
                 // Scales the model down only, never up, so its widest extent fits within TowerH.
-                // McPerBall sets the smallest width used.
-                float fit = Mathf.Min(1f, TowerH / Mathf.Max(McPerBall, width));
+                // 0.1 is the smallest width used.
+                float fit = Mathf.Min(1f, TowerH / Mathf.Max(0.1f, width));
                 _cpAtoms.localScale = Vector3.one * Mathf.Lerp(_cpAtoms.localScale.x, fit, raw * 4f);
                 // _cpSpin is incremented here but not read in this method; the rotation comes from
                 // Wave.
@@ -152,7 +152,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 // গুণিতক মিললে বা স্থূল সংকেতের শেষ ধাপে আলোকিত হয়
                 bool show = (_cpMode == 2 && _cpWin) || (_cpMode == 1 && _cpStage >= 3);
                 if (_cpHalo.gameObject.activeSelf != show) _cpHalo.gameObject.SetActive(show);
-                if (show && _cpUnits.Count > 0 && _cpUnits[0]) { _cpHalo.position = _cpUnits[0].position; _cpHalo.localScale = Vector3.one * (1.2f + McPerBall * Mathf.Sin(t * 3f)); }
+                if (show && _cpUnits.Count > 0 && _cpUnits[0]) { _cpHalo.position = _cpUnits[0].position; _cpHalo.localScale = Vector3.one * (1.2f + 0.1f * Mathf.Sin(t * 3f)); }
             }
 
             // কলাম: প্রতিটি মৌলের উচ্চতা তার ভর অনুপাতে
@@ -226,10 +226,10 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         private void BuildEquationStage()
         {
             _eqRoot = Node("Equation Model", _view, true).transform;
-            Box(_eqRoot, "Stand Base", new Vector3(0f, -1.75f, 0f), new Vector3(1.6f, 0.14f, LrBatch), Hex("343a40"));
+            Box(_eqRoot, "Stand Base", new Vector3(0f, -1.75f, 0f), new Vector3(1.6f, 0.14f, 0.9f), Hex("343a40"));
             Cyl(_eqRoot, "Stand Post", new Vector3(0f, -0.72f, 0f), 0.08f, 2f, Hex("adb5bd"));
             _eqBeam = Node("Beam", _eqRoot).transform; _eqBeam.localPosition = new Vector3(0f, 0.30f, 0f);
-            Box(_eqBeam, "Beam Bar", Vector3.zero, new Vector3(5.2f, McPerBall, 0.12f), Hex("ced4da"));
+            Box(_eqBeam, "Beam Bar", Vector3.zero, new Vector3(5.2f, 0.1f, 0.12f), Hex("ced4da"));
             Orb(_eqBeam, "Pivot", Vector3.zero, 0.13f, Hex("ffd43b"), Hex("ffd43b") * 0.3f);
             for (int i = 0; i < 2; i++)
             {
@@ -297,7 +297,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             Section(_eqRatioBox, "কোন পদার্থের মোল জানা?");
             _eqGiven = PillFlow(_eqRatioBox, "Given Buttons", 4, 1, 15f, i => { Done("e_given"); _eqGivenIdx = i; EquationUI(); });
             _eqAmt = MakeStepper(_eqRatioBox, "মোল", () => EqAmount(-0.5f), () => EqAmount(0.5f));
-            RectTransform rd = Card(_eqRatioBox, "Ratio Reading", CPanelCard, 12f, new RectOffset(12, 12, LrMax, 12), 6f);
+            RectTransform rd = Card(_eqRatioBox, "Ratio Reading", CPanelCard, 12f, new RectOffset(12, 12, 10, 12), 6f);
             SectionHeader(rd, "মোল ও ভর", "সহগ = মোল অনুপাত");
             _eqRead = InfoText(rd, "", 16, CInk, "Values");
             NoteCard(a, out _eqMsg);
@@ -441,7 +441,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 _eqWon = true; bool canon = true; for (int i = 0; i < r.sp.Length; i++) canon &= _eqC[i] == r.ok[i];
                 Note(_eqMsg, canon ? "<b>সমতা হয়েছে!</b> প্রতিটি মৌলের পরমাণু দুই পাশে সমান, তাই দাঁড়িপাল্লাও সমান।" : "<b>সমতা ঠিক আছে</b>, তবে সহগগুলোকে আরও সরল পূর্ণসংখ্যায় লেখা যায়।", 1);
                 // The flash and the celebration are skipped outside play mode.
-                if (Application.isPlaying) { ShowFlash("সমতা হয়েছে!", EqText(), YdBarH); Celebrate(new Vector3(0f, 1f, 0f)); }
+                if (Application.isPlaying) { ShowFlash("সমতা হয়েছে!", EqText(), 2.4f); Celebrate(new Vector3(0f, 1f, 0f)); }
             }
             else if (!ok)
             {

@@ -279,7 +279,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             f.overrideSorting = true;
             // The sorting override lifts the target above neighbouring panels; Hint turns it off
             // again when the target leaves the set.
-            f.sortingOrder = canvasSortingOrder + McPile;
+            f.sortingOrder = canvasSortingOrder + 30;
         }
 
         void ScrollIntoView(RectTransform t)

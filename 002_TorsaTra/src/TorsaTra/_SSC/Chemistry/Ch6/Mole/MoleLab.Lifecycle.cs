@@ -399,7 +399,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole {
             Canvas.ForceUpdateCanvases();
             if (Ch3Layout.FreeRect(_mid, out Rect free)) { xmin = free.xMin; xmax = free.xMax; ymin = free.yMin; yMax = free.yMax; }
             float freeW = Mathf.Max(50f, xmax - xmin);
-            float uiScale = _uiRoot ? Mathf.Max(McPerBall, _uiRoot.lossyScale.x) : 1f;
+            float uiScale = _uiRoot ? Mathf.Max(0.1f, _uiRoot.lossyScale.x) : 1f;
             // Reserve bands are in canvas units, so they scale with the UI; another 20 px is kept
             // clear. Floors of 50 keep the fit positive on very small windows.
             float freeH = Mathf.Max(50f, yMax - ymin - (bottomReserve + topReserve) * uiScale - 20f);
@@ -432,7 +432,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole {
 
             float w = Screen.width, h = Screen.height;
             if (w < 1f || h < 1f) return;
-            float uiScale = _uiRoot ? Mathf.Max(McPerBall, _uiRoot.lossyScale.x) : 1f;
+            float uiScale = _uiRoot ? Mathf.Max(0.1f, _uiRoot.lossyScale.x) : 1f;
             float bot = free.yMin + bottomReserve * uiScale;   // same inset the sizing math uses
             float top = free.yMax - topReserve * uiScale;
             // If the reserves leave under 20 px, centre on the whole free rect instead of an

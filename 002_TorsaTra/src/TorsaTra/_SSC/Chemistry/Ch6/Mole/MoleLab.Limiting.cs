@@ -215,7 +215,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             for (int i = 0; i < 3; i++)
             {
                 Box(_lrRoot, "Tray " + (i + 1), new Vector3(trayX[i], -1.58f, 0f),
-                    new Vector3(i == 2 ? TowerH : 1.8f, 0.06f, 1.2f),
+                    new Vector3(i == 2 ? 2.6f : 1.8f, 0.06f, 1.2f),
                     Hex(i == 2 ? "2b8a3e" : "1c7ed6", 0.6f));
             }
 
@@ -283,7 +283,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _lrStepB = MakeStepper(col, "", delegate { LrSet(1, -1); }, delegate { LrSet(1, +1); });
 
             RectTransform pierCard = Card(col, "Guess Card", CAccentSoft, 12f,
-                new RectOffset(12, 12, LrMax, 12), 8f);
+                new RectOffset(12, 12, 10, 12), 8f);
             InfoText(pierCard, "<b>আগে অনুমান করুন:</b> কোন বিক্রিয়ক আগে ফুরাবে?",
                 16f, CInk, "Question");
             RectTransform pierRow = VBox(pierCard, 6f, "Guess Buttons");
@@ -302,7 +302,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _lrAgain = MakePill(actions, "আবার", 1, delegate { LimitingRestart(true); }, 16f);
 
             RectTransform read = Card(col, "Reading", CPanelCard, 12f,
-                new RectOffset(12, 12, LrMax, 12), 6f);
+                new RectOffset(12, 12, 10, 12), 6f);
             SectionHeader(read, "হিসাব", "প্রতিটি কণা = ১ মোল");
             _lrRead = InfoText(read, "", 16f, CInk, "Values");
 
@@ -419,7 +419,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             ShowFlash(limit == 2 ? "নিখুঁত অনুপাত!" :
                 "লিমিটিং: " + Formula(r.sp[limit].f),
                 MoleContent.Bn(LrBatches * LrProdPer) + " মোল " + Formula(r.sp[2].f) +
-                " তৈরি", TowerH);
+                " তৈরি", 2.6f);
             if (right) Celebrate(new Vector3(2.45f, -0.8f, 0f));
 
             // Mark the molecules that did not get to react.
@@ -433,7 +433,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             // pre-built pool.
             int first = limit == 0 ? LrBatches * LrB : LrBatches * LrA;
             for (int i = first; i < first + surplusCount && i < surplus.Count; i++)
-                MolGlow(surplus[i], LrBatch);
+                MolGlow(surplus[i], 0.9f);
 
             LimitingUI();
         }

@@ -78,7 +78,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 
             // volumetric flask + target-volume mark
             _mlFlask = Node("Volumetric Flask", _mlRoot, false).transform;
-            _mlFlask.localPosition = new Vector3(LrBatch, -1.47f, 0f);
+            _mlFlask.localPosition = new Vector3(0.9f, -1.47f, 0f);
             GameObject liq = Node("Solution", _mlFlask, false);
             liq.transform.localScale = new Vector3(1.9f, FlaskH, 1.9f);
             _mlLiquid = Get<MeshRenderer>(liq); Get<MeshFilter>(liq);
@@ -97,7 +97,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _mlBal.localPosition = new Vector3(-2f, -1.47f, 0f);
             Box(_mlBal, "Body", new Vector3(0f, 0.16f, 0f), new Vector3(1.9f, 0.32f, 1.5f), Hex("dee2e6"), default(Color));
             Box(_mlBal, "Display", new Vector3(0f, 0.17f, -0.76f), new Vector3(1.2f, 0.22f, 0.03f), Hex("0b1f12"), Hex("2b8a3e") * 0.4f);
-            _mlScale = Label(_mlBal, "", Hex("8ce99a"), YdBarH, "Scale Reading"); _mlScale.transform.localPosition = new Vector3(0f, 0.17f, -0.82f);
+            _mlScale = Label(_mlBal, "", Hex("8ce99a"), 2.4f, "Scale Reading"); _mlScale.transform.localPosition = new Vector3(0f, 0.17f, -0.82f);
             Cyl(_mlBal, "Pan", new Vector3(0f, 0.42f, 0f), 0.75f, 0.05f, Hex("ced4da"), default(Color));
             Cyl(_mlBal, "Watch Glass", new Vector3(0f, 0.47f, 0f), 0.5f, 0.03f, Hex("e9f2ff", 0.5f), default(Color));
             _mlHeapR = Orb(_mlBal, "Solute Heap", new Vector3(0f, 0.5f, 0f), 0.3f, Color.white, default(Color));
@@ -138,7 +138,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _mlTargets = PillFlow(_mlDilBox, "Target Buttons", MoleContent.DiluteTargets.Length, 1, 15, i => { _mlTgt = i; MolarityRestart(); });
             for (int i = 0; i < MoleContent.DiluteTargets.Length; i++) SetPillText(_mlTargets[i], MoleContent.Num(MoleContent.DiluteTargets[i], 2) + " M");
 
-            RectTransform orderBox = Card(col, "Order Card", CAccentSoft, 12, new RectOffset(12, 12, LrMax, 12), 6);
+            RectTransform orderBox = Card(col, "Order Card", CAccentSoft, 12, new RectOffset(12, 12, 10, 12), 6);
             _mlOrder = InfoText(orderBox, "", 16, CInk, "Order");
             _mlAmount = Big(col, "", 26, CYellow, "Amount");
             _mlBig = MakeStepper(col, "", () => MolarityAdjust(-1, true), () => MolarityAdjust(1, true));
@@ -149,7 +149,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _mlFill = MakePill(act, "দাগ পর্যন্ত পানি", 0, MolarityFill, 16);
             _mlAgain = MakePill(col, "আবার শুরু", 1, MolarityRestart, 15);
 
-            RectTransform readCard = Card(col, "Reading", CPanelCard, 12, new RectOffset(12, 12, LrMax, 12), 6);
+            RectTransform readCard = Card(col, "Reading", CPanelCard, 12, new RectOffset(12, 12, 10, 12), 6);
             SectionHeader(readCard, "হিসাব", "C = n / V");
             _mlRead = InfoText(readCard, "", 16, CInk, "Values");
             NoteCard(col, out _mlMsg);
@@ -226,8 +226,8 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             if (Mathf.Abs(c - goal) <= goal * 0.01f + 1e-4f)
             {
                 Note(_mlMsg, "<b>নিখুঁত!</b> ঘনমাত্রা " + MoleContent.Num(c, 3) + " M, ঠিক যা চাওয়া হয়েছিল।", 1);
-                ShowFlash(MoleContent.Num(goal, 2) + " M দ্রবণ তৈরি!", _mlMode == 0 ? "m = C × V × M" : "C<sub>1</sub>V<sub>1</sub> = C<sub>2</sub>V<sub>2</sub>", TowerH);
-                Celebrate(new Vector3(LrBatch, 0.6f, 0f));
+                ShowFlash(MoleContent.Num(goal, 2) + " M দ্রবণ তৈরি!", _mlMode == 0 ? "m = C × V × M" : "C<sub>1</sub>V<sub>1</sub> = C<sub>2</sub>V<sub>2</sub>", 2.6f);
+                Celebrate(new Vector3(0.9f, 0.6f, 0f));
             }
             else
             {
@@ -269,7 +269,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             SetLabel(_mlCylLabel, MoleContent.Num(_mlPhase == 0 ? _mlStockMl : 0f, 0) + " মি.লি.", Hex("a5d8ff"));
             if (_mlBal) _mlBal.gameObject.SetActive(solve);
             if (_mlDil) _mlDil.gameObject.SetActive(!solve);
-            if (_mlHeapR) { Color hc = Hex(s.hex); Tint(_mlHeapR, hc, hc * McPerBall); }
+            if (_mlHeapR) { Color hc = Hex(s.hex); Tint(_mlHeapR, hc, hc * 0.1f); }
             string[] tips = new[]
             {
                 solve ? "<b>ধাপ ১:</b> ধাপ বোতাম দিয়ে ঠিক ভর মাপুন। m = C × V × M" : "<b>ধাপ ১:</b> মাপন সিলিন্ডারে ঠিক আয়তনের স্টক নিন। V<sub>1</sub> = C<sub>2</sub>V<sub>2</sub> / C<sub>1</sub>",
@@ -323,7 +323,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             if (_mlLiquid && _mlLiquid.gameObject.activeSelf)
             {
                 float tint = _mlPhase >= 3 ? 1f : _mlPhase == 2 ? _mlFillK : 0.3f;
-                float w = MlConc / McPerBall;
+                float w = MlConc / 0.1f;
                 Color sky = Hex(MlSol.hex, 0.55f);
                 // Only copper sulfate in make mode is tinted by concentration; everything else
                 // gets a faint fixed tint.
@@ -346,7 +346,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 // Heap radius grows with the cube root of mass, like a volume, so 4 g gives 0.34
                 // and 0.5 g about 0.23.
                 float r = 0.12f + 0.22f * Mathf.Pow(amt / 4f, 1f / 3f);
-                _mlHeap.localScale = new Vector3(r * 2f, r * LrBatch, r * 2f);
+                _mlHeap.localScale = new Vector3(r * 2f, r * 0.9f, r * 2f);
                 _mlHeap.localPosition = new Vector3(0f, 0.49f + r * 0.3f, 0f);
             }
             if (_mlCylLiquid)

@@ -231,7 +231,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 Get<LayoutElement>(badge.gameObject).minHeight = 40f;
             }
             _badge = Txt(badge, "", 17f, CStageInk, FontStyles.Normal, TextAlignmentOptions.MidlineLeft, "Text");
-            Rule(scrollViewRect, new Color(1f, 1f, 1f, McPerBall), 1f);
+            Rule(scrollViewRect, new Color(1f, 1f, 1f, 0.1f), 1f);
             BuildControls(scrollViewRect);
         }
 
@@ -290,7 +290,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 // A multiplier of 32/14 makes the 32 px round sprite read as a 14 px corner
                 // radius; the tip uses 32/12 for 12 px.
                 fl.sprite = Round; fl.type = Image.Type.Sliced; fl.pixelsPerUnitMultiplier = 32f / 14f;
-                fl.color = Hex("0a0e1e", LrBatch);
+                fl.color = Hex("0a0e1e", 0.9f);
                 fl.raycastTarget = false;
                 var v = Get<VerticalLayoutGroup>(flashRect.gameObject);
                 v.padding = new RectOffset(22, 22, 12, 14); v.childAlignment = TextAnchor.MiddleCenter;
@@ -317,7 +317,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 tp.color = Hex("0d1b3e", 0.72f);
                 tp.raycastTarget = false;
                 var v = Get<VerticalLayoutGroup>(tipRect.gameObject);
-                v.padding = new RectOffset(16, 16, LrMax, 12);
+                v.padding = new RectOffset(16, 16, 10, 12);
                 v.childControlWidth = v.childControlHeight = true; v.childForceExpandWidth = true; v.childForceExpandHeight = false;
                 Get<ContentSizeFitter>(tipRect.gameObject).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             }
@@ -381,7 +381,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
         private void Depth(Image img, int kind) {
             if (!img) return;
             var g = Get<AtomicGradient>(img.gameObject);
-            g.topLight = kind == 2 ? 0.30f : (kind == 0 ? McPerBall : 0.14f);
+            g.topLight = kind == 2 ? 0.30f : (kind == 0 ? 0.1f : 0.14f);
             g.bottomDark = kind == 2 ? 0.30f : (kind == 0 ? 0.45f : 0.34f);
             // Shadows are only added when none exist, so repeated builds do not stack them.
             if (!img.GetComponent<Shadow>()) {

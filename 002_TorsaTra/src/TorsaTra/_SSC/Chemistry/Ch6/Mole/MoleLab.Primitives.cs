@@ -186,7 +186,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             var go = Node(objName, parent, keep);
             // The material comes through a delegate, so it is only built or looked up when the
             // body is fresh.
-            var b = Ball(go.transform, "Body", radius, () => Lit("electron", Hex("4dabf7", 1f), 0.7f, 0.02f, Hex("1c7ed6", 1f) * LrBatch), keep: keep);
+            var b = Ball(go.transform, "Body", radius, () => Lit("electron", Hex("4dabf7", 1f), 0.7f, 0.02f, Hex("1c7ed6", 1f) * 0.9f), keep: keep);
             var halo = Glow(go.transform, Hex("ffffff", 0.75f), radius * 6.5f, keep: keep);
             var b3 = new Ball3 { root = go.transform, body = b, glow = halo,
                 glowR = halo.GetComponent<MeshRenderer>(), size = radius };
@@ -260,7 +260,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
 
             // The halo is a wider concentric tube, so it reads as a glow rather than
             // a second piece of geometry.
-            mfG.sharedMesh = Persist("mesh_tubeglow_" + key, () => TubeMesh(r, r, thick * 4.5f, 360, LrMax));
+            mfG.sharedMesh = Persist("mesh_tubeglow_" + key, () => TubeMesh(r, r, thick * 4.5f, 360, 10));
             // The glow tube is 4.5 times thicker, with alpha 0.16 times glowStrength, which makes
             // it a faint additive shell around the bright core.
             mrG.sharedMaterial = RingGlowMat(new Color(c.r, c.g, c.b, Mathf.Clamp01(0.16f * glowStrength)));
@@ -401,7 +401,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
                 tris[i * 6 + 0] = i * 4; tris[i * 6 + 1] = i * 4 + 1; tris[i * 6 + 2] = i * 4 + 2;
                 tris[i * 6 + 3] = i * 4; tris[i * 6 + 4] = i * 4 + 2; tris[i * 6 + 5] = i * 4 + 3;
                 _starPhase[i] = (float)rnd.NextDouble() * Mathf.PI * 2;
-                _starSpeed[i] = 0.6f + (float)rnd.NextDouble() * TowerH;
+                _starSpeed[i] = 0.6f + (float)rnd.NextDouble() * 2.6f;
                 _starBase[i] = 0.35f + (float)rnd.NextDouble() * 0.65f;
             }
             _starMesh = Own(new Mesh { name = "IsoStars" });

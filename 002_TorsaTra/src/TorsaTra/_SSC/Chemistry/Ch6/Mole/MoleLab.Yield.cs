@@ -121,7 +121,7 @@ public partial class MoleLab : MonoBehaviour
         {
             bg.sprite = Round; bg.type = Image.Type.Sliced; bg.pixelsPerUnitMultiplier = 16f / 5f;
             bg.color = new Color(1f, 1f, 1f, 0.05f); bg.raycastTarget = false;
-            ((VerticalLayoutGroup)VLayout(card, 2f, new RectOffset(LrMax, 8, 8, 8))).childAlignment = TextAnchor.UpperLeft;
+            ((VerticalLayoutGroup)VLayout(card, 2f, new RectOffset(10, 8, 8, 8))).childAlignment = TextAnchor.UpperLeft;
             Flex(card.gameObject, 1f);
         }
         StrokeChild(card, CRim, 10f);
@@ -193,7 +193,7 @@ public partial class MoleLab : MonoBehaviour
         {
             new Vector2(0.00f, 0.00f), new Vector2(0.28f, 0.00f), new Vector2(0.34f, 0.08f),
             new Vector2(0.46f, 0.62f), new Vector2(0.50f, 0.66f), new Vector2(0.44f, 0.66f),
-            new Vector2(0.30f, 0.12f), new Vector2(0.00f, McPerBall),
+            new Vector2(0.30f, 0.12f), new Vector2(0.00f, 0.10f),
         }, 48));
     }
 
@@ -235,10 +235,10 @@ public partial class MoleLab : MonoBehaviour
         _ydBurner = Burner(_ydRoot, "Burner", new Vector3(-2.1f, -1.62f, 0f));
         // electronic balance
         Transform bal = Node("Balance", _ydRoot, false).transform;
-        bal.localPosition = new Vector3(McPerBall, -1.62f, 0f);
+        bal.localPosition = new Vector3(0.1f, -1.62f, 0f);
         Box(bal, "Body", new Vector3(0f, 0.16f, 0f), new Vector3(1.8f, 0.32f, 1.4f), Hex("dee2e6"));
         Box(bal, "Display", new Vector3(0f, 0.17f, -0.71f), new Vector3(1.2f, 0.22f, 0.03f), Hex("0b1f12"), Hex("2b8a3e") * 0.4f);
-        _ydScale = Label(bal, "", Hex("8ce99a"), YdBarH, "Scale Reading", false);
+        _ydScale = Label(bal, "", Hex("8ce99a"), 2.4f, "Scale Reading", false);
         _ydScale.transform.localPosition = new Vector3(0f, 0.17f, -0.77f);
         Cyl(bal, "Pan", new Vector3(0f, 0.38f, 0f), 0.7f, 0.05f, Hex("ced4da"));
         // heated crucible - moves onto the balance when weighed
@@ -248,9 +248,9 @@ public partial class MoleLab : MonoBehaviour
         _ydLoadR = Orb(_ydCruc, "Load", new Vector3(0f, 0.32f, 0f), 0.34f, Color.white);
         _ydLoad = _ydLoadR.transform;
         // MgO's bright flash
-        _ydFlash = Glow(_ydCruc, Hex("ffffff", FlaskR), YdBarH, "Burn Flash", false);
+        _ydFlash = Glow(_ydCruc, Hex("ffffff", 0.95f), 2.4f, "Burn Flash", false);
         _ydFlash.localPosition = new Vector3(0f, 0.6f, 0f);
-        for (int i = 0; i < LrMax; i++)
+        for (int i = 0; i < 10; i++)
             _ydPuffs.Add(Orb(_ydRoot, "CO2 Puff " + (i + 1), Vector3.zero, 0.12f, Hex("dee2e6", 0.5f)).transform);
         // yield comparison
         string[] nm = { "বিশুদ্ধ বিক্রিয়ক", "তাত্ত্বিক", "প্রকৃত" };
@@ -259,7 +259,7 @@ public partial class MoleLab : MonoBehaviour
         {
             // These x positions must match the ones used when the bars are resized during updates.
             float x = 1.75f + i * 0.75f;
-            _ydBar[i] = Box(_ydRoot, "Bar " + (i + 1), new Vector3(x, -1.6f, 0f), new Vector3(0.5f, McPerBall, 0.5f), Hex(col[i]), Hex(col[i]) * 0.25f).transform;
+            _ydBar[i] = Box(_ydRoot, "Bar " + (i + 1), new Vector3(x, -1.6f, 0f), new Vector3(0.5f, 0.1f, 0.5f), Hex(col[i]), Hex(col[i]) * 0.25f).transform;
             Label(_ydRoot, nm[i], CMuted, 1.6f, "Bar Name " + (i + 1), false).transform.localPosition = new Vector3(x, -1.92f, -0.4f);
             _ydBarL[i] = Label(_ydRoot, "", CInk, 2.0f, "Bar Value " + (i + 1), false);
         }
@@ -296,7 +296,7 @@ public partial class MoleLab : MonoBehaviour
         RectTransform row = HBox(box, 8f, TextAnchor.MiddleLeft, "Yield Actions");
         _ydHeat = MakePill(row, "গরম করুন", 0, YieldHeat, 17f);
         _ydAgain = MakePill(row, "আবার", 1, YieldRestart, 16f);
-        RectTransform read = Card(box, "Reading", CPanelCard, 12f, new RectOffset(12, 12, LrMax, 12), 6f);
+        RectTransform read = Card(box, "Reading", CPanelCard, 12f, new RectOffset(12, 12, 10, 12), 6f);
         SectionHeader(read, "হিসাব", "প্রকৃত / তাত্ত্বিক × ১০০");
         _ydRead = InfoText(read, "", 16f, CInk, "Values");
         NoteCard(box, out _ydMsg);
@@ -360,10 +360,10 @@ public partial class MoleLab : MonoBehaviour
         float pct = YdTheory > 0f ? YdActual / YdTheory * 100f : 0f;
         Note(_ydMsg, "পাল্লায় পাওয়া গেল <b>" + MoleContent.Num(YdActual, 2) + " গ্রাম " + Formula(MoleContent.YProd[_ydR]) +
             "</b>, তত্ত্বে পাওয়ার কথা " + MoleContent.Num(YdTheory, 2) + " গ্রাম। শতকরা উৎপাদ <b>" + MoleContent.Num(pct, 1) + "%</b>।", 1);
-        ShowFlash("শতকরা উৎপাদ " + MoleContent.Num(pct, 1) + "%", MoleContent.Num(YdActual, 2) + " / " + MoleContent.Num(YdTheory, 2) + " × ১০০", TowerH);
+        ShowFlash("শতকরা উৎপাদ " + MoleContent.Num(pct, 1) + "%", MoleContent.Num(YdActual, 2) + " / " + MoleContent.Num(YdTheory, 2) + " × ১০০", 2.6f);
         // Since pct is 100 − loss and the loss is rounded to whole numbers, this fires only when
         // the loss slider is at 0.
-        if (pct >= 99.5f) Celebrate(new Vector3(BeamHalf, 0.5f, 0f));
+        if (pct >= 99.5f) Celebrate(new Vector3(2.5f, 0.5f, 0f));
         YieldUI();
     }
 
@@ -431,8 +431,8 @@ public partial class MoleLab : MonoBehaviour
             float mass = Mathf.Lerp(_ydMass, YdActual, b);
             // The cube root makes volume, not radius, follow mass. At 10 g the factor is 1, so rr
             // = 0.26.
-            float rr = 0.14f + 0.12f * Mathf.Pow(Mathf.Max(McPerBall, mass) / 10f, 1f / 3f);
-            _ydLoad.localScale = new Vector3(rr * 2.2f, rr * LrBatch, rr * 2.2f);
+            float rr = 0.14f + 0.12f * Mathf.Pow(Mathf.Max(0.1f, mass) / 10f, 1f / 3f);
+            _ydLoad.localScale = new Vector3(rr * 2.2f, rr * 0.9f, rr * 2.2f);
             _ydLoad.localPosition = new Vector3(0f, 0.16f + rr * 0.35f, 0f);
         }
         if (_ydFlash)
