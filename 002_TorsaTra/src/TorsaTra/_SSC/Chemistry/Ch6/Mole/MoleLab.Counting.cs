@@ -367,7 +367,7 @@ namespace TorsaTra._SSC.Chemistry.Ch6.Mole
             _mpGiven = BoardLine(_mpRoot, "Given Line", 1.43f, 2.6f, Hex("ffe066"));
             Box(_mpRoot, "Rule", new Vector3(0, 1.13f, -0.1f),
                 new Vector3(5.8f, 0.015f, 0.01f), Hex("f8f9fa", 0.5f), default);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < BoardLines; i++)
                 _mpLines.Add(BoardLine(_mpRoot, "Step Line " + (i + 1),
                     0.8f - i * 0.48f, 2.4f, Hex("f1f3f5")));
             _mpAnswer = BoardLine(_mpRoot, "Answer Line", -1.53f, 2.6f, Hex("8ce99a"));
