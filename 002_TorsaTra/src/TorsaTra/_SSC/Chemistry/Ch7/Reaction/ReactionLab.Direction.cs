@@ -485,8 +485,8 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                     p.spin = Random.Range(240f, 620f) * (Random.value < 0.5f ? -1f : 1f);
                     p.phase = Random.value * 6.283f;
                     p.sway = Random.Range(0.5f, 1.5f);
-                    // Paper lives for BH plus up to 1.2 s; sparks live only 0.4 to 0.7 s.
-                    p.max = p.life = BH + Random.value * 1.2f;
+                    // Paper lives for 3.4 s plus up to 1.2 s; sparks live only 0.4 to 0.7 s.
+                    p.max = p.life = 3.4f + Random.value * 1.2f;
                     var wd = ext * Random.Range(0.024f, 0.036f);
                     p.size = new Vector3(wd, wd * Random.Range(0.5f, 0.7f), 1f);
                     p.rot = Random.rotation;
@@ -521,7 +521,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 // Past terminal speed, downward velocity eases back toward −terminal instead of
                 // being clamped hard, so it does not snap.
                 if (p.v.y < -_cfTerminal) p.v.y = Mathf.Lerp(p.v.y, -_cfTerminal, 1f - Mathf.Exp(-dt * 5f));
-                p.phase += dt * (BD + p.sway * 1.6f);
+                p.phase += dt * (2.6f + p.sway * 1.6f);
                 // Lateral flutter (x/z), faded in as the piece falls.
                 var sway = new Vector3(Mathf.Cos(p.phase), 0f, Mathf.Sin(p.phase * 0.8f)) * (p.sway * _cfFlutter);
                 // Sway weight is 0 while rising and 1 at terminal fall, so flutter only shows on

@@ -113,11 +113,11 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                     if (f.l) f.l.gameObject.SetActive(true);
                 }
             }
-            float dur = BD;
+            float dur = 2.6f;
             if (t < dur)
             {
                 // The flight is eased over t = 0.8 to 2.4. e stays at 1 for any time left before
-                // BD, so atoms rest on their targets until the products take over.
+                // 2.6 s, so atoms rest on their targets until the products take over.
                 float e = Smooth(Mathf.Clamp01((t - 0.8f) / 1.6f));
                 foreach (var f in R.fly)
                 {
@@ -392,8 +392,8 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                 float a = -Mathf.PI * 0.5f + (float)i / n * Mathf.PI * 0.5f;
                 cross.Add(new Vector2(0.42f * Mathf.Cos(a), 0.42f + 0.42f * Mathf.Sin(a)));
             }
-            cross.Add(new Vector2(0.42f, BH));
-            cross.Add(new Vector2(0.385f, BH));          // rim return
+            cross.Add(new Vector2(0.42f, 3.4f));
+            cross.Add(new Vector2(0.385f, 3.4f));          // rim return
             // The inner surface is walked back down at radius 0.385 and lifted 0.0175, giving a
             // 0.035 wall and a thicker bottom.
             for (int i = n; i >= 0; i--)
@@ -453,10 +453,10 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
 
         Vessel MakeTube(Transform parent, string objName, float level, Color liquid)
         {
-            var v = new Vessel { g = Node(objName, parent).transform, r = 0.38f, h = BH };
+            var v = new Vessel { g = Node(objName, parent).transform, r = 0.38f, h = 3.4f };
             Solid(v.g, "Glass", TubeGlassMesh, RealGlass, Vector3.zero,
                 Vector3.one, Quaternion.identity);
-            Ring(v.g, "Rim", 0.42f, 0.02f, Hex("e7f0ff", 0.5f)).transform.localPosition = new Vector3(0f, BH, 0f);
+            Ring(v.g, "Rim", 0.42f, 0.02f, Hex("e7f0ff", 0.5f)).transform.localPosition = new Vector3(0f, 3.4f, 0f);
             v.liquid = Solid(v.g, "Liquid", TubeLiquidMesh, RealWater,
                 new Vector3(0f, 0.04f, 0f), new Vector3(1f, level * 3.2f, 1f), Quaternion.identity);
             TintColor(v.liquid, liquid);
@@ -513,7 +513,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             th.value = v;
             // The column height is proportional to temperature over 50, with a floor of 0.05 so
             // cold readings stay visible.
-            float w = Mathf.Max(0.05f, v / 50f * BD);
+            float w = Mathf.Max(0.05f, v / 50f * 2.6f);
             th.merc.localScale = new Vector3(0.13f, w, 0.13f);
             th.merc.localPosition = new Vector3(0f, -1.5f + w * 0.5f, 0f);
             if (th.label) th.label.text = P(ReactionContent.Bn(Mathf.RoundToInt(v)) + "°C");

@@ -28,7 +28,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
                     // Pan hang points are found in beam space and converted to _rdO space so the
                     // pans follow the beam's tilt but hang straight down rather than rotating with
                     // it.
-                    Vector3 w = _rdBeam.TransformPoint(new Vector3(i == 0 ? -2.6f : BD, 0, 0));
+                    Vector3 w = _rdBeam.TransformPoint(new Vector3(i == 0 ? -2.6f : 2.6f, 0, 0));
                     Vector3 ow = _rdO.InverseTransformPoint(w);
                     _rdPans[i].localPosition = ow - new Vector3(0, 1.15f, 0);
                     Rod(_rdStrings[i], _rdPans[i].localPosition + new Vector3(0, 0.02f, 0), ow, 0.03f);

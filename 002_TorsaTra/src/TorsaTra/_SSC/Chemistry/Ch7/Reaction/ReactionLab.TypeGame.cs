@@ -87,7 +87,7 @@ public partial class ReactionLab : MonoBehaviour {
         // Switching modes clears any result left from the previous mode.
         HideResult(); ResultTo3D("", 0);
         switch (m) {
-            case 0: SetExtents(4.7f, BD); TyLoad(_tyRi); break;
+            case 0: SetExtents(4.7f, 2.6f); TyLoad(_tyRi); break;
             case 1: SetExtents(2.4f, 2.5f); TReset(); Note(_tyMsg, "আগে অনুমান করুন, তারপর ফোঁটা দিন।"); TyAsk(); TypesUI(); break;
             default: SetExtents(2.2f, 2.5f); PReset(); Note(_tyMsg, "আগে অনুমান করুন, তারপর ফোঁটা দিন।"); TyAsk(); TypesUI(); break;
         }

@@ -249,7 +249,7 @@ namespace TorsaTra._SSC.Chemistry.Ch7.Reaction
             HideResult(); ResultTo3D("", 0);
             // Camera extents differ per mode to fit the box or the reactor and thermometer.
             if (m == 0) { SetExtents(3f, 2.9f); DrLoad(_drSc); }
-            else { SetExtents(4.8f, BD); HeatLoad(_drHi); }
+            else { SetExtents(4.8f, 2.6f); HeatLoad(_drHi); }
         }
 
         DMol DrAdd(string sp, Vector3 pos, bool stat)
