@@ -152,7 +152,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 Solid(g, "Crucible", CrucibleMesh, Porcelain, Vector3.zero, new Vector3(R / 1.3f, 1f, R / 1.3f));
                 c.liqTop = 1.61f;
                 c.melt = Solid(g, "Molten Salt", CylMesh,
-                    Glass("molten_salt", Hex("FF922B", FcCaX), 0.92f, Hex("FF6B00") * 0.9f),
+                    Glass("molten_salt", Hex("FF922B", 0.62f), 0.92f, Hex("FF6B00") * 0.9f),
                     new Vector3(0f, 0.1f + (c.liqTop - 0.1f) * 0.5f, 0f),
                     new Vector3(R * 1.66f, c.liqTop - 0.1f, R * 1.66f));
                 Glow(g, Hex("FF922B", 0.6f), 3.6f, "Melt Glow").localPosition = new Vector3(0f, c.liqTop * 0.7f, 0.4f);
@@ -184,7 +184,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             }
             c.battery = Node("Battery", g).transform;
             c.battery.localPosition = new Vector3(0f, c.BY, 0f);
-            Box(c.battery, "Case", Lit("battery_case", Hex("1D2A44"), 0.55f, 0.2f), Vector3.zero, new Vector3(1.3f, FcCaX * 1f, FcCaX));
+            Box(c.battery, "Case", Lit("battery_case", Hex("1D2A44"), 0.55f, 0.2f), Vector3.zero, new Vector3(1.3f, 0.62f * 1f, 0.62f));
             Box(c.battery, "Band", Lit("battery_band", Hex("E8B923"), 0.7f, 0.6f), new Vector3(0f, 0f, 0f),
                 new Vector3(0.42f, 0.64f, 0.64f));
             Tag3D(c.battery, "৯V", Hex("1D2A44"), 2.6f, new Vector3(0f, 0f, -0.34f));
@@ -229,7 +229,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 // Twelve electrons spaced evenly along the full path length.
                 c.dotS.Add(d / 12f * len);
             }
-            c.eLab = Tag3D(g, "e<sup>−</sup>", Hex("FFE066"), ChW, Vector3.zero);
+            c.eLab = Tag3D(g, "e<sup>−</sup>", Hex("FFE066"), 3.4f, Vector3.zero);
             for (int s = 0; s < 2; s++)
                 c.pol[s] = Tag3D(g, "", Color.white, 4.4f, new Vector3((s == 0 ? -1f : 1f) * (ex + 0.95f), c.labY, 0f));
             c.ions = Node("Ions", g).transform;

@@ -67,7 +67,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         {
             _drRoot = Node("Dry Cell Model", _view).transform; _drRoot.localPosition = DrOff;
             Transform R = _drRoot;
-            Box(R, "Bench", Bench, new Vector3(.4f, -.12f, 0), new Vector3(8.6f, .22f, ChW));
+            Box(R, "Bench", Bench, new Vector3(.4f, -.12f, 0), new Vector3(8.6f, .22f, 3.4f));
             ShadowBlob(R, new Vector3(0.4f, -0.24f, 0), 9.2f, 4.2f);
             Transform bat = Node("Battery", R).transform; bat.localPosition = new Vector3(DrX, 0.02f, 0);
             ShadowBlob(R, new Vector3(DrX, 0.012f, 0), 2.6f, 2.6f);
@@ -124,7 +124,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             float LX = 2.55f;
             Box(R, "Lamp Board", Wood, new Vector3(LX, 0.10f, 0), new Vector3(1.9f, .18f, 1.30f));
             Solid(R, "Lamp Post", CylMesh, Steel, new Vector3(LX, 1.1f, 0), new Vector3(.12f, 1.9f, .12f));
-            Solid(R, "Reflector", Own(Lathe("Reflector", new[] { new Vector2(.12f, 0), new Vector2(.5f, .32f), new Vector2(.72f, FcCaX), new Vector2(.69f, FcCaX), new Vector2(.47f, .33f), new Vector2(.1f, .02f) })), Lit("reflector", Hex("e9ecef"), .95f, 1f), new Vector3(LX, 2.1f, 0));
+            Solid(R, "Reflector", Own(Lathe("Reflector", new[] { new Vector2(.12f, 0), new Vector2(.5f, .32f), new Vector2(.72f, 0.62f), new Vector2(.69f, 0.62f), new Vector2(.47f, .33f), new Vector2(.1f, .02f) })), Lit("reflector", Hex("e9ecef"), .95f, 1f), new Vector3(LX, 2.1f, 0));
             Vector3 bulbAt = new Vector3(LX, 2.48f, 0);
             _drBulb = Ball(R, "Bulb", .30f, () => Glass("bulb_glass", Hex("fff3bf", .35f), .95f));
             _drBulb.transform.localPosition = bulbAt;

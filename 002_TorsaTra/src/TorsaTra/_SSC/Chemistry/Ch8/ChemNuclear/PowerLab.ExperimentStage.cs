@@ -213,15 +213,15 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 var x = i == 0 ? -1.5f : 1.5f;
                 // Index 0 is the zinc side, at x = -1.5, and index 1 the copper side, at x = +1.5.
                 // The strip, bottle and tag arrays use the same indexing.
-                _ldBk[i] = MakeBeaker(R, i == 0 ? "Zn Beaker" : "Cu Beaker", FcCaX, 0f, bLiq[i]);
+                _ldBk[i] = MakeBeaker(R, i == 0 ? "Zn Beaker" : "Cu Beaker", 0.62f, 0f, bLiq[i]);
                 _ldBk[i].g.localPosition = new Vector3(x, 0, 0);
                 ShadowBlob(R, new Vector3(x, .012f, 0), 2.6f, 2.2f);
                 _ldBottle[i] = LbBottle(R, i == 0 ? "ZnSO4 Bottle" : "CuSO4 Bottle",
-                    i == 0 ? "ZnSO₄" : "CuSO₄", bLiq[i], new Vector3(i == 0 ? -3.4f : ChW, 0f, 0.6f));
+                    i == 0 ? "ZnSO₄" : "CuSO₄", bLiq[i], new Vector3(i == 0 ? -3.4f : 3.4f, 0f, 0.6f));
 
                 var sMat = i == 0 ? Lit("gv_metal_Zn", Hex("9fb3c8"), .72f, .85f) : Lit("gv_metal_Cu", Hex("d9773a"), .72f, .85f);
                 _ldStrip[i] = Node(i == 0 ? "Zinc Strip" : "Copper Strip", R).transform;
-                Box(_ldStrip[i], "Plate", sMat, new Vector3(0, 1f, 0), new Vector3(.5f, GvX, .05f));
+                Box(_ldStrip[i], "Plate", sMat, new Vector3(0, 1f, 0), new Vector3(.5f, 2.3f, .05f));
                 _ldStripHome[i] = new Vector3(i == 0 ? -2.6f : 2.6f, 0.05f, -1.1f);
                 // Strips lie flat on the bench at rest, tilted 20° outward on opposite sides.
                 // _ldStripIn is the dipped position, offset 0.35 outward from the beaker centre.
@@ -317,7 +317,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             Solid(_thSpoon, "Handle", CylMesh, metal, new Vector3(.55f, 0, 0), new Vector3(.05f, 1.1f, .05f), Quaternion.Euler(0, 0, 90));
             Solid(_thSpoon, "Bowl", PanMesh, metal, Vector3.zero, new Vector3(.4f, .4f, .4f));
             Solid(_thSpoon, "Scoop", SphereMesh, Lit("powder", Hex("f8f9fa"), .2f), new Vector3(0, .08f, 0), new Vector3(.28f, .1f, .28f));
-            _thSpoonHome = new Vector3(GvX, 0.35f, -0.6f);
+            _thSpoonHome = new Vector3(2.3f, 0.35f, -0.6f);
             _thSpoon.localPosition = _thSpoonHome;
 
             // crystal specks

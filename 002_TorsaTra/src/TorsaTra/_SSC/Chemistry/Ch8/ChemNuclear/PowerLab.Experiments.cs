@@ -34,14 +34,14 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                     {
                         int i = k == 0 ? 0 : 1;
                         Transform b = _ldBottle[i];
-                        float side = i == 0 ? -3.4f : ChW;
+                        float side = i == 0 ? -3.4f : 3.4f;
                         float bx = _ldBk[i].g.localPosition.x;
                         // The bottle's tilt rises over the first third of the step, holds, then
                         // falls back to zero over the last 15%. For example, p = 0.1 gives 0.3,
                         // and p = 0.925 gives (1 − 0.925) / 0.15 = 0.5.
                         float outB = Mathf.Clamp01(p * 3f) * (p < 0.85f ? 1f : (1f - p) / 0.15f);
                         b.localPosition = Vector3.Lerp(new Vector3(side, 0f, 0.6f),
-                            new Vector3(bx + (i == 0 ? -1.15f : 1.15f), GvX, 0.1f),
+                            new Vector3(bx + (i == 0 ? -1.15f : 1.15f), 2.3f, 0.1f),
                             Smooth(Mathf.Min(1f, p * 3f)) * (p < 0.85f ? 1f : (1f - p) / 0.15f));
                         b.localRotation = Quaternion.Euler(0f, 0f, (i == 0 ? -1f : 1f) * 110f * outB);
                         bool pouring = p > 0.3f && p < 0.85f;

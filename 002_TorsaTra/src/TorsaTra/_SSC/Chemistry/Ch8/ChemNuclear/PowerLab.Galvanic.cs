@@ -399,7 +399,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 if (_gvClk - _gvLastC < 1.5f) return;
                 _gvLastC = _gvClk;
             }
-            var t = Tag3D(_gvRoot, txt, side == 0 ? Hex("ffc9c9") : Hex("a5d8ff"), ChW, new Vector3(x, y + 0.3f, 1.05f));
+            var t = Tag3D(_gvRoot, txt, side == 0 ? Hex("ffc9c9") : Hex("a5d8ff"), 3.4f, new Vector3(x, y + 0.3f, 1.05f));
             t.fontStyle = FontStyles.Bold;
             _gvFl.Add(new GvFloat { l = t, y0 = y + 0.3f });
             var e = Glowing(_gvRoot, "Hop Electron", 0.07f, Hex("ffe066"), 1.6f);

@@ -72,9 +72,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             _fcQ = _glQ = null;
         }
 
-        // Sizes and places that the models share: the standard tag size and bench depth, the
-        // fusion nuclei's spacing, the dry cell's battery x, the reactor rods' length, the fuel
-        // cell's anode x, the cut-away shell's open arc, and the alpha of molten salt.
+        // Sizes and places of the models: the reactor core's width, the galvanic half-cells' x,
+        // the dry cell's battery x, the reactor core's height (the control rods' length), the fuel
+        // cell's anode x, the cut-away shell's open arc, and the fuel cell's cathode x.
         const float ChW = 3.4f, GvX = 2.3f, DrX = -2.4f, ChH = 2.6f, FcAnX = 1.1f, DrA0 = 120f, DrA1 = 420f, FcCaX = 0.62f;
 
         bool _fresh, _drOn, _ldRev, _gvOn, _thStir, _ldDry, _drFast, _paused, _gvFast, _chHad, _upgrade, _built;

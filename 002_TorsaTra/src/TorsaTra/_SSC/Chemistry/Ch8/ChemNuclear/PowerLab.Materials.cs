@@ -50,12 +50,12 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 
         /// <summary>
         /// Caps smoothness so surfaces stay soft under point lights. Non-metals get half the input,
-        /// capped at 0.38: 0.7 gives 0.35, 1.0 gives 0.38. Metals use FcCaX, capped at 0.52.
+        /// capped at 0.38: 0.7 gives 0.35, 1.0 gives 0.38. Metals use 0.62, capped at 0.52.
         /// </summary>
         static float Matte(float smooth, float metal)
         {
             return metal > 0.5f
-                ? Mathf.Min(smooth * FcCaX, 0.52f)
+                ? Mathf.Min(smooth * 0.62f, 0.52f)
                 : Mathf.Min(smooth * 0.5f, 0.38f);
         }
 

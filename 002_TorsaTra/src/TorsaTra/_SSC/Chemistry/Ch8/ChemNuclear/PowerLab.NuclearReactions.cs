@@ -62,7 +62,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             }
             // Drive beam along the ceiling
             Box(o, "Drive Beam", Steel, c + new Vector3(0f, 2.9f, 0f), new Vector3(ChW, 0.1f, 0.2f));
-            Tag3D(o, "চুল্লির কোর", Hex("ced4da"), ChW, c + new Vector3(0f, -2f, -0.6f));
+            Tag3D(o, "চুল্লির কোর", Hex("ced4da"), 3.4f, c + new Vector3(0f, -2f, -0.6f));
             _chCountTag = Tag3D(o, "", Hex("a5d8ff"), 3.6f, c + new Vector3(0f, 3.3f, 0f));
 
             Material pipe = Lit("pipe_hot", Hex("e8590c"), 0.6f, 0.6f);
@@ -78,7 +78,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             Solid(o, "Boiler Top", SphereMesh, boiler, new Vector3(1.75f, 2.8f, 0f), new Vector3(0.8f, 0.45f, 0.8f));
             Tag3D(o, "বয়লার", Hex("ced4da"), 3f, new Vector3(1.75f, 0.35f, -0.6f));
             Solid(o, "Steam Pipe", Own(TubeAlong(new[] { new Vector3(1.75f, 2.95f, 0f), new Vector3(2.1f, 3.5f, 0f),
-                new Vector3(2.75f, ChW, 0f), new Vector3(2.95f, 2.6f, 0f) }, 0.07f, 0.07f, 30, 10, false)), Steel);
+                new Vector3(2.75f, 3.4f, 0f), new Vector3(2.95f, 2.6f, 0f) }, 0.07f, 0.07f, 30, 10, false)), Steel);
             _chSteamAt = Node("Steam Vent", o).transform;
             _chSteamAt.localPosition = new Vector3(2.1f, 3.55f, 0f);
 
@@ -137,23 +137,23 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             Transform o = _fuRoot;
 
             // Torus chamber, tilted toward the viewer
-            Mesh torus = Persist<Mesh>("mesh_tokamak", () => TubeAlong(Circle(GvX, 64), 0.85f, 0.85f, 128, 32, true));
-            Solid(o, "Chamber", torus, Glass("tok_glass", Hex("e7f5ff", 0.1f), 0.95f), new Vector3(0f, GvX, 0.9f),
+            Mesh torus = Persist<Mesh>("mesh_tokamak", () => TubeAlong(Circle(2.3f, 64), 0.85f, 0.85f, 128, 32, true));
+            Solid(o, "Chamber", torus, Glass("tok_glass", Hex("e7f5ff", 0.1f), 0.95f), new Vector3(0f, 2.3f, 0.9f),
                 new Vector3(1f, 1f, 1f), Quaternion.Euler(-72f, 0f, 0f));
 
             // Twelve field coils around the torus
             Material coil = Lit("coil", Hex("c9a227"), 0.7f, 0.9f);
             for (int k = 0; k < 12; k++) {
                 float a = k * Mathf.PI * 2f / 12f;
-                Vector3 at = new Vector3(Mathf.Cos(a) * GvX, 0f, Mathf.Sin(a) * GvX);
+                Vector3 at = new Vector3(Mathf.Cos(a) * 2.3f, 0f, Mathf.Sin(a) * 2.3f);
                 // The coil mesh is built once through Persist and shared by all 12 coils.
                 Transform ring = Solid(o, "Coil", Persist<Mesh>("mesh_coil", () => TubeAlong(Circle(1.05f, 32), 0.09f, 0.09f, 64, 10, true)),
                     coil, Vector3.zero, Vector3.one).transform;
                 Transform holder = Node("Coil Holder", o).transform;
-                holder.localPosition = new Vector3(0f, GvX, 0.9f);
+                holder.localPosition = new Vector3(0f, 2.3f, 0.9f);
                 holder.localRotation = Quaternion.Euler(-72f, 0f, 0f);
                 // Each coil is parented under a holder carrying the chamber's position and -72°
-                // tilt, so ring positions on the circle of radius GvX line up with the tilted
+                // tilt, so ring positions on the circle of radius 2.3 line up with the tilted
                 // torus.
                 ring.SetParent(holder, false);
                 ring.localPosition = at;
@@ -165,7 +165,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
 
             // Plasma glow + sparks
             _fuPlasma = Glow(o, Hex("ff922b"), 7f, "Plasma");
-            _fuPlasma.localPosition = new Vector3(0f, GvX, 0f);
+            _fuPlasma.localPosition = new Vector3(0f, 2.3f, 0f);
             for (int i = 0; i < 60; i++) {
                 MeshRenderer sp = Glowing(o, "Plasma Spark", 0.035f, Hex("ffa94d"), 1.8f);
                 // v packs the starting angle (0 to 2π), the orbit radius (0.6 to 1.6) and the
@@ -178,8 +178,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             _fuDN = NkNuc(_fuD, 1, 2, 0.17f);
             _fuT = Node("Tritium", o).transform;
             _fuTN = NkNuc(_fuT, 1, 3, 0.17f);
-            _fuDLab = Tag3D(_fuD, "<sup>2</sup>H (ডিউটেরিয়াম)", Hex("ffc9c9"), ChW, new Vector3(0f, 0.55f, 0f));
-            _fuTLab = Tag3D(_fuT, "<sup>3</sup>H (ট্রিটিয়াম)", Hex("ffc9c9"), ChW, new Vector3(0f, 0.6f, 0f));
+            _fuDLab = Tag3D(_fuD, "<sup>2</sup>H (ডিউটেরিয়াম)", Hex("ffc9c9"), 3.4f, new Vector3(0f, 0.55f, 0f));
+            _fuTLab = Tag3D(_fuT, "<sup>3</sup>H (ট্রিটিয়াম)", Hex("ffc9c9"), 3.4f, new Vector3(0f, 0.6f, 0f));
             _fuHe = Node("Helium", o).transform;
             NkNuc(_fuHe, 2, 4, 0.17f);
             Tag3D(_fuHe, "<sup>4</sup>He", Hex("ffe066"), 4.4f, new Vector3(0f, 0.6f, 0f));
@@ -189,7 +189,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             _fuMsg3D = Tag3D(o, "", Hex("ff8787"), 4.2f, new Vector3(0f, 3.6f, -0.6f));
             _fuMsg3D.fontStyle = FontStyles.Bold;
             _fuTemp3D = Tag3D(o, "", Hex("ffa94d"), 3.6f, new Vector3(0f, 4.55f, 0f));
-            AddFxLight(o, new Vector3(0f, GvX, -0.8f), 8f,
+            AddFxLight(o, new Vector3(0f, 2.3f, -0.8f), 8f,
                 () => _tab != 3 || _nkMode != 2 ? 0f : 1.2f * _fuTemp + (_fuState == 3 ? 5f * Mathf.Clamp01(1f - _fuT0) : 0f),
                 () => Hex("ffa94d"));
         }

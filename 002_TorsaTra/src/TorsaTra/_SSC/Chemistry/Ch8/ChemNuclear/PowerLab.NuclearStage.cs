@@ -286,7 +286,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
 
             // Three outgoing neutrons are made. _fiOut must already hold at least three entries.
             for (var i = 0; i < 3; i++) _fiOut[i] = NkNeutron(f, "Fast Neutron");
-            _fiOutLab = Tag3D(f, "৩টি নিউট্রন", Hex("a5d8ff"), ChW, new Vector3(3.2f, 3.9f, 0f));
+            _fiOutLab = Tag3D(f, "৩টি নিউট্রন", Hex("a5d8ff"), 3.4f, new Vector3(3.2f, 3.9f, 0f));
 
             _fiFlash = Glow(f, Hex("fff3bf"), 6f, "Energy Flash");
             _fiFlash.localPosition = _fiU.localPosition;

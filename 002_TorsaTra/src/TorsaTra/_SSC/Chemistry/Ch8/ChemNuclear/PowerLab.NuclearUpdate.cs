@@ -150,8 +150,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         private void FuReset()
         {
             _fuState = 0; _fuT0 = 0f;
-            if (_fuD) { _fuD.gameObject.SetActive(true); _fuD.localPosition = new Vector3(-GvX, GvX, -0.30f); }
-            if (_fuT) { _fuT.gameObject.SetActive(true); _fuT.localPosition = new Vector3(GvX, GvX, -0.30f); }
+            if (_fuD) { _fuD.gameObject.SetActive(true); _fuD.localPosition = new Vector3(-2.3f, 2.3f, -0.30f); }
+            if (_fuT) { _fuT.gameObject.SetActive(true); _fuT.localPosition = new Vector3(2.3f, 2.3f, -0.30f); }
             if (_fuHe) _fuHe.gameObject.SetActive(false);
             if (_fuN) _fuN.gameObject.SetActive(false);
             SetLabel(_fuMsg3D, "", Color.white);
@@ -281,15 +281,15 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 // v.x holds the spark's orbit angle, advancing faster with temperature at a
                 // per-spark rate v.y; v.z offsets its radius.
                 n.v.x += dt * (0.4f + 2.6f * _fuTemp) * n.v.y;
-                float rr = GvX + n.v.z;
-                n.t.localPosition = new Vector3(Mathf.Cos(n.v.x) * rr, GvX + Mathf.Sin(n.v.x) * rr * 0.31f + Mathf.Sin(n.v.x * 3f + i) * 0.15f, 0.90f + Mathf.Sin(n.v.x) * rr * 0.95f);
+                float rr = 2.3f + n.v.z;
+                n.t.localPosition = new Vector3(Mathf.Cos(n.v.x) * rr, 2.3f + Mathf.Sin(n.v.x) * rr * 0.31f + Mathf.Sin(n.v.x * 3f + i) * 0.15f, 0.90f + Mathf.Sin(n.v.x) * rr * 0.95f);
                 // Below 0.15 temperature only every fourth spark stays visible.
                 n.t.gameObject.SetActive(_fuTemp > 0.15f || (i % 4 == 0));
             }
             if (_fuDN != null) JiggleNucleus(_fuDN, _clock, 0.010f + 0.020f * _fuTemp, dt);
             if (_fuTN != null) JiggleNucleus(_fuTN, _clock + 1f, 0.010f + 0.020f * _fuTemp, dt);
 
-            Vector3 c0 = new(0, GvX, -0.30f);
+            Vector3 c0 = new(0, 2.3f, -0.30f);
             switch (_fuState)
             {
                 case 1:
@@ -336,9 +336,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 case 2:
                     float p = Mathf.Min(1f, _fuT0 / 1.4f);
                     float s = Smooth(p);
-                    // Rebound starts from half the cold stop gap and eases out to GvX on each side
+                    // Rebound starts from half the cold stop gap and eases out to 2.3 on each side
                     // over 1.4 s, then the scene resets.
-                    float pen = Mathf.Lerp(Mathf.Lerp(1.9f, 0.8f, Mathf.Clamp01(_fuTemp / 0.643f)) * 0.5f, GvX, s);
+                    float pen = Mathf.Lerp(Mathf.Lerp(1.9f, 0.8f, Mathf.Clamp01(_fuTemp / 0.643f)) * 0.5f, 2.3f, s);
                     _fuD.localPosition = c0 + new Vector3(-pen, 0, 0);
                     _fuT.localPosition = c0 + new Vector3(pen, 0, 0);
                     if (p >= 1f) FuReset();

@@ -396,7 +396,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         }
         void Section(Transform parent, string title)
         {
-            Txt(parent, title, 16f, Fade(CStageInk, FcCaX), FontStyles.Bold, TextAlignmentOptions.TopLeft, "Heading");
+            Txt(parent, title, 16f, Fade(CStageInk, 0.62f), FontStyles.Bold, TextAlignmentOptions.TopLeft, "Heading");
         }
 
         TabCard MakeTabCard(Transform parent, string title, string tag, string sub, UnityEngine.Events.UnityAction onClick)

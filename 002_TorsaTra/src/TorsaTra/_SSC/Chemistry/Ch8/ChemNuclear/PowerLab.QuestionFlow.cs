@@ -58,7 +58,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         /// <summary>3D মঞ্চের ফলাফল লেখা।</summary>
         TMPro.TextMeshPro ResultLabel(UnityEngine.Transform parent, float y, float width)
         {
-            var r = Label(parent, "", CGood, GvX, "Result Label", false);
+            var r = Label(parent, "", CGood, 2.3f, "Result Label", false);
             r.transform.localPosition = new UnityEngine.Vector3(0f, y, 0f); r.textWrappingMode = TMPro.TextWrappingModes.Normal;
             r.rectTransform.sizeDelta = new UnityEngine.Vector2(width, 1.20f); r.alignment = TMPro.TextAlignmentOptions.Center;
             r.gameObject.SetActive(false);
@@ -426,7 +426,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             _gvRoot = Node("Galvanic Model", _view, false).transform;
             _gvRoot.localPosition = GvOff;
             UnityEngine.Transform parent = _gvRoot;
-            Box(parent, "Bench", Bench, new UnityEngine.Vector3(0f, -0.12f, 0f), new UnityEngine.Vector3(9.4f, 0.22f, ChW));
+            Box(parent, "Bench", Bench, new UnityEngine.Vector3(0f, -0.12f, 0f), new UnityEngine.Vector3(9.4f, 0.22f, 3.4f));
             ShadowBlob(parent, new UnityEngine.Vector3(0f, -0.24f, 0f), 10f, 4.2f);
             for (int side = 0; side < 2; side++)
             {
@@ -439,7 +439,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 Clip(parent, new UnityEngine.Vector3(cx, 3.22f, 0f), side == 1);
                 _gvSym[side] = Tag3D(parent, "", UnityEngine.Color.white, 5f, new UnityEngine.Vector3(cx + (side == 0 ? -0.6f : 0.6f), 3.05f, 0f));
                 _gvSym[side].fontStyle = TMPro.FontStyles.Bold;
-                _gvSalt[side] = Tag3D(parent, "", Hex("dee2e6", 1f), ChW, new UnityEngine.Vector3(cx, FcAnX, 1.4f));
+                _gvSalt[side] = Tag3D(parent, "", Hex("dee2e6", 1f), 3.4f, new UnityEngine.Vector3(cx, 1.1f, 1.4f));
                 _gvPol[side] = Tag3D(parent, "?", Hex("ced4da", 1f), 4.2f, new UnityEngine.Vector3(cx + (side == 0 ? -1.05f : 1.05f), 3.8f, 0f));
                 _gvImb[side] = Tag3D(parent, "", side == 0 ? Hex("ff8787", 1f) : Hex("74c0fc", 1f), 3.6f, new UnityEngine.Vector3(cx, 2.2f, 1.3f));
             }
@@ -473,7 +473,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             var fil = Ring(parent, "Filament", 0.12f, 0.02f, Hex("ffa94d", 1f), false);
             fil.transform.localPosition = bulbPos; fil.transform.localRotation = UnityEngine.Quaternion.Euler(90f, 0f, 0f);
             _gvFil = fil.GetComponent<UnityEngine.MeshRenderer>();
-            _gvGlow = Glow(parent, Hex("ffd43b", 1f), ChW, "Bulb Glow", false);
+            _gvGlow = Glow(parent, Hex("ffd43b", 1f), 3.4f, "Bulb Glow", false);
             _gvGlow.localPosition = bulbPos;
             AddFxLight(parent, bulbPos + new UnityEngine.Vector3(0f, 0f, -0.3f), 7f,
                 () => _curTabIs(0) ? 3f * _gvI * GvBright() : 0f, () => Hex("ffd98a", 1f));
@@ -497,7 +497,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                     cap + new UnityEngine.Vector3(0f, -0.08f, 0f), new UnityEngine.Vector3(0.30f, 0.18f, 0.30f),
                     UnityEngine.Quaternion.identity);
             _gvBrLabel = Tag3D(_gvBridge, "লবণ সেতু (KCl)", Hex("f1f3f5", 1f),
-                ChW, new UnityEngine.Vector3(0f, 3.95f, -0.55f));
+                3.4f, new UnityEngine.Vector3(0f, 3.95f, -0.55f));
             for (int k2 = 0; k2 < 10; k2++)
             {
                 // Odd indexes make Cl and even make K, so the bridge holds 5 of each.

@@ -191,8 +191,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 float th = -Mathf.PI / 2 + a * (Mathf.PI / 2) / seg;
                 p.Add(new Vector2(0.42f * Mathf.Cos(th), 0.42f + 0.42f * Mathf.Sin(th)));
             }
-            p.Add(new Vector2(0.42f, ChW));
-            p.Add(new Vector2(0.385f, ChW));
+            p.Add(new Vector2(0.42f, 3.4f));
+            p.Add(new Vector2(0.385f, 3.4f));
             for (int a = seg; a >= 0; a--) // inner rounded base (glass wall, matches water floor)
             {
                 float th = -Mathf.PI / 2 + a * (Mathf.PI / 2) / seg;
@@ -268,9 +268,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         // Test tube: lathe glass shell with a rim ring and a liquid body inside.
         Vessel MakeTube(Transform parent, string objName, float level, Color liquid)
         {
-            var v = new Vessel { g = Node(objName, parent).transform, r = 0.38f, h = ChW };
+            var v = new Vessel { g = Node(objName, parent).transform, r = 0.38f, h = 3.4f };
             Solid(v.g, "Glass", TubeGlassMesh, RealGlass, Vector3.zero, Vector3.one, Quaternion.identity);
-            Ring(v.g, "Rim", 0.42f, 0.02f, Hex("e7f0ff", 0.5f)).transform.localPosition = new Vector3(0, ChW, 0);
+            Ring(v.g, "Rim", 0.42f, 0.02f, Hex("e7f0ff", 0.5f)).transform.localPosition = new Vector3(0, 3.4f, 0);
             // Lifted 0.04 to clear the rounded glass floor; y-scale is level times 3.2, so a level
             // of 0.5 gives a 1.6-high column.
             v.liquid = Solid(v.g, "Liquid", TubeLiquidMesh, RealWater, new Vector3(0, 0.04f, 0), new Vector3(1, level * 3.2f, 1), Quaternion.identity);

@@ -21,7 +21,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         {
             _fcRoot = Node("Fuel Cell", _apRoot).transform;
             Transform r = _fcRoot;
-            Box(r, "Bench", Bench, new Vector3(0, -0.12f, 0), new Vector3(9.4f, 0.22f, ChW));
+            Box(r, "Bench", Bench, new Vector3(0, -0.12f, 0), new Vector3(9.4f, 0.22f, 3.4f));
             ShadowBlob(r, new Vector3(0, -0.24f, 0), 10f, 4.2f);
 
             Material gasM = Lit("h2_tank", Hex("4dabf7", 1f), 0.7f, 0.6f, Color.black);
@@ -33,7 +33,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 Lit("valve_red", Hex("e03131", 1f), 0.5f, 0.2f, Color.black), new Vector3(-3.3f, 3.25f, 0.2f));
             Tag3D(r, "H<sub>2</sub>", Color.white, 7f, new Vector3(-3.3f, 1.5f, -0.65f)).fontStyle = FontStyles.Bold;
             Solid(r, "H2 Pipe", Own(TubeAlong(new[] {
-                new Vector3(-3.3f, 3.1f, 0.2f), new Vector3(-3.0f, ChW, 0.1f), new Vector3(-2.2f, 3.2f, 0f), new Vector3(-1.75f, 2.4f, 0f), new Vector3(-1.62f, ChH - 0.6f, 0f),
+                new Vector3(-3.3f, 3.1f, 0.2f), new Vector3(-3.0f, 3.4f, 0.1f), new Vector3(-2.2f, 3.2f, 0f), new Vector3(-1.75f, 2.4f, 0f), new Vector3(-1.62f, 2.6f - 0.6f, 0f),
             }, 0.07f, 0.07f, 40, 10, false)), Steel);
 
             Material endM = Lit("fc_end", Hex("495057", 1f), 0.6f, 0.7f, Color.black);
@@ -69,7 +69,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 Box(_fcFan, "Blade", Lit("fan", Hex("adb5bd", 1f), 0.6f, 0.5f, Color.black), Quaternion.Euler(i * 90f, 0, 0) * new Vector3(0, 0.18f, 0), new Vector3(0.03f, 0.32f, 0.1f))
                     .transform.localRotation = Quaternion.Euler(i * 90f, 0, 0);
             }
-            Tag3D(r, "বাতাস (O<sub>2</sub>)", Hex("e9ecef", 1f), ChW, new Vector3(3.1f, 2.35f, 0f));
+            Tag3D(r, "বাতাস (O<sub>2</sub>)", Hex("e9ecef", 1f), 3.4f, new Vector3(3.1f, 2.35f, 0f));
 
             // Water drain + collection cup
             Solid(r, "Drain", Own(TubeAlong(new[] { new Vector3(1.1f, 0.4f, 0f), new Vector3(1.3f, 0.25f, -0.5f), new Vector3(1.9f, 0.85f, -0.95f) }, 0.05f, 0.05f, 30, 8, false)),
@@ -132,8 +132,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         {
             _glRoot = Node("Glucose Meter", _apRoot).transform;
             Transform r = _glRoot;
-            Box(r, "Bench", Bench, new Vector3(0, -0.12f, 0), new Vector3(9.4f, 0.22f, ChW));
-            ShadowBlob(r, new Vector3(-1f, -0.24f, 0), 6f, ChW);
+            Box(r, "Bench", Bench, new Vector3(0, -0.12f, 0), new Vector3(9.4f, 0.22f, 3.4f));
+            ShadowBlob(r, new Vector3(-1f, -0.24f, 0), 6f, 3.4f);
 
             // Handheld meter body
             Transform body = Node("Meter Body", r).transform;
@@ -145,7 +145,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
                 Lit("gl_bezel", Hex("111315", 1f), 0.9f, 0f, Color.black), new Vector3(0, 0.55f, -0.25f));
             Box(body, "LCD", Unlit("gl_lcd_lit", Hex("b9d6a8", 1f)), new Vector3(0, 0.55f, -0.27f), new Vector3(1.22f, 0.95f, 0.02f));
             _glScreen = Label(body, "", Hex("10200a", 1f), 9f, "Screen", false);
-            _glScreen.transform.localPosition = new Vector3(0, FcCaX, -0.30f);
+            _glScreen.transform.localPosition = new Vector3(0, 0.62f, -0.30f);
             _glScreen.fontStyle = FontStyles.Bold;
             _glScreen.alignment = TextAlignmentOptions.Center;
             _glScreen.outlineWidth = 0f;
@@ -189,9 +189,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             Solid(r, "Lens Rim", Own(TubeAlong(Circle(1.35f, 48), 0.07f, 0.07f, 96, 12, true)),
                 Steel, lens, Vector3.one, Quaternion.Euler(90, 0, 0));
             Solid(r, "Lens Back", CylMesh, Lit("lens_back", Hex("12162a", 1f), 0.3f, 0, Color.black), lens + new Vector3(0, 0, 0.15f),
-                new Vector3(ChH, 0.02f, ChH), Quaternion.Euler(90, 0, 0));
+                new Vector3(2.6f, 0.02f, 2.6f), Quaternion.Euler(90, 0, 0));
             Solid(r, "Lens Glass", CylMesh, Glass("lens", Hex("e7f5ff", 0.12f), 0.98f, Color.black), lens + new Vector3(0, 0, -0.12f),
-                new Vector3(ChH, 0.02f, ChH), Quaternion.Euler(90, 0, 0));
+                new Vector3(2.6f, 0.02f, 2.6f), Quaternion.Euler(90, 0, 0));
             Solid(r, "Lens Handle", CylMesh, Lit("lens_handle", Hex("212529", 1f), 0.5f, 0.1f, Color.black), lens + new Vector3(0.9f, -1.6f, 0), new Vector3(0.18f, 0.9f, 0.18f), Quaternion.Euler(0, 0, 35f));
 
             // Lens world: the enlarged inside of the strip with its anode film
@@ -200,7 +200,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
             Box(_glLensIn, "Anode Film", Lit("gold", Hex("e8b923", 1f), 0.85f, 1f, Color.black), new Vector3(0, -0.85f, 0), new Vector3(1.9f, 0.1f, 0.12f));
             Tag3D(_glLensIn, "অ্যানোড (এনজাইম স্তর)", Hex("ffe066", 1f), 3f, new Vector3(-0.2f, -1.75f, -0.30f));
             Tag3D(_glLensIn, "স্ট্রিপের ভেতরে (বড় করে)", Hex("ced4da", 1f), 3f, new Vector3(0, 2.05f, -0.30f));
-            _glECount = Tag3D(_glLensIn, "", Hex("ffd43b", 1f), ChW, new Vector3(0, 1.62f, -0.30f));
+            _glECount = Tag3D(_glLensIn, "", Hex("ffd43b", 1f), 3.4f, new Vector3(0, 1.62f, -0.30f));
             // The electron path mixes points built from the lens centre with points taken from the
             // drop and the meter screen in root space, so it runs from the anode film out to the
             // meter display.
