@@ -447,7 +447,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
                     c.spin = UnityEngine.Random.Range(240f, 620f) * (UnityEngine.Random.value < 0.5f ? -1f : 1f);
                     c.phase = UnityEngine.Random.value * 6.283f;
                     c.sway = 0.5f + UnityEngine.Random.value;
-                    c.max = c.life = WaTT + UnityEngine.Random.value * 1.2f;
+                    c.max = c.life = 3.4f + UnityEngine.Random.value * 1.2f;
                     // A slim rectangle, never square.
                     float wd = span * (0.024f + UnityEngine.Random.value * 0.012f);
                     // The height is 0.5–0.7 of the width.

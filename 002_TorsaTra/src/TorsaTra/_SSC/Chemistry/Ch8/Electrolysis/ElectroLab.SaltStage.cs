@@ -495,7 +495,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             }
             _moLit = Box(_moC.g, "Litmus",
                 Lit("litmus_paper", Color.white, 0.1f), Vector3.zero, new Vector3(0.14f, 0.7f, 0.03f));
-            _moLitLab = Tag3D(_moC.g, "ভেজা লিটমাস", Hex("a5d8ff"), WaTT,
+            _moLitLab = Tag3D(_moC.g, "ভেজা লিটমাস", Hex("a5d8ff"), 3.4f,
                 Vector3.zero);
 
             // ---------- B · AQUEOUS NaCl ----------

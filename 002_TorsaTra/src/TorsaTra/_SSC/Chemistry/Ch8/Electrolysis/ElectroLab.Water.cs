@@ -104,7 +104,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
 
             Box(q, "Electrode Plate", Platinum, new Vector3(0f, 1.4f, 0f), new Vector3(0.22f, 3.2f, 1.1f));
             ShadowBlob(q, new Vector3(0f, -0.22f, 0f), 1.6f, 1.6f);
-            _sePlateLab = Tag3D(q, "ক্যাথোড (−)", Hex("74c0fc"), 4.2f, new Vector3(0f, WaTT, 0f));
+            _sePlateLab = Tag3D(q, "ক্যাথোড (−)", Hex("74c0fc"), 4.2f, new Vector3(0f, 3.4f, 0f));
             _seRaceRoot = Node("Race", q).transform;
         }
 

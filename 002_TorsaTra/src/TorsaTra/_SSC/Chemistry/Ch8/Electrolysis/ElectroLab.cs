@@ -195,7 +195,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.Electrolysis
             _cdBulb.transform.localPosition=CdBulb;
             var fil=Ring(S,"Filament",0.12f,0.02f,Hex("ffa94d",1)); fil.transform.localPosition=CdBulb; fil.transform.localRotation=Quaternion.Euler(0,90,0);
             _cdFil=fil.GetComponent<MeshRenderer>();
-            _cdGlow=Glow(S,Hex("ffd43b",1),WaTT,"Bulb Glow"); _cdGlow.localPosition=CdBulb;
+            _cdGlow=Glow(S,Hex("ffd43b",1),3.4f,"Bulb Glow"); _cdGlow.localPosition=CdBulb;
             // a point light that follows the bulb's brightness
             AddFxLight(S,CdBulb+new Vector3(0,0,-0.30f),7f,()=>3.2f*_cdLc*CdFlicker(),()=>Hex("ffd98a",1));
             // contact points
