@@ -438,7 +438,7 @@ public partial class EnergyUseLab
             p.v.x *= drag; p.v.z *= drag;
             if (p.v.y < -_cfTerminal)
                 p.v.y = Mathf.Lerp(p.v.y, -_cfTerminal, 1f - Mathf.Exp(-dt * 5f));
-            p.phase += dt * (2.6f + p.sway * GrER);
+            p.phase += dt * (2.6f + p.sway * 1.6f);
             var wind = new Vector3(Mathf.Cos(p.phase), 0f, Mathf.Sin(p.phase * 0.8f)) * (p.sway * _cfFlutter);
             // Wind only acts in proportion to how fast the piece is falling, as a fraction of
             // terminal speed. While it is still rising, -v.y is negative and the clamp makes the

@@ -134,7 +134,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             {
                 // Electrons move at a speed scaled by the current, so they stop where they are
                 // when the circuit breaks.
-                _ceElS[k] += dt * GrER * _ceI;
+                _ceElS[k] += dt * 1.6f * _ceI;
                 float seg;
                 _ceEls[k].transform.localPosition = Along(CeWire, _ceElS[k], out seg);
                 _ceEls[k].gameObject.SetActive(_ceI > 0f);
@@ -154,7 +154,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             }
 
             // বাতি ও তার
-            Tint(_ceBulb, Hex("fff3bf", 0.35f + 0.4f * _ceI), Hex("ffd43b") * (GrER * _ceI * glowStrength));
+            Tint(_ceBulb, Hex("fff3bf", 0.35f + 0.4f * _ceI), Hex("ffd43b") * (1.6f * _ceI * glowStrength));
             Tint(_ceFil, Color.Lerp(Hex("5c5f66"), Hex("ffa94d"), _ceI), Hex("ffa94d") * (2f * _ceI));
             if (_ceGlow)
             {
@@ -182,7 +182,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             for (int k = _ceMoving.Count - 1; k >= 0; k--)
             {
                 CeIon m = _ceMoving[k];
-                m.k += dt * GrER;
+                m.k += dt * 1.6f;
                 float u = Mathf.Min(1f, m.k);
                 m.r.transform.localPosition = Vector3.Lerp(m.from, m.to, Ease01(u));
                 if (u >= 1f)

@@ -98,7 +98,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             Ring(b, "Burner Ring", 0.38f, 0.06f, Hex("868e96")).transform.localPosition = new Vector3(0f, 0.82f, 0f);
             Rods(
                 b, "Gas Pipe", Lit("gas_pipe", Hex("fab005"), 0.5f, 0.4f), 0.12f,
-                new Vector3(0.5f, 0.3f, 0f), new Vector3(GrER, 0.3f, 0f));
+                new Vector3(0.5f, 0.3f, 0f), new Vector3(1.6f, 0.3f, 0f));
             // _fuHolders is indexed by FuData.g, so the burner, lamp and grate must stay in slots
             // 0, 1 and 2.
             _fuHolders[0] = b;

@@ -388,19 +388,19 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             switch (Part)
             {
                 case 0:
-                    BuildMotes(30, new Vector3(4.4f, 3.2f, GrER), Vector3.zero, Hex("f8a5c8", 1f));
+                    BuildMotes(30, new Vector3(4.4f, 3.2f, 1.6f), Vector3.zero, Hex("f8a5c8", 1f));
                     BuildCeStage();
                     break;
                 case 1:
-                    BuildMotes(30, new Vector3(4.6f, 3f, GrER), Vector3.zero, Hex("ffe066", 1f));
+                    BuildMotes(30, new Vector3(4.6f, 3f, 1.6f), Vector3.zero, Hex("ffe066", 1f));
                     BuildEpStage();
                     break;
                 case 2:
-                    BuildMotes(30, new Vector3(4.6f, 3f, GrER), Vector3.zero, Hex("ffc9a8", 1f));
+                    BuildMotes(30, new Vector3(4.6f, 3f, 1.6f), Vector3.zero, Hex("ffc9a8", 1f));
                     BuildFuStage();
                     break;
                 default:
-                    BuildMotes(30, new Vector3(4.4f, 3f, GrER), Vector3.zero, Hex("b2f2bb", 1f));
+                    BuildMotes(30, new Vector3(4.4f, 3f, 1.6f), Vector3.zero, Hex("b2f2bb", 1f));
                     BuildAgStage();
                     break;
             }

@@ -138,7 +138,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
 				var actBg = Get<Image>(_actionBar.gameObject);
 				actBg.sprite = Round;
 				actBg.type = Image.Type.Sliced;
-				actBg.pixelsPerUnitMultiplier = GrER;
+				actBg.pixelsPerUnitMultiplier = 1.6f;
 				actBg.color = CStage;
 				actBg.raycastTarget = true;
 				Depth(actBg, 0);

@@ -47,7 +47,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             _phSunGlow = Glow(R, Hex("ffd43b"), 5f, "Sun Glow");
             _phSunGlow.localPosition = PhSunPos;
 
-            Tag3D(R, "মূল দিয়ে পানি", Hex("74c0fc"), 3.6f, new Vector3(1.9f, -2.3f, GrER));
+            Tag3D(R, "মূল দিয়ে পানি", Hex("74c0fc"), 3.6f, new Vector3(1.9f, -2.3f, 1.6f));
             Tag3D(R, "বাতাস থেকে CO<sub>2</sub>", Hex("ced4da"), 3.6f, new Vector3(3.3f, 2.7f, 0));
             Tag3D(R, "সূর্যের আলো", Hex("ffe066"), 3.6f, new Vector3(-3.2f, 2.5f, 0));
             // Pools are built once here at a fixed size and reused. Running out limits how many
@@ -410,7 +410,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
                     break;
                 o.on = true;
                 o.k = 0;
-                o.a = new Vector3(Rnd(3.6f, 4.4f), Rnd(0.2f, EnLR), Rnd(EnCY, 0.8f));
+                o.a = new Vector3(Rnd(3.6f, 4.4f), Rnd(0.2f, 2.4f), Rnd(-0.8f, 0.8f));
                 o.b = PhLeafPt();
                 o.t.gameObject.SetActive(true);
             }

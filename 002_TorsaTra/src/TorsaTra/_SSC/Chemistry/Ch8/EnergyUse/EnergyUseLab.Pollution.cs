@@ -83,10 +83,10 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             AgUI();
         }
         /// <summary>
-        /// Clean rain is pH 5.6. The drop scales with the smoke load, where clean fuel keeps 12% of
-        /// it. GrER is shared with the greenhouse view as the scale factor.
+        /// Clean rain is pH 5.6. The drop is 1.6 for every 100 of smoke load, where clean fuel
+        /// keeps 12% of it.
         /// </summary>
-        float AcRainPh() => 5.6f - GrER * _acE * (_acClean ? 0.12f : 1f) / 100f;
+        float AcRainPh() => 5.6f - 1.6f * _acE * (_acClean ? 0.12f : 1f) / 100f;
 
 
         void AcStep(float dy)
@@ -271,13 +271,13 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             if (dt > 0 && Random.value < dt * (2f + _acE / 8f))
             {
                 var c = _acClean ? Hex("5c5f66", 0.6f) : (Random.value < 0.5f ? Hex("7a6a1e", 0.75f) : Hex("4a4d55", 0.75f));
-                PuffAt(AcOff + lr * AcChim, lr * new Vector3(Rnd(0.6f, 1.1f), Rnd(0.6f, 0.9f), Rnd(0.2f, 0.5f)), c, 0.30f + _acE / 300f, 2.6f, 0.995f, GrER);
+                PuffAt(AcOff + lr * AcChim, lr * new Vector3(Rnd(0.6f, 1.1f), Rnd(0.6f, 0.9f), Rnd(0.2f, 0.5f)), c, 0.30f + _acE / 300f, 2.6f, 0.995f, 1.6f);
             }
             // গাড়ির ধোঁয়া
             float cx = -4f + t * 0.6f % 6f;
             _acCar.localPosition = new Vector3(cx, 0f, 2.5f);
             if (dt > 0 && Random.value < dt * 2f)
-                PuffAt(AcOff + lr * new Vector3(cx - 0.5f, 0.2f, 2.5f), new Vector3(-0.3f, 0.3f, 0), Hex("868e96", 0.5f), 0.18f, 0.9f, 0.99f, GrER);
+                PuffAt(AcOff + lr * new Vector3(cx - 0.5f, 0.2f, 2.5f), new Vector3(-0.3f, 0.3f, 0), Hex("868e96", 0.5f), 0.18f, 0.9f, 0.99f, 1.6f);
             // লেবেল — চিমনি থেকে মেঘের দিকে
             for (int i = 0; i < _acTags.Count; i++)
             {
@@ -481,12 +481,12 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             {
                 _grAcc = 0f;
                 // The ice-cap size is shown relative to its 0.3 value at 14°C.
-                float rad = Mathf.Clamp((0.3f + 0.07f * (14f - _grTd)) / 0.3f, 0f, GrER);
+                float rad = Mathf.Clamp((0.3f + 0.07f * (14f - _grTd)) / 0.3f, 0f, 1.6f);
                 if (_grMeters.Count >= 3)
                 {
                     SetMeter(_grMeters[0], (_grTd + 20f) / 45f, (_grTd < 0 ? "−" : "") + UseContent.B1(Mathf.Abs(_grTd)) + "°C");
                     SetMeter(_grMeters[1], _grTrap, BnPct(_grTrap));
-                    SetMeter(_grMeters[2], rad / GrER, UseContent.Bn(Mathf.RoundToInt(rad * 100f)) + "%");
+                    SetMeter(_grMeters[2], rad / 1.6f, UseContent.Bn(Mathf.RoundToInt(rad * 100f)) + "%");
                 }
                 ShowTip("CO<sub>2</sub> <b>" + (_grNone ? "নেই" : UseContent.Bn(Mathf.RoundToInt(_grPpm)) + " ppm") + "</b> · গড় তাপমাত্রা <b>" + (_grTd < 0 ? "−" : "") + UseContent.B1(Mathf.Abs(_grTd)) + "°C</b> · ফেরত তাপের " + UseContent.Bn(Mathf.RoundToInt(_grTrap * 100)) + "% আটকে যাচ্ছে");
             }

@@ -535,9 +535,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
                 float f = x.life / x.max;
                 // Size grows linearly from `size` at birth to size * (1 + grow) at death.
                 x.r.transform.localScale = Vector3.one * (x.size * (1f + x.grow * (1f - f)));
-                // The alpha follows the remaining life times GrER, capped at 1, so a puff stays
+                // The alpha follows the remaining life times 1.6, capped at 1, so a puff stays
                 // opaque until late and then fades.
-                TintColor(x.r, Fade(x.c, Mathf.Min(1f, f * GrER)));
+                TintColor(x.r, Fade(x.c, Mathf.Min(1f, f * 1.6f)));
             }
         }
 

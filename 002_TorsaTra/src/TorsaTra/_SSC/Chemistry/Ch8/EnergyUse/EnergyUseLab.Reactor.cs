@@ -123,9 +123,9 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
             //    reactant's colour into the product's on the way.
             if (tt < 2.6f)
             {
-                // k reaches 1 once GrER seconds have passed after the hold; if that is under 1.8 s
+                // k reaches 1 once 1.6 seconds have passed after the hold; if that is under 1.8 s
                 // the atoms wait at their targets until 2.6 s.
-                float k = Smooth(Mathf.Clamp01((tt - 0.8f) / GrER));
+                float k = Smooth(Mathf.Clamp01((tt - 0.8f) / 1.6f));
                 foreach (var f in R.fly)
                 {
                     var mid                             = Vector3.Lerp(f.from, f.to, 0.5f) + new Vector3(0, 1.1f, 0);

@@ -485,8 +485,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.EnergyUse
                         Mathf.Max(qy, 0) * Mathf.Max(qy, 0)) + Mathf.Min(Mathf.Max(qx, qy), 0) - Rad;
                     float mask = Mathf.Clamp01(.5f - d);
                     // Brightness fades from left to right. At x = 0 falloff is 1, at the right
-                    // edge it is 0, and GrER shapes the curve between them.
-                    float falloff = Mathf.Pow(1f - x / (float)(W - 1), GrER);
+                    // edge it is 0, and the power 1.6 shapes the curve between them.
+                    float falloff = Mathf.Pow(1f - x / (float)(W - 1), 1.6f);
                     // The glow is capped at 32% opacity so it tints the card instead of covering
                     // it.
                     c[y * W + x] = new Color(1f, 1f, 1f, mask * falloff * 0.32f);
