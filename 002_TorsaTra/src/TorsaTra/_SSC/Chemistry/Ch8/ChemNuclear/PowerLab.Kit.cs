@@ -19,8 +19,8 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         const float CaptionY = 124f;
         const int SparkCount = 220;
         static Dictionary<string, Sp> _spec;
-        // The shape table that mcb fills, as its ref parameter names it.
-        struct bfm { public Dictionary<string, Sp> d; }
+        // The shape table that AddSpec fills.
+        struct SpecTable { public Dictionary<string, Sp> d; }
 
         // The calls that leave out trailing values get the plain defaults.
         void Note(TextMeshProUGUI t, string s) => Note(t, s, 0);

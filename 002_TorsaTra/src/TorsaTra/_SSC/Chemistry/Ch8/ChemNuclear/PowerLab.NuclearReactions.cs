@@ -200,7 +200,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
         private void FiReset() {
             _fiState = 0;
             _fiT = 0f;
-            if ((bool)_fiU) {
+            if (_fiU) {
                 // Undoes the hide and the stretch applied during the split and wobble states.
                 _fiU.gameObject.SetActive(true);
                 _fiU.localScale = Vector3.one;
@@ -208,16 +208,16 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             if (_fiUN != null) ResetNucleus(_fiUN, 0.13f);
             // restore atom label while we're there
             SetLabel(_fiULab, "U-235", Hex("8ce99a"));
-            if ((bool)_fiULab) _fiULab.gameObject.SetActive(true);
+            if (_fiULab) _fiULab.gameObject.SetActive(true);
             // The neutron goes back to its launch point, the same point FiShoot uses.
-            if ((bool)_fiIn)  { _fiIn.gameObject.SetActive(false); _fiIn.localPosition = new Vector3(-3.1f, 2.4f, 0); }
+            if (_fiIn)  { _fiIn.gameObject.SetActive(false); _fiIn.localPosition = new Vector3(-3.1f, 2.4f, 0); }
             foreach (Transform t in new[] { _fiBa, _fiKr })
-                if ((bool)t) t.gameObject.SetActive(false);
+                if (t) t.gameObject.SetActive(false);
             for (int i = 0; i < _fiOut.Length; i++)
-                if ((bool)_fiOut[i]) _fiOut[i].gameObject.SetActive(false);
-            if ((bool)_fiOutLab) _fiOutLab.gameObject.SetActive(false);
-            if ((bool)_fiEnergy) _fiEnergy.alpha = 0f;
-            if ((bool)_fiFlash) _fiFlash.gameObject.SetActive(false);
+                if (_fiOut[i]) _fiOut[i].gameObject.SetActive(false);
+            if (_fiOutLab) _fiOutLab.gameObject.SetActive(false);
+            if (_fiEnergy) _fiEnergy.alpha = 0f;
+            if (_fiFlash) _fiFlash.gameObject.SetActive(false);
             NkUI();
         }
 
@@ -238,7 +238,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
             _fiT += dt;
             // The nucleus position is captured before the switch, because case 2 hides _fiU. The
             // fragments and neutrons then spawn from this stored point.
-            Vector3 u = (bool)_fiU ? _fiU.localPosition : Vector3.zero;
+            Vector3 u = _fiU ? _fiU.localPosition : Vector3.zero;
             switch (_fiState) {
                 case 0:
                     if (_fiUN != null) JiggleNucleus(_fiUN, _clock, 0.008f, dt);
@@ -329,7 +329,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear {
         //  CHAIN REACTION
         // ------------------------------------------------------------------
         private void ChClear() {
-            foreach (NkN n in _chN) if ((bool)n.t) n.t.gameObject.SetActive(false);
+            foreach (NkN n in _chN) if (n.t) n.t.gameObject.SetActive(false);
             foreach (NkFuel f in _chFuel) { f.cool = 0; f.flash = 0; }
             // The count, fission and power fields, k, the stability timer, the win flag and the
             // graph history all go back to their start values together. A partial reset would

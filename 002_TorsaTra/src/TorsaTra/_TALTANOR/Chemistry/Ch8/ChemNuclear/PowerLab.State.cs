@@ -231,7 +231,7 @@ namespace TorsaTra._SSC.Chemistry.Ch8.ChemNuclear
         /// Stores a shape entry under key k in a.d, replacing any earlier entry with the same key.
         /// bent and pyr default to false.
         /// </summary>
-        static void mcb(string k, Nd t, [Optional, DefaultParameterValue(false)] bool bent, [Optional, DefaultParameterValue(false)] bool pyr, ref bfm a) { a.d[k] = new Sp { t = t, bent = bent, pyr = pyr }; }
+        static void AddSpec(string k, Nd t, [Optional, DefaultParameterValue(false)] bool bent, [Optional, DefaultParameterValue(false)] bool pyr, ref SpecTable a) { a.d[k] = new Sp { t = t, bent = bent, pyr = pyr }; }
 
         // ================= LED CELL =================
         static readonly Vector3 LbOff = new Vector3(0f, -2.3f, 0f);
