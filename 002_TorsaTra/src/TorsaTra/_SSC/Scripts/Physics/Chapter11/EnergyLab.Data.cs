@@ -79,7 +79,7 @@ namespace TorsaTra._SSC.Scripts.Physics.Chapter11
         /// are listed in. Each call adds a new entry, so the same key passed twice leaves two
         /// entries.
         /// </summary>
-        private void khr(string k, string label, float min, float max, float step, string unit)
+        private void AddCtrl(string k, string label, float min, float max, float step, string unit)
         { _ctrls.Add(new Ctrl { key = k, label = label, min = min, max = max, step = step, unit = unit }); }
         class Tab
         {

@@ -79,62 +79,62 @@ namespace TorsaTra._SSC.Physics.Ch1.Measure {
                 // The table is built once and cached; _spec is never reset here.
                 if (_spec != null) return _spec;
                 var s = new Dictionary<string, Sp>();
-                void kts(string key, Nd tree, bool bent = false, bool pyr = false) => s[key] = new Sp { t = tree, bent = bent, pyr = pyr };
+                void AddSpec(string key, Nd tree, bool bent = false, bool pyr = false) => s[key] = new Sp { t = tree, bent = bent, pyr = pyr };
 
                 // 單質
-                kts("H2",   N("H", N("H")));
-                kts("O2",   N("O", N("O")));
-                kts("N2",   N("N", N("N")));
-                kts("Cl2",  N("Cl", N("Cl")));
-                kts("I2",   N("I", N("I")));
+                AddSpec("H2",   N("H", N("H")));
+                AddSpec("O2",   N("O", N("O")));
+                AddSpec("N2",   N("N", N("N")));
+                AddSpec("Cl2",  N("Cl", N("Cl")));
+                AddSpec("I2",   N("I", N("I")));
 
                 // 二元化合物
-                kts("HI",   N("I", N("H")));                      // 直線
-                kts("HCl",  N("Cl", N("H")));
-                kts("NO",   N("N", N("O")));
-                kts("H2O",  N("O", N("H"), N("H")), bent: true);  // V 字
-                kts("CO2",  N("C", N("O"), N("O")));              // 直線
-                kts("CH4",  N("C", N("H"), N("H"), N("H"), N("H")));
-                kts("NH3",  N("N", N("H"), N("H"), N("H")), pyr: true);
-                kts("NaCl", N("Na", N("Cl")));                    // 離子鍵
-                kts("NaOH", N("O", N("Na"), N("H")), bent: true);
-                kts("MgO",  N("Mg", N("O")));
-                kts("Mg",   N("Mg"));
-                kts("CaO",  N("Ca", N("O")));
-                kts("CaCO3",N("C", N("O", N("Ca")), N("O"), N("O")));
+                AddSpec("HI",   N("I", N("H")));                      // 直線
+                AddSpec("HCl",  N("Cl", N("H")));
+                AddSpec("NO",   N("N", N("O")));
+                AddSpec("H2O",  N("O", N("H"), N("H")), bent: true);  // V 字
+                AddSpec("CO2",  N("C", N("O"), N("O")));              // 直線
+                AddSpec("CH4",  N("C", N("H"), N("H"), N("H"), N("H")));
+                AddSpec("NH3",  N("N", N("H"), N("H"), N("H")), pyr: true);
+                AddSpec("NaCl", N("Na", N("Cl")));                    // 離子鍵
+                AddSpec("NaOH", N("O", N("Na"), N("H")), bent: true);
+                AddSpec("MgO",  N("Mg", N("O")));
+                AddSpec("Mg",   N("Mg"));
+                AddSpec("CaO",  N("Ca", N("O")));
+                AddSpec("CaCO3",N("C", N("O", N("Ca")), N("O"), N("O")));
 
                 // 多原子
-                kts("PCl5", N("P", N("Cl"), N("Cl"), N("Cl"), N("Cl"), N("Cl")));  // 三角雙錐
-                kts("PCl3", N("P", N("Cl"), N("Cl"), N("Cl")), pyr: true);
-                kts("FeCl2",N("Fe", N("Cl"), N("Cl")));
-                kts("FeCl3",N("Fe", N("Cl"), N("Cl"), N("Cl")));
-                kts("Zn",   N("Zn"));
-                kts("H2SO4",N("S", N("O", N("H")), N("O", N("H")), N("O"), N("O")));
-                kts("ZnSO4",N("S", N("O", N("Zn")), N("O"), N("O"), N("O")));
-                kts("AgNO3",N("N", N("O", N("Ag")), N("O"), N("O")));
-                kts("AgCl", N("Ag", N("Cl")));                    // 離子鍵
-                kts("NaNO3",N("N", N("O", N("Na")), N("O"), N("O")));
-                kts("FeSO4",N("S", N("O", N("Fe")), N("O"), N("O"), N("O")));
-                kts("FeOH2",N("Fe", N("O", N("H")), N("O", N("H"))));
-                kts("Na2SO4",N("S", N("O", N("Na")), N("O", N("Na")), N("O"), N("O")));
-                kts("SiCl4",N("Si", N("Cl"), N("Cl"), N("Cl"), N("Cl")));   // 正四面體
-                kts("SiOH4",N("Si", N("O", N("H")), N("O", N("H")), N("O", N("H")), N("O", N("H"))));
-                kts("CuSO4",N("S", N("O", N("Cu")), N("O"), N("O"), N("O")));
-                kts("UREA", N("C", N("O"), N("N", N("H"), N("H")), N("N", N("H"), N("H"))));  // CO(NH2)2
-                kts("SO2",  N("S", N("O"), N("O")), bent: true);
-                kts("SO3",  N("S", N("O"), N("O"), N("O")));
-                kts("NO2",  N("N", N("O"), N("O")), bent: true);
-                kts("H2CO3",N("C", N("O"), N("O", N("H")), N("O", N("H"))));  // 碳酸
-                kts("HNO3", N("N", N("O"), N("O"), N("O", N("H"))));
-                kts("C2H4", N("C", N("C", N("H"), N("H")), N("H"), N("H")));
-                kts("CH3Cl",N("C", N("H"), N("H"), N("H"), N("Cl")));          // 正四面體
-                kts("CaOH2",N("Ca", N("O", N("H")), N("O", N("H"))));
+                AddSpec("PCl5", N("P", N("Cl"), N("Cl"), N("Cl"), N("Cl"), N("Cl")));  // 三角雙錐
+                AddSpec("PCl3", N("P", N("Cl"), N("Cl"), N("Cl")), pyr: true);
+                AddSpec("FeCl2",N("Fe", N("Cl"), N("Cl")));
+                AddSpec("FeCl3",N("Fe", N("Cl"), N("Cl"), N("Cl")));
+                AddSpec("Zn",   N("Zn"));
+                AddSpec("H2SO4",N("S", N("O", N("H")), N("O", N("H")), N("O"), N("O")));
+                AddSpec("ZnSO4",N("S", N("O", N("Zn")), N("O"), N("O"), N("O")));
+                AddSpec("AgNO3",N("N", N("O", N("Ag")), N("O"), N("O")));
+                AddSpec("AgCl", N("Ag", N("Cl")));                    // 離子鍵
+                AddSpec("NaNO3",N("N", N("O", N("Na")), N("O"), N("O")));
+                AddSpec("FeSO4",N("S", N("O", N("Fe")), N("O"), N("O"), N("O")));
+                AddSpec("FeOH2",N("Fe", N("O", N("H")), N("O", N("H"))));
+                AddSpec("Na2SO4",N("S", N("O", N("Na")), N("O", N("Na")), N("O"), N("O")));
+                AddSpec("SiCl4",N("Si", N("Cl"), N("Cl"), N("Cl"), N("Cl")));   // 正四面體
+                AddSpec("SiOH4",N("Si", N("O", N("H")), N("O", N("H")), N("O", N("H")), N("O", N("H"))));
+                AddSpec("CuSO4",N("S", N("O", N("Cu")), N("O"), N("O"), N("O")));
+                AddSpec("UREA", N("C", N("O"), N("N", N("H"), N("H")), N("N", N("H"), N("H"))));  // CO(NH2)2
+                AddSpec("SO2",  N("S", N("O"), N("O")), bent: true);
+                AddSpec("SO3",  N("S", N("O"), N("O"), N("O")));
+                AddSpec("NO2",  N("N", N("O"), N("O")), bent: true);
+                AddSpec("H2CO3",N("C", N("O"), N("O", N("H")), N("O", N("H"))));  // 碳酸
+                AddSpec("HNO3", N("N", N("O"), N("O"), N("O", N("H"))));
+                AddSpec("C2H4", N("C", N("C", N("H"), N("H")), N("H"), N("H")));
+                AddSpec("CH3Cl",N("C", N("H"), N("H"), N("H"), N("Cl")));          // 正四面體
+                AddSpec("CaOH2",N("Ca", N("O", N("H")), N("O", N("H"))));
 
                 // These species consist of a single fragment rather than a full formula.
-                kts("NaI",  N("Na"));
-                kts("OHI",  N("O", N("H")));
-                kts("ClI",  N("Cl"));
-                kts("NH4I", N("N", N("H"), N("H"), N("H"), N("H")));
+                AddSpec("NaI",  N("Na"));
+                AddSpec("OHI",  N("O", N("H")));
+                AddSpec("ClI",  N("Cl"));
+                AddSpec("NH4I", N("N", N("H"), N("H"), N("H"), N("H")));
                 s["NH4Cl"] = new Sp { parts = new[] { N("N", N("H"), N("H"), N("H"), N("H")), N("Cl") },
                     offs = new[] { new Vector3(-0.6f, 0, 0), new Vector3(0.95f, 0, 0) } };
                 s["CuSO45"] = new Sp {   // 膽礬：5H2O 掛在硫酸銅上（四方平面 + 外圍水合）
