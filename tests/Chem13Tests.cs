@@ -462,6 +462,10 @@ namespace Tests
 
             // "সঠিক অনুমান!" (the guess is right)
             Assert.Contains("<b>wVK" + Latin + " </font>Abygvb", run.Show("Info Card/Note Card"));
+            // The paper glows where the alpha hit it, in the alpha ray's orange (#ff9f43).
+            var block = new UnityEngine.MaterialPropertyBlock();
+            UnityEngine.GameObject.Find("Wall Hit").GetComponent<UnityEngine.MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0x9f / 255f, block.GetColor("_BaseColor").g, 3);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -86,7 +86,6 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         /// </summary>
         static readonly float[] RaySpeed = new float[] { 3.2f, 6.5f, 9.0f };
         static readonly float[] WallThick = new float[] { 0.05f, 0.18f, 0.7f };
-        static readonly Color[] RayCol = new Color[] { CAlpha, CBeta, CGamma };
 
         readonly TextMeshProUGUI[,] _tblCells = new TextMeshProUGUI[3, 3];
         readonly Image[] _tblRows = new Image[3];
@@ -102,6 +101,7 @@ namespace TorsaTra._SSC.Chemistry.Ch3.Radioactive
         static readonly Color CAlpha = Hex("ff9f43");
         static readonly Color CBeta = Hex("4dabf7");
         static readonly Color CGamma = Hex("8ce99a");
+        static readonly Color[] RayCol = new Color[] { CAlpha, CBeta, CGamma };
 
         readonly List<BasePair> _pairs = new List<BasePair>();
         readonly List<HarmRay> _rays = new List<HarmRay>();
