@@ -1251,6 +1251,16 @@ namespace Tests
         }
 
         [Fact]
+        public void FlameOfRadiumIsDrawnCrimsonAsItsLabelSays()
+        {
+            var run = Run.Start("--add", "Chemistry.FlameColorManager", "--field", "FlameColorManager.atomicNumber=88");
+            Assert.Contains("Flame: Crimson", run.Show("elementLabel"));
+            var flame = Added<Chemistry.FlameColorManager>(run, "Chemistry.FlameColorManager").flameImage.color;
+            Assert.True(flame.r > 0.8f && flame.g < 0.2f, flame.ToString());
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void FollowPosKeepsItsOffsetFromTheTarget()
         {
             var run = Run.Start("--add", "Transform@target", "--field", "Transform@target.position=(2,0,0)", "--add", "Chemistry.FollowPos",

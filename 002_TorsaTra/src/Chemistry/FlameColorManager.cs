@@ -105,7 +105,7 @@ namespace Chemistry
                     color = Color.green; // Barium - green
                     name = "Barium"; desc = "Yellow-green"; break;
                 case 88:
-                    color = new Color(0.9f, 1f, 0.6f); // Radium - crimson, theoretical
+                    color = new Color(0.86f, 0.08f, 0.24f); // Radium - crimson, theoretical
                     name = "Radium"; desc = "Crimson (assumed)"; break;
 
                 // Group 13 - Boron Group
