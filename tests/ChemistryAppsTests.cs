@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -725,6 +726,30 @@ namespace Tests
             var filter = Added<Chemistry.Filter>(run, "Chemistry.Filter");
             Assert.False(filter.solid);
             Assert.False(filter.gas);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
+        public void PeriodicTableFilterButtonsLeaveTheirOwnElementsBlackAndGreyTheRest()
+        {
+            var args = new List<string> { "--add", "PeriodicManager", "--field", "PeriodicManager.temperatureSlider.m_MaxValue=4000",
+                "--field", "PeriodicManager.buttons=" + string.Join(",", Enumerable.Range(0, 118).Select(i => "e" + i)),
+                "--add", "Chemistry.Filter", "--field", "Filter.periodicTableManager=PeriodicManager" };
+            foreach (var h in new[] { "OnChalcogenButtonClicked" })
+                args.AddRange(new[] { "--add", "Button@" + h, "--field", "Button@" + h + ".onClick=Filter." + h });
+            var run = Run.Start(args.ToArray());
+            var manager = Added<PeriodicManager>(run, "PeriodicManager");
+            foreach (var b in manager.buttons) b.AddComponent<UnityEngine.SpriteRenderer>();
+            UnityEngine.Color Tile(int i) => manager.buttons[i].GetComponent<UnityEngine.SpriteRenderer>().color;
+
+            // Oxygen (tile 66) and polonium (84) are chalcogens; carbon (68) is not, and stays grey
+            // when the temperature moves (it is solid at 500 °C).
+            run.Input("click OnChalcogenButtonClicked");
+            Assert.Equal(UnityEngine.Color.black, Tile(66));
+            Assert.Equal(UnityEngine.Color.black, Tile(84));
+            Assert.Equal(UnityEngine.Color.gray, Tile(68));
+            run.Input("set temperatureSlider 500", Frames(2));
+            Assert.Equal(UnityEngine.Color.gray, Tile(68));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -40,19 +40,20 @@ namespace Chemistry
         }
 
         /// <summary>
-        /// Sets the solid flag, so a temperature change later re-filters by "solid" rather than
-        /// "chalcogen".
+        /// Chalcogens are group 16: oxygen, sulfur, selenium, tellurium, polonium and livermorium.
+        /// No element field names that group, so they are found by their tiles in the manager's
+        /// buttons. Like the other group filters it clears the state flags.
         /// </summary>
         public void OnChalcogenButtonClicked()
         {
-            solid = true;
+            solid = false;
             liquid = false;
             gas = false;
 
             // Reset first so the previous filter's grey elements and green button do not carry
             // over into this one.
             resetFilter();
-            FilterElementsByState("chalcogen");
+            FilterElementsByButton(66, 58, 40, 22, 84, 116);
         }
 
         public void OnSolidButtonClicked()
@@ -361,6 +362,21 @@ namespace Chemistry
             foreach (Element element in periodicTableManager.elements)
             {
                 if (element.block == block)
+                {
+                    periodicTableManager.HighlightElement(element, Color.black, Color.black);
+                }
+                else
+                {
+                    periodicTableManager.HighlightElement(element, Color.gray, Color.black);
+                }
+            }
+        }
+
+        private void FilterElementsByButton(params int[] buttonIndices)
+        {
+            foreach (Element element in periodicTableManager.elements)
+            {
+                if (System.Array.IndexOf(buttonIndices, System.Array.IndexOf(periodicTableManager.buttons, element.elementButton)) >= 0)
                 {
                     periodicTableManager.HighlightElement(element, Color.black, Color.black);
                 }
