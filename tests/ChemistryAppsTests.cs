@@ -735,7 +735,7 @@ namespace Tests
             var args = new List<string> { "--add", "PeriodicManager", "--field", "PeriodicManager.temperatureSlider.m_MaxValue=4000",
                 "--field", "PeriodicManager.buttons=" + string.Join(",", Enumerable.Range(0, 118).Select(i => "e" + i)),
                 "--add", "Chemistry.Filter", "--field", "Filter.periodicTableManager=PeriodicManager" };
-            foreach (var h in new[] { "OnChalcogenButtonClicked" })
+            foreach (var h in new[] { "OnChalcogenButtonClicked", "OnAlkaiMetalsClicked", "OnMetalloidsClicked" })
                 args.AddRange(new[] { "--add", "Button@" + h, "--field", "Button@" + h + ".onClick=Filter." + h });
             var run = Run.Start(args.ToArray());
             var manager = Added<PeriodicManager>(run, "PeriodicManager");
@@ -750,6 +750,14 @@ namespace Tests
             Assert.Equal(UnityEngine.Color.gray, Tile(68));
             run.Input("set temperatureSlider 500", Frames(2));
             Assert.Equal(UnityEngine.Color.gray, Tile(68));
+
+            // Sodium (63) is an alkali metal, magnesium (62) is not; silicon (60) is a metalloid.
+            run.Input("click OnAlkaiMetalsClicked");
+            Assert.Equal(UnityEngine.Color.black, Tile(63));
+            Assert.Equal(UnityEngine.Color.gray, Tile(62));
+            run.Input("click OnMetalloidsClicked");
+            Assert.Equal(UnityEngine.Color.black, Tile(60));
+            Assert.Equal(UnityEngine.Color.gray, Tile(63));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -118,7 +118,7 @@ namespace Chemistry
             gas = false;
 
             resetFilter();
-            FilterElementsBySpecificGroup("AlkaiMetals");
+            FilterElementsBySpecificGroup("AlkaliMetals");
         }
 
         public void OnAlkaiEarthMetalsClicked()
@@ -128,7 +128,7 @@ namespace Chemistry
             gas = false;
 
             resetFilter();
-            FilterElementsBySpecificGroup("AlkailiEarthMetal");
+            FilterElementsBySpecificGroup("AlkalineEarthMetals");
         }
 
         public void OnLanthanideClicked()
@@ -138,7 +138,7 @@ namespace Chemistry
             gas = false;
 
             resetFilter();
-            FilterElementsBySpecificGroup("Lanthanide");
+            FilterElementsBySpecificGroup("Lanthanides");
         }
 
         public void OnActinoidsClicked()
@@ -158,7 +158,7 @@ namespace Chemistry
             gas = false;
 
             resetFilter();
-            FilterElementsBySpecificGroup("TransitionMetal");
+            FilterElementsBySpecificGroup("TransitionMetals");
         }
 
         public void OnPostTransitionMetalClicked()
@@ -168,7 +168,7 @@ namespace Chemistry
             gas = false;
 
             resetFilter();
-            FilterElementsBySpecificGroup("PostTransitionMetal");
+            FilterElementsBySpecificGroup("PostTransitionMetals");
         }
 
         public void OnNobleGasesClicked()
@@ -198,7 +198,7 @@ namespace Chemistry
             gas = false;
 
             resetFilter();
-            FilterElementsByGroup("Metalloids");
+            FilterElementsByGroup("Metalloid");
         }
 
         public void SBlock()
