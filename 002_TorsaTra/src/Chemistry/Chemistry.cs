@@ -164,14 +164,13 @@ namespace Chemistry
 
         private void OnTriggerStay(Collider other)
         {
-            // This static flag is set by any collider that stays in the trigger, grabbed or not,
-            // and it is never cleared in this class.
-            GrabbableObject.MoveStop = true;
             {
                 // Get the GrabbableObject component directly from the collided object
                 GrabbableObject grabbableObject = other.GetComponent<GrabbableObject>();
                 if (grabbableObject != null && IsGrabbed(grabbableObject))
                 {
+                    // Only a held grabbable sets the static flag; its release clears it again.
+                    GrabbableObject.MoveStop = true;
                     // Snap position and rotation
                     other.transform.position = snapTarget.position;
                     other.transform.rotation = snapTarget.rotation;
