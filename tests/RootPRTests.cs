@@ -307,7 +307,7 @@ namespace Tests
 
         // A uGUI chapter (the chapter's own section manager) of COUNT sections s0.., whose first section's subsection
         // buttons (Button(Clone)#N) are NAMES and its panels PANELS, with the section controllers and fields that MORE adds.
-        static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
+        internal static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
         {
             string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), titles = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
             var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",

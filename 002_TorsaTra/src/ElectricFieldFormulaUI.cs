@@ -122,7 +122,8 @@ public static class ElectricFieldFormulaUI
                 // x = (a√q1) / (√q2 - √q1)
                 req.Inputs.Add(new UIRequestItem { Id = "d", Type = UIRequestType.Slider, Label = distanceLabel, Unit = distanceUnit, Min = 1f, Max = 100f, DefaultValue = 1f });
                 req.Inputs.Add(new UIRequestItem { Id = "q1", Type = UIRequestType.Slider, Label = dynamicChargeLabel, Unit = chargeUnit, Min = 0.1f, Max = 100f, DefaultValue = 1f });
-                req.Inputs.Add(new UIRequestItem { Id = "q2", Type = UIRequestType.Slider, Label = semiDynamicalChargeLabel, Unit = chargeUnit, Min = 0.1f, Max = 100f, DefaultValue = 1f });
+                // q2 starts at 4, not at q1's 1: equal charges have no neutral point, and the denominator would be zero.
+                req.Inputs.Add(new UIRequestItem { Id = "q2", Type = UIRequestType.Slider, Label = semiDynamicalChargeLabel, Unit = chargeUnit, Min = 0.1f, Max = 100f, DefaultValue = 4f });
                 break;
             }
         }
