@@ -438,6 +438,22 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // --- Gauss's law simulator ---
+
+        [Fact]
+        public void SolidSphereArrowsOutsideTheDrawnSphereFallOffAsAPointCharge()
+        {
+            var run = Run.Start("--add", "GaussSimulator", "--field", "GaussSimulator.scenario=SolidSphereInside", "--field", "GaussSimulator.radius=8",
+                "--field", "GaussSimulator.maxArrows=200");
+            run.Input("frames 2");
+            // Every arrow stands outside the drawn 2.5 m sphere, where the 5 µC it holds gives E = kq/r².
+            var arrows = Object.FindObjectsOfType<ArrowData>();
+            Assert.NotEmpty(arrows);
+            foreach (var arrow in arrows)
+                Assert.Equal(1f, arrow.fieldMagnitude * arrow.transform.localPosition.sqrMagnitude / (8.987742e9f * 5e-6f), 3);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Gravitational field intensity between two masses ---
 
         [Fact]

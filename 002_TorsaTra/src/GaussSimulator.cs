@@ -269,7 +269,9 @@ public class GaussSimulator : MonoBehaviour
             for (float r = sphereR + 0.4f; r < sphereR + radius * 1.5f; r += 0.8f)
             {
                 Vector3 pos   = dir * r;
-                float   mag   = CalculateEmagnitude(pos, scenario);
+                // Every arrow stands outside the drawn sphere, so a solid sphere's arrows get the
+                // field outside it, not the inside field of a sphere as large as the radius slider.
+                float   mag   = CalculateEmagnitude(pos, solid ? Scenario.SolidSphereOutside : scenario);
                 cachedArrows.Add(new ArrowInfo { position = pos, direction = dir * Mathf.Sign(charge), magnitude = mag });
             }
         }
