@@ -170,6 +170,9 @@ namespace Tests
             run.Input("set mirrorTypeDropdown Convex", "frames 10");
             Assert.Contains("Convex Mirror   |   R = -2 m   |   f = -1 m", run.Show("mirrorReadoutText"));
             Assert.Contains("v = -0.333 m   |   m = 0.667x   |   Virtual Image, Upright, Diminished", run.Show("objectReadoutText"));
+            // At u = |f| = 1 m its image is still virtual, at 1/(1/f - 1/u) = -0.5 m, not at infinity.
+            run.Input("set objectDistanceSlider 1", "frames 10");
+            Assert.Contains("v = -0.5 m   |   m = 0.5x   |   Virtual Image, Upright, Diminished", run.Show("objectReadoutText"));
 
             run.Input("type radiusInput 4", "frames 10");
             Assert.Contains("Concave Mirror   |   R = 4 m   |   f = 2 m", run.Show("mirrorReadoutText"));

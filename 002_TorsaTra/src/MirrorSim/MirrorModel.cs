@@ -96,9 +96,9 @@ namespace MirrorSim
 
             float fSigned = FocalLength;
 
-            // The object at the focal distance gives an infinite image; the test uses |f|, so it
-            // also fires for a convex mirror.
-            if (Mathf.Abs(u - Mathf.Abs(fSigned)) < 1e-5f && Mathf.Abs(fSigned) > 1e-5f)
+            // The object at the focal distance of a concave mirror gives an infinite image; a convex
+            // mirror's focus lies behind it, so u = |f| there gives a finite virtual image.
+            if (Mathf.Abs(u - fSigned) < 1e-5f && fSigned > 1e-5f)
             {
                 v = float.PositiveInfinity;
                 return true;
