@@ -446,6 +446,11 @@ namespace Tests
             // An emptied mass field keeps its 10 kg, as its own handler does.
             run.Input("type inputMass", "click simulateButton", "frames 30");
             Assert.Contains("text=\"Calculated a: 5.09 m/s²\"", run.Show("feedbackText"));
+            // A pull weaker than the 49.05 N of friction leaves the block at rest.
+            run.Input("set sliderForce 20", "click simulateButton", "frames 30");
+            Assert.Contains("text=\"Calculated a: 0.00 m/s²\"", run.Show("feedbackText"));
+            Assert.Equal(0f, Position(run.Show("objectTransform"))[0]);
+            run.Input("set sliderForce 100");
 
             // Back from that acceleration the coefficient is 0.5 again; a steep, strong pull lifts the block off the floor.
             run.Input("set problemMode 3", "set sliderAccel 5.095");

@@ -207,8 +207,9 @@ public class KineticFrictionSim : MonoBehaviour
         float fk = _muK * N;
         
         // For example, F=50, theta=0, m=10, mu=0.3 gives fk = 29.43 and a = (50 - 29.43) / 10 =
-        // 2.06 m/s². A negative result is clamped to 0 on the slider but kept in _a.
-        float calcAccel = (fx - fk) / _m;
+        // 2.06 m/s². A pull weaker than the friction leaves the block at rest, so a negative
+        // result is floored at 0.
+        float calcAccel = Mathf.Max(0f, (fx - fk) / _m);
         
         UpdateInputSafe(inputAccel, sliderAccel, calcAccel);
         _a = calcAccel;
