@@ -825,9 +825,10 @@ namespace Tests
             var ball = UnityEngine.GameObject.Find("ball");
             ball.transform.position = new UnityEngine.Vector3(5, 0, 0);
             run.Input("frames 31");
-            // Launched with an impulse of 5 along its right, then put back at the start in the same frame.
+            // Put back at the start, then launched with an impulse of 5 along its right in the same frame.
             Assert.Equal(new[] { 0f, 3f, 0f }, Position(run.Show("ball")));
             Assert.Equal(5f, ball.GetComponent<UnityEngine.Rigidbody>().linearVelocity.x, 3);
+            Assert.False(ball.GetComponent<UnityEngine.Rigidbody>().isKinematic);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -20,8 +20,13 @@ public class NonsimpleHarmonicMotion : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // The start block runs before reset in the same Update, so when the runner sets both
-        // flags, reset happens first.
+        // The reset block runs before start in the same Update, so when the runner sets both
+        // flags, the ball is put back first and then launched.
+        if (reset == true)
+        {
+            ResetSimulation();
+            reset = false;
+        }
         if (start == true)
         {
             start = false;
@@ -29,11 +34,6 @@ public class NonsimpleHarmonicMotion : MonoBehaviour
             ballRb.isKinematic = false;
             // An impulse on a kinematic body has no effect, so isKinematic must be cleared first.
             ballRb.AddForce(transform.right * force, ForceMode.Impulse);
-        }
-        if (reset == true)
-        {
-            ResetSimulation();
-            reset = false;
         }
     }
 
