@@ -1176,6 +1176,9 @@ namespace Tests
             var material = number.GetComponent<UnityEngine.Renderer>().sharedMaterial;
             Assert.Equal("Universal Render Pipeline/Lit", material.shader.name);
             Assert.Equal(3000, material.renderQueue);
+            var view = number.GetComponent<UnityEngine.UIElements.UIDocument>();
+            Assert.Equal("Render Texture 7", view.panelSettings.targetTexture?.name);
+            Assert.Same(view.panelSettings.targetTexture, material.mainTexture);
 
             number.SetNumber("-3");
             run.Input("frames 1");

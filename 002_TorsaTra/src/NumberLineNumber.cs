@@ -41,9 +41,8 @@ public class NumberLineNumber : MonoBehaviour
         renderTexture.Create();
         renderTexture.name = "Render Texture " + number;
 
-        // The texture created above is replaced by the active render texture, which may be null;
-        // the material and panel use that one.
-        renderTexture = RenderTexture.active;
+        // The material and panel both use the texture created above, so the panel's label is
+        // drawn on this object's mesh.
         mat.mainTexture = renderTexture;
         // Queue 3000 places the material in the transparent range, drawn after opaque geometry.
         mat.renderQueue = 3000;
