@@ -41,8 +41,9 @@ public class NumberLineNumber : MonoBehaviour
         renderTexture.Create();
         renderTexture.name = "Render Texture " + number;
 
-        // The material and panel both use the texture created above, so the panel's label is
-        // drawn on this object's mesh.
+        // The texture created above is made the active one; the material and panel use it, so the
+        // panel's label is drawn on this object's mesh.
+        RenderTexture.active = renderTexture;
         mat.mainTexture = renderTexture;
         // Queue 3000 places the material in the transparent range, drawn after opaque geometry.
         mat.renderQueue = 3000;
