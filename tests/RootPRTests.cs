@@ -1524,6 +1524,22 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
+        // --- The periodic table's element list ---
+
+        [Fact]
+        public void PeriodicTablesHundredAndEighteenthElementIsANobleGasBesideRadon()
+        {
+            var run = Run.Start("--add", "PeriodicManager", "--field", "PeriodicManager.buttons=" + string.Join(",", Enumerable.Range(0, 118).Select(i => "e" + i)),
+                "--add", "StateFilter", "--field", "StateFilter.periodicTableManager=PeriodicManager");
+            var manager = Object.FindObjectOfType<PeriodicManager>();
+            foreach (var b in manager.buttons) b.AddComponent<SpriteRenderer>();
+            // Tiles 75..117 are the elements of those numbers, 0..73 tungsten (74) down to hydrogen: tile 74 is the 118th, beside radon (86).
+            Object.FindObjectOfType<StateFilter>().OnNobleGasesClicked();
+            Assert.Equal(Color.gray, manager.buttons[74].GetComponent<SpriteRenderer>().color);
+            Assert.Equal(Color.gray, manager.buttons[86].GetComponent<SpriteRenderer>().color);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
         // --- Cameras steered with the right and middle mouse buttons ---
 
         static readonly string[] MainCamera = { "--add", "EventSystem", "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10" };

@@ -18,7 +18,7 @@ public class PeriodicManager : MonoBehaviour
         if (buttons.Length >= 118)  // Make sure there are at least 118 buttons
         {
             // TransitionMetals,b,7,9
-            elements.Add(new Element(meltingPointCelsius: 3123, boilingPointCelsius: 7173, elementButton: buttons[74],  "Metal", "TransitionMetals", "D"));  // Tungsten
+            elements.Add(new Element(meltingPointCelsius: 52, boilingPointCelsius: 177, elementButton: buttons[74],  "NonMetal", "NobleGases", "P"));  // Oganesson
             // The list order does not follow button index. Each entry is bound to its button only
             // through the buttons[...] index in its constructor call.
             elements.Add(new Element(meltingPointCelsius: 1857, boilingPointCelsius: 2970, elementButton: buttons[75],  "Metal", "TransitionMetals", "D"));  // Rhenium
