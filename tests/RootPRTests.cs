@@ -2242,6 +2242,34 @@ namespace Tests
         }
 
         [Fact]
+        public void BetaDecayTurnsANeutronOfTheNucleusIntoAProton()
+        {
+            var args = new System.Collections.Generic.List<string>();
+            // Each nucleon carries the vibration and squash the controller sets.
+            foreach (var n in new[] { "proton", "neutron" })
+                args.AddRange(new[] { "--add", "SphereVibration@" + n, "--add", "SquashAndStretch@" + n, "--add", "GenericGameObjectPool@" + n + "Pool", "--field", "GenericGameObjectPool@" + n + "Pool.prefab=" + n });
+            args.AddRange(new[] { "--add", "NucleusGenerator@Nucleus", "--field", "NucleusGenerator.protonObjectPool=protonPool", "--field", "NucleusGenerator.neutronObjectPool=neutronPool",
+                "--add", "Chemistry.ElementDataLoader", "--field", "ElementDataLoader.csvUrl=http://127.0.0.1:9/none" });
+            var elements = new[] { ("Uranium", 92, 146), ("Thorium", 90, 144), ("Neptunium", 93, 144) };
+            for (int i = 0; i < elements.Length; i++)
+                args.AddRange(new[] { "--field", $"ElementDataLoader.elements[{i}].Name={elements[i].Item1}", "--field", $"ElementDataLoader.elements[{i}].ProtonNumber={elements[i].Item2}",
+                    "--field", $"ElementDataLoader.elements[{i}].NeutronNumber={elements[i].Item3}" });
+            args.AddRange(new[] { "--add", "NaturalRadioactivity", "--field", "NaturalRadioactivity.defaultElement=Uranium", "--add", "RadioactivityController",
+                "--field", "RadioactivityController.naturalRadioactivity=NaturalRadioactivity", "--field", "RadioactivityController.nucleusGenerator=Nucleus",
+                "--add", "Button@BetaButton", "--field", "Button@BetaButton.onClick=RadioactivityController.BetaDecay" });
+            var run = Run.Start(args.ToArray());
+            var nucleus = Object.FindObjectOfType<NucleusGenerator>();
+            Assert.Equal(238, nucleus.GetNucleons().Count);
+            // Uranium-238 emits a beta particle: Z 92 to 93, A stays 238.
+            run.Input("click BetaButton");
+            var shown = run.Show("RadioactivityController");
+            Assert.Contains("elementTitleText text=\"Neptunium\"", shown);
+            Assert.Contains("elementProtonsText text=\"93\"", shown);
+            Assert.Equal(238, nucleus.GetNucleons().Count);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void RaysFlyAtTheirOwnSpeedAndStopOnlyAtTheAbsorbersTheyCannotPass()
         {
             var run = Run.Start("--add", "RadioactiveRay@Templates/alphaRay", "--field", "RadioactiveRay@Templates/alphaRay.rayType=Alpha",

@@ -43,6 +43,18 @@ public class NaturalRadioactivity : MonoBehaviour
         nucleusGenerator.DestroyNucleus();
         nucleusGenerator.GenerateNucleus(newProtons, newNeutrons, r * 1e+15f + 2f);
     }
+    public void BetaDecay()
+    {
+        // Beta emission turns a neutron into a proton, so Z rises by 1 and A stays.
+        int newProtons = currentElement.ProtonNumber + 1;
+        int newNeutrons = currentNeutrons - 1;
+        float r = GetNucleusRadius(newProtons + newNeutrons);
+        currentElement = elementDataLoader.elements.Find(e => Mathf.Approximately(e.ProtonNumber, newProtons));
+        currentNeutrons = newNeutrons;
+        OnRadioactivity?.Invoke(currentElement, r);
+        nucleusGenerator.DestroyNucleus();
+        nucleusGenerator.GenerateNucleus(newProtons, newNeutrons, r * 1e+15f + 2f);
+    }
 
     private float GetNucleusRadius(int A, float r0 = 1.2e-15f)
     {

@@ -185,7 +185,7 @@ public class RadioactivityController : MonoBehaviour
     {
         if (naturalRadioactivity.HasMoreThanOneProton())
         {
-            naturalRadioactivity.AlphaDecay();
+            naturalRadioactivity.BetaDecay();
             VibrateNucleons();
             radioActivityVisual.BetaDecay(betaPool);
         }
