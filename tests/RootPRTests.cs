@@ -2238,6 +2238,9 @@ namespace Tests
             var arc = GameObject.Find("arc").GetComponent<UnityEngine.UI.Image>();
             Assert.Equal(60f / 90f / 4, arc.fillAmount, 4);
             Assert.Equal(new Vector2(200, 200), arc.rectTransform.sizeDelta);
+            // Started, time moves on 0.1 s a frame: five frames later X = Vx t = 4 × 0.5.
+            run.Input("click startCarButton", "frames 4");
+            Assert.Contains("xInfoLabel text=\"X = 2.00m\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

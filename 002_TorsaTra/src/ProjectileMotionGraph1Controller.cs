@@ -61,9 +61,9 @@ public class ProjectileMotionGraph1Controller : ProjectileMotion
     {
         if (simulationStarted)
         {
-            // The clamped amount is added to T, not assigned to it, so each frame's step grows
-            // with T and is bounded by tMin and tMax, which SetTMinMax must set first.
-            T += Mathf.Clamp((T + simulationStep) * simulationSpeed, tMin, tMax);
+            // T moves on by one step each frame and stays within tMin and tMax, which SetTMinMax
+            // must set first.
+            T = Mathf.Clamp((T + simulationStep) * simulationSpeed, tMin, tMax);
             // V is overwritten with the current speed, so Vx and Vy work from this new value on
             // later frames.
             V = Vxy();
