@@ -472,6 +472,26 @@ namespace Tests
         }
 
         [Fact]
+        public void VectorChaptersReciprocalArrowStaysInThePlaneOfA()
+        {
+            // The arrow prefab, kept in a hidden section as a prefab asset is kept out of the scene.
+            var run = Chapter("PhysHscPart1Ch2UIDocManager", 16, "--add", "CircleRotation",
+                "--add", "MeshRenderer@s15/vectorPrefab/arrowPrefab/bodyT", "--add", "MeshRenderer@s15/vectorPrefab/arrowPrefab/headT",
+                "--add", "Arrow@s15/vectorPrefab/arrowPrefab", "--field", "Arrow.bodyT=bodyT", "--field", "Arrow.headT=headT",
+                "--field", "Arrow.bodyMaterials=bodyMaterial", "--field", "Arrow.headMaterials=headMaterial",
+                "--add", "ArrowCollider@s15/vectorPrefab/headGO", "--add", "ArrowCollider@s15/vectorPrefab/nadirGO", "--add", "PhysicsVector@s15/vectorPrefab",
+                "--field", "PhysicsVector.arrowPrefab=arrowPrefab", "--field", "PhysicsVector.headGO=headGO", "--field", "PhysicsVector.nadirGO=nadirGO",
+                "--add", "PhysCh2VectorDefinitionsController@s0", "--field", "PhysCh2VectorDefinitionsController.vectorDefinitions=" + string.Join(",", Enumerable.Range(1, 16).Select(i => "D" + i)),
+                "--field", "PhysCh2VectorDefinitionsController.physicsVectorPrefab=vectorPrefab");
+            // A's head at (2, 3, 0): the reciprocal's head at (1/2, 1/3, 0).
+            run.Input("click def14Button");
+            var heads = Object.FindObjectsOfType<PhysicsVector>().Select(v => v.headGO.transform.position).ToList();
+            Assert.Contains(heads, h => Vector3.Distance(h, new Vector3(2, 3, 0)) < 0.01f);
+            Assert.Contains(heads, h => Vector3.Distance(h, new Vector3(0.5f, 1 / 3f, 0)) < 0.01f);
+            Assert.Equal(0, run.ScriptExceptions);
+        }
+
+        [Fact]
         public void MotionChapterOpensOnDistanceAndDisplacementAndShowsOrHidesEachDefinition()
         {
             var run = Chapter("PhysHscPart1Ch3UIDocManager", 11, "--add", "Section1Controller@s0",

@@ -108,7 +108,8 @@ public class ReciprocalVectorDefinition : VectorDefinition
     private void UpdateReciprocalVector(PhysicsVector physicsVector)
     {
         // Each component is floored at 0.001 so that 1/x never divides by zero. Zero or negative
-        // coordinates give 1000; for example, a head at (2, 0, -3) maps to (0.5, 1000, 1000).
+        // coordinates give 1000, but a head with no depth (z within 0.001 of 0) keeps z at 0; for
+        // example, a head at (2, 0, -3) maps to (0.5, 1000, 1000) and one at (2, 4, 0) to (0.5, 0.25, 0).
         var newX = Mathf.Clamp(physicsVector.headGO.transform.position.x, 0.001f,
             physicsVector.headGO.transform.position.x);
         var newY = Mathf.Clamp(physicsVector.headGO.transform.position.y, 0.001f,
@@ -116,7 +117,7 @@ public class ReciprocalVectorDefinition : VectorDefinition
         var newZ = Mathf.Clamp(physicsVector.headGO.transform.position.z, 0.001f,
             physicsVector.headGO.transform.position.z);
 
-        var newPosition = new Vector3(1 / newX, 1 / newY, 1 / newZ);
+        var newPosition = new Vector3(1 / newX, 1 / newY, Mathf.Abs(physicsVector.headGO.transform.position.z) < 0.001f ? 0 : 1 / newZ);
 
         reciprocalVector.OnVectorHeadPositionUpdate(newPosition);
         reciprocalVector.SetRotation((newPosition - reciprocalVector.nadirGO.transform.position).normalized);
