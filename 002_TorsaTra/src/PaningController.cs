@@ -46,11 +46,11 @@ public class PaningController : MonoBehaviour
             Touch touch1 = Input.GetTouch(1);
             Vector2 touchMid = (touch0.position + touch1.position) * 0.5f;
 
-            // A new finger resets the midpoint so the first delta does not jump.
+            // A new finger resets the midpoint so the first delta does not jump, and starts the pan.
             if (touch0.phase == TouchPhase.Began || touch1.phase == TouchPhase.Began)
             {
                 lastTouchPos = touchMid;
-                isPanning = false;
+                isPanning = true;
             }
             else if ((touch0.phase == TouchPhase.Moved || touch1.phase == TouchPhase.Moved) && isPanning)
             {
@@ -61,9 +61,8 @@ public class PaningController : MonoBehaviour
             else if (touch0.phase == TouchPhase.Ended || touch1.phase == TouchPhase.Ended ||
                      touch0.phase == TouchPhase.Canceled || touch1.phase == TouchPhase.Canceled)
             {
-                // Touch panning is only switched on when a finger lifts, so a two-finger drag
-                // moves nothing until one has ended.
-                isPanning = true;
+                // Lifting a finger ends the touch pan.
+                isPanning = false;
             }
         }
     }
