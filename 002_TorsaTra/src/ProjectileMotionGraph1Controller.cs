@@ -63,7 +63,7 @@ public class ProjectileMotionGraph1Controller : ProjectileMotion
         {
             // T moves on by one step each frame and stays within tMin and tMax, which SetTMinMax
             // must set first.
-            T = Mathf.Clamp((T + simulationStep) * simulationSpeed, tMin, tMax);
+            T = Mathf.Clamp(T + simulationStep * simulationSpeed, tMin, tMax);
             // V is overwritten with the current speed, so Vx and Vy work from this new value on
             // later frames.
             V = Vxy();
