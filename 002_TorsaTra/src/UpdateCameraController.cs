@@ -44,9 +44,9 @@ public class UpdateCameraController : MonoBehaviour
 
     void RotateCamera(Quaternion rotation)
     {
-        // The camera sits distance units along the rotated forward of target and shares that
-        // rotation, so it faces away from target.
-        Vector3 direction = rotation * new Vector3(0, 0, distance);
+        // The camera sits distance units behind target along the rotated forward and shares that
+        // rotation, so it faces target.
+        Vector3 direction = rotation * new Vector3(0, 0, -distance);
         transform.position = target.position + direction;
         transform.rotation = rotation;
     }
