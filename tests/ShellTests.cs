@@ -1767,6 +1767,26 @@ namespace Tests
             Assert.False(popup.activeSelf);
         }
 
+        // In landscape only the icon exit button shows; held upright, only the text one does.
+        [Fact]
+        public void TheExitButtonsFollowTheLayout()
+        {
+            try
+            {
+                var run = Run.Start("--add", "Utilities.ResponsiveLayoutSwitcher", "--add", "Utilities.BackButtonPopupHandler");
+                var handler = run.Player.Added["Utilities.BackButtonPopupHandler"].transform;
+                run.Input("frames 3");
+                Assert.True(handler.Find("exitButton").gameObject.activeSelf);
+                Assert.False(handler.Find("exitButtonText").gameObject.activeSelf);
+
+                Screen.SetResolution(1080, 1920, true);
+                run.Input("frames 3");
+                Assert.False(handler.Find("exitButton").gameObject.activeSelf);
+                Assert.True(handler.Find("exitButtonText").gameObject.activeSelf);
+            }
+            finally { Screen.SetResolution(1920, 1080, true); }
+        }
+
         // In portrait a selected field lifts its panel clear of the keyboard; leaving the last field sets it back.
         [Fact]
         public void ASelectedFieldLiftsItsPanelInPortrait()

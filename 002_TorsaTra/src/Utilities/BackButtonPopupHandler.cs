@@ -32,11 +32,12 @@ namespace Utilities
         {
             if (noticePopUP == null)
                 noticePopUP = GetComponentInChildren<NoticePopUP>();
+            ResponsiveLayoutSwitcher.OnLayoutChanged += SyncExitButtons;
         }
 
         void OnDisable()
         {
-            
+            ResponsiveLayoutSwitcher.OnLayoutChanged -= SyncExitButtons;
         }
 
         void Start()
