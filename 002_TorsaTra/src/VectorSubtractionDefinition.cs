@@ -21,11 +21,11 @@ public class VectorSubtractionDefinition : VectorDefinition
     /// </summary>
     public static VectorSubtractionDefinition Instance(IDimension dimension, GameObject physicsVectorPrefab, LineRenderer lineRenderer)
     {
-        if (instance == null || instance.physicsVector1 == null)
+        if (ReferenceEquals(instance, null) || instance.physicsVector1 == null)
         {
             lock (padlock)
             {
-                if (instance == null || instance.physicsVector1 == null)
+                if (ReferenceEquals(instance, null) || instance.physicsVector1 == null)
                 {
                     instance = new VectorSubtractionDefinition(dimension, physicsVectorPrefab, lineRenderer);
                 }
