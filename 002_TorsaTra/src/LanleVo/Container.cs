@@ -15,8 +15,8 @@ namespace LanleVo
         /// </summary>
         public void AddObject(Transform newObject)
         {
-            // If there's already an object in the container
-            if (CurrentObject != null && CurrentObject != newObject)
+            // If there's already an object in the container (one dragged out since then no longer counts)
+            if (IsOccupied() && CurrentObject != newObject)
             {
                 // Reset the current object's position
                 CurrentObject.GetComponent<DraggableObject>().ResetPosition();
@@ -33,7 +33,7 @@ namespace LanleVo
 
         public bool IsOccupied()
         {
-            return CurrentObject != null;
+            return CurrentObject != null && CurrentObject.position == transform.position;
         }
     }
 }
