@@ -886,10 +886,11 @@ namespace Tests
             run.Input("set problemMode 1", "type inputV 49", "type inputT 3", "click simulateButton", "frames 2");
             Assert.Contains("Result u: 19.60 m/s", run.Show("feedbackText"));
 
-            // Falling to -49 m/s from rest: the negative time is taken by its size.
-            run.Input("set problemMode 2", "type inputU 0", "type inputV -49", "click simulateButton", "frames 2");
-            Assert.Contains("Result t: 5.00 s", run.Show("feedbackText"));
+            // From rest, 49 m/s takes 5 s; -49 m/s would take -5 s, so no run starts.
+            run.Input("set problemMode 2", "type inputU 0", "type inputV 49", "click simulateButton", "frames 2");
             Assert.Contains("[input \"5.00\" disabled]", run.Show("inputT"));
+            run.Input("type inputV -49", "click simulateButton", "frames 2");
+            Assert.Contains("Time is negative", run.Show("feedbackText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

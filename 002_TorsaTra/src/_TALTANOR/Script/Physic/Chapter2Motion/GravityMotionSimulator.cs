@@ -150,9 +150,9 @@ namespace _TALTANOR.Script.Physic.Chapter2Motion
                     break;
                 case 2: 
                     _t = (_v - _u) / G;
-                    // When v is below u the formula gives negative time, so only its size is kept.
-                    // For example, u = 0 and v = -49 give -5 s, which becomes 5 s.
-                    if (_t < 0) _t = Mathf.Abs(_t);
+                    // When v is below u the formula gives negative time: no run reaches v, so none
+                    // starts. For example, u = 0 and v = -49 give -5 s.
+                    if (_t < 0) { _isSimulating = false; feedbackText.text = "Time is negative"; return; }
                     SetInputAndSlider(inputT, sliderT, _t);
                     feedbackText.text = $"Result t: {_t:F2} s";
                     break;
