@@ -68,7 +68,7 @@ namespace _SSC.Script.Physic.Chapter9
 
              refractedLineRenderer.positionCount = 2;
              refractedLineRenderer.SetPosition(0, startPoint);
-             refractedLineRenderer.SetPosition(1, focalPoint.position);
+             refractedLineRenderer.SetPosition(1, useIdealLensMode && focalPoint != null ? focalPoint.position : startPoint + direction * maxRefractLength);
         }
 
         static bool Refract(Vector3 incident, Vector3 normal, float n1, float n2, out Vector3 refracted)
