@@ -424,20 +424,6 @@ namespace Tests
             Assert.Equal(0, run.ScriptExceptions);
         }
 
-        // --- Electric field section: the neutral point of two opposite charges ---
-
-        [Fact]
-        public void OppositeChargesNeutralPointOpensAtAFiniteDistance()
-        {
-            var run = RootPRTests.UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
-                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=v1,v2,v3",
-                "--add", "Sec3ElectricFieldController@s5", "--field", "Sec3ElectricFieldController.formulaGroups.options[1].formulaId=ElecField_ForceOpposite");
-            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "set formulaSelectionDropdown 1");
-            // Its sliders open at 1 m, 1 C and 4 C: x = 1·√1 / (√4 − √1) = 1 m.
-            Assert.Contains(@"x = 1.00\\,m", run.Show("uiContentSections"));
-            Assert.Equal(0, run.ScriptExceptions);
-        }
-
         // --- Gauss's law simulator ---
 
         [Fact]

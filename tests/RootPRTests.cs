@@ -307,7 +307,7 @@ namespace Tests
 
         // A uGUI chapter (the chapter's own section manager) of COUNT sections s0.., whose first section's subsection
         // buttons (Button(Clone)#N) are NAMES and its panels PANELS, with the section controllers and fields that MORE adds.
-        internal static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
+        static Run UguiChapter(string manager, int count, string names, string panels, params string[] more)
         {
             string sections = string.Join(",", Enumerable.Range(0, count).Select(i => "s" + i)), titles = string.Join(",", Enumerable.Range(0, count).Select(i => "S" + i));
             var run = Run.Start(new[] { "--add", "Camera", "--field", "Camera.tag=MainCamera", "--field", "Camera.position=0,0,-10",
@@ -862,7 +862,8 @@ namespace Tests
             typeof(TelriRix.UI.Formula<ElectricFieldSolveType>).GetField("formulaGroups", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .SetValue(Object.FindObjectOfType<Sec3ElectricFieldController>(true), new Utilities.UI.DropdownFormulaGroup<ElectricFieldSolveType> { options = new[] {
                     new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "E", formulaId = ElectricFieldSolveType.ElecField_ElectricField, FormulaSets = new[] { "E = F/q" } },
-                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "q", formulaId = ElectricFieldSolveType.ElecField_Charge, FormulaSets = new[] { "q = mg/E" } } } });
+                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "q", formulaId = ElectricFieldSolveType.ElecField_Charge, FormulaSets = new[] { "q = mg/E" } },
+                    new Utilities.UI.FormulaDropdownOption<ElectricFieldSolveType> { selectionText = "x", formulaId = ElectricFieldSolveType.ElecField_ForceOpposite, FormulaSets = new[] { "x = a√q1/(√q2 − √q1)" } } } });
             run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10");
             // 6 N on 2 C: E = 3 N/C.
             run.Input("set uiSliders_Pooled_0/slider 6", "set uiSliders_Pooled_1/slider 2");
@@ -874,6 +875,9 @@ namespace Tests
             Assert.Contains(@"q = \\frac{2.00 \\times 9.80}{4.00}", view);
             Assert.Contains(@"q = 4.90\\,C", view);
             Assert.Contains("texDrawText text=\"q = mg/E\"", view);
+            // The neutral point of two opposite charges opens at 1 m, 1 C and 4 C: x = 1·√1 / (√4 − √1) = 1 m.
+            run.Input("set formulaSelectionDropdown 2");
+            Assert.Contains(@"x = 1.00\\,m", run.Show("uiContentSections"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 
