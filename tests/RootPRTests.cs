@@ -2265,6 +2265,10 @@ namespace Tests
             // Started, time moves on 0.1 s a frame: five frames later X = Vx t = 4 × 0.5.
             run.Input("click startCarButton", "frames 4");
             Assert.Contains("xInfoLabel text=\"X = 2.00m\"", run.Show("UIDocument"));
+            // With g = 1 the ball is still up when time stops at the slider's 10 s, and stays where it is.
+            run.Input("set gSlider 1", "frames 100");
+            Assert.Contains("xInfoLabel text=\"X = 40.00m\"", run.Show("UIDocument"));
+            Assert.Contains("yInfoLabel text=\"Y = 19.28m\"", run.Show("UIDocument"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -64,9 +64,6 @@ public class ProjectileMotionGraph1Controller : ProjectileMotion
             // T moves on by one step each frame and stays within tMin and tMax, which SetTMinMax
             // must set first.
             T = Mathf.Clamp(T + simulationStep * simulationSpeed, tMin, tMax);
-            // V is overwritten with the current speed, so Vx and Vy work from this new value on
-            // later frames.
-            V = Vxy();
 
             if (OnTChange != null)
                 OnTChange(T);
@@ -74,8 +71,10 @@ public class ProjectileMotionGraph1Controller : ProjectileMotion
                 OnVxChange(Vx());
             if (OnVyChange != null)
                 OnVyChange(Vy());
+            // Listeners get the current speed; V keeps the launch speed that Vx, Vy and the
+            // positions start from.
             if (OnVChange != null)
-                OnVChange(V);
+                OnVChange(Vxy());
             if (OnXChange != null)
                 OnXChange(XPosition());
             if (OnYChange != null)
