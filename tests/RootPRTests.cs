@@ -1399,6 +1399,9 @@ namespace Tests
                 "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionNames=a,b,c,d,e,f,g", "--field", "UIManagerSubSectionHandler.subSectionInfos[7].subSectionPanels=q1,q2,q3,q4"));
             run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3");
             CombineCapacitors(run);
+            // Text that is not a number adds no capacitor, to the sum or to the circuit (its FormatException ends the handler).
+            run.Input("click \"Button(Clone)#6\"", "type uiInputFields_Pooled_0/inputField abc", "click uiButtons_Pooled_0/button");
+            Assert.DoesNotContain("pc2", run.Show("ParallelCapacitorConnectionController"));
         }
 
         [Fact]
@@ -1491,6 +1494,9 @@ namespace Tests
             Assert.Contains(@"R_{s} = 6.000\\,\\Omega", run.Show("uiContentSections"));
             Assert.Contains("r2", run.Show("SeriesConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
+            // Text that is not a number adds no resistor, to the sum or to the circuit (its FormatException ends the handler).
+            run.Input("type uiInputFields_Pooled_0/inputField abc", "click uiButtons_Pooled_0/button");
+            Assert.DoesNotContain("r3", run.Show("SeriesConnectionsOfResistors"));
         }
 
         [Fact]

@@ -599,12 +599,12 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
 
             addButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitors = sec7ConductorCapacitanceController.SeriesCapacitorConnectionController.AddDiscardCapacitors(1);
-
                 string val = addFarad.GetInputField().text;
                 // An empty field counts as 0. Convert.ToDecimal throws on text that is not a
                 // number, which ends the handler before anything is added.
                 decimal decVal = string.IsNullOrEmpty(val) ? 0m : Convert.ToDecimal(val);
+
+                numberOfCapacitors = sec7ConductorCapacitanceController.SeriesCapacitorConnectionController.AddDiscardCapacitors(1);
                 capacitorValues.Add(decVal);
 
                 // The capacitor controller reports the new count. If the count does not match the
@@ -705,10 +705,10 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
 
             addButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitors = sec7ConductorCapacitanceController.ParallelCapacitorConnectionController.AddDiscardCapacitors(1);
-
                 string val = addFarad.GetInputField().text;
                 decimal decVal = string.IsNullOrEmpty(val) ? 0m : Convert.ToDecimal(val);
+
+                numberOfCapacitors = sec7ConductorCapacitanceController.ParallelCapacitorConnectionController.AddDiscardCapacitors(1);
                 capacitorValues.Add(decVal);
 
                 if (capacitorValues.Count != numberOfCapacitors)
@@ -813,9 +813,9 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
             // Add listeners for series addition
             addSeriesButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitorsSeries = sec7ConductorCapacitanceController.ParallelSeriesCombinationCapacitorController.AddDiscardCapacitors(1, true);
                 string val = addFarad.GetInputField().text;
                 decimal decVal = string.IsNullOrEmpty(val) ? 0m : Convert.ToDecimal(val);
+                numberOfCapacitorsSeries = sec7ConductorCapacitanceController.ParallelSeriesCombinationCapacitorController.AddDiscardCapacitors(1, true);
                 seriesCaps.Add(decVal);
                 UpdateInfoDisplay();
             });
@@ -832,9 +832,9 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
             // Add listeners for parallel addition
             addParallelButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitorsParallel = sec7ConductorCapacitanceController.ParallelSeriesCombinationCapacitorController.AddDiscardCapacitors(1, false);
                 string val = addFarad.GetInputField().text;
                 decimal decVal = string.IsNullOrEmpty(val) ? 0m : Convert.ToDecimal(val);
+                numberOfCapacitorsParallel = sec7ConductorCapacitanceController.ParallelSeriesCombinationCapacitorController.AddDiscardCapacitors(1, false);
                 parallelCaps.Add(decVal);
                 UpdateInfoDisplay();
             });

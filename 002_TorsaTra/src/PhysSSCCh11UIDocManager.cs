@@ -580,8 +580,8 @@ public class PhysSSCCh11UIDocManager : PhysSSCHSCChapterManager
                 // Add button: add to controller, then add to list
                 uiButtonAdd.GetButton().onClick.AddListener(() =>
                 {
-                    float value = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(1);
                     decimal newValue = ParseDecimal(addFarad.GetInputField().text);
+                    float value = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(1);
 
                     seriesResistorValues.Add(newValue);
 
@@ -690,10 +690,11 @@ R_{{s}} = {FormatValue(seriesSum)}\,\Omega");
                 // Add button: add to controller, then add to list
                 uiButtonAdd.GetButton().onClick.AddListener(() =>
                 {
-                    // The add is sent to the controller first. Its returned count decides below
-                    // whether the new value is kept.
-                    float value = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(1);
+                    // The text is parsed before the add is sent to the controller, so text that
+                    // is not a number changes neither. The returned count decides below whether
+                    // the new value is kept.
                     decimal newValue = ParseDecimal(addFarad.GetInputField().text);
+                    float value = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(1);
 
                     parallelResistorValues.Add(newValue);
 
@@ -934,8 +935,8 @@ R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
                     // Each side holds at most three resistors. The check runs before the
                     // controller call, so the model and the list never exceed that.
                     if (seriesCaps.Count >= 3) return; // max reached
-                    sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, true);
                     decimal newValue = ParseDecimal(addFarad.GetInputField().text);
+                    sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, true);
                     seriesCaps.Add(newValue);
                     UpdateComboResistorUIs();
                 });
@@ -955,8 +956,8 @@ R_{{p}} = {FormatValue(totalResistance)}\,\Omega");
                     // The parallel side is capped at three, and the check runs before the
                     // controller is told to add.
                     if (parallelCaps.Count >= 3) return; // max reached
-                    sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, false);
                     decimal newValue = ParseDecimal(addFarad.GetInputField().text);
+                    sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, false);
                     parallelCaps.Add(newValue);
                     UpdateComboResistorUIs();
                 });
