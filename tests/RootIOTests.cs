@@ -74,6 +74,7 @@ namespace Tests
             // Holding the drain button half a second lowers the liquid 0.4 m, at 0.8 m/s.
             run.Input("hold btnDrain 0.5");
             Assert.Contains("text=\"Pressure = 18835 Pa\"", run.Show("resultText"));
+            Assert.Contains("[input \"1.60\"]", run.Show("inputLiquidHeight"));
 
             // A typed height past the 3 m jar fills it to the brim.
             run.Input("type inputLiquidHeight 7");

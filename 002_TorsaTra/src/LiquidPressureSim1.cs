@@ -216,7 +216,7 @@ public class LiquidPressureSim1 : MonoBehaviour
             _liquidH = Mathf.Clamp(_liquidH, 0f, _jarHeight);
 
             UpdateGeometry();
-            UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH);
+            UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH, "F2");
 
             // Pressure is recomputed from the new level in every mode. For example, 1000 × 9.81 ×
             // 2 m gives 19620 Pa.
@@ -243,7 +243,7 @@ public class LiquidPressureSim1 : MonoBehaviour
             _liquidH = Mathf.Clamp(_liquidH, 0f, _jarHeight);
 
             UpdateGeometry();
-            UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH);
+            UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH, "F2");
 
             _pressure = _density * _g * _liquidH;
             UpdateInputSafe(inputPressure, sliderPressure, _pressure);
@@ -351,7 +351,7 @@ public class LiquidPressureSim1 : MonoBehaviour
                 float req_h = _pressure / (_density * _g);
                 _liquidH = Mathf.Clamp(req_h, 0f, _jarHeight);
                 UpdateGeometry();
-                UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH);
+                UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH, "F2");
                 resultText.text = $"Height = {_liquidH:F2} m";
             }
         }
@@ -503,7 +503,7 @@ public class LiquidPressureSim1 : MonoBehaviour
             _liquidH = Mathf.Lerp(startH, targetH, t);
             
             UpdateGeometry();
-            UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH);
+            UpdateInputSafe(inputLiquidHeight, sliderLiquidHeight, _liquidH, "F2");
 
             if (calcModeDropdown.value == 0) Solve();
             else if (calcModeDropdown.value == 1) { _pressure = _density * _g * _liquidH; UpdateInputSafe(inputPressure, sliderPressure, _pressure); CalculateStats(); }
@@ -541,7 +541,7 @@ public class LiquidPressureSim1 : MonoBehaviour
     // --- Utils Defense ---
     void SetupSlider(Slider s, float min, float max) { if (s) { s.minValue = min; s.maxValue = max; } }
     
-    void UpdateInputSafe(TMP_InputField input, Slider slider, float value)
+    void UpdateInputSafe(TMP_InputField input, Slider slider, float value, string format = "F0")
     {
         _isUpdatingUI = true;
         // A NaN value is turned into 0 so the slider and the text never show NaN.
@@ -551,8 +551,8 @@ public class LiquidPressureSim1 : MonoBehaviour
         // 117720.
         if (value > slider.maxValue) slider.maxValue = value * 1.2f;
         slider.value = value;
-        // Text is always written with no decimals, whatever format the binding was given.
-        input.text = value.ToString("F0");
+        // Text is written in the caller's format, the one the field's binding uses (F0 unless given).
+        input.text = value.ToString(format);
         _isUpdatingUI = false;
     }
 
