@@ -529,8 +529,9 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
                     switchButton.SetButtonText("Swtich On");
 
                     dischargeButton.GetButton().interactable = true;
-                    // A new listener is added each time the switch turns off, so repeated on/off
-                    // cycles make a single Discharge click run Discharge several times.
+                    // The last switch-off's listener replaces the one before, so repeated on/off
+                    // cycles leave a single Discharge on the button.
+                    dischargeButton.GetButton().onClick.RemoveAllListeners();
                     dischargeButton.GetButton().onClick.AddListener(() =>
                     {
                         sec7ConductorCapacitanceController.ParallelPlateCapacitorController.Discharge(timeToCDc);
@@ -987,6 +988,7 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
                     switchButton.SetButtonText("Swtich On");
 
                     dischargeButton.GetButton().interactable = true;
+                    dischargeButton.GetButton().onClick.RemoveAllListeners();
                     dischargeButton.GetButton().onClick.AddListener(() =>
                     {
                         sec12InsulatorandDielectricController.DielectricController.Discharge();
