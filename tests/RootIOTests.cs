@@ -64,7 +64,7 @@ namespace Tests
         [Fact]
         public void LiquidPressureSim1SolvesWhenTheSlidersMove()
         {
-            var run = Run.Start("--add", "LiquidPressureSim1", "--add", "EventTrigger@btnDrain",
+            var run = Run.Start("--add", "LiquidPressureSim1", "--field", "LiquidPressureSim1.calcModeDropdown.options=P,h,rho", "--add", "EventTrigger@btnDrain",
                 "--field", "EventTrigger@btnDrain.triggers[0].eventID=PointerDown", "--field", "EventTrigger@btnDrain.triggers[0].callback=LiquidPressureSim1.OnDrainPointerDown",
                 "--field", "EventTrigger@btnDrain.triggers[1].eventID=PointerUp", "--field", "EventTrigger@btnDrain.triggers[1].callback=LiquidPressureSim1.OnDrainPointerUp");
             run.Input("set sliderDensity 1200", "set sliderLiquidHeight 2");
@@ -79,6 +79,12 @@ namespace Tests
             // A typed height past the 3 m jar fills it to the brim.
             run.Input("type inputLiquidHeight 7");
             Assert.Contains("text=\"Pressure = 35316 Pa\"", run.Show("resultText"));
+
+            // Solving for density, then for height, from the 35316 Pa: a new height or density re-solves the other.
+            run.Input("set calcModeDropdown 2", "set sliderLiquidHeight 2");
+            Assert.Contains("text=\"Density = 1800 kg/m³\"", run.Show("resultText"));
+            run.Input("set calcModeDropdown 1", "set sliderDensity 2000");
+            Assert.Contains("text=\"Height = 1.80 m\"", run.Show("resultText"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -155,7 +155,7 @@ public class LiquidPressureSim1 : MonoBehaviour
             if (calcModeDropdown.value == 2) return;
             _density = v;
             UpdateLiquidColor();
-            Solve();
+            if (calcModeDropdown.value == 0) Solve(); else SolveReverse();
         });
 
         BindSliderInput(sliderLiquidHeight, inputLiquidHeight, v =>
@@ -165,7 +165,7 @@ public class LiquidPressureSim1 : MonoBehaviour
             if (calcModeDropdown.value == 1) return;
             _liquidH = Mathf.Clamp(v, 0f, _jarHeight);
             UpdateGeometry(); 
-            Solve();
+            if (calcModeDropdown.value == 0) Solve(); else SolveReverse();
         }, "F2");
 
         BindSliderInput(sliderPressure, inputPressure, v =>
