@@ -5,7 +5,7 @@ using UnityEngine;
 /// Queue of reusable inactive instances, built with its constructor rather than added as a
 /// component.
 /// </summary>
-public class ObjectPool : MonoBehaviour
+public class ObjectPool
 {
     private readonly GameObject prefab;
     private readonly Transform parentTransform;
@@ -55,7 +55,7 @@ public class ObjectPool : MonoBehaviour
 
     private GameObject CreateNewObject()
     {
-        GameObject obj = Instantiate(prefab, parentTransform);
+        GameObject obj = Object.Instantiate(prefab, parentTransform);
         obj.SetActive(false);
         return obj;
     }
