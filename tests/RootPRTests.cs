@@ -709,7 +709,7 @@ namespace Tests
             // 4 V across 2 Ω for 3 s: H = (V²/R)t = 24 J.
             run.Input("click \"Button(Clone)\"", "set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 3");
             var view = run.Show("uiContentSections");
-            Assert.Contains("tmpText text=\"H = 4.00² * (2.00*3.00)\"", view);
+            Assert.Contains("tmpText text=\"H = (4.00²/2.00) * 3.00\"", view);
             Assert.Contains("tmpText text=\"H= 24.00 J(Joules)\"", view);
             Assert.Equal(0, run.ScriptExceptions);
         }

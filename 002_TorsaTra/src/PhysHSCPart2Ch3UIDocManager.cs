@@ -602,7 +602,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
                 Rtotal = (voltage * voltage / resistanceVal) * timeVal;
 
                 formulaHeatProduceField.SetTexts($"H = (V²/R)t");
-                calculationField.SetTexts($"H = {voltage:F2}² * ({resistanceVal:F2}*{timeVal:F2})");
+                calculationField.SetTexts($"H = ({voltage:F2}²/{resistanceVal:F2}) * {timeVal:F2}");
 
                 resultField.SetTexts($"H= {Rtotal:F2} J(Joules)");
             }
