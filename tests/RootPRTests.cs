@@ -651,6 +651,9 @@ namespace Tests
         {
             var run = UguiChapter("PhysHSCPart2Ch3UIDocManager", 13, "a,b,c,d", "", "--add", "Utilities.TextureScroller",
                 "--add", "Sec1EffectofTemperatureonResistanceController@s0", "--field", "Sec1EffectofTemperatureonResistanceController.resistiveCable=TextureScroller");
+            // The temperature coefficient's button, before any slider moves, shows the wire at its starting 2 Ωcm, 0.1 cm and 0.2 cm², at 0 °C.
+            run.Input("click \"Button(Clone)#3\"");
+            Assert.Contains("tmpText text=\"R= 1.00 Ω(ohms)\"", run.Show("uiTMPGUIs_Pooled_2"));
             // R = ρL/A: 5 Ωcm over 0.5 cm of a 0.2 cm² wire.
             run.Input("set uiSliders_Pooled_0/slider 5", "set uiSliders_Pooled_1/slider 0.5");
             Assert.Contains("tmpText text=\"R = 5.00 (0.50/0.20)\"", run.Show("uiTMPGUIs_Pooled_1"));
@@ -760,6 +763,10 @@ namespace Tests
         {
             var run = CurrentChapterSection(8, "a,b,c,d,e,f", "--add", "Utilities.TextureScroller@Cable", "--add", "Sec9ResistanceandConductivityController@s8",
                 "--field", "Sec9ResistanceandConductivityController.resistiveCable=Cable");
+            // The heat's button, before any slider moves, shows the wire at its starting 2 Ωcm, 0.1 cm and 0.2 cm², at 0 °C; the first button turns the heat off again.
+            run.Input("click \"Button(Clone)#2\"");
+            Assert.Contains("tmpText text=\"R= 1.00 Ω(ohms)\"", run.Show("uiContentSections"));
+            run.Input("click \"Button(Clone)#1\"");
             // 4 Ωcm over 0.5 cm of a 0.25 cm² wire: 8 Ω; heated by 50 °C at α = 0.01: 8 × 1.5 = 12 Ω.
             run.Input("set uiSliders_Pooled_0/slider 4", "set uiSliders_Pooled_1/slider 0.5", "set uiSliders_Pooled_2/slider 0.25");
             Assert.Contains("tmpText text=\"R= 8.00 Ω(ohms)\"", run.Show("uiContentSections"));

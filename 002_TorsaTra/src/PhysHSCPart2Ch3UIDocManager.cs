@@ -248,7 +248,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
 
         float heatVal = GetSliderValue(heatSlider);
 
-        float Rbase = 0;
+        float Rbase = resistivityVal * lengthVal / areaVal;
         float Rtotal = 0;
 
         // Temperature coefficient used for R = R0(1 + αT). At T=50 the resistance is 1.5 times the
@@ -329,8 +329,8 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
             sec1EffectofTemperatureonResistanceController.SetHeatsourceActive(true);
             heatSlider.GetSlider().interactable = true;
 
-            // Uses the Rbase from the last geometry change, so a temperature change scales the
-            // latest ρL/A without recomputing it.
+            // Uses the Rbase from the last geometry change (or the starting sliders), so a
+            // temperature change scales the latest ρL/A without recomputing it.
             void UpdateHeat(float _)
             {
                 heatVal = GetSliderValue(heatSlider);
@@ -862,7 +862,7 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
         float areaVal = GetSliderValue(areaSlider);
         float heatVal = GetSliderValue(heatSlider);
 
-        float Rbase = 0;
+        float Rbase = resistivityVal * lengthVal / areaVal;
         float Rtotal = 0;
 
         float alpha = 0.01f;
