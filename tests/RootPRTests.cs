@@ -702,6 +702,9 @@ namespace Tests
             run.Input("set uiDropdowns_Pooled_0/dropdown Anti-Clockwise");
             Assert.Contains("tmpText text=\"Or, \\n -E+IR<sub>1</sub>+IR<sub>2</sub>+IR<sub>3</sub>\"", run.Show("uiContentSections"));
             Assert.Equal(2f, GameObject.Find("Wire").GetComponent<Utilities.TextureScroller>().scrollSpeedY);
+            // Opened again on a clockwise loop, the dropdown still shows it, so anti-clockwise turns the current back.
+            run.Input("set uiDropdowns_Pooled_0/dropdown Clockwise", "click \"Button(Clone)#3\"", "set uiDropdowns_Pooled_0/dropdown Anti-Clockwise");
+            Assert.Equal(2f, GameObject.Find("Wire").GetComponent<Utilities.TextureScroller>().scrollSpeedY);
             Assert.Equal(0, run.ScriptExceptions);
         }
 

@@ -1462,8 +1462,12 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
             optionsLoopDirection.Add("Anti-Clockwise");
             optionsLoopDirection.Add("Clockwise");
 
+            // ClearOptions puts the value back to 0, while the wires keep the direction last
+            // picked, so the dropdown is given that direction back without turning them.
+            int shownDirection = loopDirection.GetTMP_Dropdown().value;
             loopDirection.GetTMP_Dropdown().ClearOptions();
             loopDirection.GetTMP_Dropdown().AddOptions(optionsLoopDirection);
+            loopDirection.GetTMP_Dropdown().SetValueWithoutNotify(shownDirection);
 
             loopDirection.GetTMP_Dropdown().onValueChanged.AddListener((int _) =>
             {
