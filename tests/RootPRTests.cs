@@ -1562,6 +1562,9 @@ namespace Tests
             Assert.Contains("pr2", run.Show("ParallelConnectionsOfResistors"));
             Assert.DoesNotContain("pr3", run.Show("ParallelConnectionsOfResistors"));
             Assert.Equal(0, run.ScriptExceptions);
+            // Text that is no number adds no resistor, to the sum or to the circuit (its FormatException ends the handler).
+            run.Input("type uiInputFields_Pooled_0/inputField abc", "click uiButtons_Pooled_0/button");
+            Assert.DoesNotContain("pr3", run.Show("ParallelConnectionsOfResistors"));
         }
 
         // --- The periodic table's element list ---

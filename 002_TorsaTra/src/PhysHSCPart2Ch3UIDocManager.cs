@@ -1047,14 +1047,14 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
 
             addButton.GetButton().onClick.AddListener(() =>
             { 
+                string newValueStr = addFarad.GetInputField().text;
+                // An empty field counts as 0. Convert.ToDecimal uses the current culture and
+                // throws FormatException for text it cannot parse, before the circuit changes.
+                decimal newValue = string.IsNullOrEmpty(newValueStr) ? 0m : Convert.ToDecimal(newValueStr);
+
                 // The controller returns its own count after the change. The value list is checked
                 // against it below.
                 numberOfCapacitors = sec10CombinationofResistorsController.SeriesConnectionsOfResistors.AddDiscardCapacitors(1);
-
-                string newValueStr = addFarad.GetInputField().text;
-                // An empty field counts as 0. Convert.ToDecimal uses the current culture and
-                // throws FormatException for text it cannot parse.
-                decimal newValue = string.IsNullOrEmpty(newValueStr) ? 0m : Convert.ToDecimal(newValueStr);
 
                 parallelResistorValues.Add(newValue);
                 // If the controller's count did not grow to match, the value just added is
@@ -1149,10 +1149,9 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
 
             addButton.GetButton().onClick.AddListener(() =>
             {
-                numberOfCapacitors = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(1);
-
                 string newValueStr = addFarad.GetInputField().text;
                 decimal newValue = string.IsNullOrEmpty(newValueStr) ? 0m : Convert.ToDecimal(newValueStr);
+                numberOfCapacitors = sec10CombinationofResistorsController.ParallelConnectionsOfResistors.AddDiscardCapacitors(1);
 
                 seriesResistorValues.Add(newValue);
                 if (seriesResistorValues.Count != numberOfCapacitors)
@@ -1267,9 +1266,9 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
                 // controller is touched.
                 if (seriesCaps.Count >= 3)
                     return;
-                numberOfCapacitorsSeries = sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, true);
                 string newValueStr = addFarad.GetInputField().text;
                 decimal newValue = string.IsNullOrEmpty(newValueStr) ? 0m : Convert.ToDecimal(newValueStr);
+                numberOfCapacitorsSeries = sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, true);
                 seriesCaps.Add(newValue);
                 UpdateSeries();
             });
@@ -1287,9 +1286,9 @@ public class PhysHSCPart2Ch3UIDocManager : PhysSSCHSCChapterManager
             {
                 if (parallelCaps.Count >= 3)
                     return;
-                numberOfCapacitorsParallel = sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, false);
                 string newValueStr = addFarad.GetInputField().text;
                 decimal newValue = string.IsNullOrEmpty(newValueStr) ? 0m : Convert.ToDecimal(newValueStr);
+                numberOfCapacitorsParallel = sec10CombinationofResistorsController.ParallelSeriesCombinationResistorController.AddDiscardCapacitors(1, false);
                 parallelCaps.Add(newValue);
                 UpdateSeries();
             });
