@@ -923,6 +923,8 @@ namespace Tests
                 "--add", S + "@s9", "--field", S + ".parallelPlateCapacitorController=Plates", "--field", S + ".seriesCapacitorConnectionController=null",
                 "--field", S + ".parallelCapacitorConnectionController=null", "--field", S + ".parallelSeriesCombinationCapacitorController=null");
             run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#10\"", "frames 10", "click \"Button(Clone)#4\"");
+            // Before any slider moves, its 1 m² plates 1 mm apart at 0.1 V hold ½CV² = ½ × 8.85 nF × 0.01 V² = 0.04 nJ.
+            Assert.Contains("E = 1/2 CV² = 0.04 nJ", run.Show("uiContentSections"));
             // 4 m² plates 1 mm apart: C = ε0·A/d = 35.42 nF; at 3 V they hold ½CV² = 159.37 nJ.
             run.Input("set uiSliders_Pooled_0/slider 1", "set uiSliders_Pooled_1/slider 4", "set uiSliders_Pooled_2/slider 3");
             var view = run.Show("uiContentSections");

@@ -506,13 +506,14 @@ private void AssignSubSectionFunctions(int sectionIndex)
             dischargeButton.SetButtonText("Discharge");
             dischargeButton.GetButton().interactable = false;
 
-            // These start values come from the sliders as they stand when the panel is built.
-            // Until a slider moves, energy and timeToCDc stay 0, so switching on before any slider
-            // changes passes zeros to Charge.
+            // These start values come from the sliders as they stand when the panel is built, and
+            // give the energy and timeToCDc that switching on passes to Charge before any slider
+            // moves.
             float DVal = GetSliderValue(uiSliders[0]);
             float AVal = GetSliderValue(uiSliders[1]);
             float VVal = GetSliderValue(uiSliders[2]);
             float RVal = GetSliderValue(uiSliders[3]);
+            CalculatePlatesAndVoltage(VVal, DVal, AVal, RVal);
 
             distanceSlider.GetSlider().onValueChanged.AddListener((float a) =>
             {
