@@ -559,8 +559,9 @@ private void AssignSubSectionFunctions(int sectionIndex)
                 {
                     switchButton.SetButtonText("Swtich On");
                     dischargeButton.GetButton().interactable = true;
-                    // A new Discharge listener is added each time the switch turns off and none is
-                    // ever removed, so after n off-switches one click runs Discharge n times.
+                    // The last off-switch's Discharge listener is replaced, so one click runs
+                    // Discharge once however often the switch turned off.
+                    dischargeButton.GetButton().onClick.RemoveAllListeners();
                     dischargeButton.GetButton().onClick.AddListener(() =>
                     {
                         sec7ConductorCapacitanceController.ParallelPlateCapacitorController.Discharge(timeToCDc);
@@ -996,6 +997,7 @@ private void AssignSubSectionFunctions(int sectionIndex)
                 {
                     switchButton.SetButtonText("Swtich On");
                     dischargeButton.GetButton().interactable = true;
+                    dischargeButton.GetButton().onClick.RemoveAllListeners();
                     dischargeButton.GetButton().onClick.AddListener(() =>
                     {
                         sec12InsulatorandDielectricController.DielectricController.Discharge();
