@@ -889,6 +889,13 @@ namespace Tests
             run.Input("set formulaSelectionDropdown 2");
             Assert.Contains(@"x = 1.00\\,m", run.Show("uiContentSections"));
             Assert.Equal(0, run.ScriptExceptions);
+            // The chapter closed and opened again: its section's formula reaches the new chapter alone, not the closed one's sliders.
+            run = UguiChapter("PhysSSCCh10UIDocManager", 10, "a,b,c,d,e,f,g", "p1,p2,p3,p4,p5", "--add", "Sec1PointChargeController@s0",
+                "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionNames=a,b,c,d", "--field", "UIManagerSubSectionHandler.subSectionInfos[5].subSectionPanels=v1,v2,v3",
+                "--add", "Sec3ElectricFieldController@s5", "--field", "Sec3ElectricFieldController.formulaGroups.options[0].formulaId=ElecField_ElectricField");
+            run.Input("frames 10", "click \"m_BottomPanelButtonPrefab(Clone)#6\"", "frames 10", "set uiSliders_Pooled_0/slider 6", "set uiSliders_Pooled_1/slider 2");
+            Assert.Contains(@"E = 3.00\\,N/C", run.Show("uiContentSections"));
+            Assert.Equal(0, run.ScriptExceptions);
         }
 
         [Fact]

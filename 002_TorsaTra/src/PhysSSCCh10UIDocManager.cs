@@ -92,8 +92,9 @@ private void OnDisable()
     uiManagerSubSectionHandler.OnSubSectionAdded -= UiManagerSubSectionHandler_OnSubSectionAdded;
 }
 
-private void OnDestroy()
+protected override void OnDestroy()
 { 
+    base.OnDestroy();
 }
 
 /// <summary>

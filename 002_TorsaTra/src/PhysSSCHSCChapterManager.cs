@@ -46,7 +46,7 @@ public class PhysSSCHSCChapterManager : ChapterInfoManager
         InitializeSections();
     }
 
-    void OnDestroy()
+    protected virtual void OnDestroy()
     {
         BottomTabController.OnSectionSet -= BottomTabController_OnSectionSet;
 
