@@ -1141,6 +1141,8 @@ namespace Tests
                 "--field", S + ".parallelSeriesCombinationCapacitorController=null");
             run.Input("click \"m_BottomPanelButtonPrefab(Clone)#8\"", "frames 3", "click \"Button(Clone)#4\"");
             Assert.Contains("definitionText text=\"Plates\"", run.Show("definitionPanel"));
+            // Before any slider moves, its 1 m² plates 0.5 mm apart at 0.1 V hold ½CV² = ½ × 17.71 nF × 0.01 V² = 0.09 nJ.
+            Assert.Contains("E = 1/2 CV² = 0.09 nJ", run.Show("uiContentSections"));
             // 2 m² plates 0.5 mm apart: C = ε0·A/d = 35.42 nF; at 2 V they hold ½CV² = 70.83 nJ.
             run.Input("set uiSliders_Pooled_0/slider 0.5", "set uiSliders_Pooled_1/slider 2", "set uiSliders_Pooled_2/slider 2", "set uiSliders_Pooled_3/slider 10");
             var view = run.Show("uiContentSections");

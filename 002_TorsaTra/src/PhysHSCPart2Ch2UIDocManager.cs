@@ -473,11 +473,14 @@ public class PhysHSCPart2Ch2UIDocManager : PhysSSCHSCChapterManager
             dischargeButton.GetButton().interactable = false;
 
             // These start values are captured by the slider closures. Each slider updates only its
-            // own variable, so UpdateInfo always receives the latest value of all four sliders.
+            // own variable, so UpdateInfo always receives the latest value of all four sliders. The
+            // first call gives the energy and timeToCDc that switching on passes to Charge before
+            // any slider moves.
             var dVal = GetSliderValue(uiSliders[0], false);
             var aVal = GetSliderValue(uiSliders[1], false);
             var vVal = GetSliderValue(uiSliders[2], false);
             var rVal = GetSliderValue(uiSliders[3], false);
+            UpdateInfo(vVal, dVal, aVal, rVal);
 
             distanceSlider.GetSlider().onValueChanged.AddListener((a) =>
             {
