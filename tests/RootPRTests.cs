@@ -1157,6 +1157,9 @@ namespace Tests
             run.Input("click uiButtons_Pooled_0/button");
             Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
             Assert.Contains("[button disabled]", run.Show("uiButtons_Pooled_1"));
+            // Switched off and opened again, the panel's sliders start afresh with none of the last panel's handlers, and its switch works.
+            run.Input("click uiButtons_Pooled_0/button", "click \"Button(Clone)#4\"", "click uiButtons_Pooled_0/button");
+            Assert.Contains("buttonText text=\"Swtich Off\"", run.Show("uiButtons_Pooled_0"));
             Assert.Equal(0, run.ScriptExceptions);
         }
 

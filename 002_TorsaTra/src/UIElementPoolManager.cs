@@ -142,8 +142,8 @@ public class UIElementPoolManager : MonoBehaviour
             if (pool[i] == null) continue;
             bool shouldActivate = i < requested;
             pool[i].gameObject.SetActive(shouldActivate);
-            // Listener clearing on both activate and deactivate means a reused button, dropdown or
-            // toggle never fires handlers left by an earlier section.
+            // Listener clearing on both activate and deactivate means a reused button, dropdown,
+            // toggle or slider never fires handlers left by an earlier section.
             if (shouldActivate) { onActivate?.Invoke(pool[i]); activeList.Add(pool[i]); }
             else onDeactivate?.Invoke(pool[i]);
         }
@@ -160,11 +160,13 @@ public class UIElementPoolManager : MonoBehaviour
         return ActivateRequested(pooledUISliders, currentActiveUISliders, count,
         onActivate: s =>
         {
+            s.GetSlider().onValueChanged.RemoveAllListeners();
             s.GetSlider().interactable = true;
             // Reused sliders go back to a 0 to 1 range and become interactable, dropping whatever
             // range the last section set.
             s.SetSliderMinMaxValueNumType(0f, 1f);
-        });
+        },
+        onDeactivate: s => s.GetSlider().onValueChanged.RemoveAllListeners());
     }
 
     public List<UITMPTextGUIs> GetUITextFields(int count)
